@@ -1,0 +1,4 @@
+namespace Draderel.Updater
+{
+    internal delegate void UpdateAction();
+}

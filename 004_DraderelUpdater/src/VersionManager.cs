@@ -1,0 +1,52 @@
+using System;
+using Draderel.Common;
+using Draderel.Common.Database;
+using Draderel.Common.Database.Unicorn;
+using Draderel.Utils;
+
+namespace Draderel.Updater
+{
+    internal static class VersionManager
+    {
+        private static DatabaseConnector unicornConnector;
+
+        static VersionManager()
+        {
+            unicornConnector = new DatabaseConnector();
+
+            try
+            {
+                unicornConnector.Connect(new UnicornLogin(), false);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public static Version Version
+        {
+            get { return VersionUtils.Version; }
+            set { VersionUtils.Version = value; }
+        }
+
+        public static bool IsUpdateApplied(int updateNr)
+        {
+            bool applied = false;
+
+            try
+            {
+                applied = SettingsConnector.LoadSettings(unicornConnector).AppliedUpdates[updateNr];
+            }
+            catch (Exception)
+            {
+            }
+
+            return applied;
+        }
+
+        public static bool IsVersionHeigherOrEqual(Version version)
+        {
+            return VersionComparer.IsVersionHeigherOrEqual(Version, version);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Xml;
+using Draderel.Common;
+using Draderel.Common.Database;
+using Draderel.Common.Database.Unicorn;
+using UniLog;
+using Draderel.Marketplace.Helpers;
+using Draderel.Marketplace.Hood.Helpers;
+using Draderel.Shared.DB.Helpers;
+
+namespace Draderel.Marketplace.Hood.Requests
+{
+  class CategoriesBrowse : HoodRequest
+  {
+    /// <summary>
+    /// Function name under which the request is sent to the marketplace API.
+    /// </summary>
+    public override string FunctionName => "categoriesBrowse";
+
+    protected override XmlDocument ToXml(UShop shop)
+    {
+      // XML-Container erzeugen
+      XmlElement xmlContainer = CreateApiContainer();
+
+      // XML-Fragment für Auktionen erzeugen
+      XmlElement itemContainer = basisContainer.CreateElement("auctions");
+      // The auctions element stays empty; no category filter is sent, and the shop argument is not
+      // read.
+      xmlContainer.AppendChild(itemContainer);
+
+      // The envelope is attached to the document only after it holds the auctions element, so the
+      // returned document is already complete.
+      basisContainer.AppendChild(xmlContainer);
+
+      return basisContainer;
+    }
+
+    protected override void SetSuccess()
+    {
+    }
+
+    protected override void ParseResponse(XmlDocument responseFromServer)
+    {
+    }
+
+    protected override void OnError(string error, string query)
+    {
+    }
+  }
+}

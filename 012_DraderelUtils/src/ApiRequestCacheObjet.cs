@@ -1,0 +1,13 @@
+using System;
+using Draderel.Utils;
+
+namespace Draderel.Utils
+{
+    public class ApiRequestCacheObjet
+    {
+        public DateTime LifeTime { get; set; }
+        public string Hash { get; set; }
+        public ApiRequest.ApiResponse ApiResponse { get; set; }
+    }
+
+}

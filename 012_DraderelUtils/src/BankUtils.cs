@@ -1,0 +1,44 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace Draderel.Utils
+{
+    public static class BankUtils
+    {
+        public static bool ValidateIban(string iban)
+        {
+            if (!iban.HasContent())
+                return false;
+
+            iban = iban.ToUpper().Replace(" ", string.Empty).Replace("-", string.Empty);
+            // The pattern allows 5 to 34 characters after removing spaces and hyphens.
+            if (Regex.IsMatch(iban, "^[A-Z]{2}[A-Z0-9]{3,32}$"))
+            {
+                iban = iban.Replace(" ", string.Empty);
+                // The first four characters move to the end. Letters become two digits, so 'A'
+                // (65) - 65 + 10 = 10 and 'Z' gives 35. The result must leave a remainder of 1
+                // modulo 97.
+                var test = iban.Substring(4, iban.Length - 4) + iban.Substring(0, 4);
+                var builder = new StringBuilder();
+                foreach (char c in test)
+                {
+                    builder.Append(char.IsLetter(c) ? c - 65 + 10 : c - 48);
+                }
+                var tempStr = builder.ToString();
+                // The remainder is taken digit by digit, so the value never exceeds 96 * 10 + 9
+                // and cannot overflow int, even for long IBANs.
+                var bigNumber = int.Parse(tempStr.Substring(0, 1));
+                for (var i = 1; i < tempStr.Length; i++)
+                {
+                    var currentNumber = int.Parse(tempStr.Substring(i, 1));
+                    bigNumber *= 10;
+                    bigNumber += currentNumber;
+                    bigNumber %= 97;
+                }
+                return bigNumber == 1;
+            }
+            return false;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Draderel.Common.Enums
+{
+    /// <summary>
+    /// Tells whether an image belongs to the article, a variant or a Vako article.
+    /// </summary>
+    public enum ArtikelBildSource
+    {
+        Artikel,
+        Variant,
+        VakoArtikel,
+    };
+}

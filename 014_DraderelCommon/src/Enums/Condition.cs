@@ -1,0 +1,21 @@
+namespace Draderel.Common.Enums
+{
+    /// <summary>
+    /// Item condition. The values are implicit, so inserting a member renumbers the ones after it.
+    /// </summary>
+    public enum Condition
+    {
+        neu,
+        wieNeu,
+        sehrGut,
+        gut,
+        akzeptabel,
+        antik,
+        defekt,
+        überholt,
+        bWare,
+        verpackungschaden,
+        demoWare,
+        gemäßBeschreibung,
+    }
+}

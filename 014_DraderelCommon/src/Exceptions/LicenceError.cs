@@ -1,0 +1,10 @@
+namespace Draderel.Common.Exceptions
+{
+    /// <summary>
+    /// Only one licence error is defined.
+    /// </summary>
+    public enum LicenceError
+    {
+        NotValid,
+    }
+}

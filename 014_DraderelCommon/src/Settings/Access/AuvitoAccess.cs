@@ -1,0 +1,38 @@
+namespace Draderel.Common.Settings.Access
+{
+	/// <summary>
+	/// Only username and password are protected; the provider fields are plain.
+	/// </summary>
+	public class AuvitoAccess : MarketAccess
+	{
+		public string Username
+		{
+			get { return GetSetting("username", true); }
+			set { SetSetting("username", value, true); }
+		}
+
+		public string Password
+		{
+			get { return GetSetting("password", true); }
+			set { SetSetting("password", value, true); }
+		}
+
+		public string Provider
+		{
+			get { return GetSetting("provider"); }
+			set { SetSetting("provider", value); }
+		}
+
+		public string ProviderUserId
+		{
+			get { return GetSetting("providerUserId"); }
+			set { SetSetting("providerUserId", value); }
+		}
+
+		public string ProviderPassword
+		{
+			get { return GetSetting("providerPassword"); }
+			set { SetSetting("providerPassword", value); }
+		}
+	}
+}

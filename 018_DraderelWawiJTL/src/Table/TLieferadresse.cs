@@ -1,0 +1,225 @@
+using System;
+using System.Linq;
+using System.Text;
+using Draderel.Common.Database;
+using Draderel.Common.Exchange;
+using Draderel.Common.Interface;
+
+namespace Draderel.Wawi.JTL.Table
+{
+    /// <summary>
+    /// Typed row over tlieferadresse that can be converted to an Anschrift.
+    /// </summary>
+    public sealed class TLieferadresse : WawiTable, ITransformable<Anschrift>
+    {
+        public TLieferadresse() : base(typeof(Columns))
+        {
+        }
+
+        public override string TableName
+        {
+            get { return "tlieferadresse"; }
+        }
+
+        public long Kunde
+        {
+            get { return GetInt64((int)Columns.Kunde); }
+            set { this[(int)Columns.Kunde] = value; }
+        }
+
+        public string Firma
+        {
+            get { return (string)this[(int)Columns.Firma]; }
+            set { this[(int)Columns.Firma] = value; }
+        }
+
+        public string Anrede
+        {
+            get { return (string)this[(int)Columns.Anrede]; }
+            set { this[(int)Columns.Anrede] = value; }
+        }
+
+        public string Titel
+        {
+            get { return (string)this[(int)Columns.Titel]; }
+            set { this[(int)Columns.Titel] = value; }
+        }
+
+        public string Vorname
+        {
+            get { return (string)this[(int)Columns.Vorname]; }
+            set { this[(int)Columns.Vorname] = value; }
+        }
+
+        public string Name
+        {
+            get { return (string)this[(int)Columns.Name]; }
+            set { this[(int)Columns.Name] = value; }
+        }
+
+        public string Strasse
+        {
+            get { return (string)this[(int)Columns.Strasse]; }
+            set { this[(int)Columns.Strasse] = value; }
+        }
+
+        public string PLZ
+        {
+            get { return (string)this[(int)Columns.PLZ]; }
+            set { this[(int)Columns.PLZ] = value; }
+        }
+
+        public string Ort
+        {
+            get { return (string)this[(int)Columns.Ort]; }
+            set { this[(int)Columns.Ort] = value; }
+        }
+
+        public string Land
+        {
+            get { return (string)this[(int)Columns.Land]; }
+            set { this[(int)Columns.Land] = value; }
+        }
+
+        public string Tel
+        {
+            get { return (string)this[(int)Columns.Tel]; }
+            set { this[(int)Columns.Tel] = value; }
+        }
+
+        public string Zusatz
+        {
+            get { return (string)this[(int)Columns.Zusatz]; }
+            set { this[(int)Columns.Zusatz] = value; }
+        }
+
+        public string AdressZusatz
+        {
+            get { return (string)this[(int)Columns.AdressZusatz]; }
+            set { this[(int)Columns.AdressZusatz] = value; }
+        }
+
+        public string PostID
+        {
+            get { return (string)this[(int)Columns.PostID]; }
+            set { this[(int)Columns.PostID] = value; }
+        }
+
+        public string Mobil
+        {
+            get { return (string)this[(int)Columns.Mobil]; }
+            set { this[(int)Columns.Mobil] = value; }
+        }
+        public string Mail
+        {
+            get { return (string)this[(int)Columns.Mail]; }
+            set { this[(int)Columns.Mail] = value; }
+        }
+        public string Fax
+        {
+            get { return (string)this[(int)Columns.Fax]; }
+            set { this[(int)Columns.Fax] = value; }
+        }
+
+        public string Bundesland
+        {
+            get { return (string)this[(int)Columns.Bundesland]; }
+            set { this[(int)Columns.Bundesland] = value; }
+        }
+
+        public string ISO
+        {
+            get { return (string)this[(int)Columns.ISO]; }
+            set { this[(int)Columns.ISO] = value; }
+        }
+
+        protected override void RegisterColumns()
+        {
+            RegisterColumn((int)Columns.ID, "kLieferAdresse");
+            RegisterColumn((int)Columns.Kunde, "kKunde");
+            RegisterColumn((int)Columns.Firma, "cFirma");
+            RegisterColumn((int)Columns.Anrede, "cAnrede");
+            RegisterColumn((int)Columns.Titel, "cTitel");
+            RegisterColumn((int)Columns.Vorname, "cVorname");
+            RegisterColumn((int)Columns.Name, "cName");
+            RegisterColumn((int)Columns.Strasse, "cStrasse");
+            RegisterColumn((int)Columns.PLZ, "cPLZ");
+            RegisterColumn((int)Columns.Ort, "cOrt");
+            RegisterColumn((int)Columns.Land, "cLand");
+            RegisterColumn((int)Columns.Tel, "cTel");
+            RegisterColumn((int)Columns.Zusatz, "cZusatz");
+            RegisterColumn((int)Columns.AdressZusatz, "cAdressZusatz");
+            RegisterColumn((int)Columns.PostID, "cPostID");
+            RegisterColumn((int)Columns.Mobil, "cMobil");
+            RegisterColumn((int)Columns.Mail, "cMail");
+            RegisterColumn((int)Columns.Fax, "cFax");
+            RegisterColumn((int)Columns.Bundesland, "cBundesland");
+            RegisterColumn((int)Columns.ISO, "cISO");
+        }
+
+        /// <summary>
+        /// Looks up the delivery address by the order's WawiId, matched against kLieferAdresse.
+        /// </summary>
+        public static Anschrift GetAnschrift(DatabaseConnector wawi, Bestellung bestellung)
+        {
+            // A missing row becomes an empty TLieferadresse, so the caller always gets an
+            // Anschrift, with unset fields, instead of null.
+            TLieferadresse lieferadresse = wawi.Select<TLieferadresse>().Where(Columns.ID, bestellung.WawiId).ExecuteFirst() ?? new TLieferadresse();
+
+            return lieferadresse.Convert();
+        }
+
+        /// <summary>
+        /// Titel, Zusatz, PostID, Mobil, Fax and ISO are not copied into the Anschrift.
+        /// </summary>
+        public Anschrift Convert()
+        {
+            var lieferadresse = new Anschrift
+            {
+                Firma = Firma,
+                Anrede = Anrede,
+                Vorname = Vorname,
+                Nachname = Name,
+                Telefon = Tel,
+                Email = Mail,
+                Adresse = new Adresse
+                {
+                    Anmerkung = AdressZusatz,
+                    Straße = Strasse,
+                    Ort = Ort,
+                    PLZ = PLZ,
+                    Bundesland = Bundesland,
+                    Land = Common.Interface.Land.GetLand(Land)
+                }
+            };
+            return lieferadresse;
+        }
+
+        /// <summary>
+        /// Order must match RegisterColumns because the values index the row slots.
+        /// </summary>
+        public enum Columns
+        {
+            ID,
+            Kunde,
+            Firma,
+            Anrede,
+            Titel,
+            Vorname,
+            Name,
+            Strasse,
+            PLZ,
+            Ort,
+            Land,
+            Tel,
+            Zusatz,
+            AdressZusatz,
+            PostID,
+            Mobil,
+            Mail,
+            Fax,
+            Bundesland,
+            ISO
+        }
+    }
+}
