@@ -20,7 +20,7 @@ namespace Draderel.Utils
         /// Serializes and deserializes the given object to create a deep copy.
         /// </summary>
         /// <param name="other">The object reference to create a deep copy of.</param>
-        public static T DeepCopy<T>(T other)
+        public static T DeepCopy<T>(this T other)
         {
             using (MemoryStream stream = new MemoryStream())
             {

@@ -158,7 +158,7 @@ namespace Draderel.Utils
         /// <param name="from">The current day</param>
         /// <param name="dayOfWeek">The day of the week we are looking for.</param>
         /// <returns>The next target day of the week.</returns>
-        public static DateTime Next(DateTime from, DayOfWeek dayOfWeek)
+        public static DateTime Next(this DateTime from, DayOfWeek dayOfWeek)
         {
             var start = (int)from.DayOfWeek;
 
@@ -180,7 +180,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="from">The date and time to be used as the base date.</param>
         /// <returns>The first day of the following month.</returns>
-        public static DateTime NextMonth(DateTime from)
+        public static DateTime NextMonth(this DateTime from)
         {
             // AddMonths clamps the day, so from Jan 31 the month is still February and the result
             // is Feb 1.
@@ -192,7 +192,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="from">The date and time to be used as the base date.</param>
         /// <returns>The first day of the following quarter.</returns>
-        public static DateTime NextQuarter(DateTime from)
+        public static DateTime NextQuarter(this DateTime from)
         {
             // Returns the 1st of the month three months on, not a calendar quarter start; e.g. Feb
             // 15 gives May 1, not Apr 1.

@@ -42,6 +42,14 @@ namespace Draderel.Utils
         ThreePoints,
 
         NotSpecified,
+
+        None = NoPoint,
+
+        Begin = NoPoint,
+
+        Middle = OnePoint,
+
+        End = ThreePoints,
     }
 
     public enum SecurityProtocolLevel

@@ -32,7 +32,7 @@ namespace Draderel.Utils
         /// <summary>
         /// Base64 SHA1 of the object's JSON form. This is not comparable with the string overload.
         /// </summary>
-        public static string CalculateUnicornHash(object obj)
+        public static string CalculateUnicornHash(this object obj)
         {
             return GetSHA1Hash(obj);
         }
@@ -47,7 +47,7 @@ namespace Draderel.Utils
         /// <summary>
         /// UTF-8 MD5 of the input as 32 lowercase hex characters.
         /// </summary>
-        public static string CalculateMd5Hash(string input)
+        public static string CalculateMd5Hash(this string input)
         {
             // step 1, calculate MD5 hash from input
             var md5 = MD5.Create();

@@ -41,7 +41,7 @@ namespace Draderel.Utils
             "time", "title", "tr", "track", "tt", "ul", "u", "var", "video", "wbr", "xml", "xmp"
         };
 
-        public static string ReplaceNewLine(string htmlText)
+        public static string ReplaceNewLine(this string htmlText)
         {
             // Environment.NewLine is replaced first, so "\r\n" becomes one <br> instead of a stray
             // "\r" plus a <br>.
@@ -154,7 +154,7 @@ namespace Draderel.Utils
             return foundCssSources;
         }
 
-        public static List<string> ExtractImgSources(string text)
+        public static List<string> ExtractImgSources(this string text)
         {
             if (text == null)
             {
@@ -175,7 +175,7 @@ namespace Draderel.Utils
             return foundImgSources;
         }
 
-        public static string StripHtml(string text, bool replaceWithWhitespace = false)
+        public static string StripHtml(this string text, bool replaceWithWhitespace = false)
         {
             if (text == null)
             {
@@ -198,7 +198,7 @@ namespace Draderel.Utils
         /// <param name="disAllowedTags">zu entfernende Tags bzw. <none></none> für alle entfernen</param>
         /// <param name="onlyAllowedTags">einzig erlaubte Tags</param>
         /// <returns></returns>
-        public static string StripTags(string text, List<string> disAllowedTags,
+        public static string StripTags(this string text, List<string> disAllowedTags,
             List<string> onlyAllowedTags = null)
         {
             if (text == null)
@@ -312,7 +312,7 @@ namespace Draderel.Utils
             return newText;
         }
 
-        public static string StripTag(string text, string tag)
+        public static string StripTag(this string text, string tag)
         {
             return ReplaceTag(text, tag, string.Empty);
         }
@@ -322,7 +322,7 @@ namespace Draderel.Utils
             return StripTags(text, disAllowedTags, onlyAllowedTags);
         }
 
-        public static string ExtractBody(string inputText)
+        public static string ExtractBody(this string inputText)
         {
             if (inputText == null)
             {
@@ -354,7 +354,7 @@ namespace Draderel.Utils
             return inputText;
         }
 
-        public static string StripControlCharacters(string inputText)
+        public static string StripControlCharacters(this string inputText)
         {
             if (inputText == null)
             {
@@ -379,7 +379,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        public static string EncodeWhitespaces(string text)
+        public static string EncodeWhitespaces(this string text)
         {
             if (text == null)
             {
@@ -388,7 +388,7 @@ namespace Draderel.Utils
             return text.Replace(" ", "+");
         }
 
-        public static string FixEncode(string inputText)
+        public static string FixEncode(this string inputText)
         {
             if (inputText == null)
             {
@@ -584,7 +584,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        public static string convertHtmlEncoded(string input)
+        public static string convertHtmlEncoded(this string input)
         {
             if (input == null)
             {
@@ -608,7 +608,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        public static string convertSonderzeichen(string input)
+        public static string convertSonderzeichen(this string input)
         {
             if (input == null)
             {

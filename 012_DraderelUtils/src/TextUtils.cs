@@ -38,7 +38,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="obj">Object has contet</param>
         /// <returns></returns>
-        public static bool HasContent(object obj)
+        public static bool HasContent(this object obj)
         {
             // The catch turns a throwing ToString override into false.
             if (obj == null)
@@ -101,7 +101,7 @@ namespace Draderel.Utils
         /// <param name="text">Has content</param>
         /// <param name="noWhitespaces">Ignore whitespaces and html tags</param>
         /// <returns></returns>
-        public static bool HasContent(string text, bool noWhitespaces = false)
+        public static bool HasContent(this string text, bool noWhitespaces = false)
         {
             if (text == null)
                 return false;
@@ -202,7 +202,7 @@ namespace Draderel.Utils
             return output;
         }
 
-        public static string Cut(string value, int maxLength, Points pointsAfterCut = Points.NotSpecified, bool removeLastWhitespaces = true)
+        public static string Cut(this string value, int maxLength, Points pointsAfterCut = Points.NotSpecified, bool removeLastWhitespaces = true)
         {
             if (value == null)
                 return null;            // As done by string.Substring on null
@@ -294,7 +294,7 @@ namespace Draderel.Utils
         /// <returns>
         ///   <c>true</c> if the specified text contains keys; otherwise, <c>false</c>.
         /// </returns>
-        public static bool Contains(string text, params string[] keys)
+        public static bool Contains(this string text, params string[] keys)
         {
             return ContainsKeys(text, true, keys);
         }
@@ -309,7 +309,7 @@ namespace Draderel.Utils
         /// <returns>
         ///   <c>true</c> if the specified text contains keys; otherwise, <c>false</c>.
         /// </returns>
-        public static bool Contains(string text, bool caseSensitive, params string[] keys)
+        public static bool Contains(this string text, bool caseSensitive, params string[] keys)
         {
             return ContainsKeys(text, caseSensitive, keys);
         }
@@ -444,7 +444,7 @@ namespace Draderel.Utils
         /// <summary>
         /// Only these four exception types give defaultValue; others propagate.
         /// </summary>
-        public static T CatchParseErrors<T>(object obj, Func<string, T> parser, T defaultValue)
+        public static T CatchParseErrors<T>(this object obj, Func<string, T> parser, T defaultValue)
         {
             if (obj != null)
                 try
@@ -462,7 +462,7 @@ namespace Draderel.Utils
         /// <summary>
         /// Any exception from parser tries parserFallback. Any exception there gives defaultValue.
         /// </summary>
-        public static T CatchParseErrors<T>(object obj, Func<string, T> parser, Func<string, T> parserFallback, T defaultValue)
+        public static T CatchParseErrors<T>(this object obj, Func<string, T> parser, Func<string, T> parserFallback, T defaultValue)
         {
             if (obj != null)
                 try
@@ -477,7 +477,7 @@ namespace Draderel.Utils
             return defaultValue;
         }
 
-        public static DateTime? ParseDate(string s, string format)
+        public static DateTime? ParseDate(this string s, string format)
         {
             try
             {
@@ -488,7 +488,7 @@ namespace Draderel.Utils
             catch (Exception) { return null; }
         }
 
-        public static DateTime ParseDate(string s, string format, DateTime fallback)
+        public static DateTime ParseDate(this string s, string format, DateTime fallback)
         {
             try
             {
@@ -497,7 +497,7 @@ namespace Draderel.Utils
             catch (Exception) { return fallback; }
         }
 
-        public static bool DecodeBool(object obj, bool defaultValue)
+        public static bool DecodeBool(this object obj, bool defaultValue)
         {
             if (obj != null)
                 return DecodeBool(obj.ToString(), defaultValue);
@@ -511,7 +511,7 @@ namespace Draderel.Utils
         /// <param name="value">The value.</param>
         /// <param name="defaultValue">The default value.</param>
         /// <returns></returns>
-        public static bool DecodeBool(string value, bool defaultValue)
+        public static bool DecodeBool(this string value, bool defaultValue)
         {
             // Only null or blank text gives defaultValue. Any other text outside y, yes, j, ja, t,
             // true, 1 (trimmed, lowercased) gives false, so "maybe" is false.
@@ -532,7 +532,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="value">The value.</param>
         /// <returns></returns>
-        public static bool? DecodeBool(string value)
+        public static bool? DecodeBool(this string value)
         {
             // null only for null or blank text; unknown text is false.
             if (HasContent(value))
@@ -554,7 +554,7 @@ namespace Draderel.Utils
         /// <param name="value">representation of enum as string</param>
         /// <param name="defaultValue">default enum value to use instead on error</param>
         /// <returns></returns>
-        public static T DecodeEnum<T>(object value, T defaultValue) where T : struct
+        public static T DecodeEnum<T>(this object value, T defaultValue) where T : struct
         {
             // Enum.Parse is case-sensitive and also takes numeric text, even for a value the enum
             // does not define. An unknown name or null gives defaultValue.
@@ -594,7 +594,7 @@ namespace Draderel.Utils
             return ToString(value);
         }
 
-        public static string ToHexString(byte[] bytes)
+        public static string ToHexString(this byte[] bytes)
         {
             // Two uppercase hex digits per byte: {0x0A, 0xFF} gives "0AFF".
             return string.Concat(bytes.Select(b => b.ToString("X2")).ToArray());
@@ -610,7 +610,7 @@ namespace Draderel.Utils
                              .ToArray();
         }
 
-        public static string LastChar(string s)
+        public static string LastChar(this string s)
         {
             // Whitespace-only text gives an empty string although it has characters.
             if (!HasContent(s))
@@ -619,7 +619,7 @@ namespace Draderel.Utils
             return s[s.Length - 1].ToString();
         }
 
-        public static string RemoveLastChar(string s)
+        public static string RemoveLastChar(this string s)
         {
             // Null or whitespace-only text is returned unchanged.
             if (!HasContent(s))
@@ -633,7 +633,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="s">Input string</param>
         /// <returns></returns>
-        public static string ExtractDigitsToString(string s)
+        public static string ExtractDigitsToString(this string s)
         {
             try
             {
@@ -652,7 +652,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="s">Input string</param>
         /// <returns></returns>
-        public static long ExtractDigitsToInt(string s)
+        public static long ExtractDigitsToInt(this string s)
         {
             return ExtractDigitsToInt(s, 0);
         }
@@ -663,7 +663,7 @@ namespace Draderel.Utils
         /// <param name="s">Input string</param>
         /// <param name="invalid">Value for if no digits were found</param>
         /// <returns></returns>
-        public static long ExtractDigitsToInt(string s, int invalid)
+        public static long ExtractDigitsToInt(this string s, int invalid)
         {
             string digits = ExtractDigitsToString(s);
 
@@ -757,7 +757,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="s">Text mit Umlauten (z.B. äüö)</param>
         /// <returns>Konvertierter Text ohne die speziellen Umlaute</returns>
-        public static string ConvertUmlaute(string s)
+        public static string ConvertUmlaute(this string s)
         { 
             // Capitals map to one capital plus a small letter: "ÄRGER" gives "AeRGER". A null s
             // throws.
@@ -800,7 +800,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
-        public static int CountLines(string s)
+        public static int CountLines(this string s)
         {
             if (!HasContent(s))
                 return 0;
@@ -1059,7 +1059,7 @@ namespace Draderel.Utils
         /// The custom format "0.000" (for 3) rounds first, and then trailing zeros are trimmed.
         /// Example: 1.23456 gives "1.235", 2.5 gives "2.5", 3.0 gives "3".
         /// </summary>
-        public static string ShrinkDecimalToString(double value, int maxNachkommastellen = 3)
+        public static string ShrinkDecimalToString(this double value, int maxNachkommastellen = 3)
         {
             var sb = new StringBuilder();
             sb.Append("0");
@@ -1084,7 +1084,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="strValue">string</param>
         /// <returns>numbers in string</returns>
-        public static string ExtractNumbers(string strValue)
+        public static string ExtractNumbers(this string strValue)
         {
             string strReturn = String.Empty;
 
@@ -1126,13 +1126,13 @@ namespace Draderel.Utils
             return false;
         }
 
-        public static bool ContainsDigits(string str)
+        public static bool ContainsDigits(this string str)
         {
             // ASCII digits only; null throws.
             return str.Any(c => c >= '0' && c <= '9');
         }
 
-        public static bool IsDigitsOnly(string str)
+        public static bool IsDigitsOnly(this string str)
         {
             // An empty string gives true, because All over no characters is true.
             return str.All(c => c >= '0' && c <= '9');
@@ -1141,7 +1141,7 @@ namespace Draderel.Utils
         /// <summary>
         /// Sample: Remove("Das Ende..",  "..");   ==>  "Das Ende"
         /// </summary>
-        public static string Remove(string text, params string[] removalStrings)
+        public static string Remove(this string text, params string[] removalStrings)
         {
             // An empty entry throws ArgumentException, and null text throws when any entry is
             // given.

@@ -1,0 +1,75 @@
+using System.IO;
+using System.Linq;
+using Draderel.Utils;
+using Xunit;
+
+namespace Draderel.Tests.Utils
+{
+	public class UtilsTests
+	{
+		[Fact]
+		public void TextHelpers_CutHasContentAndDecode()
+		{
+			Assert.Equal("Hello ...", "Hello wonderful world".Cut(12));
+			Assert.Equal("abcde", "abcdefgh".Cut(5, Points.None));
+			Assert.False("  ".HasContent(true));
+			Assert.True(((object)"x").HasContent());
+			Assert.True("Ja".Contains(false, "ja", "nein"));
+			Assert.True("y".DecodeBool(false));
+			Assert.Equal(12, "a12b34".ExtractDigitsToInt());
+		}
+
+		[Fact]
+		public void Md5Hash_IsLowercaseHex()
+		{
+			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".CalculateMd5Hash());
+		}
+
+		[Fact]
+		public void Zip_AddedFilesComeBackOut()
+		{
+			var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(Path.Combine(dir, "in", "sub"));
+			File.WriteAllText(Path.Combine(dir, "in", "sub", "a.txt"), "content");
+			var zipFile = Path.Combine(dir, "x.zip");
+			var zip = Zip.Create(zipFile);
+			Zip.AddFile(zip, Path.Combine(dir, "in", "sub", "a.txt"), Path.Combine(dir, "in") + Path.DirectorySeparatorChar);
+			Zip.Close(zip);
+
+			using (var input = Zip.Open(zipFile))
+			{
+				var entry = input.GetNextEntry();
+				Assert.Equal("sub/a.txt", entry.Name);
+				Zip.ExtractFile(input, Path.Combine(dir, "out", entry.Name));
+			}
+			Assert.Equal("content", File.ReadAllText(Path.Combine(dir, "out", "sub", "a.txt")));
+		}
+
+		[Fact]
+		public void Csv_ParsesHeaderAndRows()
+		{
+			var csv = Csv.Parse("id;name\r\n1;Tisch\r\n\r\n2;Stuhl");
+			Assert.Equal(2, csv.Values.Length);
+			Assert.Equal("Stuhl", csv[1, "name"]);
+			Assert.Null(csv[0, "missing"]);
+		}
+
+		[Fact]
+		public void TidyHtml_ClosesTagsAndKeepsBody()
+		{
+			var html = "<p>Hallo <b>Welt</p>".TidyHtml(false);
+			Assert.Contains("<b>Welt</b>", html);
+			Assert.DoesNotContain("<body", html);
+		}
+
+		[Fact]
+		public void Option_MapsAndParsesOnlyPresentValues()
+		{
+			Assert.Equal(42, Option<string>.First(new[] { "42" }).ParseInt32().GetOrDefault(-1));
+			Assert.Equal(-1, Option<string>.Create(null).ParseInt32().GetOrDefault(-1));
+			Assert.IsType<None<int>>(Option<string>.Create("x").ParseInt32());
+			Assert.IsType<None<int>>(Option<string>.Create("x").CatchMap<int>(s => throw new IOException()));
+			Assert.Equal(new[] { 1, 2 }, Option<int[]>.Create(new[] { 1, 2 }).Map<int>(a => a).ToArray());
+		}
+	}
+}
