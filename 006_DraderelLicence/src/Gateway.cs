@@ -37,7 +37,7 @@ namespace Draderel.Licence
 
 				var api_key2 = (api_key + Md5Add).CalculateMd5Hash();
 
-				var data = "api_key1=" + api_key + "&api_key2=" + api_key2 + "&data=" + string.Format("&action=validate&cLicenceKey={0}", "<LICENCE_KEY>").Encrypt();
+				var data = "api_key1=" + api_key + "&api_key2=" + api_key2 + "&data=" + Crypter.Encrypt(string.Format("&action=validate&cLicenceKey={0}", "<LICENCE_KEY>"));
 
 				var receiveDataEncoded = Gateway.SendPost(HostLicSrv1, data);
 
@@ -225,7 +225,7 @@ namespace Draderel.Licence
 				sendDataDecoded = sendDataDecoded + "&" + keyValuePair.Key + "=" + HttpUtility.UrlEncode(keyValuePair.Value.StripControlCharacters(), Encoding.Default).FixEncode();
 			}
 
-			var data = "&data=" + sendDataDecoded.Encrypt();
+			var data = "&data=" + Crypter.Encrypt(sendDataDecoded);
 
 			var random = new Random();
 
@@ -365,7 +365,7 @@ namespace Draderel.Licence
 				{
 					dictionary.Add("success", "Y");
 
-					var decrypted = receiveDataDecoded.Decrypt();
+					var decrypted = Crypter.Decrypt(receiveDataDecoded);
 
 					foreach (var entry in decrypted.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
 					{

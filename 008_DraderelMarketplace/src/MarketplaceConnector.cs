@@ -16,6 +16,7 @@ using Draderel.Licence;
 using Draderel.Marketplace.Enums;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
+using Draderel.Wawi.JTL.Table;
 using Artikel = Draderel.Common.Artikel;
 
 namespace Draderel.Marketplace
@@ -291,7 +292,7 @@ namespace Draderel.Marketplace
                             // If MapError returns null the raw code is kept, so an unmapped error
                             // still reaches the caller rather than being dropped. Message and type
                             // always come from the raw error, never from the mapped one.
-                            ItemError mappedError = MapError(method, error.Message, error.Code, error.Param1, error.Param2);
+                            ItemError mappedError = MapError(method, error.Message, (int)error.Code, error.Param1, error.Param2);
                             errorList.Add(new ItemError(mappedError != null ? mappedError.Code : error.Code, error.Message, error.Type, false));
                         }
                     }

@@ -95,7 +95,7 @@ namespace Draderel.Marketplace
                         {
                             ExceptionUtils.DoCatched(() => TArtikelBildContent.LoadImageData(wawi, Shop, b, Supports(Features.AlphaImages), re.RemoveTransparency));
                         });
-                    }, level: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.DEBUG);
                     ExceptionUtils.DoCatched(() =>
                     {
                         artikel.VakoArtikel.ForEach(vakoArtikel =>
@@ -116,14 +116,14 @@ namespace Draderel.Marketplace
                                 Log.Warning(e, Shop);
                             }
                         });
-                    }, level: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.DEBUG);
 
                     if (appSettings.SortImages)
                     {
                         ExceptionUtils.DoCatched(() =>
                         {
                             artikel.ArtikelBilder = TArtikelBildContent.SortImages(wawi, Shop, re, artikel.ArtikelBilder, artikel);
-                        }, level: Log.LogLevel.DEBUG);
+                        }, logLevel: Log.LogLevel.DEBUG);
                         ExceptionUtils.DoCatched(() =>
                         {
                             artikel.VakoArtikel.ForEach(vakoArtikel =>
@@ -131,9 +131,9 @@ namespace Draderel.Marketplace
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     vakoArtikel.ArtikelBilder = TArtikelBildContent.SortImages(wawi, Shop, re, vakoArtikel.ArtikelBilder, vakoArtikel);
-                                }, level: Log.LogLevel.DEBUG);
+                                }, logLevel: Log.LogLevel.DEBUG);
                             });
-                        }, level: Log.LogLevel.DEBUG);
+                        }, logLevel: Log.LogLevel.DEBUG);
                     }
 
                     try
@@ -221,15 +221,15 @@ namespace Draderel.Marketplace
                     ExceptionUtils.DoCatched(() =>
                     {
                         father.Stop();
-                    }, level: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.DEBUG);
                     ExceptionUtils.DoCatched(() =>
                     {
                         father.Close();
-                    }, level: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.DEBUG);
                     ExceptionUtils.DoCatched(() =>
                     {
                         father.Dispose();
-                    }, level: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.DEBUG);
                 }
             };
             timer.Start();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Draderel.Common;
-using Draderel.Common.Extensions;
 using Draderel.Common.Interface;
 using Draderel.Common.Upload;
 

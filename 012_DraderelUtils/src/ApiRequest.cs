@@ -186,7 +186,7 @@ namespace Draderel.Utils
             return this;
         }
 
-        public ApiResponse<T> Get<T>(bool throwUnauthorized, SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown) { return Request<T>("GET", throwUnauthorized, securityProtocolLevel); }
+        public ApiResponse<T> Get<T>(bool throwUnauthorized = false, SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown) { return Request<T>("GET", throwUnauthorized, securityProtocolLevel); }
 
         public ApiResponse Delete(SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown) { return Request("DELETE", false, securityProtocolLevel); }
 

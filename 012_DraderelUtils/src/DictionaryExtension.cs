@@ -122,7 +122,7 @@ namespace Draderel.Utils
         /// <param name="key">The key to find in the dictionary</param>
         /// <param name="defaultValue">Default value to be returned if the key isn't found</param>
         /// <returns>The value for the given key</returns>
-        public static V Get<K, V>(this Dictionary<K, V> from, K key, V defaultValue)
+        public static V Get<K, V>(this Dictionary<K, V> from, K key, V defaultValue = default(V))
         {
             V val;
 

@@ -50,6 +50,18 @@ namespace Draderel.Utils
         Middle = OnePoint,
 
         End = ThreePoints,
+
+        Dreipunkt = ThreePoints,
+
+        Dots = ThreePoints,
+
+        Ellipsis = ThreePoints,
+
+        TRAILING_DOTS = ThreePoints,
+
+        Append = ThreePoints,
+
+        Empty = NoPoint,
     }
 
     public enum SecurityProtocolLevel

@@ -118,6 +118,11 @@ namespace Draderel.Utils
 			return builder.ToString();
 		}
 
+		public static string Implode <T> (this IEnumerable <T> items, string delimiter)
+		{
+			return items.ToList().Implode(delimiter);
+		}
+
 		public static string Implode <T> (this List <T> list)
 		{
 			StringBuilder builder = new StringBuilder();
@@ -291,7 +296,7 @@ namespace Draderel.Utils
 			}
 		}
 
-		public static List <T> SortByProperty <T, P> (List <T> source, Func <T, P> property, bool ascending = true)
+		public static List <T> SortByProperty <T, P> (this List <T> source, Func <T, P> property, bool ascending = true)
 		{
 			if (!ascending)
 			{

@@ -202,6 +202,11 @@ namespace Draderel.Utils
             return output;
         }
 
+        public static string Cut(this string value, int maxLength, bool noPoints)
+        {
+            return noPoints ? Cut(value, maxLength, Points.NoPoint) : Cut(value, maxLength);
+        }
+
         public static string Cut(this string value, int maxLength, Points pointsAfterCut = Points.NotSpecified, bool removeLastWhitespaces = true)
         {
             if (value == null)
@@ -497,7 +502,7 @@ namespace Draderel.Utils
             catch (Exception) { return fallback; }
         }
 
-        public static bool DecodeBool(this object obj, bool defaultValue)
+        public static bool DecodeBool(this object obj, bool defaultValue = false)
         {
             if (obj != null)
                 return DecodeBool(obj.ToString(), defaultValue);

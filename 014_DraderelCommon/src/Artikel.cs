@@ -1166,6 +1166,14 @@ namespace Draderel.Common
         }
         #endregion
         
+        /// <summary>
+        /// Orders the pictures by their Sort number (used when SortImages is set).
+        /// </summary>
+        public void Sort()
+        {
+            ArtikelBilder.Sort((a, b) => a.Sort.CompareTo(b.Sort));
+        }
+
         public void ApplyArtikelBildAttributes()
         {
             // Write-protected articles keep their picture descriptions.

@@ -17,6 +17,12 @@ namespace Draderel.Common
         Running = 4,
         ContinuePending = 5,
         PausePending = 6,
-        Paused = 7
+        Paused = 7,
+        NOT_FOUND = NotFound,
+        STOPPED = Stopped,
+        STOP_PENDING = StopPending,
+        PAUSED = Paused,
+        PAUSE_PENDING = PausePending,
+        PausedPending = PausePending,
     }
 }

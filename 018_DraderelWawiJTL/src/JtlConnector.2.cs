@@ -13,10 +13,13 @@ using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Wawi.JTL.MasterSlave;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Procedures;
 using Draderel.Wawi.JTL.Table;
+using TBestellpos = Draderel.Wawi.JTL.NewTable.TBestellpos;
+using TBestellung = Draderel.Wawi.JTL.NewTable.TBestellung;
+using TWaehrung = Draderel.Wawi.JTL.NewTable.TWaehrung;
+using TZahlungsart = Draderel.Wawi.JTL.NewTable.TZahlungsart;
 using Draderel.Wawi.JTL.Workflow;
 
 #endregion

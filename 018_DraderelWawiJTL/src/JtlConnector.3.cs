@@ -4,9 +4,17 @@ using Draderel.Common.Database;
 using Draderel.Common.Utils;
 using Draderel.Common.Logging;
 using Draderel.Wawi.JTL.Table;
+using TAdresse = Draderel.Wawi.JTL.NewTable.TAdresse;
+using TBestellung = Draderel.Wawi.JTL.NewTable.TBestellung;
+using TBestellungEckDaten = Draderel.Wawi.JTL.NewTable.TBestellungEckDaten;
+using TInetzahlungsinfo = Draderel.Wawi.JTL.NewTable.TInetzahlungsinfo;
+using TKontodaten = Draderel.Wawi.JTL.NewTable.TKontodaten;
+using TKunde = Draderel.Wawi.JTL.NewTable.TKunde;
+using TLieferadresse = Draderel.Wawi.JTL.NewTable.TLieferadresse;
+using TRechnungsadresse = Draderel.Wawi.JTL.NewTable.TRechnungsadresse;
+using TZahlung = Draderel.Wawi.JTL.NewTable.TZahlung;
 using Draderel.Common.Interface;
 using Draderel.Wawi.JTL.NewTable;
-using UNA = Draderel.Common.Helper.UnicornAttributes;
 using Draderel.Wawi.JTL.Procedures;
 
 namespace Draderel.Wawi.JTL
@@ -42,11 +50,11 @@ namespace Draderel.Wawi.JTL
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TZahlung { Id = rollupDic[nameof(TZahlung)] }).Execute());
             #endregion Zahlung
             #region Bestellung
-            if (rollupDic.ContainsKey(nameof(TBestellposVersand)))
-                ExceptionUtils.DoCatched(() => Draderel.Wawi.JTL.Procedures.Wawi.BestellposLoeschen(wawi, rollupDic[nameof(TBestellposVersand)]));
+            if (rollupDic.ContainsKey("TBestellposVersand"))
+                ExceptionUtils.DoCatched(() => Draderel.Wawi.JTL.Procedures.Wawi.BestellposLoeschen(wawi, rollupDic["TBestellposVersand"]));
 
-            if (rollupDic.ContainsKey(nameof(TBestellposCoupon)))
-                ExceptionUtils.DoCatched(() => Draderel.Wawi.JTL.Procedures.Wawi.BestellposLoeschen(wawi, rollupDic[nameof(TBestellposCoupon)]));
+            if (rollupDic.ContainsKey("TBestellposCoupon"))
+                ExceptionUtils.DoCatched(() => Draderel.Wawi.JTL.Procedures.Wawi.BestellposLoeschen(wawi, rollupDic["TBestellposCoupon"]));
 
             if (rollupDic.ContainsKey(nameof(TBestellungAttribute)))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
@@ -54,29 +62,29 @@ namespace Draderel.Wawi.JTL
 
             // These keys are distinct names for rows that all live in the order attribute table,
             // so each must be deleted as TBestellungAttribute with its own stored id.
-            if (rollupDic.ContainsKey(nameof(TBestellungAttributeOriginalReMail)))
+            if (rollupDic.ContainsKey("TBestellungAttributeOriginalReMail"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
-                { Id = rollupDic[nameof(TBestellungAttributeOriginalReMail)] }).Execute());
+                { Id = rollupDic["TBestellungAttributeOriginalReMail"] }).Execute());
 
-            if (rollupDic.ContainsKey(nameof(TBestellungAttributeOriginalLiMail)))
+            if (rollupDic.ContainsKey("TBestellungAttributeOriginalLiMail"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
-                { Id = rollupDic[nameof(TBestellungAttributeOriginalLiMail)] }).Execute());
+                { Id = rollupDic["TBestellungAttributeOriginalLiMail"] }).Execute());
 
-            if (rollupDic.ContainsKey(nameof(TBestellungAttributeOriginalAdresse)))
+            if (rollupDic.ContainsKey("TBestellungAttributeOriginalAdresse"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
-                { Id = rollupDic[nameof(TBestellungAttributeOriginalAdresse)] }).Execute());
+                { Id = rollupDic["TBestellungAttributeOriginalAdresse"] }).Execute());
 
-            if (rollupDic.ContainsKey(nameof(TBestellungAttributAddressChanges)))
+            if (rollupDic.ContainsKey("TBestellungAttributAddressChanges"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
-                { Id = rollupDic[nameof(TBestellungAttributAddressChanges)] }).Execute());
+                { Id = rollupDic["TBestellungAttributAddressChanges"] }).Execute());
 
-            if (rollupDic.ContainsKey(nameof(TBestellungAttributOriginalWaehrung)))
+            if (rollupDic.ContainsKey("TBestellungAttributOriginalWaehrung"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
-                { Id = rollupDic[nameof(TBestellungAttributOriginalWaehrung)] }).Execute());
+                { Id = rollupDic["TBestellungAttributOriginalWaehrung"] }).Execute());
 
-            if (rollupDic.ContainsKey(nameof(TBestellungAttributOriginalGesamtkosten)))
+            if (rollupDic.ContainsKey("TBestellungAttributOriginalGesamtkosten"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute
-                { Id = rollupDic[nameof(TBestellungAttributOriginalGesamtkosten)] }).Execute());
+                { Id = rollupDic["TBestellungAttributOriginalGesamtkosten"] }).Execute());
 
             // The order itself is deleted only after its items and attributes, so no order
             // attribute or position rows are left pointing at a removed order.
@@ -101,9 +109,9 @@ namespace Draderel.Wawi.JTL
                     new TKontodaten { Id = rollupDic[nameof(TKontodaten)] }).Execute());
             // The marketplace customer attribute is stored under its own key but deleted as an
             // ordinary TKundenAttribut row.
-            if (rollupDic.ContainsKey(nameof(TKundenAttributMarktplatz)))
+            if (rollupDic.ContainsKey("TKundenAttributMarktplatz"))
                 ExceptionUtils.DoCatched(() => wawi.Delete(
-                    new TKundenAttribut { Id = rollupDic[nameof(TKundenAttributMarktplatz)] }).Execute());
+                    new TKundenAttribut { Id = rollupDic["TKundenAttributMarktplatz"] }).Execute());
 
 
             if (rollupDic.ContainsKey(nameof(TKundenAttribut)))

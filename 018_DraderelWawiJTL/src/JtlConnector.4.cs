@@ -15,14 +15,27 @@ using Draderel.Common.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Procedures;
 using Draderel.Wawi.JTL.Table;
+using TAdresse = Draderel.Wawi.JTL.NewTable.TAdresse;
+using TBenutzer = Draderel.Wawi.JTL.NewTable.TBenutzer;
+using TBestellpos = Draderel.Wawi.JTL.NewTable.TBestellpos;
+using TBestellung = Draderel.Wawi.JTL.NewTable.TBestellung;
+using TFirma = Draderel.Wawi.JTL.NewTable.TFirma;
+using TInetzahlungsinfo = Draderel.Wawi.JTL.NewTable.TInetzahlungsinfo;
+using TKontodaten = Draderel.Wawi.JTL.NewTable.TKontodaten;
+using TKunde = Draderel.Wawi.JTL.NewTable.TKunde;
+using TKundenGruppe = Draderel.Wawi.JTL.NewTable.TKundenGruppe;
+using TLaufendeNummern = Draderel.Wawi.JTL.NewTable.TLaufendeNummern;
+using TLieferadresse = Draderel.Wawi.JTL.NewTable.TLieferadresse;
+using TRechnungsadresse = Draderel.Wawi.JTL.NewTable.TRechnungsadresse;
+using TShop = Draderel.Wawi.JTL.NewTable.TShop;
+using TSpracheUsed = Draderel.Wawi.JTL.NewTable.TSpracheUsed;
+using TVersandart = Draderel.Wawi.JTL.NewTable.TVersandart;
+using TZahlung = Draderel.Wawi.JTL.NewTable.TZahlung;
+using TZahlungsart = Draderel.Wawi.JTL.NewTable.TZahlungsart;
 using Draderel.Utils;
-using Draderel.Utils.Expressions;
-using Draderel.Common.Database.Generator.Sql;
 using Draderel.Wawi.JTL.Workflow;
-using Point = Draderel.Wawi.JTL.NewTable.Point;
 using TSteuerklasse = Draderel.Wawi.JTL.NewTable.TSteuerklasse;
 using ProcessWawi = Draderel.Wawi.JTL.Procedures.Wawi;
-using Draderel.Common.Settings.Presets;
 using Draderel.Common.Enums;
 
 namespace Draderel.Wawi.JTL
@@ -228,7 +241,7 @@ namespace Draderel.Wawi.JTL
                     Erstellt = DateTime.Now,
                     Zahlungsziel = 0,
                     KundenGruppe = kundengruppe != null ? Convert.ToInt32(kundengruppe.Id) : 0,
-                    Drittland = (bestellung.Kunde.Adresse.Land.Eu ? 0 : 1),
+                    Drittland = (byte)(bestellung.Kunde.Adresse.Land.Eu ? 0 : 1),
                     Sprache = sprachId,
                     Aktiv = "Y",
                     Mahnstopp = 0,

@@ -6,9 +6,6 @@ using System.Text;
 
 using Draderel.Common;
 using Draderel.Common.Database;
-using Draderel.Common.Database.Exceptions;
-using Draderel.Common.Database.Oracle;
-using Draderel.Common.Database.SqlServer;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;

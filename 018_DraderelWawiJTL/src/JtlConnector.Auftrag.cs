@@ -9,16 +9,21 @@ using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Wawi.JTL.Extensions;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Procedures;
 using Draderel.Wawi.JTL.Table;
+using TBestellung = Draderel.Wawi.JTL.NewTable.TBestellung;
+using TBestellungEckDaten = Draderel.Wawi.JTL.NewTable.TBestellungEckDaten;
+using TKunde = Draderel.Wawi.JTL.NewTable.TKunde;
+using TLaufendeNummern = Draderel.Wawi.JTL.NewTable.TLaufendeNummern;
+using TLieferadresse = Draderel.Wawi.JTL.NewTable.TLieferadresse;
+using TRechnungsadresse = Draderel.Wawi.JTL.NewTable.TRechnungsadresse;
+using TZahlung = Draderel.Wawi.JTL.NewTable.TZahlung;
+using TZahlungsart = Draderel.Wawi.JTL.NewTable.TZahlungsart;
 using Draderel.Wawi.JTL.Workflow;
+using Enums = Draderel.Common.Enums;
 using Artikel = Draderel.Common.Artikel;
 using Bestellung = Draderel.Common.Interface.Bestellung;
-using Kunde = Draderel.Common.Kunde;
-using Lieferanschrift = Draderel.Common.Lieferanschrift;
-using Rechnungsanschrift = Draderel.Common.Rechnungsanschrift;
 
 namespace Draderel.Wawi.JTL
 {

@@ -9,7 +9,6 @@ using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
-using Draderel.Wawi.JTL.TableProperies;
 using Draderel.Wawi.JTL.Views;
 using TCategorie = Draderel.Common.Interface.Kategorie;
 

@@ -6,11 +6,12 @@ using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
+using TArtikelShop = Draderel.Wawi.JTL.NewTable.TArtikelShop;
+using TEigenschaftWertPict = Draderel.Wawi.JTL.NewTable.TEigenschaftWertPict;
+using TSpracheUsed = Draderel.Wawi.JTL.NewTable.TSpracheUsed;
 using Draderel.Common.Logging;
 using System.Threading;
 using Draderel.Common;
-using Draderel.Common.Db.Extensions;
-using Draderel.Common.Entity;
 using Draderel.Common.Exceptions;
 using Draderel.Utils;
 using Draderel.Common.Interface;
@@ -18,12 +19,6 @@ using Draderel.Common.Settings;
 using Draderel.Common.Exchange;
 using Draderel.Common.Utils;
 using Draderel.Common.Enums;
-using Draderel.Common.Entities.Core;
-using Draderel.Common.Settings.ShippingCostsStuff;
-using Draderel.Common.Entities.Manufacturer;
-using Draderel.Common.Helpers;
-using Draderel.Wawi.JTL.NewTable.ArtikelstaffelStuff;
-using Draderel.Common.Entities.Core.Variante;
 
 namespace Draderel.Wawi.JTL
 {
@@ -776,7 +771,7 @@ namespace Draderel.Wawi.JTL
         {
             List<Sprache> supportedLanguages = new List<Sprache>() { Sprache.Deutsch, Sprache.Englisch, Sprache.Franzoesisch, Sprache.Spanisch };
 
-            return GetArtikel<TArtikel, Artikel>(
+            return GetArtikel(
                 wawi,
                 unicorn,
                 supportedLanguages,
@@ -788,7 +783,7 @@ namespace Draderel.Wawi.JTL
                 onArtikel: onArtikel,
                 maxCount: maxCount,
                 steuerRelevantesLand: steuerRelevantesLand,
-                convert: TArtikel.CreateMinimumArtikel);
+                createArtikel: TArtikel.CreateMinimumArtikel);
         }
     }
 }

@@ -9,22 +9,15 @@ using Draderel.Common.Logging;
 using Draderel.Wawi.JTL.Table;
 using Draderel.Common.Enums;
 using Draderel.Common.Database.Sex;
-using Draderel.Common.Database.Replace;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Interface.MultiShop;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Common.Health;
 using System.Collections.Concurrent;
 using System.Net.Sockets;
 using Draderel.Common.Settings;
-using Draderel.Utils.Primitive;
 using WawiArtikel = Draderel.Wawi.JTL.Table.TArtikel2;
 using WawiBestellung = Draderel.Wawi.JTL.NewTable.TBestellung;
-using WawiHerstellerbild = Draderel.Wawi.JTL.Table.THerstellerbild2;
 using WawiKategorie = Draderel.Wawi.JTL.Table.TKategorie2;
-using WawiManufacturer = Draderel.Wawi.JTL.Table.THersteller2;
-using Draderel.Utils.Processor;
 
 namespace Draderel.Wawi.JTL
 {

@@ -1,21 +1,19 @@
 using System.Collections.Generic;
-using Draderel.Common.Configuration;
 using Draderel.Common.Database;
 using Draderel.Common.Logging;
-using Draderel.Common.Monitoring;
-using Draderel.Common.Rest;
-using Draderel.Common.Rest.Model.Product;
-using Draderel.Common.Rest.Model.Product.Specifics;
-using Draderel.Common.Rest.Model.Product.Translated;
-using Draderel.Common.Rest.Model.Result;
 using Draderel.Common.Utils;
-using Draderel.Common.Utils.Rest;
-using Draderel.Wawi.JTL.Integration;
-using Draderel.Wawi.JTL.Integration.Converter;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
-using Draderel.Wawi.JTL.Table.Converter;
-using Draderel.Wawi.JTL.Types;
+using TAdresse = Draderel.Wawi.JTL.Table.TAdresse;
+using TBestellpos = Draderel.Wawi.JTL.Table.TBestellpos;
+using TBestellung = Draderel.Wawi.JTL.Table.TBestellung;
+using TBestellungEckDaten = Draderel.Wawi.JTL.Table.TBestellungEckDaten;
+using TInetzahlungsinfo = Draderel.Wawi.JTL.Table.TInetzahlungsinfo;
+using TKontodaten = Draderel.Wawi.JTL.Table.TKontodaten;
+using TKunde = Draderel.Wawi.JTL.Table.TKunde;
+using TLieferadresse = Draderel.Wawi.JTL.Table.TLieferadresse;
+using TRechnungsadresse = Draderel.Wawi.JTL.Table.TRechnungsadresse;
+using TZahlung = Draderel.Wawi.JTL.Table.TZahlung;
 
 namespace Draderel.Wawi.JTL
 {

@@ -86,7 +86,7 @@ namespace Draderel.Wawi.JTL
 
                 // The customer's language is looked up by the lower-cased ISO3 code of the billing
                 // country and falls back to the standard language.
-                var sprache = System.Convert.ToInt32((wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.ISO, bestellung.Kunde.Adresse.Land.Iso3.ToLower()).ExecuteFirst() ?? wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst()).Id);
+                var spracheId = System.Convert.ToInt32((wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.ISO, bestellung.Kunde.Adresse.Land.Iso3.ToLower()).ExecuteFirst() ?? wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst()).Id);
 
                 // The marketplace customer number is used only if it is present and the setting
                 // allows it; otherwise a new number is generated. Either value is then cut to 30
@@ -267,7 +267,7 @@ namespace Draderel.Wawi.JTL
                     KundenGruppe = System.Convert.ToInt32(customerGroup.Id),
 
                     Drittland = (bestellung.Kunde.Adresse.Land.Eu ? (byte)0 : (byte)1),
-                    Sprache = sprache,
+                    Sprache = spracheId,
                     Aktiv = "Y",
                     Herkunft = marketplaceName
                 };

@@ -571,7 +571,7 @@ namespace Draderel.Wawi.JTL
                                 if (tArtikel != null)
                                 {
                                     var artikel = tArtikel.CreateMinimumArtikel(wawi, unicorn, Shop,
-                                        new List<Sprache>(), new List<Features>());
+                                        new List<Sprache>(), new List<Features>(), 1);
                                     artikel.Menge = (long) lieferscheinPos.Anzahl;
                                     lieferscheinVersand.Artikel.Add(artikel);
                                 }

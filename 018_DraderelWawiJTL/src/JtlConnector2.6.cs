@@ -6,13 +6,9 @@ using Draderel.Common.Extension;
 using Draderel.Common.Database;
 using Draderel.Common.Interface;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Database.Wawi;
 using Draderel.Common.Logging;
-using Draderel.Common.Models;
 using Draderel.Common.Settings;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Interface.ShopMessage;
-using Draderel.Common.Clipper;
 using Draderel.Common;
 using Draderel.Wawi.JTL.Table;
 using Draderel.Common.Enums;
@@ -23,7 +19,7 @@ namespace Draderel.Wawi.JTL
     /// Connector variant that exchanges cancellations between the inventory database (wawi) and the
     /// connector database (unicorn) for this Shop.
     /// </summary>
-    public class JtlConnector2 : JtlConnector
+    public partial class JtlConnector2 : JtlConnector
     {
         /// <summary>
         /// Collects inventory orders flagged Storno = 1 on platform 140 created within the last

@@ -11,12 +11,11 @@ namespace Draderel.Wawi.JTL
     using Draderel.Common.Settings;
 
     using Welt = Draderel.Wawi.JTL.NewTable;
-    using Table = Draderel.Wawi.JTL.Table;
     using Draderel.Common.Interface;
     using Draderel.Common.Utils;
     using Draderel.Utils;
 
-    public class JtlConnector2 : JtlConnector
+    public partial class JtlConnector2 : JtlConnector
     {
         public JtlConnector2(UShop shop) : base(shop)
         {

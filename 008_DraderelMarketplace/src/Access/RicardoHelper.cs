@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using Marketplace;
-using Marketplace.RicardoOffer;
-using Marketplace.RicardoSecurity;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Logging;
@@ -12,7 +9,7 @@ using Draderel.Common.Settings.Shops;
 using Draderel.Common.Utils;
 using Draderel.Marketplace.Ricardo;
 
-namespace Draderel.Marketplace.Access
+namespace Draderel.Marketplace.Ricardo
 {
     public class RicardoHelper
     {

@@ -11,8 +11,6 @@ namespace Draderel.Marketplace.Auvito
     using Common.Upload;
     using Common.Settings.Access;
     using Utils;
-    using ArtikelTask = Common.Interface.MarketplaceConnector.ArtikelTask;
-    using KategorieTask = Common.Interface.MarketplaceConnector.KategorieTask;
 
     public class AuvitoConnector : MarketplaceConnector
     {

@@ -790,7 +790,7 @@ namespace Draderel.Marketplace.CDiscount
                 return;
             }
 
-            CdiscountOrders.CreateConfirmation(this.unicorn, this.Shop, this._client, StandardHeaderMessage, info.Bestellung, CDiscountAPI.OrderStateEnum.AcceptedBySeller, onSuccess, onError, info: info);
+            CdiscountOrders.CreateConfirmation(this.unicorn, this.Shop, this._client, StandardHeaderMessage, info.Bestellung, CDiscountAPI.OrderStateEnum.AcceptedBySeller, onSuccess, onError, param3: info);
         }
 
         /// <summary>
@@ -799,7 +799,7 @@ namespace Draderel.Marketplace.CDiscount
         /// </summary>
         public override void SetStorno(Storno storno, Action<string> onSuccess, Action<List<ItemError>> onError)
         {
-            CdiscountOrders.CreateConfirmation(this.unicorn, this.Shop, this._client, StandardHeaderMessage, storno.Bestellung, CDiscountAPI.OrderStateEnum.RefusedBySeller, (bestellung) => onSuccess(""), onError, info: storno);
+            CdiscountOrders.CreateConfirmation(this.unicorn, this.Shop, this._client, StandardHeaderMessage, storno.Bestellung, CDiscountAPI.OrderStateEnum.RefusedBySeller, (bestellung) => onSuccess(""), onError, param3: storno);
         }
 
         public override void SetVersendet(BestellVersandInfo info, Action<VersandInfo> onSuccess, Action<List<ItemError>> onError)

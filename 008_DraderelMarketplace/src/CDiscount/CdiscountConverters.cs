@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
+using Draderel.Common;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.CDiscount

@@ -5,14 +5,12 @@ using System.Net.NetworkInformation;
 using System.Text;
 using System.Xml.Linq;
 using Draderel.Common;
-using Draderel.Common.Configuration;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Marketplace.CDiscount.CDiscountAPI;
-using Draderel.Utils.Extensions;
+using CDiscountAPI;
 
 namespace Draderel.Marketplace.CDiscount
 {

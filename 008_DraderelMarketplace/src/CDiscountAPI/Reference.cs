@@ -117,7 +117,8 @@ namespace CDiscountAPI {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class MarketplaceAPIServiceClient : System.ServiceModel.ClientBase<IMarketplaceAPIService>, IMarketplaceAPIService {
         
-        public MarketplaceAPIServiceClient() {
+        public MarketplaceAPIServiceClient() : 
+                base(DefaultBinding(), DefaultEndpoint()) {
         }
         
         public MarketplaceAPIServiceClient(string endpointConfigurationName) : 

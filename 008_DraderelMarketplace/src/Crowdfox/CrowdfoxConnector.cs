@@ -16,7 +16,6 @@ using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Licence;
-using Draderel.Marketplace.Attributes;
 using Draderel.Marketplace.Enums;
 using Draderel.Utils;
 

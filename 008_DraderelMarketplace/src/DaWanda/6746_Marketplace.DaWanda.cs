@@ -104,7 +104,7 @@ namespace Draderel.Marketplace.DaWanda
             text = HtmlUtils.HtmlOwnFormat(text, htmlFormat);
 
             text = WebUtility.HtmlDecode(text);
-            text = HtmlUtils.StripHtml(text, strip_tags: false);
+            text = HtmlUtils.StripHtml(text);
 
             text = text.Replace(">", "").Replace("<", "");
 
@@ -544,12 +544,12 @@ namespace Draderel.Marketplace.DaWanda
                         {
                             // Titles are stripped of HTML and stray angle brackets, then cut to 50
                             // characters with an ellipsis. Descriptions are cut to 4999.
-                            pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Bezeichnungen[desc.Key], strip_tags: false).Replace(">", "")
+                            pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Bezeichnungen[desc.Key]).Replace(">", "")
                                 .Replace("<", ""), 50, Points.Dreipunkt, true);
                         }
                         else if (artikel.Name.HasContent())
                         {
-                            pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Name, strip_tags: false).Replace(">", "")
+                            pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Name).Replace(">", "")
                                 .Replace("<", ""), 50, Points.Dreipunkt, true);
                         }
 
@@ -557,7 +557,7 @@ namespace Draderel.Marketplace.DaWanda
                         {
                             if (artikel.Name.HasContent())
                             {
-                                pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Name, strip_tags: false).Replace(">", "")
+                                pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Name).Replace(">", "")
                                     .Replace("<", ""), 50, Points.Dreipunkt, true);
                             }
                             else if (artikel.Bezeichnungen != null)
@@ -566,7 +566,7 @@ namespace Draderel.Marketplace.DaWanda
                                 {
                                     if (title.Value.HasContent())
                                     {
-                                        pt.title = TextUtils.Cut(HtmlUtils.StripHtml(title.Value, strip_tags: false).Replace(">", "")
+                                        pt.title = TextUtils.Cut(HtmlUtils.StripHtml(title.Value).Replace(">", "")
                                             .Replace("<", ""), 50, Points.Dreipunkt, true);
                                     }
                                 }
@@ -627,7 +627,7 @@ namespace Draderel.Marketplace.DaWanda
                                 {
                                     if (i < 12)
                                     {
-                                        var newitem = TextUtils.Cut(HtmlUtils.StripHtml(item, strip_tags: false).Replace(">", string.Empty).Replace("<", string.Empty), 100, Points.Dreipunkt, true);
+                                        var newitem = TextUtils.Cut(HtmlUtils.StripHtml(item).Replace(">", string.Empty).Replace("<", string.Empty), 100, Points.Dreipunkt, true);
                                         if (newitem.HasContent(true))
                                         {
                                             if (first)
@@ -662,27 +662,27 @@ namespace Draderel.Marketplace.DaWanda
                                     HtmlUtils
                                         .StripHtml(
                                             artikel.FindAttribute("Individualisierungsoptionen",
-                                                desc.Key), strip_tags: false).Replace(">", string.Empty)
+                                                desc.Key)).Replace(">", string.Empty)
                                         .Replace("<", string.Empty), 300, Points.Dreipunkt, true
                                 );
                         if (artikel.FindAttribute("Verwendete Materialien").HasContent())
                             pt.material_description = TextUtils.Cut(
                                     HtmlUtils
                                         .StripHtml(
-                                            artikel.FindAttribute("Verwendete Materialien", desc.Key), strip_tags: false)
+                                            artikel.FindAttribute("Verwendete Materialien", desc.Key))
                                         .Replace(">", string.Empty).Replace("<", string.Empty), 200, Points.Dreipunkt, true
                                 );
                         if (artikel.FindAttribute("Herstellungsart").HasContent())
                             pt.manufacturing_description = TextUtils.Cut(
-                                HtmlUtils.StripHtml(artikel.FindAttribute("Herstellungsart", desc.Key), strip_tags: false).Replace(">", string.Empty).Replace("<",
+                                HtmlUtils.StripHtml(artikel.FindAttribute("Herstellungsart", desc.Key)).Replace(">", string.Empty).Replace("<",
                                     string.Empty), 200, Points.Dreipunkt, true);
                         if (artikel.FindAttribute("Größe/Maße/Gewicht").HasContent())
                             pt.size_description = TextUtils.Cut(
-                                HtmlUtils.StripHtml(artikel.FindAttribute("Größe/Maße/Gewicht", desc.Key), strip_tags: false).Replace(">", string.Empty).Replace("<",
+                                HtmlUtils.StripHtml(artikel.FindAttribute("Größe/Maße/Gewicht", desc.Key)).Replace(">", string.Empty).Replace("<",
                                     string.Empty), 200, Points.Dreipunkt, true);
                         if (artikel.FindAttribute("Wesentliche Merkmale").HasContent())
                             pt.basic_attributes = TextUtils.Cut(
-                                HtmlUtils.StripHtml(artikel.FindAttribute("Wesentliche Merkmale", desc.Key), strip_tags: false).Replace(">", string.Empty).Replace("<",
+                                HtmlUtils.StripHtml(artikel.FindAttribute("Wesentliche Merkmale", desc.Key)).Replace(">", string.Empty).Replace("<",
                                     string.Empty), 600, Points.Dreipunkt, true);
 
                         productTexts.Add(pt);
@@ -700,7 +700,7 @@ namespace Draderel.Marketplace.DaWanda
                     var pt = new product_text();
                     if (artikel.Name.HasContent())
                     {
-                        pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Name, strip_tags: false).Replace(">", "")
+                        pt.title = TextUtils.Cut(HtmlUtils.StripHtml(artikel.Name).Replace(">", "")
                             .Replace("<", ""), 50, Points.Dreipunkt, true);
                     }
 
@@ -710,7 +710,7 @@ namespace Draderel.Marketplace.DaWanda
                         {
                             if (title.Value.HasContent())
                             {
-                                pt.title = TextUtils.Cut(HtmlUtils.StripHtml(title.Value, strip_tags: false).Replace(">", "")
+                                pt.title = TextUtils.Cut(HtmlUtils.StripHtml(title.Value).Replace(">", "")
                                     .Replace("<", ""), 50, Points.Dreipunkt, true);
                             }
                         }
@@ -752,7 +752,7 @@ namespace Draderel.Marketplace.DaWanda
                             {
                                 if (i < 12)
                                 {
-                                    var newitem = TextUtils.Cut(HtmlUtils.StripHtml(item, strip_tags: false).Replace(">", string.Empty).Replace("<", string.Empty), 100, Points.Dreipunkt, true);
+                                    var newitem = TextUtils.Cut(HtmlUtils.StripHtml(item).Replace(">", string.Empty).Replace("<", string.Empty), 100, Points.Dreipunkt, true);
                                     if (newitem.HasContent(true))
                                     {
                                         if (first)
@@ -782,27 +782,27 @@ namespace Draderel.Marketplace.DaWanda
                         pt.customization_description = TextUtils.Cut(
                                 HtmlUtils
                                     .StripHtml(
-                                        artikel.FindAttribute("Individualisierungsoptionen"), strip_tags: false).Replace(">", string.Empty)
+                                        artikel.FindAttribute("Individualisierungsoptionen")).Replace(">", string.Empty)
                                     .Replace("<", string.Empty), 300, Points.Dreipunkt, true
                             );
                     if (artikel.FindAttribute("Verwendete Materialien").HasContent())
                         pt.material_description = TextUtils.Cut(
                                 HtmlUtils
                                     .StripHtml(
-                                        artikel.FindAttribute("Verwendete Materialien"), strip_tags: false)
+                                        artikel.FindAttribute("Verwendete Materialien"))
                                     .Replace(">", string.Empty).Replace("<", string.Empty), 200, Points.Dreipunkt, true
                             );
                     if (artikel.FindAttribute("Herstellungsart").HasContent())
                         pt.manufacturing_description = TextUtils.Cut(
-                            HtmlUtils.StripHtml(artikel.FindAttribute("Herstellungsart"), strip_tags: false).Replace(">", string.Empty).Replace("<",
+                            HtmlUtils.StripHtml(artikel.FindAttribute("Herstellungsart")).Replace(">", string.Empty).Replace("<",
                                 string.Empty), 200, Points.Dreipunkt, true);
                     if (artikel.FindAttribute("Größe/Maße/Gewicht").HasContent())
                         pt.size_description = TextUtils.Cut(
-                            HtmlUtils.StripHtml(artikel.FindAttribute("Größe/Maße/Gewicht"), strip_tags: false).Replace(">", string.Empty).Replace("<",
+                            HtmlUtils.StripHtml(artikel.FindAttribute("Größe/Maße/Gewicht")).Replace(">", string.Empty).Replace("<",
                                 string.Empty), 200, Points.Dreipunkt, true);
                     if (artikel.FindAttribute("Wesentliche Merkmale").HasContent())
                         pt.basic_attributes = TextUtils.Cut(
-                            HtmlUtils.StripHtml(artikel.FindAttribute("Wesentliche Merkmale"), strip_tags: false).Replace(">", string.Empty).Replace("<",
+                            HtmlUtils.StripHtml(artikel.FindAttribute("Wesentliche Merkmale")).Replace(">", string.Empty).Replace("<",
                                 string.Empty), 600, Points.Dreipunkt, true);
 
                     productTexts.Add(pt);

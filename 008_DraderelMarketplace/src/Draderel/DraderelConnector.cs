@@ -10,8 +10,10 @@ using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Utils;
 
-namespace Draderel.Marketplace.Draderel
+namespace Draderel.Marketplace.DraderelShop
 {
+    using Enums = Draderel.Common.Enums;
+
     /// <summary>
     /// Builds one order per customer and quarter from the MySQL tables rechnungsdaten, tZahlart and
     /// tLicence: a licence line, optional add-on lines and a one-time setup fee. All prices are
@@ -64,7 +66,7 @@ namespace Draderel.Marketplace.Draderel
         /// not write to any of these tables. Repeated reads within one quarter give the same
         /// ShopIds.
         /// </summary>
-        public override List<Interface.Bestellung> Bestellungen
+        public override List<Common.Interface.Bestellung> Bestellungen
         {
             get
             {
@@ -2192,6 +2194,24 @@ namespace Draderel.Marketplace.Draderel
                 retval = false;
             }
             return retval;
+        }
+
+        /// <summary>
+        /// Orders are only read, nothing is uploaded, so no field is required.
+        /// </summary>
+        public override List<Enums.ArtikelBaseFields> AssertBase()
+        {
+            return new List<Enums.ArtikelBaseFields>();
+        }
+
+        public override List<Enums.ArtikelFields> AssertArtikel()
+        {
+            return new List<Enums.ArtikelFields>();
+        }
+
+        public override List<Enums.KategorieFields> AssertKategorien()
+        {
+            return new List<Enums.KategorieFields>();
         }
     }
 }

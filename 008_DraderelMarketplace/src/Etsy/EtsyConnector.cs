@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Database.ArticleDatabase;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Settings;
 using Draderel.Common.Settings.Access;
 using Draderel.Common.Settings.Shops;
-using Draderel.Common.Settings.Marketplaces;
 using Draderel.Marketplace;
 using Draderel.Utils;
 using Draderel.Common.Database;
@@ -18,7 +16,6 @@ using Draderel.Common.Logging;
 using RestSharp;
 using RestSharp.Authenticators;
 using System.Net;
-using Draderel.Common.Marketplace;
 using Newtonsoft.Json;
 
 namespace Draderel.Marketplace.Etsy
@@ -108,7 +105,7 @@ namespace Draderel.Marketplace.Etsy
 			{
 				// Network or parse failures are logged and reported as invalid credentials rather
 				// than thrown.
-				Logging.Log.Warning(e, Shop);
+				Log.Warning(e, Shop);
 			}
 			return false;
 		}

@@ -27,8 +27,8 @@ namespace Draderel.Marketplace.Idealo {
         private string version = "v1";
         private string url = "https://checkout-api.idealo.com";
 
-        public IdealoConnector(UShop shop) : base(shop, "Idealo", Features.Idealo.Bestellungsabwicklung,
-            Features.Idealo.Versandbestätigung) {
+        public IdealoConnector(UShop shop) : base(shop, "Idealo", Features.Bestellungsabwicklung,
+            Features.Versandbestätigung) {
             // Only these four payment methods are reported as supported, and base defaults are
             // cleared first.
             SupportedZahlungsarten.Clear();

@@ -4,31 +4,23 @@ using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using RestSharp;
-using Draderel.Common.Collections;
 using Draderel.Common.Database;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Settings.Access;
-using Draderel.Common.Settings.Categories;
-using Draderel.Common.Settings.Rules;
 using Draderel.Common.Utils;
 using Draderel.Common.Settings;
-using Draderel.License.Features;
-using Draderel.License.Features.Marketplaces;
 using Draderel.Marketplace.MeinPaket.Xml;
 using Draderel.Marketplace.MeinPaket.Xml.Requests;
 using Draderel.Marketplace.MeinPaket.Xml.Requests.Upload;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.MarketplaceBase;
 
 namespace Draderel.Marketplace.MeinPaket
 {
-    public class MeinPaketConnector : BatchMarketplaceConnector
+    public partial class MeinPaketConnector : BatchMarketplaceConnector
     {
-        private MarketplaceSettings marketplaceSettings;
-
         /// <summary>
         /// Maps the German shipping class names used in the inventory system to the marketplace's
         /// shipping codes. Lookups are exact and case-sensitive, so a name spelled differently

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Draderel.Common.Comunication;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
@@ -13,11 +12,8 @@ using Artikel = Draderel.Common.Artikel;
 
 namespace Draderel.Marketplace.MeinPaket
 {
-    public class MeinPaketConnector : BatchMarketplaceConnector
+    public partial class MeinPaketConnector : BatchMarketplaceConnector
     {
-        private MeinPaketAccess access;
-        private MarketplaceSettings marketplaceSettings;
-        private MeinPaketShopSettings meinPaketShopSettings;
         override public void DeleteArtikel(List<ResultTask<Artikel>> artikelList)
         {
             var deleteArtikelTasks = new List<ResultTask<Artikel>>();

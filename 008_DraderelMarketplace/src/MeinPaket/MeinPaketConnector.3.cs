@@ -6,13 +6,10 @@ using Draderel.Common;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Common.MarketSettings;
 using Draderel.Common.Settings;
 using Draderel.Common.Upload;
 using Draderel.Common.Utils;
 using Draderel.Marketplace.MeinPaket.Comunication;
-using Draderel.Marketplace.MeinPaket.Comunication.Interfaces;
-using Draderel.Marketplace.MeinPaket.Comunication.Models;
 using Draderel.Utils;
 using Points = Draderel.Utils.Points;
 

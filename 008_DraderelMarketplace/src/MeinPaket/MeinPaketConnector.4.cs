@@ -4,19 +4,13 @@ using System.Linq;
 using RestSharp;
 using Draderel.Common;
 using Draderel.Common.Exceptions;
-using Draderel.Common.ExceptionsSql;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Upload;
 using Draderel.Common.Utils;
 using Draderel.Marketplace.MeinPaket.Comunication;
-using Draderel.Marketplace.MeinPaket.Comunication.Responses;
-using Draderel.Marketplace.MeinPaket.DataObjects;
-using Draderel.Marketplace.MeinPaket.OfferFile;
-using Draderel.Marketplace.MeinPaket.Settings;
 using Draderel.Utils;
-using Draderel.Utils.Marketplace;
 using Newtonsoft.Json;
 namespace Draderel.Marketplace.MeinPaket
 {

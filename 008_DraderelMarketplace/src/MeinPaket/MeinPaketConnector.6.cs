@@ -6,7 +6,6 @@ using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
-using Draderel.Common.Interface.Marketplace;
 using Draderel.Common.Settings;
 using Draderel.Common.Upload;
 using Draderel.Common.Utils;

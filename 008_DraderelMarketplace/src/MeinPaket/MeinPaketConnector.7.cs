@@ -11,7 +11,6 @@ using Draderel.Common.Settings.Access;
 using Draderel.Common.Settings.Shops;
 using Draderel.Common.Utils;
 using Draderel.Marketplace.MeinPaket.Comunication;
-using Draderel.Marketplace.MeinPaket.Helper;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.MeinPaket

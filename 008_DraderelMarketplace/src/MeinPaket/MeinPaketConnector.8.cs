@@ -14,7 +14,6 @@ using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Utils;
 using LogLevel = Draderel.Common.Logging.Log.LogLevel;
-using Draderel.Marketplace.MeinPaket.Comunication.Customs;
 
 namespace Draderel.Marketplace.MeinPaket
 {

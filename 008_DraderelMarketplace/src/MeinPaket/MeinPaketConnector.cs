@@ -2,20 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Helpers.Mapping;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Settings.Access;
 using Draderel.Common.Settings.Shops;
-using Draderel.Common.Settings.Templates;
 using Draderel.Common.Utils;
-using Draderel.Common.Program;
-using Draderel.Common.Licence;
-using Draderel.Marketplace.MeinPaket.Helpers;
 using Draderel.Marketplace.MeinPaket.Comunication;
 using Draderel.Marketplace.Enums;
 using Draderel.Utils;
@@ -30,6 +26,7 @@ namespace Draderel.Marketplace.MeinPaket
         private const int quotaExceededWaitHours = 4;
 
         private MeinPaketShopSettings meinPaketShopSettings;
+        private ShopSettings settings;
 
         private string syncApiUrl = "https://de.allyouneed.com/dealerapi/xml";
         private string asyncApiUrl = "https://de.allyouneed.com/dealerapi/xmlAsync";

@@ -9,20 +9,13 @@ using Draderel.Common;
 using System.Globalization;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
-using Draderel.Patterns.Loggging;
 using Draderel.Utils;
-using Draderel.Common.Additionals;
-using Draderel.Common.MarketplaceConnector.ConnectorSystem;
 using Draderel.Common.Settings;
 using Draderel.Common.Settings.Shops;
-using Draderel.Common.SharedObjectTranslator.Tables;
 using Draderel.Common.Utils;
 using Draderel.Common.Logging;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Attributes;
 using Draderel.Common.Enums;
-using Draderel.Common.Marketplace;
-using Draderel.Common.ShopCore;
 
 /// <summary>
 /// The connector to the rakuten market

@@ -10,18 +10,13 @@ using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Extensions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Common.Model.Marketplace;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Utils.Pricing;
 using Draderel.Wawi.JTL;
 using Encoding = System.Text.Encoding;
 using Newtonsoft.Json.Linq;
-using Draderel.Common.Database.Wawi;
-using Draderel.Common.Model.Wawi;
 
 namespace Draderel.Marketplace.Rakuten
 {

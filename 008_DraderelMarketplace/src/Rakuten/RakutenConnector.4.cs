@@ -5,26 +5,15 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
+using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Enums.Addon;
-using Draderel.Common.Enums.Shops;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Exceptions.Artikel;
-using Draderel.Common.Exceptions.Bestellung;
-using Draderel.Common.Extensions;
-using Draderel.Common.Html_Requests;
 using Draderel.Common.Interface;
-using Draderel.Common.JO;
-using Draderel.Common.Licence;
 using Draderel.Common.Logging;
-using Draderel.Common.TO;
 using Draderel.Common.Utils;
-using Draderel.Marketplace.Rakuten.SOAP;
 using Draderel.Utils;
 using Draderel.Wawi;
-using Draderel.Wawi.TO;
 using Double = System.Double;
-using File = Draderel.Common.Enums.File;
 
 namespace Draderel.Marketplace.Rakuten {
     public partial class RakutenConnector : BatchMarketplaceConnector {

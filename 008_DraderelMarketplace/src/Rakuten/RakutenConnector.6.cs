@@ -1,17 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Draderel.Common.Abstract;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Marketplace.Rakuten.Api;
-using Draderel.Marketplace.Rakuten.Exceptions;
 using Draderel.Common;
 using Draderel.Common.Settings;
-using Draderel.Marketplace.Rakuten.Common;
-using Draderel.Marketplace.Rakuten.Data;
 using Draderel.Utils;
 using Draderel.Common.Settings.Access;
 
@@ -465,6 +460,21 @@ namespace Draderel.Marketplace.Rakuten
 				if (!this.ValidateCredentials(apiKey, null, null, null))
 					return false;
 			return true;
+		}
+
+		public override List<Common.Enums.ArtikelBaseFields> AssertBase()
+		{
+			return new List<Common.Enums.ArtikelBaseFields>();
+		}
+
+		public override List<Common.Enums.ArtikelFields> AssertArtikel()
+		{
+			return new List<Common.Enums.ArtikelFields>();
+		}
+
+		public override List<Common.Enums.KategorieFields> AssertKategorien()
+		{
+			return new List<Common.Enums.KategorieFields>();
 		}
 	}
 }

@@ -8,14 +8,9 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Common.Settings.Unicorn;
 using Draderel.Common.Utils;
-using Draderel.Marketplace.Common;
-using Draderel.Marketplace.Common.Exceptions;
 using Draderel.Utils;
 using Newtonsoft.Json.Linq;
-using Draderel.Marketplace.Common.RakutenRecommerce;
-using Draderel.Common.RemoteSettings.Unicorn;
 
 namespace Draderel.Marketplace.Rakuten
 {

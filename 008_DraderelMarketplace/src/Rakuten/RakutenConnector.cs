@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Marktplatz;
 using Newtonsoft.Json.Linq;
-using Rakuten;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
 
@@ -13,13 +11,11 @@ namespace Draderel.Marketplace.Rakuten
     /// Sends articles to Rakuten through a batch connector. Articles are created with addProduct
     /// and updated with editProduct, followed by their links, attributes and variant definitions.
     /// </summary>
-    public class RakutenConnector : BatchMarketplaceConnector
+    public partial class RakutenConnector : BatchMarketplaceConnector
     {
         private string apiKey;
         private string proxyUrl;
         private global::Draderel.Common.Settings.Shops.RakutenShopSettings rakutenSettings;
-        private static readonly List<string> onlyAllowedTags;
-        private static List<string> disallowedAttributes;
 
         /// <summary>
         /// Maps tax classes to the marketplace's numeric tax keys. Tax classes not listed have no

@@ -23,13 +23,13 @@ using Draderel.Common.Interface;
 using Draderel.Common.Settings;
 using Draderel.Common.Enums;
 using Draderel.Common.Settings.Shops;
-using Draderel.Common.Helper;
 using Draderel.Common.Settings.Access;
 using System.Net.Http;
 using Draderel.Common;
 using Draderel.Marketplace.Shopgate.Json_Objects;
 using Draderel.Marketplace.Shopgate.Json_Objects.Categories;
 using Draderel.Marketplace.Shopgate.Json_Objects.Orders;
+using Category = Draderel.Marketplace.Shopgate.Json_Objects.Categories.Category;
 
 namespace Draderel.Marketplace.Shopgate
 {

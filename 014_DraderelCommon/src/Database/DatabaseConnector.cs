@@ -455,7 +455,7 @@ namespace Draderel.Common.Database
         /// Aggregate builders: the default value is returned when the aggregate yields DBNull, for
         /// example MAX over no rows.
         /// </summary>
-        public AggregateAction AggregateFunction<From>(long defaultValue) where From : TableObject, new()
+        public AggregateAction AggregateFunction<From>(long defaultValue = 0L) where From : TableObject, new()
         {
             return new AggregateAction(Execute, new From(), defaultValue);
         }

@@ -23,7 +23,7 @@ namespace Draderel.Common.Database
         /// <summary>
         /// The text passed in is shown in the message, so it must not hold a clear password.
         /// </summary>
-        internal ConnectException(string connectString, Exception exception) : base($"Could not connect to database with: {connectString}", exception) { }
+        internal ConnectException(string connectString, Exception exception = null) : base($"Could not connect to database with: {connectString}", exception) { }
     }
 
     [Serializable]

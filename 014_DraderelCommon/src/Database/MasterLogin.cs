@@ -1,4 +1,4 @@
-namespace Draderel.Common.Database
+namespace Draderel.Common.Database.Unicorn
 {
     /// <summary>
     /// Login to the master database as sa, without pooling and with a 9999 second command timeout.

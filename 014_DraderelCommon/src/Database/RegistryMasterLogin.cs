@@ -1,4 +1,4 @@
-namespace Draderel.Common.Database
+namespace Draderel.Common.Database.Unicorn
 {
     /// <summary>
     /// Master login whose Password and Instance are stored encrypted in the registry of the given

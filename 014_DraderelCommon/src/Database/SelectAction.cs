@@ -163,13 +163,19 @@ namespace Draderel.Common.Database
         }
 
         /// <summary><see cref="DatabaseAction.AppendWhere(Enum, string, object)" /> and returns itself for method concatenation</summary>
-        public SelectAction<T> WhereOr<TT>(Enum column, TT[] values)
+        public SelectAction<T> WhereOr<TT>(Enum column, params TT[] values)
         {
             WhereOr(column, "=", values); return this;
         }
 
+        /// <summary>Text values are always compared with "=", so the first one is never taken for the operator</summary>
+        public SelectAction<T> WhereOr(Enum column, params string[] values)
+        {
+            return WhereOr<string>(column, "=", values);
+        }
+
         /// <summary><see cref="DatabaseAction.AppendWhere(Enum, string, object)" /> and returns itself for method concatenation</summary>
-        public SelectAction<T> WhereOr<TT>(Enum column, string op, TT[] values)
+        public SelectAction<T> WhereOr<TT>(Enum column, string op, params TT[] values)
         {
             if (values.Length > 0)
             {

@@ -5,7 +5,7 @@ using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
 
-namespace Draderel.Common.Database
+namespace Draderel.Common.Database.Unicorn
 {
     /// <summary>
     /// Process-wide settings caches. Once loaded, application, marketplace and shop settings are
@@ -18,7 +18,7 @@ namespace Draderel.Common.Database
         private static Dictionary<Marketplaces, MarketplaceSettings> marketplaceSettingsCache { get; set; }
         private static Dictionary<long, ShopSettings> shopSettingsCache { get; set; }
 
-        public static ApplicationSettings LoadSettings(DatabaseConnector unicorn)
+        public static ApplicationSettings LoadSettings(this DatabaseConnector unicorn)
         {
             if (SettingsConnector.appSettingsCache != null)
             {
@@ -35,7 +35,7 @@ namespace Draderel.Common.Database
             return SettingsConnector.appSettingsCache;
         }
 
-        public static MarketplaceSettings LoadSettings(DatabaseConnector unicorn, Marketplaces marketplace)
+        public static MarketplaceSettings LoadSettings(this DatabaseConnector unicorn, Marketplaces marketplace)
         {
             if (SettingsConnector.marketplaceSettingsCache == null)
             {
@@ -60,7 +60,7 @@ namespace Draderel.Common.Database
         /// setPoolingFalse only has effect on the first load for a shop; a cached entry is returned
         /// unchanged.
         /// </summary>
-        public static ShopSettings LoadSettings(DatabaseConnector unicorn, UShop shop, bool setPoolingFalse = false)
+        public static ShopSettings LoadSettings(this DatabaseConnector unicorn, UShop shop, bool setPoolingFalse = false)
         {
             if (SettingsConnector.shopSettingsCache == null)
             {
@@ -83,7 +83,7 @@ namespace Draderel.Common.Database
             return SettingsConnector.shopSettingsCache[shop.Id];
         }
 
-        public static ArtikelSettings LoadSettings(DatabaseConnector unicorn, UShop shop, Artikel artikel)
+        public static ArtikelSettings LoadSettings(this DatabaseConnector unicorn, UShop shop, Artikel artikel)
         {
             var settings = new ArtikelSettings();
 
@@ -111,7 +111,7 @@ namespace Draderel.Common.Database
             return settings;
         }
 
-        public static KategorieSettings LoadSettings(DatabaseConnector unicorn, UShop shop, Kategorie kategorie)
+        public static KategorieSettings LoadSettings(this DatabaseConnector unicorn, UShop shop, Kategorie kategorie)
         {
             var settings = new KategorieSettings();
 
@@ -121,7 +121,7 @@ namespace Draderel.Common.Database
             return settings;
         }
 
-        public static void SaveSettings(DatabaseConnector unicorn, string user, ApplicationSettings settings, bool forceRefresh = false)
+        public static void SaveSettings(this DatabaseConnector unicorn, string user, ApplicationSettings settings, bool forceRefresh = false)
         {
             // The cache is updated before the database write, so a failed write still leaves the
             // new settings cached.
@@ -132,7 +132,7 @@ namespace Draderel.Common.Database
             UEinstellungen.SetMappings(unicorn, user, dic, false, forceRefresh);
         }
 
-        public static void SaveSettingsWithoutDelete(DatabaseConnector unicorn, string user, ApplicationSettings settings, bool forceRefresh = false)
+        public static void SaveSettingsWithoutDelete(this DatabaseConnector unicorn, string user, ApplicationSettings settings, bool forceRefresh = false)
         {
             ExceptionUtils.DoCatched(() => SettingsConnector.appSettingsCache = settings, false);
 
@@ -140,7 +140,7 @@ namespace Draderel.Common.Database
             UEinstellungen.SetMappings(unicorn, user, dic, false, forceRefresh);
         }
 
-        public static void SaveSettings(DatabaseConnector unicorn, string user, Marketplaces marketplace, MarketplaceSettings settings, bool forceRefresh = false)
+        public static void SaveSettings(this DatabaseConnector unicorn, string user, Marketplaces marketplace, MarketplaceSettings settings, bool forceRefresh = false)
         {
             try
             {
@@ -159,7 +159,7 @@ namespace Draderel.Common.Database
             UEinstellungenMarketplace.SetMappings(unicorn, user, marketplace, dic, forceRefresh);
         }
 
-        public static void SaveSettings(DatabaseConnector unicorn, string user, UShop shop, ShopSettings settings, bool forceRefresh = false)
+        public static void SaveSettings(this DatabaseConnector unicorn, string user, UShop shop, ShopSettings settings, bool forceRefresh = false)
         {
             try
             {
@@ -180,7 +180,7 @@ namespace Draderel.Common.Database
             UEinstellungenShop.SetMappings(unicorn, user, shop, dic, true, forceRefresh);
         }
 
-        public static void SaveSettingsWithoutDelete(DatabaseConnector unicorn, string user, UShop shop, ShopSettings settings, bool forceRefresh = false)
+        public static void SaveSettingsWithoutDelete(this DatabaseConnector unicorn, string user, UShop shop, ShopSettings settings, bool forceRefresh = false)
         {
             try
             {
@@ -199,13 +199,13 @@ namespace Draderel.Common.Database
             UEinstellungenShop.SetMappings(unicorn, user, shop, dic, false, forceRefresh);
         }
 
-        public static void SaveSettings(DatabaseConnector unicorn, string user, UShop shop, Artikel artikel, ArtikelSettings settings, bool forceRefresh = false)
+        public static void SaveSettings(this DatabaseConnector unicorn, string user, UShop shop, Artikel artikel, ArtikelSettings settings, bool forceRefresh = false)
         {
             var dic = settings.GetData();
             UEinstellungenArtikel.SetMappings(unicorn, user, shop, artikel, dic, forceRefresh);
         }
 
-        public static void SaveSettings(DatabaseConnector unicorn, string user, UShop shop, Kategorie kategorie, KategorieSettings settings, bool forceRefresh = false)
+        public static void SaveSettings(this DatabaseConnector unicorn, string user, UShop shop, Kategorie kategorie, KategorieSettings settings, bool forceRefresh = false)
         {
             var dic = settings.GetData();
             UEinstellungenKategorie.SetMappings(unicorn, user, shop, kategorie, dic, forceRefresh);

@@ -80,18 +80,24 @@ namespace Draderel.Common.Database
             return this;
         }
 
-        public AggregateAction WhereOr<TT>(Enum column, TT[] values)
+        public AggregateAction WhereOr<TT>(Enum column, params TT[] values)
         {
             WhereOr<TT>(column, "=", values);
 
             return this;
         }
 
+        /// <summary>Text values are always compared with "=", so the first one is never taken for the operator</summary>
+        public AggregateAction WhereOr(Enum column, params string[] values)
+        {
+            return WhereOr<string>(column, "=", values);
+        }
+
         /// <summary>
         /// Values are joined with OR inside one parenthesised group ANDed to earlier conditions,
         /// e.g. three values give AND (c=v0 OR c=v1 OR c=v2).
         /// </summary>
-        public AggregateAction WhereOr<TT>(Enum column, string op, TT[] values)
+        public AggregateAction WhereOr<TT>(Enum column, string op, params TT[] values)
         {
             // An empty array adds no condition at all, so nothing is filtered rather than
             // everything.

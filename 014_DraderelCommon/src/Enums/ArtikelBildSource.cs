@@ -8,5 +8,13 @@ namespace Draderel.Common.Enums
         Artikel,
         Variant,
         VakoArtikel,
+        Global,
+        JtlWawi,
+        Affiliate,
+        Empty,
+        wkbv1,
+        wkbv2,
+        Main = Artikel,
+        Wawi = JtlWawi,
     };
 }

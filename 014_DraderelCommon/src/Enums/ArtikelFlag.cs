@@ -17,6 +17,16 @@ namespace Draderel.Common.Enums
         ProductExists,
         OfferExists,
         OfferCreationError,
-        ProductCreationError
+        ProductCreationError,
+        HasErrors,
+        Vako,
+        EanNotFound1,
+        EanNotFound2,
+        Temporarily,
+        Export,
+        ExportError,
+        PurgeShop,
+        MatchingProductAndVako,
+        MatchingVakos,
     }
 }

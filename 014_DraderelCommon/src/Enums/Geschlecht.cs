@@ -7,6 +7,14 @@ namespace Draderel.Common.Enums
     {
         Neutral,
         Männlich,
-        Weiblich
+        Weiblich,
+        Keine = Neutral,
+        Unbekannt = Neutral,
+        unbekannt = Neutral,
+        Mann = Männlich,
+        Herr = Männlich,
+        männlich = Männlich,
+        Frau = Weiblich,
+        weiblich = Weiblich,
     }
 }

@@ -34,6 +34,20 @@ namespace Draderel.Common.Enums
         /// Request sent from Draderel process
         /// Sets mod to mod_quick in any case
         /// </summary>
-        QuickRest
+        QuickRest,
+        Full,
+        Stock,
+        Price,
+        StockAndPrice,
+        Properties,
+        Action,
+        Unassign,
+        Filter,
+        ArtikelErstellenUndAendern,
+        Add = LazyAdd,
+        Mod = LazyRest,
+        DeletionQuick = QuickDelete,
+        mod_quick_prio = QuickRestPrio,
+        mod_quick = QuickRest,
     }
 }

@@ -6,5 +6,6 @@ namespace Draderel.Common.Exceptions
     public enum LicenceError
     {
         NotValid,
+        NO_LICENCE = NotValid,
     }
 }

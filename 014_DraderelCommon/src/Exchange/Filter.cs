@@ -29,6 +29,35 @@ namespace Draderel.Common.Exchange
         };
 
         /**
+         * Typcodes der Artikelregeln, wie sie in tFilterArtikel stehen; die Werte sind die Konstanten aus FilterArtikel.
+         * Wo der Name abweicht, zählen die gleichen Optionen: Ruhepreis/Sonderpreis (OverUnder, Count) = Pictures/VariantenVakos,
+         * Merkmal (Property, Text) = DynamischerText, Lieferzeit (Delivery) = Lieferstatus. Steuersatz und Kreditkartenzahlung
+         * haben keine Optionen und keine Konstante.
+         */
+        public enum FilterType : byte
+        {
+            Manufacturer = FilterArtikel.Manufacturer,
+            Customer = FilterArtikel.Customer,
+            Price = FilterArtikel.Price,
+            Preisanpassung = FilterArtikel.PriceAdaptation,
+            Kopieren = FilterArtikel.WawiShop,
+            Lagerbestand = FilterArtikel.Stock,
+            Wert = FilterArtikel.PreisDifferenz,
+            Ruhepreis = FilterArtikel.Pictures,
+            Sonderpreis = FilterArtikel.VariantenVakos,
+            Merkmal = FilterArtikel.DynamischerText,
+            Lieferzeit = FilterArtikel.Lieferstatus,
+            LagerSchließen = FilterArtikel.Lager,
+            Nichtkopieren = FilterArtikel.WawiShopInvert,
+            Versandklasse = FilterArtikel.Versandklasse,
+            Artikelgewicht = FilterArtikel.Artikelgewicht,
+            Versandgewicht = FilterArtikel.Versandgewicht,
+            Zustand = FilterArtikel.Zustand,
+            Steuersatz = 20,
+            Kreditkartenzahlung = 21
+        };
+
+        /**
          * Gibt an welchen Zieltyp der Filter hat.
          */
         Target filterTarget;

@@ -6,12 +6,7 @@ using System.Text.RegularExpressions;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 
-using PropertyChanged;
-using Draderel.Common.Character;
 
-using Draderel.Taxonomy;
-using Draderel.Common.WebRequest;
-using Draderel.Common.Client;
 using Draderel.Common.Upload;
 
 namespace Draderel.Common.Exchange

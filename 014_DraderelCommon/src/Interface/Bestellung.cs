@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Draderel.Common.Enums;
 using Draderel.Utils;
-using PropertyMap.Properties;
 
 namespace Draderel.Common.Interface
 {

@@ -7,6 +7,7 @@ namespace Draderel.Common.Interface
     {
         Text,
         Checkbox,
-        Dropdown
+        Dropdown,
+        DROPDOWN = Dropdown,
     }
 }

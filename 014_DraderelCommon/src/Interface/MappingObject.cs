@@ -7,7 +7,6 @@ using Draderel.Common.Exceptions;
 using Draderel.Common.Logging;
 using Draderel.Utils;
 using JsonIgnoreAttribute = Newtonsoft.Json.JsonIgnoreAttribute;
-using TypeCode = Draderel.Common.MySQL.TypeCode;
 
 namespace Draderel.Common.Interface {
 	[Serializable]

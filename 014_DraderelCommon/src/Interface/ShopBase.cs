@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Draderel.Common.MySQL;
 
 namespace Draderel.Common.Interface {
 	/// <summary>

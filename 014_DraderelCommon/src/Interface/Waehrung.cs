@@ -40,6 +40,11 @@ namespace Draderel.Common.Interface
         PHILLIPINEPESO,
         SINGAPOREDOLLAR,
         BAHT,
-        RAND
+        RAND,
+        Unbekannt,
+        NoCurrency = Unbekannt,
+        EUR = EURO,
+        Euro = EURO,
+        USD = USDOLLAR,
     }
 }

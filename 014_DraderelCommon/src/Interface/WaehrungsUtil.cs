@@ -2,13 +2,13 @@ using System;
 
 namespace Draderel.Common.Interface
 {
-    public class WaehrungsUtil
+    public static class WaehrungsUtil
     {
         /// <summary>
         /// Maps a currency to its ISO 4217 code; a value with no case here returns "EUR", so
         /// callers cannot tell an unknown currency from Euro.
         /// </summary>
-        public static string ToIso(Waehrung waehrung)
+        public static string ToIso(this Waehrung waehrung)
         {
             switch (waehrung)
             {
@@ -59,7 +59,7 @@ namespace Draderel.Common.Interface
         /// Case and surrounding whitespace are ignored, so " usd " gives USDOLLAR; null, empty or
         /// unknown codes fall back to EURO, the same as a real "EUR".
         /// </summary>
-        public static Waehrung MapFromIso(string iso)
+        public static Waehrung MapFromIso(this string iso)
         {
             try
             {

@@ -11,6 +11,11 @@ namespace Draderel.Common.Interface
     {
         public Eigenschaftswert Wert { get; set; }
 
+        /// <summary>
+        /// The property this value belongs to; its id and name are this object's own.
+        /// </summary>
+        public EigenschaftBase Eigenschaft { get { return this; } }
+
         public WertEigenschaft()
             : base()
         {

@@ -1,5 +1,4 @@
 using System;
-using Draderel.Common.Export.TransferObject;
 
 namespace Draderel.Common.Interface
 {

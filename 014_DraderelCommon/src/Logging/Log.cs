@@ -33,6 +33,19 @@ namespace Draderel.Common.Logging {
             Error,
             Exception,
             Wtf,
+            Never = -1, // below every level, so no provider logs it
+            Trace = Transaction,
+            TRACE = Transaction,
+            Debug = Verbose,
+            DEBUG = Verbose,
+            ReleaseVerbose = Verbose,
+            Information = Info,
+            Release = Info,
+            Always = Warning,
+            ERROR = Error,
+            EXCEPTION = Exception,
+            Fatal = Wtf,
+            CRITICAL = Wtf,
         }
 
         #region Constructor / Destructor
@@ -88,6 +101,7 @@ namespace Draderel.Common.Logging {
                         }
                     }, new UnicornLogin());
                 } catch { }
+                JsonTxtProvider.LogPath = logPath;
                 // One file per process start, named after the entry assembly and the start time
                 // down to ten-thousandths of a second, so parallel starts rarely share a file.
                 string path = Path.Combine(logPath, "telmevik software", "unicorn 2", UnicornInstance.GetInstanceNameOrElse(Draderel.Utils.UnicornEnvironment.LocalFolder), string.Format("Filelog-{0}-{1:yyyy.MM.dd-HH.mm.ss.ffff}.log", Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location), DateTime.Now));

@@ -101,7 +101,7 @@ namespace Draderel.Common.Settings
             {
                 try
                 {
-                    SetSetting(key, Utils.TimeUtils.DateTimeToUnix((DateTime)value), false);
+                    SetSetting(key, Draderel.Utils.TimeUtils.DateTimeToUnix((DateTime)value), false);
                 }
                 catch
                 {
@@ -119,23 +119,23 @@ namespace Draderel.Common.Settings
             if (value != null && (value is double || value is double?))
             {
                 int tmpValue = Convert.ToInt32((double)value * 100);
-                settings[key] = encrypted ? Crypter.Encrypt(Utils.TextUtils.ToString(tmpValue, false)) : Utils.TextUtils.ToString(tmpValue, false);
+                settings[key] = encrypted ? Crypter.Encrypt(Draderel.Utils.TextUtils.ToString(tmpValue, false)) : Draderel.Utils.TextUtils.ToString(tmpValue, false);
                 return;
             }
             if (value != null && value is DateTime)
             {
                 try
                 {
-                    settings[key] = encrypted ? Crypter.Encrypt(Utils.TextUtils.ToString(Utils.TimeUtils.DateTimeToUnix((DateTime)value), false)) : Utils.TextUtils.ToString(Utils.TimeUtils.DateTimeToUnix((DateTime)value), false);
+                    settings[key] = encrypted ? Crypter.Encrypt(Draderel.Utils.TextUtils.ToString(Draderel.Utils.TimeUtils.DateTimeToUnix((DateTime)value), false)) : Draderel.Utils.TextUtils.ToString(Draderel.Utils.TimeUtils.DateTimeToUnix((DateTime)value), false);
                 }
                 catch
                 {
-                    settings[key] = encrypted ? Crypter.Encrypt(Utils.TextUtils.ToString(value, false)) : Utils.TextUtils.ToString(value, false);
+                    settings[key] = encrypted ? Crypter.Encrypt(Draderel.Utils.TextUtils.ToString(value, false)) : Draderel.Utils.TextUtils.ToString(value, false);
                 }
             }
             else
             {
-                settings[key] = encrypted ? Crypter.Encrypt(Utils.TextUtils.ToString(value, false)) : Utils.TextUtils.ToString(value, false);
+                settings[key] = encrypted ? Crypter.Encrypt(Draderel.Utils.TextUtils.ToString(value, false)) : Draderel.Utils.TextUtils.ToString(value, false);
             }
         }
 
@@ -272,7 +272,7 @@ namespace Draderel.Common.Settings
             }
             try
             {
-                return Utils.TimeUtils.UnixToDateTime(Convert.ToInt32(setting));
+                return Draderel.Utils.TimeUtils.UnixToDateTime(Convert.ToInt32(setting));
             }
             catch
             {
@@ -289,7 +289,7 @@ namespace Draderel.Common.Settings
             }
             try
             {
-                return Utils.TimeUtils.UnixToDateTime(Convert.ToInt32(setting));
+                return Draderel.Utils.TimeUtils.UnixToDateTime(Convert.ToInt32(setting));
             }
             catch
             {
@@ -306,7 +306,7 @@ namespace Draderel.Common.Settings
             }
             try
             {
-                return Utils.TimeUtils.UnixToDateTime(Convert.ToInt32(setting));
+                return Draderel.Utils.TimeUtils.UnixToDateTime(Convert.ToInt32(setting));
             }
             catch
             {
@@ -376,7 +376,7 @@ namespace Draderel.Common.Settings
 
         protected void SetMapping<K, V>(string key, Dictionary<K, V> value)
         {
-            this.mappings.Set(key, value.Convert(Utils.TextUtils.ToString, Utils.TextUtils.ToString));
+            this.mappings.Set(key, value.Convert(Draderel.Utils.TextUtils.ToString, Draderel.Utils.TextUtils.ToString));
         }
 
         protected void SetMapping(string key, Dictionary<string, string> value)

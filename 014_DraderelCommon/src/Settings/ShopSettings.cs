@@ -3052,7 +3052,11 @@ namespace Draderel.Common.Settings
         public enum UseMarketplaceOrderIdStrategyEnum
         {
             AttachToInternal,
-            AttachToExternal
+            AttachToExternal,
+            Anfang,
+            AppendToId,
+            AppendToEnd,
+            Default = AttachToInternal,
         }
 
         /// <summary>
@@ -3061,7 +3065,12 @@ namespace Draderel.Common.Settings
         public enum BestellungArtEnum
         {
             Pending,
-            Editable
+            Editable,
+            Angenommen,
+            Alle,
+            BESTELLADRESSE,
+            AlleBestellungen = Alle,
+            OnlyConfirmedOrders = Angenommen,
         }
 
         /// <summary>
@@ -3070,7 +3079,11 @@ namespace Draderel.Common.Settings
         public enum VarkombiBildReihenfolgeEnum
         {
             VaterKind,
-            KindVater
+            KindVater,
+            ZuerstVarkombinationBilder = KindVater,
+            VONVARKOMBI_VOR_VONELTERN = KindVater,
+            VARIATION_BILDER_ZUERST = KindVater,
+            VARIANT_FIRST = KindVater,
         }
 
         public enum LogisticanPickupEnum
@@ -3084,7 +3097,11 @@ namespace Draderel.Common.Settings
             /// Inserting or reordering members changes what stored values mean if they are kept by
             /// number.
             /// </summary>
-            NextSpedificDay
+            NextSpedificDay,
+            TODAY = Today,
+            TOMORROW = NextDay,
+            DAYAFTERTOMORROW = NextButOneDay,
+            NEXTDAYS = NextSpedificDay,
         }
 
         public TimeSpan[][][] OrderTimeSpans
@@ -3650,7 +3667,8 @@ namespace Draderel.Common.Settings
             Disabled,
             Weekly,
             Monthly,
-            Quarterly
+            Quarterly,
+            Deactivated = Disabled,
         }
 
         public CompleteUpdateIntervallEnum CompleteUpdateIntervall
@@ -3682,7 +3700,12 @@ namespace Draderel.Common.Settings
         {
             None,
             OnlyFather,
-            AsVariants
+            AsVariants,
+            NotSupported,
+            UnternehmenKindimShop,
+            NoSupport = NotSupported,
+            NoVariationMode = OnlyFather,
+            MinArticle = OnlyFather,
         }
 
         public KonfigartikelModeEnum KonfigartikelMode

@@ -17,5 +17,11 @@ namespace Draderel.Common.Upload
         XML,
         HTML,
         unknown,
+        Bitmap,
+        Unknown = unknown,
+        Jpg = JPG,
+        Gif = GIF,
+        Png = PNG,
+        Csv = CSV,
     };
 }

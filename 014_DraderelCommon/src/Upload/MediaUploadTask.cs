@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Deviceclient;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Utils;

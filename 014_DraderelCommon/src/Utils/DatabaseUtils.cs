@@ -1,6 +1,5 @@
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Form;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
@@ -10,7 +9,6 @@ using System;
 using Microsoft.VisualBasic;
 using Draderel.Common.Exchange;
 using Draderel.Common.Interface;
-using Draderel.Common.Localization;
 using System.Threading;
 namespace Draderel.Common.Utils
 {

@@ -105,9 +105,10 @@ namespace Draderel.Common.Utils
         }
 
         /// <summary>
-        /// Catches exceptions in function.
+        /// Catches exceptions in function. LogOnLevel or catchLevel name the level to log at and switch logging on, doAlways
+        /// logs in any case, throwUp rethrows after logging. No transaction is opened here, so useOwnTransaction changes nothing.
         /// </summary>
-        public static void DoCatched(Action function, bool useLog = false, Log.LogLevel logLevel = Log.LogLevel.Warning)
+        public static void DoCatched(this Action function, bool useLog = false, Log.LogLevel logLevel = Log.LogLevel.Warning, bool throwUp = false, Log.LogLevel? LogOnLevel = null, Log.LogLevel? catchLevel = null, bool doAlways = false, bool useOwnTransaction = false)
         {
             try
             {
@@ -115,8 +116,9 @@ namespace Draderel.Common.Utils
             }
             catch (Exception e)
             {
+                logLevel = LogOnLevel ?? catchLevel ?? logLevel;
                 // With useLog false every exception is swallowed silently.
-                if (useLog)
+                if (useLog || doAlways || LogOnLevel.HasValue || catchLevel.HasValue)
                 {
                     switch (logLevel)
                     {
@@ -148,6 +150,7 @@ namespace Draderel.Common.Utils
                             break;
                     }
                 }
+                if (throwUp) throw;
             }
         }
 

@@ -1,6 +1,6 @@
 namespace Draderel.Wawi.JTL.NewTable
 {
-    using Draderel.Common.Database.CustomTypeGeneration;
+    using static Draderel.Common.Database.CustomTypeGeneration;
 
     /// <summary>
     /// Result row of the insert procedure, read back as the table type TYPE_spkundeInsertOutput in

@@ -7,9 +7,6 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exchange;
 using Draderel.Common.Interface;
 using Draderel.Common.Settings;
-using Draderel.Wawi.JTL.Connector;
-using Draderel.Wawi.JTL.Exceptions;
-using Draderel.Wawi.JTL.Fulfillment;
 
 namespace Draderel.Wawi.JTL.NewTable
 {
@@ -204,7 +201,8 @@ namespace Draderel.Wawi.JTL.NewTable
             Zustand,
             Jfpid,
             PaketlaufzeitMin,
-            PaketlaufzeitMax
+            PaketlaufzeitMax,
+            Id = ID, IsVisible = Delete, cArtNr = ArtNr, kArtikel = ID, kVaterArtikel = VaterArtikel, nIstVater = IstVater
         }
 
         /// <summary>

@@ -369,7 +369,7 @@ namespace Draderel.Wawi.JTL.NewTable
                 TFirma tFirma = null;
                 try
                 {
-                    ExceptionUtils.DoCatched(() => tFirma = TFirma.Select(wawi).ExecuteFirst(), false);
+                    ExceptionUtils.DoCatched(() => tFirma = wawi.Select<TFirma>().ExecuteFirst(), false);
                     if (tFirma != null)
                     {
                         steuerzone = TSteuerzoneLand.GetSteuerzone(wawi, shop, Land.GetLandFromIso(tFirma.LandISO),

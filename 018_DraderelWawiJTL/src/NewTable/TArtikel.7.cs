@@ -18,8 +18,6 @@ using WawiTable = Draderel.Wawi.JTL.Table.WawiTable;
 using TFirma = Draderel.Wawi.JTL.Table.TFirma;
 using TPreise = Draderel.Wawi.JTL.Table.TPreise;
 using TSpracheUsed = Draderel.Wawi.JTL.Table.TSpracheUsed;
-using TUserSetting = Draderel.Wawi.JTL.Table.TUserSetting;
-using Draderel.Wawi.JTL.Utils;
 using Draderel.Wawi.JTL.Table;
 
 namespace Draderel.Wawi.JTL.NewTable

@@ -12,7 +12,6 @@ using Draderel.Common.Settings;
 using Draderel.Utils;
 using Draderel.Common.Exceptions;
 using Draderel.Wawi.JTL.Table;
-using draderel_config.Includes;
 
 
 namespace Draderel.Wawi.JTL.NewTable

@@ -8,7 +8,6 @@ using Draderel.Common.Enums;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
-using Draderel.Utils.Strings;
 using Draderel.Wawi.JTL.Table;
 using Draderel.Utils;
 

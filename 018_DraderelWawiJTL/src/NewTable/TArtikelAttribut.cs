@@ -7,7 +7,6 @@ using Draderel.Common.Database;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
-using Draderel.Common.Shops;
 using Draderel.Utils;
 
 namespace Draderel.Wawi.JTL.NewTable {

@@ -34,7 +34,8 @@ namespace Draderel.Wawi.JTL.NewTable
             UrlPfad,
             TitleTag,
             MetaKeywords,
-            MetaDescription
+            MetaDescription,
+            KArtikel = Artikel
         }
 
         public TArtikelBeschreibung()
@@ -400,21 +401,21 @@ namespace Draderel.Wawi.JTL.NewTable
                     if (artikelBeschreibung != null && !lang.Standard)
                     {  
                         if (!artikel.Beschreibungen.ContainsKey(lang) ||
-                            !TextUtils.HasContent(artikel.Beschreibungen[lang], trim: false) ||
+                            !TextUtils.HasContent(artikel.Beschreibungen[lang], noWhitespaces: false) ||
                             (artikel.Beschreibungen[lang]).Equals(Constants.BeschreibungFolgt))
                         {
                             artikel.Beschreibungen[lang] = artikelBeschreibung.Beschreibung;
                         }
 
                         if (!artikel.KurzBeschreibungen.ContainsKey(lang) ||
-                            !TextUtils.HasContent(artikel.KurzBeschreibungen[lang], trim: false) ||
+                            !TextUtils.HasContent(artikel.KurzBeschreibungen[lang], noWhitespaces: false) ||
                             (artikel.KurzBeschreibungen[lang]).Equals(Constants.KurzBeschreibungFolgt))
                         {
                             artikel.KurzBeschreibungen[lang] = artikelBeschreibung.KurzBeschreibung;
                         }
 
                         if (!artikel.Bezeichnungen.ContainsKey(lang) ||
-                            !TextUtils.HasContent(artikel.Bezeichnungen[lang], trim: false) ||
+                            !TextUtils.HasContent(artikel.Bezeichnungen[lang], noWhitespaces: false) ||
                             (artikel.Bezeichnungen[lang]).Equals(Constants.NameFolgt))
                         {
                             artikel.Bezeichnungen[lang] = artikelBeschreibung.Name;
@@ -425,13 +426,13 @@ namespace Draderel.Wawi.JTL.NewTable
                         if (!vako)
                         {
                             if (!artikel.Beschreibungen.ContainsKey(lang) ||
-                                !TextUtils.HasContent(artikel.Beschreibungen[lang], trim: false) ||
+                                !TextUtils.HasContent(artikel.Beschreibungen[lang], noWhitespaces: false) ||
                                 (artikel.Beschreibungen[lang]).Equals(Constants.BeschreibungFolgt))
                             {
                                 artikel.Beschreibungen[lang] = artikel.Beschreibung;
                             }
                             if (!artikel.KurzBeschreibungen.ContainsKey(lang) ||
-                                !TextUtils.HasContent(artikel.KurzBeschreibungen[lang], trim: false) ||
+                                !TextUtils.HasContent(artikel.KurzBeschreibungen[lang], noWhitespaces: false) ||
                                 (artikel.KurzBeschreibungen[lang]).Equals(Constants.KurzBeschreibungFolgt))
                             {
                                 artikel.KurzBeschreibungen[lang] = artikel.KurzBeschreibung;
@@ -476,7 +477,7 @@ namespace Draderel.Wawi.JTL.NewTable
                 return;
             }
 
-            if (!TextUtils.HasContent(text, trim: false))
+            if (!TextUtils.HasContent(text, noWhitespaces: false))
             {
                 // just ignore
                 return;
@@ -529,7 +530,7 @@ namespace Draderel.Wawi.JTL.NewTable
             // on.
             try
             {
-                Procedures.Unicorn.AddOrUpdateProductText(wawi, artikel, sprache, shopId: wawiShop, plattformId: 1, where: artikelBeschreibungType, value: text);
+                Procedures.Unicorn.AddOrUpdateProductText(wawi, artikel, sprache, 1, wawiShop, artikelBeschreibungType, text);
             }
             catch (Exception e)
             {

@@ -1,5 +1,4 @@
 using Draderel.Common.Database;
-using Draderel.Common.Data;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Utils;

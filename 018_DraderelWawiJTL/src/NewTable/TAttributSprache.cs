@@ -1,7 +1,6 @@
 using Draderel.Common.Database;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
-using Draderel.Common.Utils.Dradanix;
 using Draderel.Common.Utils;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.Table;

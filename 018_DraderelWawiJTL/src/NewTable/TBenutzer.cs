@@ -1,6 +1,5 @@
 using Draderel.Common.Database;
 using Draderel.Common.Logging;
-using Draderel.Common.Utils.Dradanix;
 using System;
 using System.Data;
 using System.Linq;

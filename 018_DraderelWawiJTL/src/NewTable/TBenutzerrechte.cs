@@ -1,5 +1,4 @@
 using Draderel.Common.Database;
-using Draderel.Common.Utils.Dradanix;
 
 namespace Draderel.Wawi.JTL.NewTable
 {

@@ -1,5 +1,4 @@
 using Draderel.Common.Database;
-using Draderel.Common.Utils.Dradanix;
 using System;
 
 namespace Draderel.Wawi.JTL.NewTable
@@ -41,6 +40,7 @@ namespace Draderel.Wawi.JTL.NewTable
             BestellStueckliste,
             StringStandard,
             Einheit,
+            kBestellPos = ID, kBestellung = Bestellung_kBestellung
         }
 
         public TBestellpos() : base(typeof(Columns)) { }

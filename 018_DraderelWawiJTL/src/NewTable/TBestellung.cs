@@ -95,7 +95,8 @@ namespace Draderel.Wawi.JTL.NewTable
 			KampagneName,
 			UserAgent,
 			Referrer,
-			MaxLiefertage
+			MaxLiefertage,
+			kBestellung = ID
 		}
 
 		#region Constructor

@@ -20,7 +20,8 @@ namespace Draderel.Wawi.JTL.NewTable
 			Gutschrift, 
 			Gutschein, 
 			Faktor, 
-			Waehrung 
+			Waehrung,
+			kBestellung = ID 
 		}
 
 		#region Constructor

@@ -130,7 +130,7 @@ namespace Draderel.Wawi.JTL.NewTable
         /// Converts first, then attaches images. AddImages reads the value's WawiId and Wert, so it
         /// must run after Convert.
         /// </summary>
-        public Eigenschaftswert ConvertWithImage(DatabaseConnector unicorn, DatabaseConnector wawi, UShop shop, EigenschaftBase eigenschaftBase, Sprache sprache)
+        public Eigenschaftswert ConvertWithImage(DatabaseConnector unicorn, DatabaseConnector wawi, UShop shop, EigenschaftBase eigenschaftBase, Sprache sprache = null)
         {
             var eigenschaftswert = Convert(wawi, sprache);
 

@@ -104,7 +104,8 @@ namespace Draderel.Wawi.JTL.NewTable
             /// <summary>
             /// cBeschreibung
             /// </summary>
-            Beschreibung = 7
+            Beschreibung = 7,
+            CName = Name
         }
 
         protected override void RegisterColumns()

@@ -5,7 +5,6 @@ using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.NewTable
 {

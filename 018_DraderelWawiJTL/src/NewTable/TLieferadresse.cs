@@ -5,7 +5,6 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exchange;
 using Draderel.Common.Interface;
 using Draderel.Utils;
-using Draderel.Wawi.JTL.Connector;
 using Draderel.Wawi.JTL.Table;
 
 namespace Draderel.Wawi.JTL.NewTable
@@ -40,7 +39,8 @@ namespace Draderel.Wawi.JTL.NewTable
 			Mail,
 			Fax,
 			Bundesland,
-			ISO
+			ISO,
+			kLieferadresse = ID
 		}
 
 		public TLieferadresse() : base(typeof(Columns)) { }

@@ -1,6 +1,5 @@
 using System;
 using Draderel.Common.Interface;
-using Draderel.Common.Misc;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.Table;
 
@@ -25,6 +24,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			Fulfillment,
 			LieferantenBestellung,
 			SessionId,
+			kLieferschein = ID
 		}
 
 		public TLieferschein() : base(typeof(Columns)) { }

@@ -19,6 +19,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			VersanddatenImportVorlage,
 			PaketeAutomatischErzeugen,
 			MaxGewicht,
+			kLogistik = ID
 		}
 
 		public TLogistik() : base(typeof(Columns)) { }

@@ -3,7 +3,6 @@ using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Utils;
-using Draderel.Wawi.JTL.Connector;
 using Draderel.Wawi.JTL.Table;
 
 namespace Draderel.Wawi.JTL.NewTable

@@ -59,7 +59,8 @@ namespace Draderel.Wawi.JTL.NewTable
             Angebot,
             Kategorie,
             Typ,
-            AlterShop
+            AlterShop,
+            Cache = ID, draderelShopApiKey = APIKey, kShop = ID
         }
 
         public string APIKey

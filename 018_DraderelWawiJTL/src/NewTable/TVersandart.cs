@@ -84,6 +84,7 @@ namespace Draderel.Wawi.JTL.NewTable
             AmazonPrime,
 
             Versanddienstleister,
+            kVersandart = ID
         }
 
         public TVersandart() : base(typeof(Columns))

@@ -447,7 +447,7 @@ namespace Draderel.Wawi.JTL.NewTable
             {   
                 // The rows are read through the TWarenLager type in the Draderel.Wawi.JTL.Table
                 // namespace, and its own Convert builds the entries.
-                Draderel.Wawi.JTL.Table.TWarenLager[] warenlager = wawi.Select<Draderel.Wawi.JTL.Table.TWarenLager>().Execute();
+                var warenlager = wawi.Select<Draderel.Wawi.JTL.Table.TWarenLager>().Execute();
                 foreach (Draderel.Wawi.JTL.Table.TWarenLager warenlagerTable in warenlager)
                 {
                     // The try sits per row so that a warehouse whose country cannot be resolved is

@@ -25,6 +25,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			MahnwesenAktiv,
 			SkontoWert,
 			SkontoZeitraum,
+			kZahlungsart = ID
 		}
 
 		public TZahlungsart() : base(typeof(Columns))

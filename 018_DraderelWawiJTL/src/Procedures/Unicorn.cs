@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Enums;
-using Draderel.Common.Enums.WawiEnums;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings.Access;
@@ -256,7 +255,7 @@ namespace Draderel.Wawi.JTL.Procedures
         /// <param name="jtlAccess"></param>
         /// <param name="deactivationLimit"></param>
         /// <param name="activationLimit"></param>
-        public static void CreateShopBackgroundTaskSingle(DatabaseConnector wawi, JTLAccess jtlAccess, int deactivationLimit, int activationLimit)
+        public static void CreateShopBackgroundTaskSingle(this DatabaseConnector wawi, JTLAccess jtlAccess, int deactivationLimit, int activationLimit)
         {
             // With a missing connector or missing access data, nothing is created and no exception
             // is raised. The caller cannot tell this apart from success.

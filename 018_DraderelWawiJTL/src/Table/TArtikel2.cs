@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using Draderel.Common;
-using Draderel.Common.Backup;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Database.Util;
 using Draderel.Common.Exchange;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
-using Draderel.Common.Wawi3;
 using Draderel.Utils;
 using System.Linq;
 using Draderel.Common.Enums;
@@ -655,6 +652,7 @@ namespace Draderel.Wawi.JTL.Table
             Puffer = 70,
             ProzentualePreisStaffelAktiv = 71,
             SeriennummernVerfolgung = 72,
+            Id = ID, KArtikel = ID, kArtikel = ID
         }
         #endregion
 

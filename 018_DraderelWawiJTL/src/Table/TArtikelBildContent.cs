@@ -1,13 +1,16 @@
 using System;
 using System.Drawing;
+using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 
 using Draderel.Common;
 using Draderel.Common.Database;
+using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Settings;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {
@@ -152,6 +155,62 @@ namespace Draderel.Wawi.JTL.Table
             catch (InvalidOperationException)
             {
             }
+        }
+
+        /// <summary>
+        /// Loads the bytes of an image for the shop's Wawi: below JtlConnector.MinVersion from
+        /// tArtikelBild as above, otherwise from the tBild row of the platform image whose id is
+        /// WawiId. The skip rules and the transparency removal are the same.
+        /// </summary>
+        public static void LoadImageData(DatabaseConnector wawi, UShop shop, ArtikelBild artikelBild, bool marketplaceUseImageUpload = false, bool removeTransparency = true)
+        {
+            if (TVersion.GetVersion(wawi, shop) < JtlConnector.MinVersion)
+            {
+                LoadImageData(wawi, artikelBild, marketplaceUseImageUpload, removeTransparency);
+                return;
+            }
+            if ((marketplaceUseImageUpload && TextUtils.HasContent(artikelBild.Url, false)) || (artikelBild.Image != null && artikelBild.Image.Length != 0))
+            {
+                return;
+            }
+            var plattformBild = wawi.Select<NewTable.TArtikelbildPlattform>().Where(NewTable.TArtikelbildPlattform.Columns.Id, artikelBild.WawiId).ExecuteFirst();
+            var bild = plattformBild == null ? null : wawi.Select<NewTable.TBildContent>().Where(NewTable.TBildContent.Columns.Id, plattformBild.Bild).ExecuteFirst();
+            if (bild == null || !ImageUtils.IsValidImage(bild.Bild))
+            {
+                Log.Warning("Loaded image was corrupt (Image.WawiId: {0})", artikelBild.WawiId);
+                return;
+            }
+            artikelBild.Image = bild.Bild;
+            if (removeTransparency)
+            {
+                ExceptionUtils.DoCatched(delegate
+                {
+                    using (Image oldBild = ImageUtils.ByteArrayToImage(artikelBild.Image))
+                    using (Image newBild = ImageUtils.RemoveTransparency(oldBild))
+                    {
+                        var newImageBytes = newBild == null ? null : ImageUtils.ImageToByteArray(newBild);
+                        if (newImageBytes != null && ImageUtils.IsValidImage(newImageBytes))
+                        {
+                            artikelBild.Image = newImageBytes;
+                        }
+                    }
+                }, false, Log.LogLevel.Warning);
+            }
+        }
+
+        /// <summary>
+        /// Puts the images of an article in their Wawi order (Sort), then lets
+        /// ArtikelBild.SortBy order parent and variant images as the shop setting
+        /// VarkombiBildReihenfolge says and drop repeated ones.
+        /// </summary>
+        public static List<ArtikelBild> SortImages(DatabaseConnector wawi, UShop shop, ShopSettings shopSettings, List<ArtikelBild> bilder, ArtikelBase artikel)
+        {
+            if (bilder == null || bilder.Count == 0)
+            {
+                return bilder;
+            }
+            var sorted = bilder.OrderBy(b => b.Sort).ToList();
+            return shopSettings == null ? sorted : ArtikelBild.SortBy(sorted, shopSettings.VarkombiBildReihenfolge);
         }
 
         public enum Columns

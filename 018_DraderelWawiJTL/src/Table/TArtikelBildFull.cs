@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 
 using Draderel.Common.Database;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {
@@ -186,7 +185,8 @@ namespace Draderel.Wawi.JTL.Table
             Nr,
             InetPict,
             Mod,
-            MainArtikelBild
+            MainArtikelBild,
+            IdArtikel = Artikel, Position = Nr
         }
     }
 }

@@ -14,7 +14,8 @@ namespace Draderel.Wawi.JTL.Table
             BestellPos,
             Stueckliste,
             Artikel,
-            Anzahl
+            Anzahl,
+            kBestellPos = BestellPos
         }
 
         /// <summary>

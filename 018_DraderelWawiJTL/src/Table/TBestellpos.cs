@@ -39,7 +39,8 @@ namespace Draderel.Wawi.JTL.Table
             ItemID,
             TransactionID,
             AmazonBestellungPos,
-            Sort
+            Sort,
+            kBestellPos = ID, kBestellung = Bestellung_kBestellung
         }
 
         /// <summary>

@@ -72,7 +72,8 @@ namespace Draderel.Wawi.JTL.Table
             ZusatzGewicht,
             KomplettAusgeliefert,
             Bezahlt,
-            SplitBestellung
+            SplitBestellung,
+            KBestellung = ID, kBestellung = ID
         }
 
         public TBestellung() : base(typeof (Columns))

@@ -51,7 +51,8 @@ namespace Draderel.Wawi.JTL.Table
             ID,
             Bestellung,
 			Name,
-			Value
+			Value,
+			KBestellung = Bestellung
 		}
 	}
     /// <summary>

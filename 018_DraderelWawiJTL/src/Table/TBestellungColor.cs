@@ -5,7 +5,6 @@ using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {

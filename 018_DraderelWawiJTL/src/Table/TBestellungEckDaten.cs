@@ -75,6 +75,7 @@ public sealed class TBestellungEckDaten : WawiTable
         Gutschrift,
         Gutschein,
         Faktor,
-        Waehrung
+        Waehrung,
+        kBestellung = ID
     }
 }

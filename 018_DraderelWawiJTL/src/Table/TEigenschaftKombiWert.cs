@@ -33,15 +33,15 @@ namespace Draderel.Wawi.JTL.Table
             set { this[(int) Columns.EigenschaftKombi] = value; }
         }
 
-        public int Eigenschaft
+        public long Eigenschaft
         {
-            get { return this.GetInt32((int) Columns.Eigenschaft); }
+            get { return this.GetInt64((int) Columns.Eigenschaft); }
             set { this[(int) Columns.Eigenschaft] = value; }
         }
 
-        public int EigenschaftWert
+        public long EigenschaftWert
         {
-            get { return this.GetInt32((int) Columns.EigenschaftWert); }
+            get { return this.GetInt64((int) Columns.EigenschaftWert); }
             set { this[(int) Columns.EigenschaftWert] = value; }
         }
 

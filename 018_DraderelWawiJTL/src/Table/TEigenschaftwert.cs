@@ -151,7 +151,7 @@ namespace Draderel.Wawi.JTL.Table
             var r = new Eigenschaftswert();
             r.WawiId = Id;
             // Aktiv is text in the database and is turned into a bool by DecodeBool.
-            r.Aktiv = Aktiv.DecodeBool();
+            r.Aktiv = Aktiv.DecodeBool() ?? false;
             r.Wert = Name;
             r.Aufpreis = Aufpreis;
             r.ArtNr = ArtNr;

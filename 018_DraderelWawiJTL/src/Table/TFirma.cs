@@ -275,7 +275,8 @@ namespace Draderel.Wawi.JTL.Table
             KopfGrafik,
             Fusszeile,
             KontoInhaber,
-            Aktiv
+            Aktiv,
+            kFirma = ID
         }
     }
 }

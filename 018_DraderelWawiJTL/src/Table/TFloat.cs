@@ -11,7 +11,8 @@ namespace Draderel.Wawi.JTL.Table
         {
             // ReSharper disable InconsistentNaming
             ID,
-            Value
+            Value,
+            Id = ID
             // ReSharper restore InconsistentNaming
         }
 

@@ -5,7 +5,6 @@ using System.Text;
 using Draderel.Common.Database;
 using Draderel.Common.Interface;
 using Draderel.Wawi;
-using Draderel.Wawi.JTL.Interface;
 
 namespace Draderel.Wawi.JTL.Table
 {
@@ -28,7 +27,7 @@ namespace Draderel.Wawi.JTL.Table
         /// Enum order is the column index used by the indexer, so members must stay aligned with
         /// RegisterColumns.
         /// </summary>
-        public enum Columns { ID, Name, Homepage, Sort, Seo, MetaTitle, MetaKeywords, MetaDescription, Beschreibung }
+        public enum Columns { ID, Name, Homepage, Sort, Seo, MetaTitle, MetaKeywords, MetaDescription, Beschreibung, CName = Name }
 
         public String Name
         {

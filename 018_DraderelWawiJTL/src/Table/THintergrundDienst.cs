@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 
 using Draderel.Common.Database;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {

@@ -16,7 +16,7 @@ namespace Draderel.Wawi.JTL.Table
 
         public override string TableName { get { return "tint"; } }
 
-        public enum Columns { ID, Value, }
+        public enum Columns { ID, Value, Id = ID }
 
         public long Value
         {

@@ -1,7 +1,6 @@
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
-using Draderel.Wawi.JTL.Interface;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Utils;
 

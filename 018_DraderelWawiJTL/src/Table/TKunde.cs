@@ -413,7 +413,8 @@ namespace Draderel.Wawi.JTL.Table
             Zahlungsart,
             Debitorennr,
             SteuerNr,
-            Kreditlimit
+            Kreditlimit,
+            KKunde = ID
         }
     }
 }

@@ -219,7 +219,8 @@ namespace Draderel.Wawi.JTL.Table
             Mail,
             Fax,
             Bundesland,
-            ISO
+            ISO,
+            KLieferadresse = ID, kLieferadresse = ID
         }
     }
 }

@@ -149,7 +149,8 @@ namespace Draderel.Wawi.JTL.Table
             Erstellt,
             Gedruckt,
             Fulfillment,
-            LieferantenBestellung
+            LieferantenBestellung,
+            KLieferschein = ID
         }
     }
 }

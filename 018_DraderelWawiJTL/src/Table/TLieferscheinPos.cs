@@ -52,7 +52,8 @@ namespace Draderel.Wawi.JTL.Table
             ID,
             Lieferschein,
             BestellPos,
-            Anzahl
+            Anzahl,
+            kLieferscheinPos = ID
         }
     }
 }

@@ -86,7 +86,8 @@ namespace Draderel.Wawi.JTL.Table
             AmazonCC,
             EbayCC,
             ExportVorlage,
-            SendungsdatenImportVorlage
+            SendungsdatenImportVorlage,
+            KLogistik = ID, kLogistik = ID
         }
     }
 }

@@ -1,6 +1,5 @@
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Database.Unicorn.Settings;
 using Draderel.Common.Interface;
 
 namespace Draderel.Wawi.JTL.Table {

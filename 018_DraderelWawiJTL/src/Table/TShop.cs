@@ -11,7 +11,8 @@ namespace Draderel.Wawi.JTL.Table
 	{
 		public enum Columns
 		{
-			ID, APIKey, Name, ServerWeb, BenutzerWeb, PasswortWeb, HttpPut, ShopAuftragsNr, Gesperrt, Firma, Angebot, Kategorie
+			ID, APIKey, Name, ServerWeb, BenutzerWeb, PasswortWeb, HttpPut, ShopAuftragsNr, Gesperrt, Firma, Angebot, Kategorie,
+			kShop = ID
 		}
 
 		public TShop() : base(typeof(Columns)) {}

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using Draderel.Common.Database;
 using Draderel.Common.Interface;
 using Draderel.Utils;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {

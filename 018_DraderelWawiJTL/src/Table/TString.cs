@@ -9,7 +9,8 @@ namespace Draderel.Wawi.JTL.Table
 	{
 		public enum Columns
 		{
-			ID, Value
+			ID, Value,
+			Id = ID
 		}
 
 		public TString() : base(typeof(Columns)) {}

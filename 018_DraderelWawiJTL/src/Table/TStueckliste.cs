@@ -9,7 +9,8 @@ namespace Draderel.Wawi.JTL.Table
 	{
 		public enum Columns
 		{
-			ID, Artikel, Anzahl
+			ID, Artikel, Anzahl,
+			kStueckliste = ID
 		}
 
 		public TStueckliste() : base(typeof(Columns)) {}

@@ -9,7 +9,8 @@ namespace Draderel.Wawi.JTL.Table
 	{
 		public enum Columns
 		{
-			ID, Value
+			ID, Value,
+			CSprache = Value, Id = ID, KTextattr = ID
 		}
 
 		public TTextattr() : base(typeof(Columns)) {}

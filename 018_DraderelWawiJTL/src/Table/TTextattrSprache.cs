@@ -4,7 +4,6 @@ using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {

@@ -181,7 +181,8 @@ namespace Draderel.Wawi.JTL.Table
             VerpackZeitSek,
 
             /// <summary>The Versendet.</summary>
-            Versendet
+            Versendet,
+            kVersand = ID
         }
 
         /// <summary>Saves the specified information.</summary>

@@ -57,7 +57,8 @@ namespace Draderel.Wawi.JTL.Table
 		{
 			Versand,
             LieferscheinPos,
-			Anzahl
+			Anzahl,
+			VersandInfo_kVersand = Versand
 		}
 	}
 }

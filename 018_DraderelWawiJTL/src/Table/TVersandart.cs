@@ -41,7 +41,8 @@ namespace Draderel.Wawi.JTL.Table
             TrackingIDRegex,
             TrackingIDVon,
             TrackingIDBis,
-            VersandMailNichtSenden
+            VersandMailNichtSenden,
+            Id = ID, kVersandart = ID
         }
 
 

@@ -151,7 +151,8 @@ namespace Draderel.Wawi.JTL.Table
             Konto,
 
             /// <summary>The ausliefern vor zahlung.</summary>
-            AusliefernVorZahlung
+            AusliefernVorZahlung,
+            kZahlungsart = ID
         }
     }
 }

@@ -7,7 +7,6 @@ using Draderel.Common.Database;
 using Draderel.Common.Interface;
 using Draderel.Common.Utils;
 using Draderel.Utils;
-using Draderel.Wawi.Database;
 
 namespace Draderel.Wawi.JTL.Table
 {

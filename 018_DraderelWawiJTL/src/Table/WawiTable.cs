@@ -18,6 +18,9 @@ namespace Draderel.Wawi.JTL.Table
         /// <summary>Gets a value indicating whether auto increment.</summary>
         public override bool AutoIncrement => false;
 
+        /// <summary>A date column that may be NULL.</summary>
+        protected DateTime? GetDateTimeOrNull(int index) => this[index] as DateTime?;
+
         /// <summary>Pre Insert.</summary>
         /// <param name="databaseConnector">The databaseConnector.</param>
         public override void PreInsert(DatabaseConnector databaseConnector)

@@ -15,6 +15,7 @@ namespace Draderel.Wawi.JTL.Views
         public enum Columns
         {
             ID,
+            Modulo = ID
         }
 
         public override string TableName => "draderel_vExistingArtikel";

@@ -15,6 +15,7 @@ namespace Draderel.Wawi.JTL.Views
         {
             ID,
             Shop,
+            ShopID = Shop
         }
 
         public override string TableName => "draderel_vExistingShopArtikel";

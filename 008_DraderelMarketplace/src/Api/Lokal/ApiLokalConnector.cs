@@ -1,10 +1,7 @@
-using Duo;
-using Draderel.Common.Attributes;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exceptions.Local;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings.Access;
-using Draderel.Marketplace.Tasks;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -13,12 +10,11 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using Draderel.Common;
-using Draderel.Common.Attribute;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Interface;
 using Draderel.Common.Settings;
-using Draderel.Common.Settings.ShopSettings;
+using static Draderel.Common.Settings.ShopSettings;
 using Draderel.Marketplace;
 using Draderel.Utils;
 

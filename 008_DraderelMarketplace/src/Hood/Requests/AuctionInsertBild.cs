@@ -8,7 +8,6 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Extension;
 using Draderel.Common.Upload;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Exceptions.Marketplace.Hood;
 using Draderel.Utils;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Exceptions.Marketplace.Hood;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.Hood.Requests

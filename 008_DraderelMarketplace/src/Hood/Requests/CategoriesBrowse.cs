@@ -2,10 +2,6 @@ using System.Xml;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
-using UniLog;
-using Draderel.Marketplace.Helpers;
-using Draderel.Marketplace.Hood.Helpers;
-using Draderel.Shared.DB.Helpers;
 
 namespace Draderel.Marketplace.Hood.Requests
 {

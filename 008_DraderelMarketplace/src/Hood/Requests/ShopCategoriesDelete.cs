@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Exceptions.Marketplace.Hood;
 using Draderel.Common.Interface;
 using Draderel.Utils;
 

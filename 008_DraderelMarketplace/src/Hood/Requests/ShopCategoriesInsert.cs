@@ -5,7 +5,6 @@ using Draderel.Common;
 using Draderel.Common.Interface;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Exceptions.Marketplace.Hood;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.Hood.Requests

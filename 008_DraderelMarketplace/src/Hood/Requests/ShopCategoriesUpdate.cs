@@ -4,7 +4,6 @@ using System.Xml;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Exceptions.Marketplace.Hood;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.Hood.Requests

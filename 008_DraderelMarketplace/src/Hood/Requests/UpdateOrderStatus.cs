@@ -5,7 +5,6 @@ using System.Xml;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
-using Draderel.Marketplace.Hood.Exceptions;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.Hood.Requests

@@ -12,7 +12,7 @@ namespace Draderel.Common.Database.Unicorn
   using Newtonsoft.Json;
   using Settings;
   using Utils;
-  using Utils.Threading;
+  using Draderel.Utils;
 
   public sealed class UArtikel : UnicornTable
   {
@@ -311,6 +311,10 @@ namespace Draderel.Common.Database.Unicorn
     {
       Option1,
       Option2,
+      parentWawiId,
+      eanWawiId,
+      Eigenschaft1 = Option1,
+      CdiscountImportId = Option2,
     }
 
     protected override void RegisterColumns()
@@ -1313,7 +1317,7 @@ namespace Draderel.Common.Database.Unicorn
             {
               uArtikel.Status = StatusValue.Uploaded;
             }
-            else if (source.HasContent() && source.Contains($"{nameof(Unicorn.Procedures.Unicorn.CheckScheduledArtikel)}().Emulated"))
+            else if (source.HasContent() && source.Contains($"{"CheckScheduledArtikel"}().Emulated"))
             {
               uArtikel.Status = StatusValue.Uploaded;
             }

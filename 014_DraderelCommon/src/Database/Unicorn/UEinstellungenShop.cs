@@ -148,7 +148,7 @@ namespace Draderel.Common.Database.Unicorn
                         {
                             // Blank or whitespace-only values become string.Empty, which lets
                             // callers compare against "" instead of checking for null.
-                            string value = (Utils.TextUtils.HasContent(item.Value, true) ? item.Value : string.Empty);
+                            string value = (Draderel.Utils.TextUtils.HasContent(item.Value, true) ? item.Value : string.Empty);
                             string group = item.Group ?? "Other";
 
                             //Daten in lokale Liste schreiben

@@ -7,6 +7,7 @@ namespace Draderel.Common.Database.Unicorn
     using Interface;
 
     using Utils;
+    using Draderel.Utils;
 
     /// <summary>
     /// Marketplace listings per EAN and marketplace, queued for syncing while bSync is false.

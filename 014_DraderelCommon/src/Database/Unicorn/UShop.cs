@@ -9,6 +9,7 @@ namespace Draderel.Common.Database.Unicorn
     using Settings;
     using Settings.Access;
     using Utils;
+    using Draderel.Utils;
 
     /// <summary>
     /// Shop record with marketplace and flags; two instances are equal when their ids match.
@@ -116,6 +117,15 @@ namespace Draderel.Common.Database.Unicorn
         public override string ToString()
         {
             return $"Shop[{this.Id}] \"{this.Name}\" ({this.Marketplace})";
+        }
+
+        /// <summary>
+        /// Records a failure talking to the shop's JTL-Wawi (e.g. a refused login) in the log,
+        /// tagged with this shop.
+        /// </summary>
+        public void ReportJtlError(string message)
+        {
+            Log.Error("JTL-Wawi: {0}", this, message);
         }
 
         public ShopBase Convert()

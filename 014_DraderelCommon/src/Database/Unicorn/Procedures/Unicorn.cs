@@ -83,7 +83,7 @@ namespace Draderel.Common.Database.Unicorn.Procedures
             });
         }
 
-        public static void ClearOldEntries(DatabaseConnector unicorn, long shopId)
+        public static void ClearOldEntries(this DatabaseConnector unicorn, long shopId)
         {
             unicorn.ExecuteProcedure("draderel_spClearOldEntries", new Dictionary<string, object>()
             {

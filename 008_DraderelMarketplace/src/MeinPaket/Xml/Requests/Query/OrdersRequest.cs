@@ -4,9 +4,7 @@ using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
-using Draderel.Common.Helper;
 using Draderel.Common.Interface;
-using Draderel.Common.Objects;
 using Draderel.Utils;
 
 namespace Draderel.Marketplace.MeinPaket.Xml.Requests.Query

@@ -4,16 +4,15 @@ using System.Linq;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
-using Draderel.Wawi.CYLATRO.Utils;
 using Draderel.Utils;
 using Draderel.Common;
 using Draderel.Common.Enums;
 using Draderel.Common.Logging;
 using Draderel.Common.Exchange;
 using Draderel.Common.Utils;
-using Draderel.Wawi.CYLATRO.Table;
+using Draderel.Wawi.JTL.Table;
 
-namespace Draderel.Wawi.CYLATRO.NewTable
+namespace Draderel.Wawi.JTL.NewTable
 {
   /// <summary>
   /// Row wrapper for the tVersand shipment table; each property reads and writes one column slot,
@@ -384,7 +383,7 @@ namespace Draderel.Wawi.CYLATRO.NewTable
         {
           try
           {
-            if (TVersion.GetVersion(wawi, shop) < CylatroConnector.MinVersion)
+            if (TVersion.GetVersion(wawi, shop) < JtlConnector.MinVersion)
             {
               TBestellung bestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellId).ExecuteFirst();
 
@@ -425,7 +424,7 @@ namespace Draderel.Wawi.CYLATRO.NewTable
 
           if (!versandInfo.Versanddienstleister.HasContent())
           {
-            if (TVersion.GetVersion(wawi, shop) >= CylatroConnector.MinVersion)
+            if (TVersion.GetVersion(wawi, shop) >= JtlConnector.MinVersion)
             {
               TVersandart tmp = wawi.Select<TVersandart>().Where(TVersandart.Columns.ID, VersandArt).ExecuteFirst();
 
@@ -579,6 +578,7 @@ namespace Draderel.Wawi.CYLATRO.NewTable
       Status = 14,
       ShipmentId = 15,
       Reference = 16,
+      LieferscheinId = Lieferschein
     }
   }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace Draderel.Wawi.CYLATRO.Trigger
+namespace Draderel.Wawi.JTL.Trigger
 {
     /// <summary>
     /// Holds the trigger source as a string, which is run as a statement when the trigger is

@@ -1,9 +1,7 @@
-using Draderel.Wawi.CYLATRO.Table;
+using Draderel.Wawi.JTL.Table;
 using System;
-using Global;
-using Draderel.Shared;
 
-namespace Draderel.Wawi.CYLATRO.Views
+namespace Draderel.Wawi.JTL.Views
 {
     /// <summary>
     /// Read-only row mapping of the minimum article data. Each index used by a property must equal

@@ -1,7 +1,6 @@
-using Draderel.Shared;
-using Draderel.Wawi.CYLATRO.Table;
+using Draderel.Wawi.JTL.Table;
 
-namespace Draderel.Wawi.CYLATRO.Views
+namespace Draderel.Wawi.JTL.Views
 {
     /// <summary>
     /// Lists only the ids of articles missing locally; callers have to load any further data
@@ -24,7 +23,8 @@ namespace Draderel.Wawi.CYLATRO.Views
 
         public enum Columns
         {
-            ID
+            ID,
+            Modulo = ID
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace Draderel.Logistican
+namespace Draderel.Installer.ViewModels
 {
     /// <summary>
     /// Navigation contract for a wizard; buttons are shown and enabled according to these queries

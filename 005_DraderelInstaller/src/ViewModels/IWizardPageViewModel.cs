@@ -1,4 +1,4 @@
-namespace Draderel.Logistican
+namespace Draderel.Installer.ViewModels
 {
     /// <summary>
     /// Contract for a single wizard page; the wizard reads these flags to enable navigation.
