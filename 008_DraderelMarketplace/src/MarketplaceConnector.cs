@@ -16,7 +16,7 @@ using Draderel.Licence;
 using Draderel.Marketplace.Enums;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
-using Draderel.Wawi.JTL.Table;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 using Artikel = Draderel.Common.Artikel;
 
 namespace Draderel.Marketplace
@@ -106,6 +106,15 @@ namespace Draderel.Marketplace
         public abstract List<ArtikelBaseFields> AssertBase();
         public abstract List<ArtikelFields> AssertArtikel();
         public abstract List<KategorieFields> AssertKategorien();
+
+        /// <summary>
+        /// Gives a portal id to an article that has none before its rules are checked. The default
+        /// takes it from the article's categories, active or not; null when none carries one.
+        /// </summary>
+        public virtual string CreateShopId(Artikel artikel)
+        {
+            return artikel.FindPortalId();
+        }
 
         public abstract List<Bestellung> Bestellungen { get; }
 

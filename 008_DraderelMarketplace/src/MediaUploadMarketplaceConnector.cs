@@ -8,6 +8,7 @@ using Draderel.Common.Upload;
 using Draderel.Utils;
 using Draderel.Wawi;
 using Draderel.Wawi.JTL.NewTable;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 using Draderel.Common;
 using Draderel.Common.Exchange;
 using Draderel.Common.Interface;

@@ -340,7 +340,7 @@ namespace Draderel.Utils
         /// Iterates the changed values from the current mappings
         /// </summary>
         public static void ForEachChangedValue(
-            Dictionary<string, Dictionary<string, string>> currentMappings, 
+            this Dictionary<string, Dictionary<string, string>> currentMappings, 
             Dictionary<string, Dictionary<string, string>> mappings, 
             Action<string, string, string, string> onUpdate, 
             Action<string, string> onDelete)

@@ -123,6 +123,14 @@ namespace Draderel.Utils
 			return items.ToList().Implode(delimiter);
 		}
 
+		/// <summary>A changed copy of the set; the set itself stays as it is.</summary>
+		public static HashSet <T> Update <T> (this HashSet <T> set, Action <HashSet <T>> update)
+		{
+			var copy = new HashSet <T> (set);
+			update(copy);
+			return copy;
+		}
+
 		public static string Implode <T> (this List <T> list)
 		{
 			StringBuilder builder = new StringBuilder();

@@ -4,12 +4,12 @@ namespace Draderel.Utils
 {
 	public static class MathUtils
 	{
-		public static bool IsApproximatelyEqual(decimal a, decimal b, decimal epsilon)
+		public static bool IsApproximatelyEqual(this decimal a, decimal b, decimal epsilon = 0.0001M)
 		{
 			return Math.Abs(a - b) < epsilon;
 		}
 
-		public static bool IsApproximatelyEqual(double a, double b, double epsilon)
+		public static bool IsApproximatelyEqual(this double a, double b, double epsilon = 0.0001)
 		{
 			return Math.Abs(a - b) < epsilon;
 		}

@@ -113,6 +113,24 @@ namespace Draderel.Utils
 			return option.Map(text => int.TryParse(text.Trim(), out int number) ? new Some<int>(number) : (Option<int>)new None<int>());
 		}
 
+		/// <summary>The items of the array, none when the option is empty.</summary>
+		public static IEnumerable<T> Unflatten<T>(this Option<T[]> option)
+		{
+			return option.GetOrDefault(new T[0]);
+		}
+
+		/// <summary>The values of the options that hold one.</summary>
+		public static IEnumerable<T> Flatten<T>(this IEnumerable<Option<T>> options)
+		{
+			return options.OfType<Some<T>>().Select(o => o.Get());
+		}
+
+		/// <summary>Each value parsed as enum member name; a name that does not parse gives None.</summary>
+		public static IEnumerable<Option<E>> ParseEnum<F, E>(this IEnumerable<F> values) where E : struct
+		{
+			return values.Select(v => Enum.TryParse(Convert.ToString(v), out E e) ? new Some<E>(e) : (Option<E>)new None<E>());
+		}
+
 		public static Option<T> FirstOption<T>(this IEnumerable<T> values)
 		{
 			return Option<T>.First(values);

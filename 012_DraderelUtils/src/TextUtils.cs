@@ -139,7 +139,7 @@ namespace Draderel.Utils
             return ToString(obj, true);
         }
 
-        public static string ToString(object obj, bool nullString)
+        public static string ToString(this object obj, bool nullString)
         {
             // With nullString false, null stays null.
             if (obj == null)
@@ -449,7 +449,7 @@ namespace Draderel.Utils
         /// <summary>
         /// Only these four exception types give defaultValue; others propagate.
         /// </summary>
-        public static T CatchParseErrors<T>(this object obj, Func<string, T> parser, T defaultValue)
+        public static T CatchParseErrors<T>(this object obj, Func<string, T> parser, T defaultValue = default(T))
         {
             if (obj != null)
                 try

@@ -10,19 +10,20 @@ namespace Draderel.Common
         /// Stopped = 1.
         /// </summary>
         Unknown = -1, // The state cannot be (has not been) retrieved.
+        // The aliases callers use stand where Mono's ToString still returns the names above.
+        NOT_FOUND = NotFound,
         NotFound = 0, // The service is not known on the host server.
+        STOPPED = Stopped,
         Stopped = 1,
         StartPending = 2,
         StopPending = 3,
         Running = 4,
         ContinuePending = 5,
-        PausePending = 6,
-        Paused = 7,
-        NOT_FOUND = NotFound,
-        STOPPED = Stopped,
-        STOP_PENDING = StopPending,
-        PAUSED = Paused,
         PAUSE_PENDING = PausePending,
         PausedPending = PausePending,
+        PausePending = 6,
+        PAUSED = Paused,
+        Paused = 7,
+        STOP_PENDING = StopPending,
     }
 }

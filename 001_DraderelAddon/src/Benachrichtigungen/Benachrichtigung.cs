@@ -11,6 +11,7 @@ using Draderel.Common.Exchange;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
+using Draderel.Utils;
 using Draderel.Wawi.JTL;
 using Draderel.Wawi.JTL.Table;
 using TVersand = Draderel.Wawi.JTL.Table.TVersand;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
+using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Licence;
 using Draderel.Common.Database.Unicorn;

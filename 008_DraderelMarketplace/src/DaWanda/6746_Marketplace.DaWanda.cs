@@ -21,6 +21,7 @@ using Draderel.Marketplace.DaWanda.Schema;
 using Draderel.Utils;
 using Draderel.Wawi.JTL;
 using Draderel.Wawi.JTL.NewTable;
+using Draderel.Wawi.JTL.Table;
 
 namespace Draderel.Marketplace.DaWanda
 {

@@ -122,8 +122,9 @@ namespace Draderel.Marketplace.Hood
             var request = new AuctionInsertBild { shop = Shop, unicorn = unicorn, auctionID = artikel.ShopId };
             request.AddArtikel(artikel, artikelBild);
             request.Send(Shop);
-            if (request.success)
-                onSuccess(null);
+            // The request stores the answer itself and gives the picture the auction id.
+            if (artikelBild.ShopId.HasContent())
+                onSuccess(artikelBild.ShopId);
             else
                 onError(new ItemError("Hood did not accept the picture", false).ToList());
         }

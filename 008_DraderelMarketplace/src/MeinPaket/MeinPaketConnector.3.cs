@@ -424,8 +424,8 @@ namespace Draderel.Marketplace.MeinPaket
             // Both groups go into one Add request. Valid variants are sent with the parent
             // product; the rest are sent as standalone shop articles.
             UploadRequest request = new UploadRequest(access, UploadType.Add, marketplaceSettings, this, retry);
-            request.Add(wawi: wawi, unicorn: unicorn, shop: Shop, vako: artikel, vakoArtikelTasks: updateVakoArtikelList, versandklassenMapping: marketplaceSettings?.VersandKlassenMapping);
-            request.Add(wawi: wawi, unicorn: unicorn, shop: Shop, shopArtikelTasks: addShopArtikelList, versandklassenMapping: marketplaceSettings?.VersandKlassenMapping);
+            request.Add(wawi, unicorn, Shop, artikel, updateVakoArtikelList, marketplaceSettings?.VersandKlassenMapping);
+            request.Add(wawi, unicorn, Shop, addShopArtikelList, marketplaceSettings?.VersandKlassenMapping);
             ExecuteSyncTask<UploadResponse>(request);
         }
     }

@@ -13,6 +13,7 @@ using Draderel.Common.Utils;
 using Draderel.Marketplace.MeinPaket.Comunication;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 
 namespace Draderel.Marketplace.MeinPaket
 {

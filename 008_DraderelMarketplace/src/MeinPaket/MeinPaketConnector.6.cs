@@ -12,6 +12,7 @@ using Draderel.Common.Utils;
 using Draderel.Utils;
 using Draderel.Marketplace.MeinPaket.Comunication;
 using Draderel.Wawi.JTL.NewTable;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 
 namespace Draderel.Marketplace.MeinPaket
 {

@@ -27,6 +27,7 @@ namespace Draderel.Marketplace.MeinPaket
 
         private MeinPaketShopSettings meinPaketShopSettings;
         private ShopSettings settings;
+        private ShopSettings ShopSettings => re;
 
         private string syncApiUrl = "https://de.allyouneed.com/dealerapi/xml";
         private string asyncApiUrl = "https://de.allyouneed.com/dealerapi/xmlAsync";
@@ -236,7 +237,7 @@ namespace Draderel.Marketplace.MeinPaket
 
                     // The result is not used here. The outcome for each task is expected to come
                     // through the task callbacks.
-                    var result = this.ExecuteSyncTask<UploadResponse>(request, true);
+                    this.ExecuteSyncTask<UploadResponse>(request, true);
                 }
             }
             catch (Exception e)
@@ -270,7 +271,7 @@ namespace Draderel.Marketplace.MeinPaket
             UploadRequest request = new UploadRequest(this.access, UploadType.Set, this.marketplaceSettings, this, storeResultInDb);
             request.Add(wawi, unicorn, Shop, artikelList, marketplaceSettings?.VersandKlassenMapping, true);
 
-            var result = this.ExecuteSyncTask<UploadResponse>(request, storeResultInDb);
+            this.ExecuteSyncTask<UploadResponse>(request, storeResultInDb);
         }
 
         public void SetVakoArtikelQuick(Artikel artikel, List<ResultTask<VakoArtikel>> vakoArtikelList)
@@ -311,7 +312,7 @@ namespace Draderel.Marketplace.MeinPaket
             UploadRequest request = new UploadRequest(this.access, UploadType.Set, this.marketplaceSettings, this, storeResultInDb);
             request.Add(wawi, unicorn, Shop, artikel, vakoArtikelListWithStock, marketplaceSettings?.VersandKlassenMapping, true);
 
-            var result = this.ExecuteSyncTask<UploadResponse>(request, storeResultInDb);
+            this.ExecuteSyncTask<UploadResponse>(request, storeResultInDb);
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using System.Net;
 using System.Threading;
 using System.Web;
 using Draderel.Wawi.JTL.NewTable;
+using Draderel.Wawi.JTL.Table;
 using Draderel.Common.Settings.Attributes;
 using Draderel.Wawi.JTL;
 using Draderel.Common.Utils;

@@ -19,7 +19,7 @@ namespace Draderel.Common.Database
         /// </summary>
         private static readonly Dictionary<Type, SqlDataTableCacheObject> sqlDataTableCache = new Dictionary<Type, SqlDataTableCacheObject>();
 
-        public static Parameter GenerateParameter<T>(List<T> inputList)
+        public static Parameter GenerateParameter<T>(this List<T> inputList)
         {
             // Null or empty lists yield no parameter; callers must handle a null result.
             if (inputList == null || inputList.Count == 0)
@@ -34,7 +34,7 @@ namespace Draderel.Common.Database
             return new Parameter { Name = result.sqlType.ParamName, TypeName = result.sqlType.TypeName, Value = result.dataTable, Type = SqlDbType.Structured };
         }
 
-        public static Parameter GenerateParameter<T>(T input)
+        public static Parameter GenerateParameter<T>(this T input)
         {
             if (input == null)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
@@ -114,9 +115,9 @@ namespace Draderel.Common.Database
         protected TableObject(Type enumType)
         {
             this.enumType = enumType;
-            columnKeys = Enum.GetValues(enumType);
+            columnKeys = Enum.GetValues(enumType).Cast<Enum>().Distinct().ToArray();
             // Column numbers are positions in Enum.GetValues, which are ordered by the underlying
-            // enum values, not by declaration order.
+            // enum values, not by declaration order. Alias members (same value) count once.
             ColumnCount = columnKeys.Length;
 
             columnNames = new string[ColumnCount];

@@ -13,6 +13,8 @@ namespace Draderel.Common.Enums
         Name,
         Preis,
         Taric,
-        Herstellungsland
+        Herstellungsland,
+        EAN = Ean,
+        Title = Name,
     }
 }

@@ -11,5 +11,7 @@ namespace Draderel.Common.Enums
         KategorienMax30,
         PortalId,
         Gewicht,
+        Artikelnummer,
+        VPE,
     }
 }

@@ -6,6 +6,8 @@ namespace Draderel.Common.Enums
     public enum Bestellstate
     {
         Open,
-        Editable
+        Editable,
+        BESTELLUNG,
+        BEZAHLT,
     }
 }

@@ -164,8 +164,6 @@ namespace Draderel.Common.Enums
         VAKO_INNER_EBENE,
         STOCK_MINUS,
         StockBelowOneCanBeMapped,
-        Versandbestätigung,
-        Bestellungsabwicklung,
         Order_42 = AuftragsbestätigungDurchHändler,
         Bestellung_14 = Logistiker,
         Bestellung_16 = TeilVersand,

@@ -63,6 +63,10 @@ namespace Draderel.Common.Interface
         TransofluxDE,
         Post,
         Unbekanntes_Etikett_erstellt_von_DHL,
+        Spedition_Guettler,
+        Other_Hauler,
+        Trans_FM,
+        SonstigerDienstleister,
         DHL = Dhl,
         DPD = Dpd,
         UPS = Ups,
@@ -79,11 +83,7 @@ namespace Draderel.Common.Interface
         TOMBA = Tomba,
         Der_Courier = DerCourier,
         Kuhe_Nagel = KuehneNagel,
-        Spedition_Guettler = SpeditionGuettler,
-        Other_Hauler = Hauler,
         IDS_Logistik = Ids,
         PosteItaliane = PostItaliane,
-        Trans_FM = TransFm,
-        SonstigerDienstleister = Other,
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Draderel.Utils;
 
 namespace Draderel.Common.Interface
 {

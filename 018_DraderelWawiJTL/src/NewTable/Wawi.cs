@@ -19,7 +19,9 @@ namespace Draderel.Wawi.JTL.NewTable
     public enum ArtikelAttributType
     {
         Titel = 0,
-        Wert = 1
+        Wert = 1,
+        WAWIFIELD1 = Titel,
+        WAWIATTRIBUTE = Wert
     }
 
     /// <summary>
@@ -32,7 +34,10 @@ namespace Draderel.Wawi.JTL.NewTable
         /// </summary>
         Name = 1,
         Beschreibung = 2,
-        KurzBeschreibung = 3
+        KurzBeschreibung = 3,
+        NAME = Name,
+        BESCREIBUNG = Beschreibung,
+        KURZBESCHREIBUNG = KurzBeschreibung
     }
 
     /// <summary>

@@ -6,6 +6,9 @@ using System.Text;
 using System.Web;
 using Draderel.Addon.de.smstrade.gateway;
 using Draderel.Addon.Katalogdaten.unicornEAN.Response;
+using Answer = Draderel.Addon.Katalogdaten.unicornEAN.Response.Answer;
+using Answers = Draderel.Addon.Katalogdaten.unicornEAN.Response.Answers;
+using AnswerState = Draderel.Addon.Katalogdaten.unicornEAN.Response.AnswerState;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Licence;
@@ -262,7 +265,7 @@ namespace Draderel.Addon.Benachrichtigungen.Carrier
             var result = mwr.GetResponse();
         }
 
-		private static string generateText(string text, Sending sending, string firmaName, string firmaUrl)
+		internal static string generateText(string text, Sending sending, string firmaName, string firmaUrl)
 		{
 			var anrede = "Sehr geehrter Kunde";
 

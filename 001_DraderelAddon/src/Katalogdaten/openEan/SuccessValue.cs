@@ -12,6 +12,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
 		ChecksumFehler,
 		EANFalsch,
 		EANNichtGlobal,
-		AccessLimit
+		AccessLimit,
+		Success = OK
 	}
 }

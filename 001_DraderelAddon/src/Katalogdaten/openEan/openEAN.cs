@@ -13,6 +13,8 @@ using Draderel.Common.Settings;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
+using THersteller = Draderel.Wawi.JTL.Table.THersteller;
+using TAttribut = Draderel.Wawi.JTL.Table.TAttribut;
 
 namespace Draderel.Addon.Katalogdaten.openEan
 {

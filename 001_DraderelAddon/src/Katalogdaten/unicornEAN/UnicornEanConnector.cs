@@ -7,9 +7,14 @@ using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Addon.Katalogdaten.unicornEAN.Communication;
 using Draderel.Addon.Katalogdaten.unicornEAN.Response;
+using Answer = Draderel.Addon.Katalogdaten.unicornEAN.Response.Answer;
+using Answers = Draderel.Addon.Katalogdaten.unicornEAN.Response.Answers;
+using AnswerState = Draderel.Addon.Katalogdaten.unicornEAN.Response.AnswerState;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
+using THersteller = Draderel.Wawi.JTL.Table.THersteller;
+using TAttribut = Draderel.Wawi.JTL.Table.TAttribut;
 
 namespace Draderel.Addon.Katalogdaten.unicornEAN
 {
@@ -25,8 +30,8 @@ namespace Draderel.Addon.Katalogdaten.unicornEAN
         public bool unicornEanActiveAttribute;
 
         private const string attributLastUse = "unicorn|Katalogdaten|last update U";
-        private const string Url = "http://storage.example";
-        private const string ApiKey = "YOUR_API_KEY";
+        internal const string Url = "http://storage.example";
+        internal const string ApiKey = "YOUR_API_KEY";
 
         public UnicornEanConnector(UShop shop, ShopSettings shopSettings) : base(shop, shopSettings)
         {

@@ -148,6 +148,7 @@ namespace Draderel.Marketplace.DaWanda.Schema {
         public string company { get; set; }
         public string street { get; set; }
         public string line { get; set; }
+        public string line2 { get; set; }
         public string zip { get; set; }
         public string city { get; set; }
         public string country { get; set; }

@@ -125,7 +125,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 			return artikel;
 		}
 
-		public static T ToAnschrift<T>(Address address) where T : Anschrift, new()
+		public static T ToAnschrift<T>(this Address address) where T : Anschrift, new()
 		{
 			var street = address.Street;
 			var number = address.HouseNumber;

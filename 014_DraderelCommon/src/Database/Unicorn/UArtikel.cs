@@ -305,6 +305,12 @@ namespace Draderel.Common.Database.Unicorn
       Option1,
       Option2,
       PortalIdSync,
+      ObjectClass = Type,
+      InfoUpdated = LastCheck,
+      RWertNeu = LastProcess,
+      kArtikel = WawiArtId,
+      nModulo = WawiArtId,
+      Deleted = Playground,
     }
 
     public enum OptionNumber

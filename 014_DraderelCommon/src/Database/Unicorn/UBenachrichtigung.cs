@@ -24,6 +24,7 @@ namespace Draderel.Common.Database.Unicorn
             SMS,
             EMail,
             SendDate,
+            Logistikparter = Logistiker,
         }
 
         #endregion

@@ -41,6 +41,11 @@ namespace Draderel.Common.Database.Unicorn
             Tracking,
             InLogistics,
             Locked,
+            Shop = ShopId,
+            kBestellung = ID,
+            kBestellung_Wawi = WawiOrderId,
+            BestellDatum = OrderDate,
+            Version = Playground,
         }
 
         #endregion

@@ -44,7 +44,8 @@ namespace Draderel.Common.Database.Unicorn
             MarketplaceShopId,
             Option1,
             Option2,
-            AddedToQueue
+            AddedToQueue,
+            JtlShop = UnicornShopId,
         }
         #endregion Columns enum
 

@@ -19,6 +19,7 @@ namespace Draderel.Common.Database.Unicorn
             Kurzbeschreibung,
             Langbeschreibung,
             Attribute,
+            Ean = EAN,
         }
 
         #endregion

@@ -12,7 +12,8 @@ namespace Draderel.Common.Database.Unicorn
       ID = 0,
       DateTime = 1,
       Type = 2,
-      Message = 3
+      Message = 3,
+      Titel = Type,
     }
 
     public ULastError() : base(typeof (Columns))

@@ -8,6 +8,7 @@ namespace Draderel.Common.Database.Unicorn
     using Interface;
 
     using Utils;
+    using Draderel.Utils;
 
     /// <summary>
     /// Maps an article to the article number used for it in one shop; rows are keyed by shop id and

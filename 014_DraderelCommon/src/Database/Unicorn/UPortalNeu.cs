@@ -58,7 +58,8 @@ namespace Draderel.Common.Database.Unicorn
             Marketplace,
             PortalId,
             Ean,
-            Sync
+            Sync,
+            Uploaded = Sync,
         }
 
         #endregion Columns enum

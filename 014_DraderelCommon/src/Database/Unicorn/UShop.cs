@@ -37,7 +37,9 @@ namespace Draderel.Common.Database.Unicorn
 
             IsLogistican,
 
-            IsRestoreable
+            IsRestoreable,
+            Id = ID,
+            ShopId = ID,
         }
 
         public UShop() : base(typeof(Columns))

@@ -4,6 +4,7 @@ namespace Draderel.Common.Database.Unicorn
     using System.Threading;
 
     using Utils;
+    using Draderel.Utils;
 
     /// <summary>
     /// Status row of a running task, identified by shop, type name, sync type and modulo.
@@ -30,7 +31,8 @@ namespace Draderel.Common.Database.Unicorn
 
             LastUpdate,
 
-            CurrentJob
+            CurrentJob,
+            State = Status,
         }
 
         #region Static

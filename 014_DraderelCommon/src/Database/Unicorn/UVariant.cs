@@ -44,7 +44,9 @@ namespace Draderel.Common.Database.Unicorn
             ScheduledReason,
             InactiveReason,
             Option1,
-            Option2
+            Option2,
+            kArtikel = WawiArtId,
+            nModulo = WawiArtId,
         }
 
         public enum Flag
@@ -53,6 +55,8 @@ namespace Draderel.Common.Database.Unicorn
             EanUploaded,
             UploadReport,
             ReportUploaded,
+            EanNotFound1,
+            EanNotFound2,
         }
 
         public override string TableName => "tVariant";

@@ -8,6 +8,9 @@ using Draderel.Common.Logging;
 using Draderel.Utils;
 using Draderel.Common.Utils;
 using Draderel.Addon.Katalogdaten.unicornEAN.Response;
+using Answer = Draderel.Addon.Katalogdaten.unicornEAN.Response.Answer;
+using Answers = Draderel.Addon.Katalogdaten.unicornEAN.Response.Answers;
+using AnswerState = Draderel.Addon.Katalogdaten.unicornEAN.Response.AnswerState;
 using Newtonsoft.Json;
 
 namespace Draderel.Addon.Katalogdaten.unicornEAN.Communication
