@@ -65,9 +65,6 @@ namespace Draderel.Addon
 				addons.Add(new UnicornEanConnector(shop, shopSettings));
 				addons.Add(new IcecatConnector(shop, shopSettings));
 				addons.Add(new OpenEanConnector(shop, shopSettings));
-			}
-			if (shopSettings.PortalWizard)
-			{
 				addons.Add(new EanPortalCollector(shop, shopSettings));
 			}
 			if (shopSettings.TextSpinning)

@@ -62,6 +62,26 @@ namespace Draderel.Utils
         Append = ThreePoints,
 
         Empty = NoPoint,
+
+        Keine = NoPoint,
+
+        Zero = NoPoint,
+
+        Drei = ThreePoints,
+
+        Three = ThreePoints,
+
+        ThreeThird = ThreePoints,
+
+        Pdots = ThreePoints,
+
+        DOTSFORDROP = ThreePoints,
+
+        MIDDLE = OnePoint,
+
+        Right = ThreePoints,
+
+        Char = OnePoint,
     }
 
     public enum SecurityProtocolLevel

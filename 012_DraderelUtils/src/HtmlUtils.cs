@@ -48,7 +48,7 @@ namespace Draderel.Utils
             return htmlText.Replace(Environment.NewLine, "<br>").Replace("\r\n", "<br>").Replace("\n", "<br>");
         }
 
-        public static string ReplaceBr(string htmlText, string additionBefore = "")
+        public static string ReplaceBr(this string htmlText, string additionBefore = "")
         {
             return htmlText.Replace("<br>", additionBefore + Environment.NewLine)
                 .Replace("< br/>", additionBefore + Environment.NewLine)
@@ -503,7 +503,7 @@ namespace Draderel.Utils
         /// <param name="url">URL to check</param>
         /// <param name="alloweRedirect"></param>
         /// <returns></returns>
-        public static bool checkURL(string url, bool alloweRedirect = true)
+        public static bool checkURL(this string url, bool alloweRedirect = true)
         {
             if (url == null || !url.HasContent(false))
             {

@@ -21,7 +21,7 @@ namespace Draderel.Utils
             return HttpUtils.Get(uri, Encoding.Default, new Dictionary<string, string>(), false, validateSslCert);
         }
 
-        public static string Get(string uri, Encoding encoding, bool validateSslCert = false)
+        public static string Get(this string uri, Encoding encoding, bool validateSslCert = false)
         {
             return HttpUtils.Get(uri, encoding, new Dictionary<string, string>(), false, validateSslCert);
         }

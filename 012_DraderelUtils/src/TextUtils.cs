@@ -207,8 +207,9 @@ namespace Draderel.Utils
             return noPoints ? Cut(value, maxLength, Points.NoPoint) : Cut(value, maxLength);
         }
 
-        public static string Cut(this string value, int maxLength, Points pointsAfterCut = Points.NotSpecified, bool removeLastWhitespaces = true)
+        public static string Cut(this string value, int maxLength, Points maxPoints = Points.NotSpecified, bool removeLastWhitespaces = true)
         {
+            var pointsAfterCut = maxPoints;
             if (value == null)
                 return null;            // As done by string.Substring on null
 
@@ -703,7 +704,7 @@ namespace Draderel.Utils
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        public static string RemoveSonderzeichen(string text)
+        public static string RemoveSonderzeichen(this string text)
         {
             // Only ASCII letters and digits remain, so umlauts and spaces go too; ConvertUmlaute
             // first keeps umlauts as ae, oe, ue. null gives an empty string.
@@ -724,7 +725,7 @@ namespace Draderel.Utils
         /// <param name="text"></param>
         /// <param name="stringsToReplace"></param>
         /// <returns></returns>
-        public static string ReplaceStrings(string text, string[] stringsToReplace, string replaceWith)
+        public static string ReplaceStrings(this string text, string[] stringsToReplace, string replaceWith)
         {
             // Blank text is returned unchanged. Strings are replaced in array order, each on the
             // previous result. An empty or null entry throws.
@@ -743,7 +744,7 @@ namespace Draderel.Utils
         /// <param name="text"></param>
         /// <param name="replacements">key -> value (replace each key with the value).</param>
         /// <returns></returns>
-        public static string ReplaceStrings(string text, Dictionary<string, string> replacements)
+        public static string ReplaceStrings(this string text, Dictionary<string, string> replacements)
         {
             // Replacements run in dictionary enumeration order and chain: {"a": "b", "b": "c"}
             // turns "a" into "c" if "a" comes first, otherwise into "b". An empty key throws.

@@ -4,7 +4,7 @@ namespace CDiscountAPI {
     // Data contracts of the marketplace API that MarketplaceAPIServiceClient and the CDiscount connector use,
     // each with only the members the connector reads or sets (the messages the connector never sends or reads stay empty).
     
-    [DataContract(Name="Address", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class Address {
         [DataMember] public string Address1 { get; set; }
         [DataMember] public string Address2 { get; set; }
@@ -20,60 +20,36 @@ namespace CDiscountAPI {
         [DataMember] public string Street { get; set; }
         [DataMember] public string ZipCode { get; set; }
     }
-    
-    [DataContract(Name="BrandListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class BrandListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="CategoryTree", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class BrandListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class CategoryTree {
         [DataMember] public CategoryTreeModel[] ChildrenCategoryList { get; set; }
     }
-    
-    [DataContract(Name="CategoryTreeMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class CategoryTreeMessage : ServiceBaseMessage {
         [DataMember] public CategoryTree CategoryTree { get; set; }
     }
-    
-    [DataContract(Name="CategoryTreeModel", Namespace="http://www.cdiscount.com")]
-    public partial class CategoryTreeModel {
-    }
-    
-    [DataContract(Name="CloseDiscussionRequest", Namespace="http://www.cdiscount.com")]
-    public partial class CloseDiscussionRequest {
-    }
-    
-    [DataContract(Name="CloseDiscussionResultMessage", Namespace="http://www.cdiscount.com")]
-    public partial class CloseDiscussionResultMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ContextMessage", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class CategoryTreeModel { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class CloseDiscussionRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class CloseDiscussionResultMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public partial class ContextMessage {
         [DataMember] public int CatalogID { get; set; }
         [DataMember] public string CustomerID { get; set; }
         [DataMember] public int CustomerPoolID { get; set; }
         [DataMember] public int SiteID { get; set; }
     }
-    
-    [DataContract(Name="Country", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public enum Country {
         [EnumMember()] Fr = 0,
     }
-    
-    [DataContract(Name="CreateRefundVoucherMessage", Namespace="http://www.cdiscount.com")]
-    public partial class CreateRefundVoucherMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="CreateRefundVoucherRequest", Namespace="http://www.cdiscount.com")]
-    public partial class CreateRefundVoucherRequest {
-    }
-    
-    [DataContract(Name="Currency", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class CreateRefundVoucherMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class CreateRefundVoucherRequest { }
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public enum Currency {
         [EnumMember()] Eur = 0,
     }
-    
-    [DataContract(Name="Customer", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class Customer {
         [DataMember] public Civility Civility { get; set; }
         [DataMember] public string CustomerId { get; set; }
@@ -83,185 +59,96 @@ namespace CDiscountAPI {
         [DataMember] public string MobilePhone { get; set; }
         [DataMember] public string Phone { get; set; }
     }
-    
-    [DataContract(Name="DiscussionMailGuidCreationRequestMessage", Namespace="http://www.cdiscount.com")]
-    public partial class DiscussionMailGuidCreationRequestMessage {
-    }
-    
-    [DataContract(Name="DiscussionMailGuidCreationResultMessage", Namespace="http://www.cdiscount.com")]
-    public partial class DiscussionMailGuidCreationResultMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="DiscussionMailListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class DiscussionMailListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="Error", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class DiscussionMailGuidCreationRequestMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class DiscussionMailGuidCreationResultMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class DiscussionMailListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class Error {
         [DataMember] public ErrorTypeEnum ErrorType { get; set; }
         [DataMember] public string Message { get; set; }
     }
-    
-    [DataContract(Name="ErrorTypeEnum", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum ErrorTypeEnum {
         [EnumMember()] OrderStateIncoherent = 0,
         [EnumMember()] OrderLineIncoherentState = 1,
     }
-    
-    [DataContract(Name="FulfilmentActivationMessage", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentActivationMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="FulfilmentActivationReportMessage", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentActivationReportMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="FulfilmentActivationReportRequest", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentActivationReportRequest {
-    }
-    
-    [DataContract(Name="FulfilmentActivationRequest", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentActivationRequest {
-    }
-    
-    [DataContract(Name="FulfilmentDeliveryDocumentMessage", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentDeliveryDocumentMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="FulfilmentDeliveryDocumentRequest", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentDeliveryDocumentRequest {
-    }
-    
-    [DataContract(Name="FulfilmentOnDemandOrderLineFilter", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentOnDemandOrderLineFilter {
-    }
-    
-    [DataContract(Name="FulfilmentOnDemandSupplyOrderRequest", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentOnDemandSupplyOrderRequest {
-    }
-    
-    [DataContract(Name="FulfilmentOrderLineListToSupplyMessage", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentOrderLineListToSupplyMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="FulfilmentProductRequest", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentProductRequest {
-    }
-    
-    [DataContract(Name="FulfilmentSupplyOrderRequest", Namespace="http://www.cdiscount.com")]
-    public partial class FulfilmentSupplyOrderRequest {
-    }
-    
-    [DataContract(Name="GetDiscussionMailListRequest", Namespace="http://www.cdiscount.com")]
-    public partial class GetDiscussionMailListRequest {
-    }
-    
-    [DataContract(Name="GlobalConfigurationMessage", Namespace="http://www.cdiscount.com")]
-    public partial class GlobalConfigurationMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="HeaderMessage", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentActivationMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentActivationReportMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentActivationReportRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentActivationRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentDeliveryDocumentMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentDeliveryDocumentRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentOnDemandOrderLineFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentOnDemandSupplyOrderRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentOrderLineListToSupplyMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentProductRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class FulfilmentSupplyOrderRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class GetDiscussionMailListRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class GlobalConfigurationMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public partial class HeaderMessage {
         [DataMember] public ContextMessage Context { get; set; }
         [DataMember] public LocalizationMessage Localization { get; set; }
         [DataMember] public SecurityContext Security { get; set; }
         [DataMember] public string Version { get; set; }
     }
-    
-    [DataContract(Name="IdentifierRequest", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class IdentifierRequest {
         [DataMember] public IdentifierTypeEnum IdentifierType { get; set; }
         [DataMember] public string[] ValueList { get; set; }
     }
-    
-    [DataContract(Name="IdentifierTypeEnum", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum IdentifierTypeEnum {
         [EnumMember()] EAN = 0,
     }
-    
-    [DataContract(Name="Language", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public enum Language {
         [EnumMember()] Fr = 0,
     }
-    
-    [DataContract(Name="LocalizationMessage", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public partial class LocalizationMessage {
         [DataMember] public Country Country { get; set; }
         [DataMember] public Currency Currency { get; set; }
         [DataMember] public int DecimalPosition { get; set; }
         [DataMember] public Language Language { get; set; }
     }
-    
-    [DataContract(Name="ManageParcelRequest", Namespace="http://www.cdiscount.com")]
-    public partial class ManageParcelRequest {
-    }
-    
-    [DataContract(Name="ManageParcelResultMessage", Namespace="http://www.cdiscount.com")]
-    public partial class ManageParcelResultMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ModelFilter", Namespace="http://www.cdiscount.com")]
-    public partial class ModelFilter {
-    }
-    
-    [DataContract(Name="Offer", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ManageParcelRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ManageParcelResultMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ModelFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class Offer {
         [DataMember] public OfferStateEnum OfferState { get; set; }
         [DataMember] public string SellerProductId { get; set; }
     }
-    
-    [DataContract(Name="OfferFilter", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OfferFilter {
         [DataMember] public string[] SellerProductIdList { get; set; }
     }
-    
-    [DataContract(Name="OfferFilterPaginated", Namespace="http://www.cdiscount.com")]
-    public partial class OfferFilterPaginated {
-    }
-    
-    [DataContract(Name="OfferIntegrationReportMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OfferFilterPaginated { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OfferIntegrationReportMessage : ServiceBaseMessage {
         [DataMember] public int NumberOfErrors { get; set; }
         [DataMember] public long PackageId { get; set; }
     }
-    
-    [DataContract(Name="OfferListMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OfferListMessage : ServiceBaseMessage {
         [DataMember] public Offer[] OfferList { get; set; }
     }
-    
-    [DataContract(Name="OfferListPaginatedMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OfferListPaginatedMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="OfferPackageRequest", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OfferListPaginatedMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OfferPackageRequest {
         [DataMember] public string ZipFileFullPath { get; set; }
     }
-    
-    [DataContract(Name="OfferQuestionFilter", Namespace="http://www.cdiscount.com")]
-    public partial class OfferQuestionFilter {
-    }
-    
-    [DataContract(Name="OfferQuestionListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OfferQuestionListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="OfferStateActionRequest", Namespace="http://www.cdiscount.com")]
-    public partial class OfferStateActionRequest {
-    }
-    
-    [DataContract(Name="OfferStateEnum", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OfferQuestionFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OfferQuestionListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OfferStateActionRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum OfferStateEnum {
         [EnumMember()] Active = 0,
         [EnumMember()] Archived = 1,
     }
-    
-    [DataContract(Name="OfferStateReportMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OfferStateReportMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="Order", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OfferStateReportMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class Order {
         [DataMember] public Address BillingAddress { get; set; }
         [DataMember] public System.DateTime CreationDate { get; set; }
@@ -274,16 +161,9 @@ namespace CDiscountAPI {
         [DataMember] public decimal ValidatedTotalShippingCharges { get; set; }
         [DataMember] public Voucher[] VoucherList { get; set; }
     }
-    
-    [DataContract(Name="OrderClaimFilter", Namespace="http://www.cdiscount.com")]
-    public partial class OrderClaimFilter {
-    }
-    
-    [DataContract(Name="OrderClaimListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OrderClaimListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="OrderFilter", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderClaimFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderClaimListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OrderFilter {
         [DataMember] public System.Nullable<System.DateTime> BeginCreationDate { get; set; }
         [DataMember] public System.Nullable<System.DateTime> BeginModificationDate { get; set; }
@@ -294,16 +174,9 @@ namespace CDiscountAPI {
         [DataMember] public OrderTypeEnum OrderType { get; set; }
         [DataMember] public OrderStateEnum[] States { get; set; }
     }
-    
-    [DataContract(Name="OrderIntegrationMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OrderIntegrationMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="OrderIntegrationRequest", Namespace="http://www.cdiscount.com")]
-    public partial class OrderIntegrationRequest {
-    }
-    
-    [DataContract(Name="OrderLine", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderIntegrationMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderIntegrationRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OrderLine {
         [DataMember] public AcceptationStateEnum AcceptationState { get; set; }
         [DataMember] public string Name { get; set; }
@@ -314,21 +187,13 @@ namespace CDiscountAPI {
         [DataMember] public string Sku { get; set; }
         [DataMember] public string SkuParent { get; set; }
     }
-    
-    [DataContract(Name="OrderListMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class OrderListMessage : ServiceBaseMessage {
         [DataMember] public Order[] OrderList { get; set; }
     }
-    
-    [DataContract(Name="OrderQuestionFilter", Namespace="http://www.cdiscount.com")]
-    public partial class OrderQuestionFilter {
-    }
-    
-    [DataContract(Name="OrderQuestionListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OrderQuestionListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="OrderStateEnum", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderQuestionFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderQuestionListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum OrderStateEnum {
         [EnumMember()] CancelledByCustomer = 0,
         [EnumMember()] WaitingForSellerAcceptation = 1,
@@ -356,35 +221,22 @@ namespace CDiscountAPI {
         [EnumMember()] BeingValidatedFianet = 23,
         [EnumMember()] ValidatedFianet = 24,
     }
-    
-    [DataContract(Name="OrderStatusMessage", Namespace="http://www.cdiscount.com")]
-    public partial class OrderStatusMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="OrderStatusRequest", Namespace="http://www.cdiscount.com")]
-    public partial class OrderStatusRequest {
-    }
-    
-    [DataContract(Name="OrderTypeEnum", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderStatusMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class OrderStatusRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum OrderTypeEnum {
         [EnumMember()] None = 0,
     }
-    
-    [DataContract(Name="PackageFilter", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class PackageFilter {
         [DataMember] public long PackageID { get; set; }
     }
-    
-    [DataContract(Name="ParcelShopListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class ParcelShopListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ProductByIdentifier", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ParcelShopListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ProductByIdentifier {
         [DataMember] public bool HasError { get; set; }
     }
-    
-    [DataContract(Name="ProductConditionEnum", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum ProductConditionEnum {
         [EnumMember()] None = 0,
         [EnumMember()] LikeNew = 1,
@@ -394,51 +246,31 @@ namespace CDiscountAPI {
         [EnumMember()] Refurbished = 5,
         [EnumMember()] New = 6,
     }
-    
-    [DataContract(Name="ProductFilter", Namespace="http://www.cdiscount.com")]
-    public partial class ProductFilter {
-    }
-    
-    [DataContract(Name="ProductIntegrationReportMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ProductFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ProductIntegrationReportMessage : ServiceBaseMessage {
         [DataMember] public int NumberOfErrors { get; set; }
         [DataMember] public long PackageId { get; set; }
         [DataMember] public string PackageIntegrationStatus { get; set; }
     }
-    
-    [DataContract(Name="ProductListByIdentifierMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ProductListByIdentifierMessage : ServiceBaseMessage {
         [DataMember] public ProductByIdentifier[] ProductListByIdentifier { get; set; }
     }
-    
-    [DataContract(Name="ProductListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class ProductListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ProductMatchingFileMessage", Namespace="http://www.cdiscount.com")]
-    public partial class ProductMatchingFileMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ProductModelListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class ProductModelListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ProductPackageRequest", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ProductListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ProductMatchingFileMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ProductModelListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ProductPackageRequest {
         [DataMember] public string ZipFileFullPath { get; set; }
     }
-    
-    [DataContract(Name="ProductStockListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class ProductStockListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="RefundInformation", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class ProductStockListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class RefundInformation {
         [DataMember] public decimal Amount { get; set; }
         [DataMember] public int MotiveId { get; set; }
     }
-    
-    [DataContract(Name="RefundMotive", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum RefundMotive {
         [EnumMember()] VendorRejection = 131,
         [EnumMember()] ClientCancellation = 132,
@@ -449,69 +281,30 @@ namespace CDiscountAPI {
         [EnumMember()] NoClientWithDrawal = 137,
         [EnumMember()] ProductStockUnavailable = 138,
     }
-    
-    [DataContract(Name="RelayIntegrationReportMessage", Namespace="http://www.cdiscount.com")]
-    public partial class RelayIntegrationReportMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="RelaysFileDepositMessage", Namespace="http://www.cdiscount.com")]
-    public partial class RelaysFileDepositMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="RelaysFileFilter", Namespace="http://www.cdiscount.com")]
-    public partial class RelaysFileFilter {
-    }
-    
-    [DataContract(Name="RelaysFileIntegrationRequest", Namespace="http://www.cdiscount.com")]
-    public partial class RelaysFileIntegrationRequest {
-    }
-    
-    [DataContract(Name="SecurityContext", Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class RelayIntegrationReportMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class RelaysFileDepositMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class RelaysFileFilter { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class RelaysFileIntegrationRequest { }
+    [DataContract(Namespace="http://schemas.datacontract.org/2004/07/Cdiscount.Framework.Core.Communication.Messages")]
     public partial class SecurityContext {
         [DataMember] public string TokenId { get; set; }
         [DataMember] public string UserName { get; set; }
     }
-    
-    [DataContract(Name="SellerIndicatorsMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SellerIndicatorsMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="SellerMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SellerMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="SellerRefundRequestMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SellerRefundRequestMessage {
-    }
-    
-    [DataContract(Name="SellerRefundResultMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SellerRefundResultMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="ServiceBaseMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SellerIndicatorsMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SellerMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SellerRefundRequestMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SellerRefundResultMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ServiceBaseMessage {
         [DataMember] public Error[] ErrorList { get; set; }
         [DataMember] public string ErrorMessage { get; set; }
         [DataMember] public bool OperationSuccess { get; set; }
     }
-    
-    [DataContract(Name="SupplyOrderMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SupplyOrderMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="SupplyOrderReportListMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SupplyOrderReportListMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="SupplyOrderReportMessage", Namespace="http://www.cdiscount.com")]
-    public partial class SupplyOrderReportMessage : ServiceBaseMessage {
-    }
-    
-    [DataContract(Name="SupplyOrderRequest", Namespace="http://www.cdiscount.com")]
-    public partial class SupplyOrderRequest {
-    }
-    
-    [DataContract(Name="ValidateOrder", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SupplyOrderMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SupplyOrderReportListMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SupplyOrderReportMessage : ServiceBaseMessage { }
+    [DataContract(Namespace="http://www.cdiscount.com")] public partial class SupplyOrderRequest { }
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ValidateOrder {
         [DataMember] public string CarrierName { get; set; }
         [DataMember] public ValidateOrderLine[] OrderLineList { get; set; }
@@ -520,47 +313,39 @@ namespace CDiscountAPI {
         [DataMember] public string TrackingNumber { get; set; }
         [DataMember] public string TrackingUrl { get; set; }
     }
-    
-    [DataContract(Name="ValidateOrderLine", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ValidateOrderLine {
         [DataMember] public AcceptationStateEnum AcceptationState { get; set; }
         [DataMember] public ProductConditionEnum ProductCondition { get; set; }
         [DataMember] public string SellerProductId { get; set; }
     }
-    
-    [DataContract(Name="ValidateOrderLineResult", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ValidateOrderLineResult {
         [DataMember] public Error[] Errors { get; set; }
     }
-    
-    [DataContract(Name="ValidateOrderListMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ValidateOrderListMessage {
         [DataMember] public ValidateOrder[] OrderList { get; set; }
     }
-    
-    [DataContract(Name="ValidateOrderResult", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ValidateOrderResult {
         [DataMember] public Error[] Errors { get; set; }
         [DataMember] public ValidateOrderLineResult[] ValidateOrderLineResults { get; set; }
     }
-    
-    [DataContract(Name="ValidationResultMessage", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class ValidationResultMessage : ServiceBaseMessage {
         [DataMember] public ValidateOrderResult[] ValidateOrderResults { get; set; }
     }
-    
-    [DataContract(Name="Voucher", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public partial class Voucher {
         [DataMember] public System.Nullable<System.DateTime> CreateDate { get; set; }
         [DataMember] public RefundInformation RefundInformation { get; set; }
         [DataMember] public System.Nullable<VoucherSourceActor> Source { get; set; }
     }
-    
-    [DataContract(Name="VoucherSourceActor", Namespace="http://www.cdiscount.com")]
+    [DataContract(Namespace="http://www.cdiscount.com")]
     public enum VoucherSourceActor {
         [EnumMember()] Seller = 0,
         [EnumMember()] Customer = 1,
         [EnumMember()] Cdiscount = 2,
     }
-    
 }

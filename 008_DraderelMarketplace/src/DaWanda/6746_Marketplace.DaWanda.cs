@@ -21,7 +21,7 @@ using Draderel.Marketplace.DaWanda.Schema;
 using Draderel.Utils;
 using Draderel.Wawi.JTL;
 using Draderel.Wawi.JTL.NewTable;
-using Draderel.Wawi.JTL.Table;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 
 namespace Draderel.Marketplace.DaWanda
 {

@@ -11,7 +11,7 @@ using System.Net;
 using System.Threading;
 using System.Web;
 using Draderel.Wawi.JTL.NewTable;
-using Draderel.Wawi.JTL.Table;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 using Draderel.Common.Settings.Attributes;
 using Draderel.Wawi.JTL;
 using Draderel.Common.Utils;

@@ -69,9 +69,9 @@ namespace Draderel.Common.Database
         {
             string columnName = Instance.GetColumnName(column);
 
-            // The first clause always opens with WHERE, so the concat argument of the first call
-            // is dropped.
-            @where.AppendFormat(" {0} ", @where.Length == 0 ? "WHERE" : concat);
+            // The first clause opens with WHERE instead of its concat argument; an opening
+            // parenthesis in concat is kept.
+            @where.AppendFormat(" {0} ", @where.Length == 0 ? (concat.EndsWith("(") ? "WHERE (" : "WHERE") : concat);
             @where.AppendFormat("{0} {1}", columnName, op);
         }
 
@@ -115,10 +115,10 @@ namespace Draderel.Common.Database
             // parameters of insert and update.
             string valueName = "w" + columnName;
 
-            string beg = @where.Length == 0 ? "WHERE" : concat;
+            string beg = @where.Length == 0 ? (concat.EndsWith("(") ? "WHERE (" : "WHERE") : concat;
             // The end text, such as a closing parenthesis, is dropped on the first clause, just as
-            // concat is.
-            string end2 = @where.Length == 0 ? string.Empty : end;
+            // concat is, unless concat opens a parenthesis that is kept (see beg).
+            string end2 = @where.Length == 0 && !concat.EndsWith("(") ? string.Empty : end;
 
             @where.AppendFormat(" {0} ", beg);
 

@@ -524,7 +524,10 @@ namespace Draderel.Common.Database
             return new UpdateAction(Execute, table);
         }
 
-        public void Save<From>(From from) where From : TableObject, new()
+        public void Save<From>(From from) where From : TableObject, new() => Save(from, from.AutoIncrement);
+
+        /// <param name="autoIncrement">Passed to the insert: true leaves the key column to the database.</param>
+        public void Save<From>(From from, bool autoIncrement) where From : TableObject, new()
         {
             // Without a primary key there is no way to decide between insert and update.
             if (!from.HasId)
@@ -535,7 +538,7 @@ namespace Draderel.Common.Database
             {
                 // A row matching this object's key means update; no match means insert.
                 if (this.Select<From>().Where(from).ExecuteFirst() == null)
-                    this.ExecuteInsertInternal(new InsertAction(Execute, from, from.AutoIncrement));
+                    this.ExecuteInsertInternal(new InsertAction(Execute, from, autoIncrement));
                 else
                     this.Update(from).Execute();
             }

@@ -191,6 +191,13 @@ namespace Draderel.Common.Database
             set { columnValues[nr] = value; }
         }
 
+        /// <returns>Value of tabular data in the given column; dynamic, so rows read it straight into typed properties.</returns>
+        public dynamic this[Enum column]
+        {
+            get { return this[GetColumnNr(column)]; }
+            set { this[GetColumnNr(column)] = value; }
+        }
+
         /// <returns>Is the column number the PK column?</returns>
         public bool IsPk(int number)
         {

@@ -19,6 +19,10 @@ namespace Draderel.Common.Exceptions
 
         public long Code { get; private set; }
         public string Message { get; private set; }
+        /// <summary>Same as <see cref="Message" />.</summary>
+        public string ErrorText => Message;
+        /// <summary>Same as <see cref="Code" />.</summary>
+        public long ErrorCode => Code;
         public ErrorValue Type { get; private set; }
         public object Param1 { get; private set; }
         public object Param2 { get; private set; }
@@ -106,7 +110,8 @@ namespace Draderel.Common.Exceptions
         }
 
         /// <summary>
-        /// The predefined error whose message the given text contains (case-insensitive), or null.
+        /// The predefined error whose message the given text contains (case-insensitive), the
+        /// longest such message winning ("Parent article not found" before "Article not found"), or null.
         /// </summary>
         public static ItemError TryGetUnknownError(string message)
         {
@@ -114,7 +119,7 @@ namespace Draderel.Common.Exceptions
             {
                 return null;
             }
-            return Catalog.FirstOrDefault(error => message.IndexOf(error.Message, StringComparison.OrdinalIgnoreCase) >= 0);
+            return Catalog.Where(error => message.IndexOf(error.Message, StringComparison.OrdinalIgnoreCase) >= 0).OrderByDescending(error => error.Message.Length).FirstOrDefault();
         }
 
         private static List<ItemError> Catalog

@@ -354,6 +354,11 @@ namespace Draderel.Common.Logging {
                 log.Warning(e, (int)(shop?.Marketplace ?? Marketplaces.All), (int)(shop?.Id ?? 0), shop?.Name ?? String.Empty);
             }
         }
+        public static void Warning(Exception e, string message) { 
+            // The message (if any) is logged before the exception itself.
+            if (!String.IsNullOrEmpty(message)) Warning(message);
+            Warning(e);
+        }
         public static void Warning(String message, params object[] args) { 
             if (log != null) {
                 log.WarningArray(message, args);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml.Linq;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
@@ -55,6 +56,24 @@ namespace Draderel.Common.Settings
             }
         }
 
+
+        /// <summary>
+        /// The stored groups and their key/value pairs as XML under the given root element name.
+        /// </summary>
+        public string ToXML(string rootName)
+        {
+            var root = new XElement(rootName);
+            foreach (var group in GetData() ?? new Dictionary<string, Dictionary<string, string>>())
+            {
+                var groupElement = new XElement("Group", new XAttribute("Name", group.Key));
+                foreach (var setting in group.Value ?? new Dictionary<string, string>())
+                {
+                    groupElement.Add(new XElement("Setting", new XAttribute("Key", setting.Key), setting.Value ?? string.Empty));
+                }
+                root.Add(groupElement);
+            }
+            return root.ToString();
+        }
 
         public static MarketplaceSettings Load(Marketplaces marketplace)
         {

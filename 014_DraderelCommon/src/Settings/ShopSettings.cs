@@ -3047,6 +3047,42 @@ namespace Draderel.Common.Settings
         }
 
         /// <summary>
+        /// Whether the core service checks this shop's Wawi and marketplace credentials on its
+        /// timer. An unset value reads as true.
+        /// </summary>
+        public bool CheckCredentials
+        {
+            get { return GetBoolSetting("CheckCredentials", true); }
+            set
+            {
+                if (!IsAllowed())
+                {
+                    return;
+                }
+
+                SetSetting("CheckCredentials", value);
+            }
+        }
+
+        /// <summary>
+        /// Whether the core service checks this shop's Wawi version on its timer. An unset value
+        /// reads as true.
+        /// </summary>
+        public bool WawiUpdateAktiv
+        {
+            get { return GetBoolSetting("WawiUpdateAktiv", true); }
+            set
+            {
+                if (!IsAllowed())
+                {
+                    return;
+                }
+
+                SetSetting("WawiUpdateAktiv", value);
+            }
+        }
+
+        /// <summary>
         /// The members have no explicit numbers, so keep their order if stored values depend on it.
         /// </summary>
         public enum UseMarketplaceOrderIdStrategyEnum

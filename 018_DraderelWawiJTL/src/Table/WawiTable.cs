@@ -15,6 +15,13 @@ namespace Draderel.Wawi.JTL.Table
         {
         }
 
+        /// <summary>Column value as dynamic: the old-schema rows return it straight as their typed properties.</summary>
+        public new dynamic this[int nr]
+        {
+            get { return base[nr]; }
+            set { base[nr] = value; }
+        }
+
         /// <summary>Gets a value indicating whether auto increment.</summary>
         public override bool AutoIncrement => false;
 

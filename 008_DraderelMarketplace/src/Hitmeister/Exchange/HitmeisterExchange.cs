@@ -60,7 +60,6 @@ namespace Draderel.Marketplace.Hitmeister.Exchange
             Ean = artikel.Ean;
             Condition = MapCondition(artikel.Condition);
             ListingPrice = ToCents(artikel.FinalPreis);
-            MinimumPrice = ListingPrice;
             Amount = (long)Math.Max(0, Math.Floor(artikel.Lagerbestand));
             OfferId = artikel.ArtikelNummer;
             Note = artikel.ConditionText;

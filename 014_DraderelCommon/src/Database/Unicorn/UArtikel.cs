@@ -474,7 +474,7 @@ namespace Draderel.Common.Database.Unicorn
     /// <summary>
     /// Clears and adds as two separate saves, not in one step.
     /// </summary>
-    public static void OverwriteFlags(DatabaseConnector unicorn, UShop shop, Artikel artikel, ArtikelFlag flag, DateTime? suppressUntil)
+    public static void OverwriteFlags(DatabaseConnector unicorn, UShop shop, Artikel artikel, ArtikelFlag flag, DateTime? suppressUntil = null)
     {
       ClearFlags(unicorn, shop, artikel);
       AddFlag(unicorn, shop, artikel, flag, suppressUntil);
@@ -572,7 +572,7 @@ namespace Draderel.Common.Database.Unicorn
         $"uArtikel.{nameof(ClearFlags)}()");
     }
 
-    public static void SetOption(DatabaseConnector unicorn, UShop shop, Artikel artikel, OptionNumber number, string option, DateTime? suppressUntil)
+    public static void SetOption(DatabaseConnector unicorn, UShop shop, Artikel artikel, OptionNumber number, string option, DateTime? suppressUntil = null)
     {
       Update(
         unicorn,
@@ -1847,7 +1847,7 @@ namespace Draderel.Common.Database.Unicorn
         setAdd);
     }
 
-    public static void Error(DatabaseConnector unicorn, UShop shop, Artikel artikel, MappingObject subObject, ErrorValue error, string message, List<long> errorCodes, bool setAdd = false)
+    public static void Error(DatabaseConnector unicorn, UShop shop, Artikel artikel, MappingObject subObject, ErrorValue error, string message, List<long> errorCodes = null, bool setAdd = false)
     {
       // make sure the suppressuntil date is filled if error is MarketplaceError
       DateTime? suppressUnitl = null;
@@ -2516,7 +2516,7 @@ namespace Draderel.Common.Database.Unicorn
     /// Rows with more than one error of a reportable type and a message, except those whose message
     /// names suppression, not-found, assignment or picture issues.
     /// </summary>
-    public static List<UArtikel> GetAllErrorFromWawiId(DatabaseConnector unicorn, UShop shop, Artikel artikel)
+    public static List<UArtikel> GetAllErrorFromWawiId(DatabaseConnector unicorn, UShop shop, Artikel artikel = null)
     {
       var settings = SettingsConnector.LoadSettings(unicorn, shop);
       var select = unicorn
@@ -2613,6 +2613,24 @@ namespace Draderel.Common.Database.Unicorn
 
           articles.Add(article);
         }
+      }
+
+      return articles;
+    }
+
+    /// <summary>All uploaded main articles of the shop, without split or action filter.</summary>
+    public static List<Artikel> GetAll(DatabaseConnector unicorn, UShop shop, bool includeVakos)
+    {
+      var articles = new List<Artikel>();
+      foreach (var uArtikel in GetAllFromShopId(unicorn, shop, StatusValue.Uploaded))
+      {
+        var article = uArtikel.ToArtikel(null);
+        if (includeVakos)
+        {
+          article.VakoArtikel.AddRange(UVariant.GetAll(unicorn, shop, article));
+        }
+
+        articles.Add(article);
       }
 
       return articles;

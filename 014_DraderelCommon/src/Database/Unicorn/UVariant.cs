@@ -1468,7 +1468,7 @@ namespace Draderel.Common.Database.Unicorn
             return uVariants;
         }
 
-        public static List<UVariant> GetAllErrorFromWawiId(DatabaseConnector unicorn, UShop shop, Artikel artikel)
+        public static List<UVariant> GetAllErrorFromWawiId(DatabaseConnector unicorn, UShop shop, Artikel artikel = null)
         {
             var settings = SettingsConnector.LoadSettings(unicorn, shop);
 

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Draderel.Common.Database;
+using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Interface;
+using Draderel.Wawi.JTL;
+using Draderel.Wawi.JTL.NewTable;
+using Xunit;
+
+namespace Draderel.Tests.Wawi
+{
+	public class WawiTests
+	{
+		[Fact]
+		public void TaxMaths_NettoBruttoAndRate()
+		{
+			Assert.Equal(100m, JtlConnector.CalcNetto(119m, 19m));
+			Assert.Equal(119m, JtlConnector.CalcBrutto(100m, Steuer.MwSt19));
+			Assert.Equal(50m, JtlConnector.CalcNetto(50m, Steuer.NoMwSt));
+			Assert.Same(Steuer.MwSt19, JtlConnector.CalcSteuer(100, 119));
+			Assert.Same(Steuer.NoMwSt, JtlConnector.CalcSteuer(10, 10.00001));
+			Assert.Same(Steuer.Undefined, JtlConnector.CalcSteuer(120, 119));
+		}
+
+		[Fact]
+		public void ArticleCodes_OnlyValidEanUpcAndIsbnCheckDigitsPass()
+		{
+			Assert.Equal("4006381333931", new TArtikel { Barcode = "4006381333931" }.Barcode);
+			Assert.Null(new TArtikel { Barcode = "4006381333932" }.Barcode);
+			Assert.Equal("96385074", new TArtikel { Barcode = "96385074" }.Barcode);
+			Assert.Equal("036000291452", new TArtikel { UPC = "036000291452" }.UPC);
+			Assert.Null(new TArtikel { UPC = "036000291453" }.UPC);
+
+			var isbn10 = typeof(TArtikel).GetMethod("BuildIsbn10Checksum", BindingFlags.NonPublic | BindingFlags.Static);
+			var isbn13 = typeof(TArtikel).GetMethod("BuildIsbn13Checksum", BindingFlags.NonPublic | BindingFlags.Static);
+			Assert.Equal("2", isbn10.Invoke(null, new object[] { "0-306-40615" }));
+			Assert.Equal("7", isbn13.Invoke(null, new object[] { "978-0-306-40615" }));
+		}
+
+		[Fact]
+		public void JtlDbTypes_CarryTheRowIntoTheProcedureTypes()
+		{
+			var kunde = new TKunde { KundenNr = "K-1", Firma = "ACME" };
+			kunde.Id = 5;
+			Assert.Equal(5, kunde.ConvertToSpKundeUpdate_Input().kKunde);
+			Assert.Equal("K-1", kunde.ConvertToSpKundeUpdate_Input().cKundenNr);
+			Assert.Equal(5, TKunde.ConvertToSpKundeDelete_Input(new List<TKunde> { kunde })[0].kKunde);
+			Assert.Equal("ACME", kunde.ConvertToSpKundeInsert_Input(2).cFirma);
+
+			var adresse = new TAdresse { Kunde = 5, Firma = "ACME", Ort = "Berlin" };
+			adresse.Id = 7;
+			var update = TAdresse.ConvertToSpAdresseUpdate_Input(new List<TAdresse> { adresse })[0];
+			Assert.Equal(7, update.kAdresse);
+			Assert.Equal("Berlin", update.cOrt);
+			Assert.Equal(1, update.xFlag_cOrt);
+			Assert.Equal(5, adresse.ConvertToSpAdresseInsert_Input(3).kKunde);
+			Assert.Equal(3, adresse.ConvertToSpAdresseInsert_Input(3).kInternalId);
+		}
+
+		[Fact]
+		public void TableObject_ColumnNamesAndAliasesBuildTheSelect()
+		{
+			var artikel = new TArtikel();
+			Assert.Equal("kArtikel", artikel.GetColumnName(TArtikel.Columns.kArtikel));
+			Assert.Equal("kArtikel", artikel.GetColumnName(TArtikel.Columns.ID));
+			Assert.Equal("nIstVater", artikel.GetColumnName(TArtikel.Columns.nIstVater));
+			Assert.Equal("cArtNr", artikel.GetColumnName(TArtikel.Columns.cArtNr));
+
+			var sql = new DatabaseConnector().Select<TArtikel>().Where(TArtikel.Columns.kVaterArtikel, 42).CreateSql(true);
+			Assert.StartsWith("SELECT * FROM tArtikel WITH (NOLOCK) ", sql);
+			Assert.Contains("WHERE kVaterArtikel", sql);
+		}
+
+		[Fact]
+		public void Create_PicksTheOldSchemaConnectorWhenTheVersionIsBelowMinVersion()
+		{
+			var shop = new UShop();
+			// No Wawi is reachable: the version falls back to 0.9.9923, below MinVersion 0.9.9924.
+			Assert.IsType<JtlConnector2>(JtlConnector.Create(new DatabaseConnector(), shop));
+			Assert.IsType<JtlConnector>(JtlConnector.Create(null, shop));
+		}
+	}
+}
