@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
-using Draderel.Common.Database.Wawi;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exchange;
 using Draderel.Common.Interface;

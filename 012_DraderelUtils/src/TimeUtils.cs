@@ -26,7 +26,7 @@ namespace Draderel.Utils
 
         public static int DateTimeToUnix(DateTime dateTimeStamp)
         {
-            var unixStart = new DateTime(1970, 1, 1, 1, 0, 0, 0);
+            var unixStart = new DateTime(1970, 1, 1, 0, 0, 0, 0);
             // Convert.ToInt32 rounds the seconds and throws OverflowException outside the int
             // range.
             return Convert.ToInt32((dateTimeStamp - unixStart).TotalSeconds);

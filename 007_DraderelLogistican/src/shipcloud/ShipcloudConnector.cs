@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Draderel.Common;
-using Draderel.Common.Base;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exchange;

@@ -106,6 +106,5 @@ namespace Draderel.Common.Interface
         AmazonPayment,
         Amazon_Payment_APA,
         BarBeiAbholung,
-        Vorauszahlung = Vorkasse,
     }
 }

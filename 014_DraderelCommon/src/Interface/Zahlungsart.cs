@@ -130,7 +130,7 @@ namespace Draderel.Common.Interface
 
                 switch (Zahlungsart)
                 {
-                    case Zahlungsart.Vorauszahlung:
+                    case Zahlungsart.Vorkasse:
                     case Zahlungsart.SofortÜberweisung:
                         return 7;
                     case Zahlungsart.Rechnung:
