@@ -22,38 +22,8 @@ namespace Draderel.Scheduler.Tasks
     /// <summary>
     ///     Synchronizes the articles
     /// </summary>
-    public class TaskSyncArtikel : TaskArtikel
+    public partial class TaskSyncArtikel : TaskArtikel
     {
-        /// <summary>
-        ///     The kind of synchronisation that is executed
-        /// </summary>
-        private readonly SyncType syncType;
-
-        /// <summary>
-        ///     The connection to the API
-        /// </summary>
-        private MarketplaceConnector marketplace;
-
-        /// <summary>
-        ///     Template for product text
-        /// </summary>
-        private Template template;
-
-        /// <summary>
-        ///     Gets article sync type
-        /// </summary>
-        public SyncType SyncType => syncType;
-
-        /// <summary>
-        ///     Shop from Unicorn settings
-        /// </summary>
-        public UShop Shop { get; }
-
-        /// <summary>
-        ///     Gets or sets custom article to sync (product)
-        /// </summary>
-        public Artikel CustomArtikel { get; set; }
-
         /// <summary>
         ///     Callback for when an object could not be deleted
         /// </summary>

@@ -96,7 +96,8 @@ namespace Draderel.Wawi.JTL.NewTable
 			UserAgent,
 			Referrer,
 			MaxLiefertage,
-			kBestellung = ID
+			kBestellung = ID,
+			KBestellung = ID
 		}
 
 		#region Constructor

@@ -24,7 +24,8 @@ namespace Draderel.Wawi.JTL.NewTable
 			Fulfillment,
 			LieferantenBestellung,
 			SessionId,
-			kLieferschein = ID
+			kLieferschein = ID,
+			KLieferschein = ID
 		}
 
 		public TLieferschein() : base(typeof(Columns)) { }
