@@ -1142,7 +1142,7 @@ namespace DeletionService
                         if (stop)
                             threadDel.Abort();
 
-                        ForEachShop("Artikel", quickPrioShopModulo, ActionValue.Delete, (id, unicorn, shop, shopSettings) =>
+                        ForEachShop("Artikel", quickPrioShopModulo, ActionValue.Del, (id, unicorn, shop, shopSettings) =>
                         {
                             if (licenceActive && shopSettings.ShopAktiv && shopSettings.SyncArtikel)
                             {
@@ -2165,8 +2165,8 @@ namespace DeletionService
 
                                 // Each selection is capped at 500 open entries per shop and kind,
                                 // so one pass queues at most 1000 ids per shop.
-                                List<long> artikelIds = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.kArtikel, mod, typeof (Artikel).Name, shop, action, StatusValue.Open, 500);
-                                List<long> vakoIds = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.kArtikel, mod, typeof(VakoArtikel).Name, shop, action, StatusValue.Open, 500);
+                                List<long> artikelIds = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.kArtikel, mod, typeof (Artikel).Name, shop, action, StatusValue.Scheduled, 500);
+                                List<long> vakoIds = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.kArtikel, mod, typeof(VakoArtikel).Name, shop, action, StatusValue.Scheduled, 500);
 
                                 Log.ReleaseVerbose("Found {0} {1} tasks for {2}", artikelIds.Count, action, shop);
                                 Log.ReleaseVerbose("Found {0} {1} vako tasks for {2}", vakoIds.Count, action, shop);

@@ -2,7 +2,9 @@ namespace Draderel.Common.Database.System
 {
     /// <summary>
     /// Row of SQL Server's system view sys.dm_os_waiting_tasks (the tasks waiting on a resource).
-    /// It is no table of this product, so the consistency checks leave it out.
+    /// It is no table of this product, so the consistency checks leave it out. It is declared here in the Updater
+    /// (which 013 references), not in Draderel.Common: a namespace Draderel.Common.Database.System there would hide
+    /// System from every file under Draderel.Common.Database.
     /// </summary>
     public sealed class SysWaitingTasks : TableObject
     {

@@ -16,6 +16,7 @@ using Draderel.Wawi.JTL;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
 using Draderel.Wawi.JTL.Views;
+using TLogistik = Draderel.Wawi.JTL.Table.TLogistik;
 
 namespace Draderel.Logistican
 {

@@ -16,7 +16,6 @@ namespace Draderel.Scheduler.Tasks
 
     using Common.Enums;
     using Common.Interface;
-    using Common.Database.Wawi;
     using Common.Database.Unicorn;
 
     /// <summary>

@@ -13,6 +13,7 @@ using Draderel.Scheduler.Executor;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Views;
+using Enums = Draderel.Common.Enums;
 
 namespace Draderel.Scheduler.Tasks
 {

@@ -131,7 +131,7 @@ namespace Draderel.Scheduler.Tasks
                         result.SetError(artikel, uArtikel, status);
                     }
                 });
-            });
+            }, false);
             return result;
         }
 

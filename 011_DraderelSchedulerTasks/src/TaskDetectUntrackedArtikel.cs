@@ -7,6 +7,7 @@ using Draderel.Marketplace;
 using Draderel.Scheduler.Executor;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
+using TArtikelShop = Draderel.Wawi.JTL.NewTable.TArtikelShop;
 using System;
 using System.Linq;
 using Draderel.Common.Database;
@@ -38,7 +39,7 @@ namespace Draderel.Scheduler.Tasks
             ExceptionUtils.DoCatched(() =>
             {
                 TaskIdentifierName = $"TaskDetectUntrackedArtikel.Id={id}.Max={max}.useShopInsteadOfTrigger=" + (useShopInsteadOfTrigger ? "True" : "False");
-            }, showMessageBox: false, logLevel: Log.LogLevel.CRITICAL);
+            }, logLevel: Log.LogLevel.CRITICAL);
         }
 
         protected override int DoWork()
@@ -178,7 +179,7 @@ namespace Draderel.Scheduler.Tasks
                         UArtikel.Update(unicorn, shop, artikel, uA => uA.LastCheck = artikel.LastCheck ?? DateTime.Now, "TaskDetectUntrackedArtikel.Check()");
                         // The boolean tells CheckAction whether the marketplace article limit has
                         // already been reached.
-                        UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.NONE, artikelChanged: false, forceUpdate: false, initial: true, uArtikel: uArtikel, from: $"TaskDetectUntrackedArtikel.Check (at existing article)");
+                        UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.NONE, useShopInsteafOfTrigger: false, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: uArtikel, caller: $"TaskDetectUntrackedArtikel.Check (at existing article)");
                     }
                 }
             }
@@ -209,7 +210,7 @@ namespace Draderel.Scheduler.Tasks
             {
                 // When an untracked product is scheduled for UPDATE, the uploaded counter is
                 // raised so later products in this loop see the limit approach.
-                if (UArtikel.CheckAction(unicorn, shop, new Common.Artikel() { WawiId = wawiObject.Id }, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.UPDATE, artikelChanged: false, forceUpdate: false, initial: true, uArtikel: null, from: $"TaskDetectUntrackedArtikel.Check (at NOT existing article)") == ActionValue.UPDATE)
+                if (UArtikel.CheckAction(unicorn, shop, new Common.Artikel() { WawiId = wawiObject.Id }, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.UPDATE, useShopInsteafOfTrigger: false, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: null, caller: $"TaskDetectUntrackedArtikel.Check (at NOT existing article)") == ActionValue.UPDATE)
                     marketplaceConnector.UploadedArticleCount++;
                 if (marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace)
                     Log.Warning("Shop {0} has more uploaded article ({1}) than marketplace allows ({2})", shop, marketplaceConnector.UploadedArticleCount, marketplaceConnector.MaxArticleOnMarketplace);
@@ -225,7 +226,7 @@ namespace Draderel.Scheduler.Tasks
                 UArtikel.Update(unicorn, shop, artikel, uA => uA.LastCheck = artikel.LastCheck ?? DateTime.Now, "TaskDetectUntrackedArtikel.Check()");
                 // Emulated mappings get their LastCheck refreshed but no action check.
                 if (!uArtikel.Emulated)
-                    UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.NONE, artikelChanged: false, forceUpdate: false, initial: true, uArtikel: uArtikel, from: $"TaskDetectUntrackedArtikel.Check (at existing article)");
+                    UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.NONE, useShopInsteafOfTrigger: false, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: uArtikel, caller: $"TaskDetectUntrackedArtikel.Check (at existing article)");
             }
 
             TExistingArtikel.Clear(wawi);

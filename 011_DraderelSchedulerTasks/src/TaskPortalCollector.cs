@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading;
 using Draderel.Addon;
-using Draderel.Common.Database.Wawi;
 using Draderel.Common.Settings;
 using Draderel.Addon.Katalogdaten.unicornEAN;
 using Draderel.Common;

@@ -9,13 +9,13 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exchange;
-using Draderel.Common.Extensions;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Marketplace;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 
 namespace Draderel.Scheduler.Tasks
 {

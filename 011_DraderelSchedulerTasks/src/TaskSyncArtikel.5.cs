@@ -20,6 +20,25 @@ namespace Draderel.Scheduler.Tasks
     public partial class TaskSyncArtikel : TaskArtikel
     {
         /// <summary>
+        /// Hands every new image of the article to SetArtikelBild; when that returns true it has handled all images at once.
+        /// </summary>
+        private void CheckArtikelBilder(Artikel artikel, int count = 0)
+        {
+            Log.Verbose("CheckArtikelBilder({0})", artikel);
+            SetJob($"CheckArtikelBilder({artikel})");
+            foreach (ArtikelBild bild in artikel.ArtikelBilder.ToList())
+            {
+                ProcessUtilsSettings.CheckAndThrottleCPU();
+                bool allHandled = false;
+                UArtikel.Filter(unicorn, marketplace.Shop, artikel, bild, change => { allHandled = SetArtikelBild(artikel, change, count); });
+                if (allHandled)
+                {
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
         /// Returns true only when the marketplace supports image deletion; the upload path always
         /// returns false. The count argument tracks recursion depth through CheckArtikelBilder.
         /// </summary>

@@ -206,6 +206,53 @@ namespace Draderel.Scheduler.Tasks
         }
 
         /// <summary>
+        /// Removes an article from the marketplace; its tracking record is dropped only in the success callback.
+        /// </summary>
+        private void Delete(Artikel artikel)
+        {
+            marketplace.DeleteeArtikel(artikel, ignore =>
+            {
+                UArtikel.Delete(unicorn, marketplace.Shop, artikel);
+                Log.Info("Successfully deleted Artikel {0}", artikel);
+                SetJob($"Successfully deleted Artikel {artikel}");
+            }, error => { CouldNotDelete(artikel, error); });
+        }
+
+        /// <summary>
+        /// Adds a new variant and sets a changed one, once it passes the base rules; QuickDelete removes it.
+        /// </summary>
+        private void HandleVako(VakoArtikel vako)
+        {
+            Log.Verbose("HandleVako({0})", vako);
+            SetJob($"HandleVako({vako})");
+            if (syncType == Common.Enums.SyncType.QuickDelete)
+            {
+                Delete(vako);
+                return;
+            }
+
+            Assert(unicorn, vako.Parent, vako, valid => UVariant.Filter(unicorn, marketplace.Shop, valid, Add, Set, unchanged => { }));
+        }
+
+        /// <summary>
+        /// Handles every variant of the article (deletes them all on a Delete), then deletes the variants it no longer has.
+        /// </summary>
+        private void CheckVakos(Artikel artikel, ActionValue action)
+        {
+            Log.Verbose("CheckVakos({0})", artikel);
+            SetJob($"CheckVakos({artikel})");
+            foreach (var vako in artikel.VakoArtikel.ToList())
+            {
+                if (action == ActionValue.Delete)
+                    Delete(vako);
+                else
+                    HandleVako(vako);
+            }
+
+            UVariant.FilterDeleted(unicorn, marketplace.Shop, artikel, artikel.VakoArtikel, Delete);
+        }
+
+        /// <summary>
         /// Checks every category of the article, then arms the countdown. Arming only after the
         /// loop means the countdown cannot complete while adds and sets are still being counted up.
         /// </summary>

@@ -12,12 +12,10 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exchange;
-using Draderel.Common.File;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
-using Draderel.Common.Web;
 using Draderel.Marketplace;
 using Draderel.Utils;
 using Draderel.Wawi.JTL;
@@ -81,7 +79,7 @@ namespace Draderel.Scheduler.Tasks
                 // The executor is kept so later SetJob calls write under the same executor as the
                 // last saved status.
                 lastExecutor = executor;
-                UTask.Save(uni, shop, GetType(), syncType.ToString(), split.Id, executor, status);
+                Id = UTask.Save(uni, shop, GetType(), syncType.ToString(), split.Id, executor, status).Id;
             }
             catch (Exception e)
             {
@@ -548,6 +546,11 @@ namespace Draderel.Scheduler.Tasks
             Log.Verbose("Returning {0}", count);
             return count;
         }
+
+        /// <summary>
+        /// Handles the scheduled articles, then the scheduled variants, of this task's slice.
+        /// </summary>
+        private int Check(ActionValue action, bool filterUnreleased) => CheckScheduledArtikel(action, filterUnreleased) + CheckScheduledVakos(action, filterUnreleased);
 
         /// <summary>
         /// Passes every product in this task's slice to the marketplace, with languages limited to

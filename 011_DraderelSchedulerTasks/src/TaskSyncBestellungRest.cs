@@ -17,6 +17,9 @@ using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Procedures;
 using Draderel.Wawi.JTL.Table;
+using THintergrundDienst = Draderel.Wawi.JTL.NewTable.THintergrundDienst;
+using TBestellung = Draderel.Wawi.JTL.NewTable.TBestellung;
+using TBestellpos = Draderel.Wawi.JTL.NewTable.TBestellpos;
 
 namespace Draderel.Scheduler.Tasks
 {
@@ -27,7 +30,7 @@ namespace Draderel.Scheduler.Tasks
             ExceptionUtils.DoCatched(() =>
             {
                 TaskIdentifierName = $"TaskSyncBestellungRest.shop={shop!.Id}";
-            }, LogLevel: Log.LogLevel.Debug);
+            }, logLevel: Log.LogLevel.Debug);
         }
 
         public TaskSyncBestellungRest(UShop shop, ShopSettings shopSettings, ModuloSplit split) : base(shop,
@@ -36,7 +39,7 @@ namespace Draderel.Scheduler.Tasks
             ExceptionUtils.DoCatched(() =>
             {
                 TaskIdentifierName = $"TaskSyncBestellungRest.shop={shop!.Id}.split={split.ToString()}";
-            }, LogLevel: Log.LogLevel.Debug);
+            }, logLevel: Log.LogLevel.Debug);
         }
 
         public override void OnCreate()
@@ -88,7 +91,7 @@ namespace Draderel.Scheduler.Tasks
         {
             try
             {
-                UTask.Delete(unicorn, marketplace!.Shop, GetType());
+                UTask.Delete(unicorn, marketplace!.Shop, GetType(), null, 0);
             }
             catch (Exception e)
             {
@@ -492,7 +495,7 @@ namespace Draderel.Scheduler.Tasks
                                                 ExceptionUtils.DoCatched(() =>
                                                 {
                                                     feedback = feedbacks[i++];
-                                                }, LogLevel: Log.LogLevel.Debug);
+                                                }, logLevel: Log.LogLevel.Debug);
                                                 // The index is reset once it reaches Count - 1, so
                                                 // the last entry after a shuffle is never used. With
                                                 // 3 texts only indices 0 and 1 are taken before the

@@ -18,6 +18,7 @@ using Draderel.Scheduler.Executor;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
+using THintergrundDienst = Draderel.Wawi.JTL.NewTable.THintergrundDienst;
 
 namespace Draderel.Scheduler.Tasks
 {

@@ -10,7 +10,6 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
-using Draderel.Scheduler.Interface;
 using Draderel.Scheduler.Tasks;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.Views;

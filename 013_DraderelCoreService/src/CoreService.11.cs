@@ -17,6 +17,7 @@ using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Table;
 using Draderel.Common.Logging;
 using Draderel.Wawi.JTL.Views;
+using TShop = Draderel.Wawi.JTL.NewTable.TShop;
 
 namespace Draderel.Core.Service
 {
@@ -460,6 +461,16 @@ namespace Draderel.Core.Service
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Brings a restored or newly linked Wawi shop up to date with the customer groups and
+        /// languages that TShop.CreateShop gives a new shop; it needs only tShop.Id.
+        /// </summary>
+        private static void SyncWawiShop(DatabaseConnector wawi, TShop tShop)
+        {
+            ExceptionUtils.DoCatched(delegate () { TShopKundenGruppe.SetGroupsToShop(wawi, tShop); }, false, Log.LogLevel.Information);
+            ExceptionUtils.DoCatched(delegate () { TShopSprache.SetSprachenToShop(wawi, tShop); }, false, Log.LogLevel.Information);
         }
 
         /// <summary>

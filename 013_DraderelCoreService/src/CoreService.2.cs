@@ -302,27 +302,27 @@ namespace Draderel.Core.Service
                 // repaired before any query, update or cleanup runs against them.
                 try
                 {
-                    this.UpdateDatabases();
+                    UpdateDatabases();
                 } catch { }
 
                 try
                 {
-                    this.RepairBrokenJtlAccess();
+                    RepairBrokenJtlAccess();
                 } catch { }
 
                 try
                 {
-                    this.ExecuteSqlFile();
+                    ExecuteSqlFile();
                 } catch { }
 
                 try
                 {
-                    this.ExecuteUpdateQueriesAndSchedules(null);
+                    ExecuteUpdateQueriesAndSchedules(null);
                 } catch { }
 
                 try
                 {
-                    this.CheckUseShopInsteadOfTrigger();
+                    CheckUseShopInsteadOfTrigger();
                 } catch { }
 
                 try
@@ -370,12 +370,12 @@ namespace Draderel.Core.Service
 
                 try
                 {
-                    this.DeleteOldTempPictures();
+                    DeleteOldTempPictures();
                 } catch { }
 
                 try
                 {
-                    this.CreateCheckUpdatesTask();
+                    CreateCheckUpdatesTask();
                 } catch { }
 
                 try

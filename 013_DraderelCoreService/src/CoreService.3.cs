@@ -18,21 +18,23 @@ namespace Draderel.Core.Service
 	using Common.Interface;
 	using Common.Logging;
 	using Common.Utils;
-	using Common.Vako;
 	using Licence;
 	using Marketplace;
-	using Marketplace.Ebay;
 	using Scheduler.Executor;
 	using Scheduler.Tasks;
 	using Task = Scheduler.Executor.Task;
 	using Timer = System.Timers.Timer;
 	using Wawi.JTL.Table;
-	using Amazon;
 
 	#endregion
 
 	public partial class CoreService : ServiceExpander
 	{
+		// Set by StartTimers; the WorkOn*/OnLazy* steps (CoreService.9/.10) read them.
+		private ApplicationSettings appSettings;
+		private List<Task> serialAddTasks, parallelAddTasks, serialModTasks, parallelModTasks;
+		private TaskExecutor executorParallel, executorAddSerial, executorAddParallel, executorSetParallel, executorSetSerial, executorDetectStatus, executorUploadEan, executorUploadReport;
+
 		private void StartTimers()
 		{
 			Log.Method();
@@ -40,12 +42,14 @@ namespace Draderel.Core.Service
 			// A value of 0 or less turns off the timed restart of the process.
 			int autoCoreRestartIntervall = coreParameter.ServicesRestartIntervall;
 
-			AppSettings appSettings = null;
+			// The closures of CoreService.8 run against this service.
+			StartClosure start = new StartClosure { service = this };
 
 			try
 			{
 				DatabaseConnector.DoWith(unicorn =>
 				{
+					appSettings = SettingsConnector.LoadSettings(unicorn);
 					// Loads the settings of each shop once at startup; the result is not used
 					// here.
 					foreach(UShop shop in unicorn.Select<UShop>().Execute())
@@ -69,29 +73,29 @@ namespace Draderel.Core.Service
 			#region startup TaskExecutors
 
 			// mit parallelen THreads
-			TaskExecutor executorParallel = new TaskExecutor("ExecutorParallel", CoreServiceProxy.ThreadCount, false);
+			executorParallel = new TaskExecutor("ExecutorParallel", CoreServiceProxy.ThreadCount, false);
 			Executors.Add(executorParallel);
 			executorParallel.StartUp();
 
 			// mit nur einem Thread
-			TaskExecutor executorAddSerial = new TaskExecutor("ExecutorAddSerial", 1, true);
+			executorAddSerial = new TaskExecutor("ExecutorAddSerial", 1, true);
 			Executors.Add(executorAddSerial);
 			executorAddSerial.StartUp();
 
 			// mit parallelen Threads
-			TaskExecutor executorAddParallel = new TaskExecutor("ExecutorAddParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
+			executorAddParallel = new TaskExecutor("ExecutorAddParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
 			Executors.Add(executorAddParallel);
 			SyncExecutors.Add(executorAddParallel);
 			executorAddParallel.StartUp();
 
 			// mit parallelen Threads
-			TaskExecutor executorSetParallel = new TaskExecutor("ExecutorSetParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
+			executorSetParallel = new TaskExecutor("ExecutorSetParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
 			Executors.Add(executorSetParallel);
 			SyncExecutors.Add(executorSetParallel);
 			executorSetParallel.StartUp();
 
 			// Set Artikel with 1 background Thread
-			TaskExecutor executorSetSerial = new TaskExecutor("ExecutorSetSerial", 1, true);
+			executorSetSerial = new TaskExecutor("ExecutorSetSerial", 1, true);
 			Executors.Add(executorSetSerial);
 			executorSetSerial.StartUp();
 
@@ -121,16 +125,16 @@ namespace Draderel.Core.Service
 			Executors.Add(executorDetectChangeCache);
 			executorDetectChangeCache.StartUp();
 
-			TaskExecutor executorDetectStatus = new TaskExecutor("ExecutorDetectStatus", 1, true);
+			executorDetectStatus = new TaskExecutor("ExecutorDetectStatus", 1, true);
 			Executors.Add(executorDetectStatus);
 			executorDetectStatus.StartUp();
 			
-			TaskExecutor executorUploadEan = new TaskExecutor("ExecutorUploadEan", 1, false);
+			executorUploadEan = new TaskExecutor("ExecutorUploadEan", 1, false);
 			Executors.Add(executorUploadEan);
 			executorUploadEan.StartUp();
 
 			// create report
-			TaskExecutor executorUploadReport = new TaskExecutor("ExecutorUploadReport", 1, false);
+			executorUploadReport = new TaskExecutor("ExecutorUploadReport", 1, false);
 			Executors.Add(executorUploadReport);
 			executorUploadReport.StartUp();
 
@@ -140,53 +144,53 @@ namespace Draderel.Core.Service
 
 			if(autoCoreRestartIntervall > 0) { AddTimer(autoCoreRestartIntervall, () => ExitEnvironment(this)); }
 
-			// appSettings is never assigned here, so this interval is always 15000 ms.
-			AddTimer(Convert.ToInt32(((appSettings != null) ? (appSettings.CheckProcessIntervallInSeconds * 1000) : 15000)), () => CheckProcesses());
+			// Without readable settings (appSettings null) this interval is 15000 ms.
+			AddTimer(Convert.ToInt32(((appSettings != null) ? (appSettings.CheckProcessIntervallInSeconds * 1000) : 15000)), () => start.CheckResources());
 
 			AddTimer(coreParameter.CheckSettingsIntervall, () =>
 			{
 				// Resets any executor that was slowed down back to full speed on every settings
 				// check.
-				foreach(Executor executor in Executors)
+				foreach(TaskExecutor executor in Executors)
 					if(executor.SpeedPercent != 100) { executor.SpeedPercent = 100; }
 			}, true);
-			AddTimer(coreParameter.SearchNewArtiklesCheckIntervall, () => AddNewArtikel());
+			AddTimer(coreParameter.SearchNewArtiklesCheckIntervall, () => start.ScheduleSearchNewArticles());
 
 			#endregion
 
 			#region SetTasks
 
-			List<Task> serialAddTasks = new List<Task>();
-			List<Task> parallelAddTasks = new List<Task>();
-			List<Task> parallelModTasks = new List<Task>();
-			List<Task> serialModTasks = new List<Task>();
+			serialAddTasks = new List<Task>();
+			parallelAddTasks = new List<Task>();
+			parallelModTasks = new List<Task>();
+			serialModTasks = new List<Task>();
 			// Lazy tasks are the only scheduling job here whose first run waits for one full
 			// interval.
-			AddTimer(coreParameter.LazyIntervall, () => ScheduleLazyTasks(), false);
+			AddTimer(coreParameter.LazyIntervall, () => start.RunLazyTasks(), false);
 
-			AddTimer(coreParameter.DetectStatusIntervall, () => ScheduleDetectStatus());
+			AddTimer(coreParameter.DetectStatusIntervall, () => WorkOnDetectStatus());
 
-			AddTimer(coreParameter.UploadEanIntervall, () => ScheduleUploadEanUpdates(), true);
-			AddTimer(coreParameter.SendReportIntervall, () => ScheduleReport(), true);
+			AddTimer(coreParameter.UploadEanIntervall, () => WorkOnEanUpload(), true);
+			AddTimer(coreParameter.SendReportIntervall, () => WorkOnReportUpload(), true);
 
 			#endregion
 
 			#region other
 
-			AddTimer(coreParameter.LizenzIntervall, () => ScheduleUpdateLizenz(), true);
-			AddTimer(coreParameter.BackupIntervall, () => ScheduleBackup());
-			AddTimer(coreParameter.DetectGhostsIntervall, () => ScheduleDetectArtikelsOutdated());
-			AddTimer(coreParameter.SMSIntervall, () => ScheduleSendSMS(), true);
+			AddTimer(coreParameter.LizenzIntervall, () => WorkOnLicenceTask(), true);
+			AddTimer(coreParameter.BackupIntervall, () => WorkOnBackupCheck());
+			AddTimer(coreParameter.DetectGhostsIntervall, () => WorkOnFreeing());
+			AddTimer(coreParameter.SMSIntervall, () => WorkOnNotify(), true);
 
-			AddTimer(coreParameter.EANPortalUploadIntervall, () => ScheduleUploadEANPortalUpdates());
+			AddTimer(coreParameter.EANPortalUploadIntervall, () => WorkOnUploadAsync());
 
-			AddTimer(coreParameter.ErrorIntervall, () => ScheduleArtikelCheckError(), true);
+			AddTimer(coreParameter.ErrorIntervall, () => WorkOnMostErrors(), true);
 
-			AddTimer(coreParameter.TruncateLogFilesIntervall, () => TruncateLogFiles(), true);
+			AddTimer(coreParameter.TruncateLogFilesIntervall, () => new MaintenanceClosure().TruncateLogFiles(), true);
 
-			AddTimer(coreParameter.RescheduleOldArtikelIntervall, () => ScheduleJoinLeftOverArtikelById());
+			AddTimer(coreParameter.RescheduleOldArtikelIntervall, () => WorkOnUpdateOlderRecords());
 
-			AddTimer(coreParameter.CompleteUpdateIntervall, () => ScheduleCompleteUpdate(), true);
+			AddTimer(coreParameter.CompleteUpdateIntervall, () => WorkOnCompleteUpdate(), true);
 
 			// Database credentials and marketplace credentials use the same interval but separate
 			// timers, so a failure in one check does not stop the other.
@@ -229,9 +233,9 @@ namespace Draderel.Core.Service
 				}
 			}, true);
 
-			AddTimer(coreParameter.CheckVersion, () => CheckCoreVersion(), true);
+			AddTimer(coreParameter.CheckVersion, () => CheckWawiVersions(appSettings), true);
 
-			AddTimer(coreParameter.InactiveScheduleIntervall, () => ScheduleProcessingInactiveArtikels(), true);
+			AddTimer(coreParameter.InactiveScheduleIntervall, () => InactiveSchedule(), true);
 
 			#endregion
 
@@ -537,8 +541,8 @@ namespace Draderel.Core.Service
 								// Shops missing from the map use a modulo of 21.
 								int modulo = shopModulo.Get(shop, 21);
 
-								List<long> artikelTasks = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.ID, modulo, typeof(Artikel).Name, shop, action);
-								List<long> variantTasks = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.ID, modulo, typeof(VakoArtikel).Name, shop, action);
+								List<long> artikelTasks = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.ID, modulo, typeof(Artikel).Name, shop, action, StatusValue.Scheduled);
+								List<long> variantTasks = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.ID, modulo, typeof(VakoArtikel).Name, shop, action, StatusValue.Scheduled);
 
 								Log.ReleaseVerbose("Found {0} {1} tasks for {2}", artikelTasks.Count, action, shop);
 								Log.ReleaseVerbose("Found {0} {1} vako tasks for {2}", variantTasks.Count, action, shop);

@@ -1,4 +1,3 @@
-using Draderel.Core.Runners;
 using Draderel.Utils;
 using System;
 using Draderel.Common.Logging;
@@ -11,12 +10,10 @@ using Draderel.Common.Settings.Access;
 using Draderel.Scheduler.Tasks;
 using Draderel.Updater;
 using Draderel.Common.Database.Licence;
-using Draderel.Common.Settings.Errors;
 using System.IO;
 using System.Threading;
 using Draderel.Common.Utils;
 using System.Collections.Generic;
-using Draderel.Common.Trace;
 using System.ServiceProcess;
 namespace Draderel.Core.Service
 {

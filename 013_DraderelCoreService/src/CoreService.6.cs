@@ -590,7 +590,7 @@ namespace Draderel.Core.Service
                                                 {
                                                     DatabaseConnector.DoWith(wawi =>
                                                     {
-                                                        wawiVersion = wawi.GetVersion();
+                                                        wawiVersion = TVersion.GetVersion(wawi);
                                                     }, shopSettings.JtlAccess);
                                                 }
                                                 catch (Exception x)

@@ -123,7 +123,7 @@ namespace Draderel.Core.Service
             {
                 threadCloseDuplicateApplications = new Thread(delegate ()
                 {
-                    AddTimer(CoreParameter.Minutes(5.0), delegate
+                    AddTimer(CoreParameter.Minutes(5), delegate
                     {
                         // A pending stop aborts the hosting thread from inside its own timer
                         // callback. The abort is raised in this thread, so the rest of the
@@ -188,7 +188,7 @@ namespace Draderel.Core.Service
             {
                 threadOptimizeDatabase = new Thread(delegate ()
                 {
-                    AddTimer(CoreParameter.Hours(1.0), delegate
+                    AddTimer(CoreParameter.Hours(1), delegate
                     {
                         if (awaitingStop)
                         {

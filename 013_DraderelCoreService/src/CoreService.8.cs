@@ -611,12 +611,12 @@ namespace Draderel.Core.Service
 					Action<int, DatabaseConnector, UShop, ShopSettings> action;
 					if ((action = this.lazyTaskCallback) == null)
 					{
-						action = (this.lazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.lr));
+						action = (this.lazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
 					}
 					Action<object> action2;
 					if ((action2 = this.lazyTaskDoneCallback) == null)
 					{
-						action2 = (this.lazyTaskDoneCallback = new Action<object>(this.ls));
+						action2 = (this.lazyTaskDoneCallback = new Action<object>(this.service.OnLazyAdd));
 					}
 					// Local and foreign lazy tasks share the same per-shop modulo map and run one
 					// after the other, local first.
@@ -628,12 +628,12 @@ namespace Draderel.Core.Service
 					Action<int, DatabaseConnector, UShop, ShopSettings> action3;
 					if ((action3 = this.foreignLazyTaskCallback) == null)
 					{
-						action3 = (this.foreignLazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.lv));
+						action3 = (this.foreignLazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
 					}
 					Action<object> action4;
 					if ((action4 = this.foreignLazyTaskDoneCallback) == null)
 					{
-						action4 = (this.foreignLazyTaskDoneCallback = new Action<object>(this.lw));
+						action4 = (this.foreignLazyTaskDoneCallback = new Action<object>(this.service.OnLazySet));
 					}
 					coreService2.ForEachShop(itemsLabel2, lazyShopModulo2, actionValue2, action3, action4);
 				}

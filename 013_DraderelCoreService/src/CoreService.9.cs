@@ -679,7 +679,7 @@ namespace Draderel.Core.Service
                                     // zero.
                                     if (appSettings.UseShopInsteadOfTrigger && shopSettings.ShopInsteadOfTrigger > 0)
                                     {
-                                        DatabaseConnector.DoWith((wawi) => { wawi.ReSheduleShopAllArtikel(new WawiShop(shopSettings.ShopInsteadOfTrigger)); }, shopSettings.JtlAccess);
+                                        DatabaseConnector.DoWith((wawi) => { TArtikelShop.ReSheduleShopAllArtikel(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger)); }, shopSettings.JtlAccess);
                                     }
                                 }
                                 catch (Exception e)

@@ -1079,7 +1079,7 @@ namespace StockService
                         {
                             threadModQuickPrio.Abort();
                         }
-                        ForEachShop("Artikel", quickPrioShopModulo, ActionValue.SYNC_QUICK_PRIO, (id, unicorn, shop, shopSettings) =>
+                        ForEachShop("Artikel", quickPrioShopModulo, ActionValue.ModQuickPrio, (id, unicorn, shop, shopSettings) =>
                         {
                             // Nothing is queued without an active licence, an active shop and
                             // article sync enabled. Outside the configured quick time spans, the
@@ -1153,7 +1153,7 @@ namespace StockService
                         {
                             threadModQuick.Abort();
                         }
-                        ForEachShop("Artikel", quickShopModulo, ActionValue.SYNC_QUICK, (id, unicorn, shop, shopSettings) =>
+                        ForEachShop("Artikel", quickShopModulo, ActionValue.ModQuick, (id, unicorn, shop, shopSettings) =>
                         {
                             if (licenceActive && shopSettings.ShopAktiv && shopSettings.SyncArtikel)
                             {
@@ -1779,8 +1779,8 @@ namespace StockService
                                 var modulo = shopModulo.Get(shop, 21);
                                 // At most 500 item bucket ids and 500 variant bucket ids are read
                                 // per shop and per run.
-                                var itemIds = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.nModulo, modulo, typeof(Artikel).Name, shop, action, StatusValue.afterContentRequest, 500);
-                                var variantIds = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.nModulo, modulo, typeof(VakoArtikel).Name, shop, action, StatusValue.afterContentRequest, 500);
+                                var itemIds = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.nModulo, modulo, typeof(Artikel).Name, shop, action, StatusValue.Scheduled, 500);
+                                var variantIds = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.nModulo, modulo, typeof(VakoArtikel).Name, shop, action, StatusValue.Scheduled, 500);
                                 Log.ReleaseVerbose("Found {0} {1} tasks for {2}", itemIds.Count, action, shop);
                                 Log.ReleaseVerbose("Found {0} {1} vako tasks for {2}", variantIds.Count, action, shop);
                                 foreach (var itemId in itemIds)

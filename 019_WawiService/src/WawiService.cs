@@ -1308,7 +1308,7 @@ namespace WawiService
                                     return;
                                 }
 
-                                executorDetectQuickChangeCache.AddTask(new TaskDetectChangeCache(true));
+                                executorDetectQuickChangeCache.AddTask(new TaskDetectChangeCache(true, false));
                             }
                         });
                     }, true);
@@ -1472,7 +1472,7 @@ namespace WawiService
                                         }
                                         else
                                         {
-                                            executorDetectChangeCache.AddTask(new TaskDetectChangeCache(false));
+                                            executorDetectChangeCache.AddTask(new TaskDetectChangeCache(false, false));
                                         }
                                     }
                                 }

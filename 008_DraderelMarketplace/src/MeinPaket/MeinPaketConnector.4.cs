@@ -153,10 +153,10 @@ namespace Draderel.Marketplace.MeinPaket
 				}
 			}
 
-			// Settings are loaded through the parent article only when none are cached; a load
-			// failure is swallowed and the request below then carries null settings, with the
+			// The marketplace settings are loaded only when none are cached; a load failure is
+			// swallowed and the request below then carries null settings, with the
 			// null-conditional giving a null shipping mapping.
-			if (marketplaceSettings == null) ExceptionUtils.DoCatched(() => artikel.LoadMarketplaceSettings(this), false);
+			if (marketplaceSettings == null) ExceptionUtils.DoCatched(() => LoadMarketplaceSettings(), false);
 
 			foreach (ResultTask<VakoArtikel> vakoArtikelTask in vakoArtikelListWithoutErrors)
 			{

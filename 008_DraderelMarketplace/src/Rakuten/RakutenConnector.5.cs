@@ -75,7 +75,7 @@ namespace Draderel.Marketplace.Rakuten {
                     // attribute with equal title and value is reused, so no duplicate is added.
                     artikelAttribut.ShopId = existingAttributes.First(attribut => attribut.ShopId.HasContent() && attribut.Titel.Equals(parameters["title"]) && attribut.Wert.Equals(parameters["value"])).ShopId;
                     // Erfolg an Datenbank melden
-                    UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, success: true);
+                    UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, string.Empty);
                     onSuccess(artikelAttribut.ShopId);
                     return;
                 }
@@ -94,14 +94,14 @@ namespace Draderel.Marketplace.Rakuten {
                     // ShopId may be set to null here when the shop returned no id.
                     artikelAttribut.ShopId = success.AttributeId;
                     // Erfolg an Datenbank melden
-                    UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, success: true);
+                    UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, string.Empty);
                     onSuccess(artikelAttribut.ShopId);
                 }, (error, message, parameter) => {
                     onError(error.ToItemErrors(this));
                 });
             } else {
                 Log.Transaction("Skip empty attribute");
-                UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, success: true);
+                UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, string.Empty);
             }
         }
         /// <summary>
@@ -119,7 +119,7 @@ namespace Draderel.Marketplace.Rakuten {
                     parameters["attribute_id"] = artikelAttribut.ShopId;
                     RequestJson("products/editProductAttribute", parameters, success => {
                         // Erfolg an Datenbank melden
-                        UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, success: true);
+                        UArtikel.Success(unicorn, Shop, artikel, artikelAttribut, string.Empty);
                     }, (error, message, parameter) => {
                         // Exceptions are from inside => they will be handled there
                         ExceptionUtils.DoCatched(() => {

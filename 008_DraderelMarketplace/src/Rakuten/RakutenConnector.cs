@@ -166,9 +166,9 @@ namespace Draderel.Marketplace.Rakuten
             }
             #endregion
             var parameters = BuildArtikelParameters(artikel, true, false);
-            // The mapping is created in the pending state before the request is sent. The error
-            // callback deletes it again, so a rejected add leaves no mapping behind.
-            parameters["product_art_no"] = global::Draderel.Common.Database.Unicorn.UMapping.GetOrCreateMapping(unicorn, Shop, artikel, StatusValue.Pending_QueuedForMarketplace);
+            // The mapping is created before the request is sent. The error callback deletes it
+            // again, so a rejected add leaves no mapping behind.
+            parameters["product_art_no"] = global::Draderel.Common.Database.Unicorn.UMapping.GetOrCreateMapping(unicorn, Shop, artikel);
             RequestJson<RakutenResult>("products/addProduct", parameters, success =>
             {
                 // A missing ProductId is only logged. The null is still stored as ShopId and

@@ -133,6 +133,7 @@ namespace Draderel.Common.Settings
         public bool UseShopInsteadOfTrigger { get { return GetBoolSetting("UseShopInsteadOfTrigger"); } set { SetSetting("UseShopInsteadOfTrigger", value); } }
         public bool UseShopBackgroundWorker { get { return GetBoolSetting("UseShopBackgroundWorker"); } set { SetSetting("UseShopBackgroundWorker", value); } }
         public bool AllowShopRepair { get { return GetBoolSetting("AllowShopRepair"); } set { SetSetting("AllowShopRepair", value); } }
+        public bool AllowShopInactiveOnWrongCredentials { get { return GetBoolSetting("AllowShopInactiveOnWrongCredentials", true); } set { SetSetting("AllowShopInactiveOnWrongCredentials", value); } }
         public long OrderSyncActive { get { return GetIntSetting("OrderSyncActive"); } set { SetSetting("OrderSyncActive", value); } }
         public long ArticleSyncActive { get { return GetIntSetting("ArticleSyncActive"); } set { SetSetting("ArticleSyncActive", value); } }
         public long ShopDeactivationLimit { get { return GetIntSetting("ShopDeactivationLimit"); } set { SetSetting("ShopDeactivationLimit", value); } }

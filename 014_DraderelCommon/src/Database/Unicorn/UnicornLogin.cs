@@ -34,6 +34,14 @@ namespace Draderel.Common.Database.Unicorn
             this.reg = RegistryAccess.Get(instancefolder, writeAccess);
         }
 
+        /// <summary>
+        /// Opens and closes one connection with the given login; a login that fails throws.
+        /// </summary>
+        public static void Login(ILogin login)
+        {
+            DatabaseConnector.DoWith(connector => { }, login);
+        }
+
         public string User
         {
             get

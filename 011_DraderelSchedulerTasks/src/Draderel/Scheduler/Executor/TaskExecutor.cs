@@ -147,6 +147,7 @@ namespace Draderel.Scheduler.Executor {
         }
 
         public void KillHangingThreads() {
+            // Worker threads stay as they are while ALLOWTHREADCOUNTCHANGE is false.
         }
 
         public void Abort() {
@@ -202,6 +203,7 @@ namespace Draderel.Scheduler.Executor {
         }
 
         public void ModifyWorkerCount(int count, ThrottleType throttleAction) {
+            // The worker count stays as created while ALLOWTHREADCOUNTCHANGE is false.
         }
 
         /// <summary>
@@ -517,8 +519,8 @@ namespace Draderel.Scheduler.Executor {
                                 DatabaseConnector.DoWith((unicorn) => {
                                     try {
                                         var tasksRunningInDb = unicorn.Select<Common.Database.Unicorn.UTask>()
-                                            .Where(Common.Database.Unicorn.UTask.Columns.State, "Working")
-                                            .WhereOr(Common.Database.Unicorn.UTask.Columns.Type, "LazyAdd", "LazyRest", "QuickDelete", "QuickRest")
+                                            .Where(Common.Database.Unicorn.UTask.Columns.Status, "Working")
+                                            .WhereOr(Common.Database.Unicorn.UTask.Columns.SyncType, SyncType.LazyAdd.ToString(), SyncType.LazyRest.ToString(), SyncType.QuickDelete.ToString(), SyncType.QuickRest.ToString())
                                             .Execute();
 
                                         foreach (var dbTask in tasksRunningInDb) {
