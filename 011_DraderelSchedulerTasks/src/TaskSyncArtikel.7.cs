@@ -419,7 +419,7 @@ namespace Draderel.Scheduler.Tasks
 				if(!t.PortalId.HasContent()) {
 					// A missing portal id is created before the article rules run. Failure is only
 					// logged as a warning.
-					ExceptionUtils.DoCatched(() => { t.PortalId = marketplace.CreateShopId(t); }, false, Draderel.Common.Logging.Log.LogLevel.Warning);
+					ExceptionUtils.DoCatched(() => { t.PortalFallbackId = marketplace.CreateShopId(t); }, false, Draderel.Common.Logging.Log.LogLevel.Warning);
 				}
 				try {
 					errors = t.Assert(marketplace.AssertArtikel());

@@ -15,6 +15,7 @@ using Draderel.Marketplace.MeinPaket.Xml.Requests;
 using Draderel.Marketplace.MeinPaket.Xml.Requests.Upload;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
+using TArtikelBildContent = Draderel.Wawi.JTL.Table.TArtikelBildContent;
 using Draderel.Common.Database.Unicorn;
 
 namespace Draderel.Marketplace.MeinPaket
@@ -57,6 +58,20 @@ namespace Draderel.Marketplace.MeinPaket
         private void LoadMarketplaceSettings()
         {
             marketplaceSettings = SettingsConnector.LoadSettings(unicorn, Shop.Marketplace);
+        }
+
+        /// <summary>
+        /// Loads the data of the article's images from the inventory system, each image in its own
+        /// guarded call, as SetVako does.
+        /// </summary>
+        private void LoadImages(Common.Artikel artikel)
+        {
+            artikel.ArtikelBilder.ForEach(b => ExceptionUtils.DoCatched(() => TArtikelBildContent.LoadImageData(wawi, Shop, b, true, re.RemoveTransparency)));
+        }
+
+        private void SortImages(Common.Artikel artikel)
+        {
+            artikel.ArtikelBilder = TArtikelBildContent.SortImages(wawi, Shop, re, artikel.ArtikelBilder, artikel);
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Draderel.Marketplace.MeinPaket
                 // because DoCatched swallows the error, so a failed load is not retried.
                 if (!vako.PicturesLoaded)
                 {
-                    ExceptionUtils.DoCatched(() => vako.LoadPictures(), LogOnLevel: Log.LogLevel.DEBUG);
+                    ExceptionUtils.DoCatched(() => LoadImages(vako), LogOnLevel: Log.LogLevel.DEBUG);
                     vako.PicturesLoaded = true;
                     if (appSettings.SortImages)
                         ExceptionUtils.DoCatched(() => vako.Sort(), LogOnLevel: Log.LogLevel.DEBUG);
@@ -177,7 +177,7 @@ namespace Draderel.Marketplace.MeinPaket
                         // needs them to be merged.
                         if (!artikel.PicturesLoaded)
                         {
-                            ExceptionUtils.DoCatched(() => artikel.LoadPictures(), LogOnLevel: Log.LogLevel.DEBUG);
+                            ExceptionUtils.DoCatched(() => LoadImages(artikel), LogOnLevel: Log.LogLevel.DEBUG);
                             artikel.PicturesLoaded = true;
                             if (appSettings.SortImages)
                                 ExceptionUtils.DoCatched(() => artikel.Sort(), LogOnLevel: Log.LogLevel.DEBUG);
@@ -317,7 +317,7 @@ namespace Draderel.Marketplace.MeinPaket
                         // retried.
                         if (!artikel.PicturesLoaded)
                         {
-                            ExceptionUtils.DoCatched(() => artikel.LoadPictures(), LogOnLevel: Log.LogLevel.DEBUG);
+                            ExceptionUtils.DoCatched(() => LoadImages(artikel), LogOnLevel: Log.LogLevel.DEBUG);
                             artikel.PicturesLoaded = true;
                             if (appSettings.SortImages)
                                 ExceptionUtils.DoCatched(() => artikel.Sort(), LogOnLevel: Log.LogLevel.DEBUG);

@@ -32,7 +32,7 @@ namespace Draderel.Marketplace.MeinPaket
 				// a null Shops list is never filtered here and goes on to the stock check.
 				if (vako.Shops != null && re.ShopInsteadOfTrigger > 0)
 				{
-					if (!vako.Shops.Any(x => x.WawiId == Shop.WawiId))
+					if (!vako.Shops.Any(x => x.WawiId == re.ShopInsteadOfTrigger))
 					{
 						vakoArtikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleNotActiveForThisShop.ToList());
 						continue;
@@ -44,10 +44,10 @@ namespace Draderel.Marketplace.MeinPaket
 				{
 					// A failed image load is swallowed, and PicturesLoaded is still set, so the
 					// load is not retried for this variant on a later call.
-					ExceptionUtils.DoCatched(() => vako.LoadImages(appSettings.Verzeichniss), false);
+					ExceptionUtils.DoCatched(() => LoadImages(vako), false);
 					vako.PicturesLoaded = true;
 					if (appSettings.SortImages)
-						ExceptionUtils.DoCatched(() => vako.SortiereBild(appSettings.Verzeichnis), false);
+						ExceptionUtils.DoCatched(() => SortImages(vako), false);
 				}
 
 				// Variants with zero or negative stock get no error callback; they are silently
@@ -184,11 +184,11 @@ namespace Draderel.Marketplace.MeinPaket
 					// them for merging.
 					if (!artikel.PicturesLoaded)
 					{
-						ExceptionUtils.DoCatched(() => artikel.LoadImages(appSettings.Verzeichniss), false);
+						ExceptionUtils.DoCatched(() => LoadImages(artikel), false);
 						artikel.PicturesLoaded = true;
 
 						if (appSettings.SortImages)
-							ExceptionUtils.DoCatched(() => artikel.SortiereBild(appSettings.Verzeichnis), false);
+							ExceptionUtils.DoCatched(() => SortImages(artikel), false);
 					}
 
 					foreach (ArtikelBild bild in artikel.ArtikelBilder)
@@ -341,11 +341,11 @@ namespace Draderel.Marketplace.MeinPaket
 				{
 					if (!artikel.PicturesLoaded)
 					{
-						ExceptionUtils.DoCatched(() => artikel.LoadImages(appSettings.Verzeichniss), false);
+						ExceptionUtils.DoCatched(() => LoadImages(artikel), false);
 						artikel.PicturesLoaded = true;
 
 						if (appSettings.SortImages)
-							ExceptionUtils.DoCatched(() => artikel.SortiereBild(appSettings.Verzeichnis), false);
+							ExceptionUtils.DoCatched(() => SortImages(artikel), false);
 					}
 
 					foreach (ArtikelBild bild in artikel.ArtikelBilder)

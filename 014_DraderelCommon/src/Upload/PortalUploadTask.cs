@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Text;
-using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Logging;
 using Newtonsoft.Json;
 
@@ -57,13 +56,6 @@ namespace Draderel.Common.Upload
         public override bool Write(int bytes)
         {
             return false;
-        }
-
-        public override IUploadTask HandleExeption(Exception e)
-        {
-            _onError(e);
-
-            return Finish(new UShop());
         }
 
         /// <summary>
