@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Draderel.Utils
@@ -13,5 +14,12 @@ namespace Draderel.Utils
 		public T Value { get; }
 
 		public List<Node<T>> Children { get; } = new List<Node<T>>();
+
+		/// <summary>Calls the visitor on this value, then on the children's, depth first.</summary>
+		public void Visit(Action<T> visitor)
+		{
+			visitor(Value);
+			Children.ForEach(child => child.Visit(visitor));
+		}
 	}
 }

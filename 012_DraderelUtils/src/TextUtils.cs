@@ -31,6 +31,16 @@ namespace Draderel.Utils
             return String.Format(text, args);
         }
 
+        public static string FormatString(this string format, params object[] args)
+        {
+            return Fmt(format, args);
+        }
+
+        public static bool HasNoContent(this string text)
+        {
+            return !HasContent(text);
+        }
+
         /// <summary>
         /// Checks wether a given object is not only not null but also not
         /// emtpy, filled with whitespace only or some simple default texts such as "undefined". Can be used to test a given

@@ -27,11 +27,9 @@ namespace Draderel.Marketplace.MeinPaket
                 // the variant has shop entries. A variant with a null Shops list passes unchecked.
                 if ((vako.Shops != null) && (ShopSettings.ShopInsteadOfTrigger > 0))
                 {
-                    // The variant must be linked to the configured shop and marked as shown there.
-                    // A null Anzeigen counts as not shown. Rejected variants are reported through
-                    // OnError and skipped.
-                    if (!vako.Shops.Any((shop) => (shop.ShopArtikel.WawiId == ShopSettings.ShopInsteadOfTrigger) && 
-                            shop.ShopArtikel.Anzeigen.GetValueOrDefault()))
+                    // The variant must be linked to the configured shop (Shops holds only the shops
+                    // it is shown in). Rejected variants are reported through OnError and skipped.
+                    if (!vako.Shops.Any((shop) => shop.WawiId == ShopSettings.ShopInsteadOfTrigger))
                     {
                         vakoArtikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleNotActiveForThisShop.ToList());
                         continue;
@@ -148,10 +146,9 @@ namespace Draderel.Marketplace.MeinPaket
                 }
             }
 
-            // Prices are enriched here only when no marketplace settings exist. Errors are logged
-            // and ignored.
+            // The marketplace settings are loaded here when missing. Errors are logged and ignored.
             if (marketplaceSettings == null)
-                ExceptionUtils.DoCatched(() => artikel.EnrichPrice(), LogOnLevel: Log.LogLevel.DEBUG);
+                ExceptionUtils.DoCatched(() => LoadMarketplaceSettings(), LogOnLevel: Log.LogLevel.DEBUG);
 
             foreach (ResultTask<VakoArtikel> updateShopArtikelTask in updateVakoArtikelList)
             {

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using Draderel.Common;
+using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Enums;
+using Draderel.Common.Interface;
+using Draderel.Marketplace;
+using Draderel.Marketplace.CDiscount;
+using Draderel.Marketplace.Dummy;
+using Draderel.Marketplace.MeinPaket;
+using Draderel.Marketplace.MeinPaket.Xml.Requests.Upload;
+using Draderel.Marketplace.Rakuten;
+using Xunit;
+
+namespace Draderel.Tests.Marketplace
+{
+    public class MarketplaceTests
+    {
+        [Theory]
+        [InlineData(Marketplaces.CDiscount, typeof(CdiscountConnector))]
+        [InlineData(Marketplaces.Rakuten, typeof(RakutenConnector))]
+        [InlineData(Marketplaces.MeinPaket, typeof(MeinPaketConnector))]
+        [InlineData(Marketplaces.Amazon, typeof(DummyConnector))]
+        public void Create_FindsTheConnectorOfTheMarketplaceElseDummy(Marketplaces marketplace, Type expected)
+        {
+            var connector = MarketplaceConnectors.Create(new UShop { Marketplace = marketplace });
+
+            Assert.IsType(expected, connector);
+        }
+
+        [Fact]
+        public void BatchList_HandsOnFullBatchesAndTheRestOnFlush()
+        {
+            var batches = new List<List<string>>();
+            var list = new BatchList<string>(2, batch => batches.Add(batch.Select(task => task.Item).ToList()));
+
+            foreach (var item in new[] { "a", "b", "c" })
+                list.Add(item, success => { }, errors => { });
+            Assert.Single(batches);
+            list.Flush();
+            list.Flush();
+
+            Assert.Equal(new[] { "a", "b" }, batches[0]);
+            Assert.Equal(new[] { "c" }, batches[1]);
+            Assert.Equal(2, batches.Count);
+        }
+
+        [Fact]
+        public void CdiscountDeliveryInfo_ReadsThePricesOfItsMode()
+        {
+            var attribute = new List<ArtikelAttribut>
+            {
+                new ArtikelAttribut { Titel = "DeliveryComfortMain", Wert = "12" },
+                new ArtikelAttribut { Titel = "DeliveryComfortAdditional", Wert = "3" },
+            };
+
+            var comfort = new DeliveryInfo(DeliveryModes.Comfort, attribute);
+            var express = new DeliveryInfo(DeliveryModes.Express, attribute);
+
+            Assert.Equal("BigParcelComfort", comfort.ModeString);
+            Assert.Equal(12m, comfort.Main);
+            Assert.Equal(3m, comfort.Additional);
+            Assert.Equal(-1m, express.Main);
+        }
+
+        [Fact]
+        public void CdiscountConverters_MapConditionAndOrderState()
+        {
+            Assert.Equal(CDiscountAPI.ProductConditionEnum.New, CdiscountConverters.ConvertProductCondition(Condition.Neu));
+            Assert.Equal(CDiscountAPI.ProductConditionEnum.LikeNew, CdiscountConverters.ConvertProductCondition(Condition.OVP));
+            Assert.Equal(CDiscountAPI.ProductConditionEnum.GoodState, CdiscountConverters.ConvertProductCondition(Condition.Gebrauchsspuren));
+            Assert.Equal(CDiscountAPI.ProductConditionEnum.None, CdiscountConverters.ConvertProductCondition(Condition.defekt));
+            Assert.Equal(Status.Storniert, CdiscountConverters.ConvertOrderState(CDiscountAPI.OrderStateEnum.RefusedBySeller));
+            Assert.Equal(Status.Abgeschlossen, CdiscountConverters.ConvertOrderState(CDiscountAPI.OrderStateEnum.Shipped));
+            Assert.Equal(Status.InBearbeitung, CdiscountConverters.ConvertOrderState(null));
+        }
+
+        [Fact]
+        public void MeinPaketXml_BuildsTheArticleAndParsesTheAnswer()
+        {
+            var artikel = new Artikel { ShopId = "A-1", Ean = "4006381333931", Name = "Teekanne", ArtikelNummer = "TK1" };
+            artikel.Beschreibung = "Eine Kanne";
+            artikel.Kategorien = new List<Kategorie> { new Kategorie { ShopId = "K-7" } };
+            var request = new ProductRequest();
+            request.Artikel.Add(new ResultTask<Artikel>(artikel, s => { }, e => { }));
+            var document = new XmlDocument();
+
+            var nodes = request.CreateContentNodes(document, null, null);
+
+            var description = (XmlElement)nodes[0].FirstChild;
+            Assert.Equal("descriptions", nodes[0].Name);
+            Assert.Equal("A-1", description["common:productId"].InnerText);
+            Assert.Equal("Teekanne", description["name"].InnerText);
+            Assert.Equal("K-7", ((XmlElement)description.GetElementsByTagName("shopCategory")[0]).GetAttribute("code"));
+
+            var answer = "<uploadResponse xmlns=\"http://www.meinpaket.de/xsd/dietmar/1.0/products\" xmlns:common=\"http://www.meinpaket.de/xsd/dietmar/1.0/common\">"
+                         + "<confirmation><productOffer><common:productId>A-1</common:productId></productOffer></confirmation>"
+                         + "<error><productDescription><common:productId>B-2</common:productId></productDescription><errorCode>4711</errorCode><errorMessage>EAN ungültig</errorMessage></error>"
+                         + "</uploadResponse>";
+            var response = new UploadResponse();
+            response.Parse(null, null, answer);
+
+            Assert.Equal(new[] { "A-1" }, response.Confirmations);
+            Assert.Equal("B-2", response.Errors.Single().Id);
+            Assert.Equal("4711", response.Errors.Single().Code);
+        }
+    }
+}
