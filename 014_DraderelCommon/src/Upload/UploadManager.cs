@@ -106,6 +106,14 @@ namespace Draderel.Common.Upload
 
             timer.Elapsed += (s, a) =>
             {
+                // An empty queue returns before the close check at the end, so a closed manager
+                // stops its timer here as well.
+                if (close)
+                {
+                    ExceptionUtils.DoCatched(() => { ((Timer)s).Stop(); }, false, Log.LogLevel.Warning);
+                    return;
+                }
+
                 if (queueMiss)
                 {
                     queueMiss = false;

@@ -10,7 +10,7 @@ using Draderel.Wawi.JTL;
 namespace Draderel.Scheduler.Executor {
     /// <summary>
     /// Base of the tasks that sync one shop with its marketplace (orders, shipments): the connector is built at once,
-    /// the database connections open in OnCreate and close in OnDestroy.
+    /// the database connections open in OnCreate and close in Release, after OnDestroy.
     /// </summary>
     public abstract class SyncTask : Task {
         protected readonly ShopSettings shopSettings;
@@ -66,12 +66,11 @@ namespace Draderel.Scheduler.Executor {
             marketplace.OnCreate();
         }
 
-        public override void OnDestroy() {
+        protected override void Release() {
             marketplace.OnDestroy();
             unicorn.Disconnect();
             wawi.Disconnect();
             licence.Disconnect();
-            base.OnDestroy();
         }
     }
 }

@@ -48,7 +48,14 @@ namespace Draderel.Scheduler.Executor {
             } finally {
                 ExceptionUtils.DoCatched(DeleteJob, true);
                 ExceptionUtils.DoCatched(OnDestroy, true);
+                ExceptionUtils.DoCatched(Release, true);
             }
+        }
+
+        /// <summary>
+        /// Frees what the task holds, after OnDestroy; runs also when a subclass's OnDestroy does not call its base.
+        /// </summary>
+        protected virtual void Release() {
         }
 
         /// <summary>
