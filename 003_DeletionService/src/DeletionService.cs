@@ -1155,7 +1155,7 @@ namespace DeletionService
                                     return;
                                 }
 
-                                TaskSyncArtikel task = new TaskSyncArtikel(SyncType.DeletionQuick, shop, shopSettings, appSettings, new ModuloSplit(quickPrioShopModulo.Get(shop, 21), id));
+                                TaskSyncArtikel task = new TaskSyncArtikel(SyncType.QuickDelete, shop, shopSettings, appSettings, new ModuloSplit(quickPrioShopModulo.Get(shop, 21), id));
                                 lock (deleteTasks)
                                 {
                                     deleteTasks.Add(task);
@@ -1308,7 +1308,7 @@ namespace DeletionService
                                     return;
                                 }
 
-                                TaskSyncArtikel task = new TaskSyncArtikel(SyncType.DeletionQuick, shop, shopSettings, appSettings, new ModuloSplit(quickPrioShopModulo.Get(shop, 21), id));
+                                TaskSyncArtikel task = new TaskSyncArtikel(SyncType.QuickDelete, shop, shopSettings, appSettings, new ModuloSplit(quickPrioShopModulo.Get(shop, 21), id));
                                 lock (deleteTasks)
                                 {
                                     deleteTasks.Add(task);

@@ -43,7 +43,7 @@ namespace Draderel.Core.Service
                     return;
                 }
 
-                var task = new TaskSyncArtikel(SyncType.Add, shop, shopSettings, appSettings, new ModuloSplit(lazyShopModulo.Get(shop, 21), i));
+                var task = new TaskSyncArtikel(SyncType.LazyAdd, shop, shopSettings, appSettings, new ModuloSplit(lazyShopModulo.Get(shop, 21), i));
                 var async = false;
                 try
                 {
@@ -183,7 +183,7 @@ namespace Draderel.Core.Service
                     return;
                 }
 
-                var task = new TaskSyncArtikel(SyncType.Mod, shop, shopSettings, appSettings, new ModuloSplit(lazyShopModulo.Get(shop, 21), i));
+                var task = new TaskSyncArtikel(SyncType.LazyRest, shop, shopSettings, appSettings, new ModuloSplit(lazyShopModulo.Get(shop, 21), i));
                 var async = false;
                 try
                 {

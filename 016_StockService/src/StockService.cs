@@ -1093,7 +1093,7 @@ namespace StockService
                                 }
 
                                 var task = new TaskSyncArtikel(
-                                    SyncType.mod_quick_prio,
+                                    SyncType.QuickRestPrio,
                                     shop,
                                     shopSettings,
                                     appSettings,
@@ -1164,7 +1164,7 @@ namespace StockService
                                 }
 
                                 var task = new TaskSyncArtikel(
-                                    SyncType.mod_quick,
+                                    SyncType.QuickRest,
                                     shop,
                                     shopSettings,
                                     appSettings,

@@ -44,10 +44,5 @@ namespace Draderel.Common.Enums
         Unassign,
         Filter,
         ArtikelErstellenUndAendern,
-        Add = LazyAdd,
-        Mod = LazyRest,
-        DeletionQuick = QuickDelete,
-        mod_quick_prio = QuickRestPrio,
-        mod_quick = QuickRest,
     }
 }

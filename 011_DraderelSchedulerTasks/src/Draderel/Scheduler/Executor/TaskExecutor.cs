@@ -82,6 +82,9 @@ namespace Draderel.Scheduler.Executor {
 
         public const bool ALLOWTHREADCOUNTCHANGE = false;
 
+        /// <summary>How fast the executor may work, in percent of full speed.</summary>
+        public int SpeedPercent { get; set; } = 100;
+
 
         public void StartUp() {
             Log.Method();
@@ -102,13 +105,19 @@ namespace Draderel.Scheduler.Executor {
         public void Shutdown() {
             interrupted = true;
 
+            // The workers are joined outside threadLocker: a worker leaving its loop takes the lock
+            // to remove itself from the list.
+            List<Thread> workers;
             lock (threadLocker) {
-                if (threads != null && threads.Count > 0) {
+                workers = new List<Thread>(threads);
+            }
+            {
+                if (workers.Count > 0) {
                     // The join budget is 9000 ms shared across all workers, e.g. 3 threads give
                     // 3000 ms each, so Shutdown waits roughly 9 s at most before interrupting.
-                    var secPerThread = Convert.ToInt32(9000.0 / threads.Count);
+                    var secPerThread = Convert.ToInt32(9000.0 / workers.Count);
 
-                    foreach (var thread in threads) {
+                    foreach (var thread in workers) {
                         try {
                             // Joining the calling thread would block forever, so a worker that
                             // calls Shutdown skips itself.
