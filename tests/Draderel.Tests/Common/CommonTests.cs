@@ -287,6 +287,7 @@ namespace Draderel.Tests.Common
 		}
 	}
 
+	[Collection("JsonLog")]
 	public class LoggingTests
 	{
 		[Fact]

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Draderel.Tests.UpdateService
 {
+	[Collection("JsonLog")]
 	public class UpdateServiceTests
 	{
 		[Fact]
