@@ -12,6 +12,7 @@ namespace Draderel.Core.Service
 	using System.Timers;
 	using Utils;
 	using Common.Settings;
+	using Logistican;
 	using Common;
 	using Common.Database;
 	using Common.Database.Unicorn;
@@ -177,6 +178,8 @@ namespace Draderel.Core.Service
 
 			#region other
 
+			TaskCheckLogistican.SetExportForWorkplace();
+			AddTimer(coreParameter.LogistikerIntervall, () => WorkOnLogistican());
 			AddTimer(coreParameter.LizenzIntervall, () => WorkOnLicenceTask(), true);
 			AddTimer(coreParameter.BackupIntervall, () => WorkOnBackupCheck());
 			AddTimer(coreParameter.DetectGhostsIntervall, () => WorkOnFreeing());

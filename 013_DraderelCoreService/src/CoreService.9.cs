@@ -15,6 +15,7 @@ using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
 using Draderel.Common.Utils;
+using Draderel.Logistican;
 using Draderel.Marketplace;
 using Draderel.Scheduler.Executor;
 using Draderel.Scheduler.Tasks;
@@ -364,6 +365,20 @@ namespace Draderel.Core.Service
         /// Queues a backup when automatic backups are on and the interval has passed since the last
         /// one.
         /// </summary>
+        private TaskCheckLogistican logisticanTask;
+
+        /// <summary>
+        /// Queues the shipping-label check; while one still waits in the queue no other is added.
+        /// </summary>
+        public void WorkOnLogistican()
+        {
+            if (LicenceActive && (logisticanTask == null || !executorSetSerial.Contains(logisticanTask)))
+            {
+                logisticanTask = new TaskCheckLogistican();
+                executorSetSerial.AddTask(logisticanTask);
+            }
+        }
+
         public void WorkOnBackupCheck()
         {
             if (LicenceActive)

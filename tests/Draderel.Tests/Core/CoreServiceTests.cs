@@ -45,7 +45,7 @@ namespace Draderel.Tests.Core
 				"DetectStatusIntervall", "UploadEanIntervall", "SendReportIntervall", "LizenzIntervall", "BackupIntervall",
 				"DetectGhostsIntervall", "SMSIntervall", "EANPortalUploadIntervall", "ErrorIntervall", "TruncateLogFilesIntervall",
 				"RescheduleOldArtikelIntervall", "CompleteUpdateIntervall", "CheckCredentials", "CheckWawiUpdates", "CheckVersion",
-				"InactiveScheduleIntervall" };
+				"InactiveScheduleIntervall", "LogistikerIntervall" };
 			var parameters = names.Select((name, i) => new { name, ms = 100000000 + i * 1000 }).ToDictionary(p => p.name, p => p.ms);
 			var file = Path.Combine(Path.GetDirectoryName(typeof(CoreService).Assembly.Location), "parameters.json");
 			File.WriteAllText(file, JsonConvert.SerializeObject(parameters));
