@@ -74,10 +74,15 @@ namespace Draderel.Tests.Wawi
 		[Fact]
 		public void Create_PicksTheOldSchemaConnectorWhenTheVersionIsBelowMinVersion()
 		{
-			var shop = new UShop();
-			// No Wawi is reachable: the version falls back to 0.9.9923, below MinVersion 0.9.9924.
-			Assert.IsType<JtlConnector2>(JtlConnector.Create(new DatabaseConnector(), shop));
-			Assert.IsType<JtlConnector>(JtlConnector.Create(null, shop));
+			// The Wawi version of a shop is read once and kept per shop id; the test fills that cache.
+			var versions = (Dictionary<long, System.Version>) typeof(Draderel.Wawi.JTL.Table.TVersion).GetField("versions", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			var oldShop = new UShop { Id = -4711 };
+			var newShop = new UShop { Id = -4712 };
+			versions[oldShop.Id] = new System.Version("0.9.9923");
+			versions[newShop.Id] = JtlConnector.MinVersion;
+			Assert.IsType<JtlConnector2>(JtlConnector.Create(new DatabaseConnector(), oldShop));
+			Assert.IsType<JtlConnector>(JtlConnector.Create(new DatabaseConnector(), newShop));
+			Assert.IsType<JtlConnector>(JtlConnector.Create(null, oldShop));
 		}
 	}
 }
