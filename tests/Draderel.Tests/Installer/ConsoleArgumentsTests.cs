@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Draderel.Tests.Installer
 {
+	[Collection("CoreService")]
 	public class ConsoleArgumentsTests
 	{
 		// Runs the installer's console path in its own process, since it ends with Environment.Exit.
