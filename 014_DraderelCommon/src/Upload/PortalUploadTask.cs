@@ -64,33 +64,41 @@ namespace Draderel.Common.Upload
         /// </summary>
         public override void OnCreate()
         {
+            Post(new NameValueCollection
+            {
+                { "action", "setPortalIds" },
+                { "licensekey", _user },
+                { "data", JsonConvert.SerializeObject(_batch) }
+            }, _onSuccess, _onError);
+        }
+
+        /// <summary>
+        /// Posts the values to the portal service on the calling thread; only an answer holding
+        /// "check=true" goes to onSuccess, anything else or a failed request to onError.
+        /// </summary>
+        internal static void Post(NameValueCollection values, Action<string> onSuccess, Action<Exception> onError)
+        {
             try
             {
                 string response;
                 using (var client = new UploadClient())
                 {
-                    var values = new NameValueCollection
-                    {
-                        { "action", "setPortalIds" },
-                        { "licensekey", _user },
-                        { "data", JsonConvert.SerializeObject(_batch) }
-                    };
                     response = Encoding.UTF8.GetString(client.UploadValues(string.Format("{0}/{1}", host, script), "POST", values)).Replace(eos, string.Empty);
                 }
 
                 if (CheckState(response))
                 {
-                    _onSuccess(response);
+                    onSuccess(response);
                 }
                 else
                 {
-                    _onError(new Exception(response));
+                    onError(new Exception(response));
                 }
             }
             catch (Exception e)
             {
                 Log.Warning(e);
-                _onError(e);
+                onError(e);
             }
         }
     }
