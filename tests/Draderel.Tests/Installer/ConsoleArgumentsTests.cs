@@ -5,7 +5,6 @@ using Xunit;
 
 namespace Draderel.Tests.Installer
 {
-	[Collection("CoreService")]
 	public class ConsoleArgumentsTests
 	{
 		// Runs the installer's console path in its own process, since it ends with Environment.Exit.
