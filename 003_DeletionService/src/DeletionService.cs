@@ -1048,6 +1048,10 @@ namespace DeletionService
                 //ignored
             }
 
+            // The executors are shut down on a thread of their own, as the core service does: their workers
+            // would keep the process alive after OnStop.
+            List<TaskExecutor> stopping = executors.ToList();
+            new Thread(() => stopping.ForEach(executor => ExceptionUtils.DoCatched(executor.Shutdown, false))).Start();
             Log.Info("Stopped deletion service");
 
             // A scheduled restart runs an external batch file, because the service cannot restart

@@ -19,8 +19,8 @@ namespace Draderel.Installer
         private int index = -1;
 
         /// <summary>
-        /// checkResources is false when started with "noressourcescheck"; the pages of this
-        /// repository have no resource check, so it is only logged.
+        /// checkResources is false when started with "noressourcescheck"; the wizard's pages have
+        /// no resource check, so it is only logged.
         /// </summary>
         public MainForm(bool checkResources)
         {

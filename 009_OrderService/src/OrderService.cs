@@ -946,6 +946,10 @@ namespace OrderService
 			catch (Exception)
 			{
 			}
+			// The executors are shut down on a thread of their own, as the core service does: their workers
+			// would keep the process alive after OnStop.
+			List<TaskExecutor> stopping = executors.ToList();
+			new Thread(() => stopping.ForEach(executor => ExceptionUtils.DoCatched(executor.Shutdown, false))).Start();
 			Log.Info("Stopped order service");
 			// awaitingRestart is set only by the restart timer. If the batch file does not exist
 			// yet it is created first, and then it is launched to start the service again after
@@ -1103,23 +1107,7 @@ namespace OrderService
 						{
 							lock (_lock_orderSent)
 							{
-								this.ForEachShop("Bestellung", delegate(DatabaseConnector unicorn, UShop shop, ShopSettings shopSettings)
-								{
-									if (this.licenceActive && shopSettings.ShopAktiv && shopSettings.SyncBestellungen)
-									{
-										if (!TimeUtils.IsInRange(shopSettings.OrderTimeSpans))
-										{
-											Log.Verbose("Order sync was suppressed for shop {0}, because of runtime settings", new object[]
-											{
-												shop.Name
-											});
-										}
-										else
-										{
-											this.executorOrdersSent.AddTask(new TaskSyncBestellungSent(shop, shopSettings));
-										}
-									}
-								});
+								this.ForEachShop("Bestellung", this.WorkOnOrderSent);
 							}
 						}
 						catch (Exception ex)
@@ -1133,6 +1121,29 @@ namespace OrderService
 			{
 				Log.Warning("Could not generate thread order sent");
 				Log.Warning(ex);
+			}
+		}
+
+		/// <summary>
+		/// Queues the shop's sent orders and its logistics partners' shipments for the marketplace, when its order sync is
+		/// on and the time is inside its order time spans.
+		/// </summary>
+		public void WorkOnOrderSent(DatabaseConnector unicorn, UShop shop, ShopSettings shopSettings)
+		{
+			if (this.licenceActive && shopSettings.ShopAktiv && shopSettings.SyncBestellungen)
+			{
+				if (!TimeUtils.IsInRange(shopSettings.OrderTimeSpans))
+				{
+					Log.Verbose("Order sync was suppressed for shop {0}, because of runtime settings", new object[]
+					{
+						shop.Name
+					});
+				}
+				else
+				{
+					this.executorOrdersSent.AddTask(unicorn, new TaskSyncBestellungSent(shop, shopSettings));
+					this.executorOrdersSent.AddTask(unicorn, new TaskSyncLogistiker(shop, shopSettings));
+				}
 			}
 		}
 

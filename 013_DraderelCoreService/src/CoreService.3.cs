@@ -186,6 +186,7 @@ namespace Draderel.Core.Service
 			AddTimer(coreParameter.SMSIntervall, () => WorkOnNotify(), true);
 
 			AddTimer(coreParameter.EANPortalUploadIntervall, () => WorkOnUploadAsync());
+			AddTimer(coreParameter.CollectorIntervall, () => WorkOnPortalCollector());
 
 			AddTimer(coreParameter.ErrorIntervall, () => WorkOnMostErrors(), true);
 

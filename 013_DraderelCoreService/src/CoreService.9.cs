@@ -361,10 +361,6 @@ namespace Draderel.Core.Service
 
         #region -- backup handling
 
-        /// <summary>
-        /// Queues a backup when automatic backups are on and the interval has passed since the last
-        /// one.
-        /// </summary>
         private TaskCheckLogistican logisticanTask;
 
         /// <summary>
@@ -379,6 +375,10 @@ namespace Draderel.Core.Service
             }
         }
 
+        /// <summary>
+        /// Queues a backup when automatic backups are on and the interval has passed since the last
+        /// one.
+        /// </summary>
         public void WorkOnBackupCheck()
         {
             if (LicenceActive)
@@ -513,6 +513,23 @@ namespace Draderel.Core.Service
                     Log.Error(e);
                 }
             }
+        }
+
+        /// <summary>
+        /// Queues the EAN portal collection of each active shop, whose results WorkOnUploadAsync
+        /// hands to the portal.
+        /// </summary>
+        public void WorkOnPortalCollector()
+        {
+            if (LicenceActive)
+            {
+                ForEachShop("PortalCollector", WorkOnPortalCollector);
+            }
+        }
+
+        public void WorkOnPortalCollector(DatabaseConnector unicorn, UShop shop, ShopSettings shopSettings)
+        {
+            executorParallel.AddTask(unicorn, new TaskPortalCollector(shop, shopSettings));
         }
 
         #endregion

@@ -940,6 +940,10 @@ namespace StockService
             }
             catch (Exception)
             { }
+            // The executors are shut down on a thread of their own, as the core service does: their workers
+            // would keep the process alive after OnStop.
+            List<TaskExecutor> stopping = executors.ToList();
+            new Thread(() => stopping.ForEach(executor => ExceptionUtils.DoCatched(executor.Shutdown, false))).Start();
             Log.Info("Stopped stock service");
 
 

@@ -863,6 +863,10 @@ namespace WawiService
             }
             catch (Exception) { }
 
+            // The executors are shut down on a thread of their own, as the core service does: their workers
+            // would keep the process alive after OnStop.
+            List<TaskExecutor> stopping = executors.ToList();
+            new Thread(() => stopping.ForEach(executor => ExceptionUtils.DoCatched(executor.Shutdown, false))).Start();
             Log.Info("Stopped wawi service");
 
             // The restart is done by an external batch file, which is created first when it is

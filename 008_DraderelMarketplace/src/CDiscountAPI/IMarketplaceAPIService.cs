@@ -1,8 +1,8 @@
 namespace CDiscountAPI {
     
     /// <summary>
-    /// Service contract of the marketplace API (wsvc.cdiscount.com/MarketplaceAPIService.svc), written from
-    /// MarketplaceAPIServiceClient: every operation the client forwards, sync and task-based.
+    /// Service contract of the marketplace API (wsvc.cdiscount.com/MarketplaceAPIService.svc): every operation
+    /// MarketplaceAPIServiceClient forwards, sync and task-based.
     /// </summary>
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://www.cdiscount.com", ConfigurationName="CDiscountAPI.IMarketplaceAPIService")]
     public interface IMarketplaceAPIService {

@@ -7,6 +7,7 @@ using System.Threading;
 using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
+using Draderel.Common.Interface;
 using Draderel.Common.Settings;
 using Draderel.Common.Upload;
 using Draderel.Core.Service;
@@ -25,7 +26,7 @@ namespace Draderel.Tests.Core
 	}
 
 	/// <summary>
-	/// Runs the core service behind its licence gate (TestStart, as BUILD.md says) with no SQL Server:
+	/// Runs the core service behind its licence gate (TestStart) with no SQL Server:
 	/// every database step fails and is logged the way the code does it.
 	/// </summary>
 	[Collection("CoreService")]
@@ -45,7 +46,7 @@ namespace Draderel.Tests.Core
 				"DetectStatusIntervall", "UploadEanIntervall", "SendReportIntervall", "LizenzIntervall", "BackupIntervall",
 				"DetectGhostsIntervall", "SMSIntervall", "EANPortalUploadIntervall", "ErrorIntervall", "TruncateLogFilesIntervall",
 				"RescheduleOldArtikelIntervall", "CompleteUpdateIntervall", "CheckCredentials", "CheckWawiUpdates", "CheckVersion",
-				"InactiveScheduleIntervall", "LogistikerIntervall" };
+				"InactiveScheduleIntervall", "LogistikerIntervall", "CollectorIntervall" };
 			var parameters = names.Select((name, i) => new { name, ms = 100000000 + i * 1000 }).ToDictionary(p => p.name, p => p.ms);
 			var file = Path.Combine(Path.GetDirectoryName(typeof(CoreService).Assembly.Location), "parameters.json");
 			File.WriteAllText(file, JsonConvert.SerializeObject(parameters));
@@ -112,6 +113,21 @@ namespace Draderel.Tests.Core
 
 			Assert.Equal(SyncType.LazyAdd, Assert.IsType<TaskSyncArtikel>(Assert.Single(parallel)).SyncType);
 			Assert.Equal(SyncType.LazyAdd, Assert.IsType<TaskSyncArtikel>(Assert.Single(serial)).SyncType);
+		}
+
+		[Fact]
+		public void WorkOnPortalCollector_QueuesTheShopsCollectionOnTheParallelExecutor()
+		{
+			var core = new CoreService();
+			UploadManager.Stop();
+			var executor = new TaskExecutor("ExecutorParallel", 1);
+			typeof(CoreService).GetField("executorParallel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(core, executor);
+			var shop = new UShop { Id = 11, Marketplace = Marketplaces.Hood };
+
+			core.WorkOnPortalCollector(null, shop, new ShopSettings());
+
+			var queued = (List<Task>)typeof(TaskExecutor).GetField("tasks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(executor);
+			Assert.Equal(shop, Assert.IsType<TaskPortalCollector>(Assert.Single(queued)).Group);
 		}
 	}
 }

@@ -7,7 +7,9 @@ using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Interface;
 using Draderel.Common.Upload;
+using Draderel.Common.Settings;
 using Draderel.Scheduler.Executor;
+using Draderel.Scheduler.Tasks;
 using Draderel.Utils;
 using Xunit;
 using Timer = System.Timers.Timer;
@@ -19,14 +21,14 @@ namespace Draderel.Tests.Services
 		private static readonly CoreParameter Defaults = new CoreParameter(null);
 
 		private static object Field(Type type, object service, string name) =>
-			type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(service);
+			type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)?.GetValue(service);
 
 		// OnStart arms its timers from the GenerateThreadX threads it starts; waits until the expected
 		// number is armed, then checks the intervals, the executors, and stops all it started.
 		private static void AssertStarts(object service, Action start, Action stop, int[] intervals, params string[] executors)
 		{
 			var type = service.GetType();
-			var running = (List<TaskExecutor>)Field(type, null, "executors");
+			var running = (List<TaskExecutor>)Field(type, null, "executors") ?? new List<TaskExecutor>();
 			try
 			{
 				start();
@@ -92,6 +94,34 @@ namespace Draderel.Tests.Services
 				Defaults.ServicesRestartIntervall, Defaults.DetectCacheIntervall, Defaults.EANPortalUploadIntervall
 			}, "ExecutorDetectDeletedArtikel", "ExecutorDetectChangeCache", "ExecutorDetectQuickChangeCache",
 				"ExecutorDetectKategorieChangeCache", "ExecutorDetectUntrackedArtikel");
+		}
+
+		[Fact]
+		public void RessourcesService_ArmsItsResourceDuplicateAndRestartTimers()
+		{
+			// Without settings the resource check runs every 15 s; the service has no executors.
+			var s = new RessourcesService.RessourcesService();
+			AssertStarts(s, s.TestStart, s.TestStop, new[] { 15000, CoreParameter.Minutes(5), 60 * 60 * 1000 });
+		}
+	}
+
+	public class OrderSentTests
+	{
+		[Fact]
+		public void WorkOnOrderSent_QueuesSentOrdersAndLogisticsShipmentsOfAShopWithOrderSync()
+		{
+			var service = new OrderService.OrderService();
+			var executor = new TaskExecutor("ExecutorOrdersSent", 1, true);
+			typeof(OrderService.OrderService).GetField("executorOrdersSent", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, executor);
+			typeof(OrderService.OrderService).GetField("licenceActive", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, true);
+			var shop = new UShop { Id = 5, Marketplace = Marketplaces.Hood };
+
+			service.WorkOnOrderSent(null, shop, new ShopSettings { ShopAktiv = true, SyncBestellungen = false });
+			service.WorkOnOrderSent(null, shop, new ShopSettings { ShopAktiv = true, SyncBestellungen = true });
+
+			var queued = (List<Task>)typeof(TaskExecutor).GetField("tasks", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(executor);
+			Assert.Equal(new[] { typeof(TaskSyncBestellungSent), typeof(TaskSyncLogistiker) }, queued.Select(t => t.GetType()));
+			Assert.All(queued, t => Assert.Equal(shop, t.Group));
 		}
 	}
 

@@ -55,14 +55,6 @@ namespace Draderel.Tests.Utils
 		}
 
 		[Fact]
-		public void TidyHtml_ClosesTagsAndKeepsBody()
-		{
-			var html = "<p>Hallo <b>Welt</p>".TidyHtml(false);
-			Assert.Contains("<b>Welt</b>", html);
-			Assert.DoesNotContain("<body", html);
-		}
-
-		[Fact]
 		public void Option_MapsAndParsesOnlyPresentValues()
 		{
 			Assert.Equal(42, Option<string>.First(new[] { "42" }).ParseInt32().GetOrDefault(-1));

@@ -32,7 +32,7 @@ namespace Draderel.Addon.de.smstrade.gateway {
     public delegate void getResponseCodeCompletedEventHandler(object sender, getResponseCodeCompletedEventArgs e);
 
     /// <remarks>
-    /// Client of the smstrade SOAP gateway (gateway.smstrade.de), written from its callers: the optional
+    /// Client of the smstrade SOAP gateway (gateway.smstrade.de): the optional
     /// parameters set before a call are kept by the gateway in the session, so callers give the client a
     /// CookieContainer.
     /// </remarks>
