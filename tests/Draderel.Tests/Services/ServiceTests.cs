@@ -97,6 +97,19 @@ namespace Draderel.Tests.Services
 		}
 
 		[Fact]
+		public void UpdateService_ArmsItsWatchdogLogMonitorResourcesRestartAndCleanupTimers()
+		{
+			// Without a registry login the update thread arms no flag timer.
+			var s = new UpdateService.UpdateService();
+			AssertStarts(s, s.TestStart, s.TestStop, new[]
+			{
+				CoreParameter.Minutes(5), UpdateService.UpdateService.WatchdogIntervall * 1000,
+				UpdateService.UpdateService.WatchdogIntervall * 1000, UpdateService.UpdateService.RessourcesLimitIntervall * 1000,
+				Defaults.ServicesRestartIntervall, Defaults.CleanupOldUpdateFilesIntervall
+			});
+		}
+
+		[Fact]
 		public void RessourcesService_ArmsItsResourceDuplicateAndRestartTimers()
 		{
 			// Without settings the resource check runs every 15 s; the service has no executors.
