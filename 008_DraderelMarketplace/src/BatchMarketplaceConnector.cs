@@ -406,7 +406,7 @@ namespace Draderel.Marketplace
                                         Action<List<ItemError>> onError)
         {
             // As in AddVako, this is evaluated before InProgress marks the variant.
-            bool notNeededAnymore = UVariant.ActionNotNeededAnymore(unicorn, Shop, vakoArtikel, ActionValue.Delete);
+            bool notNeededAnymore = UVariant.ActionNotNeededAnymore(unicorn, Shop, vakoArtikel, ActionValue.Del);
             UVariant.InProgress(unicorn, Shop, vakoArtikel);
 
             // In variant mode the deletion goes through DeleteArtikel, so it is checked against
@@ -447,7 +447,7 @@ namespace Draderel.Marketplace
                 {
                     // A task skipped here gets neither OnError nor a place in the list passed to
                     // DeleteVako, so no callback is invoked for it in this method.
-                    if (UVariant.ActionNotNeededAnymore(unicorn, Shop, task.Item, ActionValue.Delete))
+                    if (UVariant.ActionNotNeededAnymore(unicorn, Shop, task.Item, ActionValue.Del))
                     {
                         continue;
                     }

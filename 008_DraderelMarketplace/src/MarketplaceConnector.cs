@@ -602,7 +602,7 @@ namespace Draderel.Marketplace
         {
             // A pending add that the local state says is no longer needed returns without invoking
             // either callback, so a caller waiting for a callback gets none.
-            if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vakoArtikel, ActionValue.AddVako))
+            if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vakoArtikel, ActionValue.Add))
             {
                 Log.ReleaseVerbose("AdddVako not needet anymore");
                 return;
@@ -727,7 +727,7 @@ namespace Draderel.Marketplace
         {
             // As with AdddVako, a delete that is no longer needed returns without invoking either
             // callback.
-            if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vakoArtikel, ActionValue.DeleteVako))
+            if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vakoArtikel, ActionValue.Del))
             {
                 Log.ReleaseVerbose("DeleteeVako not needet anymore");
                 return;
@@ -880,11 +880,11 @@ namespace Draderel.Marketplace
                     onSuccess.Invoke(null);
                     return;
                 }
-                // A category is sent only if it is allowed, classified, not suppressed and not
-                // already in progress. Any other case returns CategoryTryLaterAgain, including the
-                // disallowed and suppressed ones.
-                if (uKategorie.Status != StatusValue.Disallowed
-                    && uKategorie.Status != StatusValue.Unclassified
+                // A category is sent only if no earlier error refused it for good (Vaporized after a
+                // marketplace assert, UnicornError after an own assert), it is not suppressed and
+                // not already in progress. Any other case returns CategoryTryLaterAgain.
+                if (uKategorie.Status != StatusValue.Vaporized
+                    && uKategorie.Status != StatusValue.UnicornError
                     && !UKategorie.IsSuppressed(unicorn, Shop, kategorie)
                     && uKategorieList.All(k => k.WawiKatId != uKategorie.WawiKatId))
                 {

@@ -1379,6 +1379,20 @@ namespace Draderel.Common
             }
         }
 
+        /// <summary>
+        /// A variant without a price of its own takes the article's price, special price and its
+        /// date; variants with a price keep theirs.
+        /// </summary>
+        public void EnrichPrice()
+        {
+            foreach (var vakoArtikel in VakoArtikel.Where(vako => vako.Preis <= 0.0m && vako.PreisReduziert <= 0.0m))
+            {
+                vakoArtikel.Preis = Preis;
+                vakoArtikel.PreisReduziert = PreisReduziert;
+                vakoArtikel.SonderpreisDatum = SonderpreisDatum;
+            }
+        }
+
         public string ToString(Enum property)
         {
             // Looks up a public property named like the enum value; no matching property causes a

@@ -212,7 +212,7 @@ namespace Draderel.Marketplace.Hitmeister
 
                 if (assertionErrors.Count > 0)
                 {
-                    UArtikel.Error(unicorn, Shop, artikel, ErrorValue.InvalidData, assertionErrors.Select(o => o.Message).Implode("; "), assertionErrors.Select(e => (long)e.Code).ToList());
+                    UArtikel.Error(unicorn, Shop, artikel, ErrorValue.Invalid, assertionErrors.Select(o => o.Message).Implode("; "), assertionErrors.Select(e => (long)e.Code).ToList());
                     return;
                 }
 
@@ -437,7 +437,7 @@ namespace Draderel.Marketplace.Hitmeister
                         if (re.ShopInsteadOfTrigger >= 0)
                             UArtikel.Delete(unicorn, Shop, artikel);
                         else
-                            UArtikel.Success(unicorn, Shop, artikel, string.Empty, ActionValue.del, true, "Hitmeister.SetArtikelOld().DeleteeArtikel().Success()");
+                            UArtikel.Success(unicorn, Shop, artikel, string.Empty, ActionValue.Del, true, "Hitmeister.SetArtikelOld().DeleteeArtikel().Success()");
                     }, errors =>
                     {
                         // A unit that is not found, or has an invalid id, counts as already
@@ -447,7 +447,7 @@ namespace Draderel.Marketplace.Hitmeister
                             if (re.ShopInsteadOfTrigger >= 0)
                                 UArtikel.Delete(unicorn, Shop, artikel);
                             else
-                                UArtikel.Success(unicorn, Shop, artikel, string.Empty, ActionValue.del, true, "Hitmeister.SetArtikelOld().DeleteeArtikel().Error()");
+                                UArtikel.Success(unicorn, Shop, artikel, string.Empty, ActionValue.Del, true, "Hitmeister.SetArtikelOld().DeleteeArtikel().Error()");
                         }
                         else
                         {
@@ -458,7 +458,7 @@ namespace Draderel.Marketplace.Hitmeister
                             {
                                 errorCodes.Add(e.Code);
                             }
-                            UArtikel.Error(unicorn, Shop, artikel, ErrorValue.DeleteError, error, errorCodes);
+                            UArtikel.Error(unicorn, Shop, artikel, ErrorValue.MarketplaceError, error, errorCodes);
                         }
                     });
                 }
@@ -762,9 +762,9 @@ namespace Draderel.Marketplace.Hitmeister
                 {
                     Log.Error("Artikel {0} wird aus SetArtikel() heraus neu hochgeladen.", artikel);
                     artikel.ShopId = addSuccess;
-                    UArtikel.Success(unicorn, Shop, artikel, artikel.CalculateUnicornHash(), ActionValue.add, true);
+                    UArtikel.Success(unicorn, Shop, artikel, artikel.CalculateUnicornHash(), ActionValue.Add, true);
                     onSuccess(null);
-                    UArtikel.Success(unicorn, Shop, artikel, artikel.CalculateUnicornHash(), ActionValue.add, true);
+                    UArtikel.Success(unicorn, Shop, artikel, artikel.CalculateUnicornHash(), ActionValue.Add, true);
                     Log.Error("Artikel {0} wurde aus SetArtikel() heraus neu hochgeladen");
                 }, addError =>
                 {

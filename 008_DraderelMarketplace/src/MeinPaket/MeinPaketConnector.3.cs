@@ -146,9 +146,10 @@ namespace Draderel.Marketplace.MeinPaket
                 }
             }
 
-            // The marketplace settings are loaded here when missing. Errors are logged and ignored.
+            // Prices are enriched here only when no marketplace settings exist. Errors are logged
+            // and ignored.
             if (marketplaceSettings == null)
-                ExceptionUtils.DoCatched(() => LoadMarketplaceSettings(), LogOnLevel: Log.LogLevel.DEBUG);
+                ExceptionUtils.DoCatched(() => artikel.EnrichPrice(), LogOnLevel: Log.LogLevel.DEBUG);
 
             foreach (ResultTask<VakoArtikel> updateShopArtikelTask in updateVakoArtikelList)
             {

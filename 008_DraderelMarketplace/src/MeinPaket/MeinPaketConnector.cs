@@ -190,7 +190,7 @@ namespace Draderel.Marketplace.MeinPaket
 
                         if(errors.Count > 0)
                         {
-                            UArtikel.Error(unicorn, this.Shop, localArtikel, ErrorValue.ErrorCodeStatus, errors.Map(x => x.ErrorText).Implode("; "), errors.Map(x => (long)x.ErrorCode));
+                            UArtikel.Error(unicorn, this.Shop, localArtikel, ErrorValue.AssertError, errors.Map(x => x.ErrorText).Implode("; "), errors.Map(x => (long)x.ErrorCode));
 
                             return;
                         }

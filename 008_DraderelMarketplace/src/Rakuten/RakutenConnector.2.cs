@@ -73,9 +73,9 @@ namespace Draderel.Marketplace.Rakuten
                         try
                         {
                             // Variants of a variant master are rescheduled so their own data
-                            // follows the quick update; stock at or below QuickPrioLimit gets high
-                            // priority, otherwise middle.
-                            UVariant.ReSchedule(this.unicorn, artikel, this.Shop, artikel.Lagerbestand <= Artikel.QuickPrioLimit ? ActionValue.High : ActionValue.Middle, "RakutenConnector: Article was successfully updated quick and was, has or is vako, so also reschedule variants");
+                            // follows the quick update; stock at or below QuickPrioLimit gets the
+                            // priority quick mod, otherwise the plain quick mod.
+                            UVariant.ReSchedule(this.unicorn, artikel, this.Shop, artikel.Lagerbestand <= Artikel.QuickPrioLimit ? ActionValue.ModQuickPrio : ActionValue.ModQuick, "RakutenConnector: Article was successfully updated quick and was, has or is vako, so also reschedule variants");
                         }
                         catch (Exception exception)
                         {

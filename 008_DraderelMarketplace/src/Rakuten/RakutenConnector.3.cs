@@ -210,9 +210,9 @@ namespace Draderel.Marketplace.Rakuten
 
             long amountTotalImages = 0;
 
-            // Only images stored with Success count toward the limit; images still processing or
+            // Only images stored as Uploaded count toward the limit; images still in progress or
             // in error do not reduce the remaining slots.
-            amountTotalImages = UArtikel.Count<ArtikelBild>(unicorn, Shop, artikel, new StatusValue[] { StatusValue.Success });
+            amountTotalImages = UArtikel.Count<ArtikelBild>(unicorn, Shop, artikel, new StatusValue[] { StatusValue.Uploaded });
 
             // Example: MaxPicturesOnMarketplace 10 with 7 uploaded gives 3 slots left. This can be
             // zero or negative, in which case the first image that gets here already fails.
@@ -317,7 +317,7 @@ namespace Draderel.Marketplace.Rakuten
                                     // errorid keeps the code of the last error checked; only that
                                     // code goes into the single ItemError below.
                                     errorid = err.Code;
-                                    // For 1120: if no local record is in Success or Processing but
+                                    // For 1120: if no local record is Uploaded or InProgress but
                                     // the marketplace still lists images, those images are deleted
                                     // there and all images of this type are scheduled for upload
                                     // again. Success and failure of each delete are ignored.
@@ -325,7 +325,7 @@ namespace Draderel.Marketplace.Rakuten
                                     {
                                       
                                         List<UArtikel> existingPictrues = UArtikel.GetAllFromWawiId(unicorn, Shop, artikel, new ArtikelBild(),
-                                            new StatusValue[] { StatusValue.Success, StatusValue.Processing });
+                                            new StatusValue[] { StatusValue.Uploaded, StatusValue.InProgress });
 
                                         // When local records do exist, nothing is cleaned up and
                                         // only the error below is stored.

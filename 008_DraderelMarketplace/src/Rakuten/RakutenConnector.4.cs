@@ -398,7 +398,7 @@ namespace Draderel.Marketplace.Rakuten {
 
                                     UArtikel.Success(unicorn, Shop, artikel, artikelLink, string.Empty, true);
                                 }, (error, message, parameter2) => {
-                                    UArtikel.Error(unicorn, Shop, artikel, artikelLink, ErrorValue.Artikel_nicht_gefunden_bei_Attributen, message);
+                                    UArtikel.Error(unicorn, Shop, artikel, artikelLink, ErrorValue.MarketplaceError, message);
                                 });
 
                 } else {
@@ -434,7 +434,7 @@ namespace Draderel.Marketplace.Rakuten {
         public override void AddCrossselling(Artikel artikel, CrossSelling crossArtikel, Action<string> onSuccess, Action<List<ItemError>> onError) {
             Draderel.Common.Logging.Log.Transaction("Adding ArtikelQuerverkauf to Artikel {0}", artikel);
 
-            UArtikel.UpdateFromShopId(unicorn, Shop, crossArtikel, StatusValue.Status_Added_Querverkauf, StatusValue.Status_Not_Added_Querverkauf);
+            UArtikel.UpdateFromShopId(unicorn, Shop, crossArtikel, StatusValue.Uploaded, StatusValue.Scheduled);
 
             // Without the marketplace id of the referenced product, no request is sent.
             if (!crossArtikel.ShopId.HasContent()) {

@@ -20,11 +20,6 @@ namespace Draderel.Marketplace.Rakuten
     public partial class RakutenConnector : BatchMarketplaceConnector
     {
         /// <summary>
-        /// Base address of the merchant API; the method ("products/addProduct") is appended.
-        /// </summary>
-        private const string apiUrl = "https://api.rakuten.de/merchants/";
-
-        /// <summary>
         /// Delivery times the marketplace accepts, in days; see GetLieferZeit.
         /// </summary>
         private static readonly int[] lieferzeiten = { 0, 3, 5, 7, 10, 15, 20, 30, 40, 50, 60 };
@@ -35,7 +30,8 @@ namespace Draderel.Marketplace.Rakuten
         }
 
         /// <summary>
-        /// Posts the parameters with the API key to the method and calls back before it returns:
+        /// Posts the parameters with the API key to the connector's proxyUrl, naming the method
+        /// ("products/addProduct") in its query, and calls back before it returns:
         /// onSuccess with the result when the marketplace reports success, otherwise onError with
         /// its errors, their messages joined, and the parameters that were sent. A failed
         /// connection reaches onError with an empty error list and the exception's message.
@@ -52,7 +48,7 @@ namespace Draderel.Marketplace.Rakuten
                 using (var client = new WebClient { Encoding = Encoding.UTF8 })
                 {
                     client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    var answer = client.UploadString(apiUrl + method, body.ToString());
+                    var answer = client.UploadString(proxyUrl + "?method=" + Uri.EscapeDataString(method), body.ToString());
                     result = JObject.Parse(answer)["result"]?.ToObject<T>();
                 }
             }

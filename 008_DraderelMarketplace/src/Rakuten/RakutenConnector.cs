@@ -166,9 +166,9 @@ namespace Draderel.Marketplace.Rakuten
             }
             #endregion
             var parameters = BuildArtikelParameters(artikel, true, false);
-            // The mapping is created before the request is sent. The error callback deletes it
-            // again, so a rejected add leaves no mapping behind.
-            parameters["product_art_no"] = global::Draderel.Common.Database.Unicorn.UMapping.GetOrCreateMapping(unicorn, Shop, artikel);
+            // The mapping is created in the pending state before the request is sent. The error
+            // callback deletes it again, so a rejected add leaves no mapping behind.
+            parameters["product_art_no"] = global::Draderel.Common.Database.Unicorn.UMapping.GetOrCreateMapping(unicorn, Shop, artikel, StatusValue.InProgress);
             RequestJson<RakutenResult>("products/addProduct", parameters, success =>
             {
                 // A missing ProductId is only logged. The null is still stored as ShopId and
@@ -363,10 +363,10 @@ namespace Draderel.Marketplace.Rakuten
             RequestJson<RakutenResult>("products/editProduct", parameters, success =>
             {
                 try {
-                    // All links stored as sent or transferred are removed first. The current links
-                    // are then added again with ids numbered from 0, so links dropped from the
+                    // All links stored as in progress or uploaded are removed first. The current
+                    // links are then added again with ids numbered from 0, so links dropped from the
                     // article disappear online.
-                    var uArtikelToZap = global::Draderel.Common.Database.Unicorn.UArtikel.GetAllFromWawiId(unicorn, Shop, artikel, new global::Draderel.Common.ArtikelLink(), global::Draderel.Common.Interface.StatusValue.SendToMarketplace, global::Draderel.Common.Interface.StatusValue.Transfered);
+                    var uArtikelToZap = global::Draderel.Common.Database.Unicorn.UArtikel.GetAllFromWawiId(unicorn, Shop, artikel, new global::Draderel.Common.ArtikelLink(), global::Draderel.Common.Interface.StatusValue.InProgress, global::Draderel.Common.Interface.StatusValue.Uploaded);
                     foreach (var uArtikelToZapSingle in uArtikelToZap)
                     {
                         try
@@ -423,7 +423,7 @@ namespace Draderel.Marketplace.Rakuten
                             if(artArtikeAttributeribut.ShopId != null && artArtikeAttributeribut.ShopId.Contains("-"))
                             {
                                 try {
-                                    var uArtikelWithFreitext = global::Draderel.Common.Database.Unicorn.UArtikel.GetFromWawiId(unicorn, Shop, artikel, artArtikeAttributeribut, global::Draderel.Common.Interface.StatusValue.Transfered);
+                                    var uArtikelWithFreitext = global::Draderel.Common.Database.Unicorn.UArtikel.GetFromWawiId(unicorn, Shop, artikel, artArtikeAttributeribut, global::Draderel.Common.Interface.StatusValue.Uploaded);
                                     if(uArtikelWithFreitext != null)
                                     {
                                         var aArtikelWithFreitext = uArtikelWithFreitext.ToArtikel();
@@ -471,7 +471,7 @@ namespace Draderel.Marketplace.Rakuten
                             {
                                 try
                                 {
-                                    var uArtikelWithFreitext = global::Draderel.Common.Database.Unicorn.UArtikel.GetFromWawiId(unicorn, Shop, artikel, artArtikelMerkmal, global::Draderel.Common.Interface.StatusValue.Transfered);
+                                    var uArtikelWithFreitext = global::Draderel.Common.Database.Unicorn.UArtikel.GetFromWawiId(unicorn, Shop, artikel, artArtikelMerkmal, global::Draderel.Common.Interface.StatusValue.Uploaded);
                                     if (uArtikelWithFreitext != null)
                                     {
                                         var aArtikelWithFreitext = uArtikelWithFreitext.ToArtikel();
@@ -502,7 +502,7 @@ namespace Draderel.Marketplace.Rakuten
                 {
                     try
                     {
-                        global::Draderel.Common.Database.Unicorn.UVariant.ReSchedule(unicorn, artikel, Shop, global::Draderel.Common.Interface.ActionValue.Update, "RakutenConnector: Article was successfully updated and was, has or is vako, so also reschedule variants");
+                        global::Draderel.Common.Database.Unicorn.UVariant.ReSchedule(unicorn, artikel, Shop, global::Draderel.Common.Interface.ActionValue.Mod, "RakutenConnector: Article was successfully updated and was, has or is vako, so also reschedule variants");
                     }
                     catch (Exception e)
                     {

@@ -516,11 +516,11 @@ namespace Draderel.Marketplace.Shopgate
             }
 
             var categories = new List<object>();
-            // Only categories currently enabled for export are referenced, so a product is never
+            // Only categories uploaded to the marketplace are referenced, so a product is never
             // linked to a category that was never sent.
             foreach (Kategorie kategorie in artikel.Kategorien)
             {
-                if (UKategorie.GetFromWawiId(unicorn, Shop, kategorie, StatusValue.ExportEnabled) != null)
+                if (UKategorie.GetFromWawiId(unicorn, Shop, kategorie, StatusValue.Uploaded) != null)
                     categories.Add(kategorie.WawiId);
             }
             artikelParameters["category_numbers"] = categories;

@@ -1275,10 +1275,10 @@ namespace Draderel.Marketplace.Hood.Requests
                         int categoryCount = 0;
 
                         // At most three product categories are sent. Only categories with a shop
-                        // id and status Dirty count.
+                        // id and status Uploaded count.
                         foreach (Kategorie category in article.Kategorien)
                         {
-                            if (category.ShopId.HasContent() && category.Status == StatusValue.Dirty && categoryCount < 3)
+                            if (category.ShopId.HasContent() && category.Status == StatusValue.Uploaded && categoryCount < 3)
                             {
                                 categoryCount++;
                                 switch (categoryCount)
@@ -1308,7 +1308,7 @@ namespace Draderel.Marketplace.Hood.Requests
                         {
                             foreach (Kategorie category in article.Kategorien)
                             {
-                                if (category.OberKategorie != null && category.OberKategorie.ShopId.HasContent() && category.OberKategorie.Status == StatusValue.Dirty && categoryCount < 3)
+                                if (category.OberKategorie != null && category.OberKategorie.ShopId.HasContent() && category.OberKategorie.Status == StatusValue.Uploaded && categoryCount < 3)
                                 {
                                     categoryCount++;
                                     switch (categoryCount)
@@ -1336,7 +1336,7 @@ namespace Draderel.Marketplace.Hood.Requests
                         {
                             foreach (Kategorie category in article.Kategorien)
                             {
-                                if (category.OberKategorie != null && category.OberKategorie.OberKategorie != null && category.OberKategorie.OberKategorie.ShopId.HasContent() && category.OberKategorie.OberKategorie.Status == StatusValue.Dirty && categoryCount < 3)
+                                if (category.OberKategorie != null && category.OberKategorie.OberKategorie != null && category.OberKategorie.OberKategorie.ShopId.HasContent() && category.OberKategorie.OberKategorie.Status == StatusValue.Uploaded && categoryCount < 3)
                                 {
                                     categoryCount++;
                                     switch (categoryCount)
@@ -1364,7 +1364,7 @@ namespace Draderel.Marketplace.Hood.Requests
                         {
                             foreach (Kategorie category in article.Kategorien)
                             {
-                                if (category.OberKategorie != null && category.OberKategorie.OberKategorie != null && category.OberKategorie.OberKategorie.OberKategorie != null && category.OberKategorie.OberKategorie.OberKategorie.ShopId.HasContent() && category.OberKategorie.OberKategorie.OberKategorie.Status == StatusValue.Dirty && categoryCount < 3)
+                                if (category.OberKategorie != null && category.OberKategorie.OberKategorie != null && category.OberKategorie.OberKategorie.OberKategorie != null && category.OberKategorie.OberKategorie.OberKategorie.ShopId.HasContent() && category.OberKategorie.OberKategorie.OberKategorie.Status == StatusValue.Uploaded && categoryCount < 3)
                                 {
                                     categoryCount++;
                                     switch (categoryCount)

@@ -756,13 +756,13 @@ namespace Draderel.Marketplace.Hood.Requests
                             XmlElement prodCatID2 = basisContainer.CreateElement("prodCatID2");
                             XmlElement prodCatID3 = basisContainer.CreateElement("prodCatID3");
                             // Up to three categories are filled from the product's own categories
-                            // that have a shop ID and are Done. If none qualify, the parents are
+                            // that have a shop ID and are Uploaded. If none qualify, the parents are
                             // tried, then the grandparents, then the great-grandparents. Each
                             // level runs only while nothing has been found yet.
                             int catCount = 0;
                             foreach (var kat in artikel.Kategorien)
                             {
-                                if (kat.ShopId.HasContent() && kat.Status == StatusValue.Done && catCount < 3)
+                                if (kat.ShopId.HasContent() && kat.Status == StatusValue.Uploaded && catCount < 3)
                                 {
                                     catCount++;
                                     switch (catCount)
@@ -785,7 +785,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             {
                                 foreach (var kat in artikel.Kategorien)
                                 {
-                                    if (kat.OberKategorie != null && kat.OberKategorie.ShopId.HasContent() && kat.OberKategorie.Status == StatusValue.Done && catCount < 3)
+                                    if (kat.OberKategorie != null && kat.OberKategorie.ShopId.HasContent() && kat.OberKategorie.Status == StatusValue.Uploaded && catCount < 3)
                                     {
                                         catCount++;
 
@@ -811,7 +811,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             {
                                 foreach (var kat in artikel.Kategorien)
                                 {
-                                    if (kat.OberKategorie != null && kat.OberKategorie.OberKategorie != null && kat.OberKategorie.OberKategorie.ShopId.HasContent() && kat.OberKategorie.OberKategorie.Status == StatusValue.Done && catCount < 3)
+                                    if (kat.OberKategorie != null && kat.OberKategorie.OberKategorie != null && kat.OberKategorie.OberKategorie.ShopId.HasContent() && kat.OberKategorie.OberKategorie.Status == StatusValue.Uploaded && catCount < 3)
                                     {
                                         catCount++;
                                         switch (catCount)
@@ -835,7 +835,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             {
                                 foreach (var kat in artikel.Kategorien)
                                 {
-                                    if (kat.OberKategorie != null && kat.OberKategorie.OberKategorie != null && kat.OberKategorie.OberKategorie.OberKategorie != null && kat.OberKategorie.OberKategorie.OberKategorie.ShopId.HasContent() && kat.OberKategorie.OberKategorie.OberKategorie.Status == StatusValue.Done && catCount < 3)
+                                    if (kat.OberKategorie != null && kat.OberKategorie.OberKategorie != null && kat.OberKategorie.OberKategorie.OberKategorie != null && kat.OberKategorie.OberKategorie.OberKategorie.ShopId.HasContent() && kat.OberKategorie.OberKategorie.OberKategorie.Status == StatusValue.Uploaded && catCount < 3)
                                     {
                                         catCount++;
                                         switch (catCount)
@@ -1586,12 +1586,12 @@ erh&auml;ltlich.</font><br /><br>
                                                     new Action<string>(success => {
                                                         Log.ReleaseVerbose($@"UVariant.CountUploaded was > 0, AuctionDelete().Success");
                                                         UArtikel.Delete(this.unicorn, shop, artikel);
-                                                        UArtikel.CheckAction(this.unicorn, shop, new Artikel { WawiId = artikel.WawiId }, false, ActionValue.Insert, false, false, true, null, "Hood.AuctionUpdate");
+                                                        UArtikel.CheckAction(this.unicorn, shop, new Artikel { WawiId = artikel.WawiId }, false, ActionValue.Add, false, false, true, null, "Hood.AuctionUpdate");
                                                     }),
                                                     new Action<List<ItemError>>(errors =>
                                                     {
                                                         Log.ReleaseVerbose($@"UVariant.CountUploaded was > 0, AuctionDelete().Error");
-                                                        UArtikel.CheckAndSetToDelete(this.unicorn, shop, artikel, ActionValue.FatalError, "Hood.AuctionUpdate");
+                                                        UArtikel.CheckAndSetToDelete(this.unicorn, shop, artikel, ActionValue.Del, "Hood.AuctionUpdate");
                                                     })
                                                     ));
                                                 del.Send(shop);

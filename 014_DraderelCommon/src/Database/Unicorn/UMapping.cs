@@ -100,6 +100,17 @@ namespace Draderel.Common.Database.Unicorn
             return mapping.ArtNr;
         }
 
+        /// <summary>
+        /// Gets or creates the mapping as below and records the given status on the article's own
+        /// row, so the row shows the state the article is in while its mapped number is sent.
+        /// </summary>
+        public static string GetOrCreateMapping(DatabaseConnector unicorn, UShop shop, Artikel artikel, StatusValue status, int checkUniquenessAfterPosition = 240)
+        {
+            var mapping = GetOrCreateMapping(unicorn, shop, artikel, checkUniquenessAfterPosition);
+            UArtikel.Update(unicorn, shop, artikel, uArtikel => uArtikel.Status = status, $"{nameof(UMapping)}.{nameof(GetOrCreateMapping)}");
+            return mapping;
+        }
+
         public static string GetOrCreateMapping(DatabaseConnector unicorn, UShop shop, Artikel artikel, int checkUniquenessAfterPosition = 240)
         {
             if (!artikel.ArtikelNummer.HasContent())
