@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using Draderel.Common;
+using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Interface;
+using Draderel.Marketplace.Rakuten;
+using Xunit;
+
+namespace Draderel.Tests.Marketplace
+{
+    public class MarketplaceJoinTests
+    {
+        [Fact]
+        public void Rakuten_PostsToItsProxyUrlAndReadsTheKeyInfo()
+        {
+            // The connector posts every call to the proxyUrl its constructor names; here a local
+            // listener stands in for that proxy.
+            var port = FreePort();
+            var connector = new RakutenConnector(new UShop { Marketplace = Marketplaces.Rakuten });
+            typeof(RakutenConnector).GetField("proxyUrl", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(connector, $"http://127.0.0.1:{port}/rakutenproxy.php");
+            var requests = new List<string>();
+            var answers = new Queue<string>(new[]
+            {
+                "{\"result\":{\"success\":1,\"key\":{\"active\":1,\"permission\":{\"orders\":\"write\",\"products\":\"write\",\"categories\":\"write\"}}}}",
+                "{\"result\":{\"success\":1,\"key\":{\"active\":1,\"permission\":{\"orders\":\"write\",\"products\":\"read\",\"categories\":\"write\"}}}}",
+                "{\"result\":{\"success\":-1,\"errors\":{\"error\":{\"code\":16,\"message\":\"Authentifizierung fehlgeschlagen\"}}}}",
+            });
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var server = Task.Run(() =>
+                {
+                    while (answers.Count > 0)
+                    {
+                        var context = listener.GetContext();
+                        using (var reader = new StreamReader(context.Request.InputStream))
+                            requests.Add(context.Request.Url.PathAndQuery + " " + reader.ReadToEnd());
+                        var bytes = Encoding.UTF8.GetBytes(answers.Dequeue());
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                });
+
+                Assert.True(connector.ValidateCredentials("key-1"));
+                Assert.False(connector.ValidateCredentials("key-2"));
+                Assert.False(connector.ValidateCredentials("key-3"));
+                server.Wait(5000);
+            }
+
+            Assert.Equal("/rakutenproxy.php?method=misc%2FgetKeyInfo key=key-1&format=json", requests[0]);
+            Assert.StartsWith("/rakutenproxy.php?method=misc%2FgetKeyInfo key=key-3", requests[2]);
+        }
+
+        [Fact]
+        public void EnrichPrice_GivesVariantsWithoutPriceTheArticlePrice()
+        {
+            // MeinPaket's AddVako calls it when the connector holds no marketplace settings.
+            var ohnePreis = new VakoArtikel { WawiId = 2 };
+            var mitPreis = new VakoArtikel { WawiId = 3, Preis = 30m };
+            var artikel = new Artikel { WawiId = 1, Preis = 20m, PreisReduziert = 15m };
+            artikel.VakoArtikel.Add(ohnePreis);
+            artikel.VakoArtikel.Add(mitPreis);
+
+            artikel.EnrichPrice();
+
+            Assert.Equal(20m, ohnePreis.Preis);
+            Assert.Equal(15m, ohnePreis.FinalPreis);
+            Assert.Equal(30m, mitPreis.Preis);
+            Assert.Equal(0m, mitPreis.PreisReduziert);
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
