@@ -1402,11 +1402,11 @@ namespace Draderel.Marketplace.Hitmeister
             // becomes "Other".
             switch (versandDienstleister)
             {
-                case VersandDienstleister.DHL:
+                case VersandDienstleister.Dhl:
                 case VersandDienstleister.Hermes:
-                case VersandDienstleister.DPD:
-                case VersandDienstleister.TNT:
-                case VersandDienstleister.UPS:
+                case VersandDienstleister.Dpd:
+                case VersandDienstleister.Tnt:
+                case VersandDienstleister.Ups:
                 case VersandDienstleister.Post_CH:
                     // Sent as the upper-cased enum name, e.g. a member named Ab_Cd becomes
                     // "AB_CD".
@@ -1431,15 +1431,15 @@ namespace Draderel.Marketplace.Hitmeister
                     return "Deutsche Post";
                 case VersandDienstleister.TransofluxDE:
                     return "trans-o-flex";
-                case VersandDienstleister.Kuhe_Nagel:
+                case VersandDienstleister.KuehneNagel:
                     return "Kuehne & Nagel";
                 case VersandDienstleister.Spedition_Guettler:
                     return "Spedition Guettler";
                 case VersandDienstleister.Other_Hauler:
                     return "Other Hauler";
-                case VersandDienstleister.IDS_Logistik:
+                case VersandDienstleister.Ids:
                     return "IDS Logistik";
-                case VersandDienstleister.PosteItaliane:
+                case VersandDienstleister.PostItaliane:
                     return "Post Italiane";
                 case VersandDienstleister.Trans_FM:
                     return "Trans FM";
