@@ -34,10 +34,10 @@ namespace Draderel.Marketplace.Crowdfox
 		/// </summary>
 		private static readonly Dictionary<VersandDienstleister, string> allowedLogistiker = new Dictionary<VersandDienstleister, string>
 		{
-			{ VersandDienstleister.Dhl, "DHL" },
+			{ VersandDienstleister.DHL, "DHL" },
 			{ VersandDienstleister.Hermes, "Hermes" },
-			{ VersandDienstleister.Dpd, "DPD" },
-			{ VersandDienstleister.Gls, "GLS" },
+			{ VersandDienstleister.DPD, "DPD" },
+			{ VersandDienstleister.GLS, "GLS" },
 		};
 
 		private static string server = "ftp.vendor.example";

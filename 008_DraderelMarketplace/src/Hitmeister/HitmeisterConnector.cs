@@ -1402,11 +1402,11 @@ namespace Draderel.Marketplace.Hitmeister
             // becomes "Other".
             switch (versandDienstleister)
             {
-                case VersandDienstleister.Dhl:
+                case VersandDienstleister.DHL:
                 case VersandDienstleister.Hermes:
-                case VersandDienstleister.Dpd:
-                case VersandDienstleister.Tnt:
-                case VersandDienstleister.Ups:
+                case VersandDienstleister.DPD:
+                case VersandDienstleister.TNT:
+                case VersandDienstleister.UPS:
                 case VersandDienstleister.Post_CH:
                     // Sent as the upper-cased enum name, e.g. a member named Ab_Cd becomes
                     // "AB_CD".
@@ -1431,15 +1431,15 @@ namespace Draderel.Marketplace.Hitmeister
                     return "Deutsche Post";
                 case VersandDienstleister.TransofluxDE:
                     return "trans-o-flex";
-                case VersandDienstleister.KuehneNagel:
+                case VersandDienstleister.Kuhe_Nagel:
                     return "Kuehne & Nagel";
                 case VersandDienstleister.Spedition_Guettler:
                     return "Spedition Guettler";
                 case VersandDienstleister.Other_Hauler:
                     return "Other Hauler";
-                case VersandDienstleister.Ids:
+                case VersandDienstleister.IDS_Logistik:
                     return "IDS Logistik";
-                case VersandDienstleister.PostItaliane:
+                case VersandDienstleister.PosteItaliane:
                     return "Post Italiane";
                 case VersandDienstleister.Trans_FM:
                     return "Trans FM";

@@ -143,19 +143,19 @@ namespace Draderel.Marketplace.Idealo {
 
         private static readonly Dictionary<VersandDienstleister, string> allowedLogistiker =
             new Dictionary<VersandDienstleister, string> {
-                {VersandDienstleister.Dp, "Deutsche Post"},
-                {VersandDienstleister.Dpd, "DPD"},
+                {VersandDienstleister.DeutschePost, "Deutsche Post"},
+                {VersandDienstleister.DPD, "DPD"},
                 {VersandDienstleister.Hermes, "Hermes"},
-                {VersandDienstleister.Fedex, "FedEx"},
-                {VersandDienstleister.Dhl, "DHL"},
-                {VersandDienstleister.Ups, "UPS"},
-                {VersandDienstleister.Gls, "GLS"},
+                {VersandDienstleister.FedEx, "FedEx"},
+                {VersandDienstleister.DHL, "DHL"},
+                {VersandDienstleister.UPS, "UPS"},
+                {VersandDienstleister.GLS, "GLS"},
                 {VersandDienstleister.Iloxx, "iloxx"},
-                {VersandDienstleister.Go, "GO!"},
-                {VersandDienstleister.NoxxsLogistics, "Noxxs Logistic"},
+                {VersandDienstleister.GO, "GO!"},
+                {VersandDienstleister.NoxxsLogistic, "Noxxs Logistic"},
                 {VersandDienstleister.Midway, "Midway"},
-                {VersandDienstleister.Tomba, "TOMBA"},
-                {VersandDienstleister.DerCourier, "Der Courier"}
+                {VersandDienstleister.TOMBA, "TOMBA"},
+                {VersandDienstleister.Der_Courier, "Der Courier"}
             };
 
         public override void SetVersendet(BestellVersandInfo info, Action<VersandInfo> onSuccess,

@@ -109,11 +109,11 @@ namespace Draderel.Marketplace.Rakuten
             // 4 Hermes
             // 5 Post
 
-            { VersandDienstleister.Dhl, "DHL" },
+            { VersandDienstleister.DHL, "DHL" },
             { VersandDienstleister.Hermes, "Hermes" },
-            { VersandDienstleister.Ups, "UPS" },
-            { VersandDienstleister.Dpd, "DPD" },
-            { VersandDienstleister.Gls, "GLS" },
+            { VersandDienstleister.UPS, "UPS" },
+            { VersandDienstleister.DPD, "DPD" },
+            { VersandDienstleister.GLS, "GLS" },
             { VersandDienstleister.Post, "Post" },
         };
 

@@ -30,15 +30,15 @@ namespace Draderel.Marketplace.Wish
 		/// table. The DHLExpress value has a trailing space in both tables.
 		/// </summary>
 		private static readonly Dictionary<VersandDienstleister, String> allowedLogistikerFallback = new Dictionary<VersandDienstleister, string>() {
-			{ VersandDienstleister.Dhl, "DHLGermany" },
-			{ VersandDienstleister.Dhlexpress, "DHLExpress " },
-			{ VersandDienstleister.Dpd, "DPD" },
-			{ VersandDienstleister.Dp, "DeutschePost" },
-			{ VersandDienstleister.Fedex, "FedEx" },
-			{ VersandDienstleister.Gls, "GLS" },
+			{ VersandDienstleister.DHL, "DHLGermany" },
+			{ VersandDienstleister.DHLExpress, "DHLExpress " },
+			{ VersandDienstleister.DPD, "DPD" },
+			{ VersandDienstleister.DP, "DeutschePost" },
+			{ VersandDienstleister.FedEx, "FedEx" },
+			{ VersandDienstleister.GLS, "GLS" },
 			{ VersandDienstleister.Hermes, "Hermes" },
-			{ VersandDienstleister.Tnt, "TNT" },
-			{ VersandDienstleister.Ups, "UPS" }
+			{ VersandDienstleister.TNT, "TNT" },
+			{ VersandDienstleister.UPS, "UPS" }
 		};
 
 		/// <summary>
@@ -47,52 +47,52 @@ namespace Draderel.Marketplace.Wish
 		/// </summary>
 		private static readonly Dictionary<Land, Dictionary<VersandDienstleister, String>> allowedLogistikerPerCountry = new Dictionary<Land, Dictionary<VersandDienstleister, string>>(){
 			{  Land.FR, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.Dhl, "DHLGermany" },
-				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
-				{ VersandDienstleister.Dpd, "DPD" },
-				{ VersandDienstleister.Dp, "DeutschePost" },
-				{ VersandDienstleister.Fedex, "FedEx" },
-				{ VersandDienstleister.Gls, "GLS" },
+				{ VersandDienstleister.DHL, "DHLGermany" },
+				{ VersandDienstleister.DHLExpress, "DHLExpress " },
+				{ VersandDienstleister.DPD, "DPD" },
+				{ VersandDienstleister.DP, "DeutschePost" },
+				{ VersandDienstleister.FedEx, "FedEx" },
+				{ VersandDienstleister.GLS, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.Tnt, "TNT" }
+				{ VersandDienstleister.TNT, "TNT" }
 			} },
 			{  Land.DE, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.Dhl, "DHLGermany" },
-				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
-				{ VersandDienstleister.Dpd, "DPD" },
-				{ VersandDienstleister.Dp, "DeutschePost" },
-				{ VersandDienstleister.Fedex, "FedEx" },
-				{ VersandDienstleister.Gls, "GLS" },
+				{ VersandDienstleister.DHL, "DHLGermany" },
+				{ VersandDienstleister.DHLExpress, "DHLExpress " },
+				{ VersandDienstleister.DPD, "DPD" },
+				{ VersandDienstleister.DP, "DeutschePost" },
+				{ VersandDienstleister.FedEx, "FedEx" },
+				{ VersandDienstleister.GLS, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.Tnt, "TNT" },
-				{ VersandDienstleister.Ups, "UPS" }
+				{ VersandDienstleister.TNT, "TNT" },
+				{ VersandDienstleister.UPS, "UPS" }
 			} },
 			{  Land.CA, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.Dhl, "DHL" },
-				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
-				{ VersandDienstleister.Ups, "UPS" }
+				{ VersandDienstleister.DHL, "DHL" },
+				{ VersandDienstleister.DHLExpress, "DHLExpress " },
+				{ VersandDienstleister.UPS, "UPS" }
 			} },
 			{  Land.US, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.Dhl, "DHL" },
-				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
-				{ VersandDienstleister.Dpd, "DPD" },
-				{ VersandDienstleister.Dp, "DeutschePost" },
-				{ VersandDienstleister.Fedex, "FedEx" },
-				{ VersandDienstleister.Gls, "GLS" },
+				{ VersandDienstleister.DHL, "DHL" },
+				{ VersandDienstleister.DHLExpress, "DHLExpress " },
+				{ VersandDienstleister.DPD, "DPD" },
+				{ VersandDienstleister.DP, "DeutschePost" },
+				{ VersandDienstleister.FedEx, "FedEx" },
+				{ VersandDienstleister.GLS, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.Tnt, "TNT" },
-				{ VersandDienstleister.Ups, "UPS" }
+				{ VersandDienstleister.TNT, "TNT" },
+				{ VersandDienstleister.UPS, "UPS" }
 			} },
 			{  Land.GB, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.Dhl, "DHLGermany" },
-				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
-				{ VersandDienstleister.Dpd, "DPD" },
-				{ VersandDienstleister.Dp, "DeutschePost" },
-				{ VersandDienstleister.Fedex, "FedEx" },
-				{ VersandDienstleister.Gls, "GLS" },
+				{ VersandDienstleister.DHL, "DHLGermany" },
+				{ VersandDienstleister.DHLExpress, "DHLExpress " },
+				{ VersandDienstleister.DPD, "DPD" },
+				{ VersandDienstleister.DP, "DeutschePost" },
+				{ VersandDienstleister.FedEx, "FedEx" },
+				{ VersandDienstleister.GLS, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.Tnt, "TNT" },
-				{ VersandDienstleister.Ups, "UPS" }
+				{ VersandDienstleister.TNT, "TNT" },
+				{ VersandDienstleister.UPS, "UPS" }
 			} }
 		};
 

@@ -67,15 +67,15 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         private static readonly Dictionary<VersandDienstleister, string> allowedLogistiker = new Dictionary<VersandDienstleister, string>()
         {
-            {VersandDienstleister.Dhl, "DHL"},  
+            {VersandDienstleister.DHL, "DHL"},  
             {VersandDienstleister.Hermes,  "Hermes"},
-            {VersandDienstleister.Ups,  "UPS"},
-            {VersandDienstleister.Dpd,  "DPD"},
-            {VersandDienstleister.Gls,  "GLS"},
-            {VersandDienstleister.Dp,  "Deutsche Post"},
-            {VersandDienstleister.Fedex,  "FedEx"},
-            {VersandDienstleister.Iloxx,  "iloxx"},
-            {VersandDienstleister.Tnt,  "TNT"},
+            {VersandDienstleister.UPS,  "UPS"},
+            {VersandDienstleister.DPD,  "DPD"},
+            {VersandDienstleister.GLS,  "GLS"},
+            {VersandDienstleister.Deutsche_Post,  "Deutsche Post"},
+            {VersandDienstleister.FedEx,  "FedEx"},
+            {VersandDienstleister.iLoxx,  "iloxx"},
+            {VersandDienstleister.TNT,  "TNT"},
         };
 
         /// <summary>
