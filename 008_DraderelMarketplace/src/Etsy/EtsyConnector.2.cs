@@ -83,7 +83,7 @@ namespace Draderel.Marketplace.Etsy
                 Shop = Shop.Convert(),
                 ShopId = (string)receipt["receipt_id"],
                 Bestelldatum = new DateTime(1970, 1, 1).AddSeconds((long?)receipt["creation_tsz"] ?? 0).ToLocalTime(),
-                BestellStatus = Status.Neu,
+                BestellStatus = Status.Offen,
                 Bezahlt = (bool?)receipt["was_paid"] ?? false,
                 Waehrung = WaehrungsUtil.MapFromIso((string)receipt["currency_code"]),
                 Versandkosten = Decimal(receipt["total_shipping_cost"]),

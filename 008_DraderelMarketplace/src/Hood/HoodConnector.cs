@@ -202,7 +202,7 @@ namespace Draderel.Marketplace.Hood
                         Shop = Shop.Convert(),
                         ShopId = Text(details, "orderID"),
                         Bestelldatum = TextUtils.CatchParseErrors(Text(details, "date"), s => DateTime.Parse(s, CultureInfo.InvariantCulture), DateTime.Now),
-                        BestellStatus = Status.Neu,
+                        BestellStatus = Status.Offen,
                         Kunde = Address<Kunde>(order.SelectSingleNode("buyer")),
                         Lieferanschrift = Address<Anschrift>(order.SelectSingleNode("shipAddress") ?? order.SelectSingleNode("buyer")),
                         Versandkosten = Amount(details, "shipCost"),

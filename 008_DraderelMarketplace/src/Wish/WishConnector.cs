@@ -160,7 +160,7 @@ namespace Draderel.Marketplace.Wish
 							Bestelldatum = order.OrderTime.AddHours(+6),
 							Zahlungsart = Zahlungsart.Sonstige,
 							Bezahlt = re.ZahlungUebernehmen,
-							BestellStatus = order.State.ToUpper().Equals("REFUNDED") ? Status.Stoniert : order.State.ToUpper().Equals("REQUIRE_REVIEW") ? Status.Error : Status.Neu,
+							BestellStatus = order.State.ToUpper().Equals("REFUNDED") ? Status.Stoniert : order.State.ToUpper().Equals("REQUIRE_REVIEW") ? Status.Gesperrt : Status.Offen,
 							Waehrung = Waehrung.USD,
 							Priorität = order.IsWishExpress ? 2 : 0,
 							MaxLiefertage = order.DaysToFulfill
