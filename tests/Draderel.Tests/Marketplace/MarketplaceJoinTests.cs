@@ -1,13 +1,17 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml;
 using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Enums;
 using Draderel.Common.Interface;
+using Draderel.Marketplace.Hood;
 using Draderel.Marketplace.Rakuten;
 using Xunit;
 
@@ -75,6 +79,20 @@ namespace Draderel.Tests.Marketplace
             Assert.Equal(15m, ohnePreis.FinalPreis);
             Assert.Equal(30m, mitPreis.Preis);
             Assert.Equal(0m, mitPreis.PreisReduziert);
+        }
+
+        [Fact]
+        public void HoodOrders_AreHandedOnAsOpen()
+        {
+            // The Wawi import releases a paid order only while it is Offen or InBearbeitung.
+            var answer = new XmlDocument();
+            answer.LoadXml("<response><orders><order><details><orderID>H-7</orderID><shipCost>4.90</shipCost></details>"
+                           + "<buyer><firstName>Eva</firstName><lastName>Muster</lastName></buyer></order></orders></response>");
+
+            var bestellung = new HoodConnector(new UShop { Marketplace = Marketplaces.Hood }).ParseOrders(answer).Single();
+
+            Assert.Equal("H-7", bestellung.ShopId);
+            Assert.Equal(Status.Offen, bestellung.BestellStatus);
         }
 
         private static int FreePort()
