@@ -1,1 +1,32 @@
--- namen
+-- First names for tNamen (cSex m = male, w = female), part 1 of 6; inserted once, guarded by this part's first name.
+IF NOT EXISTS (SELECT * FROM tNamen WHERE cName = 'Alexander')
+INSERT INTO tNamen (cName, cSex) VALUES
+('Alexander', 'm'),
+('Anna', 'w'),
+('Bernd', 'm'),
+('Carolin', 'w'),
+('Claudia', 'w'),
+('Dirk', 'm'),
+('Emil', 'm'),
+('Felix', 'm'),
+('Georg', 'm'),
+('Harald', 'm'),
+('Hildegard', 'w'),
+('Jasmin', 'w'),
+('Johannes', 'm'),
+('Jürgen', 'm'),
+('Katrin', 'w'),
+('Lea', 'w'),
+('Luca', 'm'),
+('Marco', 'm'),
+('Martin', 'm'),
+('Mia', 'w'),
+('Nadine', 'w'),
+('Oliver', 'm'),
+('Rainer', 'm'),
+('Sandra', 'w'),
+('Simone', 'w'),
+('Susanne', 'w'),
+('Tim', 'm'),
+('Ursula', 'w'),
+('Walter', 'm');

@@ -1,1 +1,32 @@
--- namen2
+-- First names for tNamen (cSex m = male, w = female), part 2 of 6; inserted once, guarded by this part's first name.
+IF NOT EXISTS (SELECT * FROM tNamen WHERE cName = 'Amelie')
+INSERT INTO tNamen (cName, cSex) VALUES
+('Amelie', 'w'),
+('Annette', 'w'),
+('Bernhard', 'm'),
+('Charlotte', 'w'),
+('Daniel', 'm'),
+('Dominik', 'm'),
+('Emilia', 'w'),
+('Finn', 'm'),
+('Gerhard', 'm'),
+('Heike', 'w'),
+('Holger', 'm'),
+('Jennifer', 'w'),
+('Jonas', 'm'),
+('Kai', 'm'),
+('Kerstin', 'w'),
+('Lena', 'w'),
+('Luisa', 'w'),
+('Maria', 'w'),
+('Martina', 'w'),
+('Michael', 'm'),
+('Nico', 'm'),
+('Patrick', 'm'),
+('Ralf', 'm'),
+('Sarah', 'w'),
+('Sonja', 'w'),
+('Sven', 'm'),
+('Timo', 'm'),
+('Ute', 'w'),
+('Werner', 'm');

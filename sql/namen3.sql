@@ -1,1 +1,32 @@
--- namen3
+-- First names for tNamen (cSex m = male, w = female), part 3 of 6; inserted once, guarded by this part's first name.
+IF NOT EXISTS (SELECT * FROM tNamen WHERE cName = 'Andrea')
+INSERT INTO tNamen (cName, cSex) VALUES
+('Andrea', 'w'),
+('Anton', 'm'),
+('Birgit', 'w'),
+('Christian', 'm'),
+('Daniela', 'w'),
+('Doris', 'w'),
+('Emma', 'w'),
+('Florian', 'm'),
+('Gisela', 'w'),
+('Heinz', 'm'),
+('Horst', 'm'),
+('Jens', 'm'),
+('Julia', 'w'),
+('Karin', 'w'),
+('Kevin', 'm'),
+('Leon', 'm'),
+('Lukas', 'm'),
+('Marie', 'w'),
+('Marvin', 'm'),
+('Michelle', 'w'),
+('Nicole', 'w'),
+('Paul', 'm'),
+('Renate', 'w'),
+('Sascha', 'm'),
+('Sophie', 'w'),
+('Svenja', 'w'),
+('Tina', 'w'),
+('Uwe', 'm'),
+('Wolfgang', 'm');

@@ -1,1 +1,32 @@
--- namen4
+-- First names for tNamen (cSex m = male, w = female), part 4 of 6; inserted once, guarded by this part's first name.
+IF NOT EXISTS (SELECT * FROM tNamen WHERE cName = 'Andreas')
+INSERT INTO tNamen (cName, cSex) VALUES
+('Andreas', 'm'),
+('Barbara', 'w'),
+('Brigitte', 'w'),
+('Christina', 'w'),
+('David', 'm'),
+('Elias', 'm'),
+('Erik', 'm'),
+('Frank', 'm'),
+('Günter', 'm'),
+('Helga', 'w'),
+('Ingrid', 'w'),
+('Jessica', 'w'),
+('Julian', 'm'),
+('Karl', 'm'),
+('Klaus', 'm'),
+('Leonie', 'w'),
+('Manfred', 'm'),
+('Mario', 'm'),
+('Matthias', 'm'),
+('Miriam', 'w'),
+('Niklas', 'm'),
+('Peter', 'm'),
+('Robert', 'm'),
+('Sebastian', 'm'),
+('Stefan', 'm'),
+('Sylvia', 'w'),
+('Tobias', 'm'),
+('Vanessa', 'w'),
+('Yvonne', 'w');

@@ -1,1 +1,31 @@
--- namen5
+-- First names for tNamen (cSex m = male, w = female), part 5 of 6; inserted once, guarded by this part's first name.
+IF NOT EXISTS (SELECT * FROM tNamen WHERE cName = 'Angelika')
+INSERT INTO tNamen (cName, cSex) VALUES
+('Angelika', 'w'),
+('Ben', 'm'),
+('Bärbel', 'w'),
+('Christine', 'w'),
+('Dennis', 'm'),
+('Elisabeth', 'w'),
+('Eva', 'w'),
+('Franziska', 'w'),
+('Hannah', 'w'),
+('Helmut', 'm'),
+('Jan', 'm'),
+('Joachim', 'm'),
+('Jutta', 'w'),
+('Katharina', 'w'),
+('Lars', 'm'),
+('Lina', 'w'),
+('Manuela', 'w'),
+('Marion', 'w'),
+('Max', 'm'),
+('Monika', 'w'),
+('Nina', 'w'),
+('Petra', 'w'),
+('Rolf', 'm'),
+('Silke', 'w'),
+('Stefanie', 'w'),
+('Tanja', 'w'),
+('Torsten', 'm'),
+('Verena', 'w');

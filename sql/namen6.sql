@@ -1,1 +1,31 @@
--- namen6
+-- First names for tNamen (cSex m = male, w = female), part 6 of 6; inserted once, guarded by this part's first name.
+IF NOT EXISTS (SELECT * FROM tNamen WHERE cName = 'Anja')
+INSERT INTO tNamen (cName, cSex) VALUES
+('Anja', 'w'),
+('Benjamin', 'm'),
+('Carina', 'w'),
+('Clara', 'w'),
+('Dieter', 'm'),
+('Elke', 'w'),
+('Fabian', 'm'),
+('Gabriele', 'w'),
+('Hans', 'm'),
+('Hendrik', 'm'),
+('Jana', 'w'),
+('Johanna', 'w'),
+('Jörg', 'm'),
+('Kathrin', 'w'),
+('Laura', 'w'),
+('Lisa', 'w'),
+('Marcel', 'm'),
+('Markus', 'm'),
+('Melanie', 'w'),
+('Moritz', 'm'),
+('Noah', 'm'),
+('Philipp', 'm'),
+('Sabine', 'w'),
+('Simon', 'm'),
+('Stephan', 'm'),
+('Thomas', 'm'),
+('Ulrich', 'm'),
+('Volker', 'm');

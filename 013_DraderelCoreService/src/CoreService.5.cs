@@ -261,6 +261,95 @@ namespace Draderel.Core.Service
             return sql;
         }
 
+        /// <summary>
+        /// The block of the bundled SQL that creates the object: its header line up to the first
+        /// following line that holds ");". Empty when no header names the object.
+        /// </summary>
+        private static string GetCreateBlock(string sql, string tableName)
+        {
+            bool created = false;
+            string query = string.Empty;
+            // The bundled SQL is scanned line by line. A matching CREATE TABLE or IF NOT
+            // EXISTS header starts capture, and capture stops at the first line containing
+            // ");". The captured block is then both the create statement for a missing table
+            // and the source of column definitions for missing columns. A script whose column
+            // list contains ");" before its end gets cut short.
+            using (StringReader sr = new StringReader(sql))
+            {
+                string line;
+                while ((line = sr.ReadLine()) != null)
+                {
+                    // This check runs before the header match, so the header line is never
+                    // appended twice. The header line itself becomes the first line of the
+                    // query when capture starts.
+                    if (created)
+                    {
+                        query += line + "\r\n";
+                        if (line.Contains(");"))
+                        {
+                            break;
+                        }
+                    }
+
+                    // Four header spellings are accepted: with one or two spaces before WITH
+                    // (NOLOCK), and with or without the draderel_ prefix. A header written any
+                    // other way is not found and leads to "Couldn't build query".
+                    if ((!created && (line.ToUpper().Contains($"CREATE TABLE \"{tableName.ToUpper()}\"")
+                            || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS WITH (NOLOCK) WHERE NAME = '{tableName.ToUpper()}'")
+                            || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS  WITH (NOLOCK) WHERE NAME = '{tableName.ToUpper()}'")
+                            || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS WITH (NOLOCK) WHERE NAME = 'DRADEREL_{tableName.ToUpper()}'")
+                            || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS  WITH (NOLOCK) WHERE NAME = 'DRADEREL_{tableName.ToUpper()}'"))))
+                    {
+                        created = true;
+                        query = line + "\r\n";
+                    }
+                }
+            }
+            return query;
+        }
+
+        /// <summary>
+        /// The ALTER TABLE statement that adds the missing column, from the first line of the block
+        /// that names it. Empty when no line does.
+        /// </summary>
+        private static string GetColumnQuery(string query, string tableName, string missingColumn)
+        {
+            string columnQuery = string.Empty;
+
+            using (StringReader sr = new StringReader(query))
+            {
+                string line;
+                while ((line = sr.ReadLine()) != null)
+                {
+                    Log.ReleaseVerbose("Check line for missing column: {0}", line);
+                    // This is a plain substring match. A missing column whose name
+                    // is contained in an earlier column or in the header line
+                    // matches that line instead, and the wrong definition is
+                    // added.
+                    if (line.ToUpper().Contains(missingColumn.ToUpper()))
+                    {
+                        Log.ReleaseVerbose("Found column");
+                        columnQuery = $"ALTER TABLE {tableName} ADD {line}";
+                        Log.ReleaseVerbose("ColumnQuery is: {0}", columnQuery);
+                        break;
+                    }
+                }
+            }
+            if (columnQuery.HasContent())
+            {
+                columnQuery = columnQuery.Trim();
+                // Column lines in the create block end with a comma. The comma is
+                // removed so the line can stand alone as an ALTER TABLE ... ADD
+                // statement.
+                if (columnQuery.LastChar().Equals(","))
+                {
+                    columnQuery = columnQuery.Substring(0, columnQuery.Length - 1);
+                }
+                columnQuery += ";";
+            }
+            return columnQuery;
+        }
+
         private static void UpdateDatabase(Dictionary<Type, List<string>> unicornErrors)
         {
             Log.Info("Updating database");
@@ -363,7 +452,6 @@ namespace Draderel.Core.Service
                 }
 
                 string sql = GetSql();
-                bool created = false;
                 string query = string.Empty;
 
                 if (!sql.HasContent())
@@ -372,42 +460,7 @@ namespace Draderel.Core.Service
                     continue;
                 }
 
-                // The bundled SQL is scanned line by line. A matching CREATE TABLE or IF NOT
-                // EXISTS header starts capture, and capture stops at the first line containing
-                // ");". The captured block is then both the create statement for a missing table
-                // and the source of column definitions for missing columns. A script whose column
-                // list contains ");" before its end gets cut short.
-                using (StringReader sr = new StringReader(sql))
-                {
-                    string line;
-                    while ((line = sr.ReadLine()) != null)
-                    {
-                        // This check runs before the header match, so the header line is never
-                        // appended twice. The header line itself becomes the first line of the
-                        // query when capture starts.
-                        if (created)
-                        {
-                            query += line + "\r\n";
-                            if (line.Contains(");"))
-                            {
-                                break;
-                            }
-                        }
-
-                        // Four header spellings are accepted: with one or two spaces before WITH
-                        // (NOLOCK), and with or without the draderel_ prefix. A header written any
-                        // other way is not found and leads to "Couldn't build query".
-                        if ((!created && (line.ToUpper().Contains($"CREATE TABLE \"{tableName.ToUpper()}\"")
-                                || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS WITH (NOLOCK) WHERE NAME = '{tableName.ToUpper()}'")
-                                || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS  WITH (NOLOCK) WHERE NAME = '{tableName.ToUpper()}'")
-                                || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS WITH (NOLOCK) WHERE NAME = 'DRADEREL_{tableName.ToUpper()}'")
-                                || line.ToUpper().Contains($"IF NOT EXISTS (SELECT * FROM SYSOBJECTS  WITH (NOLOCK) WHERE NAME = 'DRADEREL_{tableName.ToUpper()}'"))))
-                        {
-                            created = true;
-                            query = line + "\r\n";
-                        }
-                    }
-                }
+                query = GetCreateBlock(sql, tableName);
 
                 if (query.HasContent())
                 {
@@ -437,39 +490,9 @@ namespace Draderel.Core.Service
                             }
                             Log.Info("missing column found: {0}", missingColumn);
                             Log.ReleaseVerbose("Query is {0}", query);
-                            string columnQuery = string.Empty;
-
-                            using (StringReader sr = new StringReader(query))
-                            {
-                                string line;
-                                while ((line = sr.ReadLine()) != null)
-                                {
-                                    Log.ReleaseVerbose("Check line for missing column: {0}", line);
-                                    // This is a plain substring match. A missing column whose name
-                                    // is contained in an earlier column or in the header line
-                                    // matches that line instead, and the wrong definition is
-                                    // added.
-                                    if (line.ToUpper().Contains(missingColumn.ToUpper()))
-                                    {
-                                        Log.ReleaseVerbose("Found column");
-                                        columnQuery = $"ALTER TABLE {tableName} ADD {line}";
-                                        Log.ReleaseVerbose("ColumnQuery is: {0}", columnQuery);
-                                        break;
-                                    }
-                                }
-                            }
+                            string columnQuery = GetColumnQuery(query, tableName, missingColumn);
                             if (columnQuery.HasContent())
                             {
-                                columnQuery = columnQuery.Trim();
-                                // Column lines in the create block end with a comma. The comma is
-                                // removed so the line can stand alone as an ALTER TABLE ... ADD
-                                // statement.
-                                if (columnQuery.LastChar().Equals(","))
-                                {
-                                    columnQuery = columnQuery.Substring(0, columnQuery.Length - 1);
-                                }
-                                columnQuery += ";";
-
                                 Common.Database.DatabaseConnector.DoWith(unicorn =>
                                 {
                                     try
