@@ -44,7 +44,7 @@ namespace Draderel.Wawi.JTL.Views
         public ActionValue? Status
         {
             // Unknown or empty status text decodes to none.
-            get { return TextUtils.ToString(this[(int) Columns.Status]).DecodeEnum(ActionValue.none); }
+            get { return TextUtils.DecodeEnum(TextUtils.ToString(this[(int) Columns.Status]), ActionValue.none); }
             set { this[(int) Columns.Status] = value.ToString(); }
         }
 
