@@ -37,7 +37,7 @@ namespace DeletionService
         private static readonly List<TaskExecutor> executors = new List<TaskExecutor>();
         private static readonly List<TaskExecutor> syncExecutors = new List<TaskExecutor>();
         private static int threadCount = 12;
-        private static ThrottleType throttleAction = ThrottleType.Normal;
+        private static ThrottleType throttleAction = ThrottleType.Nothing;
         private static bool coreAllowedToRun = true;
         public static object alreadyRunningLocker = new object();
         public static Dictionary<long, DateTime> alreadyRunningForEachShops = new Dictionary<long, DateTime>();

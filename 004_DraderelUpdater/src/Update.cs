@@ -129,7 +129,7 @@ namespace Draderel.Updater
                             {
                                 wawi.Execute(Properties.Resources.wawiClear);
                             }, access);
-                        }, false, Log.LogLevel.ReleaseVerbose);
+                        }, false, Log.LogLevel.Verbose);
                     }
                 }
                 catch (Exception ex)
@@ -204,7 +204,7 @@ namespace Draderel.Updater
                 ExceptionUtils.DoCatched(() =>
                 {
                     UArtikel.RemovePortalIdSyncFlag(unicorn);
-                }, false, Log.LogLevel.ReleaseVerbose);
+                }, false, Log.LogLevel.Verbose);
 
 
                 if (CHECKTOKEN == false || ((settings.Token ?? "noAppToken")).Equals(((RegistryAccess.Get()["Token"]) ?? "noRegToken")))

@@ -159,18 +159,18 @@ namespace Draderel.Licence
 
 				result = reader.ReadToEnd();
 
-				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Close(); }, false, Log.LogLevel.Debug); }
-				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Dispose(); }, false, Log.LogLevel.Debug); }
-				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader = null; }, false, Log.LogLevel.Debug); }
+				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Close(); }, false, Log.LogLevel.Verbose); }
+				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Dispose(); }, false, Log.LogLevel.Verbose); }
+				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader = null; }, false, Log.LogLevel.Verbose); }
 
-				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Close(); }, false, Log.LogLevel.Debug); }
-				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Dispose(); }, false, Log.LogLevel.Debug); }
-				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream = null; }, false, Log.LogLevel.Debug); }
+				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Close(); }, false, Log.LogLevel.Verbose); }
+				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Dispose(); }, false, Log.LogLevel.Verbose); }
+				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream = null; }, false, Log.LogLevel.Verbose); }
 
-				if (httpWebRequest != null) { ExceptionUtils.DoCatched(delegate { httpWebRequest = null; }, false, Log.LogLevel.Debug); }
+				if (httpWebRequest != null) { ExceptionUtils.DoCatched(delegate { httpWebRequest = null; }, false, Log.LogLevel.Verbose); }
 
-				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse.Close(); }, false, Log.LogLevel.Debug); }
-				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse = null; }, false, Log.LogLevel.Debug); }
+				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse.Close(); }, false, Log.LogLevel.Verbose); }
+				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse = null; }, false, Log.LogLevel.Verbose); }
 			}
 			catch (Exception ex)
 			{
@@ -179,7 +179,7 @@ namespace Draderel.Licence
 				ExceptionUtils.DoCatched(delegate
 				{
 					webException = ex as WebException;
-				}, false, Log.LogLevel.Debug);
+				}, false, Log.LogLevel.Verbose);
 
 				if (webException != null) { Log.ReleaseVerbose(webException.Status.ToString()); }
 
@@ -188,18 +188,18 @@ namespace Draderel.Licence
 			}
 			finally
 			{
-				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Close(); }, false, Log.LogLevel.Debug); }
-				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Dispose(); }, false, Log.LogLevel.Debug); }
-				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader = null; }, false, Log.LogLevel.Debug); }
+				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Close(); }, false, Log.LogLevel.Verbose); }
+				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader.Dispose(); }, false, Log.LogLevel.Verbose); }
+				if (reader != null) { ExceptionUtils.DoCatched(delegate { reader = null; }, false, Log.LogLevel.Verbose); }
 
-				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Close(); }, false, Log.LogLevel.Debug); }
-				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Dispose(); }, false, Log.LogLevel.Debug); }
-				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream = null; }, false, Log.LogLevel.Debug); }
+				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Close(); }, false, Log.LogLevel.Verbose); }
+				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream.Dispose(); }, false, Log.LogLevel.Verbose); }
+				if (stream != null) { ExceptionUtils.DoCatched(delegate { stream = null; }, false, Log.LogLevel.Verbose); }
 
-				if (httpWebRequest != null) { ExceptionUtils.DoCatched(delegate { httpWebRequest = null; }, false, Log.LogLevel.Debug); }
+				if (httpWebRequest != null) { ExceptionUtils.DoCatched(delegate { httpWebRequest = null; }, false, Log.LogLevel.Verbose); }
 
-				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse.Close(); }, false, Log.LogLevel.Debug); }
-				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse = null; }, false, Log.LogLevel.Debug); }
+				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse.Close(); }, false, Log.LogLevel.Verbose); }
+				if (webResponse != null) { ExceptionUtils.DoCatched(delegate { webResponse = null; }, false, Log.LogLevel.Verbose); }
 			}
 
 			return result;
@@ -385,7 +385,7 @@ namespace Draderel.Licence
 				ExceptionUtils.DoCatched(delegate
 				{
 					Log.Warning(receiveDataEncoded);
-				}, false, Log.LogLevel.Debug);
+				}, false, Log.LogLevel.Verbose);
 
 				dictionary.Add("success", "N");
 			}

@@ -28,7 +28,7 @@ namespace Draderel.Licence
             Marketplaces.MeinPaket,
             Marketplaces.Hitmeister,
             Marketplaces.OfferUp,
-            Marketplaces.Cdiscount,
+            Marketplaces.CDiscount,
             Marketplaces.ManoManoDEProDesign,
             Marketplaces.ManoManoESProDesign,
             Marketplaces.ManoManoESProfi,

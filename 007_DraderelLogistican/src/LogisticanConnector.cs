@@ -620,7 +620,7 @@ namespace Draderel.Logistican
                 bestellung.WawiId = tBestellung_Id;
                 bestellung.ShopId = labelInfo.ReferenzNummer;
                 bestellung.Bestelldatum = tBestellung_dErstellt ?? DateTime.Now;
-                bestellung.BestellStatus = Status.Paid;
+                bestellung.BestellStatus = Status.Bezahlt;
                 bestellung.Statistic = true;
                 bestellung.Paid = true;
                 bestellung.Send = true;
@@ -1430,16 +1430,16 @@ namespace Draderel.Logistican
                         pickupDate = DateTime.Now.AddYears(-1);
                         switch (shopSettings.LogisticanPickup)
                         {
-                            case ShopSettings.LogisticanPickupEnum.TODAY:
+                            case ShopSettings.LogisticanPickupEnum.Today:
                                 pickupDate = DateTime.Today;
                                 break;
-                            case ShopSettings.LogisticanPickupEnum.TOMORROW:
+                            case ShopSettings.LogisticanPickupEnum.NextDay:
                                 pickupDate = DateTime.Today.AddDays(1);
                                 break;
-                            case ShopSettings.LogisticanPickupEnum.DAYAFTERTOMORROW:
+                            case ShopSettings.LogisticanPickupEnum.NextButOneDay:
                                 pickupDate = DateTime.Today.AddDays(2);
                                 break;
-                            case ShopSettings.LogisticanPickupEnum.NEXTDAYS:
+                            case ShopSettings.LogisticanPickupEnum.NextSpedificDay:
                                 var weekDays = new List<DayOfWeek>();
                                 if (shopSettings.LogisticanPickupNextMonday)
                                     weekDays.Add(DayOfWeek.Monday);

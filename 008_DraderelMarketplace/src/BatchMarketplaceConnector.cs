@@ -353,7 +353,7 @@ namespace Draderel.Marketplace
             // When the marketplace handles variants natively, or emulated variants are forced, the
             // variant is sent as an ordinary article through the article queue. The not-needed
             // check is then ignored, and the variant queue is bypassed.
-            if (Supports(Features.Varianten) || (Supports(Features.EmulatedVarianten) && re.ForceEmulatedVakos))
+            if (Supports(Features.NativeVako) || (Supports(Features.EmulatedVako) && re.ForceEmulatedVakos))
             {
                 // The category is updated on the parent article before the variant is queued as an
                 // article of its own.
@@ -385,7 +385,7 @@ namespace Draderel.Marketplace
             UVariant.InProgress(unicorn, Shop, vakoArtikel);
             // There is no not-needed check for updates. Every update reaches either the article
             // queue or the variant queue.
-            if (Supports(Features.Varianten) || (Supports(Features.EmulatedVarianten) && re.ForceEmulatedVakos))
+            if (Supports(Features.NativeVako) || (Supports(Features.EmulatedVako) && re.ForceEmulatedVakos))
             {
                 UKategorie.UpdateFromWawiId(unicorn, Shop, artikel);
                 SetArtikel(vakoArtikel, onSuccess, onError);
@@ -411,7 +411,7 @@ namespace Draderel.Marketplace
 
             // In variant mode the deletion goes through DeleteArtikel, so it is checked against
             // article suppression rather than variant suppression.
-            if (Supports(Features.Varianten) || (Supports(Features.EmulatedVarianten) && re.ForceEmulatedVakos))
+            if (Supports(Features.NativeVako) || (Supports(Features.EmulatedVako) && re.ForceEmulatedVakos))
             {
                 DeleteArtikel(vakoArtikel, onSuccess, onError);
                 return;

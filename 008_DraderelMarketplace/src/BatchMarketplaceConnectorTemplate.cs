@@ -21,7 +21,7 @@ namespace Draderel.Marketplace
         /// implemented.
         /// </summary>
         public BatchMarketplaceConnectorTemplate(UShop shop) : base(shop,
-            "BatchMarketplaceConnectorTemplate", Features.CrossSelling | Features.ArtikelAttribut | Features.ArtikelBilder | Features.Vako | Features.VakoBild | Features.Kategorie)
+            "BatchMarketplaceConnectorTemplate", Features.CrossSellings | Features.Attributes | Features.Bilder | Features.NativeVako | Features.VakoBilder | Features.Kategorien)
         {
         }
         

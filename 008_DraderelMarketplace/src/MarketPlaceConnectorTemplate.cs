@@ -19,7 +19,7 @@ namespace Draderel.Marketplace
         /// These feature flags are what Supports reports for this connector.
         /// </summary>
         public MarketPlaceConnectorTemplate(UShop shop) : base(shop,
-            "MarketPlaceConnectorTemplate", Features.CrossSelling | Features.ArtikelAttribut | Features.ArtikelBilder | Features.Vako | Features.VakoBild | Features.Kategorie)
+            "MarketPlaceConnectorTemplate", Features.CrossSellings | Features.Attributes | Features.Bilder | Features.NativeVako | Features.VakoBilder | Features.Kategorien)
         {
         }
 

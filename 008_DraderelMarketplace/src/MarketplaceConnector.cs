@@ -66,7 +66,7 @@ namespace Draderel.Marketplace
 
             SupportedWaehrungen = new List<Waehrung>
             {
-                Waehrung.EUR
+                Waehrung.EURO
             };
 
             SupportedZahlungsarten = new List<Zahlungsart>();
@@ -653,7 +653,7 @@ namespace Draderel.Marketplace
             // Variants are sent as separate articles when the marketplace only supports emulated
             // variants, or when it supports emulated updates and the shop forces them. Otherwise
             // the default reports success without sending anything.
-            if ((Supports(Features.EmulatedVakos))
+            if ((Supports(Features.EmulatedVako))
                 || ((Supports(Features.EmulatedVakoUpdates)) && re.ForceEmulatedVakos))
             {
                 UKategorie.UpdateFromWawiId(unicorn, Shop, artikel);
@@ -707,7 +707,7 @@ namespace Draderel.Marketplace
 
         public virtual void SetVako(Artikel artikel, VakoArtikel vakoArtikel, Action<string> onSuccess, Action<List<ItemError>> onError)
         {
-            if ((Supports(Features.EmulatedVakos))
+            if ((Supports(Features.EmulatedVako))
                 || ((Supports(Features.EmulatedVakoUpdates)) && re.ForceEmulatedVakos))
             {
                 UKategorie.UpdateFromWawiId(unicorn, Shop, artikel);
@@ -751,7 +751,7 @@ namespace Draderel.Marketplace
 
         public virtual void DeleteVako(Artikel artikel, VakoArtikel vakoArtikel, Action<string> onSuccess, Action<List<ItemError>> onError)
         {
-            if ((Supports(Features.EmulatedVakos))
+            if ((Supports(Features.EmulatedVako))
                 || ((Supports(Features.EmulatedVakoUpdates)) && re.ForceEmulatedVakos))
             {
                 DeleteeArtikel(vakoArtikel, onSuccess, onError);

@@ -39,7 +39,7 @@ namespace Draderel.Marketplace
             // Descriptions are rewritten from the template only for connectors that declare
             // TemplateSupport. Otherwise template stays null and the description is left
             // unchanged.
-            if (SupportedFeatures.Contains(Features.TemplateSupport))
+            if (SupportedFeatures.Contains(Features.Template))
             {
                 template = UTemplate.GetTemplate(unicorn, Shop);
                 template.Allowed = true;
@@ -96,7 +96,7 @@ namespace Draderel.Marketplace
                         {
                             ExceptionUtils.DoCatched(() => TArtikelBildContent.LoadImageData(wawi, Shop, b, Supports(Features.AlphaImages), re.RemoveTransparency));
                         });
-                    }, logLevel: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.Verbose);
                     ExceptionUtils.DoCatched(() =>
                     {
                         artikel.VakoArtikel.ForEach(vakoArtikel =>
@@ -117,14 +117,14 @@ namespace Draderel.Marketplace
                                 Log.Warning(e, Shop);
                             }
                         });
-                    }, logLevel: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.Verbose);
 
                     if (appSettings.SortImages)
                     {
                         ExceptionUtils.DoCatched(() =>
                         {
                             artikel.ArtikelBilder = TArtikelBildContent.SortImages(wawi, Shop, re, artikel.ArtikelBilder, artikel);
-                        }, logLevel: Log.LogLevel.DEBUG);
+                        }, logLevel: Log.LogLevel.Verbose);
                         ExceptionUtils.DoCatched(() =>
                         {
                             artikel.VakoArtikel.ForEach(vakoArtikel =>
@@ -132,9 +132,9 @@ namespace Draderel.Marketplace
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     vakoArtikel.ArtikelBilder = TArtikelBildContent.SortImages(wawi, Shop, re, vakoArtikel.ArtikelBilder, vakoArtikel);
-                                }, logLevel: Log.LogLevel.DEBUG);
+                                }, logLevel: Log.LogLevel.Verbose);
                             });
-                        }, logLevel: Log.LogLevel.DEBUG);
+                        }, logLevel: Log.LogLevel.Verbose);
                     }
 
                     try
@@ -222,15 +222,15 @@ namespace Draderel.Marketplace
                     ExceptionUtils.DoCatched(() =>
                     {
                         father.Stop();
-                    }, logLevel: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.Verbose);
                     ExceptionUtils.DoCatched(() =>
                     {
                         father.Close();
-                    }, logLevel: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.Verbose);
                     ExceptionUtils.DoCatched(() =>
                     {
                         father.Dispose();
-                    }, logLevel: Log.LogLevel.DEBUG);
+                    }, logLevel: Log.LogLevel.Verbose);
                 }
             };
             timer.Start();

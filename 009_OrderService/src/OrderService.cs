@@ -291,7 +291,7 @@ namespace OrderService
 						ExceptionUtils.DoCatched(delegate
 						{
 							ioe = (args.ExceptionObject as InvalidOperationException);
-						}, false, Log.LogLevel.ERROR);
+						}, false, Log.LogLevel.Error);
 						try
 						{
 							// An InvalidOperationException whose message mentions enumeration
@@ -423,21 +423,21 @@ namespace OrderService
 								ExceptionUtils.DoCatched(delegate
 								{
 									timer.Stop();
-								}, false, Log.LogLevel.ERROR);
+								}, false, Log.LogLevel.Error);
 								ExceptionUtils.DoCatched(delegate
 								{
 									timer.Close();
-								}, false, Log.LogLevel.ERROR);
+								}, false, Log.LogLevel.Error);
 								ExceptionUtils.DoCatched(delegate
 								{
 									timer.Dispose();
-								}, false, Log.LogLevel.ERROR);
+								}, false, Log.LogLevel.Error);
 							}
 						}
 						ExceptionUtils.DoCatched(delegate
 						{
 							this.timers.Clear();
-						}, false, Log.LogLevel.ERROR);
+						}, false, Log.LogLevel.Error);
 					}
 				}
 				catch
@@ -461,7 +461,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadCloseDuplicateApplications = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadLicenceCheck != null)
 			{
@@ -480,7 +480,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadLicenceCheck = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadModifyWorker != null)
 			{
@@ -499,7 +499,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadModifyWorker = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadOrderGet != null)
 			{
@@ -518,7 +518,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadOrderGet = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadOrderSent != null)
 			{
@@ -537,7 +537,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadOrderSent = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadOrderRest != null)
 			{
@@ -556,7 +556,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadOrderRest = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadOrderSetOldFinished != null)
 			{
@@ -575,7 +575,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadOrderSetOldFinished = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			if (this.threadRestartApplication != null)
 			{
@@ -594,7 +594,7 @@ namespace OrderService
 				ExceptionUtils.DoCatched(delegate
 				{
 					this.threadRestartApplication = null;
-				}, false, Log.LogLevel.ERROR);
+				}, false, Log.LogLevel.Error);
 			}
 			this.executorOrdersGet = null;
 			this.executorOrdersSent = null;
@@ -611,7 +611,7 @@ namespace OrderService
 						ExceptionUtils.DoCatched(delegate
 						{
 							this.appSettings = SettingsConnector.LoadSettings(unicorn);
-						}, false, Log.LogLevel.ERROR);
+						}, false, Log.LogLevel.Error);
 						List<UShop> list = unicorn.Select<UShop>().Execute();
 						foreach (UShop shop in list)
 						{
@@ -772,7 +772,7 @@ namespace OrderService
 			ExceptionUtils.DoCatched(delegate
 			{
 				this.stop = true;
-			}, false, Log.LogLevel.ERROR);
+			}, false, Log.LogLevel.Error);
 			try
 			{
 				Log.Info("Stopping timers");
@@ -785,15 +785,15 @@ namespace OrderService
 							ExceptionUtils.DoCatched(delegate
 							{
 								timer.Stop();
-							}, false, Log.LogLevel.ERROR);
+							}, false, Log.LogLevel.Error);
 							ExceptionUtils.DoCatched(delegate
 							{
 								timer.Close();
-							}, false, Log.LogLevel.ERROR);
+							}, false, Log.LogLevel.Error);
 							ExceptionUtils.DoCatched(delegate
 							{
 								timer.Dispose();
-							}, false, Log.LogLevel.ERROR);
+							}, false, Log.LogLevel.Error);
 						}
 					}
 				}
@@ -957,7 +957,7 @@ namespace OrderService
 					Log.Info(string.Format("Restart order service ({0})...", UnicornInstance.InstanceName));
 					if (!File.Exists(Draderel.Common.Utils.ServiceUtils.RestartOrderServicePath))
 					{
-						ExceptionUtils.DoCatched(new Action(Draderel.Common.Utils.ServiceUtils.CreateRestartOrderServiceBatch), false, Log.LogLevel.ERROR);
+						ExceptionUtils.DoCatched(new Action(Draderel.Common.Utils.ServiceUtils.CreateRestartOrderServiceBatch), false, Log.LogLevel.Error);
 					}
 					Process process = new Process();
 					ProcessStartInfo startInfo = new ProcessStartInfo
@@ -1316,7 +1316,7 @@ namespace OrderService
 															ExceptionUtils.DoCatched(delegate
 															{
 																SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", applicationSettings, true);
-															}, false, Log.LogLevel.ERROR);
+															}, false, Log.LogLevel.Error);
 														}
 													});
 												}
@@ -1355,7 +1355,7 @@ namespace OrderService
 														ExceptionUtils.DoCatched(delegate
 														{
 															SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", applicationSettings, true);
-														}, false, Log.LogLevel.ERROR);
+														}, false, Log.LogLevel.Error);
 													}
 												});
 											}
@@ -1383,7 +1383,7 @@ namespace OrderService
 													ExceptionUtils.DoCatched(delegate
 													{
 														SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", applicationSettings, true);
-													}, false, Log.LogLevel.ERROR);
+													}, false, Log.LogLevel.Error);
 												}
 											});
 										}
@@ -1410,7 +1410,7 @@ namespace OrderService
 													ExceptionUtils.DoCatched(delegate
 													{
 														SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", applicationSettings, true);
-													}, false, Log.LogLevel.ERROR);
+													}, false, Log.LogLevel.Error);
 												}
 											});
 										}
@@ -1446,7 +1446,7 @@ namespace OrderService
 										ExceptionUtils.DoCatched(delegate
 										{
 											SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", applicationSettings, true);
-										}, false, Log.LogLevel.ERROR);
+										}, false, Log.LogLevel.Error);
 									}
 								});
 							}
@@ -1473,7 +1473,7 @@ namespace OrderService
 										ExceptionUtils.DoCatched(delegate
 										{
 											SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", applicationSettings, true);
-										}, false, Log.LogLevel.ERROR);
+										}, false, Log.LogLevel.Error);
 									}
 								});
 							}
@@ -1570,13 +1570,13 @@ namespace OrderService
 									ExceptionUtils.DoCatched(delegate
 									{
 										this.stop = true;
-									}, false, Log.LogLevel.ERROR);
+									}, false, Log.LogLevel.Error);
 									if (this.core != null)
 									{
 										ExceptionUtils.DoCatched(delegate
 										{
 											this.core.OnStop();
-										}, false, Log.LogLevel.ERROR);
+										}, false, Log.LogLevel.Error);
 									}
 								}
 							}
@@ -1752,7 +1752,7 @@ namespace OrderService
 									// later each iteration gets its own variable, so each thread
 									// sees its own shop.
 									onShop(unicorn, uShop2, dictionary.Get(uShop2, new ShopSettings()));
-								}, false, Log.LogLevel.ERROR);
+								}, false, Log.LogLevel.Error);
 							}).Start();
 						}
 					}

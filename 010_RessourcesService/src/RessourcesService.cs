@@ -318,7 +318,7 @@ namespace RessourcesService
                     ExceptionUtils.DoCatched(() =>
                     {
                         ioe = args.ExceptionObject as InvalidOperationException;
-                    }, false, Log.LogLevel.Debug);
+                    }, false, Log.LogLevel.Verbose);
 
                     try
                     {
@@ -450,20 +450,20 @@ namespace RessourcesService
                             ExceptionUtils.DoCatched(() =>
                             {
                                 timer.Stop();
-                            }, false, Log.LogLevel.Debug);
+                            }, false, Log.LogLevel.Verbose);
                             ExceptionUtils.DoCatched(() =>
                             {
                                 timer.Close();
-                            }, false, Log.LogLevel.Debug);
+                            }, false, Log.LogLevel.Verbose);
                             ExceptionUtils.DoCatched(() =>
                             {
                                 timer.Dispose();
-                            }, false, Log.LogLevel.Debug);
+                            }, false, Log.LogLevel.Verbose);
                         }
                         ExceptionUtils.DoCatched(() =>
                         {
                             timers.Clear();
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
                     }
                 }
                 catch
@@ -492,7 +492,7 @@ namespace RessourcesService
                 ExceptionUtils.DoCatched(() =>
                 {
                     threadCloseDuplicateApplications = null;
-                }, false, Log.LogLevel.Debug);
+                }, false, Log.LogLevel.Verbose);
             }
 
             if (threadRessources != null)
@@ -514,7 +514,7 @@ namespace RessourcesService
                 ExceptionUtils.DoCatched(() =>
                 {
                     threadRessources = null;
-                }, false, Log.LogLevel.Debug);
+                }, false, Log.LogLevel.Verbose);
             }
 
             if (threadRestartApplication != null)
@@ -536,7 +536,7 @@ namespace RessourcesService
                 ExceptionUtils.DoCatched(() =>
                 {
                     threadRestartApplication = null;
-                }, false, Log.LogLevel.Debug);
+                }, false, Log.LogLevel.Verbose);
             }
 
             // load master settings
@@ -563,22 +563,22 @@ namespace RessourcesService
                         ExceptionUtils.DoCatched(() =>
                         {
                             ApiRequest.Timeout = Convert.ToInt32(applicationSettings.Timeout);
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
 
                         ExceptionUtils.DoCatched(() =>
                         {
                             ApiRequest.ParallelConnectionLimit = Convert.ToInt32(applicationSettings.ParallelConnection);
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
 
                         ExceptionUtils.DoCatched(() =>
                         {
                             ApiRequest.UseNagleAlgorithm = applicationSettings.UseNagleAlgorithm;
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
 
                         ExceptionUtils.DoCatched(() =>
                         {
                             ApiRequest.Expect100Continue = applicationSettings.Expect100Continue;
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
 
                         // The thread counts are fixed at 8 and 3 and written back under the
                         // "RessourcesService" key, overriding whatever was stored.
@@ -587,7 +587,7 @@ namespace RessourcesService
                         ExceptionUtils.DoCatched(() =>
                         {
                             SettingsConnector.SaveSettingsWithoutDelete(unicorn, "RessourcesService", applicationSettings, true);
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
                     }
                 });
             }
@@ -636,7 +636,7 @@ namespace RessourcesService
             ExceptionUtils.DoCatched(() =>
             {
                 stop = true;
-            }, false, Log.LogLevel.Debug);
+            }, false, Log.LogLevel.Verbose);
 
             // stop services
             try
@@ -651,15 +651,15 @@ namespace RessourcesService
                             ExceptionUtils.DoCatched(() =>
                             {
                                 timer.Stop();
-                            }, false, Log.LogLevel.Debug);
+                            }, false, Log.LogLevel.Verbose);
                             ExceptionUtils.DoCatched(() =>
                             {
                                 timer.Close();
-                            }, false, Log.LogLevel.Debug);
+                            }, false, Log.LogLevel.Verbose);
                             ExceptionUtils.DoCatched(() =>
                             {
                                 timer.Dispose();
-                            }, false, Log.LogLevel.Debug);
+                            }, false, Log.LogLevel.Verbose);
                         }
                     }
                 }
@@ -749,7 +749,7 @@ namespace RessourcesService
                     if (!File.Exists(ServiceUtils.RestartRessourcesServicePath))
                     {
                         // master maybe wasnt started yet
-                        ExceptionUtils.DoCatched(ServiceUtils.CreateRestartRessourcesServiceBatch, false, Log.LogLevel.Debug);
+                        ExceptionUtils.DoCatched(ServiceUtils.CreateRestartRessourcesServiceBatch, false, Log.LogLevel.Verbose);
                     }
 
                     Process proc = new Process();
@@ -975,7 +975,7 @@ namespace RessourcesService
                                         ExceptionUtils.DoCatched(() =>
                                         {
                                             ProcessUtils.CheckProcess(true, coreParameter.NoShutdown);
-                                        }, false, Log.LogLevel.Debug);
+                                        }, false, Log.LogLevel.Verbose);
 
                                         try
                                         {
@@ -1005,7 +1005,7 @@ namespace RessourcesService
                                                         unicorn,
                                                         unicornMaster,
                                                         waitingTimeMs);
-                                                }, false, Log.LogLevel.Debug);
+                                                }, false, Log.LogLevel.Verbose);
 
                                                 // check the databases of all active shops
                                                 List<UShop> shops = UShop.GetActiveShops(unicorn, true);
@@ -1025,7 +1025,7 @@ namespace RessourcesService
                                                                 wawi,
                                                                 settings.JtlAccess,
                                                                 waitingTimeMs);
-                                                        }, false, Log.LogLevel.Debug);
+                                                        }, false, Log.LogLevel.Verbose);
 
                                                     }
                                                     catch (Exception ex)

@@ -169,7 +169,7 @@ namespace Draderel.Scheduler.Tasks
                                             // and 499 uploaded, the first item that returns Added
                                             // raises the count to 500, and every later item in
                                             // this run is checked with the limit flag set.
-                                            if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChanges (at article changes (quick))") == ActionValue.Added)
+                                            if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulatedVako) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChanges (at article changes (quick))") == ActionValue.Added)
                                             {
                                                 try
                                                 {
@@ -259,7 +259,7 @@ namespace Draderel.Scheduler.Tasks
                                                 });
                                                 var currentCount = currentCounts.GetOrCreateValue(shop, () => UArtikel.GetCountUploaded(unicorn, shop));
 
-                                                if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Added)
+                                                if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulatedVako) && shopSettings.ForceEmulatedVakos), false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Added)
                                                 {
                                                     try
                                                     {
@@ -370,7 +370,7 @@ namespace Draderel.Scheduler.Tasks
                                                                     // CheckAgainst asks CheckAction to compare the
                                                                     // article with its current stored state. In this
                                                                     // mode no change kind is taken from the source list.
-                                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Added)
+                                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulatedVako) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Added)
                                                                         currentCount++;
                                                                 }
                                                             }
@@ -699,7 +699,7 @@ namespace Draderel.Scheduler.Tasks
                                                                 // per-article try. A failure inside the tree ends
                                                                 // the whole category for this shop and is caught
                                                                 // below.
-                                                                if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Added)
+                                                                if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulatedVako) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Added)
                                                                     currentCount++;
                                                             }
                                                             try
@@ -810,7 +810,7 @@ namespace Draderel.Scheduler.Tasks
                                                     // An increment updates both the local count and the
                                                     // cache, so later articles in this ForAll and later
                                                     // groups see the new total.
-                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kundengruppenchanges)") == ActionValue.Added)
+                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulatedVako) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kundengruppenchanges)") == ActionValue.Added)
                                                     {
                                                         try
                                                         {

@@ -39,7 +39,7 @@ namespace Draderel.Scheduler.Tasks
             ExceptionUtils.DoCatched(() =>
             {
                 TaskIdentifierName = $"TaskDetectUntrackedArtikel.Id={id}.Max={max}.useShopInsteadOfTrigger=" + (useShopInsteadOfTrigger ? "True" : "False");
-            }, logLevel: Log.LogLevel.CRITICAL);
+            }, logLevel: Log.LogLevel.Wtf);
         }
 
         protected override int DoWork()

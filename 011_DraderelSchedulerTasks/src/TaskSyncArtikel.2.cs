@@ -41,7 +41,7 @@ namespace Draderel.Scheduler.Tasks
             // custom article or a partial sync does not see the complete set of categories.
             if (CustomArtikel == null && syncType == SyncType.Full)
             {
-                if (marketplace.Supports(Features.Categories))
+                if (marketplace.Supports(Features.Kategorien))
                 {
                     CheckDeletedKategorien(wawi);
                 }
@@ -202,7 +202,7 @@ namespace Draderel.Scheduler.Tasks
                                         // If the marketplace has no category support, or the
                                         // article has no categories, the article goes straight to
                                         // Next.
-                                        if (marketplace.Supports(Features.Categories) && artikel.Kategorien.Count > 0)
+                                        if (marketplace.Supports(Features.Kategorien) && artikel.Kategorien.Count > 0)
                                         {
                                             // The countdown starts at zero, so Next runs once the
                                             // category check signals completion rather than
@@ -512,7 +512,7 @@ namespace Draderel.Scheduler.Tasks
                 ActionValue.Delete,
                 shopSettings.ShopInsteadOfTrigger > 0,
                 artikel.IsVako && shopSettings.ShopInsteadOfTrigger > 0
-                && (marketplace.Supports(Features.VariationChild) || (marketplace.Supports(Features.ForceEmulatedVakos)
+                && (marketplace.Supports(Features.VariationChild) || (marketplace.Supports(Features.ManualEmulatedVakos)
                                                                       && shopSettings.ForceEmulatedVakos))
                 && !marketplace.Supports(Features.MarketplaceHandlesInactive),
                 true,
@@ -529,7 +529,7 @@ namespace Draderel.Scheduler.Tasks
                         {
                             if (marketplace.Supports(Features.VariationParent)
                                 || marketplace.Supports(Features.VariationChild)
-                                || (marketplace.Supports(Features.ForceEmulatedVakos)
+                                || (marketplace.Supports(Features.ManualEmulatedVakos)
                                     && shopSettings.ForceEmulatedVakos))
                             {
                                 // On these marketplaces the inactive parent is marked as saved and
@@ -593,7 +593,7 @@ namespace Draderel.Scheduler.Tasks
                 // attribute turns off child listing.
                 if (marketplace.Supports(Features.VariationParent)
                     || ((marketplace.Supports(Features.VariationChild)
-                         || marketplace.Supports(Features.ForceEmulatedVakos))
+                         || marketplace.Supports(Features.ManualEmulatedVakos))
                         && !shopSettings.ForceEmulatedVakos))
                 {
                     if (!marketplace.Supports(Features.MarketplaceHandlesInactive)

@@ -428,12 +428,12 @@ namespace Draderel.Scheduler.Tasks
             this.SetJob($"CheckRest({artikel})");
             if (!(this.syncType == SyncType.Stock || this.syncType == SyncType.Price || this.syncType == SyncType.StockAndPrice))
             {
-                if (this.marketplace.Supports(Features.Crossselling))
+                if (this.marketplace.Supports(Features.CrossSellings))
                 {
                     this.CheckCrossselling(artikel);
                 }
 
-                if (this.marketplace.Supports(Features.Attribute))
+                if (this.marketplace.Supports(Features.Attributes))
                 {
                     this.CheckAttribute(artikel);
                 }

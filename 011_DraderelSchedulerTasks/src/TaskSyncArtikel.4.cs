@@ -131,7 +131,7 @@ namespace Draderel.Scheduler.Tasks
 			}
 			// Configurator products are forced inactive only when the marketplace has no
 			// configurator support and the mode is UnternehmenKindimShop.
-			if (marketplace != null && t.IsKonfiguratorartikel && !marketplace.Supports(Common.Enums.Features.ArtikelKonfigurator) && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.UnternehmenKindimShop)
+			if (marketplace != null && t.IsKonfiguratorartikel && !marketplace.Supports(Common.Enums.Features.Konfiguratorartikel) && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.UnternehmenKindimShop)
 			{
 				t.MultiAktiv.ValueFinal = false;
 				t.InactiveReason = "Marktplatz unterstützt keine Konfiguratorartikel";

@@ -41,7 +41,7 @@ namespace Draderel.Scheduler.Tasks
                 SetJob($"Successfully addet Vako {vako}");
                 UVariant.Success(unicorn, marketplace.Shop, vako);
 
-                if (marketplace.Supports(Common.Enums.Features.VariationEmulation) ||
+                if (marketplace.Supports(Common.Enums.Features.EmulatedVako) ||
                     (marketplace.Supports(Common.Enums.Features.KombiArtikelEmulation) && shopSettings.ForceEmulatedVakos))
                 {
                     // erstmal setzten, wenn noch nicht vorhanden auf success setzen
@@ -145,7 +145,7 @@ namespace Draderel.Scheduler.Tasks
                 {
                     Log.Warning(e);
                 }
-                if (marketplace.Supports(Common.Enums.Features.VariationEmulation) ||
+                if (marketplace.Supports(Common.Enums.Features.EmulatedVako) ||
                     (marketplace.Supports(Common.Enums.Features.KombiArtikelEmulation) && shopSettings.ForceEmulatedVakos))
                 {
                     // vako  parent fertig, child leer setzen

@@ -66,7 +66,7 @@ namespace Draderel.Scheduler.Tasks
 				}
 			}
 			if(artikel.IsVako) {
-				if(marketplace.Supports(Features.variante_mit_eigener_artikelnummer) || (marketplace.Supports(Features.force_emulated_vakos) && shopSettings.ForceEmulatedVakos)) {
+				if(marketplace.Supports(Features.variante_mit_eigener_artikelnummer) || (marketplace.Supports(Features.ManualEmulatedVakos) && shopSettings.ForceEmulatedVakos)) {
 					// The variant summary is added when child listing is off, either shop-wide or
 					// by the article attribute, and the description-add setting is on.
 					if((shopSettings.NoVakoChildListing && shopSettings.NoVakoChildListingDescAdd) || (novakoChildListing && shopSettings.NoVakoChildListingDescAdd)) {
@@ -125,14 +125,14 @@ namespace Draderel.Scheduler.Tasks
 					}
 				}
 			}
-			if(marketplace.Supports(Features.support_html_tags) || marketplace.Supports(Features.only_allowed_html_tags)) {
+			if(marketplace.Supports(Features.SupportsHtml) || marketplace.Supports(Features.only_allowed_html_tags)) {
 				if(!shopSettings.NoHtml) {
 					template = UTemplate.GetTemplate(unicorn, marketplace.Shop);
 					if(template != null) {
 						// Allowed is true only with full HTML support. Marketplaces with
 						// only_allowed_html_tags get false here and rely on the tag filtering
 						// below.
-						template.Allowed = marketplace.Supports(Features.support_html_tags);
+						template.Allowed = marketplace.Supports(Features.SupportsHtml);
 						try {
 							artikel.Beschreibung = template.GetDescription(artikel).ExtractBody().StripTagsExtension(marketplace.DisallowedTags, marketplace.OnlyAllowedTags).Trim();
 						}
@@ -387,7 +387,7 @@ namespace Draderel.Scheduler.Tasks
 			// A parent with variants whose children are listed separately is handed to onValid
 			// here, independent of the checks below.
 			if(t.VakoArtikel.Count > 0 && !(t is VakoArtikel)) {
-				if(marketplace.Supports(Features.variante_mit_eigener_artikelnummer) || (marketplace.Supports(Features.force_emulated_vakos) && shopSettings.ForceEmulatedVakos)) {
+				if(marketplace.Supports(Features.variante_mit_eigener_artikelnummer) || (marketplace.Supports(Features.ManualEmulatedVakos) && shopSettings.ForceEmulatedVakos)) {
 					if(!shopSettings.NoVakoChildListing && !novakoChildListing) {
 						onValid(t);
 					}

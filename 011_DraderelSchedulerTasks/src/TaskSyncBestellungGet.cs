@@ -29,12 +29,12 @@ namespace Draderel.Scheduler.Tasks
     {
         public TaskSyncBestellungGet (UShop shop, ShopSettings shopSettings) : base (shop, shopSettings)
         {
-            ExceptionUtils.DoCatched(() => { TaskIdentifierName = string.Format("TaskSyncBestellungGet.shop={0}", shop.Id); }, false, Log.LogLevel.Trace);
+            ExceptionUtils.DoCatched(() => { TaskIdentifierName = string.Format("TaskSyncBestellungGet.shop={0}", shop.Id); }, false, Log.LogLevel.Transaction);
         }
 
         public TaskSyncBestellungGet(UShop shop, ShopSettings shopSettings, ModuloSplit split) :  base (shop, shopSettings, split)
         {
-            ExceptionUtils.DoCatched(() => { TaskIdentifierName = string.Format("TaskSyncBestellungGet.shop={0}.split={1}", shop.Id, split); }, false, Log.LogLevel.Trace);
+            ExceptionUtils.DoCatched(() => { TaskIdentifierName = string.Format("TaskSyncBestellungGet.shop={0}.split={1}", shop.Id, split); }, false, Log.LogLevel.Transaction);
         }
 
         public override void OnCreate()
@@ -204,7 +204,7 @@ namespace Draderel.Scheduler.Tasks
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     Addon.Adressvalidierung.AdressValidierer.Check(unicorn, jtl.Shop, checkAddress);
-                                }, false, Log.LogLevel.Trace);
+                                }, false, Log.LogLevel.Transaction);
                             }, onSuccess =>
                             {
                                 try
@@ -255,7 +255,7 @@ namespace Draderel.Scheduler.Tasks
                                                                 // The local confirmation flag is set only after the
                                                                 // marketplace accepts the confirmation.
                                                                 UBestellung.SetOrderConfirmation(unicorn, marketplace.Shop, bestellung, true);
-                                                            }, false, Log.LogLevel.Trace);
+                                                            }, false, Log.LogLevel.Transaction);
                                                         },
                                                         err => { });
                                                 }
@@ -299,7 +299,7 @@ namespace Draderel.Scheduler.Tasks
                                                         ExceptionUtils.DoCatched(() =>
                                                         {
                                                             UBestellung.SetOrderConfirmation(unicorn, marketplace.Shop, bestellung, true);
-                                                        }, false, Log.LogLevel.Trace);
+                                                        }, false, Log.LogLevel.Transaction);
                                                     },
                                                     err => { });
                                                 break;

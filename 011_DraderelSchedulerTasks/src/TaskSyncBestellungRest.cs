@@ -30,7 +30,7 @@ namespace Draderel.Scheduler.Tasks
             ExceptionUtils.DoCatched(() =>
             {
                 TaskIdentifierName = $"TaskSyncBestellungRest.shop={shop!.Id}";
-            }, logLevel: Log.LogLevel.Debug);
+            }, logLevel: Log.LogLevel.Verbose);
         }
 
         public TaskSyncBestellungRest(UShop shop, ShopSettings shopSettings, ModuloSplit split) : base(shop,
@@ -39,7 +39,7 @@ namespace Draderel.Scheduler.Tasks
             ExceptionUtils.DoCatched(() =>
             {
                 TaskIdentifierName = $"TaskSyncBestellungRest.shop={shop!.Id}.split={split.ToString()}";
-            }, logLevel: Log.LogLevel.Debug);
+            }, logLevel: Log.LogLevel.Verbose);
         }
 
         public override void OnCreate()
@@ -104,7 +104,7 @@ namespace Draderel.Scheduler.Tasks
         {
             // Returns 0 without any work when the marketplace reports OrderSync support;
             // everything below runs only for marketplaces without that feature.
-            if (marketplace!.Supports(Features.OrderSync)) return 0;
+            if (marketplace!.Supports(Features.Orders)) return 0;
 
             try
             {
@@ -495,7 +495,7 @@ namespace Draderel.Scheduler.Tasks
                                                 ExceptionUtils.DoCatched(() =>
                                                 {
                                                     feedback = feedbacks[i++];
-                                                }, logLevel: Log.LogLevel.Debug);
+                                                }, logLevel: Log.LogLevel.Verbose);
                                                 // The index is reset once it reaches Count - 1, so
                                                 // the last entry after a shuffle is never used. With
                                                 // 3 texts only indices 0 and 1 are taken before the

@@ -126,7 +126,7 @@ namespace Draderel.Scheduler.Tasks
 		{
 			// This task does nothing on marketplaces that support this feature and reports zero
 			// processed orders.
-			if(this.marketplace.Supports(Features.Bestellung_14))
+			if(this.marketplace.Supports(Features.Logistiker))
 				return 0;
 
 			try
@@ -220,7 +220,7 @@ namespace Draderel.Scheduler.Tasks
 									// The order confirmation is sent only when the marketplace
 									// supports it and a confirmation method is configured. Its
 									// failure never blocks the shipping update.
-									if(this.marketplace.Supports(Features.Order_42) && !(this.marketplace.OrderBestätigungsMethode == OrderBestätigung.KeineAuftragsbestätigung))
+									if(this.marketplace.Supports(Features.AuftragsbestätigungDurchHändler) && !(this.marketplace.OrderBestätigungsMethode == OrderBestätigung.KeineAuftragsbestätigung))
 									{
 										Log.ReleaseVerbose("SettAuftragsbestätigunDurchHändler({0})", sendOrder.Bestellung);
 										SetJob(string.Format("SettAuftragsbestätigunDurchHändler({0})", sendOrder.Bestellung));
@@ -275,7 +275,7 @@ namespace Draderel.Scheduler.Tasks
 										// Without partial-shipment support, any accepted shipment
 										// marks the order sent. With it, only a complete order is
 										// marked.
-										if(!this.marketplace.Supports(Features.Bestellung_16) || sendOrder.Complete)
+										if(!this.marketplace.Supports(Features.TeilVersand) || sendOrder.Complete)
 											UBestellung.SetSend(unicorn, marketplace.Shop, sendOrder.Bestellung, true, trackingIdFound);
 									}
 									catch
@@ -322,7 +322,7 @@ namespace Draderel.Scheduler.Tasks
 									{
 										try
 										{
-											Storno storno = new Storno(sendOrder.Bestellung, StornoReason.Canceled);
+											Storno storno = new Storno(sendOrder.Bestellung, StornoReason.CancelledByCustomer);
 											this.jtl.SetStorno(wawi, unicorn, storno, licenceKey, shopSettings, licenceMail);
 										}
 										catch(Exception ex)
@@ -454,7 +454,7 @@ namespace Draderel.Scheduler.Tasks
 									// Auftragsbestätigung setzen (falls durch Händler, nicht automatisch)
 									try
 									{
-										if(this.marketplace.Supports(Features.Order_42) && !(this.marketplace.OrderBestätigungsMethode == OrderBestätigung.KeineAuftragsbestätigung))
+										if(this.marketplace.Supports(Features.AuftragsbestätigungDurchHändler) && !(this.marketplace.OrderBestätigungsMethode == OrderBestätigung.KeineAuftragsbestätigung))
 										{
 											Log.ReleaseVerbose("SettAuftragsbestätigunDurchHändler({0})", versendetOrder.Bestellung);
 											SetJob(string.Format("SettAuftragsbestätigunDurchHändler({0})", versendetOrder.Bestellung));
@@ -502,7 +502,7 @@ namespace Draderel.Scheduler.Tasks
 											Log.ReleaseVerbose("{0} Complete = {1}", versendetOrder.Bestellung, versendetOrder.Complete);
 											SetJob(string.Format("{0} Complete = {1}", versendetOrder.Bestellung, versendetOrder.Complete));
 
-											if(!this.marketplace.Supports(Features.Bestellung_16) || versendetOrder.Complete)
+											if(!this.marketplace.Supports(Features.TeilVersand) || versendetOrder.Complete)
 												UBestellung.SetSend(unicorn, marketplace.Shop, versendetOrder.Bestellung, true, trackingIdFound);
 										}
 										catch
@@ -521,7 +521,7 @@ namespace Draderel.Scheduler.Tasks
 										{
 											try
 											{
-												Storno storno = new Storno(versendetOrder.Bestellung, StornoReason.Canceled);
+												Storno storno = new Storno(versendetOrder.Bestellung, StornoReason.CancelledByCustomer);
 												this.jtl.SetStorno(wawi, unicorn, storno, licenceKey, shopSettings, licenceMail);
 											}
 											catch(Exception ex)

@@ -115,7 +115,7 @@ namespace Draderel.Core.Service
                                             }
                                         }
                                     }
-                                }, Log.LogLevel.Information);
+                                }, Log.LogLevel.Info);
 
                                 // The updater is started only when three things hold: the Wawi has
                                 // an unhandled version update, a minimum unicorn version is known
@@ -165,7 +165,7 @@ namespace Draderel.Core.Service
                                             }
                                         }
                                     }
-                                }, Log.LogLevel.Information);
+                                }, Log.LogLevel.Info);
 
                                 // Deactivation happens before the mail is built. It is persisted
                                 // by the SaveSettings call at the end even if building or sending
@@ -368,19 +368,19 @@ namespace Draderel.Core.Service
             // Each drop is wrapped on its own, so a failure on one object does not stop the rest.
             // The IF EXISTS guard makes every statement a no-op once the object is gone, so
             // running this repeatedly is harmless.
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trArtikel') EXEC('DROP TRIGGER draderel_trArtikel')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trBestand') EXEC('DROP TRIGGER draderel_trBestand')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trPreis') EXEC('DROP TRIGGER draderel_trPreis')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trArtikelSonderpreis') EXEC('DROP TRIGGER draderel_trArtikelSonderpreis')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trSonderpreis') EXEC('DROP TRIGGER draderel_trSonderpreis')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trKategorie') EXEC('DROP TRIGGER draderel_trKategorie')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trKundengruppe') EXEC('DROP TRIGGER draderel_trKundengruppe')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_vKategorie') EXEC('DROP VIEW draderel_vKategorie')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_vArtikel') EXEC('DROP VIEW draderel_vArtikel')"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_vArtikelQuick') EXEC('DROP VIEW draderel_vArtikelQuick')"); }, false, Log.LogLevel.Information);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trArtikel') EXEC('DROP TRIGGER draderel_trArtikel')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trBestand') EXEC('DROP TRIGGER draderel_trBestand')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trPreis') EXEC('DROP TRIGGER draderel_trPreis')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trArtikelSonderpreis') EXEC('DROP TRIGGER draderel_trArtikelSonderpreis')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trSonderpreis') EXEC('DROP TRIGGER draderel_trSonderpreis')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trKategorie') EXEC('DROP TRIGGER draderel_trKategorie')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_trKundengruppe') EXEC('DROP TRIGGER draderel_trKundengruppe')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_vKategorie') EXEC('DROP VIEW draderel_vKategorie')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_vArtikel') EXEC('DROP VIEW draderel_vArtikel')"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("IF EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_vArtikelQuick') EXEC('DROP VIEW draderel_vArtikelQuick')"); }, false, Log.LogLevel.Info);
             // TRUNCATE fails if the table does not exist. That error is swallowed like the others.
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("TRUNCATE TABLE draderel_tExistingArtikel"); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { wawi.Execute("DELETE FROM draderel_tChangeCache WHERE cType = 'Artikel'"); }, false, Log.LogLevel.Information);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("TRUNCATE TABLE draderel_tExistingArtikel"); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { wawi.Execute("DELETE FROM draderel_tChangeCache WHERE cType = 'Artikel'"); }, false, Log.LogLevel.Info);
 
             // A Wawi shop is kept if any non-logistics UShop claims it. A UShop claims every Wawi
             // shop when its settings are missing or when its ShopInsteadOfTrigger is 0 or below.
@@ -469,8 +469,8 @@ namespace Draderel.Core.Service
         /// </summary>
         private static void SyncWawiShop(DatabaseConnector wawi, TShop tShop)
         {
-            ExceptionUtils.DoCatched(delegate () { TShopKundenGruppe.SetGroupsToShop(wawi, tShop); }, false, Log.LogLevel.Information);
-            ExceptionUtils.DoCatched(delegate () { TShopSprache.SetSprachenToShop(wawi, tShop); }, false, Log.LogLevel.Information);
+            ExceptionUtils.DoCatched(delegate () { TShopKundenGruppe.SetGroupsToShop(wawi, tShop); }, false, Log.LogLevel.Info);
+            ExceptionUtils.DoCatched(delegate () { TShopSprache.SetSprachenToShop(wawi, tShop); }, false, Log.LogLevel.Info);
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace Draderel.Core.Service
                             shopSettings.ShopInsteadOfTrigger = unicornShop.Id;
                             shopSettings.ArticleDetailsFromShop = unicornShop.Id;
                             shopSettings.OrderAsShop = unicornShop.Id;
-                            ExceptionUtils.DoCatchedLogged(delegate () { SettingsConnector.SaveSettings(unicorn, "Core", shop, shopSettings, true); }, Log.LogLevel.Information);
+                            ExceptionUtils.DoCatchedLogged(delegate () { SettingsConnector.SaveSettings(unicorn, "Core", shop, shopSettings, true); }, Log.LogLevel.Info);
                             tShop = unicornShop;
                         }
                     }
@@ -529,7 +529,7 @@ namespace Draderel.Core.Service
                     shopSettings.ShopInsteadOfTrigger = wawiShop.WawiId;
                     shopSettings.ArticleDetailsFromShop = wawiShop.WawiId;
                     shopSettings.OrderAsShop = wawiShop.WawiId;
-                    ExceptionUtils.DoCatchedLogged(delegate () { SettingsConnector.SaveSettings(unicorn, "Core", shop, shopSettings, true); }, Log.LogLevel.Information);
+                    ExceptionUtils.DoCatchedLogged(delegate () { SettingsConnector.SaveSettings(unicorn, "Core", shop, shopSettings, true); }, Log.LogLevel.Info);
                     // Only the id is set on this new TShop. Anything beyond the id that
                     // SyncWawiShop relies on is not filled in.
                     tShop = new TShop();
@@ -544,7 +544,7 @@ namespace Draderel.Core.Service
                     ExceptionUtils.DoCatched(delegate ()
                     {
                         ApplicationSettings.SetGuiNotification(string.Format("Shop {0} (Marktplatz: {1}) wurde deaktiviert,\r\n da der zugehörige Wawishop fehlt.\r\n\r\nBitte öffnen Sie die Shopeinstellungen in unicorn 2\r\nund prüfen Sie die Verbindung zum passenden Wawishop.", shop.Name, shop.Marketplace));
-                    }, false, Log.LogLevel.Information);
+                    }, false, Log.LogLevel.Info);
                 }
             }
 
@@ -552,23 +552,23 @@ namespace Draderel.Core.Service
             // when the stored link was found directly and the branches above never ran.
             if (shopSettings.ShopInsteadOfTrigger > 0 && shopSettings.ArticleDetailsFromShop != shopSettings.ShopInsteadOfTrigger)
             {
-                ExceptionUtils.DoCatched(delegate () { shopSettings.ArticleDetailsFromShop = shopSettings.ShopInsteadOfTrigger; }, false, Log.LogLevel.Information);
+                ExceptionUtils.DoCatched(delegate () { shopSettings.ArticleDetailsFromShop = shopSettings.ShopInsteadOfTrigger; }, false, Log.LogLevel.Info);
             }
 
             if (shopSettings.ShopInsteadOfTrigger > 0 && shopSettings.OrderAsShop != shopSettings.ShopInsteadOfTrigger)
             {
-                ExceptionUtils.DoCatched(delegate () { shopSettings.OrderAsShop = shopSettings.ShopInsteadOfTrigger; }, false, Log.LogLevel.Information);
+                ExceptionUtils.DoCatched(delegate () { shopSettings.OrderAsShop = shopSettings.ShopInsteadOfTrigger; }, false, Log.LogLevel.Info);
             }
 
             // The settings are saved unconditionally, so a deactivation or a re-alignment is
             // stored even when no Wawi shop could be resolved.
-            ExceptionUtils.DoCatchedLogged(delegate () { SettingsConnector.SaveSettings(unicorn, "Core", shop, shopSettings, true); }, Log.LogLevel.Information);
+            ExceptionUtils.DoCatchedLogged(delegate () { SettingsConnector.SaveSettings(unicorn, "Core", shop, shopSettings, true); }, Log.LogLevel.Info);
 
             // SyncWawiShop is called only with a resolved id. Its errors are swallowed, and they
             // do not undo the settings saved above.
             if (tShop != null && tShop.Id > 0)
             {
-                ExceptionUtils.DoCatched(delegate () { SyncWawiShop(wawi, tShop); }, false, Log.LogLevel.Information);
+                ExceptionUtils.DoCatched(delegate () { SyncWawiShop(wawi, tShop); }, false, Log.LogLevel.Info);
             }
         }
     }

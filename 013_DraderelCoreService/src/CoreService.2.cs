@@ -189,15 +189,15 @@ namespace Draderel.Core.Service
 
                                 // When shop-instead-of-trigger is enabled both globally and for
                                 // this shop, counting uses that shop's article assignment.
-                                // Otherwise it counts visible articles. Both flags must be set; a
-                                // shop setting of 0 or less falls back to the visible count.
+                                // Otherwise it counts the articles not marked deleted (nDelete = 0). Both flags must be set; a
+                                // shop setting of 0 or less falls back to that count.
                                 if (settings.UseShopInsteadOfTrigger && shopSettings != null && shopSettings.ShopInsteadOfTrigger > 0)
                                 {
                                     artikelCount = TArtikelShop.GetArtikelCount(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger));
                                 }
                                 else
                                 {
-                                    artikelCount = wawi.AggregateFunction<TArtikel>(0).Count().Where(TArtikel.Columns.IsVisible, 0).Count(TArtikel.Columns.Id).ExecuteInt64();
+                                    artikelCount = wawi.AggregateFunction<TArtikel>(0).Count().Where(TArtikel.Columns.Delete, 0).Count(TArtikel.Columns.Id).ExecuteInt64();
                                 }
 
                                 // The divisor is the article count divided by the per-task size

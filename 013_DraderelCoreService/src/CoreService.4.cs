@@ -69,9 +69,9 @@ namespace Draderel.Core.Service
                                 // Stop, Close and Dispose are each wrapped on their own, so a
                                 // failure in one still lets the other two run and lets the loop
                                 // move on to the next timer.
-                                ExceptionUtils.DoCatched(() => timer.Stop(), false, Log.LogLevel.Fatal);
-                                ExceptionUtils.DoCatched(() => timer.Close(), false, Log.LogLevel.Fatal);
-                                ExceptionUtils.DoCatched(() => timer.Dispose(), false, Log.LogLevel.Fatal);
+                                ExceptionUtils.DoCatched(() => timer.Stop(), false, Log.LogLevel.Wtf);
+                                ExceptionUtils.DoCatched(() => timer.Close(), false, Log.LogLevel.Wtf);
+                                ExceptionUtils.DoCatched(() => timer.Dispose(), false, Log.LogLevel.Wtf);
                             }
                         }
                     }
@@ -132,7 +132,7 @@ namespace Draderel.Core.Service
                             UTask.Clear(unicorn);
                         }, new UnicornLogin()),
 
-                    false, Log.LogLevel.Fatal);
+                    false, Log.LogLevel.Wtf);
 
 
                 // set article and order sync to 0
@@ -205,7 +205,7 @@ namespace Draderel.Core.Service
                                 UTask.Clear(unicorn);
                             }, new UnicornLogin()),
 
-                        false, Log.LogLevel.Fatal);
+                        false, Log.LogLevel.Wtf);
                     Thread.ResetAbort();
                     Log.Info("Stopped core service");
                     return;
@@ -228,7 +228,7 @@ namespace Draderel.Core.Service
                         UTask.Clear(unicorn);
                     }, new UnicornLogin()),
 
-                false, Log.LogLevel.Fatal);
+                false, Log.LogLevel.Wtf);
             Log.Info("Stopped core service");
 
             // Set before the restart is launched, so the service already counts as stopped when
@@ -244,7 +244,7 @@ namespace Draderel.Core.Service
                     // process below then fails and is swallowed.
                     if (!File.Exists(ServiceUtils.RestartServicesPath))
                     {
-                        ExceptionUtils.DoCatched(ServiceUtils.CreateRestartServicesBatch, false, Log.LogLevel.Fatal);
+                        ExceptionUtils.DoCatched(ServiceUtils.CreateRestartServicesBatch, false, Log.LogLevel.Wtf);
                     }
                     var cmd = new Process();
                     cmd.StartInfo = new ProcessStartInfo()
@@ -443,7 +443,7 @@ namespace Draderel.Core.Service
                                                             SettingsConnector.SaveSettings(unicornIntern,
                                                                 "ProcessUtils",
                                                                 appSettings, true);
-                                                        }, false, Log.LogLevel.Fatal);
+                                                        }, false, Log.LogLevel.Wtf);
                                                     }
                                                 });
                                         }
@@ -500,7 +500,7 @@ namespace Draderel.Core.Service
                                                     {
                                                         SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils",
                                                             appSettings, true);
-                                                    }, false, Log.LogLevel.Fatal);
+                                                    }, false, Log.LogLevel.Wtf);
                                                 }
                                             });
                                     }
@@ -529,7 +529,7 @@ namespace Draderel.Core.Service
                                                 ExceptionUtils.DoCatched(() =>
                                                 {
                                                     SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
-                                                }, false, Log.LogLevel.Fatal);
+                                                }, false, Log.LogLevel.Wtf);
                                             }
                                         });
                                 }
@@ -557,7 +557,7 @@ namespace Draderel.Core.Service
                                                 ExceptionUtils.DoCatched(() =>
                                                 {
                                                     SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
-                                                }, false, Log.LogLevel.Fatal);
+                                                }, false, Log.LogLevel.Wtf);
                                             }
                                         });
                                 }
@@ -597,7 +597,7 @@ namespace Draderel.Core.Service
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
-                                }, false, Log.LogLevel.Fatal);
+                                }, false, Log.LogLevel.Wtf);
                             }
                         });
                 }
@@ -625,7 +625,7 @@ namespace Draderel.Core.Service
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     SettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
-                                }, false, Log.LogLevel.Fatal);
+                                }, false, Log.LogLevel.Wtf);
                             }
                         });
                 }
@@ -787,7 +787,7 @@ namespace Draderel.Core.Service
                                                                             .draderelShopApiKey,
                                                                         Draderel.Wawi.JTL.NewTable.TShop
                                                                             .draderelShopApiKey)
-                                                                    .Where(Wawi.JTL.NewTable.TShop.Columns.Cache,
+                                                                    .Where(Wawi.JTL.NewTable.TShop.Columns.kShop,
                                                                         shopSettings.ShopInsteadOfTrigger)
                                                                     .ExecuteFirst();
                                                             if (jtlShop != null && shop.Id ==

@@ -41,7 +41,7 @@ namespace Draderel.Core.Service
 
         private static int threadCount = 12;
 
-        private static ThrottleType throttleAction = ThrottleType.None;
+        private static ThrottleType throttleAction = ThrottleType.Nothing;
 
         private static bool coreAllowedToRun = true;
 

@@ -617,7 +617,7 @@ namespace Draderel.Core.Service
             {
                 ForEachShop("CompleteUpdate", (unicorn, shop, shopSettings) =>
                 {
-                    if (shopSettings.SyncArtikel && shopSettings.CompleteUpdateIntervall != ShopSettings.CompleteUpdateIntervallEnum.Deactivated)
+                    if (shopSettings.SyncArtikel && shopSettings.CompleteUpdateIntervall != ShopSettings.CompleteUpdateIntervallEnum.Disabled)
                     {
                         // The first time, only the next date is stored. No update runs in this
                         // pass.

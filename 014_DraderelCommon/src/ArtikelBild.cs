@@ -74,7 +74,7 @@ namespace Draderel.Common
                         // Images without a positive WawiId, a URL or image bytes are discarded.
                         if (bild.WawiId > 0 || bild.Url.HasContent() || bild.Image != null)
                         {
-                            if (bild.Source == ArtikelBildSource.Main)
+                            if (bild.Source == ArtikelBildSource.Artikel)
                             {
                                 ExceptionUtils.DoCatched(() => vaterBilder.Add(bild), false, Log.LogLevel.Warning);
                             }

@@ -47,7 +47,7 @@ namespace StockService
         /// whenever ModifyWorkerCount reloads settings.
         /// </summary>
         private static int threadCount = 12;
-        private static ThrottleType throttleAction = ThrottleType.NONE;
+        private static ThrottleType throttleAction = ThrottleType.Nothing;
         private static bool coreAllowedToRun = true;
         private volatile bool stop = false;
         /// <summary>
@@ -314,7 +314,7 @@ namespace StockService
                     ExceptionUtils.DoCatched(() =>
                     {
                         ioe = args.ExceptionObject as InvalidOperationException;
-                    }, logLevel: Log.LogLevel.TRACE);
+                    }, logLevel: Log.LogLevel.Transaction);
                     try
                     {
                         if (ioe != null &&
@@ -442,20 +442,20 @@ namespace StockService
                         {
                             ExceptionUtils.DoCatched(
                                 () => { timer.Stop(); },
-                                logLevel: Log.LogLevel.TRACE
+                                logLevel: Log.LogLevel.Transaction
                             );
                             ExceptionUtils.DoCatched(
                                 () => { timer.Close(); },
-                                logLevel: Log.LogLevel.TRACE
+                                logLevel: Log.LogLevel.Transaction
                             );
                             ExceptionUtils.DoCatched(
                                 () => { timer.Dispose(); },
-                                logLevel: Log.LogLevel.TRACE
+                                logLevel: Log.LogLevel.Transaction
                             );
                         }
                         ExceptionUtils.DoCatched(
                            () => { timers.Clear(); },
-                           logLevel: Log.LogLevel.TRACE
+                           logLevel: Log.LogLevel.Transaction
                        );
                     }
                 }
@@ -480,7 +480,7 @@ namespace StockService
                 }
                 ExceptionUtils.DoCatched(
                    () => { this.threadCloseDuplicateApplications = null; },
-                   logLevel: Log.LogLevel.TRACE
+                   logLevel: Log.LogLevel.Transaction
                );
             }
             if (this.threadLicenceCheck != null)
@@ -500,7 +500,7 @@ namespace StockService
                 }
                 ExceptionUtils.DoCatched(
                    () => { this.threadLicenceCheck = null; },
-                   logLevel: Log.LogLevel.TRACE
+                   logLevel: Log.LogLevel.Transaction
                );
             }
             if (this.threadModifyWorker != null)
@@ -520,7 +520,7 @@ namespace StockService
                 }
                 ExceptionUtils.DoCatched(
                    () => { this.threadModifyWorker = null; },
-                   logLevel: Log.LogLevel.TRACE
+                   logLevel: Log.LogLevel.Transaction
                );
             }
             if (this.threadModQuickPrio != null)
@@ -540,7 +540,7 @@ namespace StockService
                 }
                 ExceptionUtils.DoCatched(
                    () => { this.threadModQuickPrio = null; },
-                   logLevel: Log.LogLevel.TRACE
+                   logLevel: Log.LogLevel.Transaction
                );
             }
             if (this.threadModQuick != null)
@@ -560,7 +560,7 @@ namespace StockService
                 }
                 ExceptionUtils.DoCatched(
                    () => { this.threadModQuick = null; },
-                   logLevel: Log.LogLevel.TRACE
+                   logLevel: Log.LogLevel.Transaction
                );
             }
             if (this.threadRestartApplication != null)
@@ -580,7 +580,7 @@ namespace StockService
                 }
                 ExceptionUtils.DoCatched(
                    () => { this.threadRestartApplication = null; },
-                   logLevel: Log.LogLevel.TRACE
+                   logLevel: Log.LogLevel.Transaction
                );
             }
             if (this.executorQuickPrio != null)
@@ -603,7 +603,7 @@ namespace StockService
                     ExceptionUtils.DoCatched(() =>
                     {
                         appSettings = UnicornSettingsConnector.LoadSettings(unicorn);
-                    }, logLevel: Log.LogLevel.TRACE);
+                    }, logLevel: Log.LogLevel.Transaction);
 
                     try
                     {
@@ -622,19 +622,19 @@ namespace StockService
                     ExceptionUtils.DoCatched(() =>
                     {
                         ApiRequest.Timeout = Convert.ToInt32(appSettings.Timeout);
-                    }, logLevel: Log.LogLevel.TRACE);
+                    }, logLevel: Log.LogLevel.Transaction);
                     ExceptionUtils.DoCatched(() =>
                     {
                         ApiRequest.ParallelConnectionLimit = Convert.ToInt32(appSettings.ParallelConnection);
-                    }, logLevel: Log.LogLevel.TRACE);
+                    }, logLevel: Log.LogLevel.Transaction);
                     ExceptionUtils.DoCatched(() =>
                     {
                         ApiRequest.UseNagleAlgorithm = appSettings.UseNagleAlgorithm;
-                    }, logLevel: Log.LogLevel.TRACE);
+                    }, logLevel: Log.LogLevel.Transaction);
                     ExceptionUtils.DoCatched(() =>
                     {
                         ApiRequest.Expect100Continue = appSettings.Expect100Continue;
-                    }, logLevel: Log.LogLevel.TRACE);
+                    }, logLevel: Log.LogLevel.Transaction);
 
                     // A shop whose count fails is only logged. It keeps any modulo from an earlier
                     // start in this process, or falls back to 21 when tasks are built.
@@ -807,7 +807,7 @@ namespace StockService
                     // shutdown return early.
                     stop = true;
                 },
-                logLevel: Log.LogLevel.TRACE
+                logLevel: Log.LogLevel.Transaction
             );
             try
             {
@@ -820,15 +820,15 @@ namespace StockService
                         {
                             ExceptionUtils.DoCatched(
                                 () => { timer.Stop(); },
-                                logLevel: Log.LogLevel.TRACE
+                                logLevel: Log.LogLevel.Transaction
                             );
                             ExceptionUtils.DoCatched(
                                 () => { timer.Close(); },
-                                logLevel: Log.LogLevel.TRACE
+                                logLevel: Log.LogLevel.Transaction
                             );
                             ExceptionUtils.DoCatched(
                                 () => { timer.Dispose(); },
-                                logLevel: Log.LogLevel.TRACE
+                                logLevel: Log.LogLevel.Transaction
                             );
                         }
                     }
@@ -954,7 +954,7 @@ namespace StockService
                     {
                         ExceptionUtils.DoCatched(
                             ServiceUtils.CreateRestartStockServiceBatch,
-                            logLevel: Log.LogLevel.TRACE
+                            logLevel: Log.LogLevel.Transaction
                         );
                     }
                     var processInfo = new Process();
@@ -1261,7 +1261,7 @@ namespace StockService
                                                                 {
                                                                     UnicornSettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
                                                                 },
-                                                                logLevel: Log.LogLevel.TRACE
+                                                                logLevel: Log.LogLevel.Transaction
                                                             );
                                                         }
                                                     });
@@ -1307,7 +1307,7 @@ namespace StockService
                                                             {
                                                                 UnicornSettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
                                                             },
-                                                            logLevel: Log.LogLevel.TRACE
+                                                            logLevel: Log.LogLevel.Transaction
                                                         );
                                                     }
                                                 });
@@ -1336,7 +1336,7 @@ namespace StockService
                                                         {
                                                             UnicornSettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
                                                         },
-                                                        logLevel: Log.LogLevel.TRACE
+                                                        logLevel: Log.LogLevel.Transaction
                                                     );
                                                 }
                                             });
@@ -1364,7 +1364,7 @@ namespace StockService
                                                         {
                                                             UnicornSettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
                                                         },
-                                                        logLevel: Log.LogLevel.TRACE
+                                                        logLevel: Log.LogLevel.Transaction
                                                     );
                                                 }
                                             });
@@ -1399,7 +1399,7 @@ namespace StockService
                                             {
                                                 UnicornSettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
                                             },
-                                            logLevel: Log.LogLevel.TRACE
+                                            logLevel: Log.LogLevel.Transaction
                                         );
                                     }
                                 });
@@ -1427,7 +1427,7 @@ namespace StockService
                                             {
                                                 UnicornSettingsConnector.SaveSettings(unicornIntern, "ProcessUtils", appSettings, true);
                                             },
-                                            logLevel: Log.LogLevel.TRACE
+                                            logLevel: Log.LogLevel.Transaction
                                         );
                                     }
                                 });
@@ -1522,7 +1522,7 @@ namespace StockService
                                         {
                                             stop = true;
                                         },
-                                        logLevel: Log.LogLevel.TRACE
+                                        logLevel: Log.LogLevel.Transaction
                                     );
                                     // core refers to this same instance. It is set in the
                                     // constructor.
@@ -1533,7 +1533,7 @@ namespace StockService
                                             {
                                                 core.OnStop();
                                             },
-                                            logLevel: Log.LogLevel.TRACE
+                                            logLevel: Log.LogLevel.Transaction
                                         );
                                     }
                                 }
@@ -1705,7 +1705,7 @@ namespace StockService
                         {
                             alreadyRunningForEachShops.Remove(checkHashInt);
                         },
-                        logLevel: Log.LogLevel.TRACE
+                        logLevel: Log.LogLevel.Transaction
                     );
                 }
                 // Add throws if the key is already present. The fallback overwrites the timestamp,
@@ -1721,7 +1721,7 @@ namespace StockService
                         {
                             alreadyRunningForEachShops[checkHashInt] = DateTime.Now;
                         },
-                        logLevel: Log.LogLevel.TRACE
+                        logLevel: Log.LogLevel.Transaction
                     );
                 }
             }
@@ -1861,7 +1861,7 @@ namespace StockService
                                             {
                                                 onShop(Convert.ToInt32(shopId.Id), unicorn, shopId.Shop, shopSettings.Get(shopId.Shop, new ShopSettings()));
                                             },
-                                            logLevel: Log.LogLevel.TRACE
+                                            logLevel: Log.LogLevel.Transaction
                                         );
                                         onShopWorking--;
                                     }).Start();
@@ -2016,7 +2016,7 @@ namespace StockService
                                     {
                                         onShop(unicorn, shop, shopSettings.Get(shop, new ShopSettings()));
                                     },
-                                    logLevel: Log.LogLevel.TRACE
+                                    logLevel: Log.LogLevel.Transaction
                                 );
                             }).Start();
                         }

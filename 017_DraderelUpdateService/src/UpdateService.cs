@@ -567,7 +567,7 @@ namespace Draderel.UpdateService
                                                     DateTime validDateTime = DateTime.Now.AddMinutes(-WatchdogActivityLimit);
                                                     // One matching row is enough to prove recent
                                                     // activity, so ExecuteFirst stops at the first hit.
-                                                    if (unicorn.Select<UArtikel>().Where(UArtikel.Columns.RWertNeu, ">", validDateTime).ExecuteFirst() == null) {
+                                                    if (unicorn.Select<UArtikel>().Where(UArtikel.Columns.LastProcess, ">", validDateTime).ExecuteFirst() == null) {
                                                         Log.Info("Core service seems to be sleeping, restart core service now");
                                                         CoreServiceProxy.Restart(instanceName);
                                                     }

@@ -134,20 +134,20 @@ namespace Draderel.Wawi.JTL {
 						// unknown, it is first guessed from the first name. If the gender is still
 						// neither male nor female, the salutation is set to an empty string.
 						if (bestellung.Kunde != null && !bestellung.Kunde.Anrede.HasContent()) {
-							if (bestellung.Kunde.Geschlecht == Geschlecht.Unbekannt) {
+							if (bestellung.Kunde.Geschlecht == Geschlecht.Neutral) {
 								bestellung.Kunde.Geschlecht = Sex.GetSex(unicorn, bestellung.Kunde.Vorname ?? string.Empty);
 							}
 
-							bestellung.Kunde.Anrede = bestellung.Kunde.Geschlecht == Geschlecht.männlich ? "Herr" : bestellung.Kunde.Geschlecht == Geschlecht.weiblich ? "Frau" : string.Empty;
+							bestellung.Kunde.Anrede = bestellung.Kunde.Geschlecht == Geschlecht.Männlich ? "Herr" : bestellung.Kunde.Geschlecht == Geschlecht.Weiblich ? "Frau" : string.Empty;
 						}
 
 						try {
 							if (bestellung.Rechnungsanschrift != null && !bestellung.Rechnungsanschrift.Anrede.HasContent()) {
-								if (bestellung.Rechnungsanschrift.Geschlecht == Geschlecht.Unbekannt) {
+								if (bestellung.Rechnungsanschrift.Geschlecht == Geschlecht.Neutral) {
 									bestellung.Rechnungsanschrift.Geschlecht = Sex.GetSex(unicorn, bestellung.Rechnungsanschrift.Vorname ?? string.Empty);
 								}
 
-								bestellung.Rechnungsanschrift.Anrede = bestellung.Rechnungsanschrift.Geschlecht == Geschlecht.männlich ? "Herr" : bestellung.Rechnungsanschrift.Geschlecht == Geschlecht.weiblich ? "Frau" : string.Empty;
+								bestellung.Rechnungsanschrift.Anrede = bestellung.Rechnungsanschrift.Geschlecht == Geschlecht.Männlich ? "Herr" : bestellung.Rechnungsanschrift.Geschlecht == Geschlecht.Weiblich ? "Frau" : string.Empty;
 							}
 						}
 						catch (Exception e) {
@@ -155,11 +155,11 @@ namespace Draderel.Wawi.JTL {
 						}
 
 						if (bestellung.Lieferanschrift != null && !bestellung.Lieferanschrift.Anrede.HasContent()) {
-							if (bestellung.Lieferanschrift.Geschlecht == Geschlecht.Unbekannt) {
+							if (bestellung.Lieferanschrift.Geschlecht == Geschlecht.Neutral) {
 								bestellung.Lieferanschrift.Geschlecht = Sex.GetSex(unicorn, bestellung.Lieferanschrift.Vorname ?? string.Empty);
 							}
 
-							bestellung.Lieferanschrift.Anrede = bestellung.Lieferanschrift.Geschlecht == Geschlecht.männlich ? "Herr" : bestellung.Lieferanschrift.Geschlecht == Geschlecht.weiblich ? "Frau" : string.Empty;
+							bestellung.Lieferanschrift.Anrede = bestellung.Lieferanschrift.Geschlecht == Geschlecht.Männlich ? "Herr" : bestellung.Lieferanschrift.Geschlecht == Geschlecht.Weiblich ? "Frau" : string.Empty;
 						}
 						// The address check runs after the salutations are filled in. Its
 						// exceptions are caught and logged as warnings, so the import still
@@ -204,7 +204,7 @@ namespace Draderel.Wawi.JTL {
 							}
 						}
 
-						if (bestellung.Waehrung != Waehrung.NoCurrency) {
+						if (bestellung.Waehrung != Waehrung.Unbekannt) {
 							try {
 								UKurs uKurs = UKurs.GetUKurs(unicorn, bestellung.Waehrung);
 								decimal curr = decimal.One; 

@@ -50,7 +50,7 @@ namespace Draderel.Wawi.JTL
 
 
 
-            if (!uBestellung.Canceled && storno.Bestellung.BestellStatus == Status.Canceled)
+            if (!uBestellung.Canceled && storno.Bestellung.BestellStatus == Status.Storniert)
             {
                 // Every failure below is only logged, so one broken order never stops the caller;
                 // a failure before SetCanceled leaves the order unmarked for a later attempt.
@@ -93,7 +93,7 @@ namespace Draderel.Wawi.JTL
 
                             Procedures.Wawi.BestellungAendern(wawi, tBestellung, shopSettings, unicorn, Shop, storno.Bestellung);
 
-                            TLog.OrderChanged(wawi, storno.Bestellung, storno.Reason == StornoReason.Canceled ? "Bestellung vom Kunden storniert" : string.Format("Stornierungsgrund: {0}", storno.ReasonAsString));
+                            TLog.OrderChanged(wawi, storno.Bestellung, storno.Reason == StornoReason.CancelledByCustomer ? "Bestellung vom Kunden storniert" : string.Format("Stornierungsgrund: {0}", storno.ReasonAsString));
                         }
                         else
                         {

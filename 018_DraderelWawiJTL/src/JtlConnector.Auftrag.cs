@@ -54,7 +54,7 @@ namespace Draderel.Wawi.JTL
                 // succeeds, so a failed send is retried on the next call.
                 if (!uBestellung.Canceled)
                 {
-                    if (bestellung.Waehrung != Waehrung.EUR)
+                    if (bestellung.Waehrung != Waehrung.EURO)
                     {
                         try
                         {
@@ -211,7 +211,7 @@ namespace Draderel.Wawi.JTL
             }
 
             //Bezahlt
-            var gezahlt = bestellung.BestellStatus == Enums.Status.Paid || bestellung.Bezahlt || bestellung.Paid;
+            var gezahlt = bestellung.BestellStatus == Enums.Status.Bezahlt || bestellung.Bezahlt || bestellung.Paid;
             if (!uBestellung.Paid && gezahlt)
             {
                 Log.ReleaseVerbose("Bestellung bezahlt setzen, {0}", bestellung.ShopId);
@@ -270,7 +270,7 @@ namespace Draderel.Wawi.JTL
                     // further down is then skipped for this call.
                     if (bestellung.Zahlungsart.ToString().ToLower().Trim().Replace(" ", string.Empty).Replace("-", string.Empty).Equals("paypal") && wawi.Select<TZahlung>().Where(TZahlung.Columns.Bestellung, zahlung.Bestellung).Where(TZahlung.Columns.Name, zahlung.Name).Where(TZahlung.Columns.Benutzer, zahlung.Benutzer).Where(TZahlung.Columns.Betrag, zahlung.Betrag).Where(TZahlung.Columns.Zahlungsart, zahlung.Zahlungsart).ExecuteFirst() != null)
                     {
-                        ExceptionUtils.DoCatched(() => UBestellung.SetPaid(unicorn, Shop, bestellung, true), false, Log.LogLevel.Release);
+                        ExceptionUtils.DoCatched(() => UBestellung.SetPaid(unicorn, Shop, bestellung, true), false, Log.LogLevel.Info);
                         return;
                     }
 
@@ -303,7 +303,7 @@ namespace Draderel.Wawi.JTL
                             // back. That write replaces the procedure's value and payment columns
                             // with the order total, and a failure in it is only logged.
                             JTL.Procedures.Wawi.BestellungEckdatenAktualisieren(wawi, auftrag.Id);
-                            ExceptionUtils.DoCatched(() => { wawi.Update(eckdaten).Execute(); }, false, Log.LogLevel.Release);
+                            ExceptionUtils.DoCatched(() => { wawi.Update(eckdaten).Execute(); }, false, Log.LogLevel.Info);
                         }
                     }
                     catch (Exception exp)

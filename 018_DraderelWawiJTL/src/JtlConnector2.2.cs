@@ -315,29 +315,29 @@ namespace Draderel.Wawi.JTL
                         // leaves the salutation empty.
                         if (bestellung.Kunde != null && !TextUtils.HasContent(bestellung.Kunde.Anrede))
                         {
-                            if (bestellung.Kunde.Geschlecht == Geschlecht.Unbekannt)
+                            if (bestellung.Kunde.Geschlecht == Geschlecht.Neutral)
                             {
                                 bestellung.Kunde.Geschlecht = Sex.GetSex(unicorn, bestellung.Kunde.Vorname ?? string.Empty);
                             }
 
-                            bestellung.Kunde.Anrede = bestellung.Kunde.Geschlecht == Geschlecht.Herr ? "Herr" : bestellung.Kunde.Geschlecht == Geschlecht.Frau ? "Frau" : string.Empty;
+                            bestellung.Kunde.Anrede = bestellung.Kunde.Geschlecht == Geschlecht.Männlich ? "Herr" : bestellung.Kunde.Geschlecht == Geschlecht.Weiblich ? "Frau" : string.Empty;
                         }
 
                         if (bestellung.Lieferanschrift != null && !TextUtils.HasContent(bestellung.Lieferanschrift.Anrede))
                         {
-                            if (bestellung.Lieferanschrift.Geschlecht == Geschlecht.Unbekannt)
+                            if (bestellung.Lieferanschrift.Geschlecht == Geschlecht.Neutral)
                             {
                                 bestellung.Lieferanschrift.Geschlecht = Sex.GetSex(unicorn, bestellung.Lieferanschrift.Vorname ?? string.Empty);
                             }
 
-                            bestellung.Lieferanschrift.Anrede = bestellung.Lieferanschrift.Geschlecht == Geschlecht.Herr ? "Herr" : bestellung.Lieferanschrift.Geschlecht == Geschlecht.Frau ? "Frau" : string.Empty;
+                            bestellung.Lieferanschrift.Anrede = bestellung.Lieferanschrift.Geschlecht == Geschlecht.Männlich ? "Herr" : bestellung.Lieferanschrift.Geschlecht == Geschlecht.Weiblich ? "Frau" : string.Empty;
                         }
 
 
 
                         // Errors from the address check are logged at debug level and do not stop
                         // the order from being created.
-                        ExceptionUtils.DoCatched(() => { checkAddress(bestellung); }, false, Log.LogLevel.Debug);
+                        ExceptionUtils.DoCatched(() => { checkAddress(bestellung); }, false, Log.LogLevel.Verbose);
 
                         Log.ReleaseVerbose("Bestellung is new, {0}", bestellung.ShopId);
                         CreateBestellung(wawi, unicorn, bestellung, wawiZahlungsart, licence, haendlerPlz, haendlerLand, zahlungsArtName, settings, onSucces, onError);
@@ -368,7 +368,7 @@ namespace Draderel.Wawi.JTL
                                 if (settings.ZahlungUebernehmen && bestellung.Bezahlt)
                                     UBestellung.SetPaid(unicorn, Shop, bestellung, true);
 
-                                if (bestellung.Waehrung != Waehrung.EUR)
+                                if (bestellung.Waehrung != Waehrung.EURO)
                                 {
                                     try
                                     {
@@ -443,7 +443,7 @@ namespace Draderel.Wawi.JTL
                     // This conversion is reached only while the statistic is not yet sent. On
                     // later calls the payment below records Gesamtkosten in the order's own
                     // currency.
-                    if (bestellung.Waehrung != Waehrung.EUR)
+                    if (bestellung.Waehrung != Waehrung.EURO)
                     {
                         try
                         {
@@ -495,7 +495,7 @@ namespace Draderel.Wawi.JTL
 
             bool wasAlreadyPaid = uBestellung.Paid;
             // A shipped order counts as paid even when no payment flag is set.
-            bool isPaid = bestellung.BestellStatus == Status.Versendet || bestellung.Bezahlt || bestellung.Paid;
+            bool isPaid = bestellung.BestellStatus == Status.Versandt || bestellung.Bezahlt || bestellung.Paid;
             if (!wasAlreadyPaid && isPaid)
             {
                 // The unicorn paid flag is set before the merchandise update. A failure below this
@@ -546,7 +546,7 @@ namespace Draderel.Wawi.JTL
                         TZahlung pTZahlung = wawi.Select<TZahlung>().Where(TZahlung.Columns.Bestellung, tZahlung.Bestellung).Where(TZahlung.Columns.Name, tZahlung.Name).Where(TZahlung.Columns.Benutzer, tZahlung.Benutzer).Where(TZahlung.Columns.Betrag, tZahlung.Betrag).Where(TZahlung.Columns.Zahlungsart, tZahlung.Zahlungsart).ExecuteFirst();
                         if (pTZahlung != null)
                         {
-                            ExceptionUtils.DoCatched(() => { Common.Database.Unicorn.UBestellung.SetPaid(unicorn, Shop, bestellung, true); }, false, Log.LogLevel.Debug);
+                            ExceptionUtils.DoCatched(() => { Common.Database.Unicorn.UBestellung.SetPaid(unicorn, Shop, bestellung, true); }, false, Log.LogLevel.Verbose);
                             return;
                         }
                     }

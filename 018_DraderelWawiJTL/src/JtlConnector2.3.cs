@@ -43,21 +43,21 @@ namespace Draderel.Wawi.JTL
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungEckDaten()
                 {
                     Id = rollupDic["TBestellungEckDaten"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TInetzahlungsinfo"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TInetzahlungsinfo()
                 {
                     Id = rollupDic["TInetzahlungsinfo"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TZahlung"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TZahlung()
                 {
                     Id = rollupDic["TZahlung"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             // Shipping and coupon lines are both TBestellpos rows, so they need separate keys to
             // keep their two ids apart.
@@ -66,14 +66,14 @@ namespace Draderel.Wawi.JTL
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellpos()
                 {
                     Id = rollupDic["TBestellposVersand"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TBestellposCoupon"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellpos()
                 {
                     Id = rollupDic["TBestellposCoupon"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             // The five attribute keys all map to TBestellungAttribute; each holds the id of one
             // attribute row, so each needs its own key.
@@ -82,35 +82,35 @@ namespace Draderel.Wawi.JTL
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute()
                 {
                     Id = rollupDic["TBestellungAttribute"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TBestellungAttributeOriginalReMail"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute()
                 {
                     Id = rollupDic["TBestellungAttributeOriginalReMail"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TBestellungAttributeOriginalLiMail"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute()
                 {
                     Id = rollupDic["TBestellungAttributeOriginalLiMail"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TBestellungAttributeOriginalAdresse"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute()
                 {
                     Id = rollupDic["TBestellungAttributeOriginalAdresse"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TBestellungAttributAddressChanges"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellungAttribute()
                 {
                     Id = rollupDic["TBestellungAttributAddressChanges"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             // The order header is deleted only after its data, payment info, lines and attributes,
             // so it goes after the records listed above it. Keep this order when adding keys,
@@ -120,35 +120,35 @@ namespace Draderel.Wawi.JTL
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TBestellung()
                 {
                     Id = rollupDic["TBestellung"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TLieferadresse"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TLieferadresse()
                 {
                     Id = rollupDic["TLieferadresse"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TAdresse"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TAdresse()
                 {
                     Id = rollupDic["TAdresse"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TRechnungsadresse"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TRechnungsadresse()
                 {
                     Id = rollupDic["TRechnungsadresse"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TKontodaten"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TKontodaten()
                 {
                     Id = rollupDic["TKontodaten"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             // The customer comes last, after its addresses, bank details and both attribute rows,
             // following the same dependents-first order.
@@ -157,21 +157,21 @@ namespace Draderel.Wawi.JTL
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TKundenAttribut
                 {
                     Id = rollupDic["TKundenAttributMarktplatz"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TKundenAttribut"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TKundenAttribut
                 {
                     Id = rollupDic["TKundenAttribut"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             if (rollupDic.ContainsKey("TKunde"))
             {
                 ExceptionUtils.DoCatched(() => wawi.Delete(new TKunde()
                 {
                     Id = rollupDic["TKunde"]
-                }).Execute(), false, Log.LogLevel.DEBUG);
+                }).Execute(), false, Log.LogLevel.Verbose);
             }
             Log.Info("Finished rollup process");
         }

@@ -36,7 +36,7 @@ namespace Draderel.Wawi.JTL
             // reads settings2 rather than the settings parameter.
             var settings2 = SettingsConnector.LoadSettings(unicorn, Shop, false);
             bool useMarketplaceOrderId = settings2.UseMarketplaceOrderId;
-            bool strategyDefault = settings2.UseMarketplaceOrderIdStrategy == ShopSettings.UseMarketplaceOrderIdStrategyEnum.Default;
+            bool strategyDefault = settings2.UseMarketplaceOrderIdStrategy == ShopSettings.UseMarketplaceOrderIdStrategyEnum.AttachToInternal;
             // The connector user is needed for the customer number and as a fallback for the
             // running order number, so it is fetched before either is used.
             var benutzer = TBenutzer.GetOrCreateUnicornBenutzer(wawi);
@@ -1489,7 +1489,7 @@ namespace Draderel.Wawi.JTL
             }
 
             // Waehrung
-            if (bestellung.Waehrung != Waehrung.EUR)
+            if (bestellung.Waehrung != Waehrung.EURO)
             {
                 try
                 {

@@ -71,7 +71,7 @@ namespace Draderel.Wawi.JTL
                     }
 
                     // Bestellung zu Storni hinzufügen
-                    storniList.Add(new Common.Interface.Storno(storno, StornoReason.Unknown));
+                    storniList.Add(new Common.Interface.Storno(storno, StornoReason.Undefined));
                 }
             }
 

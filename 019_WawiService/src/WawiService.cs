@@ -1561,9 +1561,9 @@ namespace WawiService
                         return;
                     }
 
-                    List<UArtikel> uArtikels = unicorn.Select<UArtikel>().Where(UArtikel.Columns.ObjectClass, "=", typeof(Artikel).Name).Where(UArtikel.Columns.Deleted, false).WhereRaw(UArtikel.Columns.Ean, "IS NOT NULL").WhereRaw(UArtikel.Columns.Ean, "!= ''").WhereRaw(UArtikel.Columns.PortalId, "IS NOT NULL").WhereRaw(UArtikel.Columns.PortalId, "!= ''").OrderBy(UArtikel.Columns.InfoUpdated).Execute();
+                    List<UArtikel> uArtikels = unicorn.Select<UArtikel>().Where(UArtikel.Columns.ObjectClass, "=", typeof(Artikel).Name).Where(UArtikel.Columns.PortalIdSync, false).WhereRaw(UArtikel.Columns.Ean, "IS NOT NULL").WhereRaw(UArtikel.Columns.Ean, "!= ''").WhereRaw(UArtikel.Columns.PortalId, "IS NOT NULL").WhereRaw(UArtikel.Columns.PortalId, "!= ''").OrderBy(UArtikel.Columns.LastCheck).Execute();
 
-                    // Rows are read oldest InfoUpdated first and then shuffled, so the shown code
+                    // Rows are read oldest LastCheck first and then shuffled, so the shown code
                     // leaves the order random; the shuffle runs only for three or more rows.
                     if (uArtikels != null && uArtikels.Count > 2)
                     {

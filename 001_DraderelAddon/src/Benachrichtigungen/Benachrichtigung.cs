@@ -303,7 +303,7 @@ namespace Draderel.Addon.Benachrichtigungen
 
 											{
 												tlogistik = wawi.Select<TLogistik>().Where(TLogistik.Columns.KLogistik, tVersand.Logistik).ExecuteFirst();
-											}, doAlways: false, catchLevel: Log.LogLevel.DEBUG);
+											}, doAlways: false, catchLevel: Log.LogLevel.Verbose);
 											if (tlogistik != null)
 											{
 												logistik = tlogistik.Name;
@@ -349,7 +349,7 @@ namespace Draderel.Addon.Benachrichtigungen
 														// The gender guessed from the first name replaces
 														// the stored one only when the guess is conclusive.
 														var sex = Sex.GetSex(unicorn, kunde.Vorname ?? string.Empty);
-														if (sex != Geschlecht.Keine)
+														if (sex != Geschlecht.Neutral)
 														{
 															kunde.Geschlecht = sex;
 														}
@@ -416,7 +416,7 @@ namespace Draderel.Addon.Benachrichtigungen
 				{
 					// A stored salutation wins; otherwise it is derived from the first name, or
 					// left empty.
-					kunde.Anrede = tkunde.Anrede != null && tkunde.Anrede.HasContent() ? (tkunde.Anrede) : ((Sex.GetSex(unicorn, tkunde.Vorname ?? string.Empty) == Geschlecht.Mann) ? ("Herr") : ((Sex.GetSex(unicorn, tkunde.Vorname ?? string.Empty) == Geschlecht.Frau) ? ("Frau") : (string.Empty)));
+					kunde.Anrede = tkunde.Anrede != null && tkunde.Anrede.HasContent() ? (tkunde.Anrede) : ((Sex.GetSex(unicorn, tkunde.Vorname ?? string.Empty) == Geschlecht.Männlich) ? ("Herr") : ((Sex.GetSex(unicorn, tkunde.Vorname ?? string.Empty) == Geschlecht.Weiblich) ? ("Frau") : (string.Empty)));
 					kunde.Vorname = tkunde.Vorname;
 					kunde.Nachname = tkunde.Name;
 					kunde.Firma = tkunde.Firma;

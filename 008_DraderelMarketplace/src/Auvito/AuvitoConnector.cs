@@ -19,8 +19,8 @@ namespace Draderel.Marketplace.Auvito
 
         public AuvitoConnector(UShop shop) : base(shop, "Auvito", new[]
         {
-            Features.bestellungen,
-            Features.kategorien_schreiben,
+            Features.Orders,
+            Features.Kategorien,
             Features.einstellungen,
             Features.artikel_eigenschaften_schreiben
         })

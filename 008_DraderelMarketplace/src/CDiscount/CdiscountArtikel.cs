@@ -321,21 +321,21 @@ namespace Draderel.Marketplace.CDiscount {
 
         private string GetProductConditionFromCondition(Draderel.Common.Enums.Condition condition) {
             switch (condition) {
-                case Draderel.Common.Enums.Condition.Neu:
+                case Draderel.Common.Enums.Condition.neu:
                     return "New - New";
-                case Draderel.Common.Enums.Condition.NeuSchlechteVerpackung:
-                case Draderel.Common.Enums.Condition.AlsNeu:
+                case Draderel.Common.Enums.Condition.verpackungschaden:
+                case Draderel.Common.Enums.Condition.wieNeu:
                     return "Used - As new";
-                case Draderel.Common.Enums.Condition.SehrGut:
+                case Draderel.Common.Enums.Condition.sehrGut:
                 case Draderel.Common.Enums.Condition.GutSchlechteVerpackung:
                 case Draderel.Common.Enums.Condition.NeuAbgepackt:
                     return "Used - Really good state";
-                case Draderel.Common.Enums.Condition.Gut:
+                case Draderel.Common.Enums.Condition.gut:
                 case Draderel.Common.Enums.Condition.GutAbgepackt:
                 case Draderel.Common.Enums.Condition.SehrGutAbgepackt:
                 case Draderel.Common.Enums.Condition.AlsNeuAbgepackt:
                     return "Used - Good state";
-                case Draderel.Common.Enums.Condition.Akzeptabel:
+                case Draderel.Common.Enums.Condition.akzeptabel:
                 case Draderel.Common.Enums.Condition.AkzeptabelAbgepackt:
                     return "Used - Acceptable state";
                 default:

@@ -784,7 +784,7 @@ namespace Draderel.Marketplace.CDiscount
 
             // A cancelled order is reported as confirmed without contacting the marketplace, since
             // it cannot be accepted anymore.
-            if (info.Bestellung.BestellStatus == Status.Abgebrochen)
+            if (info.Bestellung.BestellStatus == Status.Storniert)
             {
                 onSuccess(info.Bestellung);
                 return;
@@ -843,7 +843,7 @@ namespace Draderel.Marketplace.CDiscount
 
             foreach (Bestellung bestellung in GetBestellungen())
             {
-                if (bestellung.BestellStatus == Status.Abgebrochen && bestellung.Storno != null)
+                if (bestellung.BestellStatus == Status.Storniert && bestellung.Storno != null)
                 {
                     var unicornOrder = UBestellung.GetByShopId(unicorn, Shop, bestellung);
                     if (unicornOrder == null || !unicornOrder.Canceled)
@@ -888,40 +888,40 @@ namespace Draderel.Marketplace.CDiscount
                 switch (order.OrderState)
                 {
                     case CDiscountAPI.OrderStateEnum.CancelledByCustomer:
-                        return new Storno(bestellung, StornoReason.Kundenwunsch);
+                        return new Storno(bestellung, StornoReason.CancelledByCustomer);
                     case CDiscountAPI.OrderStateEnum.BlockedRepeatedLitigationSuspicion:
                     case CDiscountAPI.OrderStateEnum.BlockedRepeatedLitigationSuspicionConfirmation:
-                        return new Storno(bestellung, StornoReason.Reklamationssuspekt);
+                        return new Storno(bestellung, StornoReason.LitigationSuspicion);
                     case CDiscountAPI.OrderStateEnum.BlockedFraudSuspicion:
                     case CDiscountAPI.OrderStateEnum.BlockedFraudSuspicionConfirmation:
-                        return new Storno(bestellung, StornoReason.Betrugssuspekt);
+                        return new Storno(bestellung, StornoReason.FraudSuspicion);
                     case CDiscountAPI.OrderStateEnum.RefusedBySeller:
-                        return new Storno(bestellung, StornoReason.Nichtverfügbar);
+                        return new Storno(bestellung, StornoReason.RefusedBySeller);
                     case CDiscountAPI.OrderStateEnum.PaymentRefused:
-                        return new Storno(bestellung, StornoReason.Bezahlproblem);
+                        return new Storno(bestellung, StornoReason.PaymentRefused);
                     case CDiscountAPI.OrderStateEnum.ShipmentRefusedBySeller:
                     case CDiscountAPI.OrderStateEnum.RefusedNoShipment:
-                        return new Storno(bestellung, StornoReason.Versandproblem);
+                        return new Storno(bestellung, StornoReason.NoShipment);
                     case CDiscountAPI.OrderStateEnum.NonPickedUpByCustomer:
-                        return new Storno(bestellung, StornoReason.NichtAbgeholtVonKunde);
+                        return new Storno(bestellung, StornoReason.NonPickedUpByCustomer);
                     case CDiscountAPI.OrderStateEnum.AutomaticCancellation:
-                        return new Storno(bestellung, StornoReason.AutomatischesStorno);
+                        return new Storno(bestellung, StornoReason.AutomaticCancellation);
                 }
             }
 
-            if (bestellung.BestellStatus != Status.Bestätigt && bestellung.BestellStatus != Status.Abgebrochen)
+            if (bestellung.BestellStatus != Status.Bestaetigt && bestellung.BestellStatus != Status.Storniert)
             {
                 if (order.OrderLineList.Any(o => o.AcceptationState == CDiscountAPI.AcceptationStateEnum.CancelledAfterPaymentByCustomer
                                               || o.AcceptationState == CDiscountAPI.AcceptationStateEnum.CancelledBeforeNotificationByCustomer
                                               || o.AcceptationState == CDiscountAPI.AcceptationStateEnum.CancelledBeforePaymentByCustomer
                                               || o.AcceptationState == CDiscountAPI.AcceptationStateEnum.RefundedAfterCustomerCancellation))
                 {
-                    return new Storno(bestellung, StornoReason.Kundenwunsch);
+                    return new Storno(bestellung, StornoReason.CancelledByCustomer);
                 }
 
                 if (order.OrderLineList.Any(o => o.AcceptationState == CDiscountAPI.AcceptationStateEnum.PaymentRefused))
                 {
-                    return new Storno(bestellung, StornoReason.Bezahlproblem);
+                    return new Storno(bestellung, StornoReason.PaymentRefused);
                 }
             }
 
@@ -992,7 +992,7 @@ namespace Draderel.Marketplace.CDiscount
                             if (String.IsNullOrEmpty(rechnungsadresse.Straße) || String.IsNullOrEmpty(rechnungsadresse.Ort))
                             {
                                 // Invoice Address is incomplete
-                                if (bestellung.BestellStatus != Status.Bestätigt && bestellung.BestellStatus != Status.Abgebrochen)
+                                if (bestellung.BestellStatus != Status.Bestaetigt && bestellung.BestellStatus != Status.Storniert)
                                 {
                                     // No Error should be thrown for canceld or confirmed orders
                                     bestellung.BestellStatus = Status.Fehlerhaft;
@@ -1005,7 +1005,7 @@ namespace Draderel.Marketplace.CDiscount
                         bestellung.Storno = MapStornoReason(bestellung, order);
                         if (bestellung.Storno != null)
                         {
-                            bestellung.BestellStatus = Status.Abgebrochen;
+                            bestellung.BestellStatus = Status.Storniert;
                         }
                         bestellungen.Add(bestellung);
                     }

@@ -26,14 +26,14 @@ namespace Draderel.Marketplace.CDiscount
         {
             switch (condition)
             {
-                case Condition.Neu: return CDiscountAPI.ProductConditionEnum.New;
-                case Condition.WieNeu:
+                case Condition.neu: return CDiscountAPI.ProductConditionEnum.New;
+                case Condition.wieNeu:
                 case Condition.OVP: return CDiscountAPI.ProductConditionEnum.LikeNew;
-                case Condition.ZustandSehrGut: return CDiscountAPI.ProductConditionEnum.VeryGoodState;
-                case Condition.ZustandGut:
+                case Condition.sehrGut: return CDiscountAPI.ProductConditionEnum.VeryGoodState;
+                case Condition.gut:
                 case Condition.Gebrauchsspuren:
                 case Condition.guterZustand: return CDiscountAPI.ProductConditionEnum.GoodState;
-                case Condition.AverageState: return CDiscountAPI.ProductConditionEnum.AverageState;
+                case Condition.akzeptabel: return CDiscountAPI.ProductConditionEnum.AverageState;
                 case Condition.Refurbished: return CDiscountAPI.ProductConditionEnum.Refurbished;
                 default: return CDiscountAPI.ProductConditionEnum.None;
             }
@@ -58,14 +58,14 @@ namespace Draderel.Marketplace.CDiscount
                 Lieferanschrift = ConvertAddress(order.ShippingAddress, order.Customer),
                 Send = false,
                 Versandkosten = order.ValidatedTotalShippingCharges,
-                Waehrung = Waehrung.EUR,
+                Waehrung = Waehrung.EURO,
                 ShopId = order.OrderNumber,
                 Shop = shop.Convert(),
                 Zahlungsart = Zahlungsart.Cdiscount
             };
             // An order counts as paid unless its state maps to cancelled, so every blocked,
             // problem or in-progress order is marked as paid.
-            bestellung.Bezahlt = (bestellung.BestellStatus != Status.abgebrochen);
+            bestellung.Bezahlt = (bestellung.BestellStatus != Status.Storniert);
             return bestellung;
         }
 
@@ -229,7 +229,7 @@ namespace Draderel.Marketplace.CDiscount
                     case CDiscountAPI.OrderStateEnum.BlockedRepeatedLitigationSuspicionConfirmation:
                     case CDiscountAPI.OrderStateEnum.BlockedFraudSuspicionConfirmation:
                     case CDiscountAPI.OrderStateEnum.BeingCancelled: 
-                        return Status.abgebrochen;
+                        return Status.Storniert;
                     case CDiscountAPI.OrderStateEnum.AcceptedBySeller:
                     case CDiscountAPI.OrderStateEnum.PaymentInProgress:
                     case CDiscountAPI.OrderStateEnum.WaitingForShipmentAcceptation:

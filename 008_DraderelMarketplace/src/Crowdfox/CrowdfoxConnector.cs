@@ -34,10 +34,10 @@ namespace Draderel.Marketplace.Crowdfox
 		/// </summary>
 		private static readonly Dictionary<VersandDienstleister, string> allowedLogistiker = new Dictionary<VersandDienstleister, string>
 		{
-			{ VersandDienstleister.DHL, "DHL" },
+			{ VersandDienstleister.Dhl, "DHL" },
 			{ VersandDienstleister.Hermes, "Hermes" },
-			{ VersandDienstleister.DPD, "DPD" },
-			{ VersandDienstleister.GLS, "GLS" },
+			{ VersandDienstleister.Dpd, "DPD" },
+			{ VersandDienstleister.Gls, "GLS" },
 		};
 
 		private static string server = "ftp.vendor.example";
@@ -55,7 +55,7 @@ namespace Draderel.Marketplace.Crowdfox
 		private const string confirmationDir = "confirmation";
 		private const string shippingDir = "shipping";
 
-		public CrowdfoxConnector(UShop shop) : base(shop, "Crowdfox", Features.Bestellungen, Features.Versandmeldung)
+		public CrowdfoxConnector(UShop shop) : base(shop, "Crowdfox", Features.Orders, Features.Versandmeldung)
 		{
 		}
 

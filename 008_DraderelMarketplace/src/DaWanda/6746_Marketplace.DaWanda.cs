@@ -920,7 +920,7 @@ namespace Draderel.Marketplace.DaWanda
                             productObject.pricing_information.base_price_information.unit = "g";
                             aendernGE = true;
                             break;
-                        case Unit.Kilogramm:
+                        case Unit.KiloGramm:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "kg";
                             aendernGE = true;
@@ -933,7 +933,7 @@ namespace Draderel.Marketplace.DaWanda
                             bLE = bLE * 1000;
                             aendernGE = true;
                             break;
-                        case Unit.Kubikmeter:
+                        case Unit.KubikMeter:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "m3";
                             aendernGE = true;
@@ -943,12 +943,12 @@ namespace Draderel.Marketplace.DaWanda
                             productObject.pricing_information.base_price_information.unit = "l";
                             aendernGE = true;
                             break;
-                        case Unit.Quadratmeter:
+                        case Unit.QuadratMeter:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "m";
                             aendernGE = true;
                             break;
-                        case Unit.Zentimeter:
+                        case Unit.ZentiMeter:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "cm";
                             // Integer division truncates here. For example, 1005 becomes 100.
@@ -960,7 +960,7 @@ namespace Draderel.Marketplace.DaWanda
                             productObject.pricing_information.base_price_information.unit = "ml";
                             aendernGE = true;
                             break;
-                        case Unit.Millimeter:
+                        case Unit.MilliMeter:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "squaremeter";
                             aendernGE = true;
@@ -971,17 +971,17 @@ namespace Draderel.Marketplace.DaWanda
                             bLE = Convert.ToInt32(bLE / 100);
                             aendernGE = true;
                             break;
-                        case Unit.Stueck:
+                        case Unit.Stück:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "piece";
                             aendernGE = true;
                             break;
-                        case Unit.Yards:
+                        case Unit.Yard:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "yard";
                             aendernGE = true;
                             break;
-                        case Unit.Unzen:
+                        case Unit.Oz:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "oz";
                             aendernGE = true;
@@ -991,12 +991,12 @@ namespace Draderel.Marketplace.DaWanda
                             productObject.pricing_information.base_price_information.unit = "lbs";
                             aendernGE = true;
                             break;
-                        case Unit.FluidOunces:
+                        case Unit.Floz:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "floz";
                             aendernGE = true;
                             break;
-                        case Unit.Gallone:
+                        case Unit.Gal:
                             productObject.pricing_information.base_price_information = new base_price_unit();
                             productObject.pricing_information.base_price_information.unit = "gal";
                             aendernGE = true;
@@ -1543,7 +1543,7 @@ namespace Draderel.Marketplace.DaWanda
                     if (DEBUG) anzBestInTag = 7;
                     var dateFrom = "?from=" + TimeUtils.DateTimeToUnix(System.DateTime.Today.AddDays(-anzBestInTag));
 
-                    var nurKaufBestellung = re.BestellungArt == Draderel.Common.Settings.ShopSettings.BestellungArtEnum.OnlyConfirmedOrders;
+                    var nurKaufBestellung = re.BestellungArt == Draderel.Common.Settings.ShopSettings.BestellungArtEnum.Angenommen;
                     var result = Request("GET", "orders" + dateFrom, null);
                     var orders = new List<ordersOrder>();
                     if (result.Success)
@@ -1635,7 +1635,7 @@ namespace Draderel.Marketplace.DaWanda
                             xbestellung.Kunde = new Kunde
                             {
                                 Geschlecht =
-                                    aBest.gender.Equals("male") ? Geschlecht.Herr : Geschlecht.Frau,
+                                    aBest.gender.Equals("male") ? Geschlecht.Männlich : Geschlecht.Weiblich,
                                 Kundennummer = $"{aBest.username} ({aBest.user_id})"
                             };
                             xbestellung.Kunde.Benutzername = aBest.username;

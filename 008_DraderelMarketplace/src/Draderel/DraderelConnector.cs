@@ -210,7 +210,7 @@ namespace Draderel.Marketplace.DraderelShop
                                 IBAN = reader2.GetString("cIBAN").ToUpper().Replace(" ", "").Replace("-", "").Trim(),
                                 BIC = reader2.GetString("cBIC").ToUpper().Replace(" ", "").Replace("-", "").Trim()
                             },
-                            Waehrung = Waehrung.Euro,
+                            Waehrung = Waehrung.EURO,
                             BestellStatus = Enums.Status.Versandfertig,
                             Bezahlt = false,
                             Händlerbemerkung = string.Format("Lizenzkey: {0}", reader2.GetString("cLicenceKey")),
@@ -223,7 +223,7 @@ namespace Draderel.Marketplace.DraderelShop
                             {
                                 Kundennummer = string.Format("KD{0}", reader2.GetString("kKdNr")),
                                 Debitorennummer = Convert.ToInt32(string.Format("1{0}", reader2.GetString("kKdNr"))),
-                                Geschlecht = reader2.GetString("cGeschlecht").Equals("M") ? Enums.Geschlecht.Herr : Enums.Geschlecht.Frau,
+                                Geschlecht = reader2.GetString("cGeschlecht").Equals("M") ? Enums.Geschlecht.Männlich : Enums.Geschlecht.Weiblich,
                                 Anrede = string.Empty,
                                 Titel = reader2.GetString("cTitel"),
                                 Vorname = reader2.GetString("cVorname"),
@@ -246,7 +246,7 @@ namespace Draderel.Marketplace.DraderelShop
                             //------------------------------------------------------
                             Lieferanschrift = new Anschrift()
                             {
-                                Geschlecht = reader2.GetString("cGeschlecht").Equals("M") ? Enums.Geschlecht.Herr : Enums.Geschlecht.Frau,
+                                Geschlecht = reader2.GetString("cGeschlecht").Equals("M") ? Enums.Geschlecht.Männlich : Enums.Geschlecht.Weiblich,
                                 Titel = reader2.GetString("cTitel"),
                                 Vorname = reader2.GetString("cVorname"),
                                 Nachname = reader2.GetString("cNachname"),

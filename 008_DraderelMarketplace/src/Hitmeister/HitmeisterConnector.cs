@@ -36,7 +36,7 @@ namespace Draderel.Marketplace.Hitmeister
         private DotLiquid dotLiquid;
         private HitmeisterShopSettings hitmeisterSettings;
         public bool csvLimitReached;
-        public HitmeisterConnector(UShop shop) : base(shop, "Hitmeister", Features.BestellImport, Features.BestellStornierung, Features.BestellVersand, Features.ExchangeOrders, Features.SupportsVakoArtikelAffectingAction, Features.VarianteErzeugtEigenenArtikel, Features.Retourenunterstützung, Features.ArtikelUpload, Features.SupportsLivePriceAndStock)
+        public HitmeisterConnector(UShop shop) : base(shop, "Hitmeister", Features.Orders, Features.BestellStornierung, Features.BestellVersand, Features.ExchangeOrders, Features.SupportsVakoArtikelAffectingAction, Features.VarianteErzeugtEigenenArtikel, Features.Retourenunterstützung, Features.ArtikelUpload, Features.SupportsLivePriceAndStock)
         {
             // PayPal is the only payment type offered.
             SupportedZahlungsarten.Clear();
@@ -75,7 +75,7 @@ namespace Draderel.Marketplace.Hitmeister
                     // the next start.
                     if (!re.FeedNameUploaded)
                     {
-                        FeedUploadTask.Sync(FeedAction.SetName, "realquickupdate.csv", licenceKey, Shop.Id, deleteSuccess =>
+                        FeedUploadTask.Sync(FeedAction.SetFeedName, "realquickupdate.csv", licenceKey, Shop.Id, deleteSuccess =>
                         {
                             re.FeedNameUploaded = true;
                             ExceptionUtils.DoCatched(() => { SettingsConnector.SaveSettings(unicorn, "HitmeisterConnector", Shop, re); });
@@ -165,7 +165,7 @@ namespace Draderel.Marketplace.Hitmeister
                 // returned as the shop id. The feed's own outcome is not reported here.
                 if (licenceKey.Equals("LICENCE-KEY-PLACEHOLDER-1") || licenceKey.Equals("LICENCE-KEY-PLACEHOLDER-2"))
                 {
-                    FeedUploadTask.Sync(FeedAction.Add, dotLiquid.Render(new HitmeisterUpdateArtikel(artikel, retry, rd, Shop, isBrandfree, licenceKey)), artikel.WawiId.ToString(), licenceKey, Shop.Id, successUrl => { }, error => { });
+                    FeedUploadTask.Sync(FeedAction.AddEditFile, dotLiquid.Render(new HitmeisterUpdateArtikel(artikel, retry, rd, Shop, isBrandfree, licenceKey)), artikel.WawiId.ToString(), licenceKey, Shop.Id, successUrl => { }, error => { });
                     onSuccess(artikel.WawiId.ToString());
                     return;
                 }
@@ -208,7 +208,7 @@ namespace Draderel.Marketplace.Hitmeister
                 
                 // If EAN or title is missing, the error is stored on the article through
                 // UArtikel.Error, and neither callback is called.
-                var assertionErrors = artikel.Assert(new List<ArtikelBaseFields>{ArtikelBaseFields.EAN, ArtikelBaseFields.Title});
+                var assertionErrors = artikel.Assert(new List<ArtikelBaseFields>{ArtikelBaseFields.Ean, ArtikelBaseFields.Name});
 
                 if (assertionErrors.Count > 0)
                 {
@@ -425,7 +425,7 @@ namespace Draderel.Marketplace.Hitmeister
                     UArtikel.Save(unicorn, Shop, artikel, "Hitmeister.SetArtikelOld()");
                 }
 
-                var assertionErrors = artikel.Assert(new List<ArtikelBaseFields>{ArtikelBaseFields.Title});
+                var assertionErrors = artikel.Assert(new List<ArtikelBaseFields>{ArtikelBaseFields.Name});
 
                 if (assertionErrors != null && assertionErrors.Count > 0)
                 {
@@ -696,7 +696,7 @@ namespace Draderel.Marketplace.Hitmeister
                 // callbacks are empty, so success is reported before the feed is processed.
                 if (licenceKey.Equals("LICENCE-KEY-PLACEHOLDER-1") || licenceKey.Equals("LICENCE-KEY-PLACEHOLDER-2"))
                 {
-                    FeedUploadTask.Sync(FeedAction.Add, dotLiquid.Render(new HitmeisterUpdateArtikel(artikel, retry, rd, Shop, isBrandfree, licenceKey)), artikel.WawiId.ToString(), licenceKey, Shop.Id, successUrl => { }, error => { });
+                    FeedUploadTask.Sync(FeedAction.AddEditFile, dotLiquid.Render(new HitmeisterUpdateArtikel(artikel, retry, rd, Shop, isBrandfree, licenceKey)), artikel.WawiId.ToString(), licenceKey, Shop.Id, successUrl => { }, error => { });
                     onSuccess(null);
                     return;
                 }
@@ -813,7 +813,7 @@ namespace Draderel.Marketplace.Hitmeister
                 // is reported at once.
                 if (licenceKey.Equals("LICENCE-KEY-PLACEHOLDER-1") || licenceKey.Equals("LICENCE-KEY-PLACEHOLDER-2"))
                 {
-                    FeedUploadTask.Sync(FeedAction.Delete, artikel.WawiId.ToString(), licenceKey, Shop.Id, successUrl => { }, error => { });
+                    FeedUploadTask.Sync(FeedAction.DeleteFile, artikel.WawiId.ToString(), licenceKey, Shop.Id, successUrl => { }, error => { });
 
                     onSuccess(null);
                     return;
@@ -1402,11 +1402,11 @@ namespace Draderel.Marketplace.Hitmeister
             // becomes "Other".
             switch (versandDienstleister)
             {
-                case VersandDienstleister.DHL:
+                case VersandDienstleister.Dhl:
                 case VersandDienstleister.Hermes:
-                case VersandDienstleister.DPD:
-                case VersandDienstleister.TNT:
-                case VersandDienstleister.UPS:
+                case VersandDienstleister.Dpd:
+                case VersandDienstleister.Tnt:
+                case VersandDienstleister.Ups:
                 case VersandDienstleister.Post_CH:
                     // Sent as the upper-cased enum name, e.g. a member named Ab_Cd becomes
                     // "AB_CD".
@@ -1431,15 +1431,15 @@ namespace Draderel.Marketplace.Hitmeister
                     return "Deutsche Post";
                 case VersandDienstleister.TransofluxDE:
                     return "trans-o-flex";
-                case VersandDienstleister.Kuhe_Nagel:
+                case VersandDienstleister.KuehneNagel:
                     return "Kuehne & Nagel";
                 case VersandDienstleister.Spedition_Guettler:
                     return "Spedition Guettler";
                 case VersandDienstleister.Other_Hauler:
                     return "Other Hauler";
-                case VersandDienstleister.IDS_Logistik:
+                case VersandDienstleister.Ids:
                     return "IDS Logistik";
-                case VersandDienstleister.PosteItaliane:
+                case VersandDienstleister.PostItaliane:
                     return "Post Italiane";
                 case VersandDienstleister.Trans_FM:
                     return "Trans FM";
@@ -1779,7 +1779,7 @@ namespace Draderel.Marketplace.Hitmeister
             {
                 // The CSV goes to media storage first; its URL is then posted as a PRODUCT_FEED
                 // import.
-                new MediaUploadTask(new MediaFile(MediaFileType.Csv, System.Text.Encoding.UTF8.GetBytes(csv)), licenceKey, url =>
+                new MediaUploadTask(new MediaFile(MediaFileType.CSV, System.Text.Encoding.UTF8.GetBytes(csv)), licenceKey, url =>
                 {
                     Log.Info("csv file successfully uploadet to storage, now post link to real " + url);
                     var data = new

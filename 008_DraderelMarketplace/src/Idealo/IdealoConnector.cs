@@ -143,19 +143,19 @@ namespace Draderel.Marketplace.Idealo {
 
         private static readonly Dictionary<VersandDienstleister, string> allowedLogistiker =
             new Dictionary<VersandDienstleister, string> {
-                {VersandDienstleister.DeutschePost, "Deutsche Post"},
-                {VersandDienstleister.DPD, "DPD"},
+                {VersandDienstleister.Dp, "Deutsche Post"},
+                {VersandDienstleister.Dpd, "DPD"},
                 {VersandDienstleister.Hermes, "Hermes"},
-                {VersandDienstleister.FedEx, "FedEx"},
-                {VersandDienstleister.DHL, "DHL"},
-                {VersandDienstleister.UPS, "UPS"},
-                {VersandDienstleister.GLS, "GLS"},
+                {VersandDienstleister.Fedex, "FedEx"},
+                {VersandDienstleister.Dhl, "DHL"},
+                {VersandDienstleister.Ups, "UPS"},
+                {VersandDienstleister.Gls, "GLS"},
                 {VersandDienstleister.Iloxx, "iloxx"},
-                {VersandDienstleister.GO, "GO!"},
-                {VersandDienstleister.NoxxsLogistic, "Noxxs Logistic"},
+                {VersandDienstleister.Go, "GO!"},
+                {VersandDienstleister.NoxxsLogistics, "Noxxs Logistic"},
                 {VersandDienstleister.Midway, "Midway"},
-                {VersandDienstleister.TOMBA, "TOMBA"},
-                {VersandDienstleister.Der_Courier, "Der Courier"}
+                {VersandDienstleister.Tomba, "TOMBA"},
+                {VersandDienstleister.DerCourier, "Der Courier"}
             };
 
         public override void SetVersendet(BestellVersandInfo info, Action<VersandInfo> onSuccess,

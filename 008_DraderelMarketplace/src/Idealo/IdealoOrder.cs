@@ -199,12 +199,12 @@ namespace Draderel.Marketplace.Idealo
             
             try
             {
-                    if (Equals(status, "PROCESSING")) return Draderel.Common.Enums.Status.Bezahlt_in_Bearbeitung;
+                    if (Equals(status, "PROCESSING")) return Draderel.Common.Enums.Status.InBearbeitung;
                     
                
             }
             catch { }
-            return Draderel.Common.Enums.Status.Bezahlt_in_Bearbeitung; //Auf Processing, da von idealo bezahlt
+            return Draderel.Common.Enums.Status.InBearbeitung; //Auf Processing, da von idealo bezahlt
         }
         
         /// <summary>
@@ -305,11 +305,11 @@ namespace Draderel.Marketplace.Idealo
         {
             try
             {
-                if (Equals(gender, "MR")) return Geschlecht.Herr;
-                if (Equals(gender, "MRS")) return Geschlecht.Frau;
+                if (Equals(gender, "MR")) return Geschlecht.Männlich;
+                if (Equals(gender, "MRS")) return Geschlecht.Weiblich;
             }
             catch { }
-            return Geschlecht.Keine;
+            return Geschlecht.Neutral;
         }
 
     }

@@ -40,10 +40,10 @@ namespace Draderel.Marketplace.MeinPaket
                 // because DoCatched swallows the error, so a failed load is not retried.
                 if (!vako.PicturesLoaded)
                 {
-                    ExceptionUtils.DoCatched(() => LoadImages(vako), LogOnLevel: Log.LogLevel.DEBUG);
+                    ExceptionUtils.DoCatched(() => LoadImages(vako), LogOnLevel: Log.LogLevel.Verbose);
                     vako.PicturesLoaded = true;
                     if (appSettings.SortImages)
-                        ExceptionUtils.DoCatched(() => vako.Sort(), LogOnLevel: Log.LogLevel.DEBUG);
+                        ExceptionUtils.DoCatched(() => vako.Sort(), LogOnLevel: Log.LogLevel.Verbose);
                 }
 
                 // Only variants with stock above 0 go on. Others get neither success nor error
@@ -148,7 +148,7 @@ namespace Draderel.Marketplace.MeinPaket
 
             // The marketplace settings are loaded here when missing. Errors are logged and ignored.
             if (marketplaceSettings == null)
-                ExceptionUtils.DoCatched(() => LoadMarketplaceSettings(), LogOnLevel: Log.LogLevel.DEBUG);
+                ExceptionUtils.DoCatched(() => LoadMarketplaceSettings(), LogOnLevel: Log.LogLevel.Verbose);
 
             foreach (ResultTask<VakoArtikel> updateShopArtikelTask in updateVakoArtikelList)
             {
@@ -174,10 +174,10 @@ namespace Draderel.Marketplace.MeinPaket
                         // needs them to be merged.
                         if (!artikel.PicturesLoaded)
                         {
-                            ExceptionUtils.DoCatched(() => LoadImages(artikel), LogOnLevel: Log.LogLevel.DEBUG);
+                            ExceptionUtils.DoCatched(() => LoadImages(artikel), LogOnLevel: Log.LogLevel.Verbose);
                             artikel.PicturesLoaded = true;
                             if (appSettings.SortImages)
-                                ExceptionUtils.DoCatched(() => artikel.Sort(), LogOnLevel: Log.LogLevel.DEBUG);
+                                ExceptionUtils.DoCatched(() => artikel.Sort(), LogOnLevel: Log.LogLevel.Verbose);
                         }
 
                         // Parent images without a URL but with data are uploaded before being
@@ -260,25 +260,25 @@ namespace Draderel.Marketplace.MeinPaket
                                 // the added parent images come first before the final sort. In
                                 // both branches, only images with a positive WawiId, a URL or
                                 // image data are kept.
-                                if (ShopSettings.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.VARIATION_BILDER_ZUERST)
+                                if (ShopSettings.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
                                 {
                                     foreach (ArtikelBild bild in shopArtikel.ArtikelBilder)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
 
                                     foreach (ArtikelBild bild in add)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
                                 }
                                 else
                                 {
                                     foreach (ArtikelBild bild in add)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
 
                                     foreach (ArtikelBild bild in shopArtikel.ArtikelBilder)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
                                 }
 
                                 // The variant's list is replaced by the merged list, and the
@@ -314,10 +314,10 @@ namespace Draderel.Marketplace.MeinPaket
                         // retried.
                         if (!artikel.PicturesLoaded)
                         {
-                            ExceptionUtils.DoCatched(() => LoadImages(artikel), LogOnLevel: Log.LogLevel.DEBUG);
+                            ExceptionUtils.DoCatched(() => LoadImages(artikel), LogOnLevel: Log.LogLevel.Verbose);
                             artikel.PicturesLoaded = true;
                             if (appSettings.SortImages)
-                                ExceptionUtils.DoCatched(() => artikel.Sort(), LogOnLevel: Log.LogLevel.DEBUG);
+                                ExceptionUtils.DoCatched(() => artikel.Sort(), LogOnLevel: Log.LogLevel.Verbose);
                         }
 
                         foreach (ArtikelBild artikelBild in artikel.ArtikelBilder)
@@ -389,25 +389,25 @@ namespace Draderel.Marketplace.MeinPaket
 
                                 // Order rule as for valid variants. Items without a positive
                                 // WawiId, URL or image data are dropped here.
-                                if (ShopSettings.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.VARIATION_BILDER_ZUERST)
+                                if (ShopSettings.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
                                 {
                                     foreach (ArtikelBild bild in shopArtikel.ArtikelBilder)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
 
                                     foreach (ArtikelBild bild in add)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
                                 }
                                 else
                                 {
                                     foreach (ArtikelBild bild in add)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
 
                                     foreach (ArtikelBild bild in shopArtikel.ArtikelBilder)
                                         if ((bild.WawiId > 0) || bild.Url.HasContent(false) || (bild.Image != null))
-                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.DEBUG);
+                                            ExceptionUtils.DoCatched(() => sortedBilder.Add(bild), LogOnLevel: Log.LogLevel.Verbose);
                                 }
 
                                 shopArtikel.ArtikelBilder.Clear();

@@ -270,7 +270,7 @@ namespace Draderel.Marketplace.MeinPaket
 
 						// The order setting decides whether the variant's own images or the
 						// parent's come first; the same setting is passed to SortBy afterwards.
-						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.VONVARKOMBI_VOR_VONELTERN)
+						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
 						{
 							foreach (ArtikelBild bild in vakoArtikel.ArtikelBilder)
 							{
@@ -417,7 +417,7 @@ namespace Draderel.Marketplace.MeinPaket
 							}
 						}
 
-						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.VONVARKOMBI_VOR_VONELTERN)
+						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
 						{
 							foreach (ArtikelBild bild in vakoArtikel.ArtikelBilder)
 							{

@@ -330,7 +330,7 @@ namespace Draderel.Marketplace.MeinPaket
                             
                             // The order setting decides whether variant or parent images come
                             // first before the final sort by the same setting.
-                            if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.VARIANT_FIRST)
+                            if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
                             {
                                 foreach (var bild in v.ArtikelBilder)
                                 {
@@ -494,7 +494,7 @@ namespace Draderel.Marketplace.MeinPaket
                                 }
                            }
                             
-                            if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.VARIANT_FIRST)
+                            if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
                             {
                                 foreach (var bild in a.ArtikelBilder)
                                 {

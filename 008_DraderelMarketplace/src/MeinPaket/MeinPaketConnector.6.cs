@@ -263,7 +263,7 @@ namespace Draderel.Marketplace.MeinPaket
 
 						// The setting decides only which group is gathered first. SortBy below
 						// then applies the final order.
-						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.ZuerstVarkombinationBilder)
+						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
 						{
 							foreach (ArtikelBild bild in vakoArtikel.ArtikelBilder)
 							{
@@ -430,7 +430,7 @@ namespace Draderel.Marketplace.MeinPaket
 							}
 						}
 
-						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.ZuerstVarkombinationBilder)
+						if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
 						{
 							foreach (ArtikelBild bild in iArtikel.ArtikelBilder)
 							{

@@ -328,7 +328,7 @@ namespace Draderel.Marketplace.MeinPaket
             {
                 // Open orders are always imported; with AlleBestellungen, orders from the "All"
                 // query that are not already open are added as completed and unpaid.
-                var ordersImport = re.BestellungArt == ShopSettings.BestellungArtEnum.AlleBestellungen;
+                var ordersImport = re.BestellungArt == ShopSettings.BestellungArtEnum.Alle;
                 var importPeriode = (int) re.BestellungZeitraum;
                 var request = new OrdersRequest(access);
                 // The window runs from importPeriode days before today to the same number of days

@@ -209,22 +209,22 @@ namespace Draderel.Marketplace.MeinPaket
 
                         reader.Close();
 
-                        if (reader != null) ExceptionUtils.DoCatched(() => reader.Close(), false, LogLevel.EXCEPTION);
-                        if (reader != null) ExceptionUtils.DoCatched(() => reader.Dispose(), false, LogLevel.EXCEPTION);
-                        if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, LogLevel.EXCEPTION);
+                        if (reader != null) ExceptionUtils.DoCatched(() => reader.Close(), false, LogLevel.Exception);
+                        if (reader != null) ExceptionUtils.DoCatched(() => reader.Dispose(), false, LogLevel.Exception);
+                        if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, LogLevel.Exception);
 
-                        if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Close(), false, LogLevel.EXCEPTION);
-                        if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Dispose(), false, LogLevel.EXCEPTION);
-                        if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, LogLevel.EXCEPTION);
+                        if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Close(), false, LogLevel.Exception);
+                        if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Dispose(), false, LogLevel.Exception);
+                        if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, LogLevel.Exception);
 
-                        if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Close(), false, LogLevel.EXCEPTION);
-                        if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Dispose(), false, LogLevel.EXCEPTION);
-                        if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, LogLevel.EXCEPTION);
+                        if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Close(), false, LogLevel.Exception);
+                        if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Dispose(), false, LogLevel.Exception);
+                        if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, LogLevel.Exception);
 
-                        if (webRequest != null) ExceptionUtils.DoCatched(() => webRequest = null, false, LogLevel.EXCEPTION);
+                        if (webRequest != null) ExceptionUtils.DoCatched(() => webRequest = null, false, LogLevel.Exception);
 
-                        if (response != null) ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.EXCEPTION);
-                        if (response != null) ExceptionUtils.DoCatched(() => response = null, false, LogLevel.EXCEPTION);
+                        if (response != null) ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.Exception);
+                        if (response != null) ExceptionUtils.DoCatched(() => response = null, false, LogLevel.Exception);
 
                         // Deserialization runs inside the inner try. A malformed response is
                         // therefore logged as a warning and yields an empty T.
@@ -235,8 +235,8 @@ namespace Draderel.Marketplace.MeinPaket
                         Log.Verbose("webRequest.GetResponse().GetResponseStream() WAS NULL!");
                     }
 
-                    ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.EXCEPTION);
-                    ExceptionUtils.DoCatched(() => response = null, false, LogLevel.EXCEPTION);
+                    ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.Exception);
+                    ExceptionUtils.DoCatched(() => response = null, false, LogLevel.Exception);
                 }
                 catch (WebException e)
                 {
@@ -255,37 +255,37 @@ namespace Draderel.Marketplace.MeinPaket
                     Log.Warning(e, Shop);
                 }
 
-                if (reader != null) ExceptionUtils.DoCatched(() => reader.Close(), false, LogLevel.EXCEPTION);
-                if (reader != null) ExceptionUtils.DoCatched(() => reader.Dispose(), false, LogLevel.EXCEPTION);
-                if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, LogLevel.EXCEPTION);
+                if (reader != null) ExceptionUtils.DoCatched(() => reader.Close(), false, LogLevel.Exception);
+                if (reader != null) ExceptionUtils.DoCatched(() => reader.Dispose(), false, LogLevel.Exception);
+                if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, LogLevel.Exception);
 
-                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Close(), false, LogLevel.EXCEPTION);
-                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Dispose(), false, LogLevel.EXCEPTION);
-                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, LogLevel.EXCEPTION);
+                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Close(), false, LogLevel.Exception);
+                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Dispose(), false, LogLevel.Exception);
+                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, LogLevel.Exception);
 
-                if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Close(), false, LogLevel.EXCEPTION);
-                if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Dispose(), false, LogLevel.EXCEPTION);
-                if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, LogLevel.EXCEPTION);
+                if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Close(), false, LogLevel.Exception);
+                if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream.Dispose(), false, LogLevel.Exception);
+                if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, LogLevel.Exception);
 
-                if (webRequest != null) ExceptionUtils.DoCatched(() => webRequest = null, false, LogLevel.EXCEPTION);
+                if (webRequest != null) ExceptionUtils.DoCatched(() => webRequest = null, false, LogLevel.Exception);
 
-                if (response != null) ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.EXCEPTION);
-                if (response != null) ExceptionUtils.DoCatched(() => response = null, false, LogLevel.EXCEPTION);
+                if (response != null) ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.Exception);
+                if (response != null) ExceptionUtils.DoCatched(() => response = null, false, LogLevel.Exception);
             }
             finally
             {
-                if (reader != null) ExceptionUtils.DoCatched(() => reader.Close(), false, LogLevel.EXCEPTION);
-                if (reader != null) ExceptionUtils.DoCatched(() => reader.Dispose(), false, LogLevel.EXCEPTION);
-                if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, LogLevel.EXCEPTION);
+                if (reader != null) ExceptionUtils.DoCatched(() => reader.Close(), false, LogLevel.Exception);
+                if (reader != null) ExceptionUtils.DoCatched(() => reader.Dispose(), false, LogLevel.Exception);
+                if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, LogLevel.Exception);
 
-                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Close(), false, LogLevel.EXCEPTION);
-                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Dispose(), false, LogLevel.EXCEPTION);
-                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, LogLevel.EXCEPTION);
+                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Close(), false, LogLevel.Exception);
+                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream.Dispose(), false, LogLevel.Exception);
+                if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, LogLevel.Exception);
 
-                if (webRequest != null) ExceptionUtils.DoCatched(() => webRequest = null, false, LogLevel.EXCEPTION);
+                if (webRequest != null) ExceptionUtils.DoCatched(() => webRequest = null, false, LogLevel.Exception);
 
-                if (response != null) ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.EXCEPTION);
-                if (response != null) ExceptionUtils.DoCatched(() => response = null, false, LogLevel.EXCEPTION);
+                if (response != null) ExceptionUtils.DoCatched(() => response.Close(), false, LogLevel.Exception);
+                if (response != null) ExceptionUtils.DoCatched(() => response = null, false, LogLevel.Exception);
             }
 
             Log.Verbose("\n\n" + serializedRequest + "\n\n");

@@ -87,7 +87,7 @@ namespace Draderel.Marketplace.MeinPaket
         protected override int BatchSize => 20;
 
 
-        public MeinPaketConnector(UShop shop) : base(shop, "Mein Paket", Features.NumbersAllowed, Features.SendVariationCombinations, Features.ExtractMerkmale, Features.ExtractVariationCombinations, Features.SendMultipleVariationValues, Features.ExtractProductProperties, Features.ExportProductProperties, Features.ManufacturerExport, Features.SendShippingCosts, Features.NoRelatedShops, Features.ExtractHtmlContent, Features.SendOrderStates, Features.SendTrackingNumbers, Features.ExtractProductProperties, Features.UseEanAsManufacturerNumber, Features.NoUnits, Features.ExportImages)
+        public MeinPaketConnector(UShop shop) : base(shop, "Mein Paket", Features.NumbersAllowed, Features.SendVariationCombinations, Features.ExtractMerkmale, Features.ExtractVariationCombinations, Features.SendMultipleVariationValues, Features.ExtractProductProperties, Features.ExportProductProperties, Features.ManufacturerExport, Features.SendShippingCosts, Features.NoRelatedShops, Features.ExtractHtmlContent, Features.SendOrderStates, Features.SendTrackingNumbers, Features.ExtractProductProperties, Features.UseEanAsManufacturerNumber, Features.NoUnits, Features.Bilder)
         {
             // Only prepayment by bank transfer is offered as a payment method for this
             // marketplace.

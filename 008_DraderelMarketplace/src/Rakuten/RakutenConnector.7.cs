@@ -109,11 +109,11 @@ namespace Draderel.Marketplace.Rakuten
             // 4 Hermes
             // 5 Post
 
-            { VersandDienstleister.DHL, "DHL" },
+            { VersandDienstleister.Dhl, "DHL" },
             { VersandDienstleister.Hermes, "Hermes" },
-            { VersandDienstleister.UPS, "UPS" },
-            { VersandDienstleister.DPD, "DPD" },
-            { VersandDienstleister.GLS, "GLS" },
+            { VersandDienstleister.Ups, "UPS" },
+            { VersandDienstleister.Dpd, "DPD" },
+            { VersandDienstleister.Gls, "GLS" },
             { VersandDienstleister.Post, "Post" },
         };
 

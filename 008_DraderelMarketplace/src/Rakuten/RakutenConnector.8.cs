@@ -315,7 +315,7 @@ namespace Draderel.Marketplace.Rakuten
                 Bestelldatum = TextUtils.CatchParseErrors(Created, s => DateTime.Parse(s, CultureInfo.InvariantCulture), DateTime.Now),
                 Gesamtkosten = Total,
                 Versandkosten = Shipping,
-                Waehrung = Waehrung.EUR,
+                Waehrung = Waehrung.EURO,
                 Zahlungsart = Zahlungsart.Rakuten,
                 Kundenbemerkung = CommentClient ?? string.Empty,
                 Kunde = Client != null ? Client.ToAnschrift(new Kunde()) : new Kunde(),

@@ -41,11 +41,11 @@ namespace Draderel.Marketplace.Rakuten
             {global::Draderel.Common.Enums.Unit.Milliliter, "ml"},
             {global::Draderel.Common.Enums.Unit.Liter, "l"},
             {global::Draderel.Common.Enums.Unit.Gramm, "g"},
-            {global::Draderel.Common.Enums.Unit.Kilogramm, "kg"},
-            {global::Draderel.Common.Enums.Unit.Zentimeter, "cm"},
+            {global::Draderel.Common.Enums.Unit.KiloGramm, "kg"},
+            {global::Draderel.Common.Enums.Unit.ZentiMeter, "cm"},
             {global::Draderel.Common.Enums.Unit.Meter, "m"},
-            {global::Draderel.Common.Enums.Unit.Quadratmeter, "m²"},
-            {global::Draderel.Common.Enums.Unit.Kubikmeter, "m³"},
+            {global::Draderel.Common.Enums.Unit.QuadratMeter, "m²"},
+            {global::Draderel.Common.Enums.Unit.KubikMeter, "m³"},
         };
 
         public override int MaxPicturesOnMarketplace => 10;
@@ -58,7 +58,7 @@ namespace Draderel.Marketplace.Rakuten
 
         public RakutenConnector(global::Draderel.Common.Database.Unicorn.UShop shop)
             : base(shop, "Rakuten", new[] {
-                global::Draderel.Common.Enums.Features.AddArtikel, global::Draderel.Common.Enums.Features.ArtikelLink, global::Draderel.Common.Enums.Features.ArtikelAttribut, global::Draderel.Common.Enums.Features.ArtikelVariante, global::Draderel.Common.Enums.Features.ArtikelCustomVariants, global::Draderel.Common.Enums.Features.ArtikelMerkmale, global::Draderel.Common.Enums.Features.ArtikelPrices, global::Draderel.Common.Enums.Features.FreitextEigenschaften, global::Draderel.Common.Enums.Features.ArtikelVakos, global::Draderel.Common.Enums.Features.ArtikelGtin, global::Draderel.Common.Enums.Features.ArtikelBasePrices, global::Draderel.Common.Enums.Features.ArtikelKodiCompatibility, global::Draderel.Common.Enums.Features.ArtikelMpn, global::Draderel.Common.Enums.Features.ArtikelHersteller, global::Draderel.Common.Enums.Features.ArtikelLieferzeit
+                global::Draderel.Common.Enums.Features.AddArtikel, global::Draderel.Common.Enums.Features.ArtikelLink, global::Draderel.Common.Enums.Features.Attributes, global::Draderel.Common.Enums.Features.NativeVako, global::Draderel.Common.Enums.Features.ArtikelCustomVariants, global::Draderel.Common.Enums.Features.ArtikelMerkmale, global::Draderel.Common.Enums.Features.ArtikelPrices, global::Draderel.Common.Enums.Features.FreitextEigenschaften, global::Draderel.Common.Enums.Features.NativeVako, global::Draderel.Common.Enums.Features.ArtikelGtin, global::Draderel.Common.Enums.Features.ArtikelBasePrices, global::Draderel.Common.Enums.Features.ArtikelKodiCompatibility, global::Draderel.Common.Enums.Features.ArtikelMpn, global::Draderel.Common.Enums.Features.ArtikelHersteller, global::Draderel.Common.Enums.Features.ArtikelLieferzeit
             })
         {
             // The base payment method defaults are cleared, so only the methods listed here are

@@ -220,7 +220,7 @@ namespace Draderel.Marketplace.Shopgate
         private ShopgateShopSettings shopgateSettings;
         private bool useZaLieferadresse = true;
 
-        public ShopgateConnector(UShop shop) : base(shop, "Shopgate", Features.Articles_Add, Features.Categories_Add, Features.Orders, Features.Set_Shipped, Features.Stornos_Set)
+        public ShopgateConnector(UShop shop) : base(shop, "Shopgate", Features.Articles_Add, Features.Kategorien, Features.Orders, Features.Set_Shipped, Features.Stornos_Set)
         {
             // Tax key numbering mirrors SteuerBackMapp and the percent switch in GetArtikel. Key
             // -1 stands for an undefined rate.
@@ -1016,7 +1016,7 @@ namespace Draderel.Marketplace.Shopgate
                         Kundennummer = order.customer_number,
                         Benutzername = order.external_customer_id,
                         Geschlecht = MapGeschlecht(order.invoice_address.gender),
-                        Anrede = MapGeschlecht(order.invoice_address.gender) == Geschlecht.männlich ? "Herr" : MapGeschlecht(order.invoice_address.gender) == Geschlecht.weiblich ? "Frau" : string.Empty,
+                        Anrede = MapGeschlecht(order.invoice_address.gender) == Geschlecht.Männlich ? "Herr" : MapGeschlecht(order.invoice_address.gender) == Geschlecht.Weiblich ? "Frau" : string.Empty,
                         Vorname = order.invoice_address.first_name,
                         Nachname = order.invoice_address.last_name,
                         Firma = order.invoice_address.company,
@@ -1038,7 +1038,7 @@ namespace Draderel.Marketplace.Shopgate
                     Lieferanschrift = new Draderel.Common.Interface.Anschrift
                     {
                         Geschlecht = useZaLieferadresse && order.payment_group.ToLower().Equals("paypal") ? Sex.GetSex(unicorn, order.payment_infos.first_name ?? string.Empty) : MapGeschlecht(order.delivery_address.gender),
-                        Anrede = useZaLieferadresse && order.payment_group.ToLower().Equals("paypal") ? (Sex.GetSex(unicorn, order.payment_infos.first_name ?? string.Empty) == Geschlecht.männlich ? "Herr" : Sex.GetSex(unicorn, order.payment_infos.first_name ?? string.Empty) == Geschlecht.weiblich ? "Frau" : string.Empty) : (Sex.GetSex(unicorn, order.delivery_address.first_name ?? string.Empty) == Geschlecht.männlich ? "Herr" : Sex.GetSex(unicorn, order.delivery_address.first_name ?? string.Empty) == Geschlecht.weiblich ? "Frau" : string.Empty),
+                        Anrede = useZaLieferadresse && order.payment_group.ToLower().Equals("paypal") ? (Sex.GetSex(unicorn, order.payment_infos.first_name ?? string.Empty) == Geschlecht.Männlich ? "Herr" : Sex.GetSex(unicorn, order.payment_infos.first_name ?? string.Empty) == Geschlecht.Weiblich ? "Frau" : string.Empty) : (Sex.GetSex(unicorn, order.delivery_address.first_name ?? string.Empty) == Geschlecht.Männlich ? "Herr" : Sex.GetSex(unicorn, order.delivery_address.first_name ?? string.Empty) == Geschlecht.Weiblich ? "Frau" : string.Empty),
                         Vorname = (useZaLieferadresse && order.payment_group.ToLower().Equals("paypal") ? order.payment_infos.first_name : order.delivery_address.first_name),
                         Nachname = (useZaLieferadresse && order.payment_group.ToLower().Equals("paypal") ? order.payment_infos.last_name : order.delivery_address.last_name),
                         Firma = (useZaLieferadresse && order.payment_group.ToLower().Equals("paypal") ? string.Empty : order.delivery_address.company),
@@ -1253,9 +1253,9 @@ namespace Draderel.Marketplace.Shopgate
         {
             switch (geschlecht)
             {
-                case "m": return Geschlecht.männlich;
-                case "f": return Geschlecht.weiblich;
-                default: return Geschlecht.unbekannt;
+                case "m": return Geschlecht.Männlich;
+                case "f": return Geschlecht.Weiblich;
+                default: return Geschlecht.Neutral;
             }
         }
 

@@ -30,15 +30,15 @@ namespace Draderel.Marketplace.Wish
 		/// table. The DHLExpress value has a trailing space in both tables.
 		/// </summary>
 		private static readonly Dictionary<VersandDienstleister, String> allowedLogistikerFallback = new Dictionary<VersandDienstleister, string>() {
-			{ VersandDienstleister.DHL, "DHLGermany" },
-			{ VersandDienstleister.DHLExpress, "DHLExpress " },
-			{ VersandDienstleister.DPD, "DPD" },
-			{ VersandDienstleister.DP, "DeutschePost" },
-			{ VersandDienstleister.FedEx, "FedEx" },
-			{ VersandDienstleister.GLS, "GLS" },
+			{ VersandDienstleister.Dhl, "DHLGermany" },
+			{ VersandDienstleister.Dhlexpress, "DHLExpress " },
+			{ VersandDienstleister.Dpd, "DPD" },
+			{ VersandDienstleister.Dp, "DeutschePost" },
+			{ VersandDienstleister.Fedex, "FedEx" },
+			{ VersandDienstleister.Gls, "GLS" },
 			{ VersandDienstleister.Hermes, "Hermes" },
-			{ VersandDienstleister.TNT, "TNT" },
-			{ VersandDienstleister.UPS, "UPS" }
+			{ VersandDienstleister.Tnt, "TNT" },
+			{ VersandDienstleister.Ups, "UPS" }
 		};
 
 		/// <summary>
@@ -47,52 +47,52 @@ namespace Draderel.Marketplace.Wish
 		/// </summary>
 		private static readonly Dictionary<Land, Dictionary<VersandDienstleister, String>> allowedLogistikerPerCountry = new Dictionary<Land, Dictionary<VersandDienstleister, string>>(){
 			{  Land.FR, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.DHL, "DHLGermany" },
-				{ VersandDienstleister.DHLExpress, "DHLExpress " },
-				{ VersandDienstleister.DPD, "DPD" },
-				{ VersandDienstleister.DP, "DeutschePost" },
-				{ VersandDienstleister.FedEx, "FedEx" },
-				{ VersandDienstleister.GLS, "GLS" },
+				{ VersandDienstleister.Dhl, "DHLGermany" },
+				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
+				{ VersandDienstleister.Dpd, "DPD" },
+				{ VersandDienstleister.Dp, "DeutschePost" },
+				{ VersandDienstleister.Fedex, "FedEx" },
+				{ VersandDienstleister.Gls, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.TNT, "TNT" }
+				{ VersandDienstleister.Tnt, "TNT" }
 			} },
 			{  Land.DE, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.DHL, "DHLGermany" },
-				{ VersandDienstleister.DHLExpress, "DHLExpress " },
-				{ VersandDienstleister.DPD, "DPD" },
-				{ VersandDienstleister.DP, "DeutschePost" },
-				{ VersandDienstleister.FedEx, "FedEx" },
-				{ VersandDienstleister.GLS, "GLS" },
+				{ VersandDienstleister.Dhl, "DHLGermany" },
+				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
+				{ VersandDienstleister.Dpd, "DPD" },
+				{ VersandDienstleister.Dp, "DeutschePost" },
+				{ VersandDienstleister.Fedex, "FedEx" },
+				{ VersandDienstleister.Gls, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.TNT, "TNT" },
-				{ VersandDienstleister.UPS, "UPS" }
+				{ VersandDienstleister.Tnt, "TNT" },
+				{ VersandDienstleister.Ups, "UPS" }
 			} },
 			{  Land.CA, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.DHL, "DHL" },
-				{ VersandDienstleister.DHLExpress, "DHLExpress " },
-				{ VersandDienstleister.UPS, "UPS" }
+				{ VersandDienstleister.Dhl, "DHL" },
+				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
+				{ VersandDienstleister.Ups, "UPS" }
 			} },
 			{  Land.US, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.DHL, "DHL" },
-				{ VersandDienstleister.DHLExpress, "DHLExpress " },
-				{ VersandDienstleister.DPD, "DPD" },
-				{ VersandDienstleister.DP, "DeutschePost" },
-				{ VersandDienstleister.FedEx, "FedEx" },
-				{ VersandDienstleister.GLS, "GLS" },
+				{ VersandDienstleister.Dhl, "DHL" },
+				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
+				{ VersandDienstleister.Dpd, "DPD" },
+				{ VersandDienstleister.Dp, "DeutschePost" },
+				{ VersandDienstleister.Fedex, "FedEx" },
+				{ VersandDienstleister.Gls, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.TNT, "TNT" },
-				{ VersandDienstleister.UPS, "UPS" }
+				{ VersandDienstleister.Tnt, "TNT" },
+				{ VersandDienstleister.Ups, "UPS" }
 			} },
 			{  Land.GB, new Dictionary<VersandDienstleister, string>(){
-				{ VersandDienstleister.DHL, "DHLGermany" },
-				{ VersandDienstleister.DHLExpress, "DHLExpress " },
-				{ VersandDienstleister.DPD, "DPD" },
-				{ VersandDienstleister.DP, "DeutschePost" },
-				{ VersandDienstleister.FedEx, "FedEx" },
-				{ VersandDienstleister.GLS, "GLS" },
+				{ VersandDienstleister.Dhl, "DHLGermany" },
+				{ VersandDienstleister.Dhlexpress, "DHLExpress " },
+				{ VersandDienstleister.Dpd, "DPD" },
+				{ VersandDienstleister.Dp, "DeutschePost" },
+				{ VersandDienstleister.Fedex, "FedEx" },
+				{ VersandDienstleister.Gls, "GLS" },
 				{ VersandDienstleister.Hermes, "Hermes" },
-				{ VersandDienstleister.TNT, "TNT" },
-				{ VersandDienstleister.UPS, "UPS" }
+				{ VersandDienstleister.Tnt, "TNT" },
+				{ VersandDienstleister.Ups, "UPS" }
 			} }
 		};
 
@@ -107,8 +107,8 @@ namespace Draderel.Marketplace.Wish
 			this.SupportedZahlungsarten.Add(Zahlungsart.Sonstige);
 
 			this.SupportedWaehrungen.Clear();
-			this.SupportedWaehrungen.Add(Waehrung.USD);
-			this.SupportedWaehrungen.Add(Waehrung.EUR);
+			this.SupportedWaehrungen.Add(Waehrung.USDOLLAR);
+			this.SupportedWaehrungen.Add(Waehrung.EURO);
 
 			this.SupportedLanguages.Clear();
 			this.SupportedLanguages.Add(Sprache.Deutsch);
@@ -160,8 +160,8 @@ namespace Draderel.Marketplace.Wish
 							Bestelldatum = order.OrderTime.AddHours(+6),
 							Zahlungsart = Zahlungsart.Sonstige,
 							Bezahlt = re.ZahlungUebernehmen,
-							BestellStatus = order.State.ToUpper().Equals("REFUNDED") ? Status.Stoniert : order.State.ToUpper().Equals("REQUIRE_REVIEW") ? Status.Error : Status.Neu,
-							Waehrung = Waehrung.USD,
+							BestellStatus = order.State.ToUpper().Equals("REFUNDED") ? Status.Storniert : order.State.ToUpper().Equals("REQUIRE_REVIEW") ? Status.Error : Status.Neu,
+							Waehrung = Waehrung.USDOLLAR,
 							Priorität = order.IsWishExpress ? 2 : 0,
 							MaxLiefertage = order.DaysToFulfill
 						};
@@ -429,7 +429,7 @@ namespace Draderel.Marketplace.Wish
 											// Only orders the status mapping marks cancelled
 											// become cancellations. Any refund reason from the
 											// marketplace goes into the remark.
-											if (data.BestellStatus == Status.Stoniert)
+											if (data.BestellStatus == Status.Storniert)
 											{
 												Storno storno = new Storno(data, StornoReason.NichtAufUnsereNachfrageGeantwortet);
 												try

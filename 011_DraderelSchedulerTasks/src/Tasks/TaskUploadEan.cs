@@ -976,10 +976,10 @@ namespace Draderel.Scheduler.Tasks.Tasks
                     (artikel.FindAttribute("Content_Volume").HasContent(true)
                          ? artikel.FindAttribute("Content_Volume")
                          : (artikel.Grundpreis == null ? "" :
-                            artikel.Grundpreis.Unit == Unit.Milliliters ? artikel.Grundpreis.Volume.ToString("0.####") + "ml" :
-                            artikel.Grundpreis.Unit == Unit.Liters ? artikel.Grundpreis.Volume.ToString("0.####") + "l" :
-                            artikel.Grundpreis.Unit == Unit.fluid_ounces ? artikel.Grundpreis.Volume.ToString("0.####") + "fl oz" :
-                            artikel.Grundpreis.Unit == Unit.Gallons ? artikel.Grundpreis.Volume.ToString("0.####") + "gal" :
+                            artikel.Grundpreis.Unit == Unit.Milliliter ? artikel.Grundpreis.Volume.ToString("0.####") + "ml" :
+                            artikel.Grundpreis.Unit == Unit.Liter ? artikel.Grundpreis.Volume.ToString("0.####") + "l" :
+                            artikel.Grundpreis.Unit == Unit.Floz ? artikel.Grundpreis.Volume.ToString("0.####") + "fl oz" :
+                            artikel.Grundpreis.Unit == Unit.Gal ? artikel.Grundpreis.Volume.ToString("0.####") + "gal" :
                             "")),
 
                     (artikel.FindAttribute("Weight").HasContent(true)
@@ -987,18 +987,18 @@ namespace Draderel.Scheduler.Tasks.Tasks
                          :
                          (artikel.Grundpreis == null ? "" :
                           artikel.Grundpreis.Unit == Unit.Gramm ? artikel.Grundpreis.Volume.ToString("0.####") + "g" :
-                          artikel.Grundpreis.Unit == Unit.Kilogram ? artikel.Grundpreis.Volume.ToString("0.####") + "kg" :
-                          artikel.Grundpreis.Unit == Unit.Ounce ? artikel.Grundpreis.Volume.ToString("0.####") + "oz" :
-                          artikel.Grundpreis.Unit == Unit.Pounds ? artikel.Grundpreis.Volume.ToString("0.####") + "lbs" :
+                          artikel.Grundpreis.Unit == Unit.KiloGramm ? artikel.Grundpreis.Volume.ToString("0.####") + "kg" :
+                          artikel.Grundpreis.Unit == Unit.Oz ? artikel.Grundpreis.Volume.ToString("0.####") + "oz" :
+                          artikel.Grundpreis.Unit == Unit.Lbs ? artikel.Grundpreis.Volume.ToString("0.####") + "lbs" :
                           ""))
                     ,
                     (artikel.FindAttribute("Length").HasContent(true)
                          ? artikel.FindAttribute("Length")
                          : (artikel.Grundpreis == null ? "" :
-                            artikel.Grundpreis.Unit == Unit.Millimeter ? artikel.Grundpreis.Volume.ToString("0.####") + "mm" :
-                            artikel.Grundpreis.Unit == Unit.Centimeter ? artikel.Grundpreis.Volume.ToString("0.####") + "cm" :
+                            artikel.Grundpreis.Unit == Unit.MilliMeter ? artikel.Grundpreis.Volume.ToString("0.####") + "mm" :
+                            artikel.Grundpreis.Unit == Unit.ZentiMeter ? artikel.Grundpreis.Volume.ToString("0.####") + "cm" :
                             artikel.Grundpreis.Unit == Unit.Meter ? artikel.Grundpreis.Volume.ToString("0.####") + "m" :
-                            artikel.Grundpreis.Unit == Unit.Kilometer ? artikel.Grundpreis.Volume.ToString("0.####") + "km" :
+                            artikel.Grundpreis.Unit == Unit.KiloMeter ? artikel.Grundpreis.Volume.ToString("0.####") + "km" :
 
                             artikel.Grundpreis.Unit == Unit.Yard ? artikel.Grundpreis.Volume.ToString("0.####") + "yard" :
                     "")),
@@ -1007,13 +1007,13 @@ namespace Draderel.Scheduler.Tasks.Tasks
                          : "")
                          ,
                     (artikel.Grundpreis == null ? "" :
-                        artikel.Grundpreis.Unit == Unit.Square_Meter ? artikel.Grundpreis.Volume.ToString("0.####") + "qm" :
-                        artikel.Grundpreis.Unit == Unit.Cubic_Meter ? artikel.Grundpreis.Volume.ToString("0.####") + "m3" :
+                        artikel.Grundpreis.Unit == Unit.QuadratMeter ? artikel.Grundpreis.Volume.ToString("0.####") + "qm" :
+                        artikel.Grundpreis.Unit == Unit.KubikMeter ? artikel.Grundpreis.Volume.ToString("0.####") + "m3" :
                         "")
                     ,
                     artikel.Grundpreis == null
                         ? null
-                        : artikel.Grundpreis.Unit == Unit.Pieces
+                        : artikel.Grundpreis.Unit == Unit.Stück
                               ? artikel.Grundpreis.Volume.ToString("0.####")
                               : ""
                     ,

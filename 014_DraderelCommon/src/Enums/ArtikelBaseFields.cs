@@ -14,7 +14,5 @@ namespace Draderel.Common.Enums
         Preis,
         Taric,
         Herstellungsland,
-        EAN = Ean,
-        Title = Name,
     }
 }

@@ -14,7 +14,5 @@ namespace Draderel.Common.Enums
         Empty,
         wkbv1,
         wkbv2,
-        Main = Artikel,
-        Wawi = JtlWawi,
     };
 }

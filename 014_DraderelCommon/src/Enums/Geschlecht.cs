@@ -8,13 +8,5 @@ namespace Draderel.Common.Enums
         Neutral,
         Männlich,
         Weiblich,
-        Keine = Neutral,
-        Unbekannt = Neutral,
-        unbekannt = Neutral,
-        Mann = Männlich,
-        Herr = Männlich,
-        männlich = Männlich,
-        Frau = Weiblich,
-        weiblich = Weiblich,
     }
 }

@@ -31,13 +31,5 @@ namespace Draderel.Common.Enums
         Checking,
         Commit,
         Email,
-        Abgebrochen = Storniert,
-        Bezahlt_in_Bearbeitung = InBearbeitung,
-        abgebrochen = Storniert,
-        Stoniert = Storniert,
-        Canceled = Storniert,
-        Versendet = Versandt,
-        Bestätigt = Bestaetigt,
-        Paid = Bezahlt,
     }
 }

@@ -6,6 +6,5 @@ namespace Draderel.Common.Exceptions
     public enum LicenceError
     {
         NotValid,
-        NO_LICENCE = NotValid,
     }
 }

@@ -8,6 +8,5 @@ namespace Draderel.Common.Interface
         Text,
         Checkbox,
         Dropdown,
-        DROPDOWN = Dropdown,
     }
 }

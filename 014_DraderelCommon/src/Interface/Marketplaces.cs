@@ -95,6 +95,5 @@ namespace Draderel.Common.Interface
         Logistican,
         Customer,
         Tradoria,
-        Cdiscount = CDiscount,
     }
 }

@@ -24,15 +24,5 @@ namespace Draderel.Common.Interface
         NichtAufUnsereNachfrageGeantwortet,
         Other,
         InsufficientFunds,
-        Kundenwunsch = CancelledByCustomer,
-        Canceled = CancelledByCustomer,
-        Reklamationssuspekt = LitigationSuspicion,
-        Betrugssuspekt = FraudSuspicion,
-        Nichtverfügbar = RefusedBySeller,
-        Bezahlproblem = PaymentRefused,
-        Versandproblem = NoShipment,
-        NichtAbgeholtVonKunde = NonPickedUpByCustomer,
-        AutomatischesStorno = AutomaticCancellation,
-        Unknown = Undefined,
     }
 }

@@ -42,9 +42,5 @@ namespace Draderel.Common.Interface
         BAHT,
         RAND,
         Unbekannt,
-        NoCurrency = Unbekannt,
-        EUR = EURO,
-        Euro = EURO,
-        USD = USDOLLAR,
     }
 }

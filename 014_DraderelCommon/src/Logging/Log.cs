@@ -34,18 +34,6 @@ namespace Draderel.Common.Logging {
             Exception,
             Wtf,
             Never = -1, // below every level, so no provider logs it
-            Trace = Transaction,
-            TRACE = Transaction,
-            Debug = Verbose,
-            DEBUG = Verbose,
-            ReleaseVerbose = Verbose,
-            Information = Info,
-            Release = Info,
-            Always = Warning,
-            ERROR = Error,
-            EXCEPTION = Exception,
-            Fatal = Wtf,
-            CRITICAL = Wtf,
         }
 
         #region Constructor / Destructor

@@ -3092,7 +3092,6 @@ namespace Draderel.Common.Settings
             Anfang,
             AppendToId,
             AppendToEnd,
-            Default = AttachToInternal,
         }
 
         /// <summary>
@@ -3105,8 +3104,6 @@ namespace Draderel.Common.Settings
             Angenommen,
             Alle,
             BESTELLADRESSE,
-            AlleBestellungen = Alle,
-            OnlyConfirmedOrders = Angenommen,
         }
 
         /// <summary>
@@ -3116,10 +3113,6 @@ namespace Draderel.Common.Settings
         {
             VaterKind,
             KindVater,
-            ZuerstVarkombinationBilder = KindVater,
-            VONVARKOMBI_VOR_VONELTERN = KindVater,
-            VARIATION_BILDER_ZUERST = KindVater,
-            VARIANT_FIRST = KindVater,
         }
 
         public enum LogisticanPickupEnum
@@ -3134,10 +3127,6 @@ namespace Draderel.Common.Settings
             /// number.
             /// </summary>
             NextSpedificDay,
-            TODAY = Today,
-            TOMORROW = NextDay,
-            DAYAFTERTOMORROW = NextButOneDay,
-            NEXTDAYS = NextSpedificDay,
         }
 
         public TimeSpan[][][] OrderTimeSpans
@@ -3704,7 +3693,6 @@ namespace Draderel.Common.Settings
             Weekly,
             Monthly,
             Quarterly,
-            Deactivated = Disabled,
         }
 
         public CompleteUpdateIntervallEnum CompleteUpdateIntervall
@@ -3739,9 +3727,6 @@ namespace Draderel.Common.Settings
             AsVariants,
             NotSupported,
             UnternehmenKindimShop,
-            NoSupport = NotSupported,
-            NoVariationMode = OnlyFather,
-            MinArticle = OnlyFather,
         }
 
         public KonfigartikelModeEnum KonfigartikelMode

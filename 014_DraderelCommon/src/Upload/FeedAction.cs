@@ -5,11 +5,8 @@ namespace Draderel.Common.Upload
     /// </summary>
     public enum FeedAction
     {
-        Add = AddEditFile, // each alias stands before its member so that ToString (Mono) keeps the member name
         AddEditFile = 0,
-        Delete = DeleteFile,
         DeleteFile = 1,
-        SetName = SetFeedName,
         SetFeedName = 2,
         SetHeader = 3,
         FeedInfo = 4,

@@ -18,10 +18,5 @@ namespace Draderel.Common.Upload
         HTML,
         unknown,
         Bitmap,
-        Unknown = unknown,
-        Jpg = JPG,
-        Gif = GIF,
-        Png = PNG,
-        Csv = CSV,
     };
 }

@@ -1,15 +1,12 @@
 namespace Draderel.Common.Utils
 {
     /// <summary>
-    /// What the resource check asks the services to do. Nothing (also spelt None, Normal, NONE by
-    /// the services) means no throttling.
+    /// What the resource check asks the services to do. Nothing means no throttling; the
+    /// name is stored as text in the settings, so each value has one name.
     /// </summary>
     public enum ThrottleType
     {
         Nothing,
-        None = Nothing,
-        Normal = Nothing,
-        NONE = Nothing,
         ShutdownCore,
         BothIncrease,
         BothDecrease,

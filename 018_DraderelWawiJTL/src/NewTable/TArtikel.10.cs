@@ -202,7 +202,7 @@ namespace Draderel.Wawi.JTL.NewTable
             Jfpid,
             PaketlaufzeitMin,
             PaketlaufzeitMax,
-            Id = ID, IsVisible = Delete, cArtNr = ArtNr, kArtikel = ID, kVaterArtikel = VaterArtikel, nIstVater = IstVater
+            Id = ID, cArtNr = ArtNr, kArtikel = ID, kVaterArtikel = VaterArtikel, nIstVater = IstVater
         }
 
         /// <summary>

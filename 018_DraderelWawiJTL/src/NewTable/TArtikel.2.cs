@@ -305,7 +305,7 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandGoogle = Condition.Used;
 									break;
 								default:
-									result.ZustandGoogle = Condition.NotSet;
+									result.ZustandGoogle = Condition.dummy;
 									break;
 								}
 							}
@@ -346,10 +346,10 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandEbay = Condition.Used;
 									break;
 								case 1500:
-									result.ZustandEbay = Condition.NotSet;
+									result.ZustandEbay = Condition.dummy;
 									break;
 								default:
-									result.ZustandEbay = Condition.NotSet;
+									result.ZustandEbay = Condition.dummy;
 									break;
 								}
 							}
@@ -384,7 +384,7 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandAmazon = Condition.Refreshed;
 									break;
 								default:
-									result.ZustandAmazon = Condition.NotSet;
+									result.ZustandAmazon = Condition.dummy;
 									break;
 								}
 							}

@@ -46,7 +46,7 @@ namespace Draderel.Wawi.JTL.NewTable
             ExceptionUtils.DoCatched(() =>
             {
                 wArtikel = wawi.Select<TArtikel>().Where(Columns.ID, artikel.WawiId).ExecuteFirst();
-            }, false, Log.LogLevel.Debug);
+            }, false, Log.LogLevel.Verbose);
             var settings = Draderel.Common.Database.Unicorn.SettingsConnector.LoadSettings(unicorn, shop, false);
             if (artikel.EigenschaftenNamen.Count > 0)
             {

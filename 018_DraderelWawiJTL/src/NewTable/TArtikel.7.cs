@@ -81,13 +81,13 @@ namespace Draderel.Wawi.JTL.NewTable
                     ExceptionUtils.DoCatched(() =>
                     {
                         tFirma = wawi.Select<TFirma>().Where(TFirma.Columns.ID, shopSettings.JtlAccess.Company).ExecuteFirst();
-                    }, false, Log.LogLevel.Debug);
+                    }, false, Log.LogLevel.Verbose);
                     if (tFirma != null)
                     {
                         ExceptionUtils.DoCatched(() =>
                         {
                             tSteuerzoneLand = wawi.Select<TSteuerzoneLand>().Where(TSteuerzoneLand.Columns.Iso, tFirma.LandISO).ExecuteFirst();
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
                     }
 
                     // When the company has no matching country row, the zone of "DE" is used
@@ -97,7 +97,7 @@ namespace Draderel.Wawi.JTL.NewTable
                         ExceptionUtils.DoCatched(() =>
                         {
                             tSteuerzoneLand = wawi.Select<TSteuerzoneLand>().Where(TSteuerzoneLand.Columns.Iso, "DE").ExecuteFirst();
-                        }, false, Log.LogLevel.Debug);
+                        }, false, Log.LogLevel.Verbose);
                     }
 
                     if (tSteuerzoneLand != null)

@@ -39,7 +39,7 @@ namespace Draderel.Wawi.JTL.NewTable
 				{
 					throw new ArgumentException("Konfigartikel not supported");
 				}
-				if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NoVariationMode)
+				if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.OnlyFather)
 				{
 					return;
 				}
@@ -213,7 +213,7 @@ namespace Draderel.Wawi.JTL.NewTable
 					{
 						throw new ArgumentException("Konfigartikel not supported");
 					}
-					if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NoVariationMode)
+					if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.OnlyFather)
 					{
 						return;
 					}

@@ -217,7 +217,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     artikel.Ean = tArtikelForEan.Barcode;
-                                }, false, Log.LogLevel.Always);
+                                }, false, Log.LogLevel.Wtf);
                             }
                         }
 
@@ -456,7 +456,7 @@ namespace Draderel.Wawi.JTL.NewTable
                             ExceptionUtils.DoCatched(() =>
                             {
                                 artikel.Ean = tArtikelFallbackArtNr[0].Barcode;
-                            }, false, Log.LogLevel.Always);
+                            }, false, Log.LogLevel.Wtf);
                         }
 
                         string articlename = GetName(tArtikelFallbackArtNr[0].Id, wawi, shopSettings);
@@ -530,7 +530,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                 ExceptionUtils.DoCatched(() =>
                                 {
                                     artikel.Ean = tArtikelFallbackArtNr[0].Barcode;
-                                }, false, Log.LogLevel.Always);
+                                }, false, Log.LogLevel.Wtf);
                             }
 
                             string articlename = GetName(tArtikelFallbackArtNr[0].Id, wawi, shopSettings);
@@ -605,7 +605,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                             ExceptionUtils.DoCatched(() =>
                                             {
                                                 artikel.Ean = tArtikelFallback.Barcode;
-                                            }, false, Log.LogLevel.Always);
+                                            }, false, Log.LogLevel.Wtf);
                                         }
                                     }
                                     catch
@@ -695,7 +695,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                                     ExceptionUtils.DoCatched(() =>
                                                     {
                                                         artikel.Ean = tArtikelFallback.Barcode;
-                                                    }, false, Log.LogLevel.Always);
+                                                    }, false, Log.LogLevel.Wtf);
                                                 }
                                             }
                                             catch

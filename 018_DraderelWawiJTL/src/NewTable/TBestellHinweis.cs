@@ -48,7 +48,7 @@ namespace Draderel.Wawi.JTL.NewTable
             ExceptionUtils.DoCatched(
                 () => { wawi.Insert(bestellHinweis); },
                 false,
-                Log.LogLevel.Debug);
+                Log.LogLevel.Verbose);
 
             // After a failed insert this is the id held before the insert, not a stored row.
             return bestellHinweis.Id;

@@ -303,11 +303,11 @@ namespace Draderel.Wawi.JTL.NewTable
 		public static void UpdateWawiIdOfMergedOrders (DatabaseConnector unicorn)
 		{
 			try {
-				// Only orders with version 0 and an order date within the last three months are
+				// Only unfinished orders with an order date within the last three months are
 				// considered. For example, run on 15 June, this covers orders dated from 15 March
 				// on.
 				var oldOrders = unicorn.Select<UBestellung> ()
-				                            .Where (UBestellung.Columns.Version, 0)
+				                            .Where (UBestellung.Columns.Finished, false)
 				                            .Where (UBestellung.Columns.BestellDatum, ">=", DateTime.Now.AddMonths (-3))
 				                            .Execute ();
 				if (oldOrders != null) {

@@ -60,7 +60,7 @@ namespace Draderel.Wawi.JTL.NewTable
             Kategorie,
             Typ,
             AlterShop,
-            Cache = ID, draderelShopApiKey = APIKey, kShop = ID
+            draderelShopApiKey = APIKey, kShop = ID
         }
 
         public string APIKey

@@ -2241,11 +2241,11 @@ namespace Draderel.Wawi.JTL.Table
                 // In NoSupport mode, any configurable article aborts the whole article build with
                 // an exception. In MinArticle mode the article is left as a plain item without
                 // option groups.
-                if ((artikel != null) && (shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NoSupport))
+                if ((artikel != null) && (shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NotSupported))
                 {
                     throw new ArgumentException("Konfigartikel not supported");
                 }
-                if ((artikel != null) && (shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.MinArticle))
+                if ((artikel != null) && (shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.OnlyFather))
                 {
                     return;
                 }

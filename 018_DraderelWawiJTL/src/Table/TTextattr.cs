@@ -10,7 +10,7 @@ namespace Draderel.Wawi.JTL.Table
 		public enum Columns
 		{
 			ID, Value,
-			CSprache = Value, Id = ID, KTextattr = ID
+			Id = ID, KTextattr = ID
 		}
 
 		public TTextattr() : base(typeof(Columns)) {}

@@ -68,7 +68,7 @@ namespace Draderel.Tests.Marketplace
         [Fact]
         public void CdiscountConverters_MapConditionAndOrderState()
         {
-            Assert.Equal(CDiscountAPI.ProductConditionEnum.New, CdiscountConverters.ConvertProductCondition(Condition.Neu));
+            Assert.Equal(CDiscountAPI.ProductConditionEnum.New, CdiscountConverters.ConvertProductCondition(Condition.neu));
             Assert.Equal(CDiscountAPI.ProductConditionEnum.LikeNew, CdiscountConverters.ConvertProductCondition(Condition.OVP));
             Assert.Equal(CDiscountAPI.ProductConditionEnum.GoodState, CdiscountConverters.ConvertProductCondition(Condition.Gebrauchsspuren));
             Assert.Equal(CDiscountAPI.ProductConditionEnum.None, CdiscountConverters.ConvertProductCondition(Condition.defekt));

@@ -462,7 +462,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
                     catch(Exception e) { Log.Warning(e.Message); }
                     TTextattr textTextattribut = new TTextattr();
                     try {
-                        textTextattribut = wawi.Select<TTextattr>().Where(TTextattr.Columns.CSprache, "LIKE", attribute.Wert).ExecuteFirst();
+                        textTextattribut = wawi.Select<TTextattr>().Where(TTextattr.Columns.Value, "LIKE", attribute.Wert).ExecuteFirst();
                     }
                     catch(Exception e) {Log.Warning(e.Message); }
                     if (textTextattribut != null)
@@ -508,7 +508,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 catch(Exception e) {Log.Warning(e.Message); }
                 TTextattr textTextattribut2 = new TTextattr();
                 try {
-                    textTextattribut2 = wawi.Select<TTextattr>().Where(TTextattr.Columns.CSprache, "LIKE", attribute.Wert).ExecuteFirst();
+                    textTextattribut2 = wawi.Select<TTextattr>().Where(TTextattr.Columns.Value, "LIKE", attribute.Wert).ExecuteFirst();
                 }
                 catch(Exception e) { Log.Warning(e.Message); }
 

@@ -175,7 +175,7 @@ namespace Draderel.Marketplace.Api.Lokal
               string key = $"{pair.Key}|$uni2$TYPEFOLLOWS|{pair.Value.Type}";
               string value = pair.Value.Value;
 
-              if (pair.Value.Type == GUIType.DROPDOWN)
+              if (pair.Value.Type == GUIType.Dropdown)
               {
                 foreach (string dropdown in pair.Value.DropdownValues)
                 {
@@ -203,7 +203,7 @@ namespace Draderel.Marketplace.Api.Lokal
             {
               string message = $"Pluginlicence ({ re.Access.To<ApiLokalAccess>().LicenceKey }) not valid for Plugin { this.plugin.Name }";
               Log.Warning(message);
-              throw new LicenceException(LicenceError.NO_LICENCE, message);
+              throw new LicenceException(LicenceError.NotValid, message);
             }
           }
         }

@@ -257,7 +257,7 @@ namespace Draderel.Marketplace.Hitmeister.Exchange
                 Firma = CompanyName,
                 Telefon = Phone,
                 Email = email,
-                Geschlecht = Gender == "female" ? Geschlecht.Frau : Gender == "male" ? Geschlecht.Herr : Geschlecht.Keine,
+                Geschlecht = Gender == "female" ? Geschlecht.Weiblich : Gender == "male" ? Geschlecht.Männlich : Geschlecht.Neutral,
                 Adresse = new Adresse
                 {
                     Straße = string.Join(" ", new[] { Street, HouseNumber }.Where(s => s.HasContent())),
@@ -310,7 +310,7 @@ namespace Draderel.Marketplace.Hitmeister.Exchange
             {
                 ShopId = OrderId,
                 Shop = shop.Convert(),
-                BestellStatus = Status.Bezahlt_in_Bearbeitung,
+                BestellStatus = Status.InBearbeitung,
                 Bestelldatum = TextUtils.CatchParseErrors(Created, s => DateTime.Parse(s, CultureInfo.InvariantCulture), DateTime.Now),
                 Kunde = (BillingAddress ?? ShippingAddress)?.ToAddress<Kunde>(email) ?? new Kunde(),
                 Lieferanschrift = (ShippingAddress ?? BillingAddress)?.ToAddress<Anschrift>(email) ?? new Anschrift(),

@@ -1078,24 +1078,24 @@ namespace Draderel.Marketplace.Hood.Requests
                         XmlElement condition = this.basisContainer.CreateElement("condition");
                         switch (article.Condition)
                         {
-                            case Condition.Good:
+                            case Condition.gut:
                                 condition.InnerText = "likeNew";
                                 break;
-                            case Condition.VeryGood:
+                            case Condition.sehrGut:
                                 condition.InnerText = "veryGood";
                                 break;
-                            case Condition.AsGood:
+                            case Condition.wieNeu:
                             case Condition.Refurbished:
                             case Condition.SelectedNew:
                                 condition.InnerText = "usedGood";
                                 break;
-                            case Condition.Acceptable:
+                            case Condition.akzeptabel:
                                 condition.InnerText = "acceptable";
                                 break;
                             case Condition.Selected:
                                 condition.InnerText = "refurbished";
                                 break;
-                            case Condition.Demaged:
+                            case Condition.defekt:
                                 condition.InnerText = "defect";
                                 break;
                             default:
@@ -1155,7 +1155,7 @@ namespace Draderel.Marketplace.Hood.Requests
                         bool packagingSet = false;
                         bool packagingUnitSet = false;
                         // The base-price unit is mapped to the marketplace's unit codes, and some
-                        // units are scaled by a multiplier. Example: Unit.cm with Volume 250 gives
+                        // units are scaled by a multiplier. Example: Unit.ZentiMeter with Volume 250 gives
                         // size "2.5" and unit "m". A unit not listed leaves the string empty, so
                         // nothing is marked as set.
                         if (article.Grundpreis != null)
@@ -1166,40 +1166,40 @@ namespace Draderel.Marketplace.Hood.Requests
 
                             switch (article.Grundpreis.Unit)
                             {
-                                case Unit.g:
+                                case Unit.Gramm:
                                     valueString = "g";
                                     break;
-                                case Unit.kg:
+                                case Unit.KiloGramm:
                                     valueString = "kg";
                                     break;
-                                case Unit.m2:
+                                case Unit.QuadratMeter:
                                     valueString = "cqm";
                                     break;
-                                case Unit.l:
+                                case Unit.Liter:
                                     valueString = "l";
                                     break;
-                                case Unit.mg:
+                                case Unit.MilliGramm:
                                     valueString = "m";
                                     multiplier = 1000;
                                     break;
-                                case Unit.mm:
+                                case Unit.MilliMeter:
                                     valueString = "m";
                                     break;
-                                case Unit.ml:
+                                case Unit.Milliliter:
                                     valueString = "ml";
                                     break;
-                                case Unit.m:
+                                case Unit.Meter:
                                     valueString = "m";
                                     multiplier = 0.001;
                                     break;
-                                case Unit.m3:
+                                case Unit.KubikMeter:
                                     valueString = "qm";
                                     break;
-                                case Unit.cm:
+                                case Unit.ZentiMeter:
                                     valueString = "m";
                                     multiplier = 0.01;
                                     break;
-                                case Unit.Stk:
+                                case Unit.Stück:
                                     valueString = "Stk";
                                     break;
                             }
@@ -1902,40 +1902,40 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                                 switch (obj.Grundpreis.Unit)
                                                                 {
-                                                                    case Unit.g:
+                                                                    case Unit.Gramm:
                                                                         val = "g";
                                                                         break;
-                                                                    case Unit.kg:
+                                                                    case Unit.KiloGramm:
                                                                         val = "kg";
                                                                         break;
-                                                                    case Unit.m2:
+                                                                    case Unit.QuadratMeter:
                                                                         val = "cqm";
                                                                         break;
-                                                                    case Unit.l:
+                                                                    case Unit.Liter:
                                                                         val = "l";
                                                                         break;
-                                                                    case Unit.mg:
+                                                                    case Unit.MilliGramm:
                                                                         val = "m";
                                                                         multiplier = 1000;
                                                                         break;
-                                                                    case Unit.mm:
+                                                                    case Unit.MilliMeter:
                                                                         val = "m";
                                                                         break;
-                                                                    case Unit.ml:
+                                                                    case Unit.Milliliter:
                                                                         val = "ml";
                                                                         break;
-                                                                    case Unit.m:
+                                                                    case Unit.Meter:
                                                                         val = "m";
                                                                         multiplier = 0.001;
                                                                         break;
-                                                                    case Unit.m3:
+                                                                    case Unit.KubikMeter:
                                                                         val = "qm";
                                                                         break;
-                                                                    case Unit.cm:
+                                                                    case Unit.ZentiMeter:
                                                                         val = "m";
                                                                         multiplier = 0.01;
                                                                         break;
-                                                                    case Unit.Stk:
+                                                                    case Unit.Stück:
                                                                         val = "Stk";
                                                                         break;
                                                                 }
@@ -2507,7 +2507,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                     // Variant images must come from outside the Wawi and carry a
                                     // description. The description is used to match them to the
                                     // variant.
-                                    if (c.Source != ArtikelBildSource.Wawi && c.Beschreibung.HasContent())
+                                    if (c.Source != ArtikelBildSource.JtlWawi && c.Beschreibung.HasContent())
                                     {
                                         if (imgCount >= maxVarCount)
                                         {

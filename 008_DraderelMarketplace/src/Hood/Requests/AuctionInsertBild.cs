@@ -232,17 +232,17 @@ namespace Draderel.Marketplace.Hood.Requests
                         var fileType = artikelBild.ToFile().Type;
                         // Bytes of an unknown type send an empty images element, and the URL is
                         // not tried instead.
-                        if (fileType != MediaFileType.Unknown)
+                        if (fileType != MediaFileType.unknown)
                         {
                             switch (fileType)
                             {
-                                case MediaFileType.Jpg:
+                                case MediaFileType.JPG:
                                     contentType = "image/jpg";
                                     break;
-                                case MediaFileType.Gif:
+                                case MediaFileType.GIF:
                                     contentType = "image/gif";
                                     break;
-                                case MediaFileType.Png:
+                                case MediaFileType.PNG:
                                     contentType = "image/png";
                                     break;
                                 case MediaFileType.Bitmap:

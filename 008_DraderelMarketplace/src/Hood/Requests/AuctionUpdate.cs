@@ -588,27 +588,27 @@ namespace Draderel.Marketplace.Hood.Requests
                             // source conditions share "usedGood".
                             switch (artikel.Condition)
                             {
-                                case Condition.Neu:
+                                case Condition.neu:
                                     condition.InnerText = "new";
                                     break;
-                                case Condition.Gebraucht_wie_neu:
+                                case Condition.wieNeu:
                                     condition.InnerText = "likeNew";
                                     break;
-                                case Condition.Gebraucht_sehr_gut:
+                                case Condition.sehrGut:
                                     condition.InnerText = "veryGood";
                                     break;
-                                case Condition.Gebraucht_gut:
+                                case Condition.gut:
                                 case Condition.PreOwned_based_on_EN15194:
-                                case Condition.Original_packaging_but_opened:
+                                case Condition.verpackungschaden:
                                     condition.InnerText = "usedGood";
                                     break;
-                                case Condition.Gebraucht_akzeptabel:
+                                case Condition.akzeptabel:
                                     condition.InnerText = "acceptable";
                                     break;
                                 case Condition.Generalueberholt:
                                     condition.InnerText = "refurbished";
                                     break;
-                                case Condition.Defekt_teilefehlendunvollstaendig:
+                                case Condition.defekt:
                                     condition.InnerText = "defect";
                                     break;
                                 default:
@@ -669,40 +669,40 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                 switch (artikel.Grundpreis.Unit)
                                 {
-                                    case Common.Enums.Unit.g:
+                                    case Common.Enums.Unit.Gramm:
                                         grundpreisUnit = "g";
                                         break;
-                                    case Common.Enums.Unit.kg:
+                                    case Common.Enums.Unit.KiloGramm:
                                         grundpreisUnit = "kg";
                                         break;
-                                    case Common.Enums.Unit.m3:
+                                    case Common.Enums.Unit.KubikMeter:
                                         grundpreisUnit = "cqm";
                                         break;
-                                    case Common.Enums.Unit.l:
+                                    case Common.Enums.Unit.Liter:
                                         grundpreisUnit = "l";
                                         break;
-                                    case Common.Enums.Unit.cm3:
+                                    case Common.Enums.Unit.KubikZentiMeter:
                                         grundpreisUnit = "m";
                                         packagingFactor2 = 1000.0;
                                         break;
-                                    case Common.Enums.Unit.cm:
+                                    case Common.Enums.Unit.ZentiMeter:
                                         grundpreisUnit = "m";
                                         break;
-                                    case Common.Enums.Unit.ml:
+                                    case Common.Enums.Unit.Milliliter:
                                         grundpreisUnit = "ml";
                                         break;
-                                    case Common.Enums.Unit.mm:
+                                    case Common.Enums.Unit.MilliMeter:
                                         grundpreisUnit = "m";
                                         packagingFactor2 = 0.001;
                                         break;
-                                    case Common.Enums.Unit.m2:
+                                    case Common.Enums.Unit.QuadratMeter:
                                         grundpreisUnit = "qm";
                                         break;
-                                    case Common.Enums.Unit.dm:
+                                    case Common.Enums.Unit.Dezimeter:
                                         grundpreisUnit = "m";
                                         packagingFactor2 = 0.01;
                                         break;
-                                    case Common.Enums.Unit.Pieces:
+                                    case Common.Enums.Unit.Stück:
                                         grundpreisUnit = "Stk";
                                         break;
                                 }
@@ -1319,40 +1319,40 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                                 switch (vakoArtikel.Grundpreis.Unit)
                                                                 {
-                                                                    case Common.Enums.Unit.g:
+                                                                    case Common.Enums.Unit.Gramm:
                                                                         unitvako = "g";
                                                                         break;
-                                                                    case Common.Enums.Unit.kg:
+                                                                    case Common.Enums.Unit.KiloGramm:
                                                                         unitvako = "kg";
                                                                         break;
-                                                                    case Common.Enums.Unit.m3:
+                                                                    case Common.Enums.Unit.KubikMeter:
                                                                         unitvako = "cqm";
                                                                         break;
-                                                                    case Common.Enums.Unit.l:
+                                                                    case Common.Enums.Unit.Liter:
                                                                         unitvako = "l";
                                                                         break;
-                                                                    case Common.Enums.Unit.cm3:
+                                                                    case Common.Enums.Unit.KubikZentiMeter:
                                                                         unitvako = "m";
                                                                         packagingFactor = 1000.0;
                                                                         break;
-                                                                    case Common.Enums.Unit.cm:
+                                                                    case Common.Enums.Unit.ZentiMeter:
                                                                         unitvako = "m";
                                                                         break;
-                                                                    case Common.Enums.Unit.ml:
+                                                                    case Common.Enums.Unit.Milliliter:
                                                                         unitvako = "ml";
                                                                         break;
-                                                                    case Common.Enums.Unit.mm:
+                                                                    case Common.Enums.Unit.MilliMeter:
                                                                         unitvako = "m";
                                                                         packagingFactor = 0.001;
                                                                         break;
-                                                                    case Common.Enums.Unit.m2:
+                                                                    case Common.Enums.Unit.QuadratMeter:
                                                                         unitvako = "qm";
                                                                         break;
-                                                                    case Common.Enums.Unit.dm:
+                                                                    case Common.Enums.Unit.Dezimeter:
                                                                         unitvako = "m";
                                                                         packagingFactor = 0.01;
                                                                         break;
-                                                                    case Common.Enums.Unit.Pieces:
+                                                                    case Common.Enums.Unit.Stück:
                                                                         unitvako = "Stk";
                                                                         break;
                                                                 }

@@ -224,7 +224,7 @@ namespace Draderel.Marketplace.Hood.Requests
 						if (doc.GetElementsByTagName("auction").Count == 0)
 						{
 							Log.ReleaseVerbose("No auctions found in Request");
-							ExceptionUtils.DoCatched(this.SetSuccess, false, Log.LogLevel.Debug);
+							ExceptionUtils.DoCatched(this.SetSuccess, false, Log.LogLevel.Verbose);
 							return;
 						}
 					}
@@ -501,18 +501,18 @@ namespace Draderel.Marketplace.Hood.Requests
 				Log.Warning("Could not create WebRequest\n" + ex.Message, shop);
 				Log.Warning(ex, shop);
 
-				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Debug);
-				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Debug);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Verbose);
+				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Verbose);
 
 				OnError(string.Format("Could not create WebRequest"), query);
 				// After a failure to send, the empty string is returned and handled by Send.
@@ -566,18 +566,18 @@ namespace Draderel.Marketplace.Hood.Requests
 
 				Log.ReleaseVerbose(HideSecrets(query));
 
-				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Debug);
-				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Debug);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Verbose);
+				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Verbose);
 
 				OnError("Could not read response stream", query);
 			}
@@ -588,18 +588,18 @@ namespace Draderel.Marketplace.Hood.Requests
 
 				Log.ReleaseVerbose(HideSecrets(query));
 
-				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Debug);
-				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Debug);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Verbose);
+				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Verbose);
 
 				OnError("Could not read response stream", query);
 			}
@@ -617,18 +617,18 @@ namespace Draderel.Marketplace.Hood.Requests
 					responseFromServer = responseFromServer.Substring(responseFromServer.IndexOf("<?xml"));
 				}
 
-				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Debug);
-				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Debug);
-				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Debug);
-				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Debug);
-				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Debug);
-				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Debug);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Close, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(reader.Dispose, false, Log.LogLevel.Verbose);
+				if (reader != null) ExceptionUtils.DoCatched(() => reader = null, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Close, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(dataStream.Dispose, false, Log.LogLevel.Verbose);
+				if (dataStream != null) ExceptionUtils.DoCatched(() => dataStream = null, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Close, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(responseStream.Dispose, false, Log.LogLevel.Verbose);
+				if (responseStream != null) ExceptionUtils.DoCatched(() => responseStream = null, false, Log.LogLevel.Verbose);
+				if (request != null) ExceptionUtils.DoCatched(() => request = null, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(response.Close, false, Log.LogLevel.Verbose);
+				if (response != null) ExceptionUtils.DoCatched(() => response = null, false, Log.LogLevel.Verbose);
 			}
 
 			return responseFromServer;

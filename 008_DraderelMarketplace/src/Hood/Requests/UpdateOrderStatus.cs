@@ -67,15 +67,15 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         private static readonly Dictionary<VersandDienstleister, string> allowedLogistiker = new Dictionary<VersandDienstleister, string>()
         {
-            {VersandDienstleister.DHL, "DHL"},  
+            {VersandDienstleister.Dhl, "DHL"},  
             {VersandDienstleister.Hermes,  "Hermes"},
-            {VersandDienstleister.UPS,  "UPS"},
-            {VersandDienstleister.DPD,  "DPD"},
-            {VersandDienstleister.GLS,  "GLS"},
-            {VersandDienstleister.Deutsche_Post,  "Deutsche Post"},
-            {VersandDienstleister.FedEx,  "FedEx"},
-            {VersandDienstleister.iLoxx,  "iloxx"},
-            {VersandDienstleister.TNT,  "TNT"},
+            {VersandDienstleister.Ups,  "UPS"},
+            {VersandDienstleister.Dpd,  "DPD"},
+            {VersandDienstleister.Gls,  "GLS"},
+            {VersandDienstleister.Dp,  "Deutsche Post"},
+            {VersandDienstleister.Fedex,  "FedEx"},
+            {VersandDienstleister.Iloxx,  "iloxx"},
+            {VersandDienstleister.Tnt,  "TNT"},
         };
 
         /// <summary>

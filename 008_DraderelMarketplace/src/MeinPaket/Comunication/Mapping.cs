@@ -75,7 +75,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
             {
                 // Overwrites the EAN set by the chained constructor. This value is not cut to 13
                 // characters.
-                if (vakoArtikel.Condition == Condition.New && vakoArtikel.Ean.HasContent())
+                if (vakoArtikel.Condition == Condition.neu && vakoArtikel.Ean.HasContent())
                     Ean = vakoArtikel.Ean;
             }
             catch (Exception exception)
@@ -105,7 +105,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 
             // Used or refurbished goods get their condition text in front of the name, e.g.
             // "B-Ware: Kettle".
-            if (vakoArtikel.Condition != Condition.New)
+            if (vakoArtikel.Condition != Condition.neu)
                 Name = $"{vakoArtikel.ConditionText}: {Name}";
 
             try
@@ -113,7 +113,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                 // Manufacturer data is only sent for new goods. For the variant, the manufacturer
                 // name alone is enough and the MPN is optional. The plain constructor requires
                 // both.
-                if (vakoArtikel.Condition == Condition.New && vakoArtikel.Hersteller != null && vakoArtikel.Hersteller.Name.HasContent(true))
+                if (vakoArtikel.Condition == Condition.neu && vakoArtikel.Hersteller != null && vakoArtikel.Hersteller.Name.HasContent(true))
                 {
                     ManufacturerName = vakoArtikel.Hersteller.Name.Cut(100, maxPoints: Points.ThreeThird);
                     if (vakoArtikel.Mpn.HasContent(true))
@@ -155,14 +155,14 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 
             // The condition header goes in front, and the result is cut again so the total stays
             // within 4000.
-            if (vakoArtikel.Condition != Condition.New)
+            if (vakoArtikel.Condition != Condition.neu)
                 LongDescription = ($"Zustand: {vakoArtikel.ConditionText}{Environment.NewLine}{Environment.NewLine}" + LongDescription).Cut(4000, maxPoints: Points.ThreeThird);
 
             // Attributes of the parent article. The chained constructor has already added the
             // variant's own attributes, and the first attribute with a given name is kept.
             AddAttributes(artikel, shop);
 
-            if (vakoArtikel.Condition != Condition.New)
+            if (vakoArtikel.Condition != Condition.neu)
             {
                 try
                 {
@@ -172,7 +172,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     {
                         Code = "strict_B-Ware",
                         Name = "Zustand",
-                        Value = vakoArtikel.Condition == Condition.Demoware ? "Demoware" : vakoArtikel.Condition == Condition.Verpackungsschäden ? "Verpackungsschäden" : vakoArtikel.Condition == Condition.Refurbished ? "Refurbished" : "B-Ware"
+                        Value = vakoArtikel.Condition == Condition.demoWare ? "Demoware" : vakoArtikel.Condition == Condition.verpackungschaden ? "Verpackungsschäden" : vakoArtikel.Condition == Condition.Refurbished ? "Refurbished" : "B-Ware"
                     };
                     Attributes.Add(zustand);
                 }
@@ -261,7 +261,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
             try
             {
                 // The EAN is only sent for new goods and is cut to 13 characters.
-                if (artikel.Condition == Condition.New && artikel.Ean.HasContent())
+                if (artikel.Condition == Condition.neu && artikel.Ean.HasContent())
                     Ean = artikel.Ean.Cut(13, maxPoints: Points.Zero);
             }
             catch (Exception exception)
@@ -283,13 +283,13 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
             if (!Name.HasContent())
                 return;
 
-            if (artikel.Condition != Condition.New)
+            if (artikel.Condition != Condition.neu)
                 Name = $"{artikel.ConditionText}: {Name}";
 
             try
             {
                 // Manufacturer data is only set when both the name and the MPN are present.
-                if (artikel.Condition == Condition.New && artikel.Hersteller != null && artikel.Mpn.HasContent() && artikel.Hersteller.Name.HasContent())
+                if (artikel.Condition == Condition.neu && artikel.Hersteller != null && artikel.Mpn.HasContent() && artikel.Hersteller.Name.HasContent())
                 {
                     ManufacturerName = artikel.Hersteller.Name.Cut(100, maxPoints: Points.ThreeThird);
                     ManufacturerProductNumber = artikel.Mpn.Cut(100, maxPoints: Points.ThreeThird);
@@ -322,7 +322,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                 ExceptionUtils.DoCatched(() => LongDescription = (artikel.Beschreibung.HasContent() ? artikel.Beschreibung : Constants.BeschreibungFolgt).Cut(4000, maxPoints: Points.ThreeThird), false);
             }
 
-            if (artikel.Condition != Condition.New)
+            if (artikel.Condition != Condition.neu)
                 LongDescription = ($"Zustand: {artikel.ConditionText}{Environment.NewLine}{Environment.NewLine}" + LongDescription).Cut(4000, maxPoints: Points.ThreeThird);
 
             // The marketplace category is only set when the article has a portal id.
@@ -377,7 +377,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
             // code gets its own entry.
             AddAttributes(artikel, shop);
 
-            if (artikel.Condition != Condition.New)
+            if (artikel.Condition != Condition.neu)
             {
                 try
                 {
@@ -388,7 +388,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     {
                         Code = "strict_B-Ware",
                         Name = "Zustand",
-                        Value = artikel.Condition == Condition.Demoware ? "Demoware" : artikel.Condition == Condition.Verpackungsschäden ? "Verpackungsschäden" :
+                        Value = artikel.Condition == Condition.demoWare ? "Demoware" : artikel.Condition == Condition.verpackungschaden ? "Verpackungsschäden" :
                             artikel.Condition == Condition.Refurbished ? "Refurbished" : "B-Ware"
                     };
                     Attributes.Add(zustand);

@@ -104,7 +104,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 							var vd = lieferschein.TryMapVersandDienstleister();
 							// A tracking number is sent only for DHL parcels, and other carriers
 							// go out without a TrackingId.
-							if (vd == VersandDienstleister.DHL)
+							if (vd == VersandDienstleister.Dhl)
 							{
 								consignment.TrackingId = lieferschein.TrackingNummer;
 							}
@@ -182,7 +182,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 							if (versandInfo.TrackingNummer.HasContent() == true)
 							{
 								var vd = versandInfo.TryMapVersandDienstleister();
-								if (vd == VersandDienstleister.DHL)
+								if (vd == VersandDienstleister.Dhl)
 								{
 									consignment.TrackingId = versandInfo.TrackingNummer;
 									Log.Verbose("Allyouneed.NotificationRequest: Logistiker is DHL, TrackingNumber is: {0}", versandInfo.TrackingNummer);

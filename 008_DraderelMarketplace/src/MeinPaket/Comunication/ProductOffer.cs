@@ -102,14 +102,14 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
         {
             Dictionary<Common.Enums.Unit, string> base_unit = new Dictionary<Common.Enums.Unit, string>
             {
-                { Common.Enums.Unit.Stk, "per_piece" },
-                { Common.Enums.Unit.Kg, "per_1kg" },
-                { Common.Enums.Unit.L, "per_1l" },
-                { Common.Enums.Unit.M, "per_1m" },
-                { Common.Enums.Unit.M2, "per_1m2" },
-                { Common.Enums.Unit.M3, "per_1m3" },
-                { Common.Enums.Unit.G, "per_100g" },
-                { Common.Enums.Unit.Ml, "per_100ml" },
+                { Common.Enums.Unit.Stück, "per_piece" },
+                { Common.Enums.Unit.KiloGramm, "per_1kg" },
+                { Common.Enums.Unit.Liter, "per_1l" },
+                { Common.Enums.Unit.Meter, "per_1m" },
+                { Common.Enums.Unit.QuadratMeter, "per_1m2" },
+                { Common.Enums.Unit.KubikMeter, "per_1m3" },
+                { Common.Enums.Unit.Gramm, "per_100g" },
+                { Common.Enums.Unit.Milliliter, "per_100ml" },
             };
 
             if (grundpreis == null)
@@ -123,7 +123,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 
             // Gram and millilitre prices are quoted per 100, so the volume is scaled down: 250 g
             // at 5.00 gives a count of 2.5 and a price of "2.00".
-            double count = unit == Common.Enums.Unit.G || unit == Common.Enums.Unit.Ml ? grundpreis.Volume / 100 : grundpreis.Volume;
+            double count = unit == Common.Enums.Unit.Gramm || unit == Common.Enums.Unit.Milliliter ? grundpreis.Volume / 100 : grundpreis.Volume;
             // A zero or negative volume is treated as 1 so the price is passed through unchanged.
             if (count <= 0)
                 count = 1;

@@ -334,7 +334,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                         // Used items carry their condition in front of the name, for example
                         // "Gebraucht: Name". This happens after the empty check, so the prefix
                         // alone never passes it.
-                        if (vako.Condition != Common.Enums.Condition.New)
+                        if (vako.Condition != Common.Enums.Condition.neu)
                         {
                             desc.Name = string.Format("{0}: {1}", vako.ConditionText, desc.Name);
                         }

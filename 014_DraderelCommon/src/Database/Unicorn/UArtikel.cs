@@ -306,11 +306,8 @@ namespace Draderel.Common.Database.Unicorn
       Option2,
       PortalIdSync,
       ObjectClass = Type,
-      InfoUpdated = LastCheck,
-      RWertNeu = LastProcess,
       kArtikel = WawiArtId,
       nModulo = WawiArtId,
-      Deleted = Playground,
     }
 
     public enum OptionNumber

@@ -45,7 +45,6 @@ namespace Draderel.Common.Database.Unicorn
             kBestellung = ID,
             kBestellung_Wawi = WawiOrderId,
             BestellDatum = OrderDate,
-            Version = Playground,
         }
 
         #endregion
