@@ -10,7 +10,7 @@ namespace Draderel.Common
         /// Stopped = 1.
         /// </summary>
         Unknown = -1, // The state cannot be (has not been) retrieved.
-        // The aliases callers use stand where Mono's ToString still returns the names above.
+        // The upper-case names are the same states as the callers spell them; no state name is stored or printed.
         NOT_FOUND = NotFound,
         NotFound = 0, // The service is not known on the host server.
         STOPPED = Stopped,

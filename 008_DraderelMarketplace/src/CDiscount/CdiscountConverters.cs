@@ -34,7 +34,7 @@ namespace Draderel.Marketplace.CDiscount
                 case Condition.Gebrauchsspuren:
                 case Condition.guterZustand: return CDiscountAPI.ProductConditionEnum.GoodState;
                 case Condition.akzeptabel: return CDiscountAPI.ProductConditionEnum.AverageState;
-                case Condition.Refurbished: return CDiscountAPI.ProductConditionEnum.Refurbished;
+                case Condition.überholt: return CDiscountAPI.ProductConditionEnum.Refurbished;
                 default: return CDiscountAPI.ProductConditionEnum.None;
             }
         }

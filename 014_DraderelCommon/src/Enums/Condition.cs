@@ -37,7 +37,5 @@ namespace Draderel.Common.Enums
         Refreshed,
         UsedVeryGood,
         UsedAcceptable,
-        Refurbished = überholt,
-        Generalueberholt = überholt,
     }
 }

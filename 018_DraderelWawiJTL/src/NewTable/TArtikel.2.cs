@@ -299,7 +299,7 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandGoogle = Condition.UsedNew;
 									break;
 								case 3:
-									result.ZustandGoogle = Condition.Refurbished;
+									result.ZustandGoogle = Condition.überholt;
 									break;
 								case 1:
 									result.ZustandGoogle = Condition.Used;
@@ -325,7 +325,7 @@ namespace Draderel.Wawi.JTL.NewTable
 									break;
 								case 2000:
 								case 2500:
-									result.ZustandEbay = Condition.Refurbished;
+									result.ZustandEbay = Condition.überholt;
 									break;
 								case 2750:
 									result.ZustandEbay = Condition.UsedNew;

@@ -121,7 +121,7 @@ namespace Draderel.Tests.Common
 
 	public class SqlActionTests
 	{
-		private static void AssertParses(string sql)
+		internal static void AssertParses(string sql)
 		{
 			new TSql150Parser(true).Parse(new StringReader(sql), out IList<ParseError> errors);
 			Assert.True(errors.Count == 0, sql + " -> " + string.Join("; ", errors.Select(e => e.Message)));
@@ -173,6 +173,41 @@ namespace Draderel.Tests.Common
 			Assert.DoesNotContain("kId=", sql);
 			Assert.Contains("WHERE kId = @wkId", sql);
 			Assert.Equal(42L, update.Values["wkId"]);
+		}
+	}
+
+	public class ColumnAndNameTests
+	{
+		[Fact]
+		public void CallersReadTheColumnTheyMean()
+		{
+			// WawiService's portal collector: rows not yet handed on (bPortalIdSync = 0), as RemovePortalIdSyncFlag resets them.
+			var portal = new SelectAction<UArtikel>(null, null).Where(UArtikel.Columns.ObjectClass, "=", "Artikel").Where(UArtikel.Columns.PortalIdSync, false)
+				.WhereRaw(UArtikel.Columns.PortalId, "IS NOT NULL").OrderBy(UArtikel.Columns.LastCheck).CreateSql(false);
+			SqlActionTests.AssertParses(portal);
+			Assert.Contains("cType = @", portal);
+			Assert.Contains("bPortalIdSync = @", portal);
+			Assert.DoesNotContain("bPlayground", portal);
+			Assert.EndsWith("ORDER BY dLastCheck", portal.TrimEnd());
+
+			// UpdateService's watchdog and the merged-order remap of 018 TBestellungAlt.
+			Assert.Contains("dLastProcess > @", new SelectAction<UArtikel>(null, null).Where(UArtikel.Columns.LastProcess, ">", DateTime.Now).CreateSql(false));
+			var orders = new SelectAction<UBestellung>(null, null).Where(UBestellung.Columns.Finished, false).Where(UBestellung.Columns.BestellDatum, ">=", DateTime.Now).CreateSql(false);
+			SqlActionTests.AssertParses(orders);
+			Assert.Contains("bFinished = @", orders);
+			Assert.Contains("dOrderDate >= @", orders);
+			Assert.Equal("kWawiArtId", new UArtikel().GetColumnName(UArtikel.Columns.nModulo));
+		}
+
+		[Fact]
+		public void EnumsWrittenAsTextHaveOneNamePerValue()
+		{
+			// Mono's Enum.ToString picks any of several names for one value; these names go into logs, settings and columns.
+			foreach (var type in new[] { typeof(Log.LogLevel), typeof(Draderel.Common.Enums.Condition), typeof(Draderel.Common.Utils.ThrottleType), typeof(Waehrung),
+				         typeof(Marketplaces), typeof(StornoReason), typeof(Draderel.Common.Enums.Status), typeof(Draderel.Common.Enums.Unit), typeof(ShopSettings.LogisticanPickupEnum) })
+				Assert.True(Enum.GetNames(type).Length == Enum.GetValues(type).Cast<object>().Distinct().Count(), type.Name);
+			Assert.Equal("War", Log.LogLevel.Warning.ToString().Substring(0, 3));
+			Assert.Equal("neu", Draderel.Common.Enums.Condition.neu.ToString());
 		}
 	}
 

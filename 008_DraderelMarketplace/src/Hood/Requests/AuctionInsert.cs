@@ -1085,7 +1085,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 condition.InnerText = "veryGood";
                                 break;
                             case Condition.wieNeu:
-                            case Condition.Refurbished:
+                            case Condition.überholt:
                             case Condition.SelectedNew:
                                 condition.InnerText = "usedGood";
                                 break;

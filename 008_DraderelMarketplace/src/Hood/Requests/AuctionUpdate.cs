@@ -605,7 +605,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 case Condition.akzeptabel:
                                     condition.InnerText = "acceptable";
                                     break;
-                                case Condition.Generalueberholt:
+                                case Condition.überholt:
                                     condition.InnerText = "refurbished";
                                     break;
                                 case Condition.defekt:

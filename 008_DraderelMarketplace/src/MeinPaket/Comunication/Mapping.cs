@@ -172,7 +172,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     {
                         Code = "strict_B-Ware",
                         Name = "Zustand",
-                        Value = vakoArtikel.Condition == Condition.demoWare ? "Demoware" : vakoArtikel.Condition == Condition.verpackungschaden ? "Verpackungsschäden" : vakoArtikel.Condition == Condition.Refurbished ? "Refurbished" : "B-Ware"
+                        Value = vakoArtikel.Condition == Condition.demoWare ? "Demoware" : vakoArtikel.Condition == Condition.verpackungschaden ? "Verpackungsschäden" : vakoArtikel.Condition == Condition.überholt ? "Refurbished" : "B-Ware"
                     };
                     Attributes.Add(zustand);
                 }
@@ -389,7 +389,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                         Code = "strict_B-Ware",
                         Name = "Zustand",
                         Value = artikel.Condition == Condition.demoWare ? "Demoware" : artikel.Condition == Condition.verpackungschaden ? "Verpackungsschäden" :
-                            artikel.Condition == Condition.Refurbished ? "Refurbished" : "B-Ware"
+                            artikel.Condition == Condition.überholt ? "Refurbished" : "B-Ware"
                     };
                     Attributes.Add(zustand);
                 }
