@@ -141,7 +141,7 @@ namespace Draderel.Marketplace.Rakuten
             if(artikel.EigenschaftenNamen.Count > 5)
             {
                 global::Draderel.Common.Logging.Log.ReleaseVerbose("Artikel {0} has to many (> 5) Eigenschaften", artikel);
-                if(rakutenSettings.HandleToManyEigenschaften == global::Draderel.Common.Settings.Shops.RakutenShopSettings.HandleToManyEigenschaftenEnum.igonreArticle)
+                if(rakutenSettings.HandleToManyEigenschaften == global::Draderel.Common.Settings.Shops.RakutenShopSettings.HandleToManyEigenschaftenEnum.IgnoreArtikel)
                 {
                     global::Draderel.Common.Logging.Log.ReleaseVerbose("Setting HandleToManyEigenschaften = IgnoreArtikel, Artikel {0}, rejected!", artikel);
                     // This returns without calling onSuccess or onError, so the caller gets no

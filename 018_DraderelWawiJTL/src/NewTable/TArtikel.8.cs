@@ -33,7 +33,7 @@ namespace Draderel.Wawi.JTL.NewTable
 				.Execute();
 			if(artikelkonfiggruppen != null && artikelkonfiggruppen.Count > 0)
 			{
-				// NotSupported aborts the whole article sync; NoVariationMode leaves the article
+				// NotSupported aborts the whole article sync; OnlyFather leaves the article
 				// as a plain article without variations.
 				if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NotSupported)
 				{

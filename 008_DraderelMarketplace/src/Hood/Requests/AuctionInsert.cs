@@ -572,7 +572,7 @@ namespace Draderel.Marketplace.Hood.Requests
                     // Caps the images per article: 15 in manual shop mode, 5 in single-item mode,
                     // 2 otherwise. In manual mode each variant option added later raises it by
                     // one, and it is cut to 100 before the images are built.
-                    int maxVarCount = hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.Manual ? 15 : hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.SingleItem ? 5 : 2;
+                    int maxVarCount = hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.ShopProducts ? 15 : hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.DefaultListing ? 5 : 2;
                     try
                     {
                         ArtikelSettings settings = SettingsConnector.LoadSettings(this.unicorn, shop, article);
@@ -1687,7 +1687,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             try
                             {
                                 XmlElement productOptions = this.basisContainer.CreateElement("productOptions");
-                                if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual)
+                                if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts)
                                 {
                                     productOptions.SetAttributeNode(this.basisContainer.CreateAttribute("name"));
                                     // The productOptions name is cut to 30 characters with no
@@ -1775,7 +1775,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                     XmlElement optionDetails = this.basisContainer.CreateElement("optionDetails");
 
-                                                    if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual)
+                                                    if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts)
                                                     {
                                                         foreach (WertEigenschaft eigenschaftWert in obj.Eigenschaften)
                                                         {
@@ -2005,7 +2005,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                     try
                                                     {
-                                                        if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual)
+                                                        if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts)
                                                         {
                                                             productOption.AppendChild(optionName);
                                                         }
@@ -2028,7 +2028,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                                     try
                                                     {
                                                         productOptions.AppendChild(productOption);
-                                                        if (hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.Manual)
+                                                        if (hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.ShopProducts)
                                                         {
                                                             // In manual mode every sent option allows one more
                                                             // image. The limit is later capped at 100.
@@ -2059,7 +2059,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 // ISBN, MPN, packaging size, price and stock come from the last
                                 // processed variant. productOptions is only appended when more
                                 // than one option exists.
-                                if (productOptions.ChildNodes.Count == 1 || varaintCount == 1 || (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual))
+                                if (productOptions.ChildNodes.Count == 1 || varaintCount == 1 || (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts))
                                 {
                                     XmlNodeList varList = productOptions.GetElementsByTagName("productOption");
                                     if (varList.Count == 1)

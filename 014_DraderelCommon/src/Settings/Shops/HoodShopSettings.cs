@@ -8,7 +8,7 @@ namespace Draderel.Common.Settings.Shops
 	/// </summary>
 	public class HoodShopSettings : ShopSettings
 	{
-		public enum ShopModeEnum { Silber, Gold, Platin, ShopProducts, DefaultListing, Manual = ShopProducts, SingleItem = DefaultListing }
+		public enum ShopModeEnum { Silber, Gold, Platin, ShopProducts, DefaultListing }
 		/// <summary>
 		/// Stored under the enum name; an unset key yields the helper's default member.
 		/// </summary>

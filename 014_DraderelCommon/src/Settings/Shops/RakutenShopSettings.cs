@@ -35,7 +35,7 @@ namespace Draderel.Common.Settings.Shops
 		/// Chooses what happens to an article with too many properties: shorten them or skip the
 		/// article.
 		/// </summary>
-		public enum HandleToManyEigenschaftenEnum { TruncateEigenschaften, IgnoreArtikel, igonreArticle = IgnoreArtikel }
+		public enum HandleToManyEigenschaftenEnum { TruncateEigenschaften, IgnoreArtikel }
 		public HandleToManyEigenschaftenEnum HandleToManyEigenschaften
 		{
 			get { return GetEnumSetting<HandleToManyEigenschaftenEnum>("HandleToManyEigenschaften"); }
