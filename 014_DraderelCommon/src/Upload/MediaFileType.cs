@@ -17,6 +17,5 @@ namespace Draderel.Common.Upload
         XML,
         HTML,
         unknown,
-        Bitmap,
     };
 }

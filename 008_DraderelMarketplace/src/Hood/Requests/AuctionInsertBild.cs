@@ -245,7 +245,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 case MediaFileType.PNG:
                                     contentType = "image/png";
                                     break;
-                                case MediaFileType.Bitmap:
+                                case MediaFileType.BMP:
                                     contentType = "image/bmp";
                                     break;
                                 default:
