@@ -17,11 +17,5 @@ namespace Draderel.Common.Upload
         XML,
         HTML,
         unknown,
-        Bitmap,
-        Unknown = unknown,
-        Jpg = JPG,
-        Gif = GIF,
-        Png = PNG,
-        Csv = CSV,
     };
 }

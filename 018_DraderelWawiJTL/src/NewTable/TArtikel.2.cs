@@ -299,13 +299,13 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandGoogle = Condition.UsedNew;
 									break;
 								case 3:
-									result.ZustandGoogle = Condition.Refurbished;
+									result.ZustandGoogle = Condition.überholt;
 									break;
 								case 1:
 									result.ZustandGoogle = Condition.Used;
 									break;
 								default:
-									result.ZustandGoogle = Condition.NotSet;
+									result.ZustandGoogle = Condition.dummy;
 									break;
 								}
 							}
@@ -325,7 +325,7 @@ namespace Draderel.Wawi.JTL.NewTable
 									break;
 								case 2000:
 								case 2500:
-									result.ZustandEbay = Condition.Refurbished;
+									result.ZustandEbay = Condition.überholt;
 									break;
 								case 2750:
 									result.ZustandEbay = Condition.UsedNew;
@@ -346,10 +346,10 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandEbay = Condition.Used;
 									break;
 								case 1500:
-									result.ZustandEbay = Condition.NotSet;
+									result.ZustandEbay = Condition.dummy;
 									break;
 								default:
-									result.ZustandEbay = Condition.NotSet;
+									result.ZustandEbay = Condition.dummy;
 									break;
 								}
 							}
@@ -384,7 +384,7 @@ namespace Draderel.Wawi.JTL.NewTable
 									result.ZustandAmazon = Condition.Refreshed;
 									break;
 								default:
-									result.ZustandAmazon = Condition.NotSet;
+									result.ZustandAmazon = Condition.dummy;
 									break;
 								}
 							}

@@ -33,13 +33,13 @@ namespace Draderel.Wawi.JTL.NewTable
 				.Execute();
 			if(artikelkonfiggruppen != null && artikelkonfiggruppen.Count > 0)
 			{
-				// NotSupported aborts the whole article sync; NoVariationMode leaves the article
+				// NotSupported aborts the whole article sync; OnlyFather leaves the article
 				// as a plain article without variations.
 				if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NotSupported)
 				{
 					throw new ArgumentException("Konfigartikel not supported");
 				}
-				if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NoVariationMode)
+				if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.OnlyFather)
 				{
 					return;
 				}
@@ -213,7 +213,7 @@ namespace Draderel.Wawi.JTL.NewTable
 					{
 						throw new ArgumentException("Konfigartikel not supported");
 					}
-					if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.NoVariationMode)
+					if(artikel != null && shopSettings.KonfigartikelMode == ShopSettings.KonfigartikelModeEnum.OnlyFather)
 					{
 						return;
 					}

@@ -572,7 +572,7 @@ namespace Draderel.Marketplace.Hood.Requests
                     // Caps the images per article: 15 in manual shop mode, 5 in single-item mode,
                     // 2 otherwise. In manual mode each variant option added later raises it by
                     // one, and it is cut to 100 before the images are built.
-                    int maxVarCount = hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.Manual ? 15 : hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.SingleItem ? 5 : 2;
+                    int maxVarCount = hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.ShopProducts ? 15 : hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.DefaultListing ? 5 : 2;
                     try
                     {
                         ArtikelSettings settings = SettingsConnector.LoadSettings(this.unicorn, shop, article);
@@ -1078,24 +1078,24 @@ namespace Draderel.Marketplace.Hood.Requests
                         XmlElement condition = this.basisContainer.CreateElement("condition");
                         switch (article.Condition)
                         {
-                            case Condition.Good:
+                            case Condition.gut:
                                 condition.InnerText = "likeNew";
                                 break;
-                            case Condition.VeryGood:
+                            case Condition.sehrGut:
                                 condition.InnerText = "veryGood";
                                 break;
-                            case Condition.AsGood:
-                            case Condition.Refurbished:
+                            case Condition.wieNeu:
+                            case Condition.überholt:
                             case Condition.SelectedNew:
                                 condition.InnerText = "usedGood";
                                 break;
-                            case Condition.Acceptable:
+                            case Condition.akzeptabel:
                                 condition.InnerText = "acceptable";
                                 break;
                             case Condition.Selected:
                                 condition.InnerText = "refurbished";
                                 break;
-                            case Condition.Demaged:
+                            case Condition.defekt:
                                 condition.InnerText = "defect";
                                 break;
                             default:
@@ -1155,7 +1155,7 @@ namespace Draderel.Marketplace.Hood.Requests
                         bool packagingSet = false;
                         bool packagingUnitSet = false;
                         // The base-price unit is mapped to the marketplace's unit codes, and some
-                        // units are scaled by a multiplier. Example: Unit.cm with Volume 250 gives
+                        // units are scaled by a multiplier. Example: Unit.ZentiMeter with Volume 250 gives
                         // size "2.5" and unit "m". A unit not listed leaves the string empty, so
                         // nothing is marked as set.
                         if (article.Grundpreis != null)
@@ -1166,40 +1166,40 @@ namespace Draderel.Marketplace.Hood.Requests
 
                             switch (article.Grundpreis.Unit)
                             {
-                                case Unit.g:
+                                case Unit.Gramm:
                                     valueString = "g";
                                     break;
-                                case Unit.kg:
+                                case Unit.KiloGramm:
                                     valueString = "kg";
                                     break;
-                                case Unit.m2:
+                                case Unit.QuadratMeter:
                                     valueString = "cqm";
                                     break;
-                                case Unit.l:
+                                case Unit.Liter:
                                     valueString = "l";
                                     break;
-                                case Unit.mg:
+                                case Unit.MilliGramm:
                                     valueString = "m";
                                     multiplier = 1000;
                                     break;
-                                case Unit.mm:
+                                case Unit.MilliMeter:
                                     valueString = "m";
                                     break;
-                                case Unit.ml:
+                                case Unit.Milliliter:
                                     valueString = "ml";
                                     break;
-                                case Unit.m:
+                                case Unit.Meter:
                                     valueString = "m";
                                     multiplier = 0.001;
                                     break;
-                                case Unit.m3:
+                                case Unit.KubikMeter:
                                     valueString = "qm";
                                     break;
-                                case Unit.cm:
+                                case Unit.ZentiMeter:
                                     valueString = "m";
                                     multiplier = 0.01;
                                     break;
-                                case Unit.Stk:
+                                case Unit.Stück:
                                     valueString = "Stk";
                                     break;
                             }
@@ -1687,7 +1687,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             try
                             {
                                 XmlElement productOptions = this.basisContainer.CreateElement("productOptions");
-                                if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual)
+                                if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts)
                                 {
                                     productOptions.SetAttributeNode(this.basisContainer.CreateAttribute("name"));
                                     // The productOptions name is cut to 30 characters with no
@@ -1775,7 +1775,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                     XmlElement optionDetails = this.basisContainer.CreateElement("optionDetails");
 
-                                                    if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual)
+                                                    if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts)
                                                     {
                                                         foreach (WertEigenschaft eigenschaftWert in obj.Eigenschaften)
                                                         {
@@ -1902,40 +1902,40 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                                 switch (obj.Grundpreis.Unit)
                                                                 {
-                                                                    case Unit.g:
+                                                                    case Unit.Gramm:
                                                                         val = "g";
                                                                         break;
-                                                                    case Unit.kg:
+                                                                    case Unit.KiloGramm:
                                                                         val = "kg";
                                                                         break;
-                                                                    case Unit.m2:
+                                                                    case Unit.QuadratMeter:
                                                                         val = "cqm";
                                                                         break;
-                                                                    case Unit.l:
+                                                                    case Unit.Liter:
                                                                         val = "l";
                                                                         break;
-                                                                    case Unit.mg:
+                                                                    case Unit.MilliGramm:
                                                                         val = "m";
                                                                         multiplier = 1000;
                                                                         break;
-                                                                    case Unit.mm:
+                                                                    case Unit.MilliMeter:
                                                                         val = "m";
                                                                         break;
-                                                                    case Unit.ml:
+                                                                    case Unit.Milliliter:
                                                                         val = "ml";
                                                                         break;
-                                                                    case Unit.m:
+                                                                    case Unit.Meter:
                                                                         val = "m";
                                                                         multiplier = 0.001;
                                                                         break;
-                                                                    case Unit.m3:
+                                                                    case Unit.KubikMeter:
                                                                         val = "qm";
                                                                         break;
-                                                                    case Unit.cm:
+                                                                    case Unit.ZentiMeter:
                                                                         val = "m";
                                                                         multiplier = 0.01;
                                                                         break;
-                                                                    case Unit.Stk:
+                                                                    case Unit.Stück:
                                                                         val = "Stk";
                                                                         break;
                                                                 }
@@ -2005,7 +2005,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                                     try
                                                     {
-                                                        if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual)
+                                                        if (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts)
                                                         {
                                                             productOption.AppendChild(optionName);
                                                         }
@@ -2028,7 +2028,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                                     try
                                                     {
                                                         productOptions.AppendChild(productOption);
-                                                        if (hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.Manual)
+                                                        if (hoodShopSettings.ShopMode == HoodShopSettings.ShopModeEnum.ShopProducts)
                                                         {
                                                             // In manual mode every sent option allows one more
                                                             // image. The limit is later capped at 100.
@@ -2059,7 +2059,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 // ISBN, MPN, packaging size, price and stock come from the last
                                 // processed variant. productOptions is only appended when more
                                 // than one option exists.
-                                if (productOptions.ChildNodes.Count == 1 || varaintCount == 1 || (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.Manual))
+                                if (productOptions.ChildNodes.Count == 1 || varaintCount == 1 || (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts))
                                 {
                                     XmlNodeList varList = productOptions.GetElementsByTagName("productOption");
                                     if (varList.Count == 1)
@@ -2507,7 +2507,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                     // Variant images must come from outside the Wawi and carry a
                                     // description. The description is used to match them to the
                                     // variant.
-                                    if (c.Source != ArtikelBildSource.Wawi && c.Beschreibung.HasContent())
+                                    if (c.Source != ArtikelBildSource.JtlWawi && c.Beschreibung.HasContent())
                                     {
                                         if (imgCount >= maxVarCount)
                                         {
