@@ -166,10 +166,10 @@ namespace Draderel.Scheduler.Tasks
                                             // counts rather than queried per article, so an
                                             // article added earlier in this run already counts
                                             // toward the limit. For example, with a maximum of 500
-                                            // and 499 uploaded, the first item that returns Added
+                                            // and 499 uploaded, the first item that returns Add
                                             // raises the count to 500, and every later item in
                                             // this run is checked with the limit flag set.
-                                            if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChanges (at article changes (quick))") == ActionValue.Added)
+                                            if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChanges (at article changes (quick))") == ActionValue.Add)
                                             {
                                                 try
                                                 {
@@ -259,7 +259,7 @@ namespace Draderel.Scheduler.Tasks
                                                 });
                                                 var currentCount = currentCounts.GetOrCreateValue(shop, () => UArtikel.GetCountUploaded(unicorn, shop));
 
-                                                if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Added)
+                                                if (UArtikel.CheckAction(unicorn, shop, item.Key, currentCount >= maxCount, item.Value, true, item.Key.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Add)
                                                 {
                                                     try
                                                     {
@@ -367,10 +367,9 @@ namespace Draderel.Scheduler.Tasks
 
                                                                 if (uArtikel != null)
                                                                 {
-                                                                    // CheckAgainst asks CheckAction to compare the
-                                                                    // article with its current stored state. In this
-                                                                    // mode no change kind is taken from the source list.
-                                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Added)
+                                                                    // A category change is a full Mod of each article.
+                                                                    // No change kind is taken from the source list.
+                                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.Mod, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Add)
                                                                         currentCount++;
                                                                 }
                                                             }
@@ -519,8 +518,8 @@ namespace Draderel.Scheduler.Tasks
                                             var artikel = item.Key;
 
                                             // Entries from the quick change view are always passed
-                                            // as Changed, whatever action value the view returned.
-                                            if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.Changed, false, false, true, null, "TaskDetectChangeCache (at article changes (quick))") == ActionValue.Added)
+                                            // as ModQuick, whatever action value the view returned.
+                                            if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.ModQuick, false, false, true, null, "TaskDetectChangeCache (at article changes (quick))") == ActionValue.Add)
                                             {
                                                 try
                                                 {
@@ -604,9 +603,10 @@ namespace Draderel.Scheduler.Tasks
                                                 var artikel = item.Key;
 
                                                 // In the full pass the action value comes from the
-                                                // view entry itself. The vako flag is always false
+                                                // view entry itself (the change cache's status, which
+                                                // CheckAction reads as Add, Mod, Del or ModQuick). The vako flag is always false
                                                 // in this trigger path.
-                                                if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, item.Value, false, false, false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Added)
+                                                if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, item.Value, false, false, false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Add)
                                                 {
                                                     try
                                                     {
@@ -699,7 +699,7 @@ namespace Draderel.Scheduler.Tasks
                                                                 // per-article try. A failure inside the tree ends
                                                                 // the whole category for this shop and is caught
                                                                 // below.
-                                                                if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Added)
+                                                                if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.Mod, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kategorie changes)") == ActionValue.Add)
                                                                     currentCount++;
                                                             }
                                                             try
@@ -810,7 +810,7 @@ namespace Draderel.Scheduler.Tasks
                                                     // An increment updates both the local count and the
                                                     // cache, so later articles in this ForAll and later
                                                     // groups see the new total.
-                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.CheckAgainst, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kundengruppenchanges)") == ActionValue.Added)
+                                                    if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, ActionValue.Mod, appSettings.UseShopInsteadOfTrigger, appSettings.UseShopInsteadOfTrigger && artikel.IsVako && (marketplace.Supports(Enums.Features.VakosAsArticle) || marketplace.Supports(Enums.Features.EmulateVakos) && shopSettings.ForceEmulatedVakos), true, null, "TaskDetectChangeCache (at kundengruppenchanges)") == ActionValue.Add)
                                                     {
                                                         try
                                                         {

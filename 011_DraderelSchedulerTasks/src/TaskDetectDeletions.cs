@@ -84,7 +84,9 @@ namespace Draderel.Scheduler.Tasks
                                                 // Plain articles, and every article when
                                                 // ShopInsteadOfTrigger is not positive, are checked
                                                 // directly; only variant children with a parent in
-                                                // the shop mode go to the else branch.
+                                                // the shop mode go to the else branch. A deleted
+                                                // article is scheduled for a Mod: the sync finds it
+                                                // gone or inactive in the Wawi and deletes it.
                                                 if (ourShopSettings.ShopInsteadOfTrigger <= 0 || !(artikel.Parent != null && artikel.IsVako))
                                                 {
                                                     UArtikel ourArtikel = null;
@@ -108,7 +110,7 @@ namespace Draderel.Scheduler.Tasks
                                                         // The limit flag is true once the uploaded count has
                                                         // reached the marketplace maximum, e.g. 500 uploaded
                                                         // against a maximum of 500.
-                                                        UArtikel.CheckAction(unicorn, shop, artikel, ourMarketplace.UploadedArticleCount >= ourMarketplace.MaxArticleOnMarketplace, ActionValue.Undefined, true, artikel.IsVako && ourShopSettings.ShopInsteadOfTrigger > 0 && (ourMarketplace.Supports(Features.VariantsWithGroupedAttribute) || ourMarketplace.Supports(Features.VariantsAsArticles) && ourShopSettings.ForceEmulatedVakos) && !ourMarketplace.Supports(Features.VariantsAsOptions), true, ourArtikel, "TaskDetectDeletions");
+                                                        UArtikel.CheckAction(unicorn, shop, artikel, ourMarketplace.UploadedArticleCount >= ourMarketplace.MaxArticleOnMarketplace, ActionValue.Mod, true, artikel.IsVako && ourShopSettings.ShopInsteadOfTrigger > 0 && (ourMarketplace.Supports(Features.VariantsWithGroupedAttribute) || ourMarketplace.Supports(Features.VariantsAsArticles) && ourShopSettings.ForceEmulatedVakos) && !ourMarketplace.Supports(Features.VariantsAsOptions), true, ourArtikel, "TaskDetectDeletions");
                                                     }
                                                     catch (Exception e)
                                                     {
@@ -145,7 +147,7 @@ namespace Draderel.Scheduler.Tasks
                                                                 }
                                                                 try
                                                                 {
-                                                                    UArtikel.CheckAction(unicorn, shop, artikel, ourMarketplace.UploadedArticleCount >= ourMarketplace.MaxArticleOnMarketplace, ActionValue.Undefined, true, artikel.IsVako && ourShopSettings.ShopInsteadOfTrigger > 0 && (ourMarketplace.Supports(Features.VariantsWithGroupedAttribute) || ourMarketplace.Supports(Features.VariantsAsArticles) && ourShopSettings.ForceEmulatedVakos) && !ourMarketplace.Supports(Features.VariantsAsOptions), true, ourArtikel, "TaskDetectDeletions");
+                                                                    UArtikel.CheckAction(unicorn, shop, artikel, ourMarketplace.UploadedArticleCount >= ourMarketplace.MaxArticleOnMarketplace, ActionValue.Mod, true, artikel.IsVako && ourShopSettings.ShopInsteadOfTrigger > 0 && (ourMarketplace.Supports(Features.VariantsWithGroupedAttribute) || ourMarketplace.Supports(Features.VariantsAsArticles) && ourShopSettings.ForceEmulatedVakos) && !ourMarketplace.Supports(Features.VariantsAsOptions), true, ourArtikel, "TaskDetectDeletions");
                                                                 }
                                                                 catch (Exception e)
                                                                 {
@@ -158,7 +160,7 @@ namespace Draderel.Scheduler.Tasks
                                                     }
                                                     // Otherwise the child is treated as a variant of its
                                                     // parent: the variant is updated and the parent gets
-                                                    // an Update action.
+                                                    // a Mod.
                                                     if (!checkedAsArticle)
                                                     {
                                                         VakoArtikel vako = null;
@@ -180,7 +182,7 @@ namespace Draderel.Scheduler.Tasks
                                                         }
                                                         try
                                                         {
-                                                            UVariant.CheckAction(unicorn, shop, vako, ActionValue.Undefined);
+                                                            UVariant.CheckAction(unicorn, shop, vako, ActionValue.Mod);
                                                         }
                                                         catch (Exception e)
                                                         {
@@ -208,7 +210,7 @@ namespace Draderel.Scheduler.Tasks
                                                                     try
                                                                     {
                                                                         UArtikel.CheckAction(unicorn, shop, artikel.Parent, ourMarketplace.UploadedArticleCount >=
-                                                                                                                         ourMarketplace.MaxArticleOnMarketplace, ActionValue.Update, ourShopSettings.ShopInsteadOfTrigger > 0,
+                                                                                                                         ourMarketplace.MaxArticleOnMarketplace, ActionValue.Mod, ourShopSettings.ShopInsteadOfTrigger > 0,
                                                                             artikel.IsVako && ourShopSettings.ShopInsteadOfTrigger > 0 && (ourMarketplace.Supports(Features.VariantsWithGroupedAttribute) || ourMarketplace.Supports(Features.VariantsAsArticles) && ourShopSettings.ForceEmulatedVakos) && !ourMarketplace.Supports(Features.VariantsAsOptions), true, ourArtikel, "TaskDetectDeletions");
                                                                     }
                                                                     catch (Exception e)
@@ -275,8 +277,8 @@ namespace Draderel.Scheduler.Tasks
                                                 var kategorie = kategorieDeletion.Key;
 
                                                 // In the shop mode, every article in the deleted
-                                                // category and its subcategories is queued for an
-                                                // Update so its category data is resent.
+                                                // category and its subcategories is queued for a
+                                                // Mod so its category data is resent.
                                                 if (ourShopSettings.ShopInsteadOfTrigger > 0)
                                                 {
                                                     TKategorie.GetChildrenTree(wawi, unicorn, shop, kategorie, ourShopSettings).Visit(
@@ -295,7 +297,7 @@ namespace Draderel.Scheduler.Tasks
                                                                 }
                                                                 // The limit flag is passed as false here, so
                                                                 // category-driven updates ignore the article cap.
-                                                                UArtikel.CheckAction(unicorn, shop, artikel, false, ActionValue.Update, true,
+                                                                UArtikel.CheckAction(unicorn, shop, artikel, false, ActionValue.Mod, true,
                                                                     artikel.IsVako && (ourMarketplace.Supports(Features.VariantsWithGroupedAttribute) || ourMarketplace.Supports(Features.VariantsAsArticles) && ourShopSettings.ForceEmulatedVakos), true, null, "TaskDetectDeletions (at kategorie changes)");
                                                             }
                                                         });

@@ -71,7 +71,7 @@ namespace Draderel.Scheduler.Tasks
                 // counts as "missing".
                 if (UArtikel.UpdateFromShopId(unicorn, shop, artikel))
                 {
-                    if (artikel.Status != Common.Interface.StatusValue.Active && artikel.Status != Common.Interface.StatusValue.Pending && artikel.Status != Common.Interface.StatusValue.OnHold)
+                    if (artikel.Status != Common.Interface.StatusValue.Uploaded && artikel.Status != Common.Interface.StatusValue.Scheduled && artikel.Status != Common.Interface.StatusValue.InProgress)
                     {
                         status = artikel.Action + "/" + artikel.Status;
                     }
@@ -94,7 +94,7 @@ namespace Draderel.Scheduler.Tasks
                     // recorded text uses the image's action and status.
                     if (UArtikel.UpdateFromShopId(unicorn, shop, artikel, bild))
                     {
-                        if (artikel.Status != Common.Interface.StatusValue.Active && artikel.Status != Common.Interface.StatusValue.Pending && artikel.Status != Common.Interface.StatusValue.OnHold)
+                        if (artikel.Status != Common.Interface.StatusValue.Uploaded && artikel.Status != Common.Interface.StatusValue.Scheduled && artikel.Status != Common.Interface.StatusValue.InProgress)
                         {
                             status = bild.Action + "/" + bild.Status;
                         }
@@ -115,14 +115,14 @@ namespace Draderel.Scheduler.Tasks
                         result.SetError(artikel, bild, status);
                     }
                 }
-                // The reverse direction: only local images marked Active that have no matching
+                // The reverse direction: only local images marked Uploaded that have no matching
                 // shop id in the marketplace's image list are flagged.
                 UArtikel.ForAll<ArtikelBild>(unicorn, shop, artikel, (uArtikel) =>
                 {
                     result.UArtikelBildCount++;
                     status = null;
                     var uArtikelBild = uArtikel.ToSubArtikel<ArtikelBild>();
-                    if (uArtikelBild.Status == Common.Interface.StatusValue.Active && !artikel.ArtikelBilder.Exists(bild => bild.ShopId == uArtikelBild.ShopId))
+                    if (uArtikelBild.Status == Common.Interface.StatusValue.Uploaded && !artikel.ArtikelBilder.Exists(bild => bild.ShopId == uArtikelBild.ShopId))
                         status = uArtikelBild.Action + "/" + uArtikelBild.Status;
 
                     if (status != null)

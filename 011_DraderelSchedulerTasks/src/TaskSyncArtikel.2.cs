@@ -199,6 +199,10 @@ namespace Draderel.Scheduler.Tasks
                                     case SyncType.Action:
                                     case SyncType.Unassign:
                                     case SyncType.Filter:
+                                    case SyncType.LazyAdd:
+                                    case SyncType.LazyRest:
+                                    case SyncType.QuickRestPrio:
+                                    case SyncType.QuickRest:
                                         // If the marketplace has no category support, or the
                                         // article has no categories, the article goes straight to
                                         // Next.
@@ -509,7 +513,7 @@ namespace Draderel.Scheduler.Tasks
                 shop,
                 artikel,
                 false,
-                ActionValue.Delete,
+                ActionValue.Del,
                 shopSettings.ShopInsteadOfTrigger > 0,
                 artikel.IsVako && shopSettings.ShopInsteadOfTrigger > 0
                 && (marketplace.Supports(Features.VariationChild) || (marketplace.Supports(Features.ForceEmulatedVakos)
@@ -546,7 +550,7 @@ namespace Draderel.Scheduler.Tasks
                                         ActionValue.Save,
                                         true,
                                         "TaskSyncArtikel.HandleInactiveArtikel().CheckKategorien()");
-                                    CheckRest(artikel, ActionValue.Delete);
+                                    CheckRest(artikel, ActionValue.Del);
                                 }
                             }
                         }
@@ -615,11 +619,13 @@ namespace Draderel.Scheduler.Tasks
                 }
             }
 
-            // Full sync adds the complete article, Action sync updates it, and Unassign and Filter
-            // sync use the quick update. Each of these calls is timed for the log.
+            // Full and LazyAdd sync add the complete article, Action and LazyRest sync update it,
+            // and Unassign, Filter and the quick syncs use the quick update. Each of these calls is
+            // timed for the log.
             switch (syncType)
             {
                 case SyncType.Full:
+                case SyncType.LazyAdd:
                     var time = Profiler.Profile(
                         () =>
                         {
@@ -632,6 +638,7 @@ namespace Draderel.Scheduler.Tasks
                     break;
 
                 case SyncType.Action:
+                case SyncType.LazyRest:
                     time = Profiler.Profile(
                         () =>
                         {
@@ -645,6 +652,8 @@ namespace Draderel.Scheduler.Tasks
 
                 case SyncType.Unassign:
                 case SyncType.Filter:
+                case SyncType.QuickRestPrio:
+                case SyncType.QuickRest:
                     time = Profiler.Profile(
                         () =>
                         {

@@ -238,7 +238,7 @@ namespace Draderel.Scheduler.Tasks
                             {
                                 uArtikel.Action = ActionValue.Add;
                                 uArtikel.ShopArtId = null;
-                                uArtikel.Status = StatusValue.Error;
+                                uArtikel.Status = StatusValue.Marketplaced;
                                 uArtikel.SuppressUntil = null;
                                 uArtikel.Ean = null;
                                 uArtikel.ArtNr = null;
@@ -389,8 +389,8 @@ namespace Draderel.Scheduler.Tasks
                     {
                         try
                         {
-                            uArtikel.Action = ActionValue.UpdateNoop;
-                            uArtikel.Status = StatusValue.Error;
+                            uArtikel.Action = ActionValue.None;
+                            uArtikel.Status = StatusValue.Marketplaced;
                             uArtikel.SuppressUntil = null;
                             this.unicorn.Save(uArtikel);
                         }

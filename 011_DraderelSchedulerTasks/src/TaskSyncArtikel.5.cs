@@ -61,10 +61,10 @@ namespace Draderel.Scheduler.Tasks
                     ProcessUtilsSettings.CheckAndThrottleCPU();
                     try
                     {
-                        // Only images whose last attempt failed, or pending images marked for
-                        // deletion or with no action set, are deleted; all other images are
+                        // Only images whose last attempt failed on the marketplace, or scheduled
+                        // images marked for deletion or with no action set, are deleted; all other images are
                         // skipped but still counted in the total below.
-                        if (bild.Status == StatusValue.FailedDone || (bild.Status == StatusValue.Pending && (bild.Action == ActionValue.Delete || bild.Action == ActionValue.Undefined)))
+                        if (bild.Status == StatusValue.Marketplaced || (bild.Status == StatusValue.Scheduled && (bild.Action == ActionValue.Del || bild.Action == ActionValue.None)))
                         {
                             // The images are reloaded before each delete call, while the foreach
                             // still iterates the collection it started with.

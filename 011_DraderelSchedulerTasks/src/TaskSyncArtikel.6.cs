@@ -235,7 +235,7 @@ namespace Draderel.Scheduler.Tasks
         }
 
         /// <summary>
-        /// Handles every variant of the article (deletes them all on a Delete), then deletes the variants it no longer has.
+        /// Handles every variant of the article (deletes them all on a Del), then deletes the variants it no longer has.
         /// </summary>
         private void CheckVakos(Artikel artikel, ActionValue action)
         {
@@ -243,7 +243,7 @@ namespace Draderel.Scheduler.Tasks
             SetJob($"CheckVakos({artikel})");
             foreach (var vako in artikel.VakoArtikel.ToList())
             {
-                if (action == ActionValue.Delete)
+                if (action == ActionValue.Del)
                     Delete(vako);
                 else
                     HandleVako(vako);
@@ -370,7 +370,7 @@ namespace Draderel.Scheduler.Tasks
                                             errors.ForEach(error => codes.Add(error.Code));
 
                                             UKategorie.Error(unicorn, marketplace.Shop, kategorie,
-                                                ErrorValue.Error,
+                                                ErrorValue.MarketplaceError,
                                                 errors.AsString(), codes);
                                         }
                                     }
@@ -406,7 +406,7 @@ namespace Draderel.Scheduler.Tasks
                                     // variant handling in Set.
                                     var asDelete = errors.Any(error => error.Code == ItemError.Kategorien.CategoryNotFound.Code);
                                     UKategorie.Error(unicorn, marketplace.Shop, kategorie,
-                                        ErrorValue.Error,
+                                        ErrorValue.MarketplaceError,
                                         errors.AsString(), codes, asDelete);
 
                                     countDownAction.CountDown(false);
@@ -554,7 +554,7 @@ namespace Draderel.Scheduler.Tasks
           else
           {
             Log.Transaction("Assert error: kategorie {0}", kategorie);
-            UKategorie.Error(unicorn, marketplace.Shop, kategorie, ErrorValue.Assert, errorMessage, errorCodes);
+            UKategorie.Error(unicorn, marketplace.Shop, kategorie, ErrorValue.AssertError, errorMessage, errorCodes);
             Log.Verbose("Assert error on {0}: {1}", kategorie, errorMessage);
           }
         }

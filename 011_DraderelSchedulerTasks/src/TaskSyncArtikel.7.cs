@@ -438,11 +438,11 @@ namespace Draderel.Scheduler.Tasks
 					// Errors are written to the variant table when T is a VakoArtikel type,
 					// otherwise to the article table.
 					if(typeof(VakoArtikel).IsAssignableFrom(typeof(T))) {
-						UVariant.Error(unicorn, marketplace.Shop, t as VakoArtikel, ErrorValue.BinaryFromAssert, errorString, errorCodes);
+						UVariant.Error(unicorn, marketplace.Shop, t as VakoArtikel, ErrorValue.AssertError, errorString, errorCodes);
 						Log.Transaction("Assert error: variant/vako {0}", t);
 					}
 					else {
-						UArtikel.Error(unicorn, marketplace.Shop, t, ErrorValue.BinaryFromAssert, errorString, errorCodes);
+						UArtikel.Error(unicorn, marketplace.Shop, t, ErrorValue.AssertError, errorString, errorCodes);
 						Log.Transaction("Assert error: artikel {0}", t);
 					}
 				}
@@ -450,11 +450,11 @@ namespace Draderel.Scheduler.Tasks
 			else {
 
 				if(typeof(VakoArtikel).IsAssignableFrom(typeof(T))) {
-					UVariant.Error(unicorn, marketplace.Shop, t as VakoArtikel, ErrorValue.BinaryFromAssert, errorString, errorCodes);
+					UVariant.Error(unicorn, marketplace.Shop, t as VakoArtikel, ErrorValue.AssertError, errorString, errorCodes);
 					Log.Transaction("Assert error: variant/vako {0}", t);
 				}
 				else {
-					UArtikel.Error(unicorn, marketplace.Shop, t, ErrorValue.BinaryFromAssert, errorString, errorCodes);
+					UArtikel.Error(unicorn, marketplace.Shop, t, ErrorValue.AssertError, errorString, errorCodes);
 					Log.Transaction("Assert error: artikel {0}", t);
 				}
 			}
@@ -473,7 +473,7 @@ namespace Draderel.Scheduler.Tasks
 				onValid(vakoArtikel);
 			}
 			else {
-				UVariant.Error(unicorn, marketplace.Shop, vakoArtikel, ErrorValue.BinaryFromAssert, errorString, errorCodes);
+				UVariant.Error(unicorn, marketplace.Shop, vakoArtikel, ErrorValue.AssertError, errorString, errorCodes);
 				Log.Transaction("Assert error on {0}: {1}", vakoArtikel, errorString);
 			}
 		}

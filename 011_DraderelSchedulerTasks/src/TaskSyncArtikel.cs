@@ -500,9 +500,23 @@ namespace Draderel.Scheduler.Tasks
                 switch (syncType)
                 {
                     case SyncType.Full:
+                    case SyncType.LazyAdd:
                         // Full syncs filter out unreleased products only when the marketplace does
                         // not emulate the product list itself.
-                        count += Check(ActionValue.Artikel, !marketplace.Supports(Features.EmulateArtikelList));
+                        count += Check(ActionValue.Add, !marketplace.Supports(Features.EmulateArtikelList));
+                        break;
+                    // The services' other syncs read the action their SyncType names.
+                    case SyncType.LazyRest:
+                        count += Check(ActionValue.Mod, false);
+                        break;
+                    case SyncType.QuickDelete:
+                        count += Check(ActionValue.Del, false);
+                        break;
+                    case SyncType.QuickRestPrio:
+                        count += Check(ActionValue.ModQuickPrio, false);
+                        break;
+                    case SyncType.QuickRest:
+                        count += Check(ActionValue.ModQuick, false);
                         break;
                     case SyncType.Price:
                         count += Check(ActionValue.ArtikelUpdatePreis, false);
@@ -799,7 +813,7 @@ namespace Draderel.Scheduler.Tasks
                     Log.Error(e);
 
                     CheckForInterruptFlag();
-                }, marketplace.MaxPicturesOnMarketplace, marketplace.SteuerRelevantesLand, SyncType == SyncType.Full);
+                }, marketplace.MaxPicturesOnMarketplace, marketplace.SteuerRelevantesLand, SyncType == SyncType.Full || SyncType == SyncType.LazyAdd);
 
             return count;
         }

@@ -333,7 +333,7 @@ namespace Draderel.Core.Service
                 {
                     try
                     {
-                        UArtikel.ReScheduleFalseInactive(unicorn, shop, ActionValue.QueueUpdate, "CoreService.InactiveSchedule");
+                        UArtikel.ReScheduleFalseInactive(unicorn, shop, ActionValue.Mod, "CoreService.InactiveSchedule");
                     }
                     catch (Exception e)
                     {
@@ -342,7 +342,7 @@ namespace Draderel.Core.Service
 
                     try
                     {
-                        UVariant.ReScheduleFalseInactive(unicorn, shop, ActionValue.QueueUpdate, "CoreService.InactiveSchedule");
+                        UVariant.ReScheduleFalseInactive(unicorn, shop, ActionValue.Mod, "CoreService.InactiveSchedule");
                     }
                     catch (Exception e)
                     {

@@ -212,7 +212,7 @@ namespace Draderel.Core.Service
 				{
 					try
 					{
-						UArtikel.ReScheduleFalseInactive(unicorn, shop, ActionValue.ReSchedule, "CoreService.InactiveSchedule");
+						UArtikel.ReScheduleFalseInactive(unicorn, shop, ActionValue.Mod, "CoreService.InactiveSchedule");
 					}
 					catch (Exception ex)
 					{
@@ -220,7 +220,7 @@ namespace Draderel.Core.Service
 					}
 					try
 					{
-						UVariant.ReScheduleFalseInactive(unicorn, shop, ActionValue.ReSchedule, "CoreService.InactiveSchedule");
+						UVariant.ReScheduleFalseInactive(unicorn, shop, ActionValue.Mod, "CoreService.InactiveSchedule");
 					}
 					catch (Exception ex)
 					{
@@ -607,7 +607,7 @@ namespace Draderel.Core.Service
 					CoreService coreService = this.service;
 					string itemsLabel = "Artikel";
 					Dictionary<UShop, int> lazyShopModulo = this.service.lazyShopModulo;
-					ActionValue actionValue = ActionValue.LazyTask;
+					ActionValue actionValue = ActionValue.Add;
 					Action<int, DatabaseConnector, UShop, ShopSettings> action;
 					if ((action = this.lazyTaskCallback) == null)
 					{
@@ -624,7 +624,7 @@ namespace Draderel.Core.Service
 					CoreService coreService2 = this.service;
 					string itemsLabel2 = "Artikel";
 					Dictionary<UShop, int> lazyShopModulo2 = this.service.lazyShopModulo;
-					ActionValue actionValue2 = ActionValue.LazyTaskForeign;
+					ActionValue actionValue2 = ActionValue.Mod;
 					Action<int, DatabaseConnector, UShop, ShopSettings> action3;
 					if ((action3 = this.foreignLazyTaskCallback) == null)
 					{

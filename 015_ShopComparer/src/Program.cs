@@ -181,7 +181,7 @@ namespace ShopComparer
 								// Ignored, or when it is Ignored but still marked for deletion;
 								// Uploaded never counts.
 								if (artikel.Status != StatusValue.Uploaded && artikel.Status != StatusValue.Ignored
-								    || (artikel.Status != StatusValue.Uploaded && artikel.Action == ActionValue.Delete))
+								    || (artikel.Status != StatusValue.Uploaded && artikel.Action == ActionValue.Del))
 								{
 									error = artikel.Status + "/" + artikel.Action;
 								}
@@ -219,7 +219,7 @@ namespace ShopComparer
 								if (UArtikel.UpdateFromShopId(unicorn, shop, artikel, bild))
 								{
 									if (bild.Status != StatusValue.Uploaded && bild.Status != StatusValue.Ignored
-										|| (bild.Status != StatusValue.Uploaded && bild.Action == ActionValue.Delete))
+										|| (bild.Status != StatusValue.Uploaded && bild.Action == ActionValue.Del))
 									{
 										error = bild.Status + "/" + bild.Action;
 									}

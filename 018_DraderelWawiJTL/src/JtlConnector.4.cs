@@ -1223,14 +1223,14 @@ namespace Draderel.Wawi.JTL
                 {
                     try
                     {
-                        UArtikel.CheckAction(unicorn, uShop, artikel, false, ActionValue.ArtikelBestellung, false, false, true, null, "JtlConnector.CreateBestellung");
+                        UArtikel.CheckAction(unicorn, uShop, artikel, false, ActionValue.ModQuick, false, false, true, null, "JtlConnector.CreateBestellung");
                     }
                     catch { }
                     try
                     {
                         if (artikel.Parent != null)
                         {
-                            UArtikel.CheckAction(unicorn, uShop, artikel.Parent, false, ActionValue.ArtikelBestellung, false, false, true, null, "JtlConnector.CreateBestellung");
+                            UArtikel.CheckAction(unicorn, uShop, artikel.Parent, false, ActionValue.ModQuick, false, false, true, null, "JtlConnector.CreateBestellung");
                         }
                     }
                     catch { }

@@ -381,9 +381,9 @@ namespace Draderel.Wawi.JTL
                 {
                     Artikel artikel = artikelList[inner]; // Artikel ist das, was in unicorn hinterlegt ist.
 
-                    // ForceNewProduct passes the stored article on without any database lookup or
+                    // Del passes the stored article on without any database lookup or
                     // update.
-                    if (objectAction == ActionValue.ForceNewProduct)
+                    if (objectAction == ActionValue.Del)
                     {
                         try
                         {
@@ -405,10 +405,10 @@ namespace Draderel.Wawi.JTL
                             wawi.Select<TArtikel>()
                                 .Where(TArtikel.Columns.ID, artikel.WawiId);
 
-                        // Update, initial sync and resync load inactive rows too, so the Aktiv
+                        // Mod, Add and ModQuick load inactive rows too, so the Aktiv
                         // check at the inactive branch can send them to onInactiveArtikel; other
                         // actions treat inactive rows as missing.
-                        if (objectAction != ActionValue.UpdateProduct && objectAction != ActionValue.InitialSync && objectAction != ActionValue.ResyncProduct)
+                        if (objectAction != ActionValue.Mod && objectAction != ActionValue.Add && objectAction != ActionValue.ModQuick)
                         {
                             select.Where(TArtikel.Columns.Aktiv, 'Y');
                         }
@@ -437,7 +437,7 @@ namespace Draderel.Wawi.JTL
 
                                 Log.Verbose("... updating artikel finished!");
 
-                                if (objectAction == ActionValue.UpdateProduct || objectAction == ActionValue.InitialSync || objectAction == ActionValue.ResyncProduct)
+                                if (objectAction == ActionValue.Mod || objectAction == ActionValue.Add || objectAction == ActionValue.ModQuick)
                                 {
                                     if (tArtikel.Aktiv == false)
                                     {
@@ -470,7 +470,7 @@ namespace Draderel.Wawi.JTL
                             catch (NotSupportedException exNotSupported)
                             {
                                 Log.Warning("Artikel (" + tArtikel.ArtNr + ") not supported: " + exNotSupported.Message);
-                                UArtikel.Error(unicorn, Shop, new Artikel { WawiId = tArtikel.Id }, ErrorValue.Unsupported, exNotSupported.Message, new List<Int64> { -1 });
+                                UArtikel.Error(unicorn, Shop, new Artikel { WawiId = tArtikel.Id }, ErrorValue.NotSupported, exNotSupported.Message, new List<Int64> { -1 });
                             }
                             catch (ArgumentException exInvalid)
                             {
@@ -534,9 +534,9 @@ namespace Draderel.Wawi.JTL
                 {
                     VakoArtikel vako = artikelList[inner];
 
-                    // ForceNewProduct hands the stored variant on as is, without reading the
+                    // Del hands the stored variant on as is, without reading the
                     // merchandise database.
-                    if (objectAction == ActionValue.ForceNewProduct)
+                    if (objectAction == ActionValue.Del)
                     {
                         try
                         {
@@ -559,7 +559,7 @@ namespace Draderel.Wawi.JTL
                     {
                         // Returning here ends processing of every remaining variant, not just this
                         // one, once the add action is no longer needed.
-                        if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vako, ActionValue.NewProduct))
+                        if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vako, ActionValue.Add))
                         {
                             Log.ReleaseVerbose("HandleVako()syncType == LazyAdd not needet anymore");
                             Log.Verbose("~HandleArtikel({0})", vako);
@@ -571,10 +571,10 @@ namespace Draderel.Wawi.JTL
                     // without a null check, so variants reaching this point must carry a parent.
                     SelectAction<TArtikel> select = wawi.Select<TArtikel>().Where(TArtikel.Columns.ID, vako.Parent.WawiId);
 
-                    // Update, initial sync and resync also load inactive rows so they can be
+                    // Mod, Add and ModQuick also load inactive rows so they can be
                     // reported through onInactiveArtikel; all other actions see only active rows
                     // and treat a missing row as inactive.
-                    if (objectAction != ActionValue.UpdateProduct && objectAction != ActionValue.InitialSync && objectAction != ActionValue.ResyncProduct)
+                    if (objectAction != ActionValue.Mod && objectAction != ActionValue.Add && objectAction != ActionValue.ModQuick)
                     {
                         select.Where(TArtikel.Columns.Aktiv, 'Y');
                     }
@@ -645,7 +645,7 @@ namespace Draderel.Wawi.JTL
                                                 });
                                             }
 
-                                            if (objectAction == ActionValue.UpdateProduct || objectAction == ActionValue.InitialSync || objectAction == ActionValue.ResyncProduct)
+                                            if (objectAction == ActionValue.Mod || objectAction == ActionValue.Add || objectAction == ActionValue.ModQuick)
                                             {
                                                 if (tArtikel.Aktiv == false)
                                                 {
@@ -703,7 +703,7 @@ namespace Draderel.Wawi.JTL
 
                             // Only these three actions can reach here with an inactive row, since
                             // the other actions filtered on Aktiv = 'Y' in the query.
-                            if (objectAction == ActionValue.UpdateProduct || objectAction == ActionValue.InitialSync || objectAction == ActionValue.ResyncProduct)
+                            if (objectAction == ActionValue.Mod || objectAction == ActionValue.Add || objectAction == ActionValue.ModQuick)
                             {
                                 if (tArtikel.Aktiv == false)
                                 {
@@ -729,7 +729,7 @@ namespace Draderel.Wawi.JTL
                         catch (NotSupportedException exNotSupported)
                         {
                             Log.Warning("Artikel (" + tArtikel.ArtNr + ") not supported: " + exNotSupported.Message);
-                            UArtikel.Error(unicorn, Shop, new Artikel { WawiId = tArtikel.Id }, ErrorValue.Unsupported, exNotSupported.Message, new List<Int64> { -1 });
+                            UArtikel.Error(unicorn, Shop, new Artikel { WawiId = tArtikel.Id }, ErrorValue.NotSupported, exNotSupported.Message, new List<Int64> { -1 });
                         }
                         catch (ArgumentException exInvalid)
                         {

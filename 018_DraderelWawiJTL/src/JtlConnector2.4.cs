@@ -1171,7 +1171,7 @@ namespace Draderel.Wawi.JTL
                 {
                     try
                     {
-                        UArtikel.CheckAction(unicorn, shop, artikel, false, ActionValue.Sold, false, false, true, null, "JtlConnector2.CreateBestellung");
+                        UArtikel.CheckAction(unicorn, shop, artikel, false, ActionValue.ModQuick, false, false, true, null, "JtlConnector2.CreateBestellung");
                     }
                     catch
                     {
@@ -1181,7 +1181,7 @@ namespace Draderel.Wawi.JTL
                     {
                         if (artikel.Parent != null)
                         {
-                            UArtikel.CheckAction(unicorn, shop, artikel.Parent, false, ActionValue.Sold, false, false, true, null, "JtlConnector2.CreateBestellung");
+                            UArtikel.CheckAction(unicorn, shop, artikel.Parent, false, ActionValue.ModQuick, false, false, true, null, "JtlConnector2.CreateBestellung");
                         }
                     }
                     catch

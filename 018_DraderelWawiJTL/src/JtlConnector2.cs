@@ -167,7 +167,7 @@ namespace Draderel.Wawi.JTL
             if(uArtikel != null)
                 foreach(Artikel artikel in uArtikel)
                 {
-                    if(objectAction == ActionValue.delete)
+                    if(objectAction == ActionValue.Del)
                     {
                         try
                         {
@@ -188,7 +188,7 @@ namespace Draderel.Wawi.JTL
                         SelectAction<Table.TArtikel2> selectAction = wawi.Select<Table.TArtikel2>().
                         Where(Table.TArtikel2.Columns.ID, artikel.WawiId);
                         
-                        if(objectAction != ActionValue.update && objectAction != ActionValue.insert && objectAction != ActionValue.partUpdate)
+                        if(objectAction != ActionValue.Mod && objectAction != ActionValue.Add && objectAction != ActionValue.ModQuick)
                         {
                             selectAction.Where(Table.TArtikel2.Columns.Aktiv, 'Y');
                         }
@@ -200,7 +200,7 @@ namespace Draderel.Wawi.JTL
                             try
                             {
                                 wArtikel.UpdateArtikel(wawi, unicorn, Shop, supportedLanguages, artikel, supportedFeatures);
-                                if(objectAction == ActionValue.update || objectAction == ActionValue.insert || objectAction == ActionValue.partUpdate)
+                                if(objectAction == ActionValue.Mod || objectAction == ActionValue.Add || objectAction == ActionValue.ModQuick)
                                 {
                                     if(!wArtikel.Aktiv)
                                     {
@@ -229,7 +229,7 @@ namespace Draderel.Wawi.JTL
                                     unicorn,
                                     Shop,
                                     new Artikel() { WawiId = wArtikel.Id },
-                                    ErrorValue.notSupported,
+                                    ErrorValue.NotSupported,
                                     message.Message,
                                     new List<long>() { -1 },
                                     false);
@@ -241,7 +241,7 @@ namespace Draderel.Wawi.JTL
                                     unicorn,
                                     Shop,
                                     new Artikel() { WawiId = wArtikel.Id },
-                                    ErrorValue.notValid,
+                                    ErrorValue.Invalid,
                                     ex.Message,
                                     new List<long>() { -1 },
                                     false);
@@ -284,7 +284,7 @@ namespace Draderel.Wawi.JTL
             if(uEigenschaft != null)
                 foreach(VakoArtikel vakoArtikel in uEigenschaft)
                 {
-                    if(objectAction == ActionValue.delete)
+                    if(objectAction == ActionValue.Del)
                     {
                         try
                         {
@@ -305,7 +305,7 @@ namespace Draderel.Wawi.JTL
                         SelectAction<Table.TArtikel2> selectAction = wawi.Select<Table.TArtikel2>().
                         Where(Table.TArtikel2.Columns.ID, vakoArtikel.Parent.WawiId);
                         
-                        if(objectAction != ActionValue.update && objectAction != ActionValue.insert && objectAction != ActionValue.partUpdate)
+                        if(objectAction != ActionValue.Mod && objectAction != ActionValue.Add && objectAction != ActionValue.ModQuick)
                         {
                             selectAction.Where(Table.TArtikel2.Columns.Aktiv, 'Y');
                         }
@@ -320,7 +320,7 @@ namespace Draderel.Wawi.JTL
                                 
                                 wArtikel.UpdateChild(wawi, unicorn, Shop, supportedLanguages, new Dictionary<long, Artikel>(), vakoArtikel.Parent, vakoArtikel, supportedFeatures, settings);
 
-                                if(objectAction == ActionValue.update || objectAction == ActionValue.insert || objectAction == ActionValue.partUpdate)
+                                if(objectAction == ActionValue.Mod || objectAction == ActionValue.Add || objectAction == ActionValue.ModQuick)
                                 {
                                     if(!wArtikel.Aktiv)
                                     {
@@ -349,7 +349,7 @@ namespace Draderel.Wawi.JTL
                                     unicorn,
                                     Shop,
                                     new Artikel() { WawiId = wArtikel.Id },
-                                    ErrorValue.notSupported,
+                                    ErrorValue.NotSupported,
                                     message.Message,
                                     new List<long>() { -1 },
                                     false);
@@ -361,7 +361,7 @@ namespace Draderel.Wawi.JTL
                                     unicorn,
                                     Shop,
                                     new Artikel() { WawiId = wArtikel.Id },
-                                    ErrorValue.notValid,
+                                    ErrorValue.Invalid,
                                     ex.Message,
                                     new List<long>() { -1 },
                                     false);

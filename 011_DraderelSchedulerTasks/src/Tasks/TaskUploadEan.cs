@@ -279,8 +279,8 @@ namespace Draderel.Scheduler.Tasks.Tasks
 
                                                     // skip if delete action is set
                                                     if (
-                                                        aUArtikel.Action == ActionValue.Inactiavting_And_Deleting ||
-                                                        aUArtikel.Action == ActionValue.Deleting)
+                                                        aUArtikel.Action == ActionValue.Inactive ||
+                                                        aUArtikel.Action == ActionValue.Del)
                                                     {
                                                         UArtikel.ClearFlag(unicorn,
                                                                          uShop,
@@ -324,8 +324,8 @@ namespace Draderel.Scheduler.Tasks.Tasks
 
 
                                                 // skip if delete action is set
-                                                if (aUArtikel.Action == ActionValue.Inactiavting_And_Deleting ||
-                                                    aUArtikel.Action == ActionValue.Deleting) {
+                                                if (aUArtikel.Action == ActionValue.Inactive ||
+                                                    aUArtikel.Action == ActionValue.Del) {
                                                     UArtikel.ClearFlag(unicorn,
                                                                        uShop,
                                                                        aUArtikel.ToArtikel(),

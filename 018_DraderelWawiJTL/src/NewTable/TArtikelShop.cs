@@ -322,8 +322,8 @@ namespace Draderel.Wawi.JTL.NewTable
                             ExceptionUtils.DoCatched(
                                                      () => { result.Add(artikel,
                                                                         bestand <= (decimal)Common.Artikel.QuickPrioLimit
-                                                                                ? ActionValue.InsertHighPriority
-                                                                                : ActionValue.InsertLowPriority); },
+                                                                                ? ActionValue.ModQuickPrio
+                                                                                : ActionValue.ModQuick); },
                                                      useOwnTransaction: false);
                         }
                     }
@@ -368,7 +368,7 @@ namespace Draderel.Wawi.JTL.NewTable
         public static Dictionary<Artikel, ActionValue> GetFull(DatabaseConnector wawi, WawiShop wawiShop)
         {
             // Builds the full queue: rows of the shop with cInet 'Y' whose nAktion is none of
-            // QuickActions. Every entry gets UpdateHighPriority.
+            // QuickActions. Every entry gets Mod.
             var result = new Dictionary<Artikel, ActionValue>();
 
             if (wawiShop.WawiId >= 0)
@@ -424,7 +424,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                                              };
                                                              // A duplicate article key throws inside DoCatched,
                                                              // so only the first occurrence is kept.
-                                                             result.Add(ar, ActionValue.UpdateHighPriority);
+                                                             result.Add(ar, ActionValue.Mod);
                                                          }, useOwnTransaction: false);
                             }
                             else
@@ -433,7 +433,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                                          () =>
                                                          {
                                                              var a = new Artikel { WawiId = artikelshop.Artikel };
-                                                             result.Add(a, ActionValue.UpdateHighPriority);
+                                                             result.Add(a, ActionValue.Mod);
                                                          }, useOwnTransaction: false);
                             }
                         }

@@ -151,7 +151,7 @@ namespace Draderel.Wawi.JTL.NewTable
 						// logged, so the first entry is the one that stays.
 						ExceptionUtils.DoCatched (
 							delegate {
-							result.Add (new Kategorie { WawiId = value.Kategorie }, ActionValue.Update);
+							result.Add (new Kategorie { WawiId = value.Kategorie }, ActionValue.Mod);
 							}, false, Log.LogLevel.Info);
 					}
 				}

@@ -203,14 +203,14 @@ namespace Draderel.Wawi.JTL.NewTable
                             ExceptionUtils.DoCatched(delegate()
                             {
                                 result.Add(new Artikel() { WawiId = tQueue.Wert,
-                                    Parent = new Artikel() { WawiId = parent.VaterArtikel } }, ActionValue.Update);
+                                    Parent = new Artikel() { WawiId = parent.VaterArtikel } }, ActionValue.Mod);
                             });
                         }
                         else
                         {
                             ExceptionUtils.DoCatched(delegate()
                             {
-                                result.Add(new Artikel() { WawiId = tQueue.Wert }, ActionValue.Update);
+                                result.Add(new Artikel() { WawiId = tQueue.Wert }, ActionValue.Mod);
                             });
                         }
                     }
@@ -244,7 +244,7 @@ namespace Draderel.Wawi.JTL.NewTable
                     {
                         ExceptionUtils.DoCatched(delegate()
                         {
-                            result.Add(new Kategorie() { WawiId = tQueue.Wert }, ActionValue.Update);
+                            result.Add(new Kategorie() { WawiId = tQueue.Wert }, ActionValue.Mod);
                         });
                     }
                 }

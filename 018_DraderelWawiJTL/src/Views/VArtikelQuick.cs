@@ -13,7 +13,7 @@ namespace Draderel.Wawi.JTL.Views
 
         /// <summary>
         /// Replaces the recorded action with a priority: stock at or below QuickPrioLimit becomes
-        /// update, anything else insert.
+        /// ModQuickPrio, anything else ModQuick.
         /// </summary>
         public static Dictionary<Common.Artikel, ActionValue> GetAll(DatabaseConnector wawi)
         {
@@ -28,7 +28,7 @@ namespace Draderel.Wawi.JTL.Views
                 decimal bestand = 99;
                 ExceptionUtils.DoCatched(() => bestand = VLagerbestandEx.GetLagerbestand(wawi, artikel));
                 // Add failures are swallowed, so a duplicate key keeps the first entry.
-                ExceptionUtils.DoCatched(() => result.Add(artikel, bestand <= Common.Artikel.QuickPrioLimit ? ActionValue.update : ActionValue.insert));
+                ExceptionUtils.DoCatched(() => result.Add(artikel, bestand <= Common.Artikel.QuickPrioLimit ? ActionValue.ModQuickPrio : ActionValue.ModQuick));
             }
 
             return result;

@@ -873,6 +873,7 @@ namespace Draderel.Common.Database.Unicorn
     /// </summary>
     public static ActionValue CheckAction(DatabaseConnector unicorn, UShop shop, Artikel artikel, bool maxArtikelLimitReached, ActionValue action, bool useShopInsteafOfTrigger, bool supportsVariantEmulation, bool allowErrorRemoving = true, UArtikel uArtikel = null, string caller = "")
     {
+      action = FromChangeCache(action);
       var actualAction = ActionValue.None;
       if (uArtikel == null)
       {
@@ -1071,6 +1072,19 @@ namespace Draderel.Common.Database.Unicorn
 
       return actualAction;
     }
+
+    /// <summary>
+    /// The statuses the Wawi change cache records (VChangeCache: insert, update, delete, change) as
+    /// the actions Accept acts on and the sync reads from cAction.
+    /// </summary>
+    private static ActionValue FromChangeCache(ActionValue status) => status switch
+    {
+      ActionValue.insert => ActionValue.Add,
+      ActionValue.update => ActionValue.Mod,
+      ActionValue.delete => ActionValue.Del,
+      ActionValue.change => ActionValue.ModQuick,
+      _ => status,
+    };
 
     /// <summary>
     /// Maps a requested action onto what the record can take. In progress: always None. Uploaded:
@@ -1292,7 +1306,7 @@ namespace Draderel.Common.Database.Unicorn
             action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
@@ -1388,7 +1402,7 @@ namespace Draderel.Common.Database.Unicorn
             uArtikel.Action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
@@ -1632,7 +1646,7 @@ namespace Draderel.Common.Database.Unicorn
             action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
@@ -2007,7 +2021,7 @@ namespace Draderel.Common.Database.Unicorn
             uArtikel.Action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }

@@ -89,7 +89,7 @@ namespace Draderel.Common.Database.Unicorn
     public static void Error(DatabaseConnector unicorn, UShop shop, Draderel.Common.Interface.Kategorie kategorie, List<ItemError> errors, bool setAdd = false)
     {
       // One MarketplaceAssert among the errors marks the whole batch as an assert, which later
-      // leaves the row Vaporized rather than MarketplaceError.
+      // leaves the row Marketplaced rather than Scheduled for a retry.
       var errorType = errors.Exists(error => error.Type == ErrorValue.MarketplaceAssert) ? ErrorValue.MarketplaceAssert : ErrorValue.MarketplaceError;
 
       Error(unicorn, shop, kategorie, errorType, errors.AsString(), errors.Map(error => error.Code), setAdd);
@@ -121,7 +121,7 @@ namespace Draderel.Common.Database.Unicorn
           else
             uKategorie.Action = ActionValue.Add;
         }
-        uKategorie.Status = error == ErrorValue.MarketplaceAssert ? StatusValue.Vaporized : error == ErrorValue.AssertError ? StatusValue.UnicornError : StatusValue.MarketplaceError;
+        uKategorie.Status = error == ErrorValue.MarketplaceAssert ? StatusValue.Marketplaced : error == ErrorValue.AssertError ? StatusValue.Asserted : StatusValue.Scheduled;
 
         uKategorie.ScheduledReason = error == ErrorValue.MarketplaceAssert ? string.Empty : error == ErrorValue.AssertError ? string.Empty : "UKategorie.Error, ErrorType = " + error.ToString();;
 
