@@ -182,7 +182,7 @@ namespace Draderel.Scheduler.Tasks
 
 			ProcessUtilsSettings.CheckAndThrottleCPU();
 
-			// Only records whose status is AktiveModifiziert are checked against the Wawi.
+			// Only records whose status is Uploaded are checked against the Wawi.
 			UArtikel.ForAll(unicorn, marketplace.Shop, delegate(UArtikel uArtikel)
             {
                 ProcessUtilsSettings.CheckAndThrottleCPU();
@@ -209,7 +209,7 @@ namespace Draderel.Scheduler.Tasks
 						CouldNotDelete(artikel, error);
 					});
 				}
-			}, new StatusValue[1] { StatusValue.AktiveModifiziert });
+			}, new StatusValue[1] { StatusValue.Uploaded });
 		}
 
         private void CheckCrossselling(Artikel artikel)

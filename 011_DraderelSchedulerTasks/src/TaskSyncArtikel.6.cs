@@ -195,10 +195,10 @@ namespace Draderel.Scheduler.Tasks
             marketplace.DeleteeVako(vako.Parent, vako, ignore =>
             {
                 UVariant.Delete(unicorn, marketplace.Shop, vako);
-                // Once the last variant of this parent that is still uploaded or on the shop is
+                // Once the last variant of this parent that is still uploaded is
                 // gone, the parent's own variant record is removed as well. This keeps no parent
                 // row behind without children.
-                if (UVariant.Count(unicorn, marketplace.Shop, vako.Parent, StatusValue.Uploaded, StatusValue.OnShop) == 0)
+                if (UVariant.Count(unicorn, marketplace.Shop, vako.Parent, StatusValue.Uploaded) == 0)
                     UVariant.Delete(unicorn, marketplace.Shop, vako.Parent);
                 Log.Info("Successfully deleted Vako {0}", vako);
                 SetJob($"Successfully deleted Vako {vako}");
@@ -331,11 +331,11 @@ namespace Draderel.Scheduler.Tasks
                                 // find parent kategory shop id
                                 if (add.OberKategorie != null)
                                 {
-                                    // Only a parent already recorded as on the shop gives a shop
+                                    // Only a parent already recorded as uploaded gives a shop
                                     // id. Otherwise the parent's shop id is left unchanged.
                                     var parentCat = UKategorie.GetFromWawiId(unicorn, Shop,
                                         add.OberKategorie,
-                                        StatusValue.OnShop);
+                                        StatusValue.Uploaded);
                                     if (parentCat != null)
                                         add.OberKategorie.ShopId = parentCat.ShopKatId;
                                 }

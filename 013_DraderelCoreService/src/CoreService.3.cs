@@ -544,8 +544,9 @@ namespace Draderel.Core.Service
 								// Shops missing from the map use a modulo of 21.
 								int modulo = shopModulo.Get(shop, 21);
 
-								List<long> artikelTasks = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.ID, modulo, typeof(Artikel).Name, shop, action, StatusValue.Scheduled);
-								List<long> variantTasks = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.ID, modulo, typeof(VakoArtikel).Name, shop, action, StatusValue.Scheduled);
+								// The buckets are taken over kWawiArtId, the column the sync task splits on.
+								List<long> artikelTasks = unicorn.SelectModuloIds<UArtikel>(UArtikel.Columns.WawiArtId, modulo, typeof(Artikel).Name, shop, action, StatusValue.Scheduled);
+								List<long> variantTasks = unicorn.SelectModuloIds<UVariant>(UVariant.Columns.WawiArtId, modulo, typeof(VakoArtikel).Name, shop, action, StatusValue.Scheduled);
 
 								Log.ReleaseVerbose("Found {0} {1} tasks for {2}", artikelTasks.Count, action, shop);
 								Log.ReleaseVerbose("Found {0} {1} vako tasks for {2}", variantTasks.Count, action, shop);

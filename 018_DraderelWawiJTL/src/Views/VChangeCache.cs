@@ -43,8 +43,9 @@ namespace Draderel.Wawi.JTL.Views
 
         public ActionValue? Status
         {
-            // Unknown or empty status text decodes to none.
-            get { return TextUtils.ToString(this[(int) Columns.Status]).DecodeEnum(ActionValue.none); }
+            // Unknown or empty status text decodes to none. The cell is read as object: the
+            // table's indexer is dynamic, and an extension call does not bind on a dynamic value.
+            get { return TextUtils.ToString((object) this[(int) Columns.Status]).DecodeEnum(ActionValue.none); }
             set { this[(int) Columns.Status] = value.ToString(); }
         }
 
