@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Interface;
 using Draderel.Common.Settings;
+using Draderel.Marketplace;
 using Draderel.Scheduler.Executor;
 using Draderel.Scheduler.Tasks;
+using Draderel.Wawi.JTL;
 using Xunit;
 
 namespace Draderel.Tests.Scheduler
@@ -129,6 +132,41 @@ namespace Draderel.Tests.Scheduler
 			{
 				Assert.True(log.IndexOf(steps[i], StringComparison.Ordinal) >= 0, steps[i]);
 				if (i > 0) Assert.True(log.IndexOf(steps[i - 1], StringComparison.Ordinal) < log.IndexOf(steps[i], StringComparison.Ordinal), steps[i]);
+			}
+		}
+
+		private class RecordingJtl : JtlConnector
+		{
+			public readonly List<ActionValue> Asked = new List<ActionValue>();
+
+			public RecordingJtl(UShop shop) : base(shop) { }
+
+			public override void GetArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<Artikel> onArtikel, System.Action<Artikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand) => Asked.Add(objectAction);
+
+			public override void GetVakoArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<VakoArtikel> onArtikel, System.Action<VakoArtikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeedet) => Asked.Add(objectAction);
+		}
+
+		[Fact]
+		public void ServiceSyncs_ReadTheActionsTheirServicesBucketAndSchedule()
+		{
+			var expected = new Dictionary<SyncType, ActionValue>
+			{
+				[SyncType.LazyAdd] = ActionValue.Add, // Core lazy tasks (ActionValue.Add buckets)
+				[SyncType.LazyRest] = ActionValue.Mod, // Core foreign lazy tasks (ActionValue.Mod buckets)
+				[SyncType.QuickDelete] = ActionValue.Del, // DeletionService (Del and Inactive buckets)
+				[SyncType.QuickRestPrio] = ActionValue.ModQuickPrio, // StockService
+				[SyncType.QuickRest] = ActionValue.ModQuick, // StockService
+			};
+			foreach (var pair in expected)
+			{
+				var shop = Shop(3);
+				var task = Sync(pair.Key, 3, 1, 0);
+				var jtl = new RecordingJtl(shop);
+				typeof(TaskSyncArtikel).GetField("jtl", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(task, jtl);
+				typeof(TaskSyncArtikel).GetField("marketplace", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(task, MarketplaceConnectors.Create(shop));
+				typeof(TaskSyncArtikel).GetMethod("DoWork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(task, null);
+
+				Assert.Equal(new[] { pair.Value, pair.Value }, jtl.Asked.ToArray());
 			}
 		}
 
