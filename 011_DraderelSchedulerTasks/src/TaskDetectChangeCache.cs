@@ -604,7 +604,7 @@ namespace Draderel.Scheduler.Tasks
 
                                                 // In the full pass the action value comes from the
                                                 // view entry itself (the change cache's status, which
-                                                // CheckAction reads as Add, Mod, Del or ModQuick). The vako flag is always false
+                                                // CheckAction reads as Mod, Del or ModQuick). The vako flag is always false
                                                 // in this trigger path.
                                                 if (UArtikel.CheckAction(unicorn, shop, artikel, currentCount >= maxCount, item.Value, false, false, false, null, "TaskDetectChangeCache (at article changes (lazy))") == ActionValue.Add)
                                                 {

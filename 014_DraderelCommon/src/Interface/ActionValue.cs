@@ -3,7 +3,8 @@ namespace Draderel.Common.Interface
     /// <summary>
     /// Pending action for a synced item, ordered from None to Inactive; the names after Inactive are
     /// those other parts use. insert, update, delete and change (none when empty) are the statuses
-    /// the Wawi change cache records; UArtikel.CheckAction reads them as Add, Mod, Del and ModQuick.
+    /// the Wawi change cache records; UArtikel.CheckAction reads insert and update
+    /// as Mod, delete as Del and change as ModQuick.
     /// Set and Save mark a success without a further action. Names are stored as text, so each
     /// member has its own value.
     /// </summary>

@@ -1075,12 +1075,13 @@ namespace Draderel.Common.Database.Unicorn
 
     /// <summary>
     /// The statuses the Wawi change cache records (VChangeCache: insert, update, delete, change) as
-    /// the actions Accept acts on and the sync reads from cAction.
+    /// the actions Accept acts on and the sync reads from cAction. An insert is taken as a Mod, which
+    /// Accept turns into an Add for an article not uploaded yet (CheckAction only records an Add
+    /// on an uploaded article without a pending action, and schedules nothing).
     /// </summary>
     private static ActionValue FromChangeCache(ActionValue status) => status switch
     {
-      ActionValue.insert => ActionValue.Add,
-      ActionValue.update => ActionValue.Mod,
+      ActionValue.insert or ActionValue.update => ActionValue.Mod,
       ActionValue.delete => ActionValue.Del,
       ActionValue.change => ActionValue.ModQuick,
       _ => status,
