@@ -618,8 +618,8 @@ namespace Draderel.Core.Service
 					{
 						action2 = (this.lazyTaskDoneCallback = new Action<object>(this.service.OnLazyAdd));
 					}
-					// Local and foreign lazy tasks share the same per-shop modulo map and run one
-					// after the other, local first.
+					// The lazy Add and Mod tasks share the same per-shop modulo map and run one
+					// after the other, Add first.
 					coreService.ForEachShop(itemsLabel, lazyShopModulo, actionValue, action, action2);
 					CoreService coreService2 = this.service;
 					string itemsLabel2 = "Artikel";
