@@ -880,11 +880,11 @@ namespace Draderel.Marketplace
                     onSuccess.Invoke(null);
                     return;
                 }
-                // A category is sent only if no earlier error refused it for good (Vaporized after a
-                // marketplace assert, UnicornError after an own assert), it is not suppressed and
+                // A category is sent only if no earlier error refused it for good (Marketplaced after a
+                // marketplace assert, Asserted after an own assert), it is not suppressed and
                 // not already in progress. Any other case returns CategoryTryLaterAgain.
-                if (uKategorie.Status != StatusValue.Vaporized
-                    && uKategorie.Status != StatusValue.UnicornError
+                if (uKategorie.Status != StatusValue.Marketplaced
+                    && uKategorie.Status != StatusValue.Asserted
                     && !UKategorie.IsSuppressed(unicorn, Shop, kategorie)
                     && uKategorieList.All(k => k.WawiKatId != uKategorie.WawiKatId))
                 {

@@ -195,10 +195,10 @@ namespace Draderel.Scheduler.Tasks
             marketplace.DeleteeVako(vako.Parent, vako, ignore =>
             {
                 UVariant.Delete(unicorn, marketplace.Shop, vako);
-                // Once the last variant of this parent that is still uploaded or on the shop is
+                // Once the last variant of this parent that is still uploaded is
                 // gone, the parent's own variant record is removed as well. This keeps no parent
                 // row behind without children.
-                if (UVariant.Count(unicorn, marketplace.Shop, vako.Parent, StatusValue.Uploaded, StatusValue.OnShop) == 0)
+                if (UVariant.Count(unicorn, marketplace.Shop, vako.Parent, StatusValue.Uploaded) == 0)
                     UVariant.Delete(unicorn, marketplace.Shop, vako.Parent);
                 Log.Info("Successfully deleted Vako {0}", vako);
                 SetJob($"Successfully deleted Vako {vako}");
@@ -235,7 +235,7 @@ namespace Draderel.Scheduler.Tasks
         }
 
         /// <summary>
-        /// Handles every variant of the article (deletes them all on a Delete), then deletes the variants it no longer has.
+        /// Handles every variant of the article (deletes them all on a Del), then deletes the variants it no longer has.
         /// </summary>
         private void CheckVakos(Artikel artikel, ActionValue action)
         {
@@ -243,7 +243,7 @@ namespace Draderel.Scheduler.Tasks
             SetJob($"CheckVakos({artikel})");
             foreach (var vako in artikel.VakoArtikel.ToList())
             {
-                if (action == ActionValue.Delete)
+                if (action == ActionValue.Del)
                     Delete(vako);
                 else
                     HandleVako(vako);
@@ -331,11 +331,11 @@ namespace Draderel.Scheduler.Tasks
                                 // find parent kategory shop id
                                 if (add.OberKategorie != null)
                                 {
-                                    // Only a parent already recorded as on the shop gives a shop
+                                    // Only a parent already recorded as uploaded gives a shop
                                     // id. Otherwise the parent's shop id is left unchanged.
                                     var parentCat = UKategorie.GetFromWawiId(unicorn, Shop,
                                         add.OberKategorie,
-                                        StatusValue.OnShop);
+                                        StatusValue.Uploaded);
                                     if (parentCat != null)
                                         add.OberKategorie.ShopId = parentCat.ShopKatId;
                                 }
@@ -370,7 +370,7 @@ namespace Draderel.Scheduler.Tasks
                                             errors.ForEach(error => codes.Add(error.Code));
 
                                             UKategorie.Error(unicorn, marketplace.Shop, kategorie,
-                                                ErrorValue.Error,
+                                                ErrorValue.MarketplaceError,
                                                 errors.AsString(), codes);
                                         }
                                     }
@@ -406,7 +406,7 @@ namespace Draderel.Scheduler.Tasks
                                     // variant handling in Set.
                                     var asDelete = errors.Any(error => error.Code == ItemError.Kategorien.CategoryNotFound.Code);
                                     UKategorie.Error(unicorn, marketplace.Shop, kategorie,
-                                        ErrorValue.Error,
+                                        ErrorValue.MarketplaceError,
                                         errors.AsString(), codes, asDelete);
 
                                     countDownAction.CountDown(false);
@@ -554,7 +554,7 @@ namespace Draderel.Scheduler.Tasks
           else
           {
             Log.Transaction("Assert error: kategorie {0}", kategorie);
-            UKategorie.Error(unicorn, marketplace.Shop, kategorie, ErrorValue.Assert, errorMessage, errorCodes);
+            UKategorie.Error(unicorn, marketplace.Shop, kategorie, ErrorValue.AssertError, errorMessage, errorCodes);
             Log.Verbose("Assert error on {0}: {1}", kategorie, errorMessage);
           }
         }

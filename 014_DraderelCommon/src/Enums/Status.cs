@@ -23,8 +23,6 @@ namespace Draderel.Common.Enums
         Inventur,
         Problem,
         NichtBestaetigt,
-        Error,
-        Neu,
         Bestellt,
         Versandfertig,
         Unknown,

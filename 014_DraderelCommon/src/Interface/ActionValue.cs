@@ -2,7 +2,11 @@ namespace Draderel.Common.Interface
 {
     /// <summary>
     /// Pending action for a synced item, ordered from None to Inactive; the names after Inactive are
-    /// those other parts use. Names are stored as text, so each member has its own value.
+    /// those other parts use. insert, update, delete and change (none when empty) are the statuses
+    /// the Wawi change cache records; UArtikel.CheckAction reads insert and update
+    /// as Mod, delete as Del and change as ModQuick.
+    /// Set and Save mark a success without a further action. Names are stored as text, so each
+    /// member has its own value.
     /// </summary>
     public enum ActionValue
     {
@@ -14,54 +18,18 @@ namespace Draderel.Common.Interface
         Del,
         Inactive,
         Delete,
-        Added,
-        Update,
         insert,
         update,
-        UpdateProduct,
-        InitialSync,
-        ResyncProduct,
-        Undefined,
-        partUpdate,
         none,
-        CheckAgainst,
         delete,
-        NONE,
-        UPDATE,
         Set,
         Save,
-        Inactiavting_And_Deleting,
-        Deleting,
-        del,
-        add,
-        QueueUpdate,
-        ReSchedule,
-        ForceNewProduct,
-        ArtikelBestellung,
-        Sold,
-        UpdateHighPriority,
-        UpdateNoop,
-        Artikel,
         ArtikelUpdatePreis,
         ArtikelUpdateBestand,
         ArtikelUpdateMindestbestand,
         ArtikelUpdateMerkmale,
         ArtikelUpdateAktiv,
-        Changed,
-        AddVako,
-        DeleteVako,
-        Insert,
-        FatalError,
-        High,
-        Middle,
-        LazyTask,
-        LazyTaskForeign,
-        NewProduct,
         change,
-        InsertHighPriority,
-        InsertLowPriority,
-        SYNC_QUICK_PRIO,
-        SYNC_QUICK,
     }
 
     /// <summary>
@@ -76,16 +44,6 @@ namespace Draderel.Common.Interface
         MarketplaceError,
         MarketplaceAssert,
         AssertError,
-        BinaryFromAssert,
-        Error,
-        Unsupported,
-        notSupported,
-        notValid,
-        Assert,
-        InvalidData,
-        DeleteError,
-        Artikel_nicht_gefunden_bei_Attributen,
-        ErrorCodeStatus,
     }
 
     /// <summary>
@@ -100,32 +58,7 @@ namespace Draderel.Common.Interface
         InProgress,
         Uploaded,
         Expired,
-        Done,
-        Dirty,
-        None,
-        Pending,
-        Active,
-        Transfered,
-        Error,
-        OnHold,
-        OnShop,
-        Success,
-        Open,
         Ignored,
-        afterContentRequest,
-        FailedDone,
-        AktiveModifiziert,
-        Disallowed,
-        Unclassified,
-        Processing,
-        Pending_QueuedForMarketplace,
-        SendToMarketplace,
-        Status_Added_Querverkauf,
-        Status_Not_Added_Querverkauf,
-        ExportEnabled,
-        Vaporized,
-        UnicornError,
-        MarketplaceError,
     }
 
     /// <summary>

@@ -870,6 +870,7 @@ namespace Draderel.Common.Database.Unicorn
     /// </summary>
     public static ActionValue CheckAction(DatabaseConnector unicorn, UShop shop, Artikel artikel, bool maxArtikelLimitReached, ActionValue action, bool useShopInsteafOfTrigger, bool supportsVariantEmulation, bool allowErrorRemoving = true, UArtikel uArtikel = null, string caller = "")
     {
+      action = FromChangeCache(action);
       var actualAction = ActionValue.None;
       if (uArtikel == null)
       {
@@ -1068,6 +1069,20 @@ namespace Draderel.Common.Database.Unicorn
 
       return actualAction;
     }
+
+    /// <summary>
+    /// The statuses the Wawi change cache records (VChangeCache: insert, update, delete, change) as
+    /// the actions Accept acts on and the sync reads from cAction. An insert is taken as a Mod, which
+    /// Accept turns into an Add for an article not uploaded yet (CheckAction only records an Add
+    /// on an uploaded article without a pending action, and schedules nothing).
+    /// </summary>
+    private static ActionValue FromChangeCache(ActionValue status) => status switch
+    {
+      ActionValue.insert or ActionValue.update => ActionValue.Mod,
+      ActionValue.delete => ActionValue.Del,
+      ActionValue.change => ActionValue.ModQuick,
+      _ => status,
+    };
 
     /// <summary>
     /// Maps a requested action onto what the record can take. In progress: always None. Uploaded:
@@ -1289,7 +1304,7 @@ namespace Draderel.Common.Database.Unicorn
             action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
@@ -1385,7 +1400,7 @@ namespace Draderel.Common.Database.Unicorn
             uArtikel.Action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
@@ -1629,7 +1644,7 @@ namespace Draderel.Common.Database.Unicorn
             action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
@@ -2004,7 +2019,7 @@ namespace Draderel.Common.Database.Unicorn
             uArtikel.Action == ActionValue.Inactive ||
             uArtikel.Status == StatusValue.Asserted ||
             uArtikel.Status == StatusValue.Marketplaced ||
-            uArtikel.Status == StatusValue.None)
+            uArtikel.Status == StatusValue.Invalid)
           {
             uArtikel.InactiveReason = artikel.InactiveReason;
           }
