@@ -9,8 +9,9 @@ using Draderel.Installer.Views;
 namespace Draderel.Installer
 {
     /// <summary>
-    /// The setup window: shows the wizard pages one after the other (database, then finish) and
-    /// passes itself to each page as its wizard. A page moves on by calling PageCompleted.
+    /// The setup window: shows the wizard pages one after the other (database server, database,
+    /// then finish) and passes itself to each page as its wizard. A page moves on by calling
+    /// PageCompleted.
     /// </summary>
     public class MainForm : Form, IWizardViewModel
     {
@@ -31,6 +32,8 @@ namespace Draderel.Installer
             StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(860, 400);
 
+            pages.Add(new ucDatabaseServerPage());
+            pageViewModels.Add(new DatabaseServerPageViewModel());
             pages.Add(new ucDatabaseInitPage());
             pageViewModels.Add(new DatabaseInitPageViewModel());
             pages.Add(new ucFinishPage());
@@ -121,6 +124,22 @@ namespace Draderel.Installer
             }
 
             public object Parameter { get; private set; }
+        }
+
+        /// <summary>
+        /// The database server page is complete once an instance and an sa password are typed.
+        /// </summary>
+        private class DatabaseServerPageViewModel : IWizardPageViewModel
+        {
+            public bool IsComplete
+            {
+                get { return !string.IsNullOrEmpty(Settings.TempDBHost) && !string.IsNullOrEmpty(Settings.TempDBSaPass); }
+            }
+
+            public bool CanReturn
+            {
+                get { return true; }
+            }
         }
 
         /// <summary>

@@ -14,6 +14,10 @@ namespace Draderel.Installer
         {
             {"txtOptions", new[] {"Optionen", "Options"}},
             {"txtInstallationFolder", new[] {"Installationsverzeichnis", "Installation folder"}},
+            {"txtDatabaseServer", new[] {"Datenbankserver", "Database server"}},
+            {"txtSqlServerInstance", new[] {"SQL Server-Instanz", "SQL Server instance"}},
+            {"txtSaPassword", new[] {"sa-Passwort", "sa password"}},
+            {"txtNext", new[] {"Weiter", "Next"}},
             {"txtDatabase", new[] {"Datenbank", "Database"}},
             {"txtCreateUserAndTables", new[] {"Datenbankbenutzer und Tabellen anlegen", "Create the database user and the tables"}},
             {"txtUser", new[] {"Benutzer", "User"}},
