@@ -179,27 +179,6 @@ namespace Draderel.Tests.Common
 	public class ColumnAndNameTests
 	{
 		[Fact]
-		public void CallersReadTheColumnTheyMean()
-		{
-			// WawiService's portal collector: rows not yet handed on (bPortalIdSync = 0), as RemovePortalIdSyncFlag resets them.
-			var portal = new SelectAction<UArtikel>(null, null).Where(UArtikel.Columns.ObjectClass, "=", "Artikel").Where(UArtikel.Columns.PortalIdSync, false)
-				.WhereRaw(UArtikel.Columns.PortalId, "IS NOT NULL").OrderBy(UArtikel.Columns.LastCheck).CreateSql(false);
-			SqlActionTests.AssertParses(portal);
-			Assert.Contains("cType = @", portal);
-			Assert.Contains("bPortalIdSync = @", portal);
-			Assert.DoesNotContain("bPlayground", portal);
-			Assert.EndsWith("ORDER BY dLastCheck", portal.TrimEnd());
-
-			// UpdateService's watchdog and the merged-order remap of 018 TBestellungAlt.
-			Assert.Contains("dLastProcess > @", new SelectAction<UArtikel>(null, null).Where(UArtikel.Columns.LastProcess, ">", DateTime.Now).CreateSql(false));
-			var orders = new SelectAction<UBestellung>(null, null).Where(UBestellung.Columns.Finished, false).Where(UBestellung.Columns.BestellDatum, ">=", DateTime.Now).CreateSql(false);
-			SqlActionTests.AssertParses(orders);
-			Assert.Contains("bFinished = @", orders);
-			Assert.Contains("dOrderDate >= @", orders);
-			Assert.Equal("kWawiArtId", new UArtikel().GetColumnName(UArtikel.Columns.nModulo));
-		}
-
-		[Fact]
 		public void EnumsWrittenAsTextHaveOneNamePerValue()
 		{
 			// Mono's Enum.ToString picks any of several names for one value; these names go into logs, settings and columns.

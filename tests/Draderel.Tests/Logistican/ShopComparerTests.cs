@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Draderel.Common;
 using Draderel.Common.Database;
 using Xunit;
 
@@ -11,6 +12,7 @@ namespace Draderel.Tests.Logistican
         public void StopsAtTheDatabaseBeforeAskingAnything()
         {
             // no add-on database here: Main fails while connecting, before "Show? y/n" reads a line
+            RegistryAccess.Get(true); // the instance key that holds the login, created as the product creates it
             var input = new StringReader("y\ny\n");
             var stdin = Console.In;
             Console.SetIn(input);

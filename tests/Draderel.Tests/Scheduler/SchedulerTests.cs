@@ -108,6 +108,8 @@ namespace Draderel.Tests.Scheduler
 		[Fact]
 		public void TaskSyncArtikel_Start_WithoutServer_RunsCreateWorkDeleteJobAndDestroyInThisOrder()
 		{
+			// with the instance key the task's connector holds a login, so DeleteJob reaches the database and logs its failure
+			RegistryAccess.Get(true);
 			var output = new StringWriter();
 			var console = Console.Out;
 			Console.SetOut(output);

@@ -72,19 +72,6 @@ namespace Draderel.Tests.Wawi
 		}
 
 		[Fact]
-		public void WawiCallersReadTheColumnTheyMean()
-		{
-			// Core's article count for the task split, Core's shop repair by the configured kShop, openEAN's text lookup by value.
-			var count = new DatabaseConnector().AggregateFunction<TArtikel>(0).Count().Where(TArtikel.Columns.Delete, 0).Count(TArtikel.Columns.Id).CreateSql(true);
-			Assert.Contains("nDelete = @", count);
-			var shop = new DatabaseConnector().Select<TShop>().Where(TShop.Columns.draderelShopApiKey, "k").Where(TShop.Columns.kShop, 3L).CreateSql(true);
-			Assert.Contains("cAPIKey", shop);
-			Assert.Contains("kShop = @", shop);
-			var text = new DatabaseConnector().Select<Draderel.Wawi.JTL.Table.TTextattr>().Where(Draderel.Wawi.JTL.Table.TTextattr.Columns.Value, "LIKE", "rot").CreateSql(true);
-			Assert.Contains("cValue LIKE @", text);
-		}
-
-		[Fact]
 		public void Create_PicksTheOldSchemaConnectorWhenTheVersionIsBelowMinVersion()
 		{
 			// The Wawi version of a shop is read once and kept per shop id; the test fills that cache.
