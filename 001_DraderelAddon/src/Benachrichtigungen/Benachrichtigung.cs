@@ -81,6 +81,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						{
 							sending.Between = logistiker.Between;
 						}
+						var logistikparter = sending.Logistikparter;
 						sending.Logistikparter = logistiker.Name;
 						// EU recipients are only messaged strictly between 07:00 and 18:00 local
 						// server time; outside that window the shipment is left unrecorded and
@@ -128,6 +129,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						}
 						// Saved even when sending failed or no channel applied; sms and email then
 						// stay null, and the shipment is still not offered again.
+						sending.Logistikparter = logistikparter;
 						DatabaseConnector.DoWith(unicorn =>
 						{
 							UBenachrichtigung.Save(unicorn, shop,sending,email,sms);
@@ -180,6 +182,10 @@ namespace Draderel.Addon.Benachrichtigungen
 				input = "00" + input.Substring(1);
 			}
 			input = new Regex("[^\\d]").Replace(input, string.Empty);
+			if (input.Length == 0)
+			{
+				return string.Empty;
+			}
 			if (!input.StartsWith("00"))
 			{
 				// National format: the leading trunk digit is dropped and replaced by the country
