@@ -107,8 +107,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						{
 							try
 							{
-								SMS.Send(sending, shop);
-								sms = sending.Kunde.Mobil;
+								sms = SMS.Send(sending, shop) ? sending.Kunde.Mobil : null;
 							}
 							catch (Exception ex)
 							{
@@ -119,8 +118,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						{
 							try
 							{
-								EMail.Send(sending, shop);
-								email = sending.Kunde.Email;
+								email = EMail.Send(sending, shop) ? sending.Kunde.Email : null;
 							}
 							catch (Exception ex)
 							{

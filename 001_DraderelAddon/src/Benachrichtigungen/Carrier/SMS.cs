@@ -137,6 +137,7 @@ namespace Draderel.Addon.Benachrichtigungen.Carrier
 					catch (Exception ex)
 					{
 						Log.Warning(ex);
+						return false;
 					}
 
 					if (callback != null && callback.Length >= 2 && TextUtils.HasContent(callback[1]))
