@@ -351,8 +351,8 @@ namespace Draderel.Addon.Katalogdaten.icecat
                         Log.Warning(ex.Message);
                     }
 
-                    // New attribute: the text value is saved first and then found again by its
-                    // value, and its Id is linked to a new TAttribut row for the article.
+                    // New attribute: the text value is saved first and then read back by its
+                    // Id, which is linked to a new TAttribut row for the article.
                     if (wAttribut == null)
                     {
                         TTextattr textAttribut = new TTextattr();
@@ -362,10 +362,8 @@ namespace Draderel.Addon.Katalogdaten.icecat
                         TTextattr ntextAttribut = new TTextattr();
                         try
                         {
-                            // LIKE with the raw value makes any % or _ in the value act as
-                            // wildcards, so the first match may be a different text row.
                             ntextAttribut = wawi.Select<TTextattr>()
-                              .Where(TTextattr.Columns.Value, "LIKE", attribut.Wert)
+                              .Where(TTextattr.Columns.Id, textAttribut.Id)
                               .ExecuteFirst();
                         }
                         catch (Exception ex)
@@ -414,7 +412,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                             try
                             {
                                 ntextAttribut = wawi.Select<TTextattr>()
-                                  .Where(TTextattr.Columns.Value, "LIKE", attribut.Wert)
+                                  .Where(TTextattr.Columns.Id, textAttribut.Id)
                                   .ExecuteFirst();
                             }
                             catch (Exception ex)
