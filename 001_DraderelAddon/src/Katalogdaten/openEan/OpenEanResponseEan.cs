@@ -16,6 +16,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
             var available = new List<string>();
             var notAvailable = new List<string>();
             var divison = false;
+            Success = SuccessValue.NotFound;
 
             foreach (var line in Regex.Split(response, "\r\n|\r|\n"))
             {
