@@ -74,6 +74,7 @@ namespace Draderel.Addon.Katalogdaten.unicornEAN.Communication
         {
             var parameterString = string.Empty;
             var parameter = BuildParameters(action, parameterDic);
+            answerIsValid = false;
 
             foreach (var pair in parameter)
             {
