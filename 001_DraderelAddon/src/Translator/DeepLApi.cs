@@ -205,7 +205,7 @@ namespace Draderel.Addon.Translator
                             {
                                 if (attribut.Titels.ContainsKey(targetLanguage))
                                     if (attribut.Titels[targetLanguage].HasContent())
-                                        TArtikelAttribut.SetAttributInWawiArticle(wawi, wawiShop, artikel, attribut, attribut.Werte[targetLanguage],
+                                        TArtikelAttribut.SetAttributInWawiArticle(wawi, wawiShop, artikel, attribut, attribut.Titels[targetLanguage],
                                             targetLanguage, false, ArtikelAttributType.WAWIFIELD1);
                             }
                             catch (Exception e)
