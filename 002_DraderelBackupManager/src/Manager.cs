@@ -43,9 +43,9 @@ namespace Draderel.BackupManager {
       Verbose(string.Format("Call with: \n{0}", args.Implode("\n")));
 
       // Arguments are mode, backup location and installation path; with no arguments it backs up
-      // the environment path into the environment path.
+      // the environment path into the backup folder.
       string doWhat = args.Length > 0 ? args[0] : "backup";
-      string backup = args.Length > 1 ? args[1] : UnicornEnvironment.EnvironmentPath;
+      string backup = args.Length > 1 ? args[1] : UnicornEnvironment.BackupFolder;
 
       string path = args.Length > 2 ? args[2] : UnicornEnvironment.EnvironmentPath;
 
@@ -58,8 +58,7 @@ namespace Draderel.BackupManager {
           StopServices(true);
 
           // Mode matching is a substring test, so one argument can name several modes. Restore is
-          // not exclusive: unless the argument also says rollup, the else branch below still runs
-          // a backup after the restore.
+          // not exclusive: if the argument also says rollup, a rollup still runs after the restore.
           if (doWhat.Contains(false, "restore")) {
             ProcessUtils.KillProcesses("Core");
             ProcessUtils.KillProcesses("Draderel");
@@ -90,8 +89,8 @@ namespace Draderel.BackupManager {
             ExecuteRestore(backup, path);
           }
 
-          // Rollup and backup are mutually exclusive; any argument without "rollup", including
-          // "restore", falls through to a backup.
+          // Rollup and backup are mutually exclusive; any argument without "rollup" or "restore"
+          // falls through to a backup.
           if (doWhat.Contains(false, "rollup")) {
             ProcessUtils.KillProcesses("Core");
             ProcessUtils.KillProcesses("Draderel");
@@ -118,7 +117,7 @@ namespace Draderel.BackupManager {
             }
 
             ExecuteRollup(backup, path);
-          } else {
+          } else if (!doWhat.Contains(false, "restore")) {
             ExecuteBackup(backup, path);
           }
             
@@ -301,6 +300,10 @@ namespace Draderel.BackupManager {
 
       // The archive is always built in the default backup folder before it is uploaded.
       string path = Backup();
+      if (path == null) {
+        Log.Error("Backup failed, nothing uploaded");
+        return;
+      }
 
       List<string> backups = Ftp.List(settings.FtpBackupUrl, settings.FtpBackupUser, settings.FtpBackupPass, settings.FtpBackupPort, settings.FtpBackupUsePassiv);
       // Keeps the remote set bounded: with more than 24 files, only the first name in sort order
@@ -322,8 +325,8 @@ namespace Draderel.BackupManager {
     public static string Backup(string zipFolder) { return Backup(zipFolder, UnicornEnvironment.EnvironmentPath); }
 
     /// <summary>
-    /// Returns the zip path even when a step failed, so callers may receive a path to an incomplete
-    /// or missing file; the failure appears only in the log.
+    /// Returns the zip path, or null when a step failed; the failure details appear only in the
+    /// log.
     /// </summary>
     public static string Backup(string zipFolder, string path) {
       Log.Info("Starting backup of {0} to {1}", path, zipFolder);
@@ -362,13 +365,14 @@ namespace Draderel.BackupManager {
           string fileNameNoExt = Path.GetFileNameWithoutExtension(file);
           string fileExt = Path.GetExtension(file);
 
-          // Database server files, anything with "sql" in the extension, and paths containing
-          // "temp" or "rollup" are left out. The tests are substrings of the full path, so a
-          // folder name alone can exclude a whole tree.
+          // Database server files, anything with "sql" in the extension, paths containing
+          // "temp" or "rollup", and the files in the backup folder are left out. The name tests
+          // are substrings of the full path, so a folder name alone can exclude a whole tree.
           if (!fileNameNoExt.Contains(false, "dbserver")
             && !fileExt.Contains(false, "sql")
             && !file.Contains(false, "temp")
-            && !file.Contains(false, "rollup")) {
+            && !file.Contains(false, "rollup")
+            && !IsWithinFolder(zipFolder, file)) {
             Zip.AddFile(zip, file, path);
           }
         }
@@ -388,6 +392,7 @@ namespace Draderel.BackupManager {
       } catch(Exception e) {
         Log.Error("Could not {0}", step);
         Log.Error(e);
+        return null;
       }
 
       return zipFile;
