@@ -414,6 +414,9 @@ namespace Draderel.Updater
 
                 DateTime dTime = DateTime.Now.AddMinutes(delay);
 
+                // An update was found: every further path ends the process via Exit()
+                end = DateTime.MaxValue;
+
                 Version updateVersion = new Version(args.Result.newUpdatePackages[args.Result.newUpdatePackages.Count - 1].releaseInfo.Version);
                 Log.Info("Update found, version {0}", updateVersion);
                 Log.Info("Update found on updateserver: {0}", updateServer.ToString());
@@ -572,7 +575,16 @@ namespace Draderel.Updater
 
                     #region Start download
                     Log.Info("Download update now");
-                    controller.downloadUpdates();
+                    try
+                    {
+                        controller.downloadUpdates();
+                    }
+                    catch (Exception exception)
+                    {
+                        // No download event follows, so the wait ends here
+                        Log.Error(exception);
+                        end = DateTime.Now;
+                    }
                     #endregion
 
                     Timer father = (Timer)s;
@@ -1021,7 +1033,7 @@ namespace Draderel.Updater
                             string[] rollupPoints = Directory.GetFiles(UnicornEnvironment.RollupPath);
                             if (rollupPoints != null && (rollupPoints.Length - applicationSettings.MaxUpdateRollupPoints - 1) > 0)
                             {
-                                Array.Sort(rollupPoints);
+                                Array.Sort(rollupPoints, (a, b) => RollupVersion(a).CompareTo(RollupVersion(b)));
 
                                 var pointsToRemove = new List<string>();
                                 for (int i = 0; i < (rollupPoints.Length - applicationSettings.MaxUpdateRollupPoints - 1); i++)
@@ -1253,6 +1265,14 @@ namespace Draderel.Updater
                 Exit();
             }
             #endregion
+        }
+        #endregion
+
+        #region RollupVersion
+        private static Version RollupVersion(string path)
+        {
+            Version version;
+            return Version.TryParse(Path.GetFileNameWithoutExtension(path), out version) ? version : new Version(0, 0, 0, 0);
         }
         #endregion
 
