@@ -490,7 +490,7 @@ namespace Draderel.Updater
                                         while ((queryLine = queryReader.ReadLine()) != null)
                                         {
                                             Log.ReleaseVerbose("Check line for missing column: {0}", queryLine);
-                                            if (queryLine.ToUpper().Contains(missingColumn.ToUpper()))
+                                            if (Regex.IsMatch(queryLine, @"^\s*[""\[]?" + Regex.Escape(missingColumn) + @"[""\]]?(\s|$)", RegexOptions.IgnoreCase))
                                             {
                                                 Log.ReleaseVerbose("Found column");
                                                 columnQuery = string.Format("ALTER TABLE {0} ADD {1}", tableName, queryLine);
