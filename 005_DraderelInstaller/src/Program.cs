@@ -358,7 +358,7 @@ namespace Draderel.Installer
 
             #region Check cli Arguments
 
-            debug = args.Length > 10;
+            debug = false;
             Log.Info("Starting with the arguments " + MaskSecretArguments(args));
 
             if (debug)
@@ -436,13 +436,13 @@ namespace Draderel.Installer
                 // Holds at most the five option names listed below.
                 Settings.arguments = new Dictionary<string, string>();
 
-                // All arguments are joined with spaces and split on "-". Each piece starting with
+                // All arguments are joined with spaces and split on " -". Each piece starting with
                 // a known name becomes that name's trimmed value. Example: "-instance localhost\X
                 // -sapw p" splits into "", "instance localhost\X " and "sapw p", giving instance =
                 // localhost\X and sapw = p. The same option given twice makes Add throw.
                 foreach (var argument in writeArgument)
                 {
-                    foreach (var arg in args.Implode<string>(@" ").Split(new[] {@"-"}, StringSplitOptions.None))
+                    foreach (var arg in (@" " + args.Implode<string>(@" ")).Split(new[] {@" -"}, StringSplitOptions.None))
                     {
                         if (arg.StartsWith(argument))
                         {

@@ -41,5 +41,16 @@ namespace Draderel.Tests.Installer
 			Assert.DoesNotContain("=> parameter instance is missing!", output);
 			Assert.True(exitCode == -1 || exitCode == 255, "exit code " + exitCode);
 		}
+
+		[Fact]
+		public void HyphenatedHost_AndUnquotedLocationWithSpaces_AreTakenAsTyped()
+		{
+			int exitCode;
+			var output = Run("-instance sql-host -location /tmp/Example Vendor/unicorn 2/hosting copy for the shop one", out exitCode);
+
+			Assert.Contains("instance: sql-host", output);
+			Assert.Contains("location: /tmp/Example Vendor/unicorn 2/hosting copy for the shop one", output);
+			Assert.Contains("=> parameter sapw is missing!", output);
+		}
 	}
 }
