@@ -107,6 +107,7 @@ namespace Draderel.Installer.Views
 
             if (txtUser.Text.Contains(" "))
             {
+                picIsUser.Visible = false;
                 MessageBoxUnicorn.Show(Translator.GetText("txtUsernameHasWhitespaces"));
             }
             else if (txtUser.Text.Contains(".") || txtUser.Text.Contains(",") || txtUser.Text.Contains(":") || txtUser.Text.Contains(";") || txtUser.Text.Contains("-")
@@ -114,6 +115,7 @@ namespace Draderel.Installer.Views
                 || txtUser.Text.Contains("?") || txtUser.Text.Contains("!") || txtUser.Text.Contains("&") || txtUser.Text.Contains("$") || txtUser.Text.Contains("\"")
                 || txtUser.Text.Contains("'") || txtUser.Text.Contains("%") || txtUser.Text.Contains("/") || txtUser.Text.Contains("|"))
             {
+                picIsUser.Visible = false;
                 MessageBoxUnicorn.Show(Translator.GetText("txtUsernameHasSonderzeichen"));
             }
             else if (txtUser.Text.Trim().ToLower().Equals("sa"))
@@ -884,14 +886,14 @@ namespace Draderel.Installer.Views
         }
 
         /// <summary>
-        /// Return tests only that the field is not empty. The full checks are left to
-        /// startButton_Click.
+        /// Return keeps the user icon only if the field is not empty and the name passed the
+        /// checks in txtUser_TextChanged.
         /// </summary>
         private void txtUser_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Return)
             {
-                picIsUser.Visible = txtUser.Text.Trim().Length > 0;
+                picIsUser.Visible = picIsUser.Visible && txtUser.Text.Trim().Length > 0;
 
                 if (picIsUser.Visible && picIsPass.Visible)
                 {
