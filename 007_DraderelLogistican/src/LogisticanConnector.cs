@@ -1453,11 +1453,11 @@ namespace Draderel.Logistican
                                     weekDays.Add(DayOfWeek.Friday);
                                 if (shopSettings.LogisticanPickupNextSaturday)
                                     weekDays.Add(DayOfWeek.Saturday);
-                                // Looks at the next six days, never today, and takes the first one
+                                // Looks at the next seven days, never today, and takes the first one
                                 // whose weekday is enabled. Sunday cannot be enabled, so a
                                 // Saturday-only setting checked on a Monday gives the coming
                                 // Saturday, five days ahead.
-                                for (var j = 1; j < 7; j++)
+                                for (var j = 1; j <= 7; j++)
                                 {
                                     if (weekDays.Contains(DateTime.Today.AddDays(j).DayOfWeek))
                                     {
