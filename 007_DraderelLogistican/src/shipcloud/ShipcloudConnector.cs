@@ -19,8 +19,8 @@ using Newtonsoft.Json;
 namespace Draderel.Logistican.shipcloud
 {
     /// <summary>
-    /// Shipping connector for shipcloud; apiKey is static, so every instance and every call shares
-    /// the key last loaded or checked.
+    /// Shipping connector for shipcloud; apiKey is static and holds the key last loaded, while
+    /// requests use the key of this instance.
     /// </summary>
     public class ShipcloudConnector : LogisticanConnector
     {
@@ -30,6 +30,7 @@ namespace Draderel.Logistican.shipcloud
         public static string apiKey = string.Empty;
 
         private ShipcloudShopSettings shipcloudSettings;
+        private string shopApiKey = string.Empty;
 
         public ShipcloudConnector(UShop shop) : base(shop, Features.Shipment)
         {
@@ -43,6 +44,7 @@ namespace Draderel.Logistican.shipcloud
             // Overwrites the shared static key with this shop's key each time a connector is
             // created.
             apiKey = shopSettings.Access.To<ShipcloudAccess>().ApiKey;
+            shopApiKey = apiKey;
         }
 
         public override List<ILogistiker> SupportedLogistikers()
@@ -61,15 +63,16 @@ namespace Draderel.Logistican.shipcloud
         }
 
         /// <summary>
-        /// A non-null credentials value replaces the shared apiKey even when the check fails, so
-        /// later calls use the tested key.
+        /// A non-null credentials value replaces this instance's key only when the check succeeds;
+        /// otherwise the previous key is kept.
         /// </summary>
         public override bool CheckCredentials(object credentials)
         {
+            string previousKey = shopApiKey;
             try
             {
                 if (credentials != null)
-                    apiKey = credentials as string;
+                    shopApiKey = credentials as string;
 
                 bool success = false;
                 // GetCarriers calls its callbacks synchronously, so success is final before
@@ -77,10 +80,13 @@ namespace Draderel.Logistican.shipcloud
                 GetCarriers(suc => { success = suc.Count > 0; },
                     err => { success = false; });
 
+                if (!success)
+                    shopApiKey = previousKey;
                 return success;
             }
             catch
             {
+                shopApiKey = previousKey;
                 return false;
             }
         }
@@ -160,10 +166,13 @@ namespace Draderel.Logistican.shipcloud
         {
             try
             {
-                // onSuccess is called without returning, so the request still goes out for
-                // tomorrow and onSuccess can fire twice.
+                // A null day needs no pickup request, so onSuccess is called and the method
+                // returns.
                 if (day == null)
+                {
                     onSuccess(labelInfo);
+                    return;
+                }
 
                 var request = new Pickup();
                 // The lowercased logistician name must equal a Carrier member; otherwise
@@ -321,11 +330,11 @@ namespace Draderel.Logistican.shipcloud
                 Dictionary<string, string> heads = new Dictionary<string, string>();
                 heads.Add("Affiliate-ID", AFFILIATEID);
 
-                return HttpUtils.Post(path, parameter, apiKey, string.Empty, System.Text.Encoding.Default,
+                return HttpUtils.Post(path, parameter, shopApiKey, string.Empty, System.Text.Encoding.Default,
                     "application/json", heads, SecurityProtocolLevel.Tls12);
             }
             else
-                return HttpUtils.Post(path, parameter, apiKey, string.Empty, System.Text.Encoding.Default,
+                return HttpUtils.Post(path, parameter, shopApiKey, string.Empty, System.Text.Encoding.Default,
                     "application/json");
         }
 
@@ -346,7 +355,7 @@ namespace Draderel.Logistican.shipcloud
 
             using (var webClient = new WebClient { Proxy = ProxyUtils.DefaultProxy })
             {
-                webClient.Credentials = new System.Net.NetworkCredential(apiKey, string.Empty);
+                webClient.Credentials = new System.Net.NetworkCredential(shopApiKey, string.Empty);
                 try
                 {
                     result = webClient.DownloadString(url);

@@ -19,12 +19,13 @@ namespace Draderel.Tests.Logistican
     public class ShipcloudConnectorTests
     {
         /// <summary>
-        /// Sends https://api.shipcloud.io/... to a listener on this machine instead.
+        /// Sends https://api.shipcloud.io/... to a listener on this machine instead; a prefix is
+        /// registered once per process, so the port of the latest listener is used.
         /// </summary>
         private class ToLocalhost : IWebRequestCreate
         {
-            private readonly int port;
-            public ToLocalhost(int port) { this.port = port; }
+            private static int port;
+            public ToLocalhost(int port) { ToLocalhost.port = port; }
             public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
         }
 
@@ -93,6 +94,47 @@ namespace Draderel.Tests.Logistican
             Assert.Equal("3a186c51d4281acb", created.ShopId);
             Assert.Equal("84168117830018", created.TrackingId);
             Assert.Equal("https://cdn.example/label.pdf", created.LabelUrl);
+        }
+
+        [Fact]
+        public void CreateLabelSignsWithItsOwnKeyAfterAnotherConnectorWasRefusedAKey()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://localhost:{port}/");
+            listener.Start();
+            WebRequest.RegisterPrefix("https://" + ShipcloudConnector.APIURL + "/", new ToLocalhost(port));
+
+            string authorization = null;
+            var server = new Thread(() =>
+            {
+                foreach (var answer in new[] { "{\"error\":\"unauthorized\"}", "{\"id\":\"3a186c51d4281acb\"}" })
+                {
+                    var context = listener.GetContext();
+                    authorization = context.Request.Headers["Authorization"];
+                    var bytes = Encoding.UTF8.GetBytes(answer);
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            });
+            server.Start();
+
+            var connector = new ShipcloudConnector(new UShop());
+            Assert.False(new ShipcloudConnector(new UShop()).CheckCredentials("key-of-another-shop"));
+            var labelInfo = new LabelInfo
+            {
+                Logistiker = new DHL(),
+                Lieferanschrift = new Anschrift { Firma = "Muster GmbH", Adresse = new Adresse { Straße = "Hauptstraße", Land = Land.DE } },
+                Parcels = new[] { new Parcel { Active = true, Chosen = true, Length = 40, With = 30, Height = 20 } }
+            };
+            connector.CreateLabel(labelInfo, l => { }, e => { });
+            server.Join(5000);
+            listener.Stop();
+
+            Assert.Equal("Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(":")), authorization);
         }
     }
 }
