@@ -25,6 +25,8 @@ namespace Draderel.Marketplace.Api.Lokal
 
     private IPlugin plugin;
 
+    private bool binaryStored;
+
     public ApiLokalConnector(UShop shop) : base(shop, "ApiLocal") { }
 
     public override void OnCreate()
@@ -45,6 +47,7 @@ namespace Draderel.Marketplace.Api.Lokal
         Directory.CreateDirectory(path);
       }
 
+      binaryStored = false;
       LoadPlugin(path);
 
       // Features come from the loaded plugin, so this must follow LoadPlugin; it has either set
@@ -68,7 +71,7 @@ namespace Draderel.Marketplace.Api.Lokal
         {
           Directory.CreateDirectory(folder);
         }
-        var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+        var fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
         fs.Write(binaryBytes, 0, binaryBytes.Length);
         fs.Close();
         Log.Info("Stored plugin assembly from database to local filesystem");
@@ -133,11 +136,12 @@ namespace Draderel.Marketplace.Api.Lokal
             Log.Info($"Plugin geladen: {this.plugin.Name}, Version {this.plugin.Version}, Author {this.plugin.Author}");
             var binary = UBinariesShop.LoadBinary(unicorn, Shop, "ApiLocalPluginDll");
             // When the database holds a binary whose version differs from the loaded plugin, the
-            // file is rewritten and discovery starts again from scratch, so the licence check
+            // file is rewritten once and discovery starts again from scratch, so the licence check
             // below runs only for the reloaded plugin.
-            if (binary != null && !this.plugin.Version.Equals(binary.Version))
+            if (binary != null && !binaryStored && !this.plugin.Version.Equals(binary.Version))
             {
               Log.Info("Local plugin assembly version differences from db plugin binary, try to update local assembly now");
+              binaryStored = true;
               // The target path is Plugins\<Herausgeber>\<Pluginname>.dll, which lies inside one
               // of the folders scanned by the catalogs built above.
               StoreBinary(Path.Combine(pathPlugin, re.Access.To<ApiLokalAccess>().Herausgeber, re.Access.To<ApiLokalAccess>().Pluginname + ".dll"), binary.BinaryBytes);              
@@ -209,14 +213,15 @@ namespace Draderel.Marketplace.Api.Lokal
         }
 
         // No exported plugin matched the configured name; a stored binary is written to disk and
-        // discovery is retried before giving up.
+        // discovery is retried once before giving up.
         if (this.plugin == null)
         {          
           var binary = UBinariesShop.LoadBinary(unicorn, Shop, "ApiLocalPluginDll");
           // An empty or missing binary leads straight to PluginNotFoundException instead of
           // writing a zero-length file.
-          if (binary != null && binary.BinaryBytes != null && binary.BinaryBytes.Length >0)
+          if (!binaryStored && binary != null && binary.BinaryBytes != null && binary.BinaryBytes.Length >0)
           {
+            binaryStored = true;
             StoreBinary(Path.Combine(pathPlugin, re.Access.To<ApiLokalAccess>().Herausgeber, re.Access.To<ApiLokalAccess>().Pluginname + ".dll"), binary.BinaryBytes);
             LoadPlugin(pathPlugin);
             return;
