@@ -166,7 +166,7 @@ namespace Draderel.Marketplace.Auvito
                                     urls.Add(artikelBild.Url);
                                 }
                                 else if (artikelBild.Image != null &&
-                                         artikelBild.Image.Length > 0 && artikelBild.Url.HasContent())
+                                         artikelBild.Image.Length > 0)
                                 {
                                     uploadTasks.Add(new ArtikelBildUploadTask(artikelBild, licenceKey));
                                 }
@@ -184,6 +184,8 @@ namespace Draderel.Marketplace.Auvito
                             while (!uploadTask.Finished)
                             {
                             }
+
+                            urls.Clear();
 
                             foreach (var artikelBild in artikel.ArtikelBilder)
                             {
