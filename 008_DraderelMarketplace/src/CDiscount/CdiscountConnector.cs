@@ -230,15 +230,15 @@ namespace Draderel.Marketplace.CDiscount
         }
 
         /// <summary>
-        /// Values are formatted with the current culture, unlike the discount and shipping helpers,
-        /// which force a dot.
+        /// The price is written with a dot, like the discount and shipping helpers; the other
+        /// values use the current culture.
         /// </summary>
         private XElement CreateXElementsStockAndPriceFromArtikel(CdiscountArtikel artikel)
         {
             return new XElement("Offer",
                 new XAttribute("SellerProductId", String.Format("{0}",artikel.WawiId)),
                 new XAttribute("ProductEan", String.Format("{0}", artikel.Ean)),
-                new XAttribute("Price", String.Format("{0}", artikel.Preis)),
+                new XAttribute("Price", String.Format(CultureInfo.InvariantCulture, "{0}", artikel.Preis)),
                 new XAttribute("Stock", String.Format("{0}", artikel.Lagerbestand))
                 );
         }
@@ -309,10 +309,8 @@ namespace Draderel.Marketplace.CDiscount
         /// <summary>
         /// Decides per article whether to create a product, create or update an offer, or only
         /// report a state. Articles flagged PurgeShop or Vako are skipped without any callback.
-        /// Every other article gets exactly one OnSuccess or OnError per call, except offers in
-        /// AddSet or StockAndPrice mode whose check finds no offer and not the expected state;
-        /// those get no callback. Any exception is only logged, so callbacks not yet invoked stay
-        /// unanswered.
+        /// Every other article gets exactly one OnSuccess or OnError per call. Any exception is
+        /// only logged, so callbacks not yet invoked stay unanswered.
         /// </summary>
         private void UploadCreationRequest(IEnumerable<ResultTask<Artikel>> artikelList, CdiscountOffers.OfferCreationModeEnum offerCreationMode)
         {
@@ -422,7 +420,7 @@ namespace Draderel.Marketplace.CDiscount
                             switch (offerCreationMode)
                             {
                                 case CdiscountOffers.OfferCreationModeEnum.StockAndPrice:
-                                    artikel.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
+                                    offerCreationList.Add(artikel);
                                     break;
                                 case CdiscountOffers.OfferCreationModeEnum.Delete:
                                     artikel.OnSuccess(artikel.Item.WawiId.ToString());
@@ -474,8 +472,8 @@ namespace Draderel.Marketplace.CDiscount
                         }
                     }
                 }
-                // offerCreationList only ever holds AddSet items here, because the other modes
-                // answer directly in the switch blocks above.
+                // offerCreationList holds AddSet items, and StockAndPrice items whose offer
+                // exists; deletes answer directly in the switch blocks above.
                 if (offerCreationList.Count > 0)
                 {
                     //handles both creation and delete of offers depending on the "mode" flag
@@ -492,11 +490,10 @@ namespace Draderel.Marketplace.CDiscount
                                 bool productHasOffers = CdiscountOffers.OfferExists(_client, StandardHeaderMessage, result.Item);
 
                                 // Success requires the offer to be absent after a delete, or
-                                // present after AddSet or StockAndPrice. The flag names here are
-                                // the inverse of what they suggest, so keep this mapping if the
-                                // logic is edited.
-                                if ((productHasOffers && offerCreationMode == CdiscountOffers.OfferCreationModeEnum.Delete)
-                                    || (!productHasOffers && (offerCreationMode == CdiscountOffers.OfferCreationModeEnum.AddSet || offerCreationMode == CdiscountOffers.OfferCreationModeEnum.StockAndPrice)))
+                                // present after AddSet or StockAndPrice. productHasOffers is true
+                                // when the offer is present.
+                                if ((!productHasOffers && offerCreationMode == CdiscountOffers.OfferCreationModeEnum.Delete)
+                                    || (productHasOffers && (offerCreationMode == CdiscountOffers.OfferCreationModeEnum.AddSet || offerCreationMode == CdiscountOffers.OfferCreationModeEnum.StockAndPrice)))
                                 {
                                     result.OnSuccess(result.Item.WawiId.ToString());
                                 }
@@ -505,14 +502,14 @@ namespace Draderel.Marketplace.CDiscount
                                     //waiting 5 minutes before next offer is sent and checked
                                     if (offerCreationMode == CdiscountOffers.OfferCreationModeEnum.AddSet || offerCreationMode == CdiscountOffers.OfferCreationModeEnum.StockAndPrice)
                                     {
-                                        if (productHasOffers)
+                                        if (!productHasOffers)
                                         {
                                             SuppressArtikel(unicorn, Shop, result.Item, ArtikelFlag.Vako, TimeSpan.FromMinutes(5));
                                             result.OnError(ItemError.Sonstiges.OfferNotActivatedYet.ToList());
                                         }
 
                                     }
-                                    else if (!productHasOffers && offerCreationMode == CdiscountOffers.OfferCreationModeEnum.Delete)
+                                    else if (productHasOffers && offerCreationMode == CdiscountOffers.OfferCreationModeEnum.Delete)
                                     {
                                         SuppressArtikel(unicorn, Shop, result.Item, ArtikelFlag.Vako, TimeSpan.FromMinutes(5));
                                         result.OnError(ItemError.Sonstiges.WaitingForOfferDeletion.ToList());
