@@ -84,8 +84,8 @@ namespace Draderel.Marketplace.CDiscount
 
             var kunde = new Kunde();
 
-            // Any exception while mapping the customer is logged and an empty Kunde is returned
-            // instead, so callers get a customer object even when fields are missing.
+            // Any exception while mapping the customer is logged and passed on to the caller,
+            // so no order is built with an empty customer.
             try
             {
                 kunde = new Kunde
@@ -129,6 +129,7 @@ namespace Draderel.Marketplace.CDiscount
             catch (Exception e)
             {
                 Log.Warning(e);
+                throw;
             }
 
             return kunde;
