@@ -200,8 +200,17 @@ namespace Draderel.Marketplace.CDiscount
                     break;
             }
 
-            // Only offers returned by the API are checked. An id that comes back missing does not
-            // make the result false, so an empty OfferList returns true.
+            // Every requested id must come back from the API. An id that comes back missing makes
+            // the result false, and each returned offer must be in the expected state.
+            foreach (string sellerProductId in sellerProductIds)
+            {
+                if (!offerListMessage.OfferList.Any(o => o.SellerProductId == sellerProductId))
+                {
+                    Log.Warning(String.Format("Cdiscount offer {0} is offline!", sellerProductId));
+                    returnValue = false;
+                }
+            }
+
             foreach (Offer offer in offerListMessage.OfferList)
             {
                 if (offer.OfferState == offerStateToCheckFor)
