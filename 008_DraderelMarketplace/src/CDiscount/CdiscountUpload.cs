@@ -168,9 +168,8 @@ namespace Draderel.Marketplace.CDiscount
                     throw new Exception($"File Paths faulty: {uploadContentPath}, {zipPath}");
                 }
 
-                // The rels target is /Content/<Type>.xml. For Offers, Purge and StockAndPrice this
-                // is not the name of the content file written above.
-                CreateRelsFile(type.ToString(), GetTempPath(TempPathEnum.Rels, type));
+                // The rels target is /Content/<name>.xml, naming the content file written above.
+                CreateRelsFile(type == PackageTypeEnum.Products ? "Products" : "Offers", GetTempPath(TempPathEnum.Rels, type));
                 CreateContentFile(GetTempPath(TempPathEnum.UploadType, type));
 
 
