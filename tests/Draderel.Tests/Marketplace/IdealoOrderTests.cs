@@ -1,9 +1,12 @@
+using System.Xml.Linq;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Interface;
 using Draderel.Common.Settings;
 using Draderel.Common.Settings.Shops;
+using Draderel.Marketplace.Check24.Helper;
+using Draderel.Marketplace.Exchange.OpenTrans.v2._1;
 using Draderel.Marketplace.Idealo;
 using Newtonsoft.Json;
 using Xunit;
@@ -49,6 +52,31 @@ namespace Draderel.Tests.Marketplace
             // Quantity above one takes the per-item price.
             Assert.Equal(11.50m, artikel.Preis);
             Assert.Equal(23.00m, artikel.GesamtPreis);
+        }
+
+        [Fact]
+        public void Check24OrderWithoutRemarksOrCardData_IsMappedToBestellung()
+        {
+            const string party = "<PARTIES><PARTY><PARTY_ID>K-1</PARTY_ID><PARTY_ROLE>invoice</PARTY_ROLE>"
+                                 + "<ADDRESS><NAME>Erika Muster</NAME><STREET>Hauptstr. 1</STREET><ZIP>10115</ZIP><CITY>Berlin</CITY><COUNTRY_CODED>DE</COUNTRY_CODED>"
+                                 + "<CONTACT_DETAILS><CONTACT_SURNAME>Muster</CONTACT_SURNAME></CONTACT_DETAILS></ADDRESS></PARTY></PARTIES>";
+            const string items = "</ORDER_INFO></ORDER_HEADER><ORDER_ITEM_LIST><ORDER_ITEM><PRODUCT_ID><SUPPLIER_PID>A-1</SUPPLIER_PID></PRODUCT_ID>"
+                                 + "<QUANTITY>2</QUANTITY><PRODUCT_PRICE_FIX><PRICE_AMOUNT>11.50</PRICE_AMOUNT></PRODUCT_PRICE_FIX></ORDER_ITEM></ORDER_ITEM_LIST></ORDER>";
+            var shop = new UShop { Id = 7, Marketplace = Marketplaces.Check24 };
+
+            // One order has no REMARKS at all; the other names card payment but carries no card.
+            var ohneBemerkung = Check24Order.Convert(shop, new ShopSettings(), Order.Load(XDocument.Parse(
+                "<ORDER><ORDER_HEADER><ORDER_INFO><ORDER_ID>C24-1</ORDER_ID>" + party + items)));
+            var ohneKarte = Check24Order.Convert(shop, new ShopSettings(), Order.Load(XDocument.Parse(
+                "<ORDER><ORDER_HEADER><ORDER_INFO><ORDER_ID>C24-2</ORDER_ID><PAYMENT><CASH/></PAYMENT><REMARKS type=\"payment_type\">card</REMARKS>"
+                + party + items)));
+
+            Assert.Equal("C24-1", ohneBemerkung.ShopId);
+            Assert.Equal(Zahlungsart.Check24, ohneBemerkung.Zahlungsart);
+            Assert.Equal("Muster", ohneBemerkung.Kunde.Nachname);
+            Assert.Equal(23.00m, Assert.Single(ohneBemerkung.Artikel).GesamtPreis);
+            Assert.Equal("C24-2", ohneKarte.ShopId);
+            Assert.Equal(Zahlungsart.Kreditkarte, ohneKarte.Zahlungsart);
         }
     }
 }

@@ -22,10 +22,9 @@ namespace Draderel.Marketplace.Check24.Helper
     {
       try
       {
-        // Bezahlt is taken from the shop settings, not from the order. The Remarks indexer is read
-        // here before the null checks below, so a missing remarks collection throws and is caught
-        // by the outer handler.
-        var bestellung = new Bestellung { ShopId = openTransOrder.Id, Shop = shop.Convert(), Bestelldatum = openTransOrder.OrderDate ?? DateTime.Now, Bezahlt = shopSettings.ZahlungUebernehmen, Zahlungsart = MapZahlungsart(openTransOrder.Payment, openTransOrder.Remarks["payment_type"]), BestellStatus = Common.Enums.Status.Bestellt };
+        // Bezahlt is taken from the shop settings, not from the order. The payment_type remark is
+        // read only when present; otherwise the payment type comes from the Payment element.
+        var bestellung = new Bestellung { ShopId = openTransOrder.Id, Shop = shop.Convert(), Bestelldatum = openTransOrder.OrderDate ?? DateTime.Now, Bezahlt = shopSettings.ZahlungUebernehmen, Zahlungsart = MapZahlungsart(openTransOrder.Payment, openTransOrder.Remarks != null && openTransOrder.Remarks.ContainsKey("payment_type") ? openTransOrder.Remarks["payment_type"] : null), BestellStatus = Common.Enums.Status.Bestellt };
 
         // A payment_date not in exactly "yyyy-MM-dd HH:mm:ss" is swallowed by DoCatched and leaves
         // ZahlungsDatum unset.
@@ -59,20 +58,20 @@ namespace Draderel.Marketplace.Check24.Helper
 
           // Card data is copied only when present. Empty strings never overwrite the defaults of
           // ZahlungDaten.
-          if (openTransOrder.Payment?.Card.Holder.HasContent() ?? false) { bestellung.ZahlungDaten.Inhaber = openTransOrder.Payment?.Card.Holder ?? string.Empty; }
-          if (openTransOrder.Payment?.Card.AuthCode.HasContent() ?? false) { bestellung.ZahlungDaten.CVV = openTransOrder.Payment?.Card.AuthCode ?? string.Empty; }
-          if (openTransOrder.Payment?.Card.Number.HasContent() ?? false) { bestellung.ZahlungDaten.Kartennummer = openTransOrder.Payment?.Card.Number ?? string.Empty; }
-          if (openTransOrder.Payment?.Card.RefNumber.HasContent() ?? false) { bestellung.ZahlungsTransactionId = openTransOrder.Payment?.Card.RefNumber ?? string.Empty; }
+          if (openTransOrder.Payment?.Card?.Holder.HasContent() ?? false) { bestellung.ZahlungDaten.Inhaber = openTransOrder.Payment?.Card.Holder ?? string.Empty; }
+          if (openTransOrder.Payment?.Card?.AuthCode.HasContent() ?? false) { bestellung.ZahlungDaten.CVV = openTransOrder.Payment?.Card.AuthCode ?? string.Empty; }
+          if (openTransOrder.Payment?.Card?.Number.HasContent() ?? false) { bestellung.ZahlungDaten.Kartennummer = openTransOrder.Payment?.Card.Number ?? string.Empty; }
+          if (openTransOrder.Payment?.Card?.RefNumber.HasContent() ?? false) { bestellung.ZahlungsTransactionId = openTransOrder.Payment?.Card.RefNumber ?? string.Empty; }
         }
 
         if (bestellung.Zahlungsart == Zahlungsart.Lastschrift)
         {
           bestellung.ZahlungDaten = new ZahlungDaten();
 
-          if (openTransOrder.Payment?.Account.Holder.HasContent() ?? false) { bestellung.ZahlungDaten.Inhaber = openTransOrder.Payment?.Account.Holder ?? string.Empty; }
-          if (openTransOrder.Payment?.Account.BankAccount.HasContent() ?? false) { bestellung.ZahlungDaten.IBAN = openTransOrder.Payment?.Account.BankAccount ?? string.Empty; }
-          if (openTransOrder.Payment?.Account.BankCode.HasContent() ?? false) { bestellung.ZahlungDaten.BIC = openTransOrder.Payment?.Account.BankCode ?? string.Empty; }
-          if (openTransOrder.Payment?.Account.BankName.HasContent() ?? false) { bestellung.ZahlungDaten.Bank = openTransOrder.Payment?.Account.BankName ?? string.Empty; }
+          if (openTransOrder.Payment?.Account?.Holder.HasContent() ?? false) { bestellung.ZahlungDaten.Inhaber = openTransOrder.Payment?.Account.Holder ?? string.Empty; }
+          if (openTransOrder.Payment?.Account?.BankAccount.HasContent() ?? false) { bestellung.ZahlungDaten.IBAN = openTransOrder.Payment?.Account.BankAccount ?? string.Empty; }
+          if (openTransOrder.Payment?.Account?.BankCode.HasContent() ?? false) { bestellung.ZahlungDaten.BIC = openTransOrder.Payment?.Account.BankCode ?? string.Empty; }
+          if (openTransOrder.Payment?.Account?.BankName.HasContent() ?? false) { bestellung.ZahlungDaten.Bank = openTransOrder.Payment?.Account.BankName ?? string.Empty; }
         }
 
         // Parties are checked only after the payment fields are set, so an order without parties
