@@ -230,7 +230,7 @@ namespace Draderel.Marketplace.Crowdfox
 
 														Preis = Convert.ToDecimal(csv[i, "price"].Replace("\"", string.Empty).Replace(",", "."), CultureInfo.InvariantCulture),
 
-														GesamtPreis = Convert.ToDecimal(csv[i, "price"].Replace("\"", string.Empty).Replace(",", "."), CultureInfo.InvariantCulture),
+														GesamtPreis = Convert.ToDecimal(csv[i, "price"].Replace("\"", string.Empty).Replace(",", "."), CultureInfo.InvariantCulture) * Convert.ToInt32(csv[i, "qty"].Replace("\"", string.Empty)),
 													};
 
 													// The SKU is matched first as a variant under a
