@@ -120,13 +120,14 @@ namespace Draderel.Marketplace.DaWanda
         {
             RequestResult result;
             int count;
+            var seen = new HashSet<string>();
             do
             {
                 try
                 {
                     // The same first page of up to 500 products is requested on each pass. The
-                    // loop ends only when a response holds no `product` element, the request
-                    // fails, or the body is empty.
+                    // loop ends when a response holds no `product` element not seen before, the
+                    // request fails, or the body is empty.
                     result = Request("GET", "products" + $"?v={APIVERSION}&limit=500", null);
                 }
                 catch (WebException ex)
@@ -155,9 +156,10 @@ namespace Draderel.Marketplace.DaWanda
                 count = 0;
                 while (xmlDoc.ReadToFollowing("product"))
                 {
-                    count++;
-
                     var shopId = xmlDoc.GetAttribute("id");
+                    if (!seen.Add(shopId)) continue;
+
+                    count++;
                     var itemNo = -1L;
                     // A SKU that is not a number fails `TryParse` and yields 0. That 0, like a
                     // literal SKU of "0", is turned into -1 to mark the product as having no Wawi
@@ -346,9 +348,9 @@ namespace Draderel.Marketplace.DaWanda
                         var result = Request("PUT", $"products/{shopId}?v={APIVERSION}", articleXML);
                         var response = result.Convert<Draderel.Marketplace.DaWanda.Schema.response>(Shop);
                         // Both the HTTP success and the `status` field of the answer must say
-                        // success. `response` is null when conversion fails, and this line then
-                        // throws.
-                        if (result.Success && response.status.ToLower().Trim() == "success")
+                        // success. `response` is null when conversion fails, which counts as a
+                        // failure.
+                        if (result.Success && response != null && response.status.ToLower().Trim() == "success")
                         {
                             task.OnSuccess(shopId);
                         }
@@ -725,7 +727,7 @@ namespace Draderel.Marketplace.DaWanda
                     if (artikel.Beschreibung.HasContent())
                         pt.description = TextUtils.Cut(GetNewLineString(artikel.Beschreibung), 4999, Points.Dreipunkt, true);
 
-                    if (!pt.description.HasContent() && artikel.Bezeichnungen != null)
+                    if (!pt.description.HasContent() && artikel.Beschreibungen != null)
                     {
                         foreach (var desc2 in artikel.Beschreibungen)
                         {
@@ -1690,7 +1692,7 @@ namespace Draderel.Marketplace.DaWanda
                                 xbestellung.Lieferanschrift.Firma = aBest.shipping_address.company;
                             }
 
-                            switch (aBest.payment_info[0].payment_method_id)
+                            switch (aBest.payment_info != null && aBest.payment_info.Length > 0 ? aBest.payment_info[0].payment_method_id : 0)
                             {
                                 case 1:
                                     xbestellung.Zahlungsart = Zahlungsart.Nachnahme;
@@ -1855,22 +1857,22 @@ namespace Draderel.Marketplace.DaWanda
                                 }
 
                                 xbestellung.Artikel.Add(artikel);
+                            }
 
-                                // The adjustment is added as a separate surcharge line with no
-                                // Wawi link.
-                                if (aBest.adjustment_centsSpecified && aBest.adjustment_cents > 0)
+                            // The adjustment is added as a separate surcharge line with no
+                            // Wawi link.
+                            if (aBest.adjustment_centsSpecified && aBest.adjustment_cents > 0)
+                            {
+                                var aufpreisArtikel = new Artikel()
                                 {
-                                    var aufpreisArtikel = new Artikel()
-                                    {
-                                        ShopId = "",
-                                        Name = "Aufpreis",
-                                        Menge = 1,
-                                        Preis = (decimal) aBest.adjustment_cents / 100,
-                                        GesamtPreis = (decimal) aBest.adjustment_cents / 100,
-                                        WawiId = -1
-                                    };
-                                    xbestellung.Artikel.Add(aufpreisArtikel);
-                                }
+                                    ShopId = "",
+                                    Name = "Aufpreis",
+                                    Menge = 1,
+                                    Preis = (decimal) aBest.adjustment_cents / 100,
+                                    GesamtPreis = (decimal) aBest.adjustment_cents / 100,
+                                    WawiId = -1
+                                };
+                                xbestellung.Artikel.Add(aufpreisArtikel);
                             }
 
                             bestellungen.Add(xbestellung);
@@ -2297,9 +2299,13 @@ namespace Draderel.Marketplace.DaWanda
                 catch (WebException wex)
                 {
                     // A `WebException` without an HTTP response, such as a timeout or DNS failure,
-                    // leaves `result` null here. Callers then receive null.
+                    // yields a failed result carrying the exception message.
                     var resp = wex.Response as HttpWebResponse;
-                    if (resp != null)
+                    if (resp == null)
+                    {
+                        result = new RequestResult(wex.Message, false);
+                    }
+                    else
                     {
                         var text2 = wex.Message;
                         try

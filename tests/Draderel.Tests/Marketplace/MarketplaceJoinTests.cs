@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -11,6 +12,7 @@ using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Interface;
+using Draderel.Marketplace.DaWanda;
 using Draderel.Marketplace.Hood;
 using Draderel.Marketplace.Rakuten;
 using Xunit;
@@ -93,6 +95,48 @@ namespace Draderel.Tests.Marketplace
 
             Assert.Equal("H-7", bestellung.ShopId);
             Assert.Equal(Status.Offen, bestellung.BestellStatus);
+        }
+
+        [Fact]
+        public void DaWanda_GetArtikelEndsWhenTheListHoldsNoNewProduct()
+        {
+            // The product list is read without paging, so every call answers the same page.
+            var port = FreePort();
+            WebRequest.RegisterPrefix("https://de.dawanda.com/", new ToLocalhost(port));
+            var artikel = new List<Artikel>();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://localhost:{port}/");
+                listener.Start();
+                Task.Run(() =>
+                {
+                    var bytes = Encoding.UTF8.GetBytes("<products><product id=\"P-1\" sku=\"11\"/><product id=\"P-2\" sku=\"x\"/></products>");
+                    try
+                    {
+                        while (true)
+                        {
+                            var context = listener.GetContext();
+                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                            context.Response.Close();
+                        }
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                });
+
+                var read = Task.Run(() => new DaWandaConnector(new UShop { Marketplace = Marketplaces.DaWanda }).GetArtikel(a => artikel.Add(a), false));
+                Assert.True(read.Wait(5000));
+            }
+
+            Assert.Equal(new[] { "P-1", "P-2" }, artikel.Select(a => a.ShopId));
+            Assert.Equal(new[] { 11L, -1L }, artikel.Select(a => a.WawiId));
+        }
+
+        private class ToLocalhost : IWebRequestCreate
+        {
+            private readonly int port;
+            public ToLocalhost(int port) { this.port = port; }
+            public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
         }
 
         private static int FreePort()
