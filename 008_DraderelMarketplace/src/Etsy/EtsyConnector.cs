@@ -70,6 +70,7 @@ namespace Draderel.Marketplace.Etsy
 
 		public override bool ValidateCredentials(ShopSettings _shopSettings)
 		{
+			EtsyAccess previousAccess = this.access;
 			try
 			{
 				var access = _shopSettings?.Access.To<EtsyAccess>();
@@ -99,10 +100,15 @@ namespace Draderel.Marketplace.Etsy
 					}
 				});
 
+				if (!valid)
+				{
+					this.access = previousAccess;
+				}
 				return valid;
 			}
 			catch (Exception e)
 			{
+				this.access = previousAccess;
 				// Network or parse failures are logged and reported as invalid credentials rather
 				// than thrown.
 				Log.Warning(e, Shop);
