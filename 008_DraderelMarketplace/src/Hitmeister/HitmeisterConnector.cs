@@ -63,7 +63,7 @@ namespace Draderel.Marketplace.Hitmeister
 
             // The header's hash is stored in the settings, so a changed template header is
             // detected on the next start.
-            dotLiquid = new DotLiquid("{{condition}};{{listingPrice}};{{unitId}};{{amount}};{{deliveryTime}};{{minimumPrice}};{{shippingGroup}}", "condition;listing_price;id_unit;amount;delivery_time");
+            dotLiquid = new DotLiquid("{{condition}};{{listingPrice}};{{unitId}};{{amount}};{{deliveryTime}};{{minimumPrice}};{{shippingGroup}}", "condition;listing_price;id_unit;amount;delivery_time;minimum_price;shipping_group");
 
             // Feed setup errors are only logged and do not stop creation.
             try
@@ -1112,9 +1112,10 @@ namespace Draderel.Marketplace.Hitmeister
                                         TryUtils.DoCatched(() => { Log.ReleaseVerbose(ex.ToString()); });
                                     }
 
-                                // After the per-article sends, every unit still left in any group,
-                                // across all notes, is sent with this note's tracking data.
-                                SetVersendetComplete(bestellVersandInfo, orderUnits, onSuccess, onError, lieferscheinVersandInfo);
+                                // After the last note's per-article sends, every unit still left in
+                                // any group is sent with that note's tracking data.
+                                if (lieferscheinVersandInfo == bestellVersandInfo.LieferscheinVersandInfos.Last())
+                                    SetVersendetComplete(bestellVersandInfo, orderUnits, onSuccess, onError, lieferscheinVersandInfo);
 
                                 if (success)
                                 {
@@ -1160,6 +1161,7 @@ namespace Draderel.Marketplace.Hitmeister
         {
             try
             {
+                if (orderUnits.Values.All(units => units.Count == 0)) return;
                 var success = true;
                 // Stays an empty object, serialised as {}, when there is no note or no tracking
                 // number.
@@ -1188,12 +1190,12 @@ namespace Draderel.Marketplace.Hitmeister
                 }
 
                 var errors = new List<ItemError>();
-                // Units already removed by SetArtikelSent are not sent again.
+                // Units already removed by SetArtikelSent or an earlier pass are not sent again.
                 foreach (var pair in orderUnits)
                 {
                     Log.ReleaseVerbose($"Found: {pair.Key}: {pair.Value.Implode()}");
 
-                    foreach (var unit in pair.Value)
+                    foreach (var unit in pair.Value.ToList())
                     {
                         try
                         {
@@ -1201,7 +1203,7 @@ namespace Draderel.Marketplace.Hitmeister
                             {
                                 success = false;
                                 errors.AddRange(error);
-                            });
+                            }, () => pair.Value.Remove(unit));
                         }
                         catch (Exception ex)
                         {
