@@ -319,26 +319,30 @@ namespace Draderel.Marketplace.Hood.Requests
             {
                 foreach (XmlNode nd in responseFromServer.SelectNodes("/response/auction"))
                 {
-                    if (nd.SelectSingleNode("status").InnerText.Equals("success"))
+                    try
                     {
-                        string hoodId = nd.SelectSingleNode("referenceID").InnerText;
-                        string auctionId = nd.SelectSingleNode("auctionID").InnerText;
-
-                        foreach (var artikel in artikelList)
+                        if (nd.SelectSingleNode("status").InnerText.Equals("success"))
                         {
-                            // A referenceID that is not a number throws here, and the outer catch
-                            // then drops all remaining auctions.
-                            if (artikel.WawiId == Convert.ToInt64(hoodId))
+                            string hoodId = nd.SelectSingleNode("referenceID").InnerText;
+                            string auctionId = nd.SelectSingleNode("auctionID").InnerText;
+
+                            foreach (var artikel in artikelList)
                             {
-                                var unihash = HashUtils.CalculateUnicornHash(artikel);
-                                // The hash is taken before the shop id is set, so it reflects the
-                                // listing as it was sent.
-                                artikel.ShopId = auctionId;
-                                artikelBild.ShopId = auctionId;
-                                UArtikel.Success(unicorn, shop, artikel, artikelBild, unihash);
+                                // A referenceID that is not a number throws here, and the catch
+                                // then skips only this auction.
+                                if (artikel != null && artikel.WawiId == Convert.ToInt64(hoodId))
+                                {
+                                    var unihash = HashUtils.CalculateUnicornHash(artikel);
+                                    // The hash is taken before the shop id is set, so it reflects the
+                                    // listing as it was sent.
+                                    artikel.ShopId = auctionId;
+                                    artikelBild.ShopId = auctionId;
+                                    UArtikel.Success(unicorn, shop, artikel, artikelBild, unihash);
+                                }
                             }
                         }
                     }
+                    catch { }
                 }
             }
             catch { }
