@@ -554,6 +554,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
 				try
 				{
+					response = ex.Response;
 					HttpWebResponse httpWebResponse = ex.Response as HttpWebResponse;
 					if (httpWebResponse != null)
 					{
