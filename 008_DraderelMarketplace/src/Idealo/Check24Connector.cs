@@ -116,8 +116,8 @@ namespace Draderel.Marketplace.Idealo
 
     /// <summary>
     /// Shipping, payment and cancellation updates are not sent anywhere and are always reported as
-    /// successful. onSuccess is called without a null check, even though it is optional in the two
-    /// overloads below.
+    /// successful. onSuccess is optional in the two overloads below and is only called there when it
+    /// is given.
     /// </summary>
     public override void SetVersendet(BestellVersandInfo info, Action<VersandInfo> onSuccess,
       Action<List<ItemError>> onError)
@@ -127,12 +127,12 @@ namespace Draderel.Marketplace.Idealo
 
     public override void SetBezahlt(BestellungsInfo info, Action<string> onSuccess = null, Action<List<ItemError>> onError = null)
     {
-      onSuccess(null);
+      onSuccess?.Invoke(null);
     }
 
     public override void SetStorno(Storno info, Action<string> onSuccess = null, Action<List<ItemError>> onError = null)
     {
-      onSuccess(null);
+      onSuccess?.Invoke(null);
     }
 
     public override bool ValidateCredentials(ShopSettings _shopSettings)
