@@ -23,6 +23,7 @@ namespace Draderel.Marketplace
         private Template template;
         private readonly UploadMap add = new UploadMap(UploadType.Add);
         private readonly UploadMap set = new UploadMap(UploadType.Set);
+        private readonly object uploadLock = new object();
 
         private bool allowDummyPictures = true;
 
@@ -184,7 +185,10 @@ namespace Draderel.Marketplace
                     // task. The article is sent by UploadFinishedArtikel only once that whole
                     // chain reports Finished.
                     var linkedTask = LinkedUploadTask.LinkNodes(uploadTasks);
-                    map.Uploads[a] = linkedTask;
+                    lock (uploadLock)
+                    {
+                        map.Uploads[a] = linkedTask;
+                    }
                     UploadManager.Addd(linkedTask);
                 }
                 else
@@ -249,9 +253,12 @@ namespace Draderel.Marketplace
             // The flag starts true and each step can only clear it. A map that still has pending
             // entries reports false on this tick, even if all of them finish and are sent now, so
             // the caller sees true only on a later check.
-            UploadFinishedArtikel(ref finished, add);
-            UploadFinishedArtikel(ref finished, set);
-            CustomFinish(ref finished);
+            lock (uploadLock)
+            {
+                UploadFinishedArtikel(ref finished, add);
+                UploadFinishedArtikel(ref finished, set);
+                CustomFinish(ref finished);
+            }
             return finished;
         }
 
