@@ -378,9 +378,9 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 
 
                     ArtikelSettings settingsGrp = SettingsConnector.LoadSettings(unicorn, shop, new Artikel() { WawiId = globalGruppe });
-                    versandkostenGroup = settingsGrp.VersandkostenGroup;
-                    shippingCostFleeLimit = settingsGrp.ShippingCostFreeLimit;
-                    shippingCostMaximums = settingsGrp.ShippingCostMaximums;
+                    versandkostenGroup = settingsGrp.VersandkostenGroup ?? new Dictionary<string, double>();
+                    shippingCostFleeLimit = settingsGrp.ShippingCostFreeLimit ?? new Dictionary<string, double>();
+                    shippingCostMaximums = settingsGrp.ShippingCostMaximums ?? new Dictionary<string, double>();
                 }
 
 
@@ -550,12 +550,16 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     }
                 }
 
+            }
+
+            if (response.Errors != null)
+            {
                 // Each error is mapped once into item errors and the same list is shared by every
                 // task it matches.
                 foreach (UploadError error in response.Errors)
                 {
                     string errorString = error.ErrorCode + ": " + error.ErrorMessage;
-                    List<ItemError> errors = connector.MapError("unknown", errorString, error.ErrorId).ToList();
+                    List<ItemError> errors = connector != null ? connector.MapError("unknown", errorString, error.ErrorId).ToList() : new ItemError(error.ErrorId, errorString, false).ToList();
 
                     if (error.ProductDescription != null)
                     {
@@ -647,9 +651,9 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        // A retried variant reports through the callbacks of the
-                                        // matching plain-article task.
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        // A retried variant reports through its own task's
+                                        // callbacks.
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.AddVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -660,7 +664,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -671,7 +675,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -682,7 +686,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.DeleteVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -802,7 +806,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.AddVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -813,7 +817,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -824,7 +828,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -835,7 +839,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, artikelTask.OnSuccess, artikelTask.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.DeleteVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -1000,7 +1004,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.AddVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -1011,7 +1015,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -1022,7 +1026,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
@@ -1033,7 +1037,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     {
                                         List<ResultTask<VakoArtikel>> tsk = new List<ResultTask<VakoArtikel>>();
                                         vakoTask.Item2.Item.ShopId = vakoTask.Item2.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.DeleteVako(vakoTask.Item1, tsk, false);
                                     }
                                     catch { }
