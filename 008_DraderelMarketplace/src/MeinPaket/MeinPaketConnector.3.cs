@@ -158,16 +158,18 @@ namespace Draderel.Marketplace.MeinPaket
                 if ((shopArtikel.ArtikelBilder != null) && (shopArtikel.ArtikelBilder.Count >= UploadRequest.MAXIMUMIMAGECOUNT))
                 {
                     shopArtikel.UseOnlyChildPictures = true;
+                    List<ArtikelBild> ownBilder = ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge).ToList();
                     shopArtikel.ArtikelBilder.Clear();
-                    shopArtikel.ArtikelBilder.AddRange(ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge));
+                    shopArtikel.ArtikelBilder.AddRange(ownBilder);
                 }
                 else
                 {
                     if ((artikel.ArtikelBilder == null) || (artikel.ArtikelBilder.Count == 0))
                     {
                         shopArtikel.UseOnlyChildPictures = true;
+                        List<ArtikelBild> ownBilder = ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge).ToList();
                         shopArtikel.ArtikelBilder.Clear();
-                        shopArtikel.ArtikelBilder.AddRange(ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge));
+                        shopArtikel.ArtikelBilder.AddRange(ownBilder);
                     }
                     else
                     {
@@ -299,15 +301,17 @@ namespace Draderel.Marketplace.MeinPaket
 
                 if ((shopArtikel.ArtikelBilder != null) && (shopArtikel.ArtikelBilder.Count >= UploadRequest.MAXIMUMIMAGECOUNT))
                 {
+                    List<ArtikelBild> ownBilder = ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge).ToList();
                     shopArtikel.ArtikelBilder.Clear();
-                    shopArtikel.ArtikelBilder.AddRange(ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge));
+                    shopArtikel.ArtikelBilder.AddRange(ownBilder);
                 }
                 else
                 {
                     if ((artikel.ArtikelBilder == null) || (artikel.ArtikelBilder.Count == 0))
                     {
+                        List<ArtikelBild> ownBilder = ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge).ToList();
                         shopArtikel.ArtikelBilder.Clear();
-                        shopArtikel.ArtikelBilder.AddRange(ArtikelBild.SortBy(shopArtikel.ArtikelBilder, ShopSettings.VarkombiBildReihenfolge));
+                        shopArtikel.ArtikelBilder.AddRange(ownBilder);
                     }
                     else
                     {
