@@ -248,6 +248,11 @@ namespace Draderel.Marketplace.MeinPaket
                             throw;
                         }
                     }
+
+                    Log.Warning("Error on sending request\n" + e.Message, Shop);
+                    Log.Warning(e, Shop);
+
+                    if (e.Response != null) ExceptionUtils.DoCatched(() => e.Response.Close(), false, LogLevel.Exception);
                 }
                 catch (Exception e)
                 {
