@@ -33,6 +33,10 @@ namespace Draderel.Marketplace.MeinPaket.Xml.Requests.Query
       {
         XmlUtils.AddSimpleElement(orders, document, "orderId", Bestellung.ShopId, false);
       }
+      else if (!string.IsNullOrEmpty(OrderId))
+      {
+        XmlUtils.AddSimpleElement(orders, document, "orderId", OrderId, false);
+      }
       // dateTo is sent only with dateFrom; a To alone is ignored.
       if (From.HasValue)
       {
