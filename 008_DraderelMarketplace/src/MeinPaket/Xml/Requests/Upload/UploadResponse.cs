@@ -130,7 +130,7 @@ namespace Draderel.Marketplace.MeinPaket.Xml.Requests.Upload
     }
 
     /// <summary>
-    /// Only confirmations are mapped here; errors in the reply leave the category tasks untouched.
+    /// Confirmations and errors in the reply are both mapped to the category tasks.
     /// </summary>
     public void ProcessResults(CategoriesRequest request)
     {
@@ -141,6 +141,15 @@ namespace Draderel.Marketplace.MeinPaket.Xml.Requests.Upload
         if (artikelTask != null)
         {
           artikelTask.OnSuccess(null);
+        }
+      }
+
+      foreach (var error in Errors)
+      {
+        ResultTask<Kategorie> artikelTask = request.Kategorien.Find(artikelTask1 => Equals(artikelTask1.Item.ShopId, error.Id));
+        if (artikelTask != null)
+        {
+          artikelTask.OnError(new ItemError(error.Id + ": " + error.Message, false).ToList());
         }
       }
     }
