@@ -168,6 +168,11 @@ namespace Draderel.Marketplace.Rakuten
                                 parameters["price_reduced"] = artikel.Preis;
                                 parameters["price_reduced_type"] = "UVP";
                             }
+                            else
+                            {
+                                parameters["price"] = artikel.Preis;
+                                parameters["price_reduced"] = "0.00";
+                            }
                         }
                         else
                         {

@@ -66,6 +66,39 @@ namespace Draderel.Tests.Marketplace
         }
 
         [Fact]
+        public void RakutenQuickUpdate_SendsThePriceWhenReducedPriceAndUvpEqualIt()
+        {
+            var port = FreePort();
+            var connector = new RakutenConnector(new UShop { Marketplace = Marketplaces.Rakuten });
+            typeof(RakutenConnector).GetField("proxyUrl", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(connector, $"http://127.0.0.1:{port}/rakutenproxy.php");
+            var artikel = new Artikel { ShopId = "R-1", Preis = 12.50m, PreisReduziert = 12.50m, PreisUvp = 12.50m, Shops = null };
+            string body = null;
+            var succeeded = false;
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var server = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        body = reader.ReadToEnd();
+                    var bytes = Encoding.UTF8.GetBytes("{\"result\":{\"success\":1}}");
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                });
+
+                connector.SetArtikelQuick(artikel, success => succeeded = true, errors => { });
+                server.Wait(5000);
+            }
+
+            Assert.True(succeeded);
+            Assert.Contains("&price=12.50", body);
+        }
+
+        [Fact]
         public void EnrichPrice_GivesVariantsWithoutPriceTheArticlePrice()
         {
             // MeinPaket's AddVako calls it when the connector holds no marketplace settings.
