@@ -398,6 +398,12 @@ namespace Draderel.Marketplace.Rakuten
         {
             Log.Transaction("Updating ArtikelBild for Artikel {0}", artikel);
 
+            if (artikelBild.ShopId == "unknown but already uploaded")
+            {
+                AddArtikelBild(artikel, artikelBild, onSuccess, onError);
+                return;
+            }
+
             DeleteArtikelBild(artikel, artikelBild
                 , s =>
                 {
