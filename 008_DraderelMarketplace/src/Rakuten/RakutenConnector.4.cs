@@ -322,6 +322,8 @@ namespace Draderel.Marketplace.Rakuten {
                         parameter.Add("price", vakoArtikel.PreisUvp);
                         parameter.Add("price_reduced", vakoArtikel.Preis);
                         parameter.Add("price_reduced_type", "UVP");
+                    } else {
+                        parameter.Add("price", vakoArtikel.Preis);
                     }
                 } else {
                     parameter.Add("price", vakoArtikel.Preis);
