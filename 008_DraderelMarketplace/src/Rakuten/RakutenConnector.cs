@@ -530,8 +530,6 @@ namespace Draderel.Marketplace.Rakuten
                         if (err.Code == 2210)
                         {
                             onError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
-                            // For code 2210, onError is called twice, once per error list.
-                            onError(ItemError.Artikel.Preise.PriceMustBeGreater0.ToList());
                             return;
                         }
                     }
