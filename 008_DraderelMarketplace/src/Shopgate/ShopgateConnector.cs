@@ -318,7 +318,7 @@ namespace Draderel.Marketplace.Shopgate
                             long item_number = 0;
                             try
                             {
-                                item_number = Convert.ToInt64(topError.item_number);
+                                item_number = long.Parse(topError.item_number);
                             }
                             catch
                             {
@@ -328,7 +328,7 @@ namespace Draderel.Marketplace.Shopgate
                                 }
                                 catch
                                 {
-                                    if (topError.item_number.Contains("-"))
+                                    if ((topError.item_number ?? error.item_number).Contains("-"))
                                         try
                                         {
                                             item_number = Convert.ToInt64(topError.item_number.Substring(0, topError.item_number.IndexOf("-")));
@@ -660,7 +660,7 @@ namespace Draderel.Marketplace.Shopgate
                 }
                 else
                 {
-                    if (!attachment.Url.Contains("http://"))
+                    if (!attachment.Url.Contains("http://") && !attachment.Url.Contains("https://"))
                         attachment.Url = "http://" + attachment.Url;
                     bool? itsOnline = ULinkCache.IsOnline(unicorn, attachment.Url);
                     if (itsOnline == null)
@@ -819,7 +819,7 @@ namespace Draderel.Marketplace.Shopgate
             }
 
             // Deletion uses the same identifier scheme as upload. A failed response with a
-            // non-JSON body throws here.
+            // non-JSON body is reported with its raw message.
             RequestResult res = Request("delete_item", artikelParameters);
 
             if (res.Success)
@@ -828,8 +828,21 @@ namespace Draderel.Marketplace.Shopgate
                 return;
             }
 
-            Error error = JsonConvert.DeserializeObject<Error>(res.Message);
-            onError(new ItemError((int)error.error, error.error_text, null, "article", false).ToList());
+            onError(ParseItemErrors(res.Message, "article"));
+        }
+
+        private List<ItemError> ParseItemErrors(string message, string type)
+        {
+            try
+            {
+                Error error = JsonConvert.DeserializeObject<Error>(message);
+                if (error != null)
+                    return new ItemError((int)error.error, error.error_text, null, type, false).ToList();
+            }
+            catch (JsonException)
+            {
+            }
+            return new ItemError(message, false).ToList();
         }
 
         public override void AddKategorie(Kategorie kategorie, Action<string> onSuccess, Action<List<ItemError>> onError)
@@ -847,8 +860,7 @@ namespace Draderel.Marketplace.Shopgate
                 return;
             }
 
-            Error error = JsonConvert.DeserializeObject<Error>(res.Message);
-            onError(new ItemError((int)error.error, error.error_text, null, "category", false).ToList());
+            onError(ParseItemErrors(res.Message, "category"));
         }
 
         public override void SetKategorie(Kategorie kategorie, Action<string> onSuccess, Action<List<ItemError>> onError)
@@ -865,8 +877,7 @@ namespace Draderel.Marketplace.Shopgate
                 return;
             }
 
-            Error error = JsonConvert.DeserializeObject<Error>(res.Message);
-            onError(new ItemError((int)error.error, error.error_text, null, "category", false).ToList());
+            onError(ParseItemErrors(res.Message, "category"));
         }
 
         private Dictionary<string, object> BuildKategorieParameters(Kategorie kategorie)
@@ -935,8 +946,7 @@ namespace Draderel.Marketplace.Shopgate
                 return;
             }
 
-            Error error = JsonConvert.DeserializeObject<Error>(res.Message);
-            onError(new ItemError((int)error.error, error.error_text, null, "category", false).ToList());
+            onError(ParseItemErrors(res.Message, "category"));
         }
 
         /// <summary>
@@ -1285,8 +1295,7 @@ namespace Draderel.Marketplace.Shopgate
                         onSuccess(versandInfo);
                     else
                     {
-                        Error error = JsonConvert.DeserializeObject<Error>(result.Message);
-                        onError(new ItemError((int)error.error, error.error_text, null, "order", false).ToList());
+                        onError(ParseItemErrors(result.Message, "order"));
                     }
                 }
             }
@@ -1341,8 +1350,7 @@ namespace Draderel.Marketplace.Shopgate
                 onSuccess(null);
             else
             {
-                Error error = JsonConvert.DeserializeObject<Error>(result.Message);
-                onError(new ItemError((int)error.error, error.error_text, null, "order", false).ToList());
+                onError(ParseItemErrors(result.Message, "order"));
             }
         }
 
