@@ -401,6 +401,7 @@ namespace Draderel.Marketplace.Wish
 				List<UBestellung> works = UBestellung.GetUnfinished(unicorn, Shop, days);
 				if (works != null)
 				{
+					Boolean rebuilt = false;
 					foreach (UBestellung work in works)
 					{
 						try
@@ -408,12 +409,12 @@ namespace Draderel.Marketplace.Wish
 							var response = CreateRequest("order").WithQueryParameter("id", work.MarketplaceOrderId).Get<WishStornoBestellungen>(false, SecurityProtocolLevel.Tls12);
 							Action<List<ItemError>> onError = errors => {
 								// The retried call rebuilds the complete list, and the outer loop
-								// then keeps going and adds to that replaced list, so later orders
-								// can show up twice.
+								// then stops.
 								if (retry && errors.Count > 0 && errors.Any(error => error.Code == 400 || error.Message.ToLower().Contains("revoked")))
 								{
 									RenewToken(true);
 									stornos = getStornos(days, false);
+									rebuilt = true;
 								}
 							};
 							Handle(response, onError, orders =>
@@ -456,6 +457,10 @@ namespace Draderel.Marketplace.Wish
 						{
 							Log.Warning(ex, Shop);
 						}
+						if (rebuilt)
+						{
+							break;
+						}
 					}
 				}
 			}
@@ -486,6 +491,10 @@ namespace Draderel.Marketplace.Wish
 						{
 							RenewToken(true);
 							setStorno(storno, onSuccess, onError, false);
+						}
+						else
+						{
+							onError.Invoke(errors);
 						}
 					}, () =>
 					{
@@ -606,6 +615,7 @@ namespace Draderel.Marketplace.Wish
 					catch (Exception ex)
 					{
 						Log.Warning(ex, Shop);
+						onError.Invoke(new ItemError(ex.Message).ToList());
 					}
 				}
 			}
