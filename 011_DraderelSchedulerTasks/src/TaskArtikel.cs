@@ -25,11 +25,11 @@ namespace Draderel.Scheduler.Tasks
 
         protected TaskArtikel(UShop shop, ShopSettings shopSettings, ApplicationSettings appSettings, ModuloSplit split)
         {
-            // Falls back to loading settings through the internal connector, which is not yet
-            // connected at this point.
+            // Falls back to loading settings through a short-lived internal connection, since the
+            // task's own connectors are only connected in OnCreate.
             if (appSettings == null)
             {
-                appSettings = SettingsConnector.LoadSettings(unicorn);
+                appSettings = DatabaseConnector.DoWithUnicorn(u => SettingsConnector.LoadSettings(u));
             }
             this.shop = shop;
             this.shopSettings = shopSettings;
