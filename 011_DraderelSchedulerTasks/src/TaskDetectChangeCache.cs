@@ -316,6 +316,7 @@ namespace Draderel.Scheduler.Tasks
 
                                 DatabaseConnector.DoWith(wawi =>
                                 {
+                                    ids = new List<long>();
                                     var items = new Dictionary<Kategorie, ActionValue>();
 
                                     try
