@@ -76,7 +76,7 @@ namespace Draderel.Scheduler.Tasks
                         {
                             var hash = string.Empty;
                             if (!marketplace.Supports(Common.Enums.Features.CompleteHashProcess))
-                                hash = HashUtils.CalculateUnicornHash(vako.Parent);
+                                hash = HashUtils.CalculateUnicornHash(vako);
                             UArtikel.Success(unicorn, marketplace.Shop, vako, hash, ActionValue.Add, true, $"{nameof(TaskSyncArtikel)}.{nameof(Add)}().{nameof(marketplace.AdddVako)}().OnSuccess().Vako");
                         }
                     }
@@ -158,7 +158,7 @@ namespace Draderel.Scheduler.Tasks
                         {
                             var hash = string.Empty;
                             if (!marketplace.Supports(Common.Enums.Features.CompleteHashProcess))
-                                hash = HashUtils.CalculateUnicornHash(vako.Parent);
+                                hash = HashUtils.CalculateUnicornHash(vako);
                             UArtikel.Success(unicorn, marketplace.Shop, vako, hash, ActionValue.Set, true, $"{nameof(TaskSyncArtikel)}.{nameof(Set)}().{nameof(marketplace.SettVako)}().Vako");
                         }
                     }
