@@ -511,8 +511,7 @@ namespace Draderel.Scheduler.Tasks
 				this.shop.Marketplace,
 				this.shop.Id, 
 				this.split.Modulo, 
-				this.split.Id,
-				this.syncType
+				this.split.Id
 			}).Implode(":").GetHashCode();
 		}
 
