@@ -619,6 +619,8 @@ namespace Draderel.Scheduler.Tasks
 
                     SetJob($"{Shop.Marketplace}: Found article {artikel} for {action}");
 
+                    bool markedInProgress = false;
+
                     try
                     {
                         // Another task is already handling this product. It is counted and
@@ -639,6 +641,7 @@ namespace Draderel.Scheduler.Tasks
                         else
                         {
                             UArtikel.SetArtikelInProgress(unicorn, shop, artikel);
+                            markedInProgress = true;
 
                             bool handledAsEmulated = false;
 
@@ -677,10 +680,10 @@ namespace Draderel.Scheduler.Tasks
                                 SetJob($"{Shop.Marketplace}: Handled {action} {artikel} in {Convert.ToInt32(profile.TotalMilliseconds)} ms");
                             }
 
-                            // The in-progress mark is cleared only after a successful handling. If
-                            // HandleArtikel throws, the catch below leaves the mark set, and later
-                            // runs will then skip this product as still in progress.
+                            // The in-progress mark is cleared after handling. If HandleArtikel
+                            // throws, the catch below clears the mark set by this task.
                             UArtikel.RemoveArtikelInProgress(unicorn, shop, artikel);
+                            markedInProgress = false;
 
                             count++;
 
@@ -698,6 +701,11 @@ namespace Draderel.Scheduler.Tasks
                     {
                         Log.Error("Could not handle {0}", artikel);
                         Log.Error(e);
+
+                        if (markedInProgress)
+                        {
+                            ExceptionUtils.DoCatched(() => UArtikel.RemoveArtikelInProgress(unicorn, shop, artikel));
+                        }
                     }
 
                     // Runs after every product, also one that failed, for marketplaces that need
