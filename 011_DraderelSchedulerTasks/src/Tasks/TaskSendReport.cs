@@ -694,7 +694,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                 foreach (var knownError in errorList)
                 {
                     var temp = GeneratePlainKnownError(unicorn, uShop, knownError.Key, knownError.Value);
-                    if (temp.Contains())
+                    if (temp.HasContent())
                     {
                         result.Append(temp);
                         hasContent = true;
