@@ -170,10 +170,10 @@ namespace Draderel.Scheduler.Tasks.Tasks
 
                             if (connector != null)
                             {
-                                // This return ends the whole shop loop, not just this shop, so
-                                // later shops are skipped in this run.
+                                // Only this shop is skipped; later shops are still processed in
+                                // this run.
                                 if (!connector.Supports(Features.Ean))
-                                    return;
+                                    continue;
 
 
                                 var hitmeisterSettings = shopSettings.To<HitmeisterShopSettings>();
