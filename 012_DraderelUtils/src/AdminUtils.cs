@@ -48,7 +48,16 @@ namespace Draderel.Utils
             ProcessStartInfo myProcessStartInfo = new ProcessStartInfo();
             myProcessStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             myProcessStartInfo.FileName = "cmd.exe";
-            myProcessStartInfo.Arguments = startInfo;
+            myProcessStartInfo.Arguments = "/c " + startInfo;
+            if (TextUtils.HasContent(pass))
+            {
+                myProcessStartInfo.FileName = path;
+                myProcessStartInfo.Arguments = arguments == null ? string.Empty : string.Join(" ", arguments);
+                myProcessStartInfo.UserName = user;
+                myProcessStartInfo.Domain = domain;
+                myProcessStartInfo.PasswordInClearText = pass;
+                myProcessStartInfo.UseShellExecute = false;
+            }
             myProcess.StartInfo = myProcessStartInfo;
             try
             {
