@@ -312,8 +312,11 @@ namespace Draderel.Utils
                     if (responseStream != null) TryUtils.DoCatched(() => responseStream.Dispose());
                     if (responseStream != null) TryUtils.DoCatched(() => { responseStream = null; });
                     if (request != null) TryUtils.DoCatched(() => { request = null; });
-                    try { cache.Add(new ApiRequestCacheObjet() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
-                    catch { }
+                    if (response != null && response.StatusCode > 0 && response.StatusCode < 500)
+                    {
+                        try { cache.Add(new ApiRequestCacheObjet() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
+                        catch { }
+                    }
                     return response;
                 }
                 finally
