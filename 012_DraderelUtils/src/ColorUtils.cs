@@ -39,7 +39,7 @@ namespace Draderel.Utils
 
         public static Color ToColor(int decValue)
         {
-            var hexValue = ToHex(decValue);
+            var hexValue = decValue.ToString("x6");
             if (!hexValue.StartsWith("#"))
                 hexValue = "#" + hexValue;
             return ColorTranslator.FromHtml(hexValue);

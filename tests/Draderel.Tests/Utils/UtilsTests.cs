@@ -26,6 +26,13 @@ namespace Draderel.Tests.Utils
 		}
 
 		[Fact]
+		public void Color_ToLongReadsSmallValuesAsSixHexDigits()
+		{
+			// 0x000123 is R 0, G 1, B 0x23, packed as R + 256 G + 65536 B.
+			Assert.Equal(256L + 35 * 65536, ColorUtils.ToLong(0x000123));
+		}
+
+		[Fact]
 		public void Zip_AddedFilesComeBackOut()
 		{
 			var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
