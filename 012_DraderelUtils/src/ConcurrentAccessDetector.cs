@@ -62,7 +62,7 @@ namespace Draderel.Utils
                     if ((object)thread != Thread.CurrentThread)
                         exception = new ConcurrentAccessException();
                 }
-                else if (thread == null || (object)thread == Thread.CurrentThread)
+                else
                 {
                     locked = true;
                     thread = Thread.CurrentThread;
