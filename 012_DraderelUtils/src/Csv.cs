@@ -69,7 +69,7 @@ namespace Draderel.Utils
                                 // that ends in a quote. The ';' separators are dropped and the
                                 // quotes kept. With three headers, 1;"a;b";2 becomes ["1",
                                 // "\"ab\"", "2"].
-                                if (test.StartsWith("\"") && !test.EndsWith("\""))
+                                if (newValues[newPos2].StartsWith("\"") && !newValues[newPos2].EndsWith("\""))
                                 {
                                     for (; !newValues[newPos2].EndsWith("\""); newPos2++)
                                     {

@@ -62,6 +62,14 @@ namespace Draderel.Tests.Utils
 		}
 
 		[Fact]
+		public void Csv_RejoinsEveryQuotedFieldHoldingTheSeparator()
+		{
+			var csv = Csv.Parse("id;a;b\r\n1;\"x;y\";\"z;w\"");
+			Assert.Equal("\"xy\"", csv[0, "a"]);
+			Assert.Equal("\"zw\"", csv[0, "b"]);
+		}
+
+		[Fact]
 		public void Option_MapsAndParsesOnlyPresentValues()
 		{
 			Assert.Equal(42, Option<string>.First(new[] { "42" }).ParseInt32().GetOrDefault(-1));
