@@ -468,10 +468,14 @@ namespace Draderel.Utils
             }
             catch
             {
-                // These assignments only change the local parameter; the caller's dictionary stays
-                // as the failure left it, possibly cleared or partly refilled.
-                frm = null;
-                frm = new Dictionary<K, V>(working);
+                // The caller's dictionary is cleared and refilled from the copy, restoring its
+                // original contents.
+                frm.Clear();
+
+                foreach (var item in working)
+                {
+                    frm.Add(item.Key, item.Value);
+                }
             }
 
             working = null;
