@@ -23,8 +23,8 @@ namespace Draderel.Utils
         }
 
         /// <summary>
-        /// Returns the raw lines of an NLST listing. The response and the reader are not disposed
-        /// here. Network errors propagate to the caller.
+        /// Returns the raw lines of an NLST listing. The response and the reader are disposed
+        /// before returning. Network errors propagate to the caller.
         /// </summary>
         public static List<string> List(string server, string user, string password, long port, bool passiv,
             string directory)
@@ -35,31 +35,34 @@ namespace Draderel.Utils
 
             FtpWebRequest request = CreateRequest(server, user, password, port, passiv, directory, WebRequestMethods.Ftp.ListDirectory);
             request.Proxy = ProxyUtils.DefaultProxy;
-            var reader = new StreamReader(request.GetResponse().GetResponseStream());
-            var files = new List<string>();
-
-            string[] folders = null;
-            // With an empty directory, folders stays null and listing lines are returned
-            // unchanged.
-            if (directory.HasContent(false))
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
             {
-                folders = directory.Split('/');
-            }
+                var files = new List<string>();
 
-            while (!reader.EndOfStream)
-            {
-                string line = reader.ReadLine();
-
-                if (folders != null && folders.Length > 0)
+                string[] folders = null;
+                // With an empty directory, folders stays null and listing lines are returned
+                // unchanged.
+                if (directory.HasContent(false))
                 {
-                    // Some servers prefix each entry with its directory path. Every "segment/" is
-                    // stripped from the line, so "a/b" listing "a/b/x.txt" yields "x.txt". Any
-                    // other occurrence of "segment/" in the name is also removed.
-                    line = folders.Aggregate(line, (current, folder) => current.Replace($"{folder}/", string.Empty));
+                    folders = directory.Split('/');
                 }
-                files.Add(line);
+
+                while (!reader.EndOfStream)
+                {
+                    string line = reader.ReadLine();
+
+                    if (folders != null && folders.Length > 0)
+                    {
+                        // Some servers prefix each entry with its directory path. Every "segment/" is
+                        // stripped from the line, so "a/b" listing "a/b/x.txt" yields "x.txt". Any
+                        // other occurrence of "segment/" in the name is also removed.
+                        line = folders.Aggregate(line, (current, folder) => current.Replace($"{folder}/", string.Empty));
+                    }
+                    files.Add(line);
+                }
+                return files;
             }
-            return files;
         }
 
         /// <summary>
