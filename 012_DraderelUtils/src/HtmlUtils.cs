@@ -284,7 +284,7 @@ namespace Draderel.Utils
             text = text.Replace("&lt;", "<");
             text = text.Replace("%3c", "<");
             text = text.Replace("&gt;", ">");
-            text = text.Replace("%3f", ">");
+            text = text.Replace("%3e", ">");
             text = text.Replace("%2f", "/");
 
             var clearedTag = clearTags ? ClearTag(tag) : tag;
