@@ -35,14 +35,14 @@ namespace Draderel.Utils
         {
             string output = null;
 
-            // ignore ssl requirement
+            // ssl certificate validation
             if (validateSslCert)
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
             }
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             // modify security protocol
@@ -172,14 +172,14 @@ namespace Draderel.Utils
 
         public static string Post(string url, Dictionary<string, object> parameters, Func<dynamic, string> serializer, Encoding encoding, bool validateSslCert, SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown)
         {
-            // ignore ssl requirement
+            // ssl certificate validation
             if (validateSslCert)
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
             }
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             // modify security protocol
@@ -267,14 +267,14 @@ namespace Draderel.Utils
 
         public static string Post(string url, object parameters, string basicUsername, string basicPassword, Encoding encoding, string contentType = "application/x-www-form-urlencoded", Dictionary<string, string> headerDictionary = null, SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown, bool validateSslCert = false)
         {
-            // ignore ssl requirement
+            // ssl certificate validation
             if (validateSslCert)
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
             }
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             // modify security protocol
