@@ -20,7 +20,6 @@ namespace Draderel.Utils
                     Image workImage = imageIn;
                     workImage.Save(ms, workImage.RawFormat);
                     byteArray = ms.ToArray();
-                    workImage.Dispose();
                     workImage = null;
                     ms.Dispose();
                 }
@@ -33,11 +32,9 @@ namespace Draderel.Utils
         public static Image ByteArrayToImage(byte[] byteArrayIn)
         {
             Image image = null;
-            using (var ms = new MemoryStream(byteArrayIn))
-            {
-                image = Image.FromStream(ms);
-                ms.Dispose();
-            }
+            // the stream must stay open for the lifetime of the image
+            var ms = new MemoryStream(byteArrayIn);
+            image = Image.FromStream(ms);
             return image;
         }
 
