@@ -182,9 +182,9 @@ namespace Draderel.Utils
 
 		public static List <List <T>> CartesianProduct <T> (this List <List <T>> lists)
 		{
-			// If there are less than 2 collections then there is no need for a Cartesian product.
+			// If there are less than 2 collections then each element of a single collection is its own combination.
 			if (lists.Count < 2)
-				return lists;
+				return lists.Count == 0 ? lists : lists[0].Select(e => new List <T> { e }).ToList();
 
 			var result = new List <List <T>>();
 
@@ -273,7 +273,7 @@ namespace Draderel.Utils
 			}
 			for (var i = list.Count - 1; i >= 1; i--)
 			{
-				var j = rand1.Next(i);
+				var j = rand1.Next(i + 1);
 				var temp = list[i];
 				list[i] = list[j];
 				list[j] = temp;
