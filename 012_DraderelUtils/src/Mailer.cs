@@ -584,6 +584,11 @@ namespace Draderel.Utils
                 {
                     smtp.Send(message);
 
+                    foreach (System.Net.Mail.LinkedResource imglink in bildlinks)
+                    {
+                        imglink.Dispose();
+                    }
+
                     // Cleanup runs only after Send returns, because the linked resources read
                     // these files while the message is being written.
                     foreach (string filename in tempfilenames)
@@ -604,6 +609,11 @@ namespace Draderel.Utils
                 catch
                 {
                     // A failed send also removes the temp files before false is returned.
+                    foreach (System.Net.Mail.LinkedResource imglink in bildlinks)
+                    {
+                        imglink.Dispose();
+                    }
+
                     foreach (string filename in tempfilenames)
                     {
                         try
