@@ -69,7 +69,7 @@ namespace Draderel.Utils
         /// </summary>
         public string Decrypt(string inputText)
         {
-            string[] bytes = inputText.Split(new [] { '|' });
+            string[] bytes = inputText.Split(new [] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             var text = string.Empty;
             foreach (var str in bytes)
             {
