@@ -43,12 +43,12 @@ namespace Draderel.Utils
 		    request.Method = "GET";
 		    request.UserAgent = "Mozilla/5.0";
 		    
-			System.IO.Stream xmlStream = request.GetResponse().GetResponseStream();
-
                     XmlReaderSettings settings = new XmlReaderSettings();
                     settings.XmlResolver = null;
                     settings.DtdProcessing = DtdProcessing.Parse;
 
+                    using (WebResponse response = request.GetResponse())
+                    using (System.IO.Stream xmlStream = response.GetResponseStream())
                     using (XmlReader reader = XmlReader.Create( xmlStream, settings ))
                     {
                         XmlDocument xmlDoc = new XmlDocument();
