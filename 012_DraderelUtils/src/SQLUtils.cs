@@ -19,7 +19,7 @@ namespace Draderel.Utils
 		{
 			foreach (string bad in badFunctions)
 			{
-				query = Regex.Replace(query, bad, String.Empty, RegexOptions.IgnoreCase);
+				query = Regex.Replace(query, @"\b" + bad + @"\b", String.Empty, RegexOptions.IgnoreCase);
 			}
 
 			return query;
@@ -66,7 +66,7 @@ namespace Draderel.Utils
 							try
 							{
 								RegistryKey reg = key.OpenSubKey(
-									string.Format(@"SOFTWARE\Microsoft\Microsoft SQL Server\{0}\MSSQLServer\CurrentVersion", instanceName), false);
+									string.Format(@"SOFTWARE\Microsoft\Microsoft SQL Server\{0}\MSSQLServer\CurrentVersion", instanceKey.GetValue(instanceName)), false);
 
 								if (reg != null)
 								{
@@ -104,7 +104,7 @@ namespace Draderel.Utils
 							try
 							{
 								RegistryKey reg = key.OpenSubKey(
-									string.Format(@"SOFTWARE\Wow6432Node\Microsoft\Microsoft SQL Server\{0}\MSSQLServer\CurrentVersion", instanceName), false);
+									string.Format(@"SOFTWARE\Wow6432Node\Microsoft\Microsoft SQL Server\{0}\MSSQLServer\CurrentVersion", instanceKey.GetValue(instanceName)), false);
 
 								if (reg != null)
 								{
