@@ -182,7 +182,7 @@ namespace Draderel.Utils
                     pointsAfterSplit = Points.NoPoint;
                 if (maxLength <= 6)
                     pointsAfterSplit = Points.OnePoint;
-                if (maxLength >= 12)
+                if (maxLength > 6)
                     pointsAfterSplit = Points.ThreePoints;
 
             }
@@ -232,7 +232,7 @@ namespace Draderel.Utils
                     pointsAfterCut = Points.NoPoint;
                 if (maxLength <= 6)
                     pointsAfterCut = Points.OnePoint;
-                if (maxLength >= 12)
+                if (maxLength > 6)
                     pointsAfterCut = Points.ThreePoints;
 
             }
@@ -413,7 +413,7 @@ namespace Draderel.Utils
                 }
             }
 
-            return true;
+            return HasContent(originalText) || keys == null || keys.Length == 0;
         }
 
         /// <summary>
@@ -881,7 +881,7 @@ namespace Draderel.Utils
         {
             return Regex.Replace(
                 value,
-                @"\\u(?<Value>[a-zA-Z0-9]{4})",
+                @"\\u(?<Value>[a-fA-F0-9]{4})",
                 m => ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
         }
 
@@ -908,7 +908,7 @@ namespace Draderel.Utils
                     foreach (var duplicate in duplicates)
                     {
                         // Saving first letter of delete-string
-                        int posOfFirstLetter = text.ToLower().Trim().IndexOf(duplicate.Key);
+                        int posOfFirstLetter = text.ToLower().IndexOf(duplicate.Key);
                         string firstLetter = string.Empty;
                         if (spareFirst && posOfFirstLetter >= 0)
                             firstLetter = text.Substring(posOfFirstLetter, duplicate.Key.Length);
@@ -1024,7 +1024,7 @@ namespace Draderel.Utils
                     int indexInner = indexOuter;
                     var inner = split[indexOuter] + " ";
 
-                    while (indexOuter + indexInner < split.Length)
+                    while (indexInner < split.Length)
                     {
                         // Ignore all out-of-range exceptions
                         TryUtils.DoCatched(() => { inner += split[indexInner + 1] + " "; });

@@ -20,6 +20,13 @@ namespace Draderel.Tests.Utils
 		}
 
 		[Fact]
+		public void TextHelpers_CutAndSplitMarkMediumLimitsWithThreePoints()
+		{
+			Assert.Equal("Bestell...", "Bestellbestaetigung".Cut(10));
+			Assert.Equal(new[] { "Bestell", "...", "bestaetigung" }, TextUtils.Split("Bestellbestaetigung", 10, Points.NotSpecified));
+		}
+
+		[Fact]
 		public void Md5Hash_IsLowercaseHex()
 		{
 			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".CalculateMd5Hash());
