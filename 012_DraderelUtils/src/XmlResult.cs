@@ -76,6 +76,7 @@ namespace Draderel.Utils
                         new XmlResult(value),
                         result
                     };
+                    value = null;
                     break;
                 case ResultType.Array:
                     array.Add(result);
@@ -282,12 +283,17 @@ namespace Draderel.Utils
                     case XmlNodeType.Element:
                         result.Add(xml.Name, XmlResult.Create(xml));
                         break;
+                    case XmlNodeType.CDATA:
                     case XmlNodeType.Text:
                         // ReadString leaves the reader on the end tag, so the method returns here
                         // rather than reading past the parent's end.
                         result.value = xml.ReadString();
                         return result;
                     case XmlNodeType.EndElement:
+                        if (result.dictionary.Count == 0)
+                        {
+                            result.dictionary = null;
+                        }
                         return result;
                     default:
                         break;
