@@ -20,8 +20,10 @@ namespace Draderel.Utils
         public static Dictionary<string, string> ReadUntil(XmlReader xml, string node, bool search, params Until[] untils)
         {
             Dictionary<string, string> result = null;
-            while (xml.Read())
+            bool advanced = false;
+            while (advanced || xml.Read())
             {
+                advanced = false;
                 foreach (Until until in untils)
                 {
                     if (xml.NodeType == until.Type && xml.Name.Equals(until.Name))
@@ -46,6 +48,7 @@ namespace Draderel.Utils
                         // ReadElementString advances past the element, and a repeated name
                         // overwrites the earlier value.
                         result[xml.Name] = xml.ReadElementString();
+                        advanced = true;
                     }
                 }
                 else if (xml.NodeType == XmlNodeType.Element && xml.Name.Equals(node))
