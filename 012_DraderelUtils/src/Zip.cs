@@ -18,7 +18,11 @@ namespace Draderel.Utils
         /// </summary>
         public static void ExtractFile(ZipInputStream zip, string path)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string directoryName = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(directoryName))
+            {
+                Directory.CreateDirectory(directoryName);
+            }
 
             FileStream writer = new FileStream(path, FileMode.Create, FileAccess.Write);
 
@@ -109,7 +113,7 @@ namespace Draderel.Utils
                         continue;               // Ignore directories
                     }
 
-                    string fullZipToPath = Path.GetFullPath(Path.Combine(outFolder, zipEntry.Name));
+                    string fullZipToPath = Path.GetFullPath(Path.Combine(baseFolder, zipEntry.Name));
                     if (!fullZipToPath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase))
                     {
                         continue;               // Ignore entries outside the output folder
