@@ -413,10 +413,10 @@ namespace Draderel.Core.Service
 									}
 								}
 
-								// Reset even when reactivation failed, because the version is now
-								// compatible. The shop then stays off until a credential check
-								// with a nonzero count of its own reactivates it.
-								shopSettings.APIWawiVersionFailureCount = 0;
+								// Reset only once the shop is active again. Otherwise the count
+								// stays at or above 8, so the next pass tries again.
+								if (shopSettings.ShopAktiv)
+									shopSettings.APIWawiVersionFailureCount = 0;
 							}
 						}
 						else
