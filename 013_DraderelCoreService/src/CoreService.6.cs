@@ -239,11 +239,12 @@ namespace Draderel.Core.Service
                         {
                             if (!Directory.Exists(tempFilesPath))
                                 continue;
-                            // When access is lacking, full access is granted and checked again.
-                            // The folder is skipped only if the second check still fails.
+                            // When access to the connector's own temp folder is lacking, full access is
+                            // granted and checked again. A folder is skipped if the second check still fails.
                             if (!DirectoryUtils.HasPermissions(tempFilesPath))
                             {
-                                DirectoryUtils.GrandFullAccessToEveryone(tempFilesPath);
+                                if (string.Equals(tempFilesPath, UnicornEnvironment.TempDirPath, StringComparison.OrdinalIgnoreCase))
+                                    DirectoryUtils.GrandFullAccessToEveryone(tempFilesPath);
                                 if (!DirectoryUtils.HasPermissions(tempFilesPath))
                                     continue;
                             }
@@ -345,7 +346,14 @@ namespace Draderel.Core.Service
                     };
                     // Connects with the registry master login, pointed at the connector database
                     // name.
-                    DatabaseConnector.DoWith(action, new RegistryMasterLogin { Database = new UnicornLogin().Database });
+                    try
+                    {
+                        DatabaseConnector.DoWith(action, new RegistryMasterLogin { Database = new UnicornLogin().Database });
+                    }
+                    catch (Exception x)
+                    {
+                        Log.Warning(x);
+                    }
                 });
                 thread.Start();
             }
