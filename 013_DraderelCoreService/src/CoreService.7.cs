@@ -343,9 +343,8 @@ namespace Draderel.Core.Service
                     while (!stopped)
                     {
                         Thread.Sleep(100);
-                        // Nothing in this loop sets stopped or clears awaitingRestart. As long as
-                        // those stay unchanged after the deadline, a new restart process is
-                        // started every 100 ms.
+                        // Once the deadline has passed and a restart is pending, the restart
+                        // process is started a single time and the loop ends.
                         if (DateTime.Now >= dateTime && awaitingRestart)
                         {
                             Log.Info(string.Format("Restart core service ({0})...", UnicornInstance.InstanceName));
@@ -367,6 +366,7 @@ namespace Draderel.Core.Service
                                     Verb = "runas"
                                 }
                             }.Start();
+                            break;
                         }
                     }
                 });
