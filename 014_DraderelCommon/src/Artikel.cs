@@ -495,10 +495,10 @@ namespace Draderel.Common
                     // With no digits, the text "-1" is parsed, so the step checks below are
                     // skipped and only the keyword checks apply.
                     int.TryParse(fvnum.HasContent() ? fvnum : "-1", out fsk);
-                    if (fsk <= 18) _fsk = 18;
-                    if (fsk <= 16) _fsk = 16;
-                    if (fsk <= 12) _fsk = 12;
-                    if (fsk <= 6) _fsk = 6;
+                    if (fsk >= 0 && fsk <= 18) _fsk = 18;
+                    if (fsk >= 0 && fsk <= 16) _fsk = 16;
+                    if (fsk >= 0 && fsk <= 12) _fsk = 12;
+                    if (fsk >= 0 && fsk <= 6) _fsk = 6;
                     if (fsk == 0) _fsk = 0;
 
                     // These keyword checks run only when no number was found. "nicht erforderlich"
@@ -521,10 +521,10 @@ namespace Draderel.Common
                     {
                         string fvnum = Regex.Match(val, @"\d+").Value;
                         int.TryParse(fvnum.HasContent() ? fvnum : "-1", out tfsk);
-                        if (tfsk <= 18) _fsk = 18;
-                        if (tfsk <= 16) _fsk = 16;
-                        if (tfsk <= 12) _fsk = 12;
-                        if (tfsk <= 6) _fsk = 6;
+                        if (tfsk >= 0 && tfsk <= 18) _fsk = 18;
+                        if (tfsk >= 0 && tfsk <= 16) _fsk = 16;
+                        if (tfsk >= 0 && tfsk <= 12) _fsk = 12;
+                        if (tfsk >= 0 && tfsk <= 6) _fsk = 6;
                         if (tfsk == 0) _fsk = 0;
 
                         if (_fsk < 0 && val.ToLower().Contains("nicht erforderlich")) _fsk = 0;
@@ -546,10 +546,10 @@ namespace Draderel.Common
                         
                         string fvnum = Regex.Match(val, @"\d+").Value;
                         int.TryParse(fvnum.HasContent() ? fvnum : "-1", out tfsk);
-                        if (tfsk <= 18) _fsk = 18;
-                        if (tfsk <= 16) _fsk = 16;
-                        if (tfsk <= 12) _fsk = 12;
-                        if (tfsk <= 6) _fsk = 6;
+                        if (tfsk >= 0 && tfsk <= 18) _fsk = 18;
+                        if (tfsk >= 0 && tfsk <= 16) _fsk = 16;
+                        if (tfsk >= 0 && tfsk <= 12) _fsk = 12;
+                        if (tfsk >= 0 && tfsk <= 6) _fsk = 6;
                         if (tfsk == 0) _fsk = 0;
                         if (_fsk < 0 && val.ToLower().Contains("nicht erforderlich")) _fsk = 0;
                         if (_fsk < 0 && val.ToLower().Contains("lehr")) _fsk = 0;
@@ -613,10 +613,10 @@ namespace Draderel.Common
                 {
                     string fvnum = Regex.Match(val, @"\d+").Value;
                     int.TryParse(fvnum.HasContent() ? fvnum : "-1", out fsk);
-                    if (fsk <= 18) usk = 18;
-                    if (fsk <= 16) usk = 16;
-                    if (fsk <= 12) usk = 12;
-                    if (fsk <= 6) usk = 6;
+                    if (fsk >= 0 && fsk <= 18) usk = 18;
+                    if (fsk >= 0 && fsk <= 16) usk = 16;
+                    if (fsk >= 0 && fsk <= 12) usk = 12;
+                    if (fsk >= 0 && fsk <= 6) usk = 6;
                     if (fsk == 0) usk = 0;
 
                     if (usk < 0 && val.ToLower().Contains("nicht erforderlich")) usk = 0;
@@ -636,10 +636,10 @@ namespace Draderel.Common
                         string fvnum = Regex.Match(val, @"\d+").Value;
                         int.TryParse(fvnum.HasContent() ? fvnum : "-1", out tfsk);
 
-                        if (tfsk <= 18) usk = 18;
-                        if (tfsk <= 16) usk = 16;
-                        if (tfsk <= 12) usk = 12;
-                        if (tfsk <= 6) usk = 6;
+                        if (tfsk >= 0 && tfsk <= 18) usk = 18;
+                        if (tfsk >= 0 && tfsk <= 16) usk = 16;
+                        if (tfsk >= 0 && tfsk <= 12) usk = 12;
+                        if (tfsk >= 0 && tfsk <= 6) usk = 6;
                         if (tfsk == 0) usk = 0;
 
                         if (usk < 0 && val.ToLower().Contains("nicht erforderlich")) usk = 0;
@@ -661,10 +661,10 @@ namespace Draderel.Common
                         string fvnum = Regex.Match(val, @"\d+").Value;
                         int.TryParse(fvnum.HasContent() ? fvnum : "-1", out tfsk);
 
-                        if (tfsk <= 18) usk = 18;
-                        if (tfsk <= 16) usk = 16;
-                        if (tfsk <= 12) usk = 12;
-                        if (tfsk <= 6) usk = 6;
+                        if (tfsk >= 0 && tfsk <= 18) usk = 18;
+                        if (tfsk >= 0 && tfsk <= 16) usk = 16;
+                        if (tfsk >= 0 && tfsk <= 12) usk = 12;
+                        if (tfsk >= 0 && tfsk <= 6) usk = 6;
                         if (tfsk == 0) usk = 0;
 
                         if (usk < 0 && val.ToLower().Contains("nicht erforderlich")) usk = 0;
@@ -730,11 +730,11 @@ namespace Draderel.Common
                 {
                     string fvnum = Regex.Match(val, @"\d+").Value;
                     int.TryParse(fvnum.HasContent() ? fvnum : "-1", out tpegi);
-                    if (tpegi <= 18) pegi = 18;
-                    if (tpegi <= 16) pegi = 16;
-                    if (tpegi <= 12) pegi = 12;
-                    if (tpegi <= 7) pegi = 7;
-                    if (tpegi <= 3) pegi = 3;
+                    if (tpegi >= 0 && tpegi <= 18) pegi = 18;
+                    if (tpegi >= 0 && tpegi <= 16) pegi = 16;
+                    if (tpegi >= 0 && tpegi <= 12) pegi = 12;
+                    if (tpegi >= 0 && tpegi <= 7) pegi = 7;
+                    if (tpegi >= 0 && tpegi <= 3) pegi = 3;
                     if (tpegi == 0) pegi = 0;
 
                     if (pegi < 0 && val.ToLower().Contains("nicht erforderlich")) pegi = 0;
