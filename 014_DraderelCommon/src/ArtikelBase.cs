@@ -363,13 +363,15 @@ namespace Draderel.Common
 
                 lock(this.artikelBilderLocker)
                 { 
+                    var artikelBilder = new List<ArtikelBild>();
                     foreach (var artikelBild in value)
                     {
-                        if (this._artikelBilder.Count < this.MaxArtikelBilderCount)
+                        if (artikelBilder.Count < this.MaxArtikelBilderCount)
                         {
-                            this._artikelBilder.Add(artikelBild);
+                            artikelBilder.Add(artikelBild);
                         }
                     }
+                    this._artikelBilder = artikelBilder;
                 }
             }
         }

@@ -117,6 +117,19 @@ namespace Draderel.Tests.Marketplace
         }
 
         [Fact]
+        public void SortedImages_ReplaceTheArticleImages()
+        {
+            // The connectors assign the sorted images back to the article before the upload.
+            var vorne = new ArtikelBild { Url = "vorne.jpg" };
+            var hinten = new ArtikelBild { Url = "hinten.jpg" };
+            var artikel = new Artikel { ArtikelBilder = new List<ArtikelBild> { hinten, vorne } };
+
+            artikel.ArtikelBilder = new List<ArtikelBild> { vorne, hinten };
+
+            Assert.Equal(new[] { "vorne.jpg", "hinten.jpg" }, artikel.ArtikelBilder.Select(bild => bild.Url));
+        }
+
+        [Fact]
         public void HoodOrders_AreHandedOnAsOpen()
         {
             // The Wawi import releases a paid order only while it is Offen or InBearbeitung.
