@@ -55,10 +55,9 @@ namespace Draderel.Common
                 {
                     if (marketplace == Marketplaces.MeinPaket)
                     {
-                        var GlobalUsed = new MarketplaceParameter(this.file.Global, 400, 80);
-                        // This constructor sets no quick-prio default, so QuickPrioArtikelPerTask
-                        // is 0 here, not 600.
-                        this.Marketplace[marketplace] = new MarketplaceParameter(GlobalUsed.QuickArtikelPerTask, GlobalUsed.LazyArtikelPerTask);
+                        var GlobalUsed = new MarketplaceParameter(this.file.Global, 400, 80, 600);
+                        // Quick-prio defaults to 600 here unless the file's Global section sets it.
+                        this.Marketplace[marketplace] = new MarketplaceParameter(null, GlobalUsed.QuickArtikelPerTask, GlobalUsed.LazyArtikelPerTask, GlobalUsed.QuickPrioArtikelPerTask);
                     }
                 }
             }
