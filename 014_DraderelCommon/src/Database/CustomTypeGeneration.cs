@@ -14,8 +14,8 @@ namespace Draderel.Common.Database
     public static class CustomTypeGeneration
     {
         /// <summary>
-        /// Column layout per type is built once and reused; access is not locked, so concurrent
-        /// first use may build a type twice.
+        /// Column layout per type is built once and reused; access is locked on the cache
+        /// itself.
         /// </summary>
         private static readonly Dictionary<Type, SqlDataTableCacheObject> sqlDataTableCache = new Dictionary<Type, SqlDataTableCacheObject>();
 
@@ -52,36 +52,39 @@ namespace Draderel.Common.Database
             PropertyInfo[] propertyInfoArray = type.GetProperties();
 
             SqlDataTableCacheObject cacheObject;
-            if (sqlDataTableCache.ContainsKey(type))
+            lock (sqlDataTableCache)
             {
-                cacheObject = sqlDataTableCache[type];
-            }
-            else
-            {
-                SqlType sqlType = type.GetCustomAttributes(typeof(SqlType), false).Cast<SqlType>().FirstOrDefault();
-                if (sqlType == null)
+                if (sqlDataTableCache.ContainsKey(type))
                 {
-                    // Types without the attribute are not cached, so the lookup is repeated on
-                    // every call.
-                    return null;
+                    cacheObject = sqlDataTableCache[type];
                 }
-
-                DataTable dataTable = new DataTable();
-
-                foreach (PropertyInfo info in propertyInfoArray)
+                else
                 {
-                    // Nullable properties map to their underlying type, since DataColumn does not
-                    // accept Nullable<T>; null values are then stored as DBNull.
-                    dataTable.Columns.Add(new DataColumn(info.Name, (Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType)));
+                    SqlType sqlType = type.GetCustomAttributes(typeof(SqlType), false).Cast<SqlType>().FirstOrDefault();
+                    if (sqlType == null)
+                    {
+                        // Types without the attribute are not cached, so the lookup is repeated on
+                        // every call.
+                        return null;
+                    }
+
+                    DataTable dataTable = new DataTable();
+
+                    foreach (PropertyInfo info in propertyInfoArray)
+                    {
+                        // Nullable properties map to their underlying type, since DataColumn does not
+                        // accept Nullable<T>; null values are then stored as DBNull.
+                        dataTable.Columns.Add(new DataColumn(info.Name, (Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType)));
+                    }
+
+                    cacheObject = new SqlDataTableCacheObject
+                    {
+                        sqlType = sqlType,
+                        dataTable = dataTable
+                    };
+
+                    sqlDataTableCache[type] = cacheObject;
                 }
-
-                cacheObject = new SqlDataTableCacheObject
-                {
-                    sqlType = sqlType,
-                    dataTable = dataTable
-                };
-
-                sqlDataTableCache[type] = cacheObject;
             }
 
             // The cached table is cloned before rows are added so the cached template stays empty
