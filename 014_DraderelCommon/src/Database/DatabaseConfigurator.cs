@@ -3,6 +3,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using Draderel.Common.Logging;
 using Draderel.Common.Utils;
 using Draderel.Utils;
@@ -125,9 +127,17 @@ namespace Draderel.Common.Database
                 throw new ConnectException(errorMessages.ToString(), null);
             }
 
-            // Values go into the string unescaped, so a password containing ';' breaks the
-            // connection string.
-            string connectString = $"user id={login.User};password={login.Password};server={login.Instance};Trusted_Connection=no;database={login.Database};connection timeout={timeout}";
+            // Values are escaped by the builder, so a password containing ';' stays one value.
+            var builder = new SqlConnectionStringBuilder
+            {
+                UserID = login.User,
+                Password = login.Password,
+                DataSource = login.Instance,
+                IntegratedSecurity = false,
+                InitialCatalog = login.Database,
+                ConnectTimeout = timeout
+            };
+            string connectString = builder.ConnectionString;
             connection = new SqlConnection(connectString);
 
             try
@@ -257,9 +267,9 @@ namespace Draderel.Common.Database
                 // would be the only one anyway.
                 if (useTimestamp & deleteOldBackups)
                 {
-                    // Access is widened on the data folder so the process can delete files written
-                    // by the SQL Server service.
-                    DirectoryUtils.GrandFullAccessToEveryone(GetDataPath());
+                    // Access is granted to the current user on the data folder so the process can
+                    // delete files written by the SQL Server service.
+                    ExceptionUtils.DoCatched(() => GrantAccessToCurrentUser(GetDataPath()));
 
                     var bakFiles = System.IO.Directory.GetFiles(GetDataPath(), @"*.bak")
                                     .Select(filePath => Path.GetFileName(filePath))
@@ -306,7 +316,7 @@ namespace Draderel.Common.Database
 
                 if (useTimestamp & deleteOldBackups)
                 {
-                    DirectoryUtils.GrandFullAccessToEveryone(GetDataPath());
+                    ExceptionUtils.DoCatched(() => GrantAccessToCurrentUser(GetDataPath()));
 
                     var trnFiles = System.IO.Directory.GetFiles(GetDataPath(), @"*.trn")
                                     .Select(filePath => Path.GetFileName(filePath))
@@ -400,6 +410,17 @@ namespace Draderel.Common.Database
         {
             // Brackets the name and doubles ']' so it stays one identifier, e.g. a]b gives [a]]b].
             return value == null ? null : "[" + value.Replace("]", "]]") + "]";
+        }
+
+        private static void GrantAccessToCurrentUser(string path)
+        {
+            var security = System.IO.Directory.GetAccessControl(path);
+            security.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User,
+                FileSystemRights.Modify,
+                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                PropagationFlags.None,
+                AccessControlType.Allow));
+            System.IO.Directory.SetAccessControl(path, security);
         }
 
         #endregion
