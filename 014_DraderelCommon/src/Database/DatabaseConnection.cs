@@ -95,11 +95,12 @@ namespace Draderel.Common.Database
 				}
 			}
 
-			connection = new SqlConnection(connectionString);
-			connection.StateChange += new StateChangeEventHandler(OnStateChange);
+			SqlConnection opening = new SqlConnection(connectionString);
+			opening.StateChange += new StateChangeEventHandler(OnStateChange);
 
 			try {
-				connection.Open();
+				opening.Open();
+				connection = opening;
 				Login = login;
 			} catch (InvalidOperationException) {
 				try {
@@ -107,7 +108,8 @@ namespace Draderel.Common.Database
 				} catch (Exception) {
 				}
 				try {
-					connection.Open();
+					opening.Open();
+					connection = opening;
 					Login = login;
 				} catch (Exception e2) {
 					// These substrings are matched against the lowercased exception message, so
