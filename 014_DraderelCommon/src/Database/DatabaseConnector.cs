@@ -595,8 +595,24 @@ namespace Draderel.Common.Database
                     command.Parameters.AddWithValue("@p" + pair.Key, pair.Value ?? DBNull.Value);
                 try
                 {
-                    command.BeginExecuteNonQuery(callback, stateObject);
-                    ExceptionUtils.DoCatched(() => { command.Dispose(); });
+                    SqlCommand asyncCommand = command;
+                    command.BeginExecuteNonQuery((result) =>
+                    {
+                        try
+                        {
+                            asyncCommand.EndExecuteNonQuery(result);
+                        }
+                        catch (Exception asyncEx)
+                        {
+                            Log.Error(asyncEx);
+                        }
+                        finally
+                        {
+                            ExceptionUtils.DoCatched(() => { asyncCommand.Dispose(); });
+                        }
+                        if (callback != null)
+                            callback(result);
+                    }, stateObject);
                     ExceptionUtils.DoCatched(() => { command = null; });
                     detector.Leave();
                 }
