@@ -486,7 +486,7 @@ namespace Draderel.Common.Database.Unicorn
     public static bool HasAnyFlag(DatabaseConnector unicorn, UShop shop, Artikel artikel)
     {
       var uArtikel = GetOrCreate(unicorn, shop, artikel);
-      return uArtikel?.Flags.Count == 0;
+      return uArtikel?.Flags.Count > 0;
     }
 
     /// <summary>
@@ -616,10 +616,10 @@ namespace Draderel.Common.Database.Unicorn
       switch (number)
       {
         case OptionNumber.Option1:
-          return uArtikel.Option1.Contains(option);
+          return (uArtikel.Option1 ?? string.Empty).Contains(option);
 
         case OptionNumber.Option2:
-          return uArtikel.Option2.Contains(option);
+          return (uArtikel.Option2 ?? string.Empty).Contains(option);
 
         default:
           return false;
@@ -1739,30 +1739,30 @@ namespace Draderel.Common.Database.Unicorn
               uArtikelNew.LastCheck = artikel.LastCheck ?? DateTime.Now;
               uArtikelNew.LastProcess = DateTime.Now;
               uArtikelNew.Condition = artikel.Condition;
-              if (uArtikel.Status == StatusValue.Scheduled)
+              if (uArtikelNew.Status == StatusValue.Scheduled)
               {
-                if (message.Equals(uArtikel.Message ?? string.Empty))
+                if (message.Equals(uArtikelNew.Message ?? string.Empty))
                 {
                   // message is the same, continue states
-                  uArtikel.Message = message;
-                  if (DateTime.Now >= (uArtikel.LastError ?? DateTime.Now).AddHours(1))
+                  uArtikelNew.Message = message;
+                  if (DateTime.Now >= (uArtikelNew.LastError ?? DateTime.Now).AddHours(1))
                   {
-                    uArtikel.LastError = DateTime.Now;
-                    uArtikel.ErrorCount += 1;
+                    uArtikelNew.LastError = DateTime.Now;
+                    uArtikelNew.ErrorCount += 1;
 
                     // Extra suppress for several errors
-                    if (uArtikel.ErrorCount > ErrorRetryTresholdDay)
+                    if (uArtikelNew.ErrorCount > ErrorRetryTresholdDay)
                     {
-                      uArtikel.SuppressUntil = DateTime.Now.AddDays(1);
+                      uArtikelNew.SuppressUntil = DateTime.Now.AddDays(1);
                     }
 
                     // check if shop has mails enabled
-                    if ((uArtikel.ErrorCodes != null && uArtikel.ErrorCodes.Count > 0) || uArtikel.Message.HasContent())
+                    if ((uArtikelNew.ErrorCodes != null && uArtikelNew.ErrorCodes.Count > 0) || uArtikelNew.Message.HasContent())
                     {
                       var settings = SettingsConnector.LoadSettings(unicorn);
                       if (settings.MailWarningActive &&
-                          (uArtikel.ErrorCount >= settings.MailWarningTreshold ||
-                           uArtikel.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                          (uArtikelNew.ErrorCount >= settings.MailWarningTreshold ||
+                           uArtikelNew.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
                       {
                         addReportFlag = true;
                       }
@@ -1772,27 +1772,27 @@ namespace Draderel.Common.Database.Unicorn
                 else
                 {
                   // message changed
-                  uArtikel.Message = message;
-                  uArtikel.LastError = DateTime.Now;
-                  uArtikel.ErrorCount = 1;
+                  uArtikelNew.Message = message;
+                  uArtikelNew.LastError = DateTime.Now;
+                  uArtikelNew.ErrorCount = 1;
                   clearReportFlag = true;
                 }
               }
               else
               {
                 // try a few times <inactive> and <del> until skip it
-                if (message.Equals(uArtikel.Message ?? string.Empty) && DateTime.Now >= (uArtikel.LastError ?? DateTime.Now).AddHours(1))
+                if (message.Equals(uArtikelNew.Message ?? string.Empty) && DateTime.Now >= (uArtikelNew.LastError ?? DateTime.Now).AddHours(1))
                 {
-                  uArtikel.ErrorCount += 1;
+                  uArtikelNew.ErrorCount += 1;
                 }
                 else
                 {
-                  uArtikel.ErrorCount = 1;
+                  uArtikelNew.ErrorCount = 1;
                 }
 
-                uArtikel.Message = message;
-                uArtikel.LastError = DateTime.Now;
-                if ((uArtikel.ErrorCodes != null && uArtikel.ErrorCodes.Count > 0) || uArtikel.Message.HasContent())
+                uArtikelNew.Message = message;
+                uArtikelNew.LastError = DateTime.Now;
+                if ((uArtikelNew.ErrorCodes != null && uArtikelNew.ErrorCodes.Count > 0) || uArtikelNew.Message.HasContent())
                 {
                   if (SettingsConnector.LoadSettings(unicorn).MailWarningActive)
                   {
@@ -2126,6 +2126,12 @@ namespace Draderel.Common.Database.Unicorn
     private static void Update(DatabaseConnector unicorn, UShop shop, Artikel artikel, MappingObject subObject, Action<UArtikel> onArtikel, string source = null)
     {
       var uArtikel = GetOrCreate(unicorn, shop, artikel, subObject);
+      onArtikel(uArtikel);
+      unicorn.Save(uArtikel);
+    }
+
+    private static void Update(DatabaseConnector unicorn, UArtikel uArtikel, Action<UArtikel> onArtikel, string source = null)
+    {
       onArtikel(uArtikel);
       unicorn.Save(uArtikel);
     }
@@ -3516,11 +3522,9 @@ namespace Draderel.Common.Database.Unicorn
         var uSubArtikels = UArtikel.GetAllFromType(unicorn, shop, article, subObject);
         foreach (var uSubArtikel in uSubArtikels)
         {
-          var subArtikel = uSubArtikel.ToArtikel(null);
           UArtikel.Update(
             unicorn,
-            shop,
-            subArtikel,
+            uSubArtikel,
             uA =>
             {
               uA.Action = ActionValue.Add;
@@ -3718,7 +3722,7 @@ namespace Draderel.Common.Database.Unicorn
 
               if (uploadedArtikel != null)
               {
-                unicorn.Execute($"DELETE FROM tArtikel WHERE kShopId = {duplicateShopId} AND kWawiArtId = {duplicateWawiId} AND cType = 'Artikel' AND kId != {uploadedArtikel.Id}");
+                unicorn.Execute($"DELETE FROM tArtikel WHERE kShopId = {duplicateShopId} AND kWawiArtId = {duplicateWawiId} AND bPlayground = {(uploadedArtikel.Playground ? 1 : 0)} AND cType = 'Artikel' AND kId != {uploadedArtikel.Id}");
               }
             }
           }
