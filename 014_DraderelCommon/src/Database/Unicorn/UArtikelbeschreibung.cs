@@ -58,8 +58,8 @@ namespace Draderel.Common.Database.Unicorn
         }
 
         /// <summary>
-        /// A row that already exists for this article and shop is saved again as loaded; the hash
-        /// and texts are only set when the row is new.
+        /// A row that already exists for this article and shop is updated with the current hash
+        /// and texts; otherwise a new row is created with them.
         /// </summary>
         public static void Save(DatabaseConnector unicorn, UShop shop, Artikel artikel, string replaced, string spinned)
         {
@@ -76,6 +76,12 @@ namespace Draderel.Common.Database.Unicorn
                     Replaced = replaced,
                     Spinned = spinned,
                 };
+            }
+            else
+            {
+                uBeschreibung.OriginalHash = HashUtils.CalculateMd5Hash(artikel.Beschreibung);
+                uBeschreibung.Replaced = replaced;
+                uBeschreibung.Spinned = spinned;
             }
 
             unicorn.Save(uBeschreibung);
