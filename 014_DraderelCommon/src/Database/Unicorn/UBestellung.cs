@@ -506,6 +506,10 @@ namespace Draderel.Common.Database.Unicorn
                 {
                     foreach (var uBestellung in same)
                     {
+                        // Ids of zero or below mean the order has no Wawi id yet.
+                        if (uBestellung.WawiOrderId <= 0)
+                            continue;
+
                         bool send = false;
                         bool paid = false;
                         bool canceled = false;
