@@ -200,8 +200,10 @@ namespace Draderel.Common.Database.Unicorn {
                     uEinstellungenCache.LifeTime = DateTime.Now.AddMinutes(1);
                     uEinstellungenCache.Mappings = mappings;
                 }
-            } catch (InvalidOperationException) {
-            } catch (Exception) {
+            } catch (InvalidOperationException ex) {
+                Log.Warning(ex);
+            } catch (Exception ex) {
+                Log.Warning(ex);
             }
         }
 
