@@ -77,7 +77,7 @@ namespace Draderel.Common.Database.Unicorn {
                     // An expired entry, or one with null Mappings, is dropped and then rebuilt
                     // below.
                     if (cache.LifeTime > DateTime.Now && cache.Mappings != null)
-                        return cache.Mappings;
+                        return CopyMappings(cache.Mappings);
 
                     uEinstellungenMarketplaceCache.Remove(marketplace);
                 }
@@ -100,7 +100,14 @@ namespace Draderel.Common.Database.Unicorn {
                 uEinstellungenMarketplaceCache.Add(marketplace, new UEinstellungenMarketplaceCache { LifeTime = DateTime.Now.AddMinutes(1), Mappings = mappings });
             }
 
-            return mappings;
+            return CopyMappings(mappings);
+        }
+
+        private static Dictionary<string, Dictionary<string, string>> CopyMappings(Dictionary<string, Dictionary<string, string>> source) {
+            var copy = new Dictionary<string, Dictionary<string, string>>();
+            foreach (var group in source)
+                copy[group.Key] = group.Value == null ? null : new Dictionary<string, string>(group.Value);
+            return copy;
         }
 
         /// <summary>
@@ -123,6 +130,7 @@ namespace Draderel.Common.Database.Unicorn {
                             Log.Verbose("User {0}, {1}: Set {2} from {3} to {4}", user, marketplace, key, oldValue, newValue);
                         } catch (Exception ex) {
                             Log.Warning(ex);
+                            throw;
                         }
                     }
                 }, (group, key) => {
