@@ -286,26 +286,27 @@ namespace Draderel.Common.Database.Unicorn
                         if (list != null)
                         {
                             // The caller's argument is replaced only locally; the caller's
-                            // dictionary is not changed. Unlike GetMappings, blank values are
-                            // stored here as they are, without normalizing to "".
+                            // dictionary is not changed. As in GetMappings, blank values are
+                            // normalized to "" before they are cached.
                             mappings = new Dictionary<string, Dictionary<string, string>>();
 
                             foreach (var item in list)
                             {
                                 //Shopeinstellungen-Zuordnung der Liste hinzufügen
                                 string label = item.Group ?? "Other";
+                                string value = (Draderel.Utils.TextUtils.HasContent(item.Value, true) ? item.Value : string.Empty);
 
                                 //Daten in lokale Liste schreiben
                                 if (mappings.ContainsKey(label))
                                 {
                                     if (!mappings[label].ContainsKey(item.Key))
                                     {
-                                        mappings.Set(label, item.Key, item.Value);
+                                        mappings.Set(label, item.Key, value);
                                     }
                                 }
                                 else
                                 {
-                                    mappings.Set(label, item.Key, item.Value);
+                                    mappings.Set(label, item.Key, value);
                                 }
                             }
 
