@@ -91,7 +91,7 @@ namespace Draderel.Common.Database.Unicorn
             var uPortal = new UPortal
                               {
                                   EAN = artikel.Ean,
-                                  Sync = true,
+                                  Sync = false,
                                   Marketplace = marketplace,
                                   PortalID = portal,
                                   PortalName = portalName,
