@@ -53,6 +53,7 @@ namespace Draderel.Common.Database.Unicorn
             catch (System.Exception ex)
             {
                 Logging.Log.Warning(ex);
+                return new Template { Active = false };
             }
 
             if (shop != null)
