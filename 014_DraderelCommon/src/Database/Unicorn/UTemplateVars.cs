@@ -34,10 +34,8 @@ namespace Draderel.Common.Database.Unicorn
         /// </summary>
         public static bool Create(DatabaseConnector unicorn, UShop shop, string var, string val)
         {
-            // Matches the bare name with LIKE, but a new row stores it wrapped as "$#name#$".
-            // Unless the caller passes wildcards or the wrapped form, an existing variable is not
-            // found and a second row gets created.
-            var templateVarRow = unicorn.Select<UTemplateVars>().Where(Columns.ShopId, shop.Id).Where(Columns.Variable, "LIKE", var).ExecuteFirst();
+            // Matches the name in the wrapped form "$#name#$" that a new row stores.
+            var templateVarRow = unicorn.Select<UTemplateVars>().Where(Columns.ShopId, shop.Id).Where(Columns.Variable, "$#" + var + "#$").ExecuteFirst();
             if (templateVarRow == null)
             {
                 templateVarRow = new UTemplateVars()
