@@ -888,9 +888,12 @@ namespace Draderel.Common.Database.Unicorn
 
         public static List<UVariant> WithError(DatabaseConnector unicorn, UShop shop, ItemError error)
         {
-            // This query filters on neither shop nor playground, so it returns matching rows from
-            // every shop.
+            // Only rows of this shop and its current playground setting are returned.
+            var settings = SettingsConnector.LoadSettings(unicorn, shop);
+
             return unicorn.Select<UVariant>()
+                .Where(Columns.Playground, settings.UsePlayground)
+                .Where(Columns.ShopId, shop.Id)
                 .Where(Columns.ErrorCodes, "like", "%{0}%".Fmt(error.Code))
                 .Execute();
         }
@@ -958,9 +961,9 @@ namespace Draderel.Common.Database.Unicorn
             switch (number)
             {
                 case UArtikel.OptionNumber.Option1:
-                    return uV.Option1.Contains(option);
+                    return uV.Option1?.Contains(option) ?? false;
                 case UArtikel.OptionNumber.Option2:
-                    return uV.Option2.Contains(option);
+                    return uV.Option2?.Contains(option) ?? false;
                 default:
                     return false;
             }
@@ -2312,7 +2315,7 @@ namespace Draderel.Common.Database.Unicorn
             {
                 if (uVariant.LastCheck != null)
                 {
-                    return uVariant.LastCheck > bild.LastChange;
+                    return uVariant.LastCheck < bild.LastChange;
                 }
                 return true;
             }, onChange);
@@ -2370,18 +2373,19 @@ namespace Draderel.Common.Database.Unicorn
                 {
                     var uVariant = GetOrCreate(unicorn, shop, vakoArt);
 
-                    // This reassignment persists across loop iterations. Once one variant turns a
-                    // Mod into an Add, later variants are rescheduled as Add too.
-                    if (action == ActionValue.Mod && !IsUploaded(uVariant))
+                    // The action is decided per variant, so turning a Mod into an Add for one
+                    // variant does not affect the others.
+                    var variantAction = action;
+                    if (variantAction == ActionValue.Mod && !IsUploaded(uVariant))
                     {
-                        action = ActionValue.Add;
+                        variantAction = ActionValue.Add;
                     }
 
-                    if (action == ActionValue.Add || IsUploaded(uVariant))
+                    if (variantAction == ActionValue.Add || IsUploaded(uVariant))
                     {
                         Update(unicorn, shop, vakoArt, uA =>
                         {
-                            uA.Action = action;
+                            uA.Action = variantAction;
                             uA.Status = StatusValue.Scheduled;
                             uA.Message = null;
                             uA.SuppressUntil = null;
@@ -2551,12 +2555,20 @@ namespace Draderel.Common.Database.Unicorn
 
                                 if (keep != null)
                                 {
-                                    // Removes every row sharing the key's shop, WawiArtId and
-                                    // SubWawiArtId except the kept one. The filter is narrower in
-                                    // the SELECT, which also grouped on Playground, Type,
-                                    // SubSubWawiArtId and OriginId. Rows of other types or origins
-                                    // under the same three ids are deleted here too.
-                                    unicorn.Execute($"DELETE FROM tVariant WHERE kShopId = {perShopKey} AND kWawiArtId = {perVakoKey} AND kSubWawiArtId = {perEigenKey} AND kId != {keep.Id}");
+                                    // Removes every row of the kept row's duplicate group except
+                                    // the kept one. The group uses the same keys as the SELECT:
+                                    // Playground, shop, Type, WawiArtId, SubWawiArtId,
+                                    // SubSubWawiArtId and OriginId.
+                                    unicorn.Delete<UVariant>()
+                                        .Where(Columns.Playground, keep.Playground)
+                                        .Where(Columns.ShopId, perShopKey)
+                                        .Where(Columns.Type, keep.Type)
+                                        .Where(Columns.WawiArtId, perVakoKey)
+                                        .Where(Columns.SubWawiArtId, perEigenKey)
+                                        .Where(Columns.SubSubWawiArtId, keep.SubSubWawiArtId)
+                                        .Where(Columns.OriginId, (string) keep[(int) Columns.OriginId])
+                                        .Where(Columns.ID, "!=", keep.Id)
+                                        .Execute();
                                 }
                             }
                         }
