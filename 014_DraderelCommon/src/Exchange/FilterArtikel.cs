@@ -760,8 +760,8 @@ namespace Draderel.Common.Exchange
                                             Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                             (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                             Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                            (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                            (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden"));
+                                            (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                            (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden"));
         }
 
         /// <summary>
@@ -798,8 +798,8 @@ namespace Draderel.Common.Exchange
                                                          Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                                          (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                                          Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                                         (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                                         (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden"));
+                                                         (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                                         (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden"));
 
                 // The reduced price is adjusted only when it is positive. Zero means the article
                 // has no reduced price.
@@ -825,8 +825,8 @@ namespace Draderel.Common.Exchange
                                                                       Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                                                       (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                                                       Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                                                      (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                                                      (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden"));
+                                                                      (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                                                      (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden"));
 
                 }
 
@@ -863,8 +863,8 @@ namespace Draderel.Common.Exchange
                                                                                                     Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                                                                                     (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                                                                                     Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                                                                                    (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                                                                                    (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden")));
+                                                                                                    (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                                                                                    (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden")));
                     }
                 }
 
@@ -905,8 +905,8 @@ namespace Draderel.Common.Exchange
                                                               Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                                               (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                                               Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                                              (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                                              (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden"));
+                                                              (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                                              (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden"));
 
                         // As for the main article, only a positive reduced price is treated as
                         // present.
@@ -931,8 +931,8 @@ namespace Draderel.Common.Exchange
                                                                            Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                                                            (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                                                            Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                                                           (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                                                           (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden"));
+                                                                           (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                                                           (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden"));
                         }
 
                         if (vako.StaffelPreise != null)
@@ -964,8 +964,8 @@ namespace Draderel.Common.Exchange
                                                                                                          Convert.ToDouble(Options["ExtraPercentage"] ?? "0.00"),
                                                                                                          (Convert.ToInt32(Options["Sequence"] ?? "0") == 0 ? "fix,prozent" : "prozent,fix"),
                                                                                                          Convert.ToBoolean(Options["SmoothEnabled"] ?? "False"),
-                                                                                                         (Options["Smooth"] ?? "0").Equals("0") ? 00 : ((Options["Smooth"] ?? "0").Equals("1") ? 50 : ((Options["Smooth"] ?? "0").Equals("2") ? 99 : ((Options["Smooth"] ?? "0").Equals("3") ? 49 : ((Options["Smooth"] ?? "0").Equals("4") ? 95 : 45)))),
-                                                                                                        (Options["Round"] ?? "0").Equals("0") ? "commercial" : ((Options["Round"] ?? "1").Equals("1") ? "aufrunden" : "abrunden")));
+                                                                                                         (Options["Smooth"] ?? "0").ToString().Equals("0") ? 00 : ((Options["Smooth"] ?? "0").ToString().Equals("1") ? 50 : ((Options["Smooth"] ?? "0").ToString().Equals("2") ? 99 : ((Options["Smooth"] ?? "0").ToString().Equals("3") ? 49 : ((Options["Smooth"] ?? "0").ToString().Equals("4") ? 95 : 45)))),
+                                                                                                        (Options["Round"] ?? "0").ToString().Equals("0") ? "commercial" : ((Options["Round"] ?? "1").ToString().Equals("1") ? "aufrunden" : "abrunden")));
 
                             }
                         }

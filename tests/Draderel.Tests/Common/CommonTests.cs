@@ -230,6 +230,20 @@ namespace Draderel.Tests.Common
 		}
 
 		[Fact]
+		public void PriceAdaptationRule_NewRuleSmoothsToFullEurosCommercially()
+		{
+			// A new rule keeps the seeded defaults: Smooth 0 (ending .00) and Round 0 (commercial).
+			var rule = Rule(FilterArtikel.PriceAdaptation, FilterArtikel.FilterAction.Activate);
+			rule.Options["ExtraCharge"] = 2;
+			rule.Options["SmoothEnabled"] = true;
+			var artikel = new Artikel { Preis = 10.70m };
+
+			rule.Apply(artikel);
+
+			Assert.Equal(13.00m, artikel.Preis);
+		}
+
+		[Fact]
 		public void PriceRule_DeactivatesOnlyStrictlyBelowThresholdAndOnlyWhenActive()
 		{
 			var rule = Rule(FilterArtikel.Price, FilterArtikel.FilterAction.Deactivate, "OverUnder", "Under", "Price", "20");
