@@ -32,6 +32,8 @@ namespace Draderel.Common.Exchange.Logistiker
 				// upper-cased. For example, "DHL Express" gives "DHLEXPRESS", and "Hermes-Versand"
 				// gives "HERMES" because the hyphen ends the run.
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				// Exact match against the known spellings. The two checks below are looser: they
 				// accept any key that is contained in the letter prefix of TrackingUrl or Name.
 				if (notationScope.Contains(logLevel))
@@ -96,6 +98,8 @@ namespace Draderel.Common.Exchange.Logistiker
 				// Same prefix rule as in the other carriers. For example, "Deutsche Post" gives
 				// "DEUTSCHEPOST", which is in notationScope.
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -163,6 +167,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -224,6 +230,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -337,6 +345,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -397,6 +407,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -460,6 +472,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -523,6 +537,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -589,6 +605,8 @@ namespace Draderel.Common.Exchange.Logistiker
 				// "trans-o-flex" yields only "TRANS", because the hyphen ends the letter run. List
 				// entries containing hyphens therefore never equal a prefix built this way.
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
@@ -628,6 +646,8 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
 				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
