@@ -28,11 +28,12 @@ public class SchweizerPost :ILogistiker{
                 name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper();
              if(notationScope.Contains(strLogistiker))
                 return true;
-            // Falls back to a substring test against the URL's leading letters ("HTTP"), so an
-            // input like "HTT" also matches. An input with no leading letter gives an empty
-            // string, which Contains always accepts, so such names return true.
+            // Falls back to an exact test against the URL's leading letters ("HTTP"). An input
+            // with no leading letter gives an empty string, so such names return false.
+            if (!strLogistiker.HasContent())
+                return false;
             if (System.Text.RegularExpressions.Regex.Match(
-                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
+                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Equals(strLogistiker))
                 return true;
             if (System.Text.RegularExpressions.Regex.Match(
                 Name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
