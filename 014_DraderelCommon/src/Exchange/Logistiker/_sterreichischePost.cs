@@ -24,18 +24,20 @@ public class ÖsterreichischePost :ILogistiker{
         return "http://www.post.at/tnt_result.php?pnum0=#IdentCode#&x=9&y=7";}}
     public bool IsLogistiker(string name){
             try {
-             // The pattern only accepts a to z, so a name starting with Ö gives an empty match;
-             // the spellings beginning with Ö can never be matched and such input falls through to
-             // the Contains checks, which accept an empty string.
+             // The pattern accepts any letters, so spellings beginning with Ö can be matched;
+             // a name that does not start with a letter gives an empty match and is rejected. The
+             // URL's leading letters ("HTTP") must match as a whole.
              string strLogistiker = System.Text.RegularExpressions.Regex.Match(
-                name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper();
+                name.Replace(" ","").Trim(),@"(?i)^\p{L}+").ToString().ToUpper();
+             if(strLogistiker.Length == 0)
+                return false;
              if(notationScope.Contains(strLogistiker))
                 return true;
             if (System.Text.RegularExpressions.Regex.Match(
-                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
+                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Equals(strLogistiker))
                 return true;
             if (System.Text.RegularExpressions.Regex.Match(
-                Name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
+                Name.Replace(" ","").Trim(),@"(?i)^\p{L}+").ToString().ToUpper().Contains(strLogistiker))
                 return true;
             return false;
             }catch {return false;}
