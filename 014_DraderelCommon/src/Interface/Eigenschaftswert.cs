@@ -46,14 +46,14 @@ namespace Draderel.Common.Interface
 		}
 
 		/// <summary>
-		/// The argument is cast to WertEigenschaft, not Eigenschaftswert.
+		/// On a tie in the base comparison, an Eigenschaftswert argument is compared by value text.
 		/// </summary>
 		public override int CompareTo(object obj)
 		{
-			int result = base.CompareTo(obj as WertEigenschaft);
-			if (result == 0)
+			int result = base.CompareTo(obj);
+			if (result == 0 && obj is Eigenschaftswert)
 			{
-				result = base.CompareTo(obj);
+				result = string.Compare(Wert, ((Eigenschaftswert)obj).Wert);
 			}
 
 			return result;
