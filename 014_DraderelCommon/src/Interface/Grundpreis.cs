@@ -114,9 +114,10 @@ namespace Draderel.Common.Interface
 
 				Double? einheitNumber = GetUnitNumber(unit);
 
-				// For area and volume units, the digit in "m2" or "cm3" is the exponent and not an
-				// amount. The factor is forced to 1 so "m2" does not double the volume.
-				if (einheitNumber != null)
+				// For area and volume units written without a leading amount, the digit in "m2" or
+				// "cm3" is the exponent and not an amount. The factor is forced to 1 so "m2" does not
+				// double the volume.
+				if (einheitNumber != null && (unit[0] < 48 || 57 < unit[0]) && unit[0] != ',' && unit[0] != '.')
 				{
 					if (einheit.Equals("mm2") ||
 						einheit.Equals("cm2") ||
@@ -152,7 +153,8 @@ namespace Draderel.Common.Interface
 		/// <summary>
 		/// Returns the unit name from the text. Spelled-out exponent forms of the metric area and
 		/// volume units are normalised to "mm2" ... "m3" first. Otherwise the result starts at the
-		/// first character that is neither a digit nor ',' or '.', and ends before the next digit.
+		/// first character that is neither a digit nor ',' or '.'. If the text from there is such an
+		/// exponent form, it is normalised as well; else the result ends before the next digit.
 		/// For example, "2,5 kg" gives " kg", which the caller trims. Returns an empty string when
 		/// no such character exists.
 		/// </summary>
@@ -278,6 +280,11 @@ namespace Draderel.Common.Interface
 				return String.Empty;
 			}
 
+			if (indexFirstChar > 0)
+			{
+				return GetUnit(unit.Substring(indexFirstChar));
+			}
+
 			return unit.Substring(indexFirstChar, (indexLastChar - indexFirstChar));
 		}
 
@@ -345,8 +352,8 @@ namespace Draderel.Common.Interface
 		/// <summary>
 		/// Rejects units that describe packaging, time, or work effort rather than a measurable
 		/// quantity. Contains matches anywhere in the name. This means the short entries such as
-		/// "h", "at", "ae", "wo", "wt" and "tag" also reject every longer name that includes those
-		/// letters. Once a shorter entry matches, the longer forms after it are never reached, but
+		/// "ae", "wo", "wt" and "tag" also reject every longer name that includes those letters,
+		/// while "h" and "at" only reject the whole name. Once a shorter entry matches, the longer forms after it are never reached, but
 		/// the result is the same. An empty name passes.
 		/// </summary>
 		private static Boolean IsValid(String unit)
@@ -595,7 +602,7 @@ namespace Draderel.Common.Interface
 			{
 				return false;
 			}
-			else if (unit.Contains("h"))
+			else if (unit.Equals("h"))
 			{
 				return false;
 			}
@@ -607,7 +614,7 @@ namespace Draderel.Common.Interface
 			{
 				return false;
 			}
-			else if (unit.Contains("at"))
+			else if (unit.Equals("at"))
 			{
 				return false;
 			}

@@ -6,6 +6,7 @@ using System.Reflection;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exchange;
 using Draderel.Common.Exchange.Logistiker;
@@ -260,6 +261,16 @@ namespace Draderel.Tests.Common
 			rule.IsActive = false;
 			rule.Apply(inactive);
 			Assert.Null(inactive.MultiAktiv.ValueFilter);
+		}
+
+		[Fact]
+		public void Grundpreis_ReadsAreaUnitsWithAmountOrSpelledOut()
+		{
+			var amount = Grundpreis.Create("2 m2", 1);
+			Assert.Equal(Unit.QuadratMeter, amount.Unit);
+			Assert.Equal(2, amount.Volume);
+			Assert.Equal(Unit.QuadratMeter, Grundpreis.Create("Quadratmeter", 1.5).Unit);
+			Assert.Equal(Unit.Zoll, Grundpreis.Create("inch", 3).Unit);
 		}
 	}
 
