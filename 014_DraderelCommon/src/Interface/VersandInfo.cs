@@ -23,8 +23,8 @@ namespace Draderel.Common.Interface
             { VersandDienstleister.Dp, new List<string> { "POST", "POSTDE", "POSTDEUTSCHLAND", "DEUTSCHEPOST", "DP", "DPOST" } },
             { VersandDienstleister.Dhlexpress, new List<string> { "DHLEXPRESS" } },
             { VersandDienstleister.Fedex, new List<string> { "FEDEX", "FEDERALEXPRESS", "FEDEXCORPORATION", "FED", "FDX" } },
-            { VersandDienstleister.Hlg, new List<string> { "DHL", "DHLINTERNATIONAL", "DHLNATIONAL", "DHLGMBH", "DHLAG" } },
-            { VersandDienstleister.Tnt, new List<string> { "HLG" } },
+            { VersandDienstleister.Hlg, new List<string> { "HLG" } },
+            { VersandDienstleister.Tnt, new List<string> { "TNT" } },
             { VersandDienstleister.Tof, new List<string> { "TOF", "TRANS-O-FLEX", "TRANSOFLEX", "TRANSO", "TRANS", "TOFLEX", "FLEX", "TRANSOF", "T-O-F" } },
             { VersandDienstleister.Iloxx, new List<string> { "ILOXX", "ILOX", "DPDILOXX", "DPDILOX" } },
             { VersandDienstleister.Liefery, new List<string> { "LIEFERY", "LIEFERFACTORY", "LIEFERFACTORYGMBH" } },
@@ -78,10 +78,10 @@ namespace Draderel.Common.Interface
             {
                 if (this.Versanddienstleister.HasContent())
                 {
-                    // Keeps only the leading run of ASCII letters after removing spaces, so "DHL
-                    // Express 24" becomes "DHLEXPRESS", and an input starting with a digit, umlaut
+                    // Keeps only the leading run of ASCII letters and umlauts after removing spaces,
+                    // so "DHL Express 24" becomes "DHLEXPRESS", and an input starting with a digit
                     // or symbol yields an empty key that no alias equals.
-                    var someName = Regex.Match(Versanddienstleister.Replace(" ", String.Empty), @"(?i)^[a-z]+").ToString().ToUpper();
+                    var someName = Regex.Match(Versanddienstleister.Replace(" ", String.Empty), @"(?i)^[a-zäöüÄÖÜ]+").ToString().ToUpper();
                     foreach (var m in mappings)
                     {
                         // Exact pass: the key must equal a whole alias, so "DHLEXPRESS" reaches

@@ -324,6 +324,16 @@ namespace Draderel.Tests.Common
 			Assert.False(new DHL().IsLogistiker("Deutsche Post"));
 			Assert.False(new GLS().IsLogistiker(null));
 		}
+
+		[Fact]
+		public void CarrierText_MapsTntHlgAndUmlautNamesToTheirOwnCarrier()
+		{
+			Assert.Equal(VersandDienstleister.Tnt, new VersandInfo { Versanddienstleister = "TNT" }.TryMapVersandDienstleister());
+			Assert.Equal(VersandDienstleister.Hlg, new VersandInfo { Versanddienstleister = "HLG" }.TryMapVersandDienstleister());
+			Assert.Equal(VersandDienstleister.Öp, new VersandInfo { Versanddienstleister = "Post Österreich" }.TryMapVersandDienstleister());
+			Assert.True(new ÖsterreichischePost().IsLogistiker("Österreichische Post"));
+			Assert.False(new ÖsterreichischePost().IsLogistiker("24 Express"));
+		}
 	}
 
 	[Collection("JsonLog")]
