@@ -45,9 +45,9 @@ namespace Draderel.Common.Interface
                 // reverses this, so the round trip keeps them.
                 case Waehrung.WIREURO: return "CHE";
                 case Waehrung.WIRFRANC: return "CHW";
-                // Converting back always yields "KPW", even when the value was read from "KRW",
+                // Converting back always yields "KRW", even when the value was read from "KPW",
                 // because MapFromIso folds both codes into WON.
-                case Waehrung.WON: return "KPW";
+                case Waehrung.WON: return "KRW";
                 case Waehrung.YEN: return "JPY";
                 case Waehrung.YUAN: return "CNY";
                 case Waehrung.ZLOTY: return "PLN";
@@ -97,8 +97,8 @@ namespace Draderel.Common.Interface
                         case "USD": return Waehrung.USDOLLAR;
                         case "CHE": return Waehrung.WIREURO;
                         case "CHW": return Waehrung.WIRFRANC;
-                        // Both won codes map to WON, so ToIso(MapFromIso("KRW")) returns "KPW"
-                        // rather than "KRW".
+                        // Both won codes map to WON, so ToIso(MapFromIso("KPW")) returns "KRW"
+                        // rather than "KPW".
                         case "KPW":
                         case "KRW": return Waehrung.WON;
                         case "JPY": return Waehrung.YEN;
