@@ -314,16 +314,17 @@ namespace Draderel.Common.Logging
         }
 
         /// <summary>
-        /// Walks at most six frames up and returns the first method not declared in Logger or Log,
+        /// Walks up the whole stack and returns the first method not declared in Logger or Log,
         /// so logged class and method name the code that called the logger.
         /// </summary>
         private static MethodBase FindMethod()
         {
             try
             {
-                // Six frames covers the deepest path through the overloads here, e.g. Exception ->
-                // ExceptionArray -> CreateLogMessage -> FindMethod.
-                for (var i = 0u; i < 6; i++)
+                // Every frame is inspected, so any path through the overloads here, e.g. Exception ->
+                // ExceptionArray -> CreateLogMessage -> FindMethod, is skipped.
+                var depth = new StackTrace().FrameCount;
+                for (var i = 0u; i < depth; i++)
                 {
                     var sf = new StackFrame((int)i);
                     var method = sf.GetMethod();
