@@ -129,6 +129,10 @@ namespace Draderel.Common
                 result.RefreshToken = reader.GetValue(5).ToString();
             }
 
+            reader.Close();
+            reader.Dispose();
+            command.Dispose();
+
             return result;
         }
 
