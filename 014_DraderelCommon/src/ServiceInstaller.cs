@@ -222,7 +222,13 @@ namespace Draderel.Common
                 return;
             List<Process> processeFromService = GetProcessesFromService(serviceName);
             foreach (Process p in processeFromService)
-                Common.Utils.ProcessUtils.KillProcesses(p.ProcessName);
+            {
+                try
+                {
+                    p.Kill();
+                }
+                catch { }
+            }
         }
 
         public static List<Process> GetProcessesFromService(string serviceName)
