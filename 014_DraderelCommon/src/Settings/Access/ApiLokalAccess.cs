@@ -42,12 +42,12 @@ namespace Draderel.Common.Settings.Access
 			{
 				Dictionary<string, string> rval = new Dictionary<string, string>();
 
-				// Reading stops at the first missing number, so a gap hides every entry after it.
+				// Reading stops at the first missing or empty number, so a gap hides every entry after it.
 				for (int idx = 1; ; ++idx)
 				{
 					string value = GetSetting(idx + "", true);
 
-					if (value == null)
+					if (string.IsNullOrEmpty(value))
 						break;
 
 					string[] parts = value.Split(new[] {"|$uni2$|"}, StringSplitOptions.None);
@@ -68,6 +68,10 @@ namespace Draderel.Common.Settings.Access
 				{
 					SetSetting(idx++ + "", $"{kvp.Key}|$uni2$|{kvp.Value}", true);
 				}
+
+				// An empty entry ends the list so that older numbers above it are not read again.
+				if (GetSetting(idx + "", true) != null)
+					SetSetting(idx + "", "", true);
 			}
 		}
 	}
