@@ -261,7 +261,7 @@ namespace Draderel.Common.Settings
             artikel.MultiPortalId.ValueUser = this.PortalId;
             artikel.MultiPortalName.ValueUser = this.PortalName;
 
-            if ((!this.Aktiv ?? null) == false)
+            if (this.Aktiv == false)
             {
                 artikel.InactiveReason = "ArtikelSettings";
             }

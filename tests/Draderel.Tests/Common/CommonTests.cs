@@ -109,6 +109,18 @@ namespace Draderel.Tests.Common
 		}
 
 		[Fact]
+		public void ArtikelSettings_ApplyGivesOnlyInactiveArticlesAnInactiveReason()
+		{
+			var active = new Artikel();
+			new ArtikelSettings { Aktiv = true }.Apply(active);
+			Assert.Equal(string.Empty, active.InactiveReason);
+
+			var inactive = new Artikel();
+			new ArtikelSettings { Aktiv = false }.Apply(inactive);
+			Assert.Equal("ArtikelSettings", inactive.InactiveReason);
+		}
+
+		[Fact]
 		public void Crypter_RoundTripsAndLeavesPlainOrEmptyTextAlone()
 		{
 			var secret = Crypter.Encrypt("Passwort äöü €");
