@@ -61,7 +61,7 @@ namespace Draderel.Common
                                      { "key", "YOUR_STATISTIC_KEY" },
                                      { "marktplatz", bestellung.Shop.Marketplace.ToString() },
                                      { "datum", (bestellung.Bestelldatum ?? DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss") },
-                                     { "wert", string.Format("{0:0.00}", bestellung.Gesamtkosten) },
+                                     { "wert", string.Format("{0:0.00}", bestellung.Gesamtkosten).Replace(',', '.') },
                                      { "orderid", bestellung.ShopId },
                                      { "licencekey", licence },
                                      { "action", "add" }
@@ -220,7 +220,7 @@ namespace Draderel.Common
                                      { "key", "YOUR_STATISTIC_KEY" }, 
                                      { "marktplatz", bestellung.Shop.Marketplace.ToString() }, 
                                      { "datum", (bestellung.Bestelldatum ?? DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss") }, 
-                                     { "wert", string.Format("{0:0.00}", bestellung.Gesamtkosten) }, 
+                                     { "wert", string.Format("{0:0.00}", bestellung.Gesamtkosten).Replace(',', '.') }, 
                                      { "orderid", bestellung.ShopId }, 
                                      { "licencekey", licence }, 
                                      { "action", "delete" }
