@@ -136,8 +136,8 @@ WHERE
 	tArtikel.cBarcode IS NOT NULL AND
 	tArtikel.cBarcode != '''' AND
 	pf_amazon_ItemMapping.cValue IS NOT NULL AND
-	pf_amazon_ItemMapping.cKey != '''' AND
-	pf_amazon_ItemMapping.cKey != ''0''
+	pf_amazon_ItemMapping.cValue != '''' AND
+	pf_amazon_ItemMapping.cValue != ''0''
 ');
 
 -- Wawi versions not handled yet (draderel_trVersion writes them; Core's version checks read and mark them).

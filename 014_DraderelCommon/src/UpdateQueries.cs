@@ -98,8 +98,8 @@ EXEC('
 			tArtikel.cBarcode IS NOT NULL AND 
 			tArtikel.cBarcode != '''' AND
 			pf_amazon_ItemMapping.cValue IS NOT NULL AND 
-			pf_amazon_ItemMapping.cKey != '''' AND 
-			pf_amazon_ItemMapping.cKey != ''0'';
+			pf_amazon_ItemMapping.cValue != '''' AND 
+			pf_amazon_ItemMapping.cValue != ''0'';
 ');",
 					@"IF NOT EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_spAddOrUpdateProductText')
 EXEC('
@@ -232,8 +232,8 @@ EXEC('
 			tArtikel.cBarcode IS NOT NULL AND 
 			tArtikel.cBarcode != '''' AND
 			pf_amazon_ItemMapping.cValue IS NOT NULL AND 
-			pf_amazon_ItemMapping.cKey != '''' AND 
-			pf_amazon_ItemMapping.cKey != ''0'';
+			pf_amazon_ItemMapping.cValue != '''' AND 
+			pf_amazon_ItemMapping.cValue != ''0'';
 ');",
 					@"IF NOT EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'draderel_spAddOrUpdateProductText')
 EXEC('
