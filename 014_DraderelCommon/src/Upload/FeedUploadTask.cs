@@ -145,14 +145,14 @@ namespace Draderel.Common.Upload
 
         /// <summary>
         /// Each parameter is prefixed with "&amp;", so the query starts "?&amp;action=..."; values
-        /// are appended without URL encoding.
+        /// are URL encoded before they are appended.
         /// </summary>
         private string BuildHost()
         {
             var parameters = string.Empty;
             foreach (var parameter in BuildParameters())
             {
-                parameters += "&" + parameter.Key + "=" + parameter.Value;
+                parameters += "&" + parameter.Key + "=" + Uri.EscapeDataString(Convert.ToString(parameter.Value));
             }
             // An empty dictionary, from a swallowed failure in BuildParameters, becomes an
             // exception here instead of a bare request.
@@ -471,12 +471,13 @@ namespace Draderel.Common.Upload
 
         private void HandleDeleteFileOrSetFeedNameOrSetHeader(bool retry = true)
         {
-            // The request is sent outside the try, so a network failure propagates to OnCreate and
-            // is only logged there, with no callback.
-            string response = HttpUtils.Get(BuildHost(), false);
-            response = response.Replace(eos, string.Empty);
+            // The request is sent inside the try, so a network failure is reported through the
+            // error callback.
+            string response = null;
             try
             {
+                response = HttpUtils.Get(BuildHost(), false);
+                response = response.Replace(eos, string.Empty);
                 if (CheckState(response))
                 {
                     _onSuccess(string.Empty);
