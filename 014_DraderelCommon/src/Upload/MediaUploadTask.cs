@@ -200,6 +200,7 @@ namespace Draderel.Common.Upload
             if (mediaUploadFile.Content == null)
             {
                 onError(new Exception("MediaUploadFile has no content (was null)"));
+                return;
             }
 
             var postData = "software=draderel";
@@ -325,6 +326,11 @@ namespace Draderel.Common.Upload
                     SettingsConnector.SaveSettings(unicorn, "MediaUploadTask", settings);
                 }
                     , new UnicornLogin());
+            }
+            catch (ThreadInterruptedException e)
+            {
+                onError(e);
+                return;
             }
             catch (Exception e)
             {
