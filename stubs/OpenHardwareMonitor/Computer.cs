@@ -69,6 +69,8 @@ namespace OpenHardwareMonitor.Hardware
 
             public ISensor[] Sensors { get; private set; }
 
+            public IHardware[] SubHardware => new IHardware[0];
+
             public void Update()
             {
                 var sensors = Temperatures().ToList();

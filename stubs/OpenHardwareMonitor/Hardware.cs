@@ -33,6 +33,8 @@ namespace OpenHardwareMonitor.Hardware
 
         ISensor[] Sensors { get; }
 
+        IHardware[] SubHardware { get; }
+
         /// <summary>
         /// Reads the sensor values again.
         /// </summary>

@@ -92,8 +92,17 @@ namespace Draderel.Common.Utils
                             // Update refreshes the sensor values before they are read; without it
                             // the values stay from the previous poll.
                             hardware.Update();
+                            var subHardwares = hardware.SubHardware ?? new IHardware[0];
+                            foreach (var subHardware in subHardwares)
+                            {
+                                subHardware?.Update();
+                            }
 
-                            if (hardware.Sensors?.Length > 0)
+                            var sensors = (hardware.Sensors ?? new ISensor[0])
+                                .Concat(subHardwares.Where(s => s != null).SelectMany(s => s.Sensors ?? new ISensor[0]))
+                                .ToArray();
+
+                            if (sensors.Length > 0)
                             {
                                 Dictionary<string, float?> results = new Dictionary<string, float?>();
 
@@ -101,7 +110,7 @@ namespace Draderel.Common.Utils
                                 {
                                     // Only the first hardware of the requested type with any
                                     // sensors is read; further devices of that type are ignored.
-                                    foreach (var sensor in hardware.Sensors)
+                                    foreach (var sensor in sensors)
                                     {
                                         if (sensor != null && sensor.SensorType == sensorType && sensor.Name.HasContent())
                                         {
