@@ -164,6 +164,7 @@ namespace Draderel.Common.Utils
         {
             get
             {
+                CurrentProcess.Refresh();
                 return byteToMegaByte(CurrentProcess.WorkingSet64);
             }
         }
