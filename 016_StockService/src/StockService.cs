@@ -1795,10 +1795,10 @@ namespace StockService
                                         Id = itemId
                                     });
                                 }
-                                // A variant id is skipped if the same id is already in the list,
-                                // from any shop handled so far. Each id therefore yields one
-                                // onShop call per run.
-                                foreach (var variantId in variantIds.Where(id => !shopIds.Exists(x => x.Id == id)))
+                                // A variant id is skipped if the same id is already in the list
+                                // for this shop. Each id of a shop therefore yields one onShop
+                                // call per run.
+                                foreach (var variantId in variantIds.Where(id => !shopIds.Exists(x => x.Id == id && x.Shop == shop)))
                                 {
                                     shopIds.Add(new ShopId()
                                     {
@@ -1859,7 +1859,7 @@ namespace StockService
                                         // This counter is what the wait loop above checks. A
                                         // thread that has not started yet is not counted, so the
                                         // loop may end before every id has been handled.
-                                        onShopWorking++;
+                                        Interlocked.Increment(ref onShopWorking);
                                         ExceptionUtils.DoCatched(
                                             () =>
                                             {
@@ -1867,7 +1867,7 @@ namespace StockService
                                             },
                                             logLevel: Log.LogLevel.Transaction
                                         );
-                                        onShopWorking--;
+                                        Interlocked.Decrement(ref onShopWorking);
                                     }).Start();
                                 }
                                 catch (Exception ex)
