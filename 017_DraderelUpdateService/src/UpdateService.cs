@@ -1282,9 +1282,19 @@ namespace Draderel.UpdateService
                         // deleted.
                         if (!name.ToLower().StartsWith("instanz"))
                         {
+                            // A zip lying directly in a shared folder, such as a temp folder, the
+                            // profile or one of its top folders, is removed alone once it is a day old.
+                            if (isSharedFolder(fileInfo.DirectoryName, path))
+                            {
+                                if (fileInfo.CreationTime < DateTime.Now.AddDays(-1))
+                                {
+                                    fileInfo.Delete();
+                                    Log.Info("{0} successfully deleted", fileInfo.FullName);
+                                }
+                            }
                             // Only folders created more than a day ago are removed, so a package
                             // still being used by a running update stays in place.
-                            if (Directory.GetCreationTime(fileInfo.DirectoryName) < DateTime.Now.AddDays(-1))
+                            else if (Directory.GetCreationTime(fileInfo.DirectoryName) < DateTime.Now.AddDays(-1))
                             {
                                 // The whole folder holding the zip is deleted, together with
                                 // everything in it.
@@ -1308,6 +1318,25 @@ namespace Draderel.UpdateService
             {
                 Log.Warning(e);
             }
+        }
+
+        private static bool isSharedFolder(String folder, String root)
+        {
+            Func<String, String> norm = p => Path.GetFullPath(p).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            String profile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            List<String> shared = new List<String>() {
+                root,
+                profile,
+                Path.GetTempPath(),
+                UnicornEnvironment.TempDirPath,
+                Environment.GetEnvironmentVariable("TEMP"),
+                Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.User),
+                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp")
+            };
+            String f = norm(folder);
+            String parent = Path.GetDirectoryName(f);
+            return shared.Any(s => !String.IsNullOrEmpty(s) && String.Equals(norm(s), f, StringComparison.OrdinalIgnoreCase)) ||
+                (!String.IsNullOrEmpty(parent) && !String.IsNullOrEmpty(profile) && String.Equals(norm(parent), norm(profile), StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
