@@ -72,6 +72,14 @@ namespace Draderel.Tests.Wawi
 		}
 
 		[Fact]
+		public void ToVersandInfo_TakesAShipmentWithoutTrackingCode()
+		{
+			// The shipments without tracking code are read with cIdentCode NULL.
+			var versand = new TVersand { IdentCode = null };
+			Assert.Null(versand.ToVersandInfo().TrackingNummer);
+		}
+
+		[Fact]
 		public void Create_PicksTheOldSchemaConnectorWhenTheVersionIsBelowMinVersion()
 		{
 			// The Wawi version of a shop is read once and kept per shop id; the test fills that cache.

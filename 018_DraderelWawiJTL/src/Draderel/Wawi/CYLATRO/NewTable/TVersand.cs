@@ -49,7 +49,7 @@ namespace Draderel.Wawi.JTL.NewTable
     {
       // Line breaks are stripped on read so a code typed with a trailing newline still matches and
       // embeds cleanly in a URL; the stored value is left unchanged.
-      get { return ((string)this[4]).Replace("\r", string.Empty).Replace("\n", string.Empty); }
+      get { return ((string)this[4])?.Replace("\r", string.Empty).Replace("\n", string.Empty); }
       set { this[4] = value; }
     }
 
@@ -177,7 +177,7 @@ namespace Draderel.Wawi.JTL.NewTable
       // arguments breaks the SQL grouping.
       List<TVersand> versands = wawi.Select<TVersand>()
                                     .Where("AND (", Columns.IdentCode, "IS NULL", string.Empty)
-                                    .Where("OR", Columns.IdentCode, "=", string.Empty, string.Empty)
+                                    .Where("OR", Columns.IdentCode, "=", string.Empty, ")")
                                     .Execute();
       // Both caches are keyed by delivery note id so several shipments of one delivery note reuse
       // the same info objects.
@@ -283,15 +283,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
     private static BestellVersandInfo GetBestellVersandInfo(DatabaseConnector wawi, Dictionary<long, BestellVersandInfo> bestellVersandInfos, TVersand tVersand)
     {
-      // Looked up by delivery note id but stored under the order's WawiId below, so the cache hits
-      // only when both ids happen to be equal; otherwise the order is reloaded and the entry
-      // replaced.
-      BestellVersandInfo bestellVersandInfo = bestellVersandInfos.Get((long)tVersand.Lieferschein);
+      // Looked up and stored under the order id of the shipment's delivery note, so shipments of
+      // one order share one entry.
+      TLieferschein tLieferschein = wawi.Select<TLieferschein>().Where(TLieferschein.Columns.ID, tVersand.Lieferschein).ExecuteFirst();
+      BestellVersandInfo bestellVersandInfo = tLieferschein != null ? bestellVersandInfos.Get(Convert.ToInt64(tLieferschein.Bestellung)) : null;
 
       if (bestellVersandInfo == null)
       {
-        TLieferschein tLieferschein = wawi.Select<TLieferschein>().Where(TLieferschein.Columns.ID, tVersand.Lieferschein).ExecuteFirst();
-
         if (tLieferschein != null)
         {
           TBestellung tBestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, tLieferschein.Bestellung).ExecuteFirst();
@@ -299,7 +297,7 @@ namespace Draderel.Wawi.JTL.NewTable
           if (tBestellung != null)
           {
             bestellVersandInfo = new BestellVersandInfo(tBestellung.ToBestellung(wawi));
-            bestellVersandInfos[bestellVersandInfo.WawiId] = bestellVersandInfo;
+            bestellVersandInfos[Convert.ToInt64(tLieferschein.Bestellung)] = bestellVersandInfo;
           }
         }
       }
