@@ -450,8 +450,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 }
                 catch(Exception e) { Log.Warning(e.Message); }
                 // No attribute with this name exists for the article. A text row is saved and then
-                // fetched back by its value to obtain an Id, and the new attribute links to that
-                // Id.
+                // fetched back by its Id, and the new attribute links to that Id.
                 if (artikelAttribut == null)
                 {
                     TTextattr textattribut = new TTextattr();
@@ -462,7 +461,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
                     catch(Exception e) { Log.Warning(e.Message); }
                     TTextattr textTextattribut = new TTextattr();
                     try {
-                        textTextattribut = wawi.Select<TTextattr>().Where(TTextattr.Columns.Value, "LIKE", attribute.Wert).ExecuteFirst();
+                        textTextattribut = wawi.Select<TTextattr>().Where(TTextattr.Columns.Id, textattribut.Id).ExecuteFirst();
                     }
                     catch(Exception e) {Log.Warning(e.Message); }
                     if (textTextattribut != null)
@@ -508,7 +507,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 catch(Exception e) {Log.Warning(e.Message); }
                 TTextattr textTextattribut2 = new TTextattr();
                 try {
-                    textTextattribut2 = wawi.Select<TTextattr>().Where(TTextattr.Columns.Value, "LIKE", attribute.Wert).ExecuteFirst();
+                    textTextattribut2 = wawi.Select<TTextattr>().Where(TTextattr.Columns.Id, textattribut2.Id).ExecuteFirst();
                 }
                 catch(Exception e) { Log.Warning(e.Message); }
 
