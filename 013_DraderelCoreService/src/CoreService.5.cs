@@ -11,6 +11,7 @@ using Draderel.Scheduler.Tasks;
 using Draderel.Updater;
 using Draderel.Common.Database.Licence;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Draderel.Common.Utils;
 using System.Collections.Generic;
@@ -310,7 +311,7 @@ namespace Draderel.Core.Service
 
         /// <summary>
         /// The ALTER TABLE statement that adds the missing column, from the first line of the block
-        /// that names it. Empty when no line does.
+        /// that starts with its name. Empty when no line does.
         /// </summary>
         private static string GetColumnQuery(string query, string tableName, string missingColumn)
         {
@@ -322,11 +323,8 @@ namespace Draderel.Core.Service
                 while ((line = sr.ReadLine()) != null)
                 {
                     Log.ReleaseVerbose("Check line for missing column: {0}", line);
-                    // This is a plain substring match. A missing column whose name
-                    // is contained in an earlier column or in the header line
-                    // matches that line instead, and the wrong definition is
-                    // added.
-                    if (line.ToUpper().Contains(missingColumn.ToUpper()))
+                    // The line must start with the column name, quoted or not.
+                    if (Regex.IsMatch(line, @"^\s*[""\[]?" + Regex.Escape(missingColumn) + @"[""\]]?(\s|$)", RegexOptions.IgnoreCase))
                     {
                         Log.ReleaseVerbose("Found column");
                         columnQuery = $"ALTER TABLE {tableName} ADD {line}";

@@ -188,6 +188,13 @@ namespace Draderel.Tests.Sql
 		}
 
 		[Fact]
+		public void TheSchemaRepair_AddsTheLineThatStartsWithTheMissingColumn()
+		{
+			var block = "CREATE TABLE \"tArtikel\" (\r\n\"cHashArtikel\" VARCHAR(255) NULL,\r\n\"cHash\" VARCHAR(255) NULL\r\n);";
+			Assert.Equal("ALTER TABLE tArtikel ADD \"cHash\" VARCHAR(255) NULL;", Call(typeof(CoreService), "GetColumnQuery", block, "tArtikel", "cHash"));
+		}
+
+		[Fact]
 		public void EachProcedureAndView_TheCodeCalls_IsCreated_AndDraderelClearDropsOnlyThose()
 		{
 			// Procedure and parameter names as 014 calls them (Procedures/Unicorn.cs as EXECUTE name @P=@pP, the others bare).
