@@ -286,7 +286,7 @@ namespace Draderel.Marketplace.CDiscount
             catch (WebException webException)
             {
                 Log.Warning(webException);
-                var response = webException.Response as HttpWebResponse;
+                using (var response = webException.Response as HttpWebResponse)
                 if (response != null)
                 {
                     // Only timeouts are reported as ApiInternalError. Other WebExceptions fall
