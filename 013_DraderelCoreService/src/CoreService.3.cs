@@ -553,10 +553,10 @@ namespace Draderel.Core.Service
 								Log.ReleaseVerbose("Found {0} {1} vako tasks for {2}", variantTasks.Count, action, shop);
 
 								foreach(long artikelTask in artikelTasks) { shopIds.Add(new ShopId() {Shop = shop, Id = artikelTask}); }
-								// A variant id that already appears among the queued ids is
-								// skipped, so an id is queued once even when both tables return
-								// it.
-								foreach(long variantTask in variantTasks.Where(id => !shopIds.Exists(x => x.Id == id))) { shopIds.Add(new ShopId() {Shop = shop, Id = variantTask}); }
+								// A variant id that already appears among the shop's queued ids
+								// is skipped, so an id is queued once per shop even when both
+								// tables return it.
+								foreach(long variantTask in variantTasks.Where(id => !shopIds.Exists(x => x.Id == id && x.Shop == shop))) { shopIds.Add(new ShopId() {Shop = shop, Id = variantTask}); }
 							}
 						}
 						catch(Exception e)
