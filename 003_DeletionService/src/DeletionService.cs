@@ -2180,10 +2180,9 @@ namespace DeletionService
                                     shopIds.Add(new ShopId {Shop = shop, Id = artikelId});
                                 }
 
-                                // A variant id is skipped if the same id is already queued for any
-                                // shop, not just this one. Article ids always win over variant
-                                // ids.
-                                foreach (long vakoId in vakoIds.Where(id => !shopIds.Exists(x => x.Id == id)))
+                                // A variant id is skipped if the same id is already queued for
+                                // this shop. Article ids always win over variant ids.
+                                foreach (long vakoId in vakoIds.Where(id => !shopIds.Exists(x => x.Id == id && x.Shop == shop)))
                                 {
                                     shopIds.Add(new ShopId {Shop = shop, Id = vakoId});
                                 }
@@ -2241,16 +2240,15 @@ namespace DeletionService
                                 {
                                     new Thread(() =>
                                     {
-                                        // The counter is changed from many threads without
-                                        // Interlocked. The wait loop at the end of the method
-                                        // treats it only as a hint and also relies on its
-                                        // one-minute limit.
-                                        onShopWorking++;
+                                        // The counter is changed from many threads, so it is
+                                        // changed with Interlocked. The wait loop at the end of
+                                        // the method also relies on its one-minute limit.
+                                        Interlocked.Increment(ref onShopWorking);
                                         ExceptionUtils.DoCatched(() =>
                                         {
                                             onShop.Invoke((int) shopId.Id, unicorn, shopId.Shop, shopSettings.Get(shopId.Shop, new ShopSettings()));
                                         }, false);
-                                        onShopWorking--;
+                                        Interlocked.Decrement(ref onShopWorking);
                                     }).Start();
                                 }
                                 catch (Exception e)
