@@ -47,7 +47,7 @@ namespace Draderel.Wawi.JTL.Table
         /// <summary>Gets or sets the ident code.</summary>
         public string IdentCode
         {
-            get => ((string)this[(int)Columns.IdentCode]).Replace("\r", string.Empty).Replace("\n", string.Empty);
+            get => ((string)this[(int)Columns.IdentCode])?.Replace("\r", string.Empty).Replace("\n", string.Empty);
             set => this[(int)Columns.IdentCode] = value;
         }
 

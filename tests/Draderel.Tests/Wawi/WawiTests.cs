@@ -77,6 +77,7 @@ namespace Draderel.Tests.Wawi
 			// The shipments without tracking code are read with cIdentCode NULL.
 			var versand = new TVersand { IdentCode = null };
 			Assert.Null(versand.ToVersandInfo().TrackingNummer);
+			Assert.Null(new Draderel.Wawi.JTL.Table.TVersand { IdentCode = null }.ToVersandInfo().TrackingNummer);
 		}
 
 		[Fact]
