@@ -15,12 +15,12 @@ namespace Draderel.Common.Logging {
                 ILogin login = new UnicornLogin();
                 // Credentials come from UnicornLogin with a fixed 3-second connection timeout, so
                 // a missing server delays each Update message by about that long at most.
-                SqlConnection myconnection = new SqlConnection(string.Format("user id={0};password={1};server={2};Trusted_Connection=no;database={3};connection timeout={4}",
-                    login.User,
-                    login.Password,
-                    login.Instance,
-                    login.Database,
-                    3));
+                SqlConnection myconnection = new SqlConnection(new SqlConnectionStringBuilder {
+                    UserID = login.User,
+                    Password = login.Password,
+                    DataSource = login.Instance,
+                    InitialCatalog = login.Database,
+                    ConnectTimeout = 3 }.ConnectionString);
                 SqlCommand myCommand = null;
 
                 try
