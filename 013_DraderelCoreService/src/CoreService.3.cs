@@ -253,7 +253,7 @@ namespace Draderel.Core.Service
 			string loggedConnectionString = connectionString;
 			try
 			{
-				connectionString = $"user id={shopSettings.JtlAccess.User};password={shopSettings.JtlAccess.Password};server={shopSettings.JtlAccess.Instance};Trusted_Connection=no;";
+				connectionString = new SqlConnectionStringBuilder { UserID = shopSettings.JtlAccess.User, Password = shopSettings.JtlAccess.Password, DataSource = shopSettings.JtlAccess.Instance, IntegratedSecurity = false }.ConnectionString;
 				// Same as the connection string without the password, so the log never contains
 				// it.
 				loggedConnectionString = $"user id={shopSettings.JtlAccess.User};server={shopSettings.JtlAccess.Instance};Trusted_Connection=no;";
