@@ -89,8 +89,8 @@ namespace Draderel.Common.Database.Unicorn {
         /// <summary>
         /// Returns the cached group/key/value map while it is younger than one minute, unless
         /// forceRefresh is set. Errors are swallowed, so a failed read yields an empty or partial
-        /// map rather than an exception, and that result is cached too. Callers receive the cached
-        /// instance itself, not a copy.
+        /// map rather than an exception, and that result is cached too. Callers receive a copy, so
+        /// changing it leaves the cache as it is.
         /// </summary>
         public static Dictionary<string, Dictionary<string, string>> GetMappings(DatabaseConnector unicorn, bool forceRefresh = false) {
             var mappings = new Dictionary<string, Dictionary<string, string>>();
@@ -100,7 +100,7 @@ namespace Draderel.Common.Database.Unicorn {
                     // Mappings is null before the first load, so the time check alone is not
                     // enough.
                     if (!forceRefresh && uEinstellungenCache.LifeTime > DateTime.Now && uEinstellungenCache.Mappings != null)
-                        return uEinstellungenCache.Mappings;
+                        return uEinstellungenCache.Mappings.Convert(group => group, values => new Dictionary<string, string>(values));
 
                     try {
                         // Each row is converted on its own so that one bad row is skipped without
@@ -136,7 +136,7 @@ namespace Draderel.Common.Database.Unicorn {
             } catch (Exception) {
             }
 
-            return mappings;
+            return mappings.Convert(group => group, values => new Dictionary<string, string>(values));
         }
 
         /// <summary>

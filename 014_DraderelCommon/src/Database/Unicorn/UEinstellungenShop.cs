@@ -122,7 +122,7 @@ namespace Draderel.Common.Database.Unicorn
                             if (cache != null && cache.LifeTime > DateTime.Now && cache.Mappings != null)
                             {
                                 //Einstellungen aktuell aus dem cache holen
-                                return cache.Mappings;
+                                return cache.Mappings.Convert(group => group, values => new Dictionary<string, string>(values));
                             }
 
                             //Einstellungen werden neu geholt
@@ -174,9 +174,8 @@ namespace Draderel.Common.Database.Unicorn
                         {
                             uEinstellungenShopCache.Remove(shop);
                         }
-                        // The returned dictionary is the same object that goes into the cache, so
-                        // a caller that changes it also changes the cached settings until the
-                        // entry expires.
+                        // Callers get a copy of the cached dictionary, so a change to it leaves
+                        // the cached settings as they are.
                         uEinstellungenShopCache.Add(shop, new UEinstellungenShopCache() { LifeTime = DateTime.Now.AddMinutes(1), Mappings = result });
                     }
                     catch (Exception ex)
@@ -192,7 +191,7 @@ namespace Draderel.Common.Database.Unicorn
             {
             }
 
-            return result;
+            return result.Convert(group => group, values => new Dictionary<string, string>(values));
         }
 
         /// <summary>
