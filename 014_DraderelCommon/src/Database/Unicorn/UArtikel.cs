@@ -415,12 +415,15 @@ namespace Draderel.Common.Database.Unicorn
 
     /// <summary>
     /// Matches the code as a substring in the JSON list, so one code can also match longer codes
-    /// containing it. The shop is not filtered here.
+    /// containing it. Only rows of this shop and its current playground setting are returned.
     /// </summary>
     public static List<UArtikel> WithError(DatabaseConnector unicorn, UShop shop, ItemError error)
     {
+      var settings = SettingsConnector.LoadSettings(unicorn, shop);
       return unicorn
              .Select<UArtikel>()
+             .Where(Columns.Playground, settings.UsePlayground)
+             .Where(Columns.ShopId, shop.Id)
              .Where(Columns.ErrorCodes, "like", TextUtils.Fmt("%{0}%", error.Code)).Execute();
     }
 
