@@ -20,16 +20,17 @@ public class TNT :ILogistiker{
         return "http://www.tnt.de/servlet/Tracking?respCountry=de&respLang=de&navigation=1&page=1&sourceID=1&sourceCountry=ww&plazaKey=&refs=&requesttype=GEN&genericSiteIdent=&searchType=CON&cons=#IdentCode#";}}
     public bool IsLogistiker(string name){
             try {
-             // A name that starts with a digit or umlaut yields an empty match, and the Contains
-             // checks below then return true for any carrier.
+             // A name that starts with a digit or umlaut yields an empty match and is rejected.
              string strLogistiker = System.Text.RegularExpressions.Regex.Match(
                 name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper();
              if(notationScope.Contains(strLogistiker))
                 return true;
-            // The URL's leading letters are "HTTP", so partial inputs like "H" or "TT" count as
-            // TNT.
+            if (!strLogistiker.HasContent())
+                return false;
+            // The URL's leading letters ("HTTP") must match as a whole, so partial inputs like
+            // "H" or "TT" do not count as TNT.
             if (System.Text.RegularExpressions.Regex.Match(
-                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
+                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Equals(strLogistiker))
                 return true;
             if (System.Text.RegularExpressions.Regex.Match(
                 Name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))

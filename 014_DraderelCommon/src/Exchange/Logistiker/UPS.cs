@@ -18,8 +18,8 @@ public class UPS :ILogistiker{
     public string  TrackingUrl { get {
         return "http://wwwapps.ups.com/WebTracking/track?loc=de_DE&track.x=Track&trackNums=#IdentCode#";}}
     /// <summary>
-    /// An input with no leading ASCII letter produces an empty string, and the substring fallbacks
-    /// then accept it.
+    /// An input with no leading ASCII letter produces an empty string and is rejected; the URL's
+    /// leading letters must match as a whole.
     /// </summary>
     public bool IsLogistiker(string name){
             try {
@@ -27,8 +27,10 @@ public class UPS :ILogistiker{
                 name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper();
              if(notationScope.Contains(strLogistiker))
                 return true;
+            if (!strLogistiker.HasContent())
+                return false;
             if (System.Text.RegularExpressions.Regex.Match(
-                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
+                TrackingUrl.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Equals(strLogistiker))
                 return true;
             if (System.Text.RegularExpressions.Regex.Match(
                 Name.Replace(" ","").Trim(),"(?i)^[a-z]+").ToString().ToUpper().Contains(strLogistiker))
