@@ -34,11 +34,11 @@ namespace Draderel.Common.Exchange.Logistiker
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
 				if (string.IsNullOrEmpty(logLevel))
 					return false;
-				// Exact match against the known spellings. The two checks below are looser: they
-				// accept any key that is contained in the letter prefix of TrackingUrl or Name.
+				// Exact match against the known spellings. Below, the letter prefix of TrackingUrl
+				// must match as a whole, and any key contained in the letter prefix of Name matches.
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				// Name "PARCEL.ONE" yields the prefix "PARCEL", so a key like "PARCEL" also
 				// matches here.
@@ -102,7 +102,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -171,7 +171,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -234,7 +234,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -349,7 +349,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -411,7 +411,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -476,7 +476,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -541,7 +541,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -609,7 +609,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -650,7 +650,7 @@ namespace Draderel.Common.Exchange.Logistiker
 					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
