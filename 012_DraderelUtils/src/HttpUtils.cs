@@ -97,6 +97,7 @@ namespace Draderel.Utils
                         {
                             case HttpStatusCode.Unauthorized:
                             case HttpStatusCode.NotFound:
+                                response.Close();
                                 break;
 
                             default:
@@ -335,7 +336,7 @@ namespace Draderel.Utils
                 } catch(WebException ex)
                 {
                     responseFromServer = ex.Message;
-                    try { responseFromServer = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd(); } catch { }
+                    try { using (ex.Response) responseFromServer = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd(); } catch { }
                 }
 
                 if (reader != null) TryUtils.DoCatched(() => reader.Close());

@@ -133,7 +133,7 @@ namespace Draderel.Marketplace.DaWanda
                 catch (WebException ex)
                 {
                     var errMsg = string.Empty;
-                    var errorResponse = ex.Response as HttpWebResponse;
+                    using (var errorResponse = ex.Response as HttpWebResponse)
                     if (errorResponse != null)
                         switch (errorResponse.StatusCode)
                         {

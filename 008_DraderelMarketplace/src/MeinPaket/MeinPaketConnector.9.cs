@@ -213,9 +213,9 @@ namespace Draderel.Marketplace.MeinPaket
 			}
 			catch (System.Net.WebException ex) {
 				// Direkt Response aus Exception holen und abfragen
-				System.Net.HttpWebResponse exResponse = ex.Response as System.Net.HttpWebResponse;
 				// ex.Response is null when no response was received at all, such as on a
 				// connection failure, so that case falls through as success.
+				using (System.Net.HttpWebResponse exResponse = ex.Response as System.Net.HttpWebResponse)
 				if (exResponse != null && (exResponse.StatusCode == System.Net.HttpStatusCode.Unauthorized || exResponse.StatusCode == System.Net.HttpStatusCode.Forbidden))
 				{
 					isSuccessfull = false;

@@ -826,7 +826,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                 }
                 catch (WebException ex)
                 {
-                    var resp = ex.Response as HttpWebResponse;
+                    using (var resp = ex.Response as HttpWebResponse)
                     if (resp != null)
                         switch (resp.StatusCode)
                         {
