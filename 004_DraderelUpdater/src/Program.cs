@@ -273,7 +273,6 @@ namespace Draderel.Updater
                     try
                     {
                         DirectoryUtils.CreateIfNotExists(Path.GetTempPath());
-                        DirectoryUtils.GrandFullAccessToEveryone(Path.GetTempPath());
 
                         string logDirectory = Path.Combine(Path.GetTempPath(), "updateSystem.Net.Logs");
                         if (Directory.Exists(logDirectory))
@@ -350,7 +349,6 @@ namespace Draderel.Updater
                     try
                     {
                         DirectoryUtils.CreateIfNotExists(Path.GetTempPath());
-                        DirectoryUtils.GrandFullAccessToEveryone(Path.GetTempPath());
 
                         string logDirectory = Path.Combine(Path.GetTempPath(), "updateSystem.Net.Logs");
                         if (Directory.Exists(logDirectory))
@@ -1198,7 +1196,6 @@ namespace Draderel.Updater
                                         try
                                         {
                                             DirectoryUtils.CreateIfNotExists(Path.GetTempPath());
-                                            DirectoryUtils.GrandFullAccessToEveryone(Path.GetTempPath());
 
                                             string logDirectory = Path.Combine(Path.GetTempPath(), "updateSystem.Net.Logs");
                                             if (Directory.Exists(logDirectory))
