@@ -35,14 +35,14 @@ namespace Draderel.Utils
         {
             string output = null;
 
-            // ignore ssl requirement
+            // ssl certificate validation
             if (validateSslCert)
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
             }
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             // modify security protocol
@@ -97,6 +97,7 @@ namespace Draderel.Utils
                         {
                             case HttpStatusCode.Unauthorized:
                             case HttpStatusCode.NotFound:
+                                response.Close();
                                 break;
 
                             default:
@@ -172,14 +173,14 @@ namespace Draderel.Utils
 
         public static string Post(string url, Dictionary<string, object> parameters, Func<dynamic, string> serializer, Encoding encoding, bool validateSslCert, SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown)
         {
-            // ignore ssl requirement
+            // ssl certificate validation
             if (validateSslCert)
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
             }
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             // modify security protocol
@@ -267,14 +268,14 @@ namespace Draderel.Utils
 
         public static string Post(string url, object parameters, string basicUsername, string basicPassword, Encoding encoding, string contentType = "application/x-www-form-urlencoded", Dictionary<string, string> headerDictionary = null, SecurityProtocolLevel securityProtocolLevel = SecurityProtocolLevel.Unknown, bool validateSslCert = false)
         {
-            // ignore ssl requirement
+            // ssl certificate validation
             if (validateSslCert)
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return (sslPolicyErrors == System.Net.Security.SslPolicyErrors.None); };
             }
             else
             {
-                System.Net.ServicePointManager.ServerCertificateValidationCallback += delegate (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors) { return true; };
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = null;
             }
 
             // modify security protocol
@@ -335,7 +336,7 @@ namespace Draderel.Utils
                 } catch(WebException ex)
                 {
                     responseFromServer = ex.Message;
-                    try { responseFromServer = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd(); } catch { }
+                    try { using (ex.Response) responseFromServer = new StreamReader(ex.Response.GetResponseStream()).ReadToEnd(); } catch { }
                 }
 
                 if (reader != null) TryUtils.DoCatched(() => reader.Close());

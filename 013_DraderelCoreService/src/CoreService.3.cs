@@ -253,7 +253,7 @@ namespace Draderel.Core.Service
 			string loggedConnectionString = connectionString;
 			try
 			{
-				connectionString = $"user id={shopSettings.JtlAccess.User};password={shopSettings.JtlAccess.Password};server={shopSettings.JtlAccess.Instance};Trusted_Connection=no;";
+				connectionString = new SqlConnectionStringBuilder { UserID = shopSettings.JtlAccess.User, Password = shopSettings.JtlAccess.Password, DataSource = shopSettings.JtlAccess.Instance, IntegratedSecurity = false }.ConnectionString;
 				// Same as the connection string without the password, so the log never contains
 				// it.
 				loggedConnectionString = $"user id={shopSettings.JtlAccess.User};server={shopSettings.JtlAccess.Instance};Trusted_Connection=no;";
@@ -553,10 +553,10 @@ namespace Draderel.Core.Service
 								Log.ReleaseVerbose("Found {0} {1} vako tasks for {2}", variantTasks.Count, action, shop);
 
 								foreach(long artikelTask in artikelTasks) { shopIds.Add(new ShopId() {Shop = shop, Id = artikelTask}); }
-								// A variant id that already appears among the queued ids is
-								// skipped, so an id is queued once even when both tables return
-								// it.
-								foreach(long variantTask in variantTasks.Where(id => !shopIds.Exists(x => x.Id == id))) { shopIds.Add(new ShopId() {Shop = shop, Id = variantTask}); }
+								// A variant id that already appears among the shop's queued ids
+								// is skipped, so an id is queued once per shop even when both
+								// tables return it.
+								foreach(long variantTask in variantTasks.Where(id => !shopIds.Exists(x => x.Id == id && x.Shop == shop))) { shopIds.Add(new ShopId() {Shop = shop, Id = variantTask}); }
 							}
 						}
 						catch(Exception e)

@@ -81,6 +81,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						{
 							sending.Between = logistiker.Between;
 						}
+						var logistikparter = sending.Logistikparter;
 						sending.Logistikparter = logistiker.Name;
 						// EU recipients are only messaged strictly between 07:00 and 18:00 local
 						// server time; outside that window the shipment is left unrecorded and
@@ -106,8 +107,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						{
 							try
 							{
-								SMS.Send(sending, shop);
-								sms = sending.Kunde.Mobil;
+								sms = SMS.Send(sending, shop) ? sending.Kunde.Mobil : null;
 							}
 							catch (Exception ex)
 							{
@@ -118,8 +118,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						{
 							try
 							{
-								EMail.Send(sending, shop);
-								email = sending.Kunde.Email;
+								email = EMail.Send(sending, shop) ? sending.Kunde.Email : null;
 							}
 							catch (Exception ex)
 							{
@@ -128,6 +127,7 @@ namespace Draderel.Addon.Benachrichtigungen
 						}
 						// Saved even when sending failed or no channel applied; sms and email then
 						// stay null, and the shipment is still not offered again.
+						sending.Logistikparter = logistikparter;
 						DatabaseConnector.DoWith(unicorn =>
 						{
 							UBenachrichtigung.Save(unicorn, shop,sending,email,sms);
@@ -180,6 +180,10 @@ namespace Draderel.Addon.Benachrichtigungen
 				input = "00" + input.Substring(1);
 			}
 			input = new Regex("[^\\d]").Replace(input, string.Empty);
+			if (input.Length == 0)
+			{
+				return string.Empty;
+			}
 			if (!input.StartsWith("00"))
 			{
 				// National format: the leading trunk digit is dropped and replaced by the country

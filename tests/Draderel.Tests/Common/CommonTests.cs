@@ -6,6 +6,7 @@ using System.Reflection;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Exchange;
 using Draderel.Common.Exchange.Logistiker;
@@ -105,6 +106,18 @@ namespace Draderel.Tests.Common
 			Assert.Null(settings.Aktiv);
 			Assert.Equal(10, settings.RicardoDeliveryId);
 			Assert.Equal(999999.99, settings.ShippingCostFree, 6);
+		}
+
+		[Fact]
+		public void ArtikelSettings_ApplyGivesOnlyInactiveArticlesAnInactiveReason()
+		{
+			var active = new Artikel();
+			new ArtikelSettings { Aktiv = true }.Apply(active);
+			Assert.Equal(string.Empty, active.InactiveReason);
+
+			var inactive = new Artikel();
+			new ArtikelSettings { Aktiv = false }.Apply(inactive);
+			Assert.Equal("ArtikelSettings", inactive.InactiveReason);
 		}
 
 		[Fact]
@@ -230,6 +243,20 @@ namespace Draderel.Tests.Common
 		}
 
 		[Fact]
+		public void PriceAdaptationRule_NewRuleSmoothsToFullEurosCommercially()
+		{
+			// A new rule keeps the seeded defaults: Smooth 0 (ending .00) and Round 0 (commercial).
+			var rule = Rule(FilterArtikel.PriceAdaptation, FilterArtikel.FilterAction.Activate);
+			rule.Options["ExtraCharge"] = 2;
+			rule.Options["SmoothEnabled"] = true;
+			var artikel = new Artikel { Preis = 10.70m };
+
+			rule.Apply(artikel);
+
+			Assert.Equal(13.00m, artikel.Preis);
+		}
+
+		[Fact]
 		public void PriceRule_DeactivatesOnlyStrictlyBelowThresholdAndOnlyWhenActive()
 		{
 			var rule = Rule(FilterArtikel.Price, FilterArtikel.FilterAction.Deactivate, "OverUnder", "Under", "Price", "20");
@@ -246,6 +273,16 @@ namespace Draderel.Tests.Common
 			rule.IsActive = false;
 			rule.Apply(inactive);
 			Assert.Null(inactive.MultiAktiv.ValueFilter);
+		}
+
+		[Fact]
+		public void Grundpreis_ReadsAreaUnitsWithAmountOrSpelledOut()
+		{
+			var amount = Grundpreis.Create("2 m2", 1);
+			Assert.Equal(Unit.QuadratMeter, amount.Unit);
+			Assert.Equal(2, amount.Volume);
+			Assert.Equal(Unit.QuadratMeter, Grundpreis.Create("Quadratmeter", 1.5).Unit);
+			Assert.Equal(Unit.Zoll, Grundpreis.Create("inch", 3).Unit);
 		}
 	}
 
@@ -298,6 +335,16 @@ namespace Draderel.Tests.Common
 			Assert.True(new DHL().IsLogistiker("dhl express"));
 			Assert.False(new DHL().IsLogistiker("Deutsche Post"));
 			Assert.False(new GLS().IsLogistiker(null));
+		}
+
+		[Fact]
+		public void CarrierText_MapsTntHlgAndUmlautNamesToTheirOwnCarrier()
+		{
+			Assert.Equal(VersandDienstleister.Tnt, new VersandInfo { Versanddienstleister = "TNT" }.TryMapVersandDienstleister());
+			Assert.Equal(VersandDienstleister.Hlg, new VersandInfo { Versanddienstleister = "HLG" }.TryMapVersandDienstleister());
+			Assert.Equal(VersandDienstleister.Öp, new VersandInfo { Versanddienstleister = "Post Österreich" }.TryMapVersandDienstleister());
+			Assert.True(new ÖsterreichischePost().IsLogistiker("Österreichische Post"));
+			Assert.False(new ÖsterreichischePost().IsLogistiker("24 Express"));
 		}
 	}
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
@@ -11,6 +12,7 @@ using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Interface;
+using Draderel.Marketplace.DaWanda;
 using Draderel.Marketplace.Hood;
 using Draderel.Marketplace.Rakuten;
 using Xunit;
@@ -64,6 +66,39 @@ namespace Draderel.Tests.Marketplace
         }
 
         [Fact]
+        public void RakutenQuickUpdate_SendsThePriceWhenReducedPriceAndUvpEqualIt()
+        {
+            var port = FreePort();
+            var connector = new RakutenConnector(new UShop { Marketplace = Marketplaces.Rakuten });
+            typeof(RakutenConnector).GetField("proxyUrl", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(connector, $"http://127.0.0.1:{port}/rakutenproxy.php");
+            var artikel = new Artikel { ShopId = "R-1", Preis = 12.50m, PreisReduziert = 12.50m, PreisUvp = 12.50m, Shops = null };
+            string body = null;
+            var succeeded = false;
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var server = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        body = reader.ReadToEnd();
+                    var bytes = Encoding.UTF8.GetBytes("{\"result\":{\"success\":1}}");
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                });
+
+                connector.SetArtikelQuick(artikel, success => succeeded = true, errors => { });
+                server.Wait(5000);
+            }
+
+            Assert.True(succeeded);
+            Assert.Contains("&price=12.50", body);
+        }
+
+        [Fact]
         public void EnrichPrice_GivesVariantsWithoutPriceTheArticlePrice()
         {
             // MeinPaket's AddVako calls it when the connector holds no marketplace settings.
@@ -82,6 +117,19 @@ namespace Draderel.Tests.Marketplace
         }
 
         [Fact]
+        public void SortedImages_ReplaceTheArticleImages()
+        {
+            // The connectors assign the sorted images back to the article before the upload.
+            var vorne = new ArtikelBild { Url = "vorne.jpg" };
+            var hinten = new ArtikelBild { Url = "hinten.jpg" };
+            var artikel = new Artikel { ArtikelBilder = new List<ArtikelBild> { hinten, vorne } };
+
+            artikel.ArtikelBilder = new List<ArtikelBild> { vorne, hinten };
+
+            Assert.Equal(new[] { "vorne.jpg", "hinten.jpg" }, artikel.ArtikelBilder.Select(bild => bild.Url));
+        }
+
+        [Fact]
         public void HoodOrders_AreHandedOnAsOpen()
         {
             // The Wawi import releases a paid order only while it is Offen or InBearbeitung.
@@ -93,6 +141,48 @@ namespace Draderel.Tests.Marketplace
 
             Assert.Equal("H-7", bestellung.ShopId);
             Assert.Equal(Status.Offen, bestellung.BestellStatus);
+        }
+
+        [Fact]
+        public void DaWanda_GetArtikelEndsWhenTheListHoldsNoNewProduct()
+        {
+            // The product list is read without paging, so every call answers the same page.
+            var port = FreePort();
+            WebRequest.RegisterPrefix("https://de.dawanda.com/", new ToLocalhost(port));
+            var artikel = new List<Artikel>();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://localhost:{port}/");
+                listener.Start();
+                Task.Run(() =>
+                {
+                    var bytes = Encoding.UTF8.GetBytes("<products><product id=\"P-1\" sku=\"11\"/><product id=\"P-2\" sku=\"x\"/></products>");
+                    try
+                    {
+                        while (true)
+                        {
+                            var context = listener.GetContext();
+                            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                            context.Response.Close();
+                        }
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                });
+
+                var read = Task.Run(() => new DaWandaConnector(new UShop { Marketplace = Marketplaces.DaWanda }).GetArtikel(a => artikel.Add(a), false));
+                Assert.True(read.Wait(5000));
+            }
+
+            Assert.Equal(new[] { "P-1", "P-2" }, artikel.Select(a => a.ShopId));
+            Assert.Equal(new[] { 11L, -1L }, artikel.Select(a => a.WawiId));
+        }
+
+        private class ToLocalhost : IWebRequestCreate
+        {
+            private readonly int port;
+            public ToLocalhost(int port) { this.port = port; }
+            public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
         }
 
         private static int FreePort()

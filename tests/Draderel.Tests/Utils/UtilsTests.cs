@@ -20,9 +20,23 @@ namespace Draderel.Tests.Utils
 		}
 
 		[Fact]
+		public void TextHelpers_CutAndSplitMarkMediumLimitsWithThreePoints()
+		{
+			Assert.Equal("Bestell...", "Bestellbestaetigung".Cut(10));
+			Assert.Equal(new[] { "Bestell", "...", "bestaetigung" }, TextUtils.Split("Bestellbestaetigung", 10, Points.NotSpecified));
+		}
+
+		[Fact]
 		public void Md5Hash_IsLowercaseHex()
 		{
 			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", "abc".CalculateMd5Hash());
+		}
+
+		[Fact]
+		public void Color_ToLongReadsSmallValuesAsSixHexDigits()
+		{
+			// 0x000123 is R 0, G 1, B 0x23, packed as R + 256 G + 65536 B.
+			Assert.Equal(256L + 35 * 65536, ColorUtils.ToLong(0x000123));
 		}
 
 		[Fact]
@@ -52,6 +66,14 @@ namespace Draderel.Tests.Utils
 			Assert.Equal(2, csv.Values.Length);
 			Assert.Equal("Stuhl", csv[1, "name"]);
 			Assert.Null(csv[0, "missing"]);
+		}
+
+		[Fact]
+		public void Csv_RejoinsEveryQuotedFieldHoldingTheSeparator()
+		{
+			var csv = Csv.Parse("id;a;b\r\n1;\"x;y\";\"z;w\"");
+			Assert.Equal("\"xy\"", csv[0, "a"]);
+			Assert.Equal("\"zw\"", csv[0, "b"]);
 		}
 
 		[Fact]

@@ -122,7 +122,7 @@ namespace Draderel.Common.Database.Unicorn
                             if (cache != null && cache.LifeTime > DateTime.Now && cache.Mappings != null)
                             {
                                 //Einstellungen aktuell aus dem cache holen
-                                return cache.Mappings;
+                                return cache.Mappings.Convert(group => group, values => new Dictionary<string, string>(values));
                             }
 
                             //Einstellungen werden neu geholt
@@ -174,9 +174,8 @@ namespace Draderel.Common.Database.Unicorn
                         {
                             uEinstellungenShopCache.Remove(shop);
                         }
-                        // The returned dictionary is the same object that goes into the cache, so
-                        // a caller that changes it also changes the cached settings until the
-                        // entry expires.
+                        // Callers get a copy of the cached dictionary, so a change to it leaves
+                        // the cached settings as they are.
                         uEinstellungenShopCache.Add(shop, new UEinstellungenShopCache() { LifeTime = DateTime.Now.AddMinutes(1), Mappings = result });
                     }
                     catch (Exception ex)
@@ -192,7 +191,7 @@ namespace Draderel.Common.Database.Unicorn
             {
             }
 
-            return result;
+            return result.Convert(group => group, values => new Dictionary<string, string>(values));
         }
 
         /// <summary>
@@ -286,26 +285,27 @@ namespace Draderel.Common.Database.Unicorn
                         if (list != null)
                         {
                             // The caller's argument is replaced only locally; the caller's
-                            // dictionary is not changed. Unlike GetMappings, blank values are
-                            // stored here as they are, without normalizing to "".
+                            // dictionary is not changed. As in GetMappings, blank values are
+                            // normalized to "" before they are cached.
                             mappings = new Dictionary<string, Dictionary<string, string>>();
 
                             foreach (var item in list)
                             {
                                 //Shopeinstellungen-Zuordnung der Liste hinzufügen
                                 string label = item.Group ?? "Other";
+                                string value = (Draderel.Utils.TextUtils.HasContent(item.Value, true) ? item.Value : string.Empty);
 
                                 //Daten in lokale Liste schreiben
                                 if (mappings.ContainsKey(label))
                                 {
                                     if (!mappings[label].ContainsKey(item.Key))
                                     {
-                                        mappings.Set(label, item.Key, item.Value);
+                                        mappings.Set(label, item.Key, value);
                                     }
                                 }
                                 else
                                 {
-                                    mappings.Set(label, item.Key, item.Value);
+                                    mappings.Set(label, item.Key, value);
                                 }
                             }
 

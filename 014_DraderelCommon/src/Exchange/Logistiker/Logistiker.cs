@@ -32,11 +32,13 @@ namespace Draderel.Common.Exchange.Logistiker
 				// upper-cased. For example, "DHL Express" gives "DHLEXPRESS", and "Hermes-Versand"
 				// gives "HERMES" because the hyphen ends the run.
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
-				// Exact match against the known spellings. The two checks below are looser: they
-				// accept any key that is contained in the letter prefix of TrackingUrl or Name.
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
+				// Exact match against the known spellings. Below, the letter prefix of TrackingUrl
+				// must match as a whole, and any key contained in the letter prefix of Name matches.
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				// Name "PARCEL.ONE" yields the prefix "PARCEL", so a key like "PARCEL" also
 				// matches here.
@@ -96,9 +98,11 @@ namespace Draderel.Common.Exchange.Logistiker
 				// Same prefix rule as in the other carriers. For example, "Deutsche Post" gives
 				// "DEUTSCHEPOST", which is in notationScope.
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -163,9 +167,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -224,9 +230,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -337,9 +345,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -397,9 +407,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -460,9 +472,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -523,9 +537,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -589,9 +605,11 @@ namespace Draderel.Common.Exchange.Logistiker
 				// "trans-o-flex" yields only "TRANS", because the hyphen ends the letter run. List
 				// entries containing hyphens therefore never equal a prefix built this way.
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
@@ -628,9 +646,11 @@ namespace Draderel.Common.Exchange.Logistiker
 			try
 			{
 				var logLevel = Regex.Match(name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper();
+				if (string.IsNullOrEmpty(logLevel))
+					return false;
 				if (notationScope.Contains(logLevel))
 					return true;
-				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
+				if (Regex.Match(this.TrackingUrl.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Equals(logLevel))
 					return true;
 				if (Regex.Match(this.Name.Replace(" ", string.Empty).Trim(), @"(?i)^[a-z]+").ToString().ToUpper().Contains(logLevel))
 					return true;
