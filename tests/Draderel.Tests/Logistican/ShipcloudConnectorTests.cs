@@ -29,8 +29,10 @@ namespace Draderel.Tests.Logistican
             public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
         }
 
-        [Fact]
-        public void CreateLabelPostsTheShipmentAndReadsTheAnswer()
+        /// <summary>
+        /// A started listener on a free local port that receives the connector's shipcloud requests.
+        /// </summary>
+        private static HttpListener ListenInsteadOfShipcloud()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -40,6 +42,13 @@ namespace Draderel.Tests.Logistican
             listener.Prefixes.Add($"http://localhost:{port}/");
             listener.Start();
             WebRequest.RegisterPrefix("https://" + ShipcloudConnector.APIURL + "/", new ToLocalhost(port));
+            return listener;
+        }
+
+        [Fact]
+        public void CreateLabelPostsTheShipmentAndReadsTheAnswer()
+        {
+            var listener = ListenInsteadOfShipcloud();
 
             string path = null, body = null, affiliate = null;
             var server = new Thread(() =>
@@ -99,14 +108,7 @@ namespace Draderel.Tests.Logistican
         [Fact]
         public void CreateLabelSignsWithItsOwnKeyAfterAnotherConnectorWasRefusedAKey()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add($"http://localhost:{port}/");
-            listener.Start();
-            WebRequest.RegisterPrefix("https://" + ShipcloudConnector.APIURL + "/", new ToLocalhost(port));
+            var listener = ListenInsteadOfShipcloud();
 
             string authorization = null;
             var server = new Thread(() =>
