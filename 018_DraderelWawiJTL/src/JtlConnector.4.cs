@@ -686,7 +686,7 @@ namespace Draderel.Wawi.JTL
             // language.
             if (sprache == null)
             {
-                sprache = (bestellung.Lieferanschrift != null ? bestellung.Lieferanschrift.Adresse.Land.Sprache : bestellung.Kunde.Adresse.Land.Sprache);
+                sprache = (bestellung.Lieferanschrift?.Adresse?.Land != null ? bestellung.Lieferanschrift.Adresse.Land.Sprache : bestellung.Kunde.Adresse.Land.Sprache);
             }
             if (sprache == null)
             {
@@ -1351,7 +1351,7 @@ namespace Draderel.Wawi.JTL
                     Anzahl = 1.0m,
                     String = couponText,
                     Rabatt = 0.0M,
-                    VKNetto = CalcNetto(-(coupon.Rabatt), 19.0M),
+                    VKNetto = CalcNetto(-(coupon.Rabatt), (mostFrequent ?? Steuer.MwSt19).Satz),
                     ArtNr = null,
                     Type = 4,
                     Hinweis = coupon.Bemerkung,
@@ -1371,7 +1371,10 @@ namespace Draderel.Wawi.JTL
                 try
                 {
                     ProcessWawi.BestellposAnlegen(wawi, jtlCoupon);
-                    rollupDic.Add("TBestellposCoupon", jtlCoupon.Id);
+                    ExceptionUtils.DoCatched(() =>
+                    {
+                        rollupDic.Add("TBestellposCoupon", jtlCoupon.Id);
+                    });
 
                     ExceptionUtils.DoCatched(() => { logAnnotation += $" {jtlCoupon.String} ({jtlCoupon.VKPreis.ToString("F")} €),"; });
                 }
