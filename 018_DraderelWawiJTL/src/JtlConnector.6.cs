@@ -419,10 +419,11 @@ namespace Draderel.Wawi.JTL
                             }
                             continue;
                         }
-                        // Without getOnlyWithParcel, the same info object is added once for every
-                        // delivery note, so one order can show up in the result more than once.
+                        // Without getOnlyWithParcel, the info object is added once, at the first
+                        // delivery note.
                         // With the flag set, it is added once, at the first note that has parcels.
                         retVal.Add(bestellungVersandInfo);
+                        break;
                     }
                 }
                 if (getOnlyWithParcel && !foundParcels)
