@@ -153,7 +153,7 @@ namespace Draderel.Wawi.JTL
                 {
                     // Any failure here is logged and ends the page early. Articles already
                     // gathered are still handed to GetNext.
-                    List<VStandardArtikel> results = query2.Execute();
+                    List<VStandardArtikel> results = query2.OrderBy(VStandardArtikel.Columns.Artikel).Execute();
                     if (results != null && results.Count > 0)
                     {
                         List<TArtikel> tartikelList = new List<TArtikel>();
@@ -499,13 +499,21 @@ namespace Draderel.Wawi.JTL
             kategorien[tKategorie.Id] = kategorie;
             if (recursive)
             {
-                LoadOberkategorie(wawi, unicorn, tKategorie, tKategorien, kategorien, kategorieList, shop, kategorie,
-                                  shopSettings);
+                try
+                {
+                    LoadOberkategorie(wawi, unicorn, tKategorie, tKategorien, kategorien, kategorieList, shop, kategorie,
+                                      shopSettings);
+                }
+                catch (ArgumentException)
+                {
+                    kategorien.Remove(tKategorie.Id);
+                    throw;
+                }
             }
 
             // The add happens after the recursion, so a parent always appears in kategorieList
-            // before its children. If the parent lookup throws, the category stays in the
-            // dictionary but is never added to the list.
+            // before its children. If the parent lookup throws, the category is removed from the
+            // dictionary and is never added to the list.
             kategorieList.Add(kategorie);
         }
 
