@@ -509,7 +509,7 @@ namespace Draderel.Wawi.JTL
 
         /// <summary>
         /// This works like GetArtikel for variants, but the parent row is read and updated before
-        /// the child. Configurator variants may return early and skip the rest of the list.
+        /// the child. A matched configurator sibling is delivered in place of the variant itself.
         /// </summary>
         public virtual void GetVakoArtikel(DatabaseConnector wawi, DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, Boolean filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, Action<VakoArtikel> onArtikel, Action<VakoArtikel> onInactiveArtikel, Action<Exception> onError, Int32 maxPictures, Land steuerRelevantesLand, Boolean checkAddActionNeedet)
         {
@@ -557,13 +557,12 @@ namespace Draderel.Wawi.JTL
 
                     if (checkAddActionNeedet)
                     {
-                        // Returning here ends processing of every remaining variant, not just this
-                        // one, once the add action is no longer needed.
+                        // This variant is skipped once the add action is no longer needed.
                         if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vako, ActionValue.Add))
                         {
                             Log.ReleaseVerbose("HandleVako()syncType == LazyAdd not needet anymore");
                             Log.Verbose("~HandleArtikel({0})", vako);
-                            return;
+                            continue;
                         }
                     }
 
@@ -621,9 +620,9 @@ namespace Draderel.Wawi.JTL
                                 if (vako.Parent != null && vako.Parent.VakoArtikel != null)
                                 {
                                     // A sibling with the same VakoHash is handed out instead of
-                                    // this variant. Both of its branches return, which ends the
-                                    // whole method, so later variants in the list are not
-                                    // processed in this call.
+                                    // this variant, and processing then moves on to the next
+                                    // variant in the list.
+                                    Boolean siblingHandled = false;
                                     foreach (VakoArtikel vakoArtikel in vako.Parent.VakoArtikel)
                                     {
                                         if (vako.VakoHash.Equals(vakoArtikel.VakoHash))
@@ -650,10 +649,10 @@ namespace Draderel.Wawi.JTL
                                                 if (tArtikel.Aktiv == false)
                                                 {
                                                     onInactiveArtikel(vakoArtikel);
-                                                    // This returns instead of continuing, so every
-                                                    // remaining variant in the list is skipped after an
-                                                    // inactive configurator match.
-                                                    return;
+                                                    // An inactive configurator match ends the sibling
+                                                    // search; the next variant in the list follows.
+                                                    siblingHandled = true;
+                                                    break;
                                                 }
                                             }
 
@@ -671,8 +670,14 @@ namespace Draderel.Wawi.JTL
                                                 onError(e);
                                             }
 
-                                            return;
+                                            siblingHandled = true;
+                                            break;
                                         }
+                                    }
+
+                                    if (siblingHandled)
+                                    {
+                                        continue;
                                     }
                                 }
 
