@@ -157,14 +157,22 @@ namespace Draderel.Wawi.JTL
 
             // The category is registered before its parents are loaded, so a repeat visit returns
             // early at the ContainsKey check. This also stops a parent cycle from recursing
-            // forever. If loading a parent throws, the entry stays in the dictionary but is never
-            // added to kategorieList. A later visit then skips it for good.
+            // forever. If loading a parent throws, the entry is removed from the dictionary again
+            // and never added to kategorieList. A later visit then fails the same way.
             kategorien[tKategorie.Id] = kategorie;
 
 
             if (recursive)
             {
-                LoadOberkategorie(wawi, unicorn, tKategorie, tKategorien, kategorien, kategorieList, shop, kategorie);
+                try
+                {
+                    LoadOberkategorie(wawi, unicorn, tKategorie, tKategorien, kategorien, kategorieList, shop, kategorie);
+                }
+                catch (ArgumentException)
+                {
+                    kategorien.Remove(tKategorie.Id);
+                    throw;
+                }
             }
 
             // Adding after LoadOberkategorie puts every parent into the list ahead of its
