@@ -76,7 +76,7 @@ namespace Draderel.Wawi.JTL
                 {
                     try
                     {
-                        customerGroup = wawi.Select<TKundenGruppe>().Where(TKundenGruppe.Columns.ID, kundengruppeid).ExecuteFirst();
+                        customerGroup = wawi.Select<TKundenGruppe>().Where(TKundenGruppe.Columns.ID, kundengruppeid).ExecuteFirst() ?? customerGroup;
                     }
                     catch (Exception exc)
                     {
