@@ -50,7 +50,7 @@ namespace Draderel.Wawi.JTL.NewTable
         
             //xFlags
             xFlag_kInetKunde=1;
-            // Every flag is set to 1, so every column of the type is marked for writing.
+            // Each flag set to 1 marks its column of the type for writing.
             xFlag_kKundenKategorie=1;
             xFlag_cKundenNr=1;
             xFlag_cAnmerkung=1;
@@ -78,13 +78,13 @@ namespace Draderel.Wawi.JTL.NewTable
             xFlag_kKundenDrucktext=1;
             xFlag_nMahnstopp=1;
             xFlag_nMahnrhythmus=1;       
-            // These five columns are flagged although the constructor never assigns them, so their
-            // defaults (0 or 0m) are sent with the flag set.
-            xFlag_kFirma=1;
-            xFlag_fProvision=1;
-            xFlag_nVertreter=1;
-            xFlag_fSkonto=1;
-            xFlag_nSkontoInTagen=1;       		             
+            // These five columns are not assigned by the constructor, so they are left unflagged
+            // and their stored values are kept.
+            xFlag_kFirma=0;
+            xFlag_fProvision=0;
+            xFlag_nVertreter=0;
+            xFlag_fSkonto=0;
+            xFlag_nSkontoInTagen=0;       		             
         }
         #endregion
        
