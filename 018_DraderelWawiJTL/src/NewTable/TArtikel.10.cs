@@ -287,7 +287,7 @@ namespace Draderel.Wawi.JTL.NewTable
             }
             set
             {
-                base[(int)Columns.Aktiv] = value;
+                base.EncodeStringBool((int)Columns.Aktiv, value);
             }
         }
 
