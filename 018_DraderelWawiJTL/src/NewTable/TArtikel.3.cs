@@ -188,7 +188,7 @@ namespace Draderel.Wawi.JTL.NewTable
 
                     // Built with isParent true, so the parent never loads its own children, images
                     // or cross-references.
-                    UpdateArtikel(wawi, unicorn, shop,
+                    detail.UpdateArtikel(wawi, unicorn, shop,
                         supportedLanguages, knownArtikel, parent, supportedFeatures, maxPictures, steuerRelevantesLand, false, true);
 
                     artikel.Parent = parent;
