@@ -187,6 +187,7 @@ namespace Draderel.Wawi.JTL.NewTable
 								{
 									eigenschaftswert.Lagerbestand = artikel.Lagerbestand;
 								}
+								wertEigenschaft.Wert.Lagerbestand = eigenschaftswert.Lagerbestand;
 							}
 						}
 					}
@@ -242,7 +243,10 @@ namespace Draderel.Wawi.JTL.NewTable
 			{
 				// Every value that stays on this variant is marked active. This runs even when no
 				// matching variant was found.
-				wertEigenschaft2.Wert.Aktiv = true;
+				if (wertEigenschaft2.Wert != null)
+				{
+					wertEigenschaft2.Wert.Aktiv = true;
+				}
 			}
 		}
 
