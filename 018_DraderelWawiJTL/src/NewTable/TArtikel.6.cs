@@ -99,16 +99,15 @@ namespace Draderel.Wawi.JTL.NewTable
                         {
                             vArtikel.PreisUvp = 0M;
                         }
-                        // These assignments overwrite the per-value EAN set in the initializer
-                        // with the parent's EAN whenever EANs are enabled. ISBN and MPN are simply
-                        // set again to the same value.
+                        // These assignments set the per-value EAN and the parent's ISBN and MPN
+                        // again, to the same values as the initializer.
                         if (!settings.NoIsbn)
                         {
                             vArtikel.Isbn = artikel.Isbn;
                         }
                         if (!settings.NoEan)
                         {
-                            vArtikel.Ean = artikel.Ean;
+                            vArtikel.Ean = eigenschaftWert.Ean;
                         }
                         if (!settings.NoHan)
                         {
@@ -188,6 +187,7 @@ namespace Draderel.Wawi.JTL.NewTable
                     {
                         var eigenschaftWerten = new List<WertEigenschaft>();
                         string ean = null;
+                        bool eanDiffers = false;
                         string artNr = null;
                         int minBestand = int.MaxValue;
                         // A reduced price is carried through only if the parent has one, so a
@@ -208,15 +208,16 @@ namespace Draderel.Wawi.JTL.NewTable
                                 preisR += eigenschaftWert.Aufpreis;
                             }
                             // The EAN is kept only while every value agrees on it, and a mismatch
-                            // resets it to null. Because of that reset, a later value can start a
-                            // new EAN: with A, B, B the result is B.
-                            if (ean == null)
+                            // resets it to null. After that reset, no later value can start a
+                            // new EAN: with A, B, B the result is null.
+                            if (ean == null && !eanDiffers)
                             {
                                 ean = eigenschaftWert.Ean;
                             }
-                            else if (!ean.Equals(eigenschaftWert.Ean))
+                            else if (ean != null && !ean.Equals(eigenschaftWert.Ean))
                             {
                                 ean = null;//no equal ean
+                                eanDiffers = true;
                             }
                             // Differing article numbers are appended to one another, so values "R"
                             // and "XL" give "RXL". A null number in the middle is skipped because
