@@ -760,7 +760,7 @@ namespace Draderel.Wawi.JTL.NewTable
 				else
 				{
 					//Sonderpreis auf Datumsbasis
-					if(artikelAkuellerSonderpreis.IstDatum && artikelAkuellerSonderpreis.Ende.HasValue && artikelAkuellerSonderpreis.Ende.GetValueOrDefault() < DateTime.Now)
+					if(artikelAkuellerSonderpreis.IstDatum && artikelAkuellerSonderpreis.Ende.HasValue && artikelAkuellerSonderpreis.Ende.GetValueOrDefault().AddDays(1).AddSeconds(-1) < DateTime.Now)
 					{
 						isSonderpreisActive = false;
 					}
