@@ -175,7 +175,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                         string tab = Regex.Match(name, @"\d+").Value;
 
                                         // For "2" the partner name is "tab2 name". It is compared
-                                        // exactly, including case, at the lookup below.
+                                        // ignoring case at the lookup below.
                                         string name_suche = "tab" + tab + " name";
                                         TArtikelAttribut tArtikelAttributFound = new TArtikelAttribut();
                                         if (tArtikelAttribute != null)
@@ -191,7 +191,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                     // null Name, ends the search. The default instance
                                                     // assigned above is then kept.
                                                     TAttributSprache us = wawi.Select<TAttributSprache>().Where(TAttributSprache.Columns.Attribut, artikelAttribut.Attribut).ExecuteFirst();
-                                                    if (us != null && us.Name.Equals(name_suche))
+                                                    if (us != null && us.Name.Equals(name_suche, StringComparison.OrdinalIgnoreCase))
                                                     {
                                                         tArtikelAttributFound = artikelAttribut;
                                                         break;
@@ -243,7 +243,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                         // resolves. ToDictionary throws if two inputs
                                                         // resolve to the same language; the catch then
                                                         // leaves werte as an empty dictionary.
-                                                        werte = supportedLanguages.Select(s => TSpracheUsed.FindByIso(wawi, s)).Where(s => s != null).Select(s => new { Sprache = s, ArtikelAttributSprache = wawi.Select<TArtikelAttributSprache>().Where(TArtikelAttributSprache.Columns.ArtikelAttribut, tArtikelAttribut.Id).ExecuteFirst() }).ToDictionary(t => t.Sprache, t => t.ArtikelAttributSprache.WertVarchar);
+                                                        werte = supportedLanguages.Select(s => TSpracheUsed.FindByIso(wawi, s)).Where(s => s != null).Select(s => new { Sprache = s, ArtikelAttributSprache = wawi.Select<TArtikelAttributSprache>().Where(TArtikelAttributSprache.Columns.ArtikelAttribut, tArtikelAttribut.Id).Where(TArtikelAttributSprache.Columns.Sprache, s.WawiId).ExecuteFirst() }).Where(t => t.ArtikelAttributSprache != null).ToDictionary(t => t.Sprache, t => t.ArtikelAttributSprache.WertVarchar);
                                                     }
                                                     catch (Exception e)
                                                     {
@@ -349,7 +349,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                 Dictionary<Sprache, string> werte = new Dictionary<Sprache, string>();
                                                 try
                                                 {
-                                                    // Unlike the tab branch, each language is looked up
+                                                    // As in the tab branch, each language is looked up
                                                     // by its own WawiId. Languages without a value row
                                                     // are dropped instead of failing the whole map.
                                                     werte = supportedLanguages.Select(s => TSpracheUsed.FindByIso(wawi, s)).Where(s => s != null).Select(s => new { Sprache = s, ArtikelAttributSprache = wawi.Select<TArtikelAttributSprache>().Where(TArtikelAttributSprache.Columns.ArtikelAttribut, tArtikelAttribut.Id).Where(TArtikelAttributSprache.Columns.Sprache, s.WawiId).ExecuteFirst() }).Where(t => t.ArtikelAttributSprache != null).ToDictionary(t => t.Sprache, t => t.ArtikelAttributSprache.WertVarchar);
@@ -409,26 +409,25 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                             artikel.ArtikelAttribute.Add(artikelAttribut);
                                                         }
                                                     }
-                                                }
-                                                else
-                                                {
-                                                    try
+                                                    else
                                                     {
-                                                        // This path runs only when title or value is empty.
-                                                        // Stored conditions therefore come only from entries
-                                                        // that already failed the content check.
-                                                        if (artikelAttribut.Titel.ToLower().Trim().Equals("zustand") || artikelAttribut.Titel.ToLower().Trim().Equals("condition"))
+                                                        try
                                                         {
-                                                            if (artikel.FunktionsAttribute == null)
+                                                            // Disallowed titles are stored as the condition
+                                                            // instead.
+                                                            if (artikelAttribut.Titel.ToLower().Trim().Equals("zustand") || artikelAttribut.Titel.ToLower().Trim().Equals("condition"))
                                                             {
-                                                                artikel.FunktionsAttribute = new Dictionary<string, string>();
+                                                                if (artikel.FunktionsAttribute == null)
+                                                                {
+                                                                    artikel.FunktionsAttribute = new Dictionary<string, string>();
+                                                                }
+                                                                artikel.FunktionsAttribute["zustand"] = artikelAttribut.Wert;
                                                             }
-                                                            artikel.FunktionsAttribute["zustand"] = artikelAttribut.Wert;
                                                         }
-                                                    }
-                                                    catch (Exception e)
-                                                    {
-                                                        Log.Warning(e);
+                                                        catch (Exception e)
+                                                        {
+                                                            Log.Warning(e);
+                                                        }
                                                     }
                                                 }
                                             }
@@ -936,7 +935,7 @@ namespace Draderel.Wawi.JTL.NewTable {
 
                     // Alternativ auch gehen, wenn der Gruppen-Name des Attributs "unicorn" ist.
                     string quelle = (tAttribut.GruppeName ?? string.Empty).Trim().ToLower();
-                    if (quelle.Equals("unicorn") || quelle.Equals("draderel") || quelle.Equals("unicorn 2"))
+                    if ((quelle.Equals("unicorn") || quelle.Equals("draderel") || quelle.Equals("unicorn 2")) && tAttributSprache != null && tAttributSprache.Name != null)
                     {
                         // Wert holen...
                         TArtikelAttributSprache wert = wawi.Select<TArtikelAttributSprache>().Where(TArtikelAttributSprache.Columns.ArtikelAttribut, tArtikelAttribut.Id).ExecuteFirst();
@@ -1125,7 +1124,7 @@ namespace Draderel.Wawi.JTL.NewTable {
 
                     // Alternativ auch gehen, wenn der Gruppen-Name des Attributs "unicorn" ist.
                     string quelle = (tAttribut.GruppeName ?? string.Empty).Trim().ToLower();
-                    if (quelle.Equals("unicorn") || quelle.Equals("draderel") || quelle.Equals("unicorn 2"))
+                    if ((quelle.Equals("unicorn") || quelle.Equals("draderel") || quelle.Equals("unicorn 2")) && tAttributSprache != null && tAttributSprache.Name != null)
                     {
                         // Wert holen...
                         TArtikelAttributSprache wert = wawi.Select<TArtikelAttributSprache>().Where(TArtikelAttributSprache.Columns.ArtikelAttribut, tArtikelAttribut.Id).ExecuteFirst();
