@@ -883,8 +883,8 @@ namespace Draderel.Wawi.JTL.NewTable
 
 
 			bestellung.Händlerbemerkung = Anmerkung;
-			// The order's own number BestellNr becomes ShopId, not InetBestellNr.
-			bestellung.ShopId = BestellNr;
+			// The shop's order number InetBestellNr becomes ShopId, not BestellNr.
+			bestellung.ShopId = InetBestellNr;
 
 			return bestellung;
 		}
