@@ -76,10 +76,9 @@ namespace Draderel.Wawi.JTL.NewTable
                     if (tAttribut != null)
                     {
                         TAttributSprache tAttributSprache = wawi.Select<TAttributSprache>().Where(TAttributSprache.Columns.Attribut, tAttribut.Id).ExecuteFirst();
-                        // A quick substring test on "unicorn" comes before the stricter split, so
-                        // a name with only the "draderel" prefix and no "unicorn" anywhere is
-                        // dropped here.
-                        if (tAttributSprache != null && tAttributSprache.Name != null && tAttributSprache.Name.ToLower().Contains("unicorn"))
+                        // A quick substring test on "unicorn" or "draderel" comes before the
+                        // stricter split.
+                        if (tAttributSprache != null && tAttributSprache.Name != null && (tAttributSprache.Name.ToLower().Contains("unicorn") || tAttributSprache.Name.ToLower().Contains("draderel")))
                         {
                             TKategorieAttributSprache tKategorieAttributSprache = wawi.Select<TKategorieAttributSprache>().Where(TKategorieAttributSprache.Columns.KategorieAttribut, tKategorieAttribut.Id).ExecuteFirst();
                             if (tKategorieAttributSprache != null)
