@@ -482,7 +482,7 @@ namespace Draderel.Wawi.JTL.NewTable
 
         public string Konfigitem
         {
-            get => (string) this[(int) Columns.Konfigitem];
+            get => this[(int) Columns.Konfigitem]?.ToString();
             set => this[(int) Columns.Konfigitem] = value;
         }
 
@@ -530,7 +530,7 @@ namespace Draderel.Wawi.JTL.NewTable
             if (language != null)
             {
                 tKonfigitemsprache = wawi.Select<TKonfigitemsprache>()
-                    .Where(Columns.Konfigitem, tKonfigitem.Konfiggruppe)
+                    .Where(Columns.Konfigitem, tKonfigitem.Id)
                     .Where(Columns.Sprache, language.WawiId)
                     .ExecuteFirst();
             }
@@ -549,7 +549,7 @@ namespace Draderel.Wawi.JTL.NewTable
             if (language != null)
             {
                 tKonfigitemsprache = wawi.Select<TKonfigitemsprache>()
-                    .Where(Columns.Konfigitem, tKonfigitem.Konfiggruppe)
+                    .Where(Columns.Konfigitem, tKonfigitem.Id)
                     .Where(Columns.Sprache, language.WawiId)
                     .ExecuteFirst();
             }
