@@ -95,8 +95,8 @@ namespace Draderel.Wawi.JTL.NewTable
         }
 
         /// <summary>
-        /// Removes every queue row of the shop regardless of table name, so pending category and
-        /// other entries go as well as article ones.
+        /// Removes the queue rows of the shop whose Name is "tArtikel"; category and other entries
+        /// are kept.
         /// </summary>
         public static void DeleteAllArtikel(DatabaseConnector wawi, TShop tShop)
         {
@@ -104,6 +104,7 @@ namespace Draderel.Wawi.JTL.NewTable
             {
                 wawi.Delete<TQueue>()
                     .Where(Columns.Shop, tShop.Id)
+                    .Where(Columns.Name, "tArtikel")
                     .Execute();
             });
         }
@@ -139,7 +140,7 @@ namespace Draderel.Wawi.JTL.NewTable
         }
 
         /// <summary>
-        /// Unlike DeleteAllArtikel this only touches rows whose Name is "tkategorie".
+        /// Like DeleteAllArtikel this only touches rows of one Name, here "tkategorie".
         /// </summary>
         public static void DeleteAllKategorie(DatabaseConnector wawi, TShop tShop)
         {
