@@ -101,7 +101,8 @@ namespace Draderel.Wawi.JTL.NewTable
 
             // A new row starts with Anzahl at the column default, so the addition below begins
             // from that value.
-            if (tReserviert == null)
+            var isNew = tReserviert == null;
+            if (isNew)
             {
                 tReserviert = new TReserviert();
                 tReserviert.Artikel = (int) artikel.WawiId;
@@ -113,8 +114,14 @@ namespace Draderel.Wawi.JTL.NewTable
             // amount twice, e.g. 2 + 3 gives 5.
             tReserviert.Anzahl = tReserviert.Anzahl + (decimal) artikel.Menge;
 
-            // Written as an update filtered on the same three keys used by the lookup; the id
-            // casts truncate to int.
+            if (isNew)
+            {
+                wawi.Insert(tReserviert);
+                return;
+            }
+
+            // An existing row is written as an update filtered on the same three keys used by the
+            // lookup; the id casts truncate to int.
             wawi.Update(tReserviert)
                 .Where(Columns.Artikel, artikel.WawiId)
                 .Where(Columns.Key, (int) tBestellpos.Id)
