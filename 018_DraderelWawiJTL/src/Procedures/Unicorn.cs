@@ -306,6 +306,11 @@ EXEC('
 
         END TRY
         BEGIN CATCH
+            BEGIN TRY
+                ALTER TABLE {jtlAccess.Database}.dbo.tArtikelShop ENABLE TRIGGER tgr_tArtikelShop_Connector_DELETE
+            END TRY
+            BEGIN CATCH
+            END CATCH
         END CATCH
 		INSERT INTO
 			{jtlAccess.Database}.dbo.tLog
@@ -610,7 +615,7 @@ EXEC('
                 //--------------------------------------------------------
                 // Background Worker
                 //--------------------------------------------------------
-                // 1440 Minuten = 1 Tag -> DELAY = '24:00:00.000'
+                // 1439 Minuten = 23 Stunden 59 Minuten -> DELAY = '23:59:00.000'
                 // 900 Minuten = 15 Stunden -> DELAY = '15:00:00.000'
                 // 60 Minuten = 1 Stunde -> DELAY = '01:00:00.000'
                 // 15 Minuten -> DELAY = '00:15:00.000'
@@ -619,10 +624,10 @@ EXEC('
                 // before the delay string is built. A caller can therefore never make the worker
                 // loop run back to back.
                 if (intervallInMinutes < 5) intervallInMinutes = 5;
-                // The value is clamped to 1440 because WAITFOR DELAY takes a time of day. The
-                // largest interval therefore comes out as "24:00:00.000", and nothing above one
-                // day is ever built.
-                if (intervallInMinutes > 1440) intervallInMinutes = 1440;
+                // The value is clamped to 1439 because WAITFOR DELAY takes a time of day. The
+                // largest interval therefore comes out as "23:59:00.000", and nothing of one
+                // day or more is ever built.
+                if (intervallInMinutes > 1439) intervallInMinutes = 1439;
                 if (intervallInMinutes < 60)
                 {
                     // Below 60 minutes only the minutes field is filled and padded to two digits.
@@ -666,7 +671,7 @@ EXEC('
 ');");
                 }
                 catch
-                { }
+                { throw; }
 
                 // Autostart
                 ExceptionUtils.DoCatched(() =>
@@ -678,8 +683,8 @@ EXEC('
                 });
 
                 // This becomes true once the procedures and the worker have been attempted.
-                // Failures inside the inner try and inside DoCatched do not reach the outer catch,
-                // so true does not prove that the worker exists.
+                // Failures inside DoCatched do not reach the outer catch, so true does not prove
+                // that the startup option was set.
                 isSuccess = true;
             }
             catch (Exception ex)
