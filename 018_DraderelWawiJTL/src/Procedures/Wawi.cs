@@ -1381,10 +1381,11 @@ namespace Draderel.Wawi.JTL.Procedures {
 					}
 				};
 				wawi.ExecuteProcedure ("Kunde.spKundeUpdate", parameters, new List<Parameter> (), (byte) 5);
-				// The "??" fallback only runs when the first query returns null; an empty list
-				// from the default-address query does not trigger it, so a customer without a
-				// default address gets no addresses updated.
-				List<TAdresse> adressen = wawi.Select<TAdresse> ().Where (TAdresse.Columns.Kunde, kunde.Id).Where (TAdresse.Columns.Standard, 1).OrderByDesc (TAdresse.Columns.Kunde).Execute () ?? wawi.Select<TAdresse> ().Where (TAdresse.Columns.Kunde, kunde.Id).OrderByDesc (TAdresse.Columns.Kunde).Execute ();
+				// When the default-address query returns null or an empty list, all addresses of
+				// the customer are loaded instead.
+				List<TAdresse> adressen = wawi.Select<TAdresse> ().Where (TAdresse.Columns.Kunde, kunde.Id).Where (TAdresse.Columns.Standard, 1).OrderByDesc (TAdresse.Columns.Kunde).Execute ();
+				if (adressen == null || adressen.Count == 0)
+					adressen = wawi.Select<TAdresse> ().Where (TAdresse.Columns.Kunde, kunde.Id).OrderByDesc (TAdresse.Columns.Kunde).Execute ();
 				// Only the contact and postal fields are copied from the customer; every other
 				// column of each address keeps its stored value.
 				foreach (TAdresse adresse in adressen) {
