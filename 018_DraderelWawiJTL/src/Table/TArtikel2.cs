@@ -1359,6 +1359,7 @@ namespace Draderel.Wawi.JTL.Table
                 artikel.PreisUvp = 0;
             }
 
+            artikel.LagerbestandWawi = lagerBestand > 0 ? lagerBestand : 0;
             var nettoSonderpreis = GetNettoSonderpreis(wawi, unicorn, shop, artikel);
             artikel.SonderpreisDatum = nettoSonderpreis > 0 ? GetSonderpreisDatum(wawi, artikel) : null;
             // The reduced price is taken from the raw MwSt column, not from a rate inferred above.
@@ -1955,6 +1956,8 @@ namespace Draderel.Wawi.JTL.Table
                         stock = int.MaxValue;
                         gtin = null;
                         artnummer = null;
+                        var gtinMismatch = false;
+                        var artnummerMismatch = false;
                         var vakoEigenschaften = new List<WertEigenschaft>();
                         var hasPreisReduziert = artikel.PreisReduziert > 0;
                         var preis = artikel.Preis;
@@ -1975,25 +1978,27 @@ namespace Draderel.Wawi.JTL.Table
                                 preisReduziert += eigenschaftWerteSubList[i].Aufpreis;
                             }
                             // A GTIN is taken over only when every value in the combination has
-                            // the same EAN. One differing value clears it for good, because a
-                            // later match then starts again from null.
-                            if (gtin == null)
+                            // the same EAN. One differing value clears it for good, and later
+                            // values do not set it again.
+                            if (gtin == null && !gtinMismatch)
                             {
                                 gtin = eigenschaftWerteSubList[i].Ean;
                             }
-                            else if (!gtin.Equals(eigenschaftWerteSubList[i].Ean))
+                            else if (gtin != null && !gtin.Equals(eigenschaftWerteSubList[i].Ean))
                             {
                                 gtin = null;
+                                gtinMismatch = true;
                             }
                             // The article number follows the same rule: a shared ArtNr is used,
                             // and otherwise the variant falls back to the parent's number.
-                            if (artnummer == null)
+                            if (artnummer == null && !artnummerMismatch)
                             {
                                 artnummer = eigenschaftWerteSubList[i].ArtNr;
                             }
-                            else if (!artnummer.Equals(eigenschaftWerteSubList[i].ArtNr))
+                            else if (artnummer != null && !artnummer.Equals(eigenschaftWerteSubList[i].ArtNr))
                             {
                                 artnummer = null;
+                                artnummerMismatch = true;
                             }
                             vakoEigenschaften.Add(new WertEigenschaft(artikel.EigenschaftenNamen[i], eigenschaftWerteSubList[i]));
                         }
@@ -2406,10 +2411,10 @@ namespace Draderel.Wawi.JTL.Table
             var sum = 0;
             for (var i = 0; i < 7; i++)
             {
-                // The weight is 1 at even positions and 3 at odd ones. For "0000001" only position
-                // 6 carries a digit, with weight 1, so the sum is 1 and the check digit is (10 -
-                // 1) % 10 = 9.
-                sum += ((((i % 2) * 2) + 1) * (int)Char.GetNumericValue(tmp[i]));
+                // The weight is 3 at even positions and 1 at odd ones. For "0000001" only position
+                // 6 carries a digit, with weight 3, so the sum is 3 and the check digit is (10 -
+                // 3) % 10 = 7.
+                sum += ((((i % 2) == 0) ? 3 : 1) * (int)Char.GetNumericValue(tmp[i]));
             }
             // The outer % 10 turns a sum that is already a multiple of ten into check digit 0
             // instead of 10.
@@ -2427,7 +2432,7 @@ namespace Draderel.Wawi.JTL.Table
             var sum = 0;
             for (var i = 0; i < 11; i++)
             {
-                // UPC weights run the other way from the EAN builders: 3 at even positions and 1
+                // UPC weights run the other way from the EAN-13 builder: 3 at even positions and 1
                 // at odd ones. For "00000000001" the last digit sits at position 10 with weight 3,
                 // so the sum is 3 and the check digit is 7.
                 sum += (((i % 2) == 0) ? 3 : 1) * (int)Char.GetNumericValue(tmp[i]);
@@ -2465,8 +2470,9 @@ namespace Draderel.Wawi.JTL.Table
             var sum = 0;
             for (var i = 0; i < 13; i++)
             {
-                // This uses the same 1/3 weighting as EAN-13, stretched over 13 digits.
-                sum += ((((i % 2) * 2) + 1) * (int)Char.GetNumericValue(tmp[i]));
+                // The weight is 3 at even positions and 1 at odd ones, so the last data digit
+                // gets weight 3 as in EAN-13.
+                sum += ((((i % 2) == 0) ? 3 : 1) * (int)Char.GetNumericValue(tmp[i]));
             }
             sum = (10 - (sum % 10)) % 10;
             return sum;
@@ -2619,7 +2625,7 @@ namespace Draderel.Wawi.JTL.Table
                     if (tArtikelSonderpreis.IstDatum)
                     {
                         if ((tArtikelSonderpreis.Ende != null) &&
-                            ((DateTime)tArtikelSonderpreis.Ende < DateTime.Now))
+                            (((DateTime)tArtikelSonderpreis.Ende).AddDays(1).AddSeconds(-1) < DateTime.Now))
                         {
                             sonderpreisValid = false;
                         }
