@@ -207,8 +207,10 @@ namespace Draderel.Wawi.JTL.Table
 
 			if (!didReplace)
 			{
-				// A newly created empty file has no closing Settings tag, so nothing is replaced
-				// and an empty file is written back.
+				// A newly created empty file gets a Settings root first, so the closing Settings
+				// tag is there to insert before.
+				if (string.IsNullOrWhiteSpace(fileContent))
+					fileContent = "<Settings>\r\n</Settings>";
 				fileContent = fileContent.Replace("</Settings>", "<Export>\r\n"
 					+ "    <E" + id + ">" + sDirectoryCsv + "</E" + id + ">\r\n"
 					+ "  </Export>\r\n"
