@@ -58,7 +58,7 @@ namespace Draderel.Wawi.JTL.Table
             Dictionary<String, String> retval = new Dictionary<string, string>();
 
             // The LIKE filter only narrows the rows; the prefix is checked again after splitting.
-            List<TKategorieAttribute> all = wawi.Select<TKategorieAttribute>().Where(Columns.Kategorie, tKategorie.Id).Where(Columns.Name, "LIKE", "unicorn%").Execute();
+            List<TKategorieAttribute> all = wawi.Select<TKategorieAttribute>().Where(Columns.Kategorie, tKategorie.Id).Where("AND (", Columns.Name, "LIKE", "unicorn%").Where("OR", Columns.Name, "LIKE", "draderel%", ")").Execute();
 
 
             if (all != null)
