@@ -34,7 +34,7 @@ namespace Draderel.Wawi.JTL.Table
         /// </summary>
         public string Konfigitem
         {
-            get { return (string)this[(int)Columns.Konfigitem]; }
+            get { return this[(int)Columns.Konfigitem]?.ToString(); }
             set { this[(int)Columns.Konfigitem] = value; }
         }
 
