@@ -76,6 +76,7 @@ public sealed class TReserviert : WawiTable
                 Key = (int) tBestellpos.Id,
                 Platform = 140
             };
+            wawi.Insert(tReserviert);
         }
 
         // For a new row Anzahl starts from the default value, so it ends up equal to the article's
