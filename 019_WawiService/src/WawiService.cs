@@ -1686,14 +1686,12 @@ namespace WawiService
                                     }
                                     catch (Exception ex)
                                     {
-                                        if (ex.InnerException != null && ex.InnerException.Message.Contains("doppelt"))
+                                        // A duplicate PortalId1 is not logged, and PortalId2 of
+                                        // this row is still tried.
+                                        if (ex.InnerException == null || ex.InnerException.Message.Contains("doppelt") == false)
                                         {
-                                            // Inside the foreach, continue skips PortalId2 for
-                                            // this row whenever PortalId1 was a duplicate.
-                                            continue;
+                                            Log.Warning(ex);
                                         }
-
-                                        Log.Warning(ex);
                                     }
                                 }
 
