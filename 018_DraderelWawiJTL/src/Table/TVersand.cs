@@ -294,6 +294,11 @@ namespace Draderel.Wawi.JTL.Table
             // missing note is queried again for each of its shipments.
             var lieferscheinVersandInfo = lieferscheinVersandInfos.Get(tVersand.Lieferschein, (LieferscheinVersandInfo)null); // speed up
 
+            if (lieferscheinVersandInfo != null)
+            {
+                return lieferscheinVersandInfo;
+            }
+
             if (lieferscheinVersandInfo == null)
             {
                 var tLieferschein = wawi.Select<TLieferschein>()
@@ -307,8 +312,7 @@ namespace Draderel.Wawi.JTL.Table
                 }
             }
 
-            // Positions are read and appended on every call, also on a cache hit, so a note with
-            // two shipments collects its articles twice.
+            // Positions are read and appended only when the note was not already cached.
             var tLieferscheinPos = wawi.Select<TLieferscheinPos>()
                 .Where(TLieferscheinPos.Columns.Lieferschein, tVersand.Lieferschein)
                 .Execute();
@@ -350,9 +354,8 @@ namespace Draderel.Wawi.JTL.Table
         /// <returns>The bestellung.</returns>
         private static BestellVersandInfo GetBestellVersandInfo(DatabaseConnector wawi, Dictionary<long, BestellVersandInfo> bestellVersandInfos, TVersand tVersand)
         {
-            // Looks up the cache with the delivery note id but stores under the order id, so a hit
-            // only happens when the two ids match.
-            var bestellVersandInfo = bestellVersandInfos.Get(tVersand.Lieferschein, (BestellVersandInfo)null); // speed up
+            // The cache is looked up and stored by the order id.
+            BestellVersandInfo bestellVersandInfo = null;
 
             if (bestellVersandInfo == null)
             {
@@ -368,8 +371,12 @@ namespace Draderel.Wawi.JTL.Table
 
                     if (tBestellung != null)
                     {
-                        bestellVersandInfo = new BestellVersandInfo(tBestellung.ToBestellung(wawi));
-                        bestellVersandInfos[bestellVersandInfo.WawiId] = bestellVersandInfo; // speed up
+                        bestellVersandInfo = bestellVersandInfos.Get(tBestellung.Id, (BestellVersandInfo)null); // speed up
+                        if (bestellVersandInfo == null)
+                        {
+                            bestellVersandInfo = new BestellVersandInfo(tBestellung.ToBestellung(wawi));
+                            bestellVersandInfos[tBestellung.Id] = bestellVersandInfo; // speed up
+                        }
                     }
                 }
             }
