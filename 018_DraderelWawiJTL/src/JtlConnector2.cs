@@ -458,7 +458,7 @@ namespace Draderel.Wawi.JTL
                     query.Replace("'", "''")));
             if(!error)
             {
-                IList<Table.TArtikel2> list = sqlQuery.Execute();
+                IList<Table.TArtikel2> list = sqlQuery.OrderBy(Table.TArtikel2.Columns.ID).Execute();
                 foreach(Table.TArtikel2 artikel in list)
                 {
                     foreach(Artikel newArticle in GetArtikel(wawi, unicorn, artikel, supportedLanguages, supportedFeatures, onArtikel, createArtikel))
