@@ -48,10 +48,10 @@ namespace Draderel.Wawi.JTL.NewTable
         /// </summary>
         public bool Aktiv
         {
-            // The column holds a string flag, so reads go through DecodeStringBool; the setter
-            // stores the bool as is, unlike LagerAktiv below.
+            // The column holds a string flag, so reads go through DecodeStringBool and writes
+            // through EncodeStringBool, like LagerAktiv below.
             get => DecodeStringBool((int)Columns.Aktiv);
-            set => this[(int)Columns.Aktiv] = value;
+            set => EncodeStringBool((int)Columns.Aktiv, value);
         }
 
         /// <summary>
