@@ -591,8 +591,8 @@ namespace Draderel.Wawi.JTL.Table
             b.Bestelldatum = Erstellt;
             b.Lieferdatum = Lieferdatum;
             b.Händlerbemerkung = Anmerkung;
-            // ShopId is filled from BestellNr, not from InetBestellNr, which GetByShopId searches.
-            b.ShopId = BestellNr;
+            // ShopId is filled from InetBestellNr, the shop's order number that GetByShopId searches.
+            b.ShopId = InetBestellNr;
 
             return b;
         }
