@@ -359,6 +359,7 @@ EXEC('
 
         BEGIN TRY
 		    ALTER TABLE {jtlAccess.Database}.dbo.tArtikelShop ENABLE TRIGGER tgr_tArtikelShop_Connector_INSERT
+		    ALTER TABLE {jtlAccess.Database}.dbo.tArtikelShop ENABLE TRIGGER tgr_tArtikelShop_Connector_DELETE
         END TRY
         BEGIN CATCH
         END CATCH
