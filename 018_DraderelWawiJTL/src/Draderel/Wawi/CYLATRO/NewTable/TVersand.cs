@@ -235,13 +235,15 @@ namespace Draderel.Wawi.JTL.NewTable
     }
 
     /// <summary>
-    /// Returns the cached delivery-note info or loads and caches it, then appends one article per
-    /// delivery-note position for this shipment. A second shipment of the same note appends its
-    /// articles again.
+    /// Returns the cached delivery-note info, or loads and caches it and appends one article per
+    /// delivery-note position, so a note with several shipments collects its articles once.
     /// </summary>
     private static LieferscheinVersandInfo GetLieferscheinVersandInfo(DatabaseConnector wawi, DatabaseConnector unicorn, UShop shop, TVersand tVersand, Dictionary<long, LieferscheinVersandInfo> lieferscheinVersandInfos, Land steuerRelevantesLand)
     {
       LieferscheinVersandInfo lieferscheinVersandInfo = lieferscheinVersandInfos.Get((long)tVersand.Lieferschein);
+
+      if (lieferscheinVersandInfo != null)
+        return lieferscheinVersandInfo;
 
       if (lieferscheinVersandInfo == null)
       {
