@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Enums;
 using Draderel.Common.Interface;
+using Draderel.Common.Settings;
 using Draderel.Wawi.JTL;
 using Draderel.Wawi.JTL.NewTable;
 using Xunit;
@@ -35,6 +39,34 @@ namespace Draderel.Tests.Wawi
 			var isbn13 = typeof(TArtikel).GetMethod("BuildIsbn13Checksum", BindingFlags.NonPublic | BindingFlags.Static);
 			Assert.Equal("2", isbn10.Invoke(null, new object[] { "0-306-40615" }));
 			Assert.Equal("7", isbn13.Invoke(null, new object[] { "978-0-306-40615" }));
+		}
+
+		[Fact]
+		public void GenerateVakos_TakesTheValueEanOnlyWhenItIsOwnOrSharedByAllValues()
+		{
+			// The shop settings are read once and kept per shop id; the test fills that cache.
+			var cache = typeof(SettingsConnector).GetProperty("shopSettingsCache", BindingFlags.NonPublic | BindingFlags.Static);
+			if (cache.GetValue(null) == null)
+				cache.SetValue(null, new Dictionary<long, ShopSettings>());
+			var shop = new UShop { Id = -4713 };
+			((Dictionary<long, ShopSettings>) cache.GetValue(null))[shop.Id] = new ShopSettings();
+			var generate = typeof(TArtikel).GetMethod("GenerateVakosFromVariation", BindingFlags.NonPublic | BindingFlags.Static);
+			List<VakoArtikel> Generate(string parentEan, params string[][] eans)
+			{
+				var artikel = new Artikel { WawiId = 1, Ean = parentEan, Shops = new List<WawiShop> { new WawiShop() } };
+				var werte = new List<List<Eigenschaftswert>>();
+				foreach (var valueEans in eans)
+				{
+					artikel.EigenschaftenNamen.Add(new EigenschaftBase { Name = "E" + werte.Count });
+					werte.Add(valueEans.Select(ean => new Eigenschaftswert { Ean = ean }).ToList());
+				}
+				return (List<VakoArtikel>) generate.Invoke(null, new object[] { new DatabaseConnector(), new DatabaseConnector(), shop, artikel, werte, new List<Features>() });
+			}
+
+			// One property: each variant keeps its value's EAN. Several: the EAN only when all values share it.
+			Assert.Equal(new[] { "A", "B" }, Generate("P", new[] { "A", "B" }).Select(v => v.Ean));
+			Assert.Null(Generate(null, new[] { "A" }, new[] { "B" }, new[] { "B" })[0].Ean);
+			Assert.Equal("B", Generate(null, new[] { "B" }, new[] { "B" })[0].Ean);
 		}
 
 		[Fact]
