@@ -113,6 +113,14 @@ namespace Draderel.Tests.Wawi
 		}
 
 		[Fact]
+		public void ToBestellung_TakesTheShopOrderNumberAsShopId()
+		{
+			// Shipping and cancel reports send ShopId to the marketplace; InetBestellNr holds its order number.
+			Assert.Equal("M-100", new TBestellung { BestellNr = "AU1005", InetBestellNr = "M-100", Waehrung = "EUR" }.ToBestellung().ShopId);
+			Assert.Equal("M-100", new Draderel.Wawi.JTL.Table.TBestellung { BestellNr = "AU1005", InetBestellNr = "M-100", Waehrung = "EUR" }.ToBestellung().ShopId);
+		}
+
+		[Fact]
 		public void Create_PicksTheOldSchemaConnectorWhenTheVersionIsBelowMinVersion()
 		{
 			// The Wawi version of a shop is read once and kept per shop id; the test fills that cache.
