@@ -34,6 +34,10 @@ namespace Draderel.Tests.Wawi
 			Assert.Equal("96385074", new TArtikel { Barcode = "96385074" }.Barcode);
 			Assert.Equal("036000291452", new TArtikel { UPC = "036000291452" }.UPC);
 			Assert.Null(new TArtikel { UPC = "036000291453" }.UPC);
+			// Old schema. GS1 weighting: the rightmost data digit has weight 3, whatever the length.
+			Assert.Equal("73513537", new Draderel.Wawi.JTL.Table.TArtikel2 { Barcode = "73513537" }.Barcode);
+			Assert.Equal("10012345678902", new Draderel.Wawi.JTL.Table.TArtikel2 { Barcode = "10012345678902" }.Barcode);
+			Assert.Null(new Draderel.Wawi.JTL.Table.TArtikel2 { Barcode = "10012345678904" }.Barcode);
 
 			var isbn10 = typeof(TArtikel).GetMethod("BuildIsbn10Checksum", BindingFlags.NonPublic | BindingFlags.Static);
 			var isbn13 = typeof(TArtikel).GetMethod("BuildIsbn13Checksum", BindingFlags.NonPublic | BindingFlags.Static);
