@@ -81,9 +81,8 @@ namespace Draderel.Wawi.JTL.Table
             // Aktiv and the flags below are stored as string-coded booleans, and the queries below
             // filter on "Y". VPE alone uses an integer encoding.
             get { return DecodeStringBool((int)Columns.Aktiv); }
-            // This setter writes the bool straight into the column instead of using
-            // EncodeStringBool as the other string flags do.
-            set { this[(int)Columns.Aktiv] = value; }
+            // The setter encodes the bool through EncodeStringBool as the other string flags do.
+            set { EncodeStringBool((int)Columns.Aktiv, value); }
         }
 
         public float Lagerbestand
@@ -1682,6 +1681,7 @@ namespace Draderel.Wawi.JTL.Table
                             {
                                 var wert = tEigenschaftwert.ConvertWithImage(unicorn, wawi, basic);
                                 wert.Lagerbestand = (LagerVariation && !LagerKleinerNull) ? (decimal)tEigenschaftwert.Lagerbestand : artikel.Lagerbestand;
+                                item.Wert.Lagerbestand = wert.Lagerbestand;
                             }
                         }
                     }
@@ -1737,7 +1737,10 @@ namespace Draderel.Wawi.JTL.Table
             // All of this variant's values are forced active regardless of their stored state.
             foreach (var child in vako.Eigenschaften)
             {
-                child.Wert.Aktiv = true;
+                if (child.Wert != null)
+                {
+                    child.Wert.Aktiv = true;
+                }
             }
         }
 
