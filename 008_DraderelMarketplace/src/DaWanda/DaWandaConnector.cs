@@ -599,11 +599,11 @@ namespace Draderel.Marketplace.DaWanda
                             }
                             else if (artikel.Bezeichnungen != null)
                             {
-                                foreach (var desc2 in artikel.Beschreibungen)
+                                foreach (var fallbackDesc in artikel.Beschreibungen)
                                 {
-                                    if (desc2.Value.HasContent())
+                                    if (fallbackDesc.Value.HasContent())
                                     {
-                                        pt.description = TextUtils.Cut(GetNewLineString(desc2.Value), 4999, Points.Dreipunkt, true);
+                                        pt.description = TextUtils.Cut(GetNewLineString(fallbackDesc.Value), 4999, Points.Dreipunkt, true);
                                     }
                                 }
                             }
@@ -729,11 +729,11 @@ namespace Draderel.Marketplace.DaWanda
 
                     if (!pt.description.HasContent() && artikel.Beschreibungen != null)
                     {
-                        foreach (var desc2 in artikel.Beschreibungen)
+                        foreach (var fallbackDesc in artikel.Beschreibungen)
                         {
-                            if (desc2.Value.HasContent())
+                            if (fallbackDesc.Value.HasContent())
                             {
-                                pt.description = TextUtils.Cut(GetNewLineString(desc2.Value), 4999, Points.Dreipunkt, true);
+                                pt.description = TextUtils.Cut(GetNewLineString(fallbackDesc.Value), 4999, Points.Dreipunkt, true);
                             }
                         }
                     }
@@ -1669,23 +1669,23 @@ namespace Draderel.Marketplace.DaWanda
                             if (aBest.shipping_address != null)
                             {
                                 xbestellung.Lieferanschrift = new Anschrift();
-                                var streetNumber2 =
+                                var shippingStreetNumber =
                                     AddressUtils.trenneStrasseHausnummer(aBest.shipping_address.street);
                                 xbestellung.Lieferanschrift.Adresse = new Adresse
                                 {
-                                    Straße = streetNumber2["Straße"],
-                                    Hausnummer = streetNumber2["Hausnummer"],
+                                    Straße = shippingStreetNumber["Straße"],
+                                    Hausnummer = shippingStreetNumber["Hausnummer"],
                                     Ort = aBest.shipping_address.city,
                                     Land = Land.GetLandFromIso(aBest.shipping_address.country),
                                     Anmerkung = aBest.shipping_address.line2,
                                     PLZ = aBest.shipping_address.zip
                                 };
-                                var email2 = aBest.shipping_address.email ?? $"nomail_{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")}";
-                                if (email2.Contains('|') || email2.Contains(';'))
+                                var shippingEmail = aBest.shipping_address.email ?? $"nomail_{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")}";
+                                if (shippingEmail.Contains('|') || shippingEmail.Contains(';'))
                                 {
-                                    email2 = $"{HashUtils.CalculateMd5Hash(email)}@dawanda.nomail.com";
+                                    shippingEmail = $"{HashUtils.CalculateMd5Hash(email)}@dawanda.nomail.com";
                                 }
-                                xbestellung.Lieferanschrift.Email = email2;
+                                xbestellung.Lieferanschrift.Email = shippingEmail;
                                 xbestellung.MailLiOriginal = aBest.shipping_address.email ?? "null";
                                 xbestellung.Lieferanschrift.Vorname = aBest.shipping_address.firstname;
                                 xbestellung.Lieferanschrift.Nachname = aBest.shipping_address.lastname;
@@ -2307,26 +2307,26 @@ namespace Draderel.Marketplace.DaWanda
                     }
                     else
                     {
-                        var text2 = wex.Message;
+                        var errorText = wex.Message;
                         try
                         {
                             reader = new StreamReader(resp.GetResponseStream());
-                            text2 = reader.ReadToEnd();
+                            errorText = reader.ReadToEnd();
                             reader.Close();
 
                             // Error bodies are parsed as a `response` document so that only its
                             // `message` reaches callers and `MapError`. If parsing fails or
                             // `message` is null, the raw body text is kept.
-                            text2 = XmlUtils.Deserialize<Draderel.Marketplace.DaWanda.Schema.response>(text2).message ?? text2;
+                            errorText = XmlUtils.Deserialize<Draderel.Marketplace.DaWanda.Schema.response>(errorText).message ?? errorText;
                         }
                         catch (Exception ex)
                         {
                             Log.Warning(ex, Shop);
-                            Log.Warning(text2, Shop);
+                            Log.Warning(errorText, Shop);
                         }
 
-                        result = new RequestResult(text2, false);
-                        Log.Warning("Error in DaWanda Request while receiving answer for " + method + " \n" + text2 +
+                        result = new RequestResult(errorText, false);
+                        Log.Warning("Error in DaWanda Request while receiving answer for " + method + " \n" + errorText +
                                            "\r\n\r\nOriginal Request:" + postData, Shop);
                         ExceptionUtils.DoCatched(() =>
                         {
