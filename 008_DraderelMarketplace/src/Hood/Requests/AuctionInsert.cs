@@ -1559,21 +1559,21 @@ namespace Draderel.Marketplace.Hood.Requests
                         // attribute. Example: Lieferzeit 2, addition 3, supplytime 5 gives 2–5
                         // days on stock and 7–10 days not on stock. A supplytime that does not
                         // convert leaves both ranges equal.
-                        int needsTo = article.Lieferzeit;
-                        int needsFrom = article.Lieferzeit + deliveryAddition;
+                        int notOnStockFrom = article.Lieferzeit;
+                        int notOnStockTo = article.Lieferzeit + deliveryAddition;
 
                         if (article.FunktionsAttribute != null && article.FunktionsAttribute.ContainsKey("supplytime"))
                         {
                             try
                             {
-                                needsTo += Convert.ToInt32(article.FunktionsAttribute["supplytime"]);
-                                needsFrom += Convert.ToInt32(article.FunktionsAttribute["supplytime"]);
+                                notOnStockFrom += Convert.ToInt32(article.FunktionsAttribute["supplytime"]);
+                                notOnStockTo += Convert.ToInt32(article.FunktionsAttribute["supplytime"]);
                             }
                             catch { }
                         }
 
-                        deliveryDaysNotOnStockFrom.InnerText = needsTo.ToString();
-                        deliveryDaysNotOnStockTo.InnerText = needsFrom.ToString();
+                        deliveryDaysNotOnStockFrom.InnerText = notOnStockFrom.ToString();
+                        deliveryDaysNotOnStockTo.InnerText = notOnStockTo.ToString();
 
                         XmlElement weight = this.basisContainer.CreateElement("weight");
                         if ((article.ArtikelGewicht).ToString().HasContent())
@@ -1675,7 +1675,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             }
                         }
                         catch { }
-                        bool varariantSet = false;
+                        bool variantSet = false;
                         string vakoHash = string.Empty;
                         List<string> vakoValues = new List<string>();
                         // There are two variant layouts. With exactly one property name and a shop
@@ -1697,7 +1697,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
                                 List<string> alreadyUsed = new List<string>();
                                 long optionCount = 0;
-                                long varaintCount = 0;
+                                long variantCount = 0;
                                 string sTitle = string.Empty;
                                 string sean = string.Empty;
                                 string sisbn = string.Empty;
@@ -1868,7 +1868,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                                                 }
 
                                                                 ++optionCount;
-                                                                ++varaintCount;
+                                                                ++variantCount;
                                                             }
                                                             catch (Exception ex)
                                                             {
@@ -2059,7 +2059,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 // ISBN, MPN, packaging size, price and stock come from the last
                                 // processed variant. productOptions is only appended when more
                                 // than one option exists.
-                                if (productOptions.ChildNodes.Count == 1 || varaintCount == 1 || (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts))
+                                if (productOptions.ChildNodes.Count == 1 || variantCount == 1 || (article.EigenschaftenNamen.Count == 1 && hoodShopSettings.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts))
                                 {
                                     XmlNodeList varList = productOptions.GetElementsByTagName("productOption");
                                     if (varList.Count == 1)
@@ -2138,10 +2138,10 @@ namespace Draderel.Marketplace.Hood.Requests
                                             singleItemQuantityElement.InnerText = Math.Floor(singleItemLagerbestand).ToString("0");
                                         }
 
-                                        // varariantSet makes the image step below use only the
+                                        // variantSet makes the image step below use only the
                                         // images of this variant (matched by vakoHash), together
                                         // with the article's own images.
-                                        varariantSet = true;
+                                        variantSet = true;
                                     }
                                     else
                                     {
@@ -2486,7 +2486,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 // For a collapsed listing, only the matching variant is looked at.
                                 // The images collected so far are held back and appended after
                                 // that variant's own images, so the variant image comes first.
-                                if (varariantSet && vakoHash.HasContent())
+                                if (variantSet && vakoHash.HasContent())
                                 {
                                     if (!vakoHash.Equals(b.VakoHash))
                                     {
@@ -2515,7 +2515,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                         }
                                         string imghash = c.Hash;
 
-                                        if (varariantSet)
+                                        if (variantSet)
                                         {
                                             if (!imghash.HasContent() && c.Url.HasContent())
                                             {
@@ -2717,7 +2717,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                     }
                                 }
 
-                                if (varariantSet && vakoHash.HasContent() && vakoHash.Equals(b.VakoHash))
+                                if (variantSet && vakoHash.HasContent() && vakoHash.Equals(b.VakoHash))
                                 {
                                     foreach (XmlNode nodeA in imgs)
                                     {

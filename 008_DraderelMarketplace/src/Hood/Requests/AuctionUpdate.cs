@@ -665,7 +665,7 @@ namespace Draderel.Marketplace.Hood.Requests
                             {
                                 var grundpreisUnit = string.Empty;
 
-                                double packagingFactor2 = 1.0;
+                                double packagingFactor = 1.0;
 
                                 switch (artikel.Grundpreis.Unit)
                                 {
@@ -683,7 +683,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                         break;
                                     case Common.Enums.Unit.KubikZentiMeter:
                                         grundpreisUnit = "m";
-                                        packagingFactor2 = 1000.0;
+                                        packagingFactor = 1000.0;
                                         break;
                                     case Common.Enums.Unit.ZentiMeter:
                                         grundpreisUnit = "m";
@@ -693,14 +693,14 @@ namespace Draderel.Marketplace.Hood.Requests
                                         break;
                                     case Common.Enums.Unit.MilliMeter:
                                         grundpreisUnit = "m";
-                                        packagingFactor2 = 0.001;
+                                        packagingFactor = 0.001;
                                         break;
                                     case Common.Enums.Unit.QuadratMeter:
                                         grundpreisUnit = "qm";
                                         break;
                                     case Common.Enums.Unit.Dezimeter:
                                         grundpreisUnit = "m";
-                                        packagingFactor2 = 0.01;
+                                        packagingFactor = 0.01;
                                         break;
                                     case Common.Enums.Unit.Stück:
                                         grundpreisUnit = "Stk";
@@ -711,7 +711,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                 // variant's unit is used only when this stays false.
                                 if (grundpreisUnit.HasContent())
                                 {
-                                    packagingSize.InnerText = TextUtils.ShrinkDecimalToString(artikel.Grundpreis.Volume * packagingFactor2);
+                                    packagingSize.InnerText = TextUtils.ShrinkDecimalToString(artikel.Grundpreis.Volume * packagingFactor);
                                     packagingUnit.InnerText = grundpreisUnit;
                                     unitSet = true;
                                 }
@@ -1005,22 +1005,22 @@ namespace Draderel.Marketplace.Hood.Requests
                             // "supplytime". Example: a range of 2 to 5 with supplytime 10 becomes
                             // 12 to 15. If the second conversion throws, only the first bound has
                             // been shifted.
-                            int lieferzeitAufschlagKommt = artikel.Lieferzeit;
-                            int lieferzeitAufschlagKommt2 = artikel.Lieferzeit + lieferzeitAufschlag;
+                            int notOnStockFrom = artikel.Lieferzeit;
+                            int notOnStockTo = artikel.Lieferzeit + lieferzeitAufschlag;
                             if(artikel.FunktionsAttribute != null && artikel.FunktionsAttribute.ContainsKey("supplytime"))
                             {
                                 try
                                 {
-                                    lieferzeitAufschlagKommt = lieferzeitAufschlagKommt + Convert.ToInt32(artikel.FunktionsAttribute["supplytime"]);
-                                    lieferzeitAufschlagKommt2 = lieferzeitAufschlagKommt2 + Convert.ToInt32(artikel.FunktionsAttribute["supplytime"]);
+                                    notOnStockFrom = notOnStockFrom + Convert.ToInt32(artikel.FunktionsAttribute["supplytime"]);
+                                    notOnStockTo = notOnStockTo + Convert.ToInt32(artikel.FunktionsAttribute["supplytime"]);
                                 }
                                 catch
                                 {
 
                                 }
                             }
-                            deliveryDaysNotOnStockFrom.InnerText = lieferzeitAufschlagKommt.ToString();
-                            deliveryDaysNotOnStockTo.InnerText = lieferzeitAufschlagKommt2.ToString();
+                            deliveryDaysNotOnStockFrom.InnerText = notOnStockFrom.ToString();
+                            deliveryDaysNotOnStockTo.InnerText = notOnStockTo.ToString();
 
                             XmlElement Weight = basisContainer.CreateElement("weight");
                             // A decimal's ToString always has content, so this element always gets
@@ -1104,7 +1104,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                     List<string> vakowerte = new List<string>();
                                     long echteWerteCount = 0;
 
-                                    long echteWerteCount2 = 0;
+                                    long variantCount = 0;
                                     string productoptiontest = string.Empty;
                                     string ean = string.Empty;
                                     string isbnString = string.Empty;
@@ -1290,7 +1290,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                                                     }
 
                                                                     echteWerteCount++;
-                                                                    echteWerteCount2++;
+                                                                    variantCount++;
 
                                                                 }
                                                                 catch (Exception E)
@@ -1463,7 +1463,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                     // cases. Exactly one child was appended, only one property
                                     // value was counted across all variants, or the product has
                                     // one property name outside ShopProducts mode.
-                                    if (productOptions.ChildNodes.Count == 1 || echteWerteCount2 == 1 || (artikel.EigenschaftenNamen.Count == 1 && hoodShopSetting.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts))
+                                    if (productOptions.ChildNodes.Count == 1 || variantCount == 1 || (artikel.EigenschaftenNamen.Count == 1 && hoodShopSetting.ShopMode != HoodShopSettings.ShopModeEnum.ShopProducts))
                                     {
                                         // nl counts the productOption elements actually appended.
                                         // The single-option swap below needs exactly one.
@@ -1604,7 +1604,7 @@ erh&auml;ltlich.</font><br /><br>
                                         }
 
                                         // When the single-option branch is taken with more than
-                                        // one productOption, for example because echteWerteCount2
+                                        // one productOption, for example because variantCount
                                         // is 1, the options are still appended. With zero or one
                                         // option nothing is appended.
                                         if (nl.Count > 1)
@@ -2181,77 +2181,77 @@ erh&auml;ltlich.</font><br /><br>
 
                             // CashOnDelivery and the others are created for every type, but only
                             // enabled ones are appended. The cash option is never appended.
-                            XmlElement option = basisContainer.CreateElement("option");
+                            XmlElement wireTransfer = basisContainer.CreateElement("option");
                             if (usewireTransfer)
-                                option.InnerText = "wireTransfer";
+                                wireTransfer.InnerText = "wireTransfer";
 
-                            XmlElement option2 = basisContainer.CreateElement("option");
+                            XmlElement cashOnDelivery = basisContainer.CreateElement("option");
                             if (usecashOnDelivery)
-                                option2.InnerText = "cashOnDelivery";
+                                cashOnDelivery.InnerText = "cashOnDelivery";
                             
 
-                            XmlElement option3 = basisContainer.CreateElement("option");
+                            XmlElement cash = basisContainer.CreateElement("option");
                             if (usecash)
-                                option3.InnerText = "cash";
+                                cash.InnerText = "cash";
 
-                            XmlElement option4 = basisContainer.CreateElement("option");
+                            XmlElement escrow = basisContainer.CreateElement("option");
                             if (useescrow)
-                                option4.InnerText = "escrow";
+                                escrow.InnerText = "escrow";
 
-                            XmlElement option5 = basisContainer.CreateElement("option");
+                            XmlElement seeDescription = basisContainer.CreateElement("option");
                             if (useseeDescription)
-                                option5.InnerText = "seeDescription";
+                                seeDescription.InnerText = "seeDescription";
 
-                            XmlElement option6 = basisContainer.CreateElement("option");
+                            XmlElement clickAndBuy = basisContainer.CreateElement("option");
                             if (useclickAndBuy)
-                                option6.InnerText = "clickAndBuy";
+                                clickAndBuy.InnerText = "clickAndBuy";
 
-                            XmlElement option7 = basisContainer.CreateElement("option");
+                            XmlElement payPal = basisContainer.CreateElement("option");
                             if (usepayPal)
-                                option7.InnerText = "payPal";
+                                payPal.InnerText = "payPal";
 
-                            XmlElement option8 = basisContainer.CreateElement("option");
+                            XmlElement moneyBookers = basisContainer.CreateElement("option");
                             if (usemoneyBookers)
-                                option8.InnerText = "moneyBookers";
+                                moneyBookers.InnerText = "moneyBookers";
 
-                            XmlElement option9 = basisContainer.CreateElement("option");
+                            XmlElement moneyBookersEscrow = basisContainer.CreateElement("option");
                             if (usemoneyBookersEscrow)
-                                option9.InnerText = "moneyBookersEscrow";
+                                moneyBookersEscrow.InnerText = "moneyBookersEscrow";
 
-                            XmlElement option10 = basisContainer.CreateElement("option");
+                            XmlElement invoice = basisContainer.CreateElement("option");
                             if (useinvoice)
-                                option10.InnerText = "invoice";
+                                invoice.InnerText = "invoice";
 
-                            XmlElement option11 = basisContainer.CreateElement("option");
+                            XmlElement billsafe = basisContainer.CreateElement("option");
                             if (useBillSAFE)
-                                option11.InnerText = "BillSAFE";
+                                billsafe.InnerText = "BillSAFE";
 
-                            XmlElement option12 = basisContainer.CreateElement("option");
+                            XmlElement sofortueberweisung = basisContainer.CreateElement("option");
                             if (useSofortueberweisung)
-                                option12.InnerText = "Sofortueberweisung";
+                                sofortueberweisung.InnerText = "Sofortueberweisung";
 
                             if (usewireTransfer)
-                                payOptions.AppendChild(option);
+                                payOptions.AppendChild(wireTransfer);
                             if (usecashOnDelivery)
-                                payOptions.AppendChild(option2);
+                                payOptions.AppendChild(cashOnDelivery);
                             if (useescrow)
-                                payOptions.AppendChild(option4);
+                                payOptions.AppendChild(escrow);
                             if (useseeDescription)
-                                payOptions.AppendChild(option5);
+                                payOptions.AppendChild(seeDescription);
                             if (useclickAndBuy)
-                                payOptions.AppendChild(option6);
+                                payOptions.AppendChild(clickAndBuy);
                             if (usepayPal)
-                                payOptions.AppendChild(option7);
+                                payOptions.AppendChild(payPal);
                             if (usemoneyBookers)
-                                payOptions.AppendChild(option8);
+                                payOptions.AppendChild(moneyBookers);
                             if (usemoneyBookersEscrow)
-                                payOptions.AppendChild(option9);
+                                payOptions.AppendChild(moneyBookersEscrow);
                             if (useinvoice)
-                                payOptions.AppendChild(option10);
+                                payOptions.AppendChild(invoice);
                             if (useBillSAFE)
-                                payOptions.AppendChild(option11);
+                                payOptions.AppendChild(billsafe);
                             if (useSofortueberweisung)
-                                payOptions.AppendChild(option12);
+                                payOptions.AppendChild(sofortueberweisung);
 
                             auction.AppendChild(payOptions);
 
