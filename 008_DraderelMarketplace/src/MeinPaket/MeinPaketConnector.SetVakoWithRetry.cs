@@ -190,16 +190,16 @@ namespace Draderel.Marketplace.MeinPaket
 
             foreach (var vako in artikelList)
             {
-                var v = vako.Item;
+                var vakoArtikel = vako.Item;
 
                 // A variant already at the image limit keeps only its own images and ignores the
                 // parent's.
-                if (v.ArtikelBilder != null && v.ArtikelBilder.Count >= UploadRequest.MAXIMUMIMAGECOUNT)
+                if (vakoArtikel.ArtikelBilder != null && vakoArtikel.ArtikelBilder.Count >= UploadRequest.MAXIMUMIMAGECOUNT)
                 {
-                    v.UseOnlyChildPictures = true;
-                    var sorted = ArtikelBild.SortBy(v.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
-                    v.ArtikelBilder.Clear();
-                    v.ArtikelBilder.AddRange(sorted);
+                    vakoArtikel.UseOnlyChildPictures = true;
+                    var sorted = ArtikelBild.SortBy(vakoArtikel.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
+                    vakoArtikel.ArtikelBilder.Clear();
+                    vakoArtikel.ArtikelBilder.AddRange(sorted);
                 }
                 else
                 {
@@ -207,10 +207,10 @@ namespace Draderel.Marketplace.MeinPaket
                     // images are sorted.
                     if (artikel.ArtikelBilder == null || artikel.ArtikelBilder.Count == 0)
                     {
-                        v.UseOnlyChildPictures = true;
-                        var sorted = ArtikelBild.SortBy(v.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
-                        v.ArtikelBilder.Clear();
-                        v.ArtikelBilder.AddRange(sorted);
+                        vakoArtikel.UseOnlyChildPictures = true;
+                        var sorted = ArtikelBild.SortBy(vakoArtikel.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
+                        vakoArtikel.ArtikelBilder.Clear();
+                        vakoArtikel.ArtikelBilder.AddRange(sorted);
                     }
                     else
                     {
@@ -256,17 +256,17 @@ namespace Draderel.Marketplace.MeinPaket
                             }
                         }
 
-                        if (v.ArtikelBilder == null || v.ArtikelBilder.Count == 0)
+                        if (vakoArtikel.ArtikelBilder == null || vakoArtikel.ArtikelBilder.Count == 0)
                         {
                             // When the variant has no images it takes the parent's list object
                             // itself, not a copy, so later changes to one are seen by the other.
-                            v.ArtikelBilder = artikel.ArtikelBilder;
+                            vakoArtikel.ArtikelBilder = artikel.ArtikelBilder;
                         }
-                        else if (v.ArtikelBilder.Count < UploadRequest.MAXIMUMIMAGECOUNT)
+                        else if (vakoArtikel.ArtikelBilder.Count < UploadRequest.MAXIMUMIMAGECOUNT)
                         {
                             // Free image slots left below the upload limit; for example a limit of
                             // 10 with 3 variant images leaves 7 parent images that may be added.
-                            int diff = UploadRequest.MAXIMUMIMAGECOUNT - v.ArtikelBilder.Count;
+                            int diff = UploadRequest.MAXIMUMIMAGECOUNT - vakoArtikel.ArtikelBilder.Count;
                             var sortedBilder = new List<ArtikelBild>();
 
                             var unusedBilder = new List<ArtikelBild>();
@@ -296,16 +296,16 @@ namespace Draderel.Marketplace.MeinPaket
                                 if (newId.HasContent())
                                 {
                                     bool alreadyExists = false;
-                                    foreach (var bild2 in v.ArtikelBilder)
+                                    foreach (var existingBild in vakoArtikel.ArtikelBilder)
                                     {
                                         var id = String.Empty;
-                                        if (bild2.Image != null)
+                                        if (existingBild.Image != null)
                                         {
-                                            id = HashUtils.CalculateUnicornHash(bild2.Image);
+                                            id = HashUtils.CalculateUnicornHash(existingBild.Image);
                                         }
-                                        else if (bild2.Url.HasContent())
+                                        else if (existingBild.Url.HasContent())
                                         {
-                                            id = bild2.Url;
+                                            id = existingBild.Url;
                                         }
                                         
                                         // An empty key on the variant side never counts as a
@@ -332,7 +332,7 @@ namespace Draderel.Marketplace.MeinPaket
                             // first before the final sort by the same setting.
                             if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
                             {
-                                foreach (var bild in v.ArtikelBilder)
+                                foreach (var bild in vakoArtikel.ArtikelBilder)
                                 {
                                     // Entries with no database id, no URL and no image data are
                                     // dropped here.
@@ -358,7 +358,7 @@ namespace Draderel.Marketplace.MeinPaket
                                         ExceptionUtils.DoCatched(() => { sortedBilder.Add(bild);});
                                     }
                                 }
-                                foreach (var bild in v.ArtikelBilder)
+                                foreach (var bild in vakoArtikel.ArtikelBilder)
                                 {
                                     if (bild.WawiId > 0 || bild.Url.HasContent() || bild.Image != null)
                                     {
@@ -369,12 +369,12 @@ namespace Draderel.Marketplace.MeinPaket
 
                             // The merged list already contains the parent images, so the variant
                             // is marked to use only its own pictures.
-                            v.UseOnlyChildPictures = true;
+                            vakoArtikel.UseOnlyChildPictures = true;
                             // The list is cleared in place after sortedBilder has taken its
                             // entries; sortedBilder holds its own references, so clearing does not
                             // empty it.
-                            v.ArtikelBilder.Clear();
-                            v.ArtikelBilder.AddRange(ArtikelBild.SortBy(sortedBilder, re.VarkombiBildReihenfolge));
+                            vakoArtikel.ArtikelBilder.Clear();
+                            vakoArtikel.ArtikelBilder.AddRange(ArtikelBild.SortBy(sortedBilder, re.VarkombiBildReihenfolge));
                         }
                     }
                 }
@@ -382,22 +382,22 @@ namespace Draderel.Marketplace.MeinPaket
 
             foreach (var artikelDummy in artikelListe)
             {
-                var a = artikelDummy.Item;
+                var dummyArtikel = artikelDummy.Item;
                 // Same image handling as for the variants above, but these articles are sent as
                 // single articles and UseOnlyChildPictures is not set for them.
-                if (a.ArtikelBilder != null && a.ArtikelBilder.Count >= UploadRequest.MAXIMUMIMAGECOUNT)
+                if (dummyArtikel.ArtikelBilder != null && dummyArtikel.ArtikelBilder.Count >= UploadRequest.MAXIMUMIMAGECOUNT)
                 {
-                    var sorted = ArtikelBild.SortBy(a.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
-                    a.ArtikelBilder.Clear();
-                    a.ArtikelBilder.AddRange(sorted);
+                    var sorted = ArtikelBild.SortBy(dummyArtikel.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
+                    dummyArtikel.ArtikelBilder.Clear();
+                    dummyArtikel.ArtikelBilder.AddRange(sorted);
                 }
                 else
                 {
                     if (artikel.ArtikelBilder == null || artikel.ArtikelBilder.Count == 0)
                     {
-                        var sorted = ArtikelBild.SortBy(a.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
-                        a.ArtikelBilder.Clear();
-                        a.ArtikelBilder.AddRange(sorted);
+                        var sorted = ArtikelBild.SortBy(dummyArtikel.ArtikelBilder, re.VarkombiBildReihenfolge).ToList();
+                        dummyArtikel.ArtikelBilder.Clear();
+                        dummyArtikel.ArtikelBilder.AddRange(sorted);
                     }
                     else
                     {
@@ -435,13 +435,13 @@ namespace Draderel.Marketplace.MeinPaket
                         }
 
                         
-                        if (a.ArtikelBilder == null || a.ArtikelBilder.Count == 0)
+                        if (dummyArtikel.ArtikelBilder == null || dummyArtikel.ArtikelBilder.Count == 0)
                         {
-                            a.ArtikelBilder = artikel.ArtikelBilder;
+                            dummyArtikel.ArtikelBilder = artikel.ArtikelBilder;
                         }
-                        else if (a.ArtikelBilder.Count < UploadRequest.MAXIMUMIMAGECOUNT)
+                        else if (dummyArtikel.ArtikelBilder.Count < UploadRequest.MAXIMUMIMAGECOUNT)
                         {
-                            var diff = UploadRequest.MAXIMUMIMAGECOUNT - a.ArtikelBilder.Count;
+                            var diff = UploadRequest.MAXIMUMIMAGECOUNT - dummyArtikel.ArtikelBilder.Count;
 
                             var sortedBilder = new List<ArtikelBild>();
 
@@ -467,16 +467,16 @@ namespace Draderel.Marketplace.MeinPaket
                                 if (newId.HasContent())
                                 {
                                     bool alreadyExists = false;
-                                    foreach (var bild2 in a.ArtikelBilder)
+                                    foreach (var existingBild in dummyArtikel.ArtikelBilder)
                                     {
                                         var id = String.Empty;
-                                        if (bild2.Image != null)
+                                        if (existingBild.Image != null)
                                         {
-                                            id = HashUtils.CalculateUnicornHash(bild2.Image);
+                                            id = HashUtils.CalculateUnicornHash(existingBild.Image);
                                         }
-                                        else if (bild2.Url.HasContent())
+                                        else if (existingBild.Url.HasContent())
                                         {
-                                            id = bild2.Url;
+                                            id = existingBild.Url;
                                         }
                                         
                                         if (id.HasContent() && newId.Equals(id))
@@ -496,7 +496,7 @@ namespace Draderel.Marketplace.MeinPaket
                             
                             if (re.VarkombiBildReihenfolge == ShopSettings.VarkombiBildReihenfolgeEnum.KindVater)
                             {
-                                foreach (var bild in a.ArtikelBilder)
+                                foreach (var bild in dummyArtikel.ArtikelBilder)
                                 {
                                     if (bild.WawiId > 0 || bild.Url.HasContent() || bild.Image != null)
                                     {
@@ -521,7 +521,7 @@ namespace Draderel.Marketplace.MeinPaket
                                         ExceptionUtils.DoCatched(() => { sortedBilder.Add(bild);});
                                     }
                                 }
-                                foreach (var bild in a.ArtikelBilder)
+                                foreach (var bild in dummyArtikel.ArtikelBilder)
                                 {
                                     if (bild.WawiId > 0 || bild.Url.HasContent() || bild.Image != null)
                                     {
@@ -530,8 +530,8 @@ namespace Draderel.Marketplace.MeinPaket
                                 }
                             }
                             
-                            a.ArtikelBilder.Clear();
-                            a.ArtikelBilder.AddRange(ArtikelBild.SortBy(sortedBilder, re.VarkombiBildReihenfolge));
+                            dummyArtikel.ArtikelBilder.Clear();
+                            dummyArtikel.ArtikelBilder.AddRange(ArtikelBild.SortBy(sortedBilder, re.VarkombiBildReihenfolge));
                         }
                     }
                 }

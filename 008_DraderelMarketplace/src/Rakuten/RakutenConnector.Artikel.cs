@@ -745,13 +745,13 @@ namespace Draderel.Marketplace.Rakuten
                 return shopArtikel;
             }
 
-            var artikel2 = GetArtikel(artikel, new Dictionary<string, object>() { { "search", artikel.ArtikelNummer }, { "search_field", "product_art_no" } });
-            if (artikel2 == null)
+            var foundArtikel = GetArtikel(artikel, new Dictionary<string, object>() { { "search", artikel.ArtikelNummer }, { "search_field", "product_art_no" } });
+            if (foundArtikel == null)
             {
-                artikel2 = GetArtikel(artikel, new Dictionary<string, object>() { { "search", UMapping.GetMapping(this.unicorn, this.Shop, artikel) }, { "search_field", "product_art_no" } });
+                foundArtikel = GetArtikel(artikel, new Dictionary<string, object>() { { "search", UMapping.GetMapping(this.unicorn, this.Shop, artikel) }, { "search_field", "product_art_no" } });
             }
 
-            return artikel2;
+            return foundArtikel;
         }
 
         /// <summary>
