@@ -1216,12 +1216,12 @@ namespace Draderel.Marketplace.Hitmeister
                 // not only the one passed in.
                 if (success)
                 {
-                    foreach (var lieferscheinVersandInfo2 in bestellVersandInfo.LieferscheinVersandInfos)
+                    foreach (var lieferscheinInfo in bestellVersandInfo.LieferscheinVersandInfos)
                     {
-                        var versandInfos = lieferscheinVersandInfo2.VersandInfos;
-                        foreach (var versandInfo2 in versandInfos)
+                        var versandInfos = lieferscheinInfo.VersandInfos;
+                        foreach (var versandInfo in versandInfos)
                         {
-                            onSuccess(versandInfo2);
+                            onSuccess(versandInfo);
                         }
                     }
                 }

@@ -375,10 +375,10 @@ namespace Draderel.Marketplace.MeinPaket
             // the last argument of GetBestellungen is true here, unlike in the order import.
             Func<string, Option<Bestellung>> orderRequest = orderId =>
             {
-                var request1 = new OrdersRequest(access);
-                request1.Add(true, true, orderId);
+                var orderDetailsRequest = new OrdersRequest(access);
+                orderDetailsRequest.Add(true, true, orderId);
                 Log.Verbose("Try get order details for order {0}", orderId);
-                var bestellungen = ExecuteSync<OrdersResponse>(request1, false).GetBestellungen(unicorn, Shop, wawi, SupportedLanguages.ToList(), SupportedFeatures.ToList(), re, true);
+                var bestellungen = ExecuteSync<OrdersResponse>(orderDetailsRequest, false).GetBestellungen(unicorn, Shop, wawi, SupportedLanguages.ToList(), SupportedFeatures.ToList(), re, true);
                 Log.Verbose("Fount {0} orders for orderId {1}", bestellungen.Count, orderId);
                 return Option<Bestellung>.First(bestellungen);
             };

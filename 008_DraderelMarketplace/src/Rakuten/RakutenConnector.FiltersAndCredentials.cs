@@ -155,7 +155,7 @@ namespace Draderel.Marketplace.Rakuten
                 // Starts true so that an error callback reporting no error code of 15, 16, 18, 37
                 // or 38 leaves the key accepted; only the success path or those codes set it to
                 // false.
-                bool successed = true;
+                bool succeeded = true;
                 RequestJson("misc/getKeyInfo", new Dictionary<string, object> { }, success =>
                 {
                     try
@@ -184,7 +184,7 @@ namespace Draderel.Marketplace.Rakuten
                                                     // All three permissions must read "write" after
                                                     // lower-casing and trimming; "read" or an empty
                                                     // value on any one rejects the key.
-                                                    successed = true;
+                                                    succeeded = true;
                                                     return;
                                                 }
                                             }
@@ -202,7 +202,7 @@ namespace Draderel.Marketplace.Rakuten
                     // Reached whenever the key is missing, inactive, lacks a permission block,
                     // lacks write on any one of orders, products or categories, or any check above
                     // threw.
-                    successed = false;
+                    succeeded = false;
                 }, (errors, message, parameter) =>
                 {
                     try
@@ -215,7 +215,7 @@ namespace Draderel.Marketplace.Rakuten
                                 // Fehler: Authentifizierung fehlgeschlagen, da entweder der Webservice Key fehlerhaft ist, oder die Verbindung zum Webservice funktioniert
                                 if (e.Code == 15 || e.Code == 16 || e.Code == 18 || e.Code == 37 || e.Code == 38)
                                 {
-                                    successed = false;
+                                    succeeded = false;
                                 }
                             }
                         }
@@ -225,7 +225,7 @@ namespace Draderel.Marketplace.Rakuten
 
                 // Returns whatever the callbacks last set, so this relies on RequestJson having
                 // run them before it returns.
-                return successed;
+                return succeeded;
             }
             catch (Exception e) { Log.Warning(e, this.Shop); }
 

@@ -255,15 +255,15 @@ namespace Draderel.Marketplace.Rakuten {
                     break;
                 }
                 if (eigenschaft.Name.HasContent() && eigenschaft.Wert != null && eigenschaft.Wert.Wert.HasContent()) {
-                    string a1 = HttpUtility.UrlEncode(eigenschaft.Name.ReplaceStrings(variantTitelStringsToReplace).StripHtml().StripTags(disallowedTags).Cut(20, Points.Keine, false), Encoding.UTF8).FixEncode();
+                    string variationType = HttpUtility.UrlEncode(eigenschaft.Name.ReplaceStrings(variantTitelStringsToReplace).StripHtml().StripTags(disallowedTags).Cut(20, Points.Keine, false), Encoding.UTF8).FixEncode();
                     // A type name that appears twice after the 20-character cut gets no new slot.
                     // Its value fills the existing slot only if that slot's value is still empty.
-                    if (!parameter.ContainsValue(a1)) {
-                        parameter[String.Format("variation{0}_type", i)] = a1;
+                    if (!parameter.ContainsValue(variationType)) {
+                        parameter[String.Format("variation{0}_type", i)] = variationType;
                         parameter[String.Format("variation{0}_value", i)] = HttpUtility.UrlEncode(eigenschaft.Wert.Wert.Replace("€", "EUR").StripHtml().StripTags(disallowedTags), Encoding.UTF8).FixEncode().Cut(50, Points.Keine, false);
                         i++;
                     } else {
-                        string existingKey = parameter.FirstOrDefault(x => x.Value.Equals(a1)).Key;
+                        string existingKey = parameter.FirstOrDefault(x => x.Value.Equals(variationType)).Key;
                         if (existingKey.HasContent()) {
                             // Recovers the slot number from the key, for example "variation3_type"
                             // gives "3" and then index 3.

@@ -187,14 +187,14 @@ namespace Draderel.Marketplace.Rakuten
 
             try
             {
-                foreach (UArtikel uplodedImage in UArtikel.GetAllFromType(unicorn, Shop, artikel, new ArtikelBild()))
+                foreach (UArtikel uploadedImage in UArtikel.GetAllFromType(unicorn, Shop, artikel, new ArtikelBild()))
                 {
                     // Empty hashes are never collected, so images without a hash are never treated
                     // as duplicates.
-                    if (TextUtils.HasContent(uplodedImage.HashArtikel) && !hashInQueue.Contains(uplodedImage.HashArtikel))
+                    if (TextUtils.HasContent(uploadedImage.HashArtikel) && !hashInQueue.Contains(uploadedImage.HashArtikel))
                     {
                        
-                        ExceptionUtils.DoCatched(() => { hashInQueue.Add(uplodedImage.HashArtikel); });
+                        ExceptionUtils.DoCatched(() => { hashInQueue.Add(uploadedImage.HashArtikel); });
 
 
                     }
@@ -324,12 +324,12 @@ namespace Draderel.Marketplace.Rakuten
                                     if (err.Code == 1120)
                                     {
                                       
-                                        List<UArtikel> existingPictrues = UArtikel.GetAllFromWawiId(unicorn, Shop, artikel, new ArtikelBild(),
+                                        List<UArtikel> existingPictures = UArtikel.GetAllFromWawiId(unicorn, Shop, artikel, new ArtikelBild(),
                                             new StatusValue[] { StatusValue.Uploaded, StatusValue.InProgress });
 
                                         // When local records do exist, nothing is cleaned up and
                                         // only the error below is stored.
-                                        if (existingPictrues == null || existingPictrues.Count == 0)
+                                        if (existingPictures == null || existingPictures.Count == 0)
                                         {
                                             var rakArtikel = GetArtikel(artikel);
                                             if (rakArtikel != null && rakArtikel.ArtikelBilder != null && rakArtikel.ArtikelBilder.Count > 0)

@@ -306,14 +306,14 @@ namespace Draderel.Marketplace.Rakuten
                 return;
             }
             #endregion
-            var vatiDefinitionHashOnline = global::Draderel.Common.Database.Unicorn.UArtikel.GetVariantDefinitionHash(unicorn, Shop, artikel);
-            var vatiDefinitionHashShouldBe = artikel.VariantDefinitionHash;
+            var variantDefinitionHashOnline = global::Draderel.Common.Database.Unicorn.UArtikel.GetVariantDefinitionHash(unicorn, Shop, artikel);
+            var variantDefinitionHashShouldBe = artikel.VariantDefinitionHash;
             // A null online hash means no variant definition has been recorded yet. A definition
             // is added only when the article now has one. If both are null, the normal edit goes
             // ahead.
-            if(vatiDefinitionHashOnline == null)
+            if(variantDefinitionHashOnline == null)
             {
-                if(vatiDefinitionHashShouldBe != null)
+                if(variantDefinitionHashShouldBe != null)
                 {
                     global::Draderel.Common.Logging.Log.Transaction("Artikel {0} VariantDefinition needs to be added", artikel);
                     try
@@ -327,7 +327,7 @@ namespace Draderel.Marketplace.Rakuten
                     }
                 }
             }
-            else if(!String.Equals(vatiDefinitionHashOnline, vatiDefinitionHashShouldBe))
+            else if(!String.Equals(variantDefinitionHashOnline, variantDefinitionHashShouldBe))
             {
                 global::Draderel.Common.Logging.Log.Transaction("Artikel {0} VariantDefinition needs to be updated", artikel);
                 try
@@ -407,29 +407,29 @@ namespace Draderel.Marketplace.Rakuten
                             }
                             // The attribute is copied so that the ShopId replacement below changes
                             // only what is sent, not the article's own attribute.
-                            var artArtikeAttributeribut = new global::Draderel.Common.ArtikelAttribut()
+                            var artikelAttribut = new global::Draderel.Common.ArtikelAttribut()
                             {
                                 Titel = attribut.Titel,
                                 Wert = attribut.Wert
                             };
-                            artArtikeAttributeribut.ShopId = attribut.ShopId;
-                            artArtikeAttributeribut.Message = attribut.Message;
-                            artArtikeAttributeribut.Shop = attribut.Shop;
-                            artArtikeAttributeribut.Status = attribut.Status;
-                            artArtikeAttributeribut.WawiId = attribut.WawiId;
+                            artikelAttribut.ShopId = attribut.ShopId;
+                            artikelAttribut.Message = attribut.Message;
+                            artikelAttribut.Shop = attribut.Shop;
+                            artikelAttribut.Status = attribut.Status;
+                            artikelAttribut.WawiId = attribut.WawiId;
                             // A ShopId containing "-" is looked up in the stored transferred
                             // record and replaced by that record's ShopId. Any failure or missing
                             // record keeps the original value.
-                            if(artArtikeAttributeribut.ShopId != null && artArtikeAttributeribut.ShopId.Contains("-"))
+                            if(artikelAttribut.ShopId != null && artikelAttribut.ShopId.Contains("-"))
                             {
                                 try {
-                                    var uArtikelWithFreitext = global::Draderel.Common.Database.Unicorn.UArtikel.GetFromWawiId(unicorn, Shop, artikel, artArtikeAttributeribut, global::Draderel.Common.Interface.StatusValue.Uploaded);
+                                    var uArtikelWithFreitext = global::Draderel.Common.Database.Unicorn.UArtikel.GetFromWawiId(unicorn, Shop, artikel, artikelAttribut, global::Draderel.Common.Interface.StatusValue.Uploaded);
                                     if(uArtikelWithFreitext != null)
                                     {
                                         var aArtikelWithFreitext = uArtikelWithFreitext.ToArtikel();
                                         if(aArtikelWithFreitext != null)
                                         {
-                                            artArtikeAttributeribut.ShopId = aArtikelWithFreitext.ShopId;
+                                            artikelAttribut.ShopId = aArtikelWithFreitext.ShopId;
                                         }
                                     }
                                 }
@@ -437,7 +437,7 @@ namespace Draderel.Marketplace.Rakuten
                             }
 
 
-                            SettArtikelAttribut(artikel, artArtikeAttributeribut, s => { }, s => { });
+                            SettArtikelAttribut(artikel, artikelAttribut, s => { }, s => { });
 
                         }
                         catch (Exception e)

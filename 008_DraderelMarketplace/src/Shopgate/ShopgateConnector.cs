@@ -1531,10 +1531,10 @@ namespace Draderel.Marketplace.Shopgate
             Log.Verbose(responseText + "\n\n");
             // The default is UnknownError, so an empty or unparsable body never counts as success.
             // Deserializing an empty string yields null, which keeps this default.
-            ErrorResponse response2 = new ErrorResponse { error = Convert.ToInt32(Success.UnknownError) };
+            ErrorResponse errorResponse = new ErrorResponse { error = Convert.ToInt32(Success.UnknownError) };
             try
             {
-                response2 = JsonConvert.DeserializeObject<ErrorResponse>(responseText) ?? response2;
+                errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(responseText) ?? errorResponse;
             }
             catch (Exception ex)
             {
@@ -1543,151 +1543,151 @@ namespace Draderel.Marketplace.Shopgate
             }
             // On any non-success code the full query is logged. That query can include
             // customer-facing parameter values.
-            if (response2.error != Convert.ToInt32(Success.Success))
+            if (errorResponse.error != Convert.ToInt32(Success.Success))
                 Log.Warning(query, Shop);
-            switch ((Success)response2.error)
+            switch ((Success)errorResponse.error)
             {
                 case Success.Success:
                     break;
                 case Success.UnknownAction:
-                    Log.Warning("Method is unknown: " + method + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Method is unknown: " + method + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.ShopNumberNotSet:
-                    Log.Warning("ShopNumber was not set" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("ShopNumber was not set" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.MerchantNotFound:
-                    Log.Warning("Merchant was not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Merchant was not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.ShopNotFound:
-                    Log.Warning("Shop was not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Shop was not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.MissingParameter:
-                    Log.Warning("Parameter is missing" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Parameter is missing" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.ParameterWrongType:
-                    Log.Warning("Parameter has wrong type" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Parameter has wrong type" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.AuthNotSet:
-                    Log.Warning("Authorization was not set" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Authorization was not set" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.AuthUserInvalid:
-                    Log.Warning("Authorization User was not set or has an invalid format" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Authorization User was not set or has an invalid format" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.AuthPassInvalid:
-                    Log.Warning("Authorization Password was not set or invalid" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Authorization Password was not set or invalid" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.UnknownError:
-                    Log.Warning("Unknown Error:" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Unknown Error:" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.CategoryNotFound:
-                    Log.Warning("Category not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Category not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ChildCannotMap:
-                    Log.Warning("Child items cannot be mapped to categories" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Child items cannot be mapped to categories" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ShipIdNotExists:
-                    Log.Warning("shipping_service_id does not exists" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("shipping_service_id does not exists" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ShipStatusAlreadyCompleted:
-                    Log.Warning("Order shipping status already completed" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Order shipping status already completed" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.InternalErrorSaving:
-                    Log.Warning("Internal error occurred while saving" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Internal error occurred while saving" + "\r\n" + errorResponse.error_text, Shop);
                     if (tryCount <= 5)
                         return Request(method, query, ++tryCount);
                     break;
 
                 case Success.OrderNotFound:
-                    Log.Warning("Order not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Order not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.OrderNotHold:
-                    Log.Warning("Order on hold" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Order on hold" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.OrderAlreadyCompleted:
-                    Log.Warning("Order already completed" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Order already completed" + "\r\n" + errorResponse.error_text, Shop);
                     break;
                 case Success.OrderAlreadyCancelled:
-                    Log.Warning("Order already canceled" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Order already canceled" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.CancelInvalidItems:
-                    Log.Warning("Cancellation invalid items" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Cancellation invalid items" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.CancelInvalidItemQty:
-                    Log.Warning("Cancellation invalid item quantity" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Cancellation invalid item quantity" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ShippingCostAlreadyCancelled:
-                    Log.Warning("Cancellation shipping costs already canceled" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Cancellation shipping costs already canceled" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.CancelInvalidArguments:
-                    Log.Warning("Cancellation invalid arguments" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Cancellation invalid arguments" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.CategoryAlreadyExist:
-                    Log.Warning("Category name already exists" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Category name already exists" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ParentCategoryNotFound:
-                    Log.Warning("Parent category not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Parent category not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.CategoryNumberAlreadyExists2:
                 case Success.CategoryNumberAlreadyExists:
-                    Log.Warning("Category number already exists" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Category number already exists" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.InternalErrorDeleting:
-                    Log.Warning("Internal error occurred while deleting" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Internal error occurred while deleting" + "\r\n" + errorResponse.error_text, Shop);
                     if (tryCount <= 5)
                         return Request(method, query, ++tryCount);
                     break;
 
                 case Success.ItemNotFound:
-                    Log.Warning("Item not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Item not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ErrorDeleteItemCatMapping:
-                    Log.Warning("Error on delete item to category mapping" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Error on delete item to category mapping" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ErrorImageDownload:
-                    Log.Warning("Error on image download" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Error on image download" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ParentNotFound:
-                    Log.Warning("Parent item not found" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Parent item not found" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ItemAlreadyExist:
-                    Log.Warning("Item already exist" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Item already exist" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ErrorDeleteItem:
-                    Log.Warning("Error deleting item" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Error deleting item" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.ErrorBatchElement:
-                    Log.Warning("Error for one or more elements in batch" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("Error for one or more elements in batch" + "\r\n" + errorResponse.error_text, Shop);
                     break;
 
                 case Success.TooManyElements:
-                    Log.Warning("There are too many elements, only x allowed" + "\r\n" + response2.error_text, Shop);
+                    Log.Warning("There are too many elements, only x allowed" + "\r\n" + errorResponse.error_text, Shop);
                     break;
             }
 
             // An earlier transport failure takes precedence. Otherwise success means only that the
             // parsed error code is 0.
-            return res ?? new RequestResult(responseText, response2.error == Convert.ToInt32(Success.Success));
+            return res ?? new RequestResult(responseText, errorResponse.error == Convert.ToInt32(Success.Success));
         }
 
         /// <summary>

@@ -529,32 +529,32 @@ namespace Draderel.Marketplace.Wish
 						String versandDienstleister = String.Empty;
 						// Germany is used when neither the delivery nor the customer address has a
 						// country.
-						Land balbe = Land.DE;
+						Land lieferLand = Land.DE;
 
 						// The delivery address takes precedence over the customer address for
 						// picking the carrier table.
 						if (info.Bestellung.Lieferanschrift is Anschrift && info.Bestellung.Lieferanschrift.Adresse is Adresse && info.Bestellung.Lieferanschrift.Adresse.Land is Land)
 						{
-							balbe = info.Bestellung.Lieferanschrift.Adresse.Land;
+							lieferLand = info.Bestellung.Lieferanschrift.Adresse.Land;
 						}
 						else if (info.Bestellung.Kunde is Kunde && info.Bestellung.Kunde.Adresse is Adresse && info.Bestellung.Kunde.Adresse.Land is Land)
 						{
-							balbe = info.Bestellung.Kunde.Adresse.Land;
+							lieferLand = info.Bestellung.Kunde.Adresse.Land;
 						}
 
 						// A known destination country allows only its own carrier table, and an
 						// unlisted carrier is rejected there without falling back. Countries not
 						// in the table use the fallback list.
-						if (allowedLogistikerPerCountry.ContainsKey(balbe))
+						if (allowedLogistikerPerCountry.ContainsKey(lieferLand))
 						{
-							if (!allowedLogistikerPerCountry[balbe].ContainsKey(v))
+							if (!allowedLogistikerPerCountry[lieferLand].ContainsKey(v))
 							{
 								onError.Invoke(ItemError.Bestellungen.CarrierIsNotAllowedForThisCountry.ToList());
 								return;
 							}
 							else
 							{
-								versandDienstleister = allowedLogistikerPerCountry[balbe][v];
+								versandDienstleister = allowedLogistikerPerCountry[lieferLand][v];
 							}
 						}
 						else if (allowedLogistikerFallback.ContainsKey(v))

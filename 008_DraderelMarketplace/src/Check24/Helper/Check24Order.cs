@@ -316,10 +316,10 @@ namespace Draderel.Marketplace.Check24.Helper
     /// </summary>
     private static Steuer MapSteuer(Exchange.OpenTrans.v2._1.TaxDetailsFix taxDetailsFix)
     {
-      const int percentFilter = 1;
-      const int percentFilter2 = 100;
+      const int fractionLimit = 1;
+      const int percentLimit = 100;
 
-      if (taxDetailsFix.Tax > 0 && taxDetailsFix.Tax < percentFilter)
+      if (taxDetailsFix.Tax > 0 && taxDetailsFix.Tax < fractionLimit)
       {
         var tax = Steuer.GetSteuer((taxDetailsFix.Tax ?? -1m) * 100);
 
@@ -329,7 +329,7 @@ namespace Draderel.Marketplace.Check24.Helper
         }
       }
 
-      if (taxDetailsFix.Tax > percentFilter && taxDetailsFix.Tax < percentFilter2)
+      if (taxDetailsFix.Tax > fractionLimit && taxDetailsFix.Tax < percentLimit)
       {
         var tax = Steuer.GetSteuer(taxDetailsFix.Tax ?? -1m);
 
