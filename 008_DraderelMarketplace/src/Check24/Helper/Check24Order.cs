@@ -194,9 +194,9 @@ namespace Draderel.Marketplace.Check24.Helper
 
         // A positive total from the order wins. A zero, negative or unparseable total falls
         // through to the summation below.
-        if (openTransOrder.TotaAmount.HasContent())
+        if (openTransOrder.TotalAmount.HasContent())
         {
-          decimal.TryParse(openTransOrder.TotaAmount, System.Globalization.NumberStyles.Any, new System.Globalization.CultureInfo("en-US"), out decimal val);
+          decimal.TryParse(openTransOrder.TotalAmount, System.Globalization.NumberStyles.Any, new System.Globalization.CultureInfo("en-US"), out decimal val);
 
           if (val > 0)
           {

@@ -21,7 +21,7 @@ namespace Draderel.Marketplace.Exchange.OpenTrans.v2._1
         public List<Party> Parties { get; set; } = new List<Party>();
         public List<OrderItem> OrderItems { get; set; } = new List<OrderItem>();
         /// <summary>TOTAL_AMOUNT of ORDER_SUMMARY as written.</summary>
-        public string TotaAmount { get; set; }
+        public string TotalAmount { get; set; }
 
         public static Order Load(Stream stream)
         {
@@ -37,7 +37,7 @@ namespace Draderel.Marketplace.Exchange.OpenTrans.v2._1
                 Id = info.Val("ORDER_ID"),
                 OrderDate = Xml.Date(info.Val("ORDER_DATE")),
                 Remarks = Remarks.From(info),
-                TotaAmount = root.El("ORDER_SUMMARY").Val("TOTAL_AMOUNT")
+                TotalAmount = root.El("ORDER_SUMMARY").Val("TOTAL_AMOUNT")
             };
             var payment = info.El("PAYMENT");
             if (payment != null)
