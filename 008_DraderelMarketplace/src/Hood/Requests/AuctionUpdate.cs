@@ -1579,7 +1579,7 @@ erh&auml;ltlich.</font><br /><br>
                                                 Log.ReleaseVerbose($@"UVariant.CountUploaded was > 0, now call AuctionDelete()");
                                                 // This is set before the nested AuctionDelete is
                                                 // sent from inside ToXml.
-                                                this.DontCheckAcountCount = true;
+                                                this.DontCheckAuctionCount = true;
                                                 var del = new AuctionDelete();
                                                 del.AddArtikel(new ResultTask<Artikel>(
                                                     artikel,

@@ -25,7 +25,7 @@ namespace Draderel.Marketplace.Hood.Requests
 		
 		public int AuctionsCount { get; set; }
 
-		public bool DontCheckAcountCount { get; set; }
+		public bool DontCheckAuctionCount { get; set; }
 
 
 		protected bool response = false;
@@ -211,9 +211,9 @@ namespace Draderel.Marketplace.Hood.Requests
 			}
 
 			// An insert, update or delete without any auction element is reported as success
-			// without contacting the server. DontCheckAcountCount turns this shortcut off, so an
+			// without contacting the server. DontCheckAuctionCount turns this shortcut off, so an
 			// empty request is posted.
-			if (!DontCheckAcountCount)
+			if (!DontCheckAuctionCount)
 			{
 				if (FunctionName.Equals("auctionInsert") ||
 					FunctionName.Equals("auctionUpdate") ||
@@ -258,7 +258,7 @@ namespace Draderel.Marketplace.Hood.Requests
 
 			try
 			{
-				HandleReponse(responseFromServer, doc, query, shop);
+				HandleResponse(responseFromServer, doc, query, shop);
 				return;
 			}
 			catch (Exception ex)
@@ -271,7 +271,7 @@ namespace Draderel.Marketplace.Hood.Requests
 		}
 
 
-		private void HandleReponse(string responseFromServer, XmlDocument doc, string query, PluginShop shop)
+		private void HandleResponse(string responseFromServer, XmlDocument doc, string query, PluginShop shop)
 		{
 			// The reply is parsed into its own document. The request document doc is still needed
 			// for the function lookup below.

@@ -15,9 +15,9 @@ namespace Draderel.Marketplace.Hood.Requests
     /// </summary>
     class UpdateOrderStatus : HoodRequest
     {
-        private readonly ResultTask<BestellungsInfo> task1;
-        private readonly ResultTask<BestellVersandInfo, VersandInfo, List<Draderel.Common.Exceptions.ItemError>> task2;
-        private readonly ResultTask<Storno> task3;
+        private readonly ResultTask<BestellungsInfo> bezahltTask;
+        private readonly ResultTask<BestellVersandInfo, VersandInfo, List<Draderel.Common.Exceptions.ItemError>> versendetTask;
+        private readonly ResultTask<Storno> stornoTask;
 
         private bool bezahlt;
         private bool versendet;
@@ -83,7 +83,7 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         internal UpdateOrderStatus(ResultTask<BestellungsInfo> task)
         {
-            this.task1 = task;
+            this.bezahltTask = task;
 
             this.Bezahlt = true;
             this.OrderId = task.Item.Bestellung.ShopId;
@@ -94,7 +94,7 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         internal UpdateOrderStatus(ResultTask<BestellVersandInfo, VersandInfo, List<Draderel.Common.Exceptions.ItemError>> task, UShop shop)
         {
-            this.task2 = task;
+            this.versendetTask = task;
 
             this.Versendet = true;
             this.OrderId = task.Item.Bestellung.ShopId;
@@ -142,7 +142,7 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         internal UpdateOrderStatus(ResultTask<Storno> task)
         {
-            this.task3 = task;
+            this.stornoTask = task;
 
             this.Storniert = true;
             this.OrderId = task.Item.Bestellung.ShopId;
@@ -244,12 +244,12 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         protected override void ParseResponse(XmlDocument responseFromServer)
         {
-            if (this.task1 != null)
-                this.task1.OnSuccess(null);
-            if (this.task2 != null)
-                this.task2.OnSuccess(null);
-            if (this.task3 != null)
-                this.task3.OnSuccess(null);
+            if (this.bezahltTask != null)
+                this.bezahltTask.OnSuccess(null);
+            if (this.versendetTask != null)
+                this.versendetTask.OnSuccess(null);
+            if (this.stornoTask != null)
+                this.stornoTask.OnSuccess(null);
         }
 
         /// <summary>
@@ -258,12 +258,12 @@ namespace Draderel.Marketplace.Hood.Requests
         /// </summary>
         protected override void OnError(string error, string query)
         {
-            if (this.task1 != null)
-                this.task1.OnError(new Draderel.Common.Exceptions.ItemError(error, false).ToList());
-            if (this.task2 != null)
-                this.task2.OnError(new Draderel.Common.Exceptions.ItemError(error, false).ToList());
-            if (this.task3 != null)
-                this.task3.OnError(new Draderel.Common.Exceptions.ItemError(error, false).ToList());
+            if (this.bezahltTask != null)
+                this.bezahltTask.OnError(new Draderel.Common.Exceptions.ItemError(error, false).ToList());
+            if (this.versendetTask != null)
+                this.versendetTask.OnError(new Draderel.Common.Exceptions.ItemError(error, false).ToList());
+            if (this.stornoTask != null)
+                this.stornoTask.OnError(new Draderel.Common.Exceptions.ItemError(error, false).ToList());
         }
     }
 }

@@ -46,8 +46,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
         private readonly List<Tuple<Artikel, ResultTask<VakoArtikel>>> addVakoTaskList = new List<Tuple<Artikel, ResultTask<VakoArtikel>>>();
         private readonly List<Tuple<Artikel, ResultTask<VakoArtikel>>> delVakoTaskList = new List<Tuple<Artikel, ResultTask<VakoArtikel>>>();
 
-        private readonly List<ResultTask<Kategorie>> addKategoryTaskList = new List<ResultTask<Kategorie>>();
-        private readonly List<ResultTask<Kategorie>> delKategoryTaskList = new List<ResultTask<Kategorie>>();
+        private readonly List<ResultTask<Kategorie>> addKategorieTaskList = new List<ResultTask<Kategorie>>();
+        private readonly List<ResultTask<Kategorie>> delKategorieTaskList = new List<ResultTask<Kategorie>>();
 
         private MeinPaketConnector connector;
         private MarketplaceSettings marketplaceSettings;
@@ -87,9 +87,9 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
             if ((delVakoTaskList != null && delVakoTaskList.Count > 0))
                 return true;
 
-            if ((addKategoryTaskList != null && addKategoryTaskList.Count > 0))
+            if ((addKategorieTaskList != null && addKategorieTaskList.Count > 0))
                 return true;
-            if ((delKategoryTaskList != null && delKategoryTaskList.Count > 0))
+            if ((delKategorieTaskList != null && delKategorieTaskList.Count > 0))
                 return true;
 
             return false;
@@ -442,7 +442,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
         /// </summary>
         public void Add(List<ResultTask<Kategorie>> kategorieList)
         {
-            addKategoryTaskList.AddRange(kategorieList);
+            addKategorieTaskList.AddRange(kategorieList);
 
             if (Categories == null)
                 Categories = new List<Category>();
@@ -455,7 +455,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 
         public void Delete(List<ResultTask<Kategorie>> kategorieList)
         {
-            delKategoryTaskList.AddRange(kategorieList);
+            delKategorieTaskList.AddRange(kategorieList);
 
             if (Deletions == null)
                 Deletions = new Deletions();
@@ -507,10 +507,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (answer.Category != null)
                     {
                         Category category = answer.Category;
-                        ResultTask<Kategorie> artikelTask = addKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = addKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
+                        if (kategorieTask != null)
                         {
-                            artikelTask.OnSuccess(null);
+                            kategorieTask.OnSuccess(null);
                         }
                     }
 
@@ -542,10 +542,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (answer.CategoryDeletion != null)
                     {
                         CategoryDeletion deletion = answer.CategoryDeletion;
-                        ResultTask<Kategorie> artikelTask = delKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = delKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
+                        if (kategorieTask != null)
                         {
-                            artikelTask.OnSuccess(null);
+                            kategorieTask.OnSuccess(null);
                         }
                     }
                 }
@@ -851,10 +851,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (error.Category != null)
                     {
                         Category category = error.Category;
-                        ResultTask<Kategorie> artikelTask = addKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = addKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
+                        if (kategorieTask != null)
                         {
-                            artikelTask.OnError(errors);
+                            kategorieTask.OnError(errors);
                         }
                     }
 
@@ -1049,19 +1049,19 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (error.CategoryDeletion != null)
                     {
                         CategoryDeletion deletion = error.CategoryDeletion;
-                        ResultTask<Kategorie> artikelTask = delKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = delKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
+                        if (kategorieTask != null)
                         {
                             // A category that the shop no longer has is reported as
                             // CategoryNotFound so callers can treat it apart from other errors.
                             // Anything else gets the mapped errors.
                             if (TextUtils.Contains(error.ErrorCode, "SHOP_CATEGORY_NOT_FOUND"))
                             {
-                                artikelTask.OnError(ItemError.Kategorien.CategoryNotFound.ToList());
+                                kategorieTask.OnError(ItemError.Kategorien.CategoryNotFound.ToList());
                             }
                             else
                             {
-                                artikelTask.OnError(errors);
+                                kategorieTask.OnError(errors);
                             }
                         }
                     }
