@@ -212,7 +212,7 @@ namespace Draderel.Marketplace.Hitmeister
 
                 if (assertionErrors.Count > 0)
                 {
-                    UArtikel.Error(unicorn, Shop, artikel, ErrorValue.Invalid, assertionErrors.Select(o => o.Message).Implode("; "), assertionErrors.Select(e => (long)e.Code).ToList());
+                    UArtikel.Error(unicorn, Shop, artikel, ErrorValue.Invalid, assertionErrors.Select(o => o.Message).Implode("; "), assertionErrors.Select(e => e.Code).ToList());
                     return;
                 }
 
