@@ -237,19 +237,19 @@ namespace Draderel.Marketplace.DaWanda
                         var shopId = artikel.WawiId.ToString();
                         if (artikel.ShopId.HasContent())
                         {
-                            // A `ShopId` that is not numeric leaves `x` at 0, so the `WawiId` is
+                            // A `ShopId` that is not numeric leaves `shopIdNumber` at 0, so the `WawiId` is
                             // kept. The `ShopId` is used only when `WawiId` is 0 or less, or when
                             // `ShopId` parses to a negative number.
-                            var x = 0;
+                            var shopIdNumber = 0;
                             try
                             {
-                                x = Convert.ToInt32(artikel.ShopId);
+                                shopIdNumber = Convert.ToInt32(artikel.ShopId);
                             }
                             catch
                             {
                             }
 
-                            if (artikel.WawiId <= 0 || x < 0) shopId = artikel.ShopId;
+                            if (artikel.WawiId <= 0 || shopIdNumber < 0) shopId = artikel.ShopId;
                         }
 
                         // The chosen id is written back to the article so that callers store the
@@ -331,16 +331,16 @@ namespace Draderel.Marketplace.DaWanda
                         var shopId = artikel.WawiId.ToString();
                         if (type == UploadType.Set && artikel.ShopId.HasContent())
                         {
-                            var x = 0;
+                            var shopIdNumber = 0;
                             try
                             {
-                                x = Convert.ToInt32(artikel.ShopId);
+                                shopIdNumber = Convert.ToInt32(artikel.ShopId);
                             }
                             catch
                             {
                             }
 
-                            if (artikel.WawiId <= 0 || x < 0) shopId = artikel.ShopId;
+                            if (artikel.WawiId <= 0 || shopIdNumber < 0) shopId = artikel.ShopId;
                         }
 
                         artikel.ShopId = shopId;
@@ -1484,16 +1484,16 @@ namespace Draderel.Marketplace.DaWanda
             var articleSku = artikel.WawiId.ToString();
             if (type == UploadType.Set && artikel.ShopId.HasContent())
             {
-                var x = 0;
+                var shopIdNumber = 0;
                 try
                 {
-                    x = Convert.ToInt32(artikel.ShopId);
+                    shopIdNumber = Convert.ToInt32(artikel.ShopId);
                 }
                 catch
                 {
                 }
 
-                if (artikel.WawiId <= 0 || x < 0) articleSku = artikel.ShopId;
+                if (artikel.WawiId <= 0 || shopIdNumber < 0) articleSku = artikel.ShopId;
             }
 
             productObject.sku = articleSku;
@@ -1511,13 +1511,13 @@ namespace Draderel.Marketplace.DaWanda
                 ns.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
 
                 var xsSubmit = new XmlSerializer(typeof(product));
-                var m = new MemoryStream();
-                var e = new UTF8Encoding();
-                var d = new XmlTextWriter(m, e);
-                xsSubmit.Serialize(d, productObject, ns);
+                var memoryStream = new MemoryStream();
+                var utf8 = new UTF8Encoding();
+                var xmlWriter = new XmlTextWriter(memoryStream, utf8);
+                xsSubmit.Serialize(xmlWriter, productObject, ns);
 
-                var textBytes = m.ToArray();
-                xmlData.LoadXml(e.GetString(textBytes));
+                var textBytes = memoryStream.ToArray();
+                xmlData.LoadXml(utf8.GetString(textBytes));
             }
             catch (Exception ex)
             {
@@ -1911,13 +1911,13 @@ namespace Draderel.Marketplace.DaWanda
             ns.Add("dawanda", "http://dawanda.com/api/resources/schemas/Order");
 
             var xsSubmit = new XmlSerializer(updateOrder.GetType());
-            var m = new MemoryStream();
-            var e = new UTF8Encoding();
-            var d = new XmlTextWriter(m, e);
-            xsSubmit.Serialize(d, updateOrder, ns);
+            var memoryStream = new MemoryStream();
+            var utf8 = new UTF8Encoding();
+            var xmlWriter = new XmlTextWriter(memoryStream, utf8);
+            xsSubmit.Serialize(xmlWriter, updateOrder, ns);
 
-            var textBytes = m.ToArray();
-            xmlData.LoadXml(e.GetString(textBytes));
+            var textBytes = memoryStream.ToArray();
+            xmlData.LoadXml(utf8.GetString(textBytes));
 
             var result = Request("PUT", "orders/" + info.Bestellung.ShopId, xmlData);
             if (result.Success)
@@ -1949,23 +1949,23 @@ namespace Draderel.Marketplace.DaWanda
 
                 try
                 {
-                    var v = info.LieferscheinVersandInfos[0].VersandInfos[0];
+                    var versandInfo = info.LieferscheinVersandInfos[0].VersandInfos[0];
                     try
                     {
-                        var verdr = v.TryMapVersandDienstleister();
+                        var dienstleister = versandInfo.TryMapVersandDienstleister();
 
                         // A shipping message to the buyer is written only for a recognised carrier
                         // with a tracking number. Otherwise only `sent_at` is sent.
-                        if (verdr != VersandDienstleister.SonstigerDienstleister && v.TrackingNummer.HasContent())
+                        if (dienstleister != VersandDienstleister.SonstigerDienstleister && versandInfo.TrackingNummer.HasContent())
                         {
                             msg +=
                                 $"Hallo{(info.Bestellung.Kunde.Vorname.HasContent() ? " " + info.Bestellung.Kunde.Vorname : "")}," +
                                 Environment.NewLine;
                             msg +=
-                                $"wir haben deine Bestellung heute erfolgreich mit {verdr} versendet!" +
+                                $"wir haben deine Bestellung heute erfolgreich mit {dienstleister} versendet!" +
                                 Environment.NewLine;
                             msg +=
-                                $"Du kannst die Lieferung mit nachfolgender Sendungsnummer verfolgen: {v.TrackingNummer}" +
+                                $"Du kannst die Lieferung mit nachfolgender Sendungsnummer verfolgen: {versandInfo.TrackingNummer}" +
                                 Environment.NewLine;
                         }
                     }
@@ -1990,13 +1990,13 @@ namespace Draderel.Marketplace.DaWanda
                 ns.Add("dawanda", "http://dawanda.com/api/resources/schemas/Order");
 
                 var xsSubmit = new XmlSerializer(updateOrder.GetType());
-                var m = new MemoryStream();
-                var e = new UTF8Encoding();
-                var d = new XmlTextWriter(m, e);
-                xsSubmit.Serialize(d, updateOrder, ns);
+                var memoryStream = new MemoryStream();
+                var utf8 = new UTF8Encoding();
+                var xmlWriter = new XmlTextWriter(memoryStream, utf8);
+                xsSubmit.Serialize(xmlWriter, updateOrder, ns);
 
-                var textBytes = m.ToArray();
-                xmlData.LoadXml(e.GetString(textBytes));
+                var textBytes = memoryStream.ToArray();
+                xmlData.LoadXml(utf8.GetString(textBytes));
 
                 var result = Request("PUT", "orders/" + info.Bestellung.ShopId, xmlData);
                 if (result.Success)
@@ -2027,13 +2027,13 @@ namespace Draderel.Marketplace.DaWanda
             ns.Add("dawanda", "http://dawanda.com/api/resources/schemas/Order");
 
             var xsSubmit = new XmlSerializer(rating.GetType());
-            var m = new MemoryStream();
-            var e = new UTF8Encoding();
-            var d = new XmlTextWriter(m, e);
-            xsSubmit.Serialize(d, rating, ns);
+            var memoryStream = new MemoryStream();
+            var utf8 = new UTF8Encoding();
+            var xmlWriter = new XmlTextWriter(memoryStream, utf8);
+            xsSubmit.Serialize(xmlWriter, rating, ns);
 
-            var textBytes = m.ToArray();
-            xmlData.LoadXml(e.GetString(textBytes));
+            var textBytes = memoryStream.ToArray();
+            xmlData.LoadXml(utf8.GetString(textBytes));
 
             var result = Request("POST", "orders/" + bestellung.ShopId + "/rating", xmlData);
             if (result.Success)

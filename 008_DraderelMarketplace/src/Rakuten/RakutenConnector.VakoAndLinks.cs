@@ -84,14 +84,14 @@ namespace Draderel.Marketplace.Rakuten {
                   // The name is built the same way as the variation type in
                   // BuildArtikelMultiVariante, then umlaut-normalized like the label it is
                   // compared with.
-                  string n = HttpUtility.UrlEncode(eigenschaft.Name.ReplaceStrings(variantTitelStringsToReplace).StripHtml().StripTags(disallowedTags).Cut(20, Points.Keine, false), Encoding.UTF8).FixEncode();
-                  string w = eigenschaft.Wert.Wert.StripHtml().StripTags(disallowedTags).Cut(50);
-                  n = NormalizeUmlaute(n);
-                  w = NormalizeUmlaute(w);
-                  if (!necessaryEigenschaften.Contains(n))
-                      necessaryEigenschaften.Add(n);
-                  if (!necessaryWerte.Contains(w))
-                      necessaryWerte.Add(w);
+                  string eigenschaftName = HttpUtility.UrlEncode(eigenschaft.Name.ReplaceStrings(variantTitelStringsToReplace).StripHtml().StripTags(disallowedTags).Cut(20, Points.Keine, false), Encoding.UTF8).FixEncode();
+                  string wertName = eigenschaft.Wert.Wert.StripHtml().StripTags(disallowedTags).Cut(50);
+                  eigenschaftName = NormalizeUmlaute(eigenschaftName);
+                  wertName = NormalizeUmlaute(wertName);
+                  if (!necessaryEigenschaften.Contains(eigenschaftName))
+                      necessaryEigenschaften.Add(eigenschaftName);
+                  if (!necessaryWerte.Contains(wertName))
+                      necessaryWerte.Add(wertName);
 
 
               }

@@ -525,7 +525,7 @@ namespace Draderel.Marketplace.Wish
 					VersandInfo _info = info.LieferscheinVersandInfos[0].VersandInfos[0];
 					try
 					{
-						VersandDienstleister v = _info.TryMapVersandDienstleister();
+						VersandDienstleister dienstleister = _info.TryMapVersandDienstleister();
 						String versandDienstleister = String.Empty;
 						// Germany is used when neither the delivery nor the customer address has a
 						// country.
@@ -547,19 +547,19 @@ namespace Draderel.Marketplace.Wish
 						// in the table use the fallback list.
 						if (allowedLogistikerPerCountry.ContainsKey(lieferLand))
 						{
-							if (!allowedLogistikerPerCountry[lieferLand].ContainsKey(v))
+							if (!allowedLogistikerPerCountry[lieferLand].ContainsKey(dienstleister))
 							{
 								onError.Invoke(ItemError.Bestellungen.CarrierIsNotAllowedForThisCountry.ToList());
 								return;
 							}
 							else
 							{
-								versandDienstleister = allowedLogistikerPerCountry[lieferLand][v];
+								versandDienstleister = allowedLogistikerPerCountry[lieferLand][dienstleister];
 							}
 						}
-						else if (allowedLogistikerFallback.ContainsKey(v))
+						else if (allowedLogistikerFallback.ContainsKey(dienstleister))
 						{
-							versandDienstleister = allowedLogistikerFallback[v];
+							versandDienstleister = allowedLogistikerFallback[dienstleister];
 						}
 
 						if (!TextUtils.HasContent(versandDienstleister))
