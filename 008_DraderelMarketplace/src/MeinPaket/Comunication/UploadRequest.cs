@@ -517,11 +517,11 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (answer.ProductDeletion != null)
                     {
                         ProductDeletion deletion = answer.ProductDeletion;
-                        ResultTask<Artikel> richArtikel = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
-                        if (richArtikel != null)
+                        ResultTask<Artikel> artikelTask = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
+                        if (artikelTask != null)
                         {
-                            ExceptionUtils.DoCatched(() => Log.ReleaseVerbose("Artikel {0} (kArtikel: {1}) erfolgreich gelöscht", richArtikel.Item.Name, richArtikel.Item.WawiId));
-                            richArtikel.OnSuccess(null);
+                            ExceptionUtils.DoCatched(() => Log.ReleaseVerbose("Artikel {0} (kArtikel: {1}) erfolgreich gelöscht", artikelTask.Item.Name, artikelTask.Item.WawiId));
+                            artikelTask.OnSuccess(null);
                         }
                         else
                         {
@@ -864,28 +864,28 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     {
                         ExceptionUtils.DoCatched(() => Log.Warning("ProductDeletion hatte Fehler", shop));
                         ProductDeletion deletion = error.ProductDeletion;
-                        ResultTask<Artikel> richArtikel = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
+                        ResultTask<Artikel> artikelTask = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
                         Tuple<Artikel, ResultTask<VakoArtikel>> vakoTask = delVakoTaskList.Find(tuple => object.Equals(tuple.Item2.Item.ShopId, deletion.ProductId));
-                        if (richArtikel != null)
+                        if (artikelTask != null)
                         {
-                            ExceptionUtils.DoCatched(() => Log.Warning("ProductDeletion hatte Fehler bei Artikel {0} (kArtikel: {1})", richArtikel.Item.Name, richArtikel.Item.WawiId, shop));
+                            ExceptionUtils.DoCatched(() => Log.Warning("ProductDeletion hatte Fehler bei Artikel {0} (kArtikel: {1})", artikelTask.Item.Name, artikelTask.Item.WawiId, shop));
                             ExceptionUtils.DoCatched(() => Log.Warning(error.ErrorCode, shop));
 
                             // A deletion error goes through the same retry rule as an offer error.
                             // Without a retry, a missing product counts as already gone and is
                             // reported as ArticleNotFound rather than blocked. The check looks at
                             // both the raw error code and the mapped errors.
-                            if (!retry || connector == null || !richArtikel.Item.ShopId.HasContent() || !richArtikel.Item.ShopId.Contains(Artikel.RawPrefix))
+                            if (!retry || connector == null || !artikelTask.Item.ShopId.HasContent() || !artikelTask.Item.ShopId.Contains(Artikel.RawPrefix))
                             {
                                 if (TextUtils.Contains(error.ErrorCode, "PRODUCT_NOT_FOUND"))
                                 {
-                                    richArtikel.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
+                                    artikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
                                 }
                                 else
                                 {
                                     if (errors != null && errors.Any(err => err.Equals(ItemError.Artikel.Allgemeines.ArticleNotFound)))
                                     {
-                                        richArtikel.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
+                                        artikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
                                     }
                                     else
                                     {
@@ -897,14 +897,14 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                                 // listed, so it is blocked with zero stock and the
                                                 // placeholder price to keep it from being sold.
                                                 List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                                richArtikel.Item.LagerbestandWawi = 0;
-                                                richArtikel.Item.FinalPreis = 9999.99m;
-                                                tsk.Add(new ResultTask<Artikel>(richArtikel.Item, suc => { }, err => { }));
+                                                artikelTask.Item.LagerbestandWawi = 0;
+                                                artikelTask.Item.FinalPreis = 9999.99m;
+                                                tsk.Add(new ResultTask<Artikel>(artikelTask.Item, suc => { }, err => { }));
                                                 connector.SetArtikelQuick(tsk, false);
                                             }
                                             catch { }
                                         }
-                                        richArtikel.OnError(errors);
+                                        artikelTask.OnError(errors);
                                     }
                                 }
                             }
@@ -915,8 +915,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.AddArtikel(tsk, false);
                                     }
                                     catch { }
@@ -926,8 +926,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikel(tsk, false);
                                     }
                                     catch { }
@@ -937,8 +937,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikelQuick(tsk, false);
                                     }
                                     catch { }
@@ -948,8 +948,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.DeleteArtikel(tsk, false);
                                     }
                                     catch { }
