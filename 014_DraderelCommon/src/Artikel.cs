@@ -178,7 +178,7 @@ namespace Draderel.Common
                 Menge = artikel.Menge;
                 // Total price is quantity times unit price, for example 3 units at 9.99 give
                 // 29.97.
-                GesamtPreis = (decimal)artikel.Menge * artikel.Preis;
+                GesamtPreis = artikel.Menge * artikel.Preis;
                 Hersteller = artikel.Hersteller;
                 StockPolicyWawi = artikel.StockPolicyWawi;
                 // The stock value is read from the source's Lagerbestand but stored as

@@ -317,7 +317,7 @@ namespace Draderel.Common
             if (status.dwCurrentState == desiredStatus)
                 return true;
             int dwStartTickCount = Environment.TickCount;
-            int dwOldCheckPoint = (int)status.dwCheckPoint;
+            int dwOldCheckPoint = status.dwCheckPoint;
             while (status.dwCurrentState != desiredStatus)
             {
                 Thread.Sleep(30000);

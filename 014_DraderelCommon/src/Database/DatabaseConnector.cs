@@ -151,7 +151,7 @@ namespace Draderel.Common.Database
             {
                 // Reading Status throws InvalidOperationException when no such service exists. The
                 // outer catch handles that and only logs it.
-                if (!serviceController.Status.Equals((object)ServiceControllerStatus.Stopped) && !serviceController.Status.Equals((object)ServiceControllerStatus.StopPending))
+                if (!serviceController.Status.Equals(ServiceControllerStatus.Stopped) && !serviceController.Status.Equals(ServiceControllerStatus.StopPending))
                     return;
                 try
                 {
@@ -1847,7 +1847,7 @@ namespace Draderel.Common.Database
         {
             if (obj is DBNull)
                 return defaultValue;
-            return (obj as IConvertible ?? (IConvertible)(-2)).ToInt64(Thread.CurrentThread.CurrentCulture);
+            return (obj as IConvertible ?? -2).ToInt64(Thread.CurrentThread.CurrentCulture);
         }
 
         /// <summary>
@@ -1858,7 +1858,7 @@ namespace Draderel.Common.Database
         {
             if (obj is DBNull)
                 return defaultValue;
-            return (obj as IConvertible ?? (IConvertible)(-2)).ToDouble(Thread.CurrentThread.CurrentCulture);
+            return (obj as IConvertible ?? -2).ToDouble(Thread.CurrentThread.CurrentCulture);
         }
 
         /// <summary>
@@ -1869,7 +1869,7 @@ namespace Draderel.Common.Database
         {
             if (obj is DBNull)
                 return defaultValue;
-            return (obj as IConvertible ?? (IConvertible) 0).ToInt32(Thread.CurrentThread.CurrentCulture) > 0;
+            return (obj as IConvertible ?? 0).ToInt32(Thread.CurrentThread.CurrentCulture) > 0;
         }
 
         #endregion

@@ -378,7 +378,7 @@ namespace Draderel.Common.Exchange
                     case PreisDifferenz:
                         // Without a positive purchase price there is no baseline, so the rule does
                         // nothing. This also keeps the threshold from being zero.
-                        if (artikel.EkNetto > (decimal)0)
+                        if (artikel.EkNetto > 0)
                         {
                             try
                             {

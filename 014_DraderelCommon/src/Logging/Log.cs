@@ -324,19 +324,19 @@ namespace Draderel.Common.Logging {
         public static void Warning(Exception e) { 
             // Warning and Error drop ThreadInterruptedException silently. Exception and Wtf do not
             // filter it.
-            if ((Object)e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
+            if (e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
             if (log != null) {
                 log.Warning(e);
             }
         }
         public static void Warning(Exception e, Marketplaces marketplace, long shopId, string shopName) { 
-            if ((Object)e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
+            if (e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
             if (log != null) {
                 log.Warning(e, (int)marketplace, (int)shopId, shopName);
             }
         }
         public static void Warning(Exception e, UShop shop) { 
-            if ((Object)e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
+            if (e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
             if (log != null) {
                 // A null shop is logged with Marketplaces.All, shop id 0 and an empty name.
                 log.Warning(e, (int)(shop?.Marketplace ?? Marketplaces.All), (int)(shop?.Id ?? 0), shop?.Name ?? String.Empty);
@@ -365,19 +365,19 @@ namespace Draderel.Common.Logging {
 
         // Error
         public static void Error(Exception e) { 
-            if ((Object)e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
+            if (e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
             if (log != null) {
                 log.Error(e);
             }
         }
         public static void Error(Exception e, Marketplaces marketplace, long shopId, string shopName) { 
-            if ((Object)e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
+            if (e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
             if (log != null) {
                 log.Error(e, (int)marketplace, (int)shopId, shopName);
             }
         }
         public static void Error(Exception e, UShop shop) { 
-            if ((Object)e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
+            if (e is System.Threading.ThreadInterruptedException) return; // no worries we just ask here so the other method just has to handle the others
             if (log != null) {
                 log.Error(e, (int)(shop?.Marketplace ?? Marketplaces.All), (int)(shop?.Id ?? 0), shop?.Name ?? String.Empty);
             }

@@ -21,7 +21,7 @@ namespace Draderel.Common.Settings
         {
             get
             {
-                return GetBoolSetting("Aktiv", (bool?)null);
+                return GetBoolSetting("Aktiv", null);
             }
             set
             {

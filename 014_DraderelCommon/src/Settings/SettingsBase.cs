@@ -323,7 +323,7 @@ namespace Draderel.Common.Settings
         protected Dictionary<long, bool> GetIbMapping(string key)
         {
             return GetMapping(key).Convert(
-                (skey) => skey.CatchParseErrors(long.Parse, (long)0),
+                (skey) => skey.CatchParseErrors(long.Parse, 0),
                 (dvalue) => dvalue.CatchParseErrors(bool.Parse, false)
             );
         }
@@ -331,15 +331,15 @@ namespace Draderel.Common.Settings
         protected Dictionary<long, long> GetIiMapping(string key)
         {
             return GetMapping(key).Convert(
-                (skey) => skey.CatchParseErrors(long.Parse, (long)0),
-                (dvalue) => dvalue.CatchParseErrors(long.Parse, (long)0)
+                (skey) => skey.CatchParseErrors(long.Parse, 0),
+                (dvalue) => dvalue.CatchParseErrors(long.Parse, 0)
             );
         }
 
         protected Dictionary<long, string> GetIsMapping(string key)
         {
             return GetMapping(key).Convert(
-                (skey) => skey.CatchParseErrors(long.Parse, (long)0),
+                (skey) => skey.CatchParseErrors(long.Parse, 0),
                 (dvalue) => dvalue.ToString()
             );
         }
@@ -348,7 +348,7 @@ namespace Draderel.Common.Settings
         {
             return GetMapping(key).Convert(
                 (skey) => skey.ToString(),
-                (dvalue) => dvalue.CatchParseErrors(long.Parse, (long)0)
+                (dvalue) => dvalue.CatchParseErrors(long.Parse, 0)
             );
         }
 
@@ -361,10 +361,10 @@ namespace Draderel.Common.Settings
                     {
                         if (dvalue.Contains(",") || dvalue.Contains("."))
                         {
-                            return dvalue.CatchParseErrors(double.Parse, (double)0);
+                            return dvalue.CatchParseErrors(double.Parse, 0);
                         }
                     }
-                    return dvalue.CatchParseErrors(long.Parse, (long)0) / 100.0;
+                    return dvalue.CatchParseErrors(long.Parse, 0) / 100.0;
                 }
             );
         }

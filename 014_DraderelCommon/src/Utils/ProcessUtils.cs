@@ -107,7 +107,7 @@ namespace Draderel.Common.Utils
                             ComputerInfo computerInfo = new ComputerInfo();
                             // The total is cached after the first successful read. A failed read
                             // leaves it null, so the next access tries again.
-                            ProcessUtils.ramCompleteMb = new long?(Convert.ToInt64(computerInfo.TotalPhysicalMemory / (ulong)1048576));
+                            ProcessUtils.ramCompleteMb = new long?(Convert.ToInt64(computerInfo.TotalPhysicalMemory / 1048576));
                         }
                         catch
                         {
@@ -116,12 +116,12 @@ namespace Draderel.Common.Utils
                     num = ProcessUtils.ramCompleteMb;
                     // If total RAM cannot be read, 4096 MB is assumed. Percent calculations then
                     // still divide by a positive number.
-                    return num.HasValue ? num.GetValueOrDefault() : (long)4096;
+                    return num.HasValue ? num.GetValueOrDefault() : 4096;
                 }
                 catch (Exception)
                 {
 
-                    return (long)4096;
+                    return 4096;
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace Draderel.Common.Utils
 
         private static long byteToMegaByte(long value)
         {
-            return Convert.ToInt64((long)(value / (long)1048576));
+            return Convert.ToInt64(value / 1048576);
         }
 
         #endregion
@@ -1254,7 +1254,7 @@ namespace Draderel.Common.Utils
 
             try
             {
-                if (Convert.ToInt64(new ComputerInfo().TotalPhysicalMemory / (ulong)1048576) <= 0)
+                if (Convert.ToInt64(new ComputerInfo().TotalPhysicalMemory / 1048576) <= 0)
                     return false;
             }
             catch

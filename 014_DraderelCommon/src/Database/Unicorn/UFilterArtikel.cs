@@ -326,7 +326,7 @@ namespace Draderel.Common.Database.Unicorn
                 IsActive = this.Active,
                 Action = (Exchange.Filter.FilterAction)Enum.Parse(typeof(Exchange.Filter.FilterAction), this.Action),
                 Position = this.Position,
-                ShopId = (int)this.ShopId,
+                ShopId = this.ShopId,
                 Type = Convert.ToByte(this.Filter)
             };
 

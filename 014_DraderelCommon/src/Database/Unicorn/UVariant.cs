@@ -2117,7 +2117,7 @@ namespace Draderel.Common.Database.Unicorn
         {
             // Stock is compared only when StockPolicy is on, with a tolerance of 0.0001. Price is
             // compared with a tolerance of 0.001.
-            if (vakoArtikel.StockPolicy && !vakoArtikel.Lagerbestand.IsApproximatelyEqual((decimal)uVariant.Bestand, 0.0001M))
+            if (vakoArtikel.StockPolicy && !vakoArtikel.Lagerbestand.IsApproximatelyEqual(uVariant.Bestand, 0.0001M))
             {
                 return true;
             }
