@@ -42,8 +42,7 @@ namespace Draderel.Common
         /// <returns><c>true</c> if the specified instance folder is installed; otherwise, <c>false</c>.</returns>
         public static bool IsInstalled(string instanceFolder)
         {
-            bool retVal =ServiceInstaller.ServiceIsInstalled(GetServiceName(instanceFolder));
-            return retVal;
+            return ServiceInstaller.ServiceIsInstalled(GetServiceName(instanceFolder));
         }
 
         /// <summary>

@@ -132,13 +132,12 @@ namespace Draderel.Common.Database.Unicorn
 
         public ShopBase Convert()
         {
-            var res = new ShopBase
+            return new ShopBase
                           {
                               Id = this.Id,
                               Marketplace = this.Marketplace,
                               Name = this.Name
                           };
-            return res;
         }
 
         public static UShop GetShop(DatabaseConnector unicorn, long id)
