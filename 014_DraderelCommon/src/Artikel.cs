@@ -1500,9 +1500,9 @@ namespace Draderel.Common
 
             Kategorie padre = new Kategorie() { ShopId = "kat-0-1", OberKategorie = null };
             padre.MultiName.ValueWawi = "Kategorie 0 - 1";
-            Kategorie parrent = new Kategorie() { ShopId = "kat-1-1", OberKategorie = padre };
-            parrent.MultiName.ValueWawi = "Kategorie 1 - 1";
-            Kategorie child = new Kategorie() { ShopId = "kat-2-1", OberKategorie = parrent };
+            Kategorie parent = new Kategorie() { ShopId = "kat-1-1", OberKategorie = padre };
+            parent.MultiName.ValueWawi = "Kategorie 1 - 1";
+            Kategorie child = new Kategorie() { ShopId = "kat-2-1", OberKategorie = parent };
             child.MultiName.ValueWawi = "Kategorie 2 - 1";
 
             Kategorie a2 = new Kategorie() { ShopId = "kat-0-2", OberKategorie = null };

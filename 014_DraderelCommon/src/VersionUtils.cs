@@ -127,9 +127,9 @@ namespace Draderel.Common
                 reg["ApplicationVersion"] = value.ToString();
                 reg["DisplayVersion"] = value.ToString();
 
-                RegistryAccess reg2 = RegistryAccess.Get(true);
+                RegistryAccess instanceRegistry = RegistryAccess.Get(true);
 
-                reg2["ApplicationVersion"] = value.ToString();
+                instanceRegistry["ApplicationVersion"] = value.ToString();
             }
         }
 

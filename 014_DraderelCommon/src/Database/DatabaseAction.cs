@@ -118,7 +118,7 @@ namespace Draderel.Common.Database
             string beg = @where.Length == 0 ? (concat.EndsWith("(") ? "WHERE (" : "WHERE") : concat;
             // The end text, such as a closing parenthesis, is dropped on the first clause, just as
             // concat is, unless concat opens a parenthesis that is kept (see beg).
-            string end2 = @where.Length == 0 && !concat.EndsWith("(") ? string.Empty : end;
+            string clauseEnd = @where.Length == 0 && !concat.EndsWith("(") ? string.Empty : end;
 
             @where.AppendFormat(" {0} ", beg);
 
@@ -130,9 +130,9 @@ namespace Draderel.Common.Database
             // For IS NULL with a null or empty value no parameter is written, but an entry is
             // still added to Values.
             if (op.Equals("IS NULL") && (value == null || value.ToString().Equals(string.Empty)))
-                @where.AppendFormat("{0} {1} {2}", columnName, op, end2);
+                @where.AppendFormat("{0} {1} {2}", columnName, op, clauseEnd);
             else
-                @where.AppendFormat("{0} {1} @{2} {3}", columnName, op, valueName, end2);
+                @where.AppendFormat("{0} {1} @{2} {3}", columnName, op, valueName, clauseEnd);
 
             // Enum values are stored by name, not by number, so they match string columns.
             Values[valueName] = value != null && value.GetType().IsEnum

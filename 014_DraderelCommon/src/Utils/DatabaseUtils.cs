@@ -399,9 +399,9 @@ namespace Draderel.Common.Utils
                             }
                         }
                     }
-                    catch (Exception exx)
+                    catch (Exception ex)
                     {
-                        Log.Warning(exx);
+                        Log.Warning(ex);
                     }
                 };
 

@@ -1096,9 +1096,9 @@ namespace Draderel.Common.Utils
                     System.Threading.Thread.Sleep(2500);
                 }
 
-                Process[] processes3 = Process.GetProcessesByName(processName);
+                Process[] remainingProcesses = Process.GetProcessesByName(processName);
                 close = false;
-                foreach (var process in processes3)
+                foreach (var process in remainingProcesses)
                 {
                     if (!exclusionIds.Contains(process.Id))
                     {
@@ -1116,9 +1116,9 @@ namespace Draderel.Common.Utils
 
                 // The same close-then-kill cycle is repeated with the lowercase name. Each pass
                 // that finds a match adds a 2.5 s wait, so one call can block for up to 10 s.
-                Process[] processes2 = Process.GetProcessesByName(processName.ToLower());
+                Process[] lowerCaseProcesses = Process.GetProcessesByName(processName.ToLower());
                 close = false;
-                foreach (var process in processes2)
+                foreach (var process in lowerCaseProcesses)
                 {
                     if (!exclusionIds.Contains(process.Id))
                     {
@@ -1131,9 +1131,9 @@ namespace Draderel.Common.Utils
                     System.Threading.Thread.Sleep(2500);
                 }
 
-                Process[] processes4 = Process.GetProcessesByName(processName.ToLower());
+                Process[] remainingLowerCaseProcesses = Process.GetProcessesByName(processName.ToLower());
                 close = false;
-                foreach (var process in processes4)
+                foreach (var process in remainingLowerCaseProcesses)
                 {
                     if (!exclusionIds.Contains(process.Id))
                     {

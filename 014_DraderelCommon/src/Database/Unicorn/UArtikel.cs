@@ -3076,7 +3076,7 @@ namespace Draderel.Common.Database.Unicorn
               .WhereOr(Columns.Status, StatusValue.Uploaded, StatusValue.InProgress)
               .ExecuteInt64();
 
-        var action2 = unicorn
+        var scheduledAction = unicorn
           .AggregateFunction<UArtikel>(0)
           .Count(Columns.ID)
           .Where(Columns.Playground, settings.UsePlayground)
@@ -3086,7 +3086,7 @@ namespace Draderel.Common.Database.Unicorn
           .Where($"AND (cShopArtId IS NOT NULL AND cShopArtId NOT LIKE '%{Artikel.RawPrefix}%' AND ", Columns.ShopArtId, "!=", string.Empty, " )")
           .Where("AND (cMessage IS NULL OR", Columns.Message, "!=", ItemError.Artikel.Allgemeines.ArticleLimitReached.ToString(), ")")
           .WhereOr(Columns.Action, ActionValue.Del, ActionValue.Mod, ActionValue.ModQuick, ActionValue.ModQuickPrio);
-        result += action2.ExecuteInt64();
+        result += scheduledAction.ExecuteInt64();
       }
       catch (Exception ex)
       {

@@ -553,9 +553,9 @@ namespace Draderel.Common.Database.Unicorn
                                     unicorn.Save(newerTwin);
                                 }
                             }
-                            catch (System.Exception ex2)
+                            catch (System.Exception ex)
                             {
-                                Log.Warning(ex2);
+                                Log.Warning(ex);
                             }
                         }
 

@@ -1296,7 +1296,7 @@ namespace Draderel.Common.Database.Unicorn
                 .Where(Columns.Action, "!=", ActionValue.Del)
                 .Where(Columns.Action, "!=", ActionValue.None);
 
-            var action2 = unicorn
+            var scheduledAction = unicorn
                 .AggregateFunction<UVariant>()
                 .Count(Columns.ID)
                 .Where(Columns.Playground, settings.UsePlayground)
@@ -1311,7 +1311,7 @@ namespace Draderel.Common.Database.Unicorn
                 .Where(Columns.Action, "!=", ActionValue.Del);
 
             var result = action
-                .ExecuteInt64() + action2.ExecuteInt64();
+                .ExecuteInt64() + scheduledAction.ExecuteInt64();
 
             return result;
         }
@@ -1505,7 +1505,7 @@ namespace Draderel.Common.Database.Unicorn
         {
             var settings = SettingsConnector.LoadSettings(unicorn, shop);
 
-            var action1 = unicorn.Select<UVariant>()
+            var selectAction = unicorn.Select<UVariant>()
                 .Where(Columns.Playground, settings.UsePlayground)
                 .Where(Columns.ShopId, shop.Id)
                 .Where(Columns.Type, typeof(VakoArtikel).Name)
@@ -1513,10 +1513,10 @@ namespace Draderel.Common.Database.Unicorn
 
             if (action != null)
             {
-                action1.WhereOr(Columns.Action, action);
+                selectAction.WhereOr(Columns.Action, action);
             }
 
-            var uVariants = action1.Execute();
+            var uVariants = selectAction.Execute();
 
             return uVariants;
         }
@@ -1525,19 +1525,19 @@ namespace Draderel.Common.Database.Unicorn
         {
             var settings = SettingsConnector.LoadSettings(unicorn, shop);
 
-            var action1 = unicorn.Select<UVariant>()
+            var selectAction = unicorn.Select<UVariant>()
                 .Where(Columns.Playground, settings.UsePlayground)
                 .Where(Columns.SubSubWawiArtId, -1)
                 .Where(Columns.ShopId, shop.Id)
                 .Where(Columns.Type, typeof(VakoArtikel).Name);
 
             if (artikel != null)
-                action1.Where(Columns.WawiArtId, artikel.WawiId);
+                selectAction.Where(Columns.WawiArtId, artikel.WawiId);
 
-            action1.WhereRaw("AND (", Columns.InactiveReason, "IS NOT NULL")
+            selectAction.WhereRaw("AND (", Columns.InactiveReason, "IS NOT NULL")
                 .WhereRaw("AND", Columns.InactiveReason, "!= '')");
 
-            var uVariants = action1.Execute();
+            var uVariants = selectAction.Execute();
 
             return uVariants;
         }
@@ -1546,7 +1546,7 @@ namespace Draderel.Common.Database.Unicorn
         {
             var settings = SettingsConnector.LoadSettings(unicorn, shop);
 
-            var action1 = unicorn.Select<UVariant>()
+            var selectAction = unicorn.Select<UVariant>()
                 .Where(Columns.Playground, settings.UsePlayground)
                 .Where(Columns.SubSubWawiArtId, -1)
                 .Where(Columns.ShopId, shop.Id)
@@ -1554,12 +1554,12 @@ namespace Draderel.Common.Database.Unicorn
                 .Where(Columns.Error, ErrorValue.AssertError);
 
             if (artikel != null)
-                action1.Where(Columns.WawiArtId, artikel.WawiId);
+                selectAction.Where(Columns.WawiArtId, artikel.WawiId);
 
-            action1.WhereRaw("AND (", Columns.Message, "IS NOT NULL")
+            selectAction.WhereRaw("AND (", Columns.Message, "IS NOT NULL")
                 .WhereRaw("AND", Columns.Message, "!= '')");
 
-            var uVariants = action1.Execute();
+            var uVariants = selectAction.Execute();
 
             return uVariants;
         }
