@@ -153,8 +153,8 @@ namespace Draderel.Common.Settings
         public List<BestandsstaffelungStep> BestandsstaffelungSteps { get { return GetListSetting("BestandsstaffelungSteps").Cast<BestandsstaffelungStep>().ToList(); } set { SetListSetting("BestandsstaffelungSteps", value?.Cast<object>().ToList()); } }
 
         // Threads, CPU and RAM limits (defaults as in ProcessUtilsSettings and CoreServiceProxy)
-        public long ThreadCount { get { return GetIntSetting("ThreadCount", 8); } set { SetSetting("ThreadCount", value); } }
-        public long UploadThreadCount { get { return GetIntSetting("UploadThreadCount", 3); } set { SetSetting("UploadThreadCount", value); } }
+        public long ThreadCount { get { return GetIntSetting("ThreadCount", ProcessUtilsSettings.DefaultThreadCount); } set { SetSetting("ThreadCount", value); } }
+        public long UploadThreadCount { get { return GetIntSetting("UploadThreadCount", ProcessUtilsSettings.DefaultUploadThreadCount); } set { SetSetting("UploadThreadCount", value); } }
         public ThrottleType ThrottleAction { get { return GetEnumSetting<ThrottleType>("ThrottleAction"); } set { SetSetting("ThrottleAction", value); } }
         public bool PriorityChange { get { return GetBoolSetting("PriorityChange"); } set { SetSetting("PriorityChange", value); } }
         public bool UseOpenHardwareMonitorInsteadOfWMI { get { return GetBoolSetting("UseOpenHardwareMonitorInsteadOfWMI"); } set { SetSetting("UseOpenHardwareMonitorInsteadOfWMI", value); } }
