@@ -16,8 +16,8 @@ namespace Draderel.Common.Database.Unicorn
 
   public sealed class UArtikel : UnicornTable
   {
-    public const int ErrorRetryTresholdDay = 3;
-    public const int ErrorRetryTresholdRemoveSchedule = 8;
+    public const int ErrorRetryThresholdDay = 3;
+    public const int ErrorRetryThresholdRemoveSchedule = 8;
     public UArtikel()
       : base(typeof(Columns))
     {
@@ -1538,12 +1538,12 @@ namespace Draderel.Common.Database.Unicorn
         uArtikel =>
         {
           // The action kept after an error. With the same message and more than
-          // ErrorRetryTresholdRemoveSchedule (8) errors, it is None, so the record is no longer
+          // ErrorRetryThresholdRemoveSchedule (8) errors, it is None, so the record is no longer
           // picked up. Otherwise the pending action is kept, quick mods are widened to Mod, and
           // Add is used when there was no action or setAdd is set.
           action =
           message.Equals(uArtikel.Message ?? string.Empty) &&
-          uArtikel.ErrorCount > ErrorRetryTresholdRemoveSchedule
+          uArtikel.ErrorCount > ErrorRetryThresholdRemoveSchedule
             ? ActionValue.None
             : uArtikel.Action != ActionValue.None && !setAdd
               ? uArtikel.Action != ActionValue.ModQuick && uArtikel.Action != ActionValue.ModQuickPrio
@@ -1590,7 +1590,7 @@ namespace Draderel.Common.Database.Unicorn
                 uArtikel.ErrorCount += 1;
 
                 // Extra suppress for several errors
-                if (uArtikel.ErrorCount > ErrorRetryTresholdDay)
+                if (uArtikel.ErrorCount > ErrorRetryThresholdDay)
                 {
                   uArtikel.SuppressUntil = DateTime.Now.AddDays(1);
                 }
@@ -1602,7 +1602,7 @@ namespace Draderel.Common.Database.Unicorn
                 if (((uArtikel.ErrorCodes != null && uArtikel.ErrorCodes.Count > 0) || uArtikel.Message.HasContent()) &&
                     settings.MailWarningActive &&
                     (uArtikel.ErrorCount >= settings.MailWarningTreshold ||
-                    uArtikel.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                    uArtikel.ErrorCount >= ErrorRetryThresholdRemoveSchedule))
                 {
                   addReportFlag = true;
                 }
@@ -1728,7 +1728,7 @@ namespace Draderel.Common.Database.Unicorn
               // becomes Mod.
               uArtikelNew.Action =
               message.Equals(uArtikelNew.Message ?? string.Empty) &&
-              uArtikelNew.ErrorCount > ErrorRetryTresholdRemoveSchedule
+              uArtikelNew.ErrorCount > ErrorRetryThresholdRemoveSchedule
                 ? ActionValue.None
                 : uArtikelNew.Action != ActionValue.None &&
                     uArtikelNew.Action != ActionValue.ModQuick &&
@@ -1754,7 +1754,7 @@ namespace Draderel.Common.Database.Unicorn
                     uArtikelNew.ErrorCount += 1;
 
                     // Extra suppress for several errors
-                    if (uArtikelNew.ErrorCount > ErrorRetryTresholdDay)
+                    if (uArtikelNew.ErrorCount > ErrorRetryThresholdDay)
                     {
                       uArtikelNew.SuppressUntil = DateTime.Now.AddDays(1);
                     }
@@ -1765,7 +1765,7 @@ namespace Draderel.Common.Database.Unicorn
                       var settings = SettingsConnector.LoadSettings(unicorn);
                       if (settings.MailWarningActive &&
                           (uArtikelNew.ErrorCount >= settings.MailWarningTreshold ||
-                           uArtikelNew.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                           uArtikelNew.ErrorCount >= ErrorRetryThresholdRemoveSchedule))
                       {
                         addReportFlag = true;
                       }
@@ -1926,7 +1926,7 @@ namespace Draderel.Common.Database.Unicorn
         {
           uArtikel.Action =
             message.Equals(uArtikel.Message ?? string.Empty) &&
-            uArtikel.ErrorCount > ErrorRetryTresholdRemoveSchedule
+            uArtikel.ErrorCount > ErrorRetryThresholdRemoveSchedule
               ? ActionValue.None
               : uArtikel.Action != ActionValue.None && !setAdd
                 ? uArtikel.Action != ActionValue.ModQuick && uArtikel.Action != ActionValue.ModQuickPrio
@@ -1967,7 +1967,7 @@ namespace Draderel.Common.Database.Unicorn
                 uArtikel.ErrorCount += 1;
 
                 // Extra suppress for several errors
-                if (uArtikel.ErrorCount > ErrorRetryTresholdDay)
+                if (uArtikel.ErrorCount > ErrorRetryThresholdDay)
                 {
                   uArtikel.SuppressUntil = DateTime.Now.AddDays(1);
                 }
@@ -1978,7 +1978,7 @@ namespace Draderel.Common.Database.Unicorn
                   var settings = SettingsConnector.LoadSettings(unicorn);
                   if (settings.MailWarningActive &&
                       (uArtikel.ErrorCount >= settings.MailWarningTreshold ||
-                       uArtikel.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                       uArtikel.ErrorCount >= ErrorRetryThresholdRemoveSchedule))
                   {
                     addReportFlag = true;
                   }
