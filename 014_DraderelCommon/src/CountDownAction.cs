@@ -14,7 +14,7 @@ namespace Draderel.Common
 
         public int MinSuccessLimit { get; private set; }
 
-        public int SuccessedCallbacks { get; private set; }
+        public int SucceededCallbacks { get; private set; }
 
         public bool Armed { get; private set; }
 
@@ -63,10 +63,10 @@ namespace Draderel.Common
         {
             if (success)
             {
-                this.SuccessedCallbacks++;
+                this.SucceededCallbacks++;
             }
             if (this.Armed && this.Count == 0 &&
-                this.SuccessedCallbacks >= this.MinSuccessLimit)
+                this.SucceededCallbacks >= this.MinSuccessLimit)
             {
                 // Runs while the lock is held. If a later CountUp and CountDown bring the count
                 // back to 0, the action can run again.

@@ -17,7 +17,7 @@ namespace Draderel.Common
         private ArtikelBild artikelBild = new ArtikelBild();
         #endregion
 
-        #region Initialzation
+        #region Initialization
         public ImageResizer(ArtikelBild artikelBild, int newSize)
         {
             this.artikelBild = artikelBild;

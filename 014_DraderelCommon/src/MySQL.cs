@@ -160,8 +160,8 @@ namespace Draderel.Common
             // numeric code.
             if (needle.Any(char.IsDigit))
             {
-                var tempDict = search("EAN", needle);
-                foreach (var item in tempDict)
+                var eanMatches = search("EAN", needle);
+                foreach (var item in eanMatches)
                 {
                     if (!tempResult.ContainsKey(item.Key))
                     {
@@ -170,8 +170,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict2 = search("MPN", needle);
-            foreach (var item in tempDict2)
+            var mpnMatches = search("MPN", needle);
+            foreach (var item in mpnMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -179,8 +179,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict3 = search("ArtNr", needle);
-            foreach (var item in tempDict3)
+            var artNrMatches = search("ArtNr", needle);
+            foreach (var item in artNrMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -188,8 +188,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict4 = search("Artikelname", needle);
-            foreach (var item in tempDict4)
+            var artikelnameMatches = search("Artikelname", needle);
+            foreach (var item in artikelnameMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -197,8 +197,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict5 = search("Kategorie", needle);
-            foreach (var item in tempDict5)
+            var kategorieMatches = search("Kategorie", needle);
+            foreach (var item in kategorieMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -206,8 +206,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict6 = search("Suchbegriffe", needle);
-            foreach (var item in tempDict6)
+            var suchbegriffeMatches = search("Suchbegriffe", needle);
+            foreach (var item in suchbegriffeMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -600,8 +600,8 @@ namespace Draderel.Common
             // searched directly above.
             if (!plattform.ToLower().Equals(sourcePlattform))
             {
-                var rakkutenResults = getForeignCategories(plattform.ToLower(), sourcePlattform, searchstring);
-                foreach (var res in rakkutenResults)
+                var rakutenResults = getForeignCategories(plattform.ToLower(), sourcePlattform, searchstring);
+                foreach (var res in rakutenResults)
                 {
                     searchResults.Add(res);
                 }

@@ -306,10 +306,10 @@ namespace Draderel.Common
                 var instancenames = swKey.GetSubKeyNames();
                 foreach(var folder in instancenames)
                 {
-                    var idnt = Convert.ToInt32(folder.ExtractDigitsToInt());
-                    if(idnt > last)
+                    var instanceNumber = Convert.ToInt32(folder.ExtractDigitsToInt());
+                    if(instanceNumber > last)
                     {
-                        last = idnt;
+                        last = instanceNumber;
                     }
                 }
             }

@@ -1506,18 +1506,18 @@ namespace Draderel.Common.Database
             {
                 detector.Enter();
                 DateTime timeStamp = DateTime.Now;
-                bool succeded = true;
+                bool succeeded = true;
                 command = CreatePreparedCommand(action);
                 command.CommandTimeout = this.connection.Login.CommandTimeout;
                 try
                 {
                     SqlDataReader reader = command.ExecuteReader();
                     int count = 0;
-                    while (succeded && reader.Read() && count++ < action.MaximumResultCount)
+                    while (succeeded && reader.Read() && count++ < action.MaximumResultCount)
                     {
                         var obj = new From { TimeStamp = timeStamp };
                         SetValues(obj, reader, action.ColumnNr);
-                        succeded = onItem(obj);
+                        succeeded = onItem(obj);
                     }
                     reader.Close();
                     ExceptionUtils.DoCatched(() => { command.Dispose(); });

@@ -356,7 +356,7 @@ namespace Draderel.Common.Upload
         /// Reports the error to the caller and then marks this task finished, handing back the next
         /// task in the chain.
         /// </summary>
-        public override IUploadTask HandleExeption(Exception e)
+        public override IUploadTask HandleException(Exception e)
         {
             _onError(e);
             

@@ -4,7 +4,7 @@ using Draderel.Common.Database.Unicorn;
 namespace Draderel.Common.Upload
 {
     /// <summary>
-    /// Write returns whether bytes were accepted. Finish and HandleExeption return an IUploadTask,
+    /// Write returns whether bytes were accepted. Finish and HandleException return an IUploadTask,
     /// the task to continue with.
     /// </summary>
     public interface IUploadTask : ILifecycle
@@ -12,6 +12,6 @@ namespace Draderel.Common.Upload
         bool Finished { get; }
         bool Write(int bytes);
         IUploadTask Finish(UShop uShop);
-        IUploadTask HandleExeption(Exception e);
+        IUploadTask HandleException(Exception e);
     }
 }

@@ -5,7 +5,7 @@ using Draderel.Common.Database.Unicorn;
 namespace Draderel.Common.Upload
 {
     /// <summary>
-    /// A node in a singly linked chain of upload tasks; Finish and HandleExeption return the next
+    /// A node in a singly linked chain of upload tasks; Finish and HandleException return the next
     /// node to run.
     /// </summary>
     public abstract class LinkedUploadTask : IUploadTask, ILifecycle, IDisposable
@@ -48,7 +48,7 @@ namespace Draderel.Common.Upload
             return NextTask;
         }
 
-        public virtual IUploadTask HandleExeption(Exception e)
+        public virtual IUploadTask HandleException(Exception e)
         {
             return NextTask;
         }

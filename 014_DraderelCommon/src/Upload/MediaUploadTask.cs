@@ -440,7 +440,7 @@ namespace Draderel.Common.Upload
             return false;
         }
 
-        public override IUploadTask HandleExeption(Exception e)
+        public override IUploadTask HandleException(Exception e)
         {
             onError(e);
             return Finish(new UShop());

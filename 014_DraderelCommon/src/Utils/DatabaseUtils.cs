@@ -107,7 +107,7 @@ namespace Draderel.Common.Utils
         /// in the process and is never locked.
         /// </summary>
         private static Dictionary<string, long> hostWaitTime = new Dictionary<string, long>();
-        private static bool waitTimeInitalLoadet = false;
+        private static bool waitTimeInitialLoaded = false;
         private static DateTime lastHostWaitTimeSync;
         /// <summary>
         /// Stays empty until this process has written a level itself. After that it is read again
@@ -118,7 +118,7 @@ namespace Draderel.Common.Utils
         {
             get
             {
-                if (!waitTimeInitalLoadet) return new Dictionary<string, long>();
+                if (!waitTimeInitialLoaded) return new Dictionary<string, long>();
 
                 if (lastHostWaitTimeSync < DateTime.Now.AddSeconds(-5))
                 {
@@ -151,7 +151,7 @@ namespace Draderel.Common.Utils
 
                 try
                 {
-                    waitTimeInitalLoadet = true;
+                    waitTimeInitialLoaded = true;
                     hostWaitTime = value;
 
                     lastHostWaitTimeSync = DateTime.Now;
@@ -225,7 +225,7 @@ namespace Draderel.Common.Utils
                     // configured cooldown.
                     var newWaitTime = (int)GetWaitTime(waitLevel);
 
-                    waitTimeInitalLoadet = true;
+                    waitTimeInitialLoaded = true;
 
                     if (!hostWaitTime.ContainsKey(login.Instance))
                     {

@@ -60,15 +60,15 @@ namespace Draderel.Common.Utils
                     // "ApplicationVersion".
                     var settingRegistryValue = GetValueFromRegistry(key.Equals("Version") ? "ApplicationVersion" : key);
 
-                    var repireValue = TextUtils.HasContent(settingRegistryValue)
+                    var repairValue = TextUtils.HasContent(settingRegistryValue)
                         ? settingRegistryValue
                         : defaultValue;
 
-                    UEinstellungen.SetSettingValue(unicorn, key, repireValue);
+                    UEinstellungen.SetSettingValue(unicorn, key, repairValue);
 
                     // Empty defaults are still written, but they are not logged.
-                    if (repireValue != null && TextUtils.HasContent(repireValue))
-                        Log.Info("Successfully repaired database setting {0}: {1}", key, repireValue);
+                    if (repairValue != null && TextUtils.HasContent(repairValue))
+                        Log.Info("Successfully repaired database setting {0}: {1}", key, repairValue);
                 }
             }, new UnicornLogin());
         }
@@ -91,14 +91,14 @@ namespace Draderel.Common.Utils
 
                 RegistryAccess registry = RegistryAccess.Get(true);
 
-                var repireValue = TextUtils.HasContent(settingsDatabaseValue)
+                var repairValue = TextUtils.HasContent(settingsDatabaseValue)
                     ? settingsDatabaseValue
                     : defaultValue;
 
-                registry[key.Equals("Version") ? "ApplicationVersion" : key] = repireValue;
+                registry[key.Equals("Version") ? "ApplicationVersion" : key] = repairValue;
 
-                if (repireValue != null && TextUtils.HasContent(repireValue))
-                    Log.Info("Successfully repaired registry setting {0}: {1}", key, repireValue);
+                if (repairValue != null && TextUtils.HasContent(repairValue))
+                    Log.Info("Successfully repaired registry setting {0}: {1}", key, repairValue);
                     
             }
         }

@@ -207,7 +207,7 @@ namespace Draderel.Common.Utils
 
         #region RAM and CPU write access
 
-        private static void IncreaseCpuUsage(bool increasePriority = true, int cpuTrottleWaitTimeChange = -50)
+        private static void IncreaseCpuUsage(bool increasePriority = true, int cpuThrottleWaitTimeChange = -50)
         {
             //load user priority settings
 
@@ -276,9 +276,9 @@ namespace Draderel.Common.Utils
             {
                 // The throttle wait time never goes below zero. A step that would make it negative
                 // is skipped completely instead of being clamped.
-                if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuTrottleWaitTimeChange >= 0)
+                if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuThrottleWaitTimeChange >= 0)
                 {
-                    ProcessUtilsSettings.CpuThrottleWaitTime += cpuTrottleWaitTimeChange;
+                    ProcessUtilsSettings.CpuThrottleWaitTime += cpuThrottleWaitTimeChange;
                     Log.ReleaseVerbose("Set cpu throttle wait time to {0}", ProcessUtilsSettings.CpuThrottleWaitTime);
                 }
             }
@@ -305,9 +305,9 @@ namespace Draderel.Common.Utils
         /// This starts one minute in the past, so the first DecreaseCpuUsage call always passes the
         /// 4 second gate.
         /// </summary>
-        private static System.DateTime lastDescreaseCpuUsage = DateTime.Now.AddMinutes(-1);
+        private static System.DateTime lastDecreaseCpuUsage = DateTime.Now.AddMinutes(-1);
         private static object decreaseCpuUsageLocker = new object();
-        private static void DecreaseCpuUsage(bool decreasePriority = true, int cpuTrottleWaitTimeChange = 50)
+        private static void DecreaseCpuUsage(bool decreasePriority = true, int cpuThrottleWaitTimeChange = 50)
         {
             lock (decreaseCpuUsageLocker)
             {
@@ -315,9 +315,9 @@ namespace Draderel.Common.Utils
                 // ShutdownCore check followed by a normal throttle can call this several times in
                 // a row, and without the gate each call would lower the priority and add to the
                 // wait time again.
-                if (lastDescreaseCpuUsage > DateTime.Now.AddSeconds(-4))
+                if (lastDecreaseCpuUsage > DateTime.Now.AddSeconds(-4))
                     return;
-                lastDescreaseCpuUsage = DateTime.Now;
+                lastDecreaseCpuUsage = DateTime.Now;
 
 
                 //load user priority settings
@@ -382,9 +382,9 @@ namespace Draderel.Common.Utils
 
                 try
                 {
-                    if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuTrottleWaitTimeChange >= 0)
+                    if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuThrottleWaitTimeChange >= 0)
                     {
-                        ProcessUtilsSettings.CpuThrottleWaitTime += cpuTrottleWaitTimeChange;
+                        ProcessUtilsSettings.CpuThrottleWaitTime += cpuThrottleWaitTimeChange;
                         Log.ReleaseVerbose("Set cpu throttle wait time to {0}", ProcessUtilsSettings.CpuThrottleWaitTime);
                     }
                 }

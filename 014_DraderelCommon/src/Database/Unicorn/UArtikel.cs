@@ -1292,7 +1292,7 @@ namespace Draderel.Common.Database.Unicorn
             uArtikel.ArtNr = null;
             uArtikel.ShopArtId = null;
             UMapping.DeleteMapping(unicorn, shop, artikel);
-            UArtikel.DeleteSubojects(unicorn, shop, artikel);
+            UArtikel.DeleteSubobjects(unicorn, shop, artikel);
           }
 
           if (action != ActionValue.None)
@@ -1471,10 +1471,10 @@ namespace Draderel.Common.Database.Unicorn
     public static void Error(DatabaseConnector unicorn, UShop shop, Artikel artikel, ErrorValue error, string message, List<long> errorCodes, bool setAdd = false)
     {
       // make sure the suppressuntil date is filled if error is MarketplaceError
-      DateTime? suppressUnitl = null;
+      DateTime? suppressUntil = null;
       if (error == ErrorValue.MarketplaceError)
       {
-        suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+        suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
       }
 
       // A single code of -1 marks an unrecognised error. If the message text matches a known
@@ -1490,7 +1490,7 @@ namespace Draderel.Common.Database.Unicorn
           message = itemError.Message;
           errorCodes.Clear();
           errorCodes.Add(itemError.Code);
-          suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+          suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
         }
       }
 
@@ -1567,7 +1567,7 @@ namespace Draderel.Common.Database.Unicorn
                 string.Empty :
                 $"{nameof(UArtikel)}.{nameof(Error)}, {nameof(UArtikel.ErrorType)} = {error}";
           uArtikel.ErrorType = error;
-          uArtikel.SuppressUntil = suppressUnitl;
+          uArtikel.SuppressUntil = suppressUntil;
           uArtikel.ErrorCodes = errorCodes;
           uArtikel.LastCheck = artikel.LastCheck ?? DateTime.Now;
           uArtikel.LastProcess = DateTime.Now;
@@ -1865,10 +1865,10 @@ namespace Draderel.Common.Database.Unicorn
     public static void Error(DatabaseConnector unicorn, UShop shop, Artikel artikel, MappingObject subObject, ErrorValue error, string message, List<long> errorCodes = null, bool setAdd = false)
     {
       // make sure the suppressuntil date is filled if error is MarketplaceError
-      DateTime? suppressUnitl = null;
+      DateTime? suppressUntil = null;
       if (error == ErrorValue.MarketplaceError)
       {
-        suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+        suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
       }
 
       if (errorCodes != null &&
@@ -1881,7 +1881,7 @@ namespace Draderel.Common.Database.Unicorn
           message = itemError.Message;
           errorCodes.Clear();
           errorCodes.Add(itemError.Code);
-          suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+          suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
         }
       }
 
@@ -1947,7 +1947,7 @@ namespace Draderel.Common.Database.Unicorn
                 string.Empty :
                 $"{nameof(UArtikel)}.{nameof(Error)}, {nameof(UArtikel.ErrorType)} = {error}";
           uArtikel.ErrorType = error;
-          uArtikel.SuppressUntil = suppressUnitl;
+          uArtikel.SuppressUntil = suppressUntil;
           uArtikel.ErrorCodes = errorCodes;
           uArtikel.LastCheck = artikel.LastCheck ?? DateTime.Now;
           uArtikel.LastProcess = DateTime.Now;
@@ -2209,7 +2209,7 @@ namespace Draderel.Common.Database.Unicorn
     /// <summary>
     /// Deletes only sub-item records; the main article row stays.
     /// </summary>
-    public static void DeleteSubojects(DatabaseConnector unicorn, UShop shop, Artikel artikel)
+    public static void DeleteSubobjects(DatabaseConnector unicorn, UShop shop, Artikel artikel)
     {
       unicorn.Delete<UArtikel>()
               .Where(Columns.ShopId, shop.Id)
@@ -3561,7 +3561,7 @@ namespace Draderel.Common.Database.Unicorn
     /// True when the requested action no longer has any effect: Del or Inactive on a record that is
     /// not uploaded, Add on one that is, and every mod.
     /// </summary>
-    public static bool ActionNotNeedetAnymore(DatabaseConnector unicorn, UShop shop, Artikel artikel, ActionValue action)
+    public static bool ActionNotNeededAnymore(DatabaseConnector unicorn, UShop shop, Artikel artikel, ActionValue action)
     {
       var uArtikel = GetOrCreate(unicorn, shop, artikel);
       if (uArtikel == null)

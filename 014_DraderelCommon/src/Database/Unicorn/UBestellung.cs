@@ -187,13 +187,13 @@ namespace Draderel.Common.Database.Unicorn
         /// Order matters: Send is written first, then finishing depends on the paid state of the
         /// passed order, not the stored row.
         /// </summary>
-        public static void SetSend(DatabaseConnector unicorn, UShop shop, Bestellung bestellung, bool value, bool withTackingId)
+        public static void SetSend(DatabaseConnector unicorn, UShop shop, Bestellung bestellung, bool value, bool withTrackingId)
         {
             Set(unicorn, shop, bestellung, Columns.Send, value);
 
             // The tracking flag takes the same value as Send, so passing false with a tracking id
             // clears tracking too.
-            if (withTackingId)
+            if (withTrackingId)
                 Set(unicorn, shop, bestellung, Columns.Tracking, value);
 
             // Paid plus sent completes the order; either paid property counts.
@@ -595,11 +595,11 @@ namespace Draderel.Common.Database.Unicorn
                     }
                 }
 
-                var toSetCancled = unicorn.Select<UBestellung>().Where(Columns.Finished, false).Where(Columns.Canceled, true).Execute();
+                var toSetCanceled = unicorn.Select<UBestellung>().Where(Columns.Finished, false).Where(Columns.Canceled, true).Execute();
 
-                if (toSetCancled != null)
+                if (toSetCanceled != null)
                 {
-                    foreach (var uBestellung in toSetCancled)
+                    foreach (var uBestellung in toSetCanceled)
                     {
                         try
                         {

@@ -221,11 +221,11 @@ namespace Draderel.Common.Database.Unicorn {
         public static int CreateUniqueId(DatabaseConnector unicorn) {
             int result;
             lock (UniqueIdLock) {
-                var uniqieId = unicorn.Select<UEinstellungen>().Where(Columns.Group, "Global").Where(Columns.Key, "UniqueId").ExecuteFirst() ?? new UEinstellungen {Group = "Global", Key = "UniqueId"};
-                result = uniqieId.Value.CatchParseErrors<int>(int.Parse);
-                uniqieId.Value = (result + 1).ToString();
-                unicorn.Save(uniqieId);
-                ExceptionUtils.DoCatched(() => uniqieId = null, false);
+                var uniqueId = unicorn.Select<UEinstellungen>().Where(Columns.Group, "Global").Where(Columns.Key, "UniqueId").ExecuteFirst() ?? new UEinstellungen {Group = "Global", Key = "UniqueId"};
+                result = uniqueId.Value.CatchParseErrors<int>(int.Parse);
+                uniqueId.Value = (result + 1).ToString();
+                unicorn.Save(uniqueId);
+                ExceptionUtils.DoCatched(() => uniqueId = null, false);
             }
             return result;
         }

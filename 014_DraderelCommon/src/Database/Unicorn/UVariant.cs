@@ -674,10 +674,10 @@ namespace Draderel.Common.Database.Unicorn
 
         public static void Error(DatabaseConnector unicorn, UShop shop, VakoArtikel vako, ErrorValue error, string message, List<long> errorCodes, bool setAdd = false)
         {           
-            DateTime? suppressUnitl = null;
+            DateTime? suppressUntil = null;
             if (error == ErrorValue.MarketplaceError && !setAdd)
             {
-                suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+                suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
             }
 
             bool noRetry = false;
@@ -731,7 +731,7 @@ namespace Draderel.Common.Database.Unicorn
                 // Once the same message has come back more than 3 times, the row waits a full day.
                 // Otherwise it uses the shop's normal pause, which only applies to
                 // MarketplaceError without setAdd, and is null in every other case.
-                uVariant.SuppressUntil = sameMessage && uVariant.ErrorCount > 3 ? DateTime.Now.AddDays(1) : suppressUnitl;
+                uVariant.SuppressUntil = sameMessage && uVariant.ErrorCount > 3 ? DateTime.Now.AddDays(1) : suppressUntil;
                 // The count grows only while the message stays identical. Any new text resets it
                 // to 1. Example: the same text seen on counts 0, 1, 2, 3, 4 gives a one-day pause
                 // from the fifth call onward, and the action cleared from the eighth.
@@ -761,10 +761,10 @@ namespace Draderel.Common.Database.Unicorn
 
         public static void Error(DatabaseConnector unicorn, UShop shop, VakoArtikel vako, MappingObject subObject, ErrorValue error, string message, List<long> errorCodes, bool setAdd = false)
         {
-            DateTime? suppressUnitl = null;
+            DateTime? suppressUntil = null;
             if (error == ErrorValue.MarketplaceError && !setAdd)
             {
-                suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+                suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
             }
 
             bool noRetry = false;
@@ -807,7 +807,7 @@ namespace Draderel.Common.Database.Unicorn
                     (error == ErrorValue.AssertError || noRetry ? StatusValue.Expired : StatusValue.Scheduled);
                 uVariant.ErrorType = error;
                 uVariant.Message = message;
-                uVariant.SuppressUntil = sameMessage && uVariant.ErrorCount > 3 ? DateTime.Now.AddDays(1) : suppressUnitl;
+                uVariant.SuppressUntil = sameMessage && uVariant.ErrorCount > 3 ? DateTime.Now.AddDays(1) : suppressUntil;
                 uVariant.ErrorCount = sameMessage ? uVariant.ErrorCount + 1 : 1;
                 uVariant.ErrorCodes = errorCodes;
                 uVariant.LastCheck = vako.LastCheck ?? DateTime.Now;
@@ -2480,42 +2480,42 @@ namespace Draderel.Common.Database.Unicorn
                     foreach (var perShopKeyValuePair in perShopDictionary)
                     {
                         var perShopKey = perShopKeyValuePair.Key;
-                        var perShopDictionary2 = new Dictionary<long, List<UVariant>>();
+                        var perVakoDictionary = new Dictionary<long, List<UVariant>>();
 
                         foreach (var uVariant in perShopKeyValuePair.Value)
                         {
-                            if (!perShopDictionary2.ContainsKey(uVariant.WawiArtId))
+                            if (!perVakoDictionary.ContainsKey(uVariant.WawiArtId))
                             {
-                                perShopDictionary2.Add(uVariant.WawiArtId, new List<UVariant>());
+                                perVakoDictionary.Add(uVariant.WawiArtId, new List<UVariant>());
                             }
                             
-                            perShopDictionary2[uVariant.WawiArtId].Add(uVariant);
+                            perVakoDictionary[uVariant.WawiArtId].Add(uVariant);
                         }
 
-                        if (perShopDictionary2.Count == 0)
+                        if (perVakoDictionary.Count == 0)
                             continue;
 
                         // vakoartikel level
-                        foreach (var perVakoKeyValuePair in perShopDictionary2)
+                        foreach (var perVakoKeyValuePair in perVakoDictionary)
                         {
                             var perVakoKey = perVakoKeyValuePair.Key;
-                            var perShopDictionary3 = new Dictionary<long, List<UVariant>>();
+                            var perEigenDictionary = new Dictionary<long, List<UVariant>>();
 
                             foreach (var uVariant in perVakoKeyValuePair.Value)
                             {
-                                if (!perShopDictionary3.ContainsKey(uVariant.SubWawiArtId))
+                                if (!perEigenDictionary.ContainsKey(uVariant.SubWawiArtId))
                                 {
-                                    perShopDictionary3.Add(uVariant.SubWawiArtId, new List<UVariant>());
+                                    perEigenDictionary.Add(uVariant.SubWawiArtId, new List<UVariant>());
                                 }
 
-                                perShopDictionary3[uVariant.SubWawiArtId].Add(uVariant);
+                                perEigenDictionary[uVariant.SubWawiArtId].Add(uVariant);
                             }
 
-                            if (perShopDictionary3.Count == 0)
+                            if (perEigenDictionary.Count == 0)
                                 continue;
 
                             // eigenschafts level
-                            foreach (var perEigenKeyValuePair in perShopDictionary3)
+                            foreach (var perEigenKeyValuePair in perEigenDictionary)
                             {
                                 var perEigenKey = perEigenKeyValuePair.Key;
                                 var finished = new List<UVariant>();
