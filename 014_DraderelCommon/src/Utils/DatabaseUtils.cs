@@ -65,7 +65,7 @@ namespace Draderel.Common.Utils
             High = 50,
             Critical = 500
         }
-        private static bool userLimitsLoadet;
+        private static bool userLimitsLoaded;
 
         /// <summary>
         /// Loads the limits only once per process. The flag is set only after every value has
@@ -76,7 +76,7 @@ namespace Draderel.Common.Utils
         {
             try
             {
-                if (userLimitsLoadet) return;
+                if (userLimitsLoaded) return;
 
                 var connector = new DatabaseConnector();
                 connector.Connect(new UnicornLogin(), false);
@@ -94,7 +94,7 @@ namespace Draderel.Common.Utils
 
                 connector.Disconnect();
 
-                userLimitsLoadet = true;
+                userLimitsLoaded = true;
             }
             catch (Exception ex)
             {

@@ -26,7 +26,7 @@ namespace Draderel.Common.Utils
         {
             // The limits are loaded once per process, on the first success. On failure the flag
             // stays false, so every later check retries the load.
-            if (!userLimitsLoadet)
+            if (!userLimitsLoaded)
             {
                 try
                 {
@@ -48,7 +48,7 @@ namespace Draderel.Common.Utils
                     // closed here.
                     databaseC.Disconnect();
 
-                    userLimitsLoadet = true;
+                    userLimitsLoaded = true;
                 }
                 catch (Exception)
                 {
@@ -85,7 +85,7 @@ namespace Draderel.Common.Utils
                 return CurrentProcess.Id;
             }
         }
-        private static bool userLimitsLoadet = false;
+        private static bool userLimitsLoaded = false;
         private static ThreadCountChange delayedThreadCountChange = ThreadCountChange.None;
 
         #endregion
