@@ -99,8 +99,8 @@ namespace Draderel.Common.Utils
             {
                 try
                 {
-                    long? num = ProcessUtils.ramCompleteMb;
-                    if (!num.HasValue)
+                    long? cachedRamMb = ProcessUtils.ramCompleteMb;
+                    if (!cachedRamMb.HasValue)
                     {
                         try
                         {
@@ -113,10 +113,10 @@ namespace Draderel.Common.Utils
                         {
                         }
                     }
-                    num = ProcessUtils.ramCompleteMb;
+                    cachedRamMb = ProcessUtils.ramCompleteMb;
                     // If total RAM cannot be read, 4096 MB is assumed. Percent calculations then
                     // still divide by a positive number.
-                    return num.HasValue ? num.GetValueOrDefault() : 4096;
+                    return cachedRamMb.HasValue ? cachedRamMb.GetValueOrDefault() : 4096;
                 }
                 catch (Exception)
                 {
