@@ -1,5 +1,5 @@
 -- DRADEREL: the product's own tables, one guarded block per TableObject class of 014 (columns in registration order).
--- One batch, no GO; the schema repair of 004 Update.cs and 013 CoreService.5.cs reads these blocks line by line.
+-- One batch, no GO; the schema repair of 004 Update.cs and 013 CoreService.DatabaseUpdate.cs reads these blocks line by line.
 USE DRADEREL;
 
 IF NOT EXISTS (SELECT * FROM sysobjects WITH (NOLOCK) WHERE name = 'tArtikel')

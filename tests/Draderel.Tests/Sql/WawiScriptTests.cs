@@ -17,7 +17,7 @@ using Xunit;
 namespace Draderel.Tests.Sql
 {
 	/// <summary>
-	/// The scripts Core runs in every JTL-Wawi database (CoreService.6.cs ExecuteSqlFile), read as Core reads them: from its
+	/// The scripts Core runs in every JTL-Wawi database (CoreService.Setup.cs ExecuteSqlFile), read as Core reads them: from its
 	/// embedded resources. Each runs as one batch at every start, so it must parse, hold no GO and guard every statement;
 	/// the text inside each EXEC('...') is parsed as the batch the server makes of it.
 	/// </summary>
@@ -142,7 +142,7 @@ namespace Draderel.Tests.Sql
 			Assert.Equal(15, classes.Count);
 			foreach (var table in classes)
 				AssertCreated(table.TableName, Enumerable.Range(0, table.ColumnCount).Select(table.GetColumnName), table.GetType().Name);
-			// Raw SQL: VUnhandledWawiVersionUpdate.SetHandled, the procedures 018 Procedures/Unicorn.cs creates, CoreService.6.cs.
+			// Raw SQL: VUnhandledWawiVersionUpdate.SetHandled, the procedures 018 Procedures/Unicorn.cs creates, CoreService.Setup.cs.
 			AssertCreated("draderel_tWawiVersionHistory", new[] { "cVersion", "dInstallationDate", "bHandled" }, "VUnhandledWawiVersionUpdate");
 			AssertCreated("draderel_tShopDeletedArtikel", new[] { "kWawiId", "kShopId", "dDeletionDate" }, "draderel_spSetSpecificArticleShopInactive");
 			AssertCreated("draderel_tChangeCache", new[] { "cType", "cStatus" }, "CoreService.ExecuteSqlFile");
@@ -162,7 +162,7 @@ namespace Draderel.Tests.Sql
 				}
 			}
 			// The shipping trigger Core creates in logistics Wawis.
-			var versand = Regex.Match(RepoFile("013_DraderelCoreService/src/CoreService.6.cs"), @"EXEC (draderel_sp\w+) (.*)");
+			var versand = Regex.Match(RepoFile("013_DraderelCoreService/src/CoreService.Setup.cs"), @"EXEC (draderel_sp\w+) (.*)");
 			AssertCreated(versand.Groups[1].Value, Regex.Matches(versand.Groups[2].Value, @"@(\w+) =").Cast<Match>().Select(m => m.Groups[1].Value), "draderel_trVersand");
 
 			// Shop mode drops this one trigger by its bare name: the article trigger.

@@ -31,7 +31,7 @@ namespace Draderel.Core.Service
 
 	public partial class CoreService : ServiceExpander
 	{
-		// Set by StartTimers; the WorkOn*/OnLazy* steps (CoreService.9/.10) read them.
+		// Set by StartTimers; the WorkOn*/OnLazy* steps (CoreService.WorkOn/.ShopChecks) read them.
 		private ApplicationSettings appSettings;
 		private List<Task> serialAddTasks, parallelAddTasks, serialModTasks, parallelModTasks;
 		private TaskExecutor executorParallel, executorAddSerial, executorAddParallel, executorSetParallel, executorSetSerial, executorDetectStatus, executorUploadEan, executorUploadReport;
@@ -43,7 +43,7 @@ namespace Draderel.Core.Service
 			// A value of 0 or less turns off the timed restart of the process.
 			int autoCoreRestartIntervall = coreParameter.ServicesRestartIntervall;
 
-			// The closures of CoreService.8 run against this service.
+			// The closures of CoreService.Closures run against this service.
 			StartClosure start = new StartClosure { service = this };
 
 			try
