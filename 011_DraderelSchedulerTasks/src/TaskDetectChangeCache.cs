@@ -227,20 +227,20 @@ namespace Draderel.Scheduler.Tasks
                                     if (!OnlyQuickChanges)
                                     {
                                         ids = new List<long>();
-                                        var items2 = new Dictionary<Artikel, ActionValue>();
+                                        var fullItems = new Dictionary<Artikel, ActionValue>();
 
                                         try
                                         {
                                             // The full list is read only on non-quick runs, after
                                             // the quick list has been processed and finished.
-                                            items2 = TArtikelShop.GetFull(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger));
+                                            fullItems = TArtikelShop.GetFull(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger));
                                         }
                                         catch (Exception ex)
                                         {
                                             Log.Warning(ex);
                                         }
 
-                                        foreach (var item in items2)
+                                        foreach (var item in fullItems)
                                         {
                                             try
                                             {
@@ -567,18 +567,18 @@ namespace Draderel.Scheduler.Tasks
                                 if (!OnlyQuickChanges)
                                 {
                                     ids = new List<long>();
-                                    var items3 = new Dictionary<Artikel, ActionValue>();
+                                    var fullItems = new Dictionary<Artikel, ActionValue>();
 
                                     try
                                     {
-                                        items3 = VArtikel.GetAll(wawi);
+                                        fullItems = VArtikel.GetAll(wawi);
                                     }
                                     catch (Exception ex)
                                     {
                                         Log.Warning(ex);
                                     }
 
-                                    foreach (var item in items3)
+                                    foreach (var item in fullItems)
                                     {
                                         foreach (var shop in pair.Value)
                                         {
@@ -649,17 +649,17 @@ namespace Draderel.Scheduler.Tasks
                                     // list.
                                     VChangeCache.Delete(wawi, ids);
 
-                                    var items2 = new Dictionary<Kategorie, ActionValue>();
+                                    var kategorieItems = new Dictionary<Kategorie, ActionValue>();
 
                                     try
                                     {
-                                        items2 = VKategorie.GetAll(wawi);
+                                        kategorieItems = VKategorie.GetAll(wawi);
                                     }
                                     catch (Exception ex)
                                     {
                                         Log.Error(ex);
                                     }
-                                    foreach (var item in items2)
+                                    foreach (var item in kategorieItems)
                                     {
                                         foreach (var shop in pair.Value)
                                         {

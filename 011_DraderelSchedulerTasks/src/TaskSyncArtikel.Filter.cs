@@ -102,9 +102,9 @@ namespace Draderel.Scheduler.Tasks
 				});
 				// ToArray iterates over a snapshot, so the loop is unaffected if UpdateFromWawiId
 				// changes the category list.
-				foreach (Kategorie item2 in t.Kategorien.ToArray())
+				foreach (Kategorie kategorie in t.Kategorien.ToArray())
 				{
-					if (!item2.Aktiv && UKategorie.UpdateFromWawiId(unicorn, marketplace.Shop, item2))
+					if (!kategorie.Aktiv && UKategorie.UpdateFromWawiId(unicorn, marketplace.Shop, kategorie))
 					{
 						Log.Verbose("holla die waldfee!");
 					}
@@ -115,9 +115,9 @@ namespace Draderel.Scheduler.Tasks
 			if (t.Kategorien != null && t.Kategorien.Count > 0 && t.Aktiv)
 			{
 				t.MultiAktiv.ValueWawi = false;
-				foreach (Kategorie item3 in t.Kategorien)
+				foreach (Kategorie kategorie in t.Kategorien)
 				{
-					if (item3.Aktiv)
+					if (kategorie.Aktiv)
 					{
 						t.MultiAktiv.ValueWawi = true;
 						break;

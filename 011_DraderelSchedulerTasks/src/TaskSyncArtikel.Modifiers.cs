@@ -214,14 +214,14 @@ namespace Draderel.Scheduler.Tasks
 						}
 					}
 				}
-				catch(Exception ex1) {
-					Log.Warning(ex1);
+				catch(Exception ex) {
+					Log.Warning(ex);
 					// If removing disallowed languages fails, all marketplace languages are used.
 					allowedLanguages = marketplace.SupportedLanguages;
 				}
 			}
-			catch(Exception ex2) {
-				Log.Warning(ex2);
+			catch(Exception ex) {
+				Log.Warning(ex);
 				allowedLanguages = marketplace.SupportedLanguages;
 			}
 			CheckForInterruptFlag();
@@ -262,8 +262,8 @@ namespace Draderel.Scheduler.Tasks
 					}
 				}
 			}
-			catch(Exception ex1) {
-				Log.Error(ex1);
+			catch(Exception ex) {
+				Log.Error(ex);
 			}
 		}
 

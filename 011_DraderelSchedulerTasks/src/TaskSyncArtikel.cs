@@ -239,38 +239,38 @@ namespace Draderel.Scheduler.Tasks
                         }
 
                         var plain = string.Empty;
-                        var builder1 = new StringBuilder();
-                        builder1.AppendLine($"Sehr geehrter Anwender, sehr geehrte Anwenderin,");
-                        builder1.AppendLine(string.Format(string.Empty));
-                        builder1.AppendLine($"wir möchten Sie hiermit informieren, dass unicorn 2 den nachfolgenden Shop deaktiviert hat,");
-                        builder1.AppendLine($"da die Wawi Version zu alt, bzw. zu neu für unicorn 2 ist:");
-                        builder1.AppendLine(string.Format(string.Empty));
-                        builder1.AppendLine($"Marktplatz: {shop.Marketplace}, Shop: {shopSettings.ShopName}");
-                        builder1.AppendLine(string.Format(string.Empty));
-                        builder1.AppendLine($"Um den betroffenen Marktplatzshop weiterhin mit unicorn 2 abgleichen zu können,");
-                        builder1.AppendLine($"öffnen Sie die unicorn 2 Konfigurationsoberfläche und wählen den betroffenen Marktplatzshop links");
-                        builder1.AppendLine($"im Menü aus, um nähere Informationen zum updaten, bzw. downgraden der Wawi zu erhalten.");
-                        builder1.AppendLine(string.Format(string.Empty));
-                        builder1.AppendLine($"Hinweis: Wenn die Wawi Datenbank gehostet sein sollte, prüfen Sie bitte auch Ihre Internetverbindung,");
-                        builder1.AppendLine($"bzw. fragen Sie bei Ihrem Hoster nach ob es innerhalb der letzten 6 Stunden bekannte Probleme");
-                        builder1.AppendLine($"gegeben hat und leiten Sie ihm ggf. diese E-Mail weiter.");
-                        builder1.AppendLine(string.Format(string.Empty));
-                        builder1.AppendLine($"Mit freundlichen Grüßen");
-                        builder1.AppendLine($"und den besten Wünschen,");
-                        builder1.AppendLine(string.Format(string.Empty));
-                        builder1.AppendLine($"telmevik software");
-                        plain = builder1.ToString();
+                        var plainBuilder = new StringBuilder();
+                        plainBuilder.AppendLine($"Sehr geehrter Anwender, sehr geehrte Anwenderin,");
+                        plainBuilder.AppendLine(string.Format(string.Empty));
+                        plainBuilder.AppendLine($"wir möchten Sie hiermit informieren, dass unicorn 2 den nachfolgenden Shop deaktiviert hat,");
+                        plainBuilder.AppendLine($"da die Wawi Version zu alt, bzw. zu neu für unicorn 2 ist:");
+                        plainBuilder.AppendLine(string.Format(string.Empty));
+                        plainBuilder.AppendLine($"Marktplatz: {shop.Marketplace}, Shop: {shopSettings.ShopName}");
+                        plainBuilder.AppendLine(string.Format(string.Empty));
+                        plainBuilder.AppendLine($"Um den betroffenen Marktplatzshop weiterhin mit unicorn 2 abgleichen zu können,");
+                        plainBuilder.AppendLine($"öffnen Sie die unicorn 2 Konfigurationsoberfläche und wählen den betroffenen Marktplatzshop links");
+                        plainBuilder.AppendLine($"im Menü aus, um nähere Informationen zum updaten, bzw. downgraden der Wawi zu erhalten.");
+                        plainBuilder.AppendLine(string.Format(string.Empty));
+                        plainBuilder.AppendLine($"Hinweis: Wenn die Wawi Datenbank gehostet sein sollte, prüfen Sie bitte auch Ihre Internetverbindung,");
+                        plainBuilder.AppendLine($"bzw. fragen Sie bei Ihrem Hoster nach ob es innerhalb der letzten 6 Stunden bekannte Probleme");
+                        plainBuilder.AppendLine($"gegeben hat und leiten Sie ihm ggf. diese E-Mail weiter.");
+                        plainBuilder.AppendLine(string.Format(string.Empty));
+                        plainBuilder.AppendLine($"Mit freundlichen Grüßen");
+                        plainBuilder.AppendLine($"und den besten Wünschen,");
+                        plainBuilder.AppendLine(string.Format(string.Empty));
+                        plainBuilder.AppendLine($"telmevik software");
+                        plain = plainBuilder.ToString();
 
                         var html = string.Empty;
-                        var builder2 = new StringBuilder();
-                        builder2.AppendLine(
+                        var htmlBuilder = new StringBuilder();
+                        htmlBuilder.AppendLine(
                             $"wir möchten Sie hiermit informieren, dass unicorn 2 den nachfolgenden Shop deaktiviert hat, da die Wawi Version zu alt, bzw. zu neu für unicorn 2 ist:<br><br>");
-                        builder2.AppendLine(
+                        htmlBuilder.AppendLine(
                             $"Marktplatz: {shop.Marketplace}, Shop: {shopSettings.ShopName}<br><br>");
-                        builder2.AppendLine(
+                        htmlBuilder.AppendLine(
                             $"Um den betroffenen Marktplatzshop weiterhin mit unicorn 2 abgleichen zu können, öffnen Sie die unicorn 2 Konfigurationsoberfläche und wählen den betroffenen Marktplatzshop links im Menü aus, um nähere Informationen zum updaten, bzw. downgraden der Wawi zu erhalten.<br><br>");
-                        builder2.AppendLine($"Hinweis: Wenn die Wawi Datenbank gehostet sein sollte, prüfen Sie bitte auch Ihre Internetverbindung, bzw. fragen Sie bei Ihrem Hoster nach ob es innerhalb der letzten 6 Stunden bekannte Probleme gegeben hat und leiten Sie ihm ggf. diese E-Mail weiter.");
-                        html = builder2.ToString();
+                        htmlBuilder.AppendLine($"Hinweis: Wenn die Wawi Datenbank gehostet sein sollte, prüfen Sie bitte auch Ihre Internetverbindung, bzw. fragen Sie bei Ihrem Hoster nach ob es innerhalb der letzten 6 Stunden bekannte Probleme gegeben hat und leiten Sie ihm ggf. diese E-Mail weiter.");
+                        html = htmlBuilder.ToString();
 
                         // The first rule that matches chooses the receivers. A list separated by
                         // ';' keeps only the parts that contain '@'. A single address with '@' is

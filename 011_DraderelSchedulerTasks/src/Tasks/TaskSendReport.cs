@@ -238,12 +238,12 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                 foreach (var globalKnownError in globalKnownErrors)
                                 {
                                     var codesSort = new Dictionary<long, List<UArtikel>>();
-                                    foreach (var globalKnownErrors2 in globalKnownError.Value)
+                                    foreach (var codeArtikel in globalKnownError.Value)
                                     {
-                                        if (globalKnownErrors2.Key > 0 &&
-                                            globalKnownErrors2.Value != null && globalKnownErrors2.Value.Count > 0)
+                                        if (codeArtikel.Key > 0 &&
+                                            codeArtikel.Value != null && codeArtikel.Value.Count > 0)
                                         {
-                                            codesSort.Add(globalKnownErrors2.Key, globalKnownErrors2.Value);
+                                            codesSort.Add(codeArtikel.Key, codeArtikel.Value);
                                         }
                                     }
                                     if (codesSort.Count > 0)
@@ -339,21 +339,21 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                         // The flag stays true until the first shop with content
                                         // has been rendered. That shop's pane is marked active,
                                         // and if no shop produced anything, the run ends here.
-                                        var i = true;
-                                        string result2 = string.Empty;
+                                        var first = true;
+                                        string reportHtml = string.Empty;
                                         foreach (var uShop in uShops)
                                         {
                                             // GenerateHtmlBody also fills errorShops, so every
                                             // body must be built before GenerateHtmlHeader creates
                                             // the tabs from that list.
-                                            var shopResult = GenerateHtmlBody(unicorn, uShop, globalKnownErrors, globalUnknownErrors, errorShops, i);
+                                            var shopResult = GenerateHtmlBody(unicorn, uShop, globalKnownErrors, globalUnknownErrors, errorShops, first);
                                             if (shopResult.HasContent())
                                             {
                                                 reportText += shopResult;
-                                                i = false;
+                                                first = false;
                                             }
                                         }
-                                        if (i == true)
+                                        if (first == true)
                                         {
                                             Log.Info("No error (with message) were found");
                                             return;
@@ -422,11 +422,11 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                         // The page is assembled as header, then shop panes, then
                                         // footer. The tab list in the header comes from
                                         // errorShops, which was filled while the panes were built.
-                                        result2 = header + reportText + footer;
+                                        reportHtml = header + reportText + footer;
                                         Log.Info("Error-reporting is uploading report");
 
                                         var urlHTML = string.Empty;
-                                        var uploadHTML = new MediaUploadTask(new MediaFile(MediaFileType.HTML, System.Text.Encoding.UTF8.GetBytes(result2)), licence, url =>
+                                        var uploadHTML = new MediaUploadTask(new MediaFile(MediaFileType.HTML, System.Text.Encoding.UTF8.GetBytes(reportHtml)), licence, url =>
                                         {
                                             urlHTML = url;
                                         }, e =>
@@ -565,14 +565,14 @@ namespace Draderel.Scheduler.Tasks.Tasks
 
             result = "<ul class=\"nav nav-tabs\">";
             {
-                var i = true;
+                var first = true;
                 foreach (var shopId in errorShops)
                 {
                     var uShop = uShops.Find((u) => u.Id == shopId);
                     if (uShop != null)
                     {
-                        result += "<li{0}><a href=\"#shopid-{1}\" data-toggle=\"tab\">{2}: {3}</a></li>".FormatString(i ? " class=\"active\"" : "", shopId, HtmlText(uShop.Marketplace), HtmlText(uShop.Name));
-                        i = false;
+                        result += "<li{0}><a href=\"#shopid-{1}\" data-toggle=\"tab\">{2}: {3}</a></li>".FormatString(first ? " class=\"active\"" : "", shopId, HtmlText(uShop.Marketplace), HtmlText(uShop.Name));
+                        first = false;
                     }
                 }
             }
@@ -606,11 +606,11 @@ namespace Draderel.Scheduler.Tasks.Tasks
             if (globalKnownErrors.ContainsKey(uShop))
             {
                 var errorList = globalKnownErrors[uShop];
-                var i = true;
+                var firstError = true;
                 foreach (var knownError in errorList)
                 {
-                    result += GenerateHtmlKnownError(unicorn, uShop, knownError.Key, knownError.Value, i);
-                    i = false;
+                    result += GenerateHtmlKnownError(unicorn, uShop, knownError.Key, knownError.Value, firstError);
+                    firstError = false;
                     hasContent = true;
                 }
             }
@@ -635,11 +635,11 @@ namespace Draderel.Scheduler.Tasks.Tasks
                 var hasError = false;
                 // The counter starts at 1, so the groups alternate between panel-footer (odd) and
                 // panel-body (even) styling.
-                var i2 = 0;
+                var groupNumber = 0;
                 foreach (var uArticleNew in uArticleByText)
                 {
-                    i2++;
-                    var unkErrorThisShop = GenerateHtmlUnknownError(unicorn, uShop, uArticleNew.Key, uArticleNew.Value, i2);
+                    groupNumber++;
+                    var unkErrorThisShop = GenerateHtmlUnknownError(unicorn, uShop, uArticleNew.Key, uArticleNew.Value, groupNumber);
                     if (unkErrorThisShop.HasContent())
                     {
                         hasError = true;
@@ -921,13 +921,13 @@ namespace Draderel.Scheduler.Tasks.Tasks
         /// Renders one group of articles sharing the same unknown message. The parameter i only
         /// chooses between the body and footer styles. The message text is HTML-encoded.
         /// </summary>
-        public static string GenerateHtmlUnknownError(DatabaseConnector unicorn, UShop uShop, string errorText, List<UArtikel> uArtikelList, int i)
+        public static string GenerateHtmlUnknownError(DatabaseConnector unicorn, UShop uShop, string errorText, List<UArtikel> uArtikelList, int groupNumber)
         {
             string result = string.Empty;
             List<Artikel> artikelList = new List<Artikel>();
             if (uArtikelList.Count > 0)
             {
-                result = "<div class=\"panel-{1}\"><div class=\"alert alert-dismissable alert-danger\">{0}</div>".FormatString(HtmlText(errorText), (i % 2) == 0 ? "body" : "footer");
+                result = "<div class=\"panel-{1}\"><div class=\"alert alert-dismissable alert-danger\">{0}</div>".FormatString(HtmlText(errorText), (groupNumber % 2) == 0 ? "body" : "footer");
 
                 result += "Folgende Artikel sind betroffen:";
                 result += "<ul>";

@@ -196,7 +196,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                 DatabaseConnector.DoWithWawi(unicorn, uShop, wawi =>
                                 {
                                     var uArtikelListList = new List<List<UArtikel>>();
-                                    var uArtikelListList2 = new List<List<UArtikel>>();
+                                    var eanErrorArtikelLists = new List<List<UArtikel>>();
 
                                     if (this.explicitArticle == null)
                                     {
@@ -208,7 +208,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                             .WithFlag(unicorn, uShop, ArtikelFlag.HasErrors, true)
                                             .Split(CSVLIMIT);
 
-                                        uArtikelListList2 = UArtikel
+                                        eanErrorArtikelLists = UArtikel
                                             .WithError(unicorn, uShop, "item with ean", true)
                                             .Split(CSVLIMIT);
                                     }
@@ -217,15 +217,15 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                         uArtikelListList.Add(new List<UArtikel>{this.explicitArticle});
                                     }
 
-                                    if (uArtikelListList2 != null)
-                                        ExceptionUtils.DoCatched(() => { uArtikelListList.AddRange(uArtikelListList2); }
+                                    if (eanErrorArtikelLists != null)
+                                        ExceptionUtils.DoCatched(() => { uArtikelListList.AddRange(eanErrorArtikelLists); }
                                                                  , false, Log.LogLevel.Error);
 
                                     this.SetJob(unicorn,
                                                 uShop,
                                                 $"Found {uArtikelListList.Count} articleLists to upload");
 
-                                    int counter1 = 0;
+                                    int batchNumber = 0;
                                     int totalCount = uArtikelListList.Count;
                                     if (totalCount > 1)
                                     {
@@ -247,11 +247,11 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                         {
                                             this.SetJob(unicorn,
                                                         uShop,
-                                                        $"Create artikelListPre {counter1++} / {totalCount}");
+                                                        $"Create artikelListPre {batchNumber++} / {totalCount}");
 
                                             var artikelListPre = new List<Common.Artikel>();
-                                            int allorA = uArtikelList.Count;
-                                            int cAllorA = 1;
+                                            int batchArtikelCount = uArtikelList.Count;
+                                            int batchArtikelNumber = 1;
 
                                             // Older database versions are read through TArtikel2;
                                             // newer ones through TArtikel, which also honours the
@@ -262,7 +262,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                 {
                                                     this.SetJob(unicorn,
                                                                 uShop,
-                                                                $"Create artikelListPre {counter1} / {totalCount}, Artikel {cAllorA++} / {allorA}");
+                                                                $"Create artikelListPre {batchNumber} / {totalCount}, Artikel {batchArtikelNumber++} / {batchArtikelCount}");
 
                                                     // With NoCsvUpdate, already uploaded articles are
                                                     // not sent again; their flag is cleared so they are
@@ -312,7 +312,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                 {
 
 
-                                                this.SetJob(unicorn,uShop,$"Create artikelListPre {counter1} / {totalCount}, Artikel {cAllorA++} / {allorA}");
+                                                this.SetJob(unicorn,uShop,$"Create artikelListPre {batchNumber} / {totalCount}, Artikel {batchArtikelNumber++} / {batchArtikelCount}");
                                                 if (hitmeisterSettings.NoCsvUpdate &&
                                                     aUArtikel.IsUploaded()) {
                                                     UArtikel.ClearFlag(unicorn,
@@ -371,7 +371,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                             {
                                                 this.SetJob(unicorn,
                                                             uShop,
-                                                            $"Check EAN on artikelListPre {counter1}");
+                                                            $"Check EAN on artikelListPre {batchNumber}");
 
                                                 var artikelList = new List<Common.Artikel>();
                                                 foreach (var artikel in artikelListPre)
@@ -393,7 +393,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
 
                                                 this.SetJob(unicorn,
                                                             uShop,
-                                                            $"Create propertiesPre {counter1}");
+                                                            $"Create propertiesPre {batchNumber}");
                                                 var propertiesPre =
                                                     artikelList
                                                         .Select(artikel => artikel.ArtikelAttribute.ToList().Concat(artikel.ArtikelMerkmale.ToList()).ToList())
@@ -410,24 +410,24 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                         .Where(titel => !object.Equals(shopSettings.AttributMapping.Get(titel, null), Constants.NoMapping))
                                                         .ToHashSet();
 
-                                                var properties2 = new HashSet<string>();
+                                                var filteredProperties = new HashSet<string>();
                                                 // "zustand" and "condition" are always excluded from
                                                 // the property columns, case-insensitively.
                                                 foreach (var titel in properties)
                                                 {
-                                                    if (properties2.Contains(titel))
+                                                    if (filteredProperties.Contains(titel))
                                                         continue;
                                                     if(titel.ToLower().Trim().Equals("zustand"))
                                                         continue;
                                                     if(titel.ToLower().Trim().Equals("condition"))
                                                         continue;
-                                                    properties2.Add(titel);
+                                                    filteredProperties.Add(titel);
                                                 }
-                                                properties = properties2;
+                                                properties = filteredProperties;
 
                                                 this.SetJob(unicorn,
                                                             uShop,
-                                                            $"Create CSV body {counter1}");
+                                                            $"Create CSV body {batchNumber}");
 
                                                 // Turns a list of cells into one CSV line: HTML
                                                 // entities are decoded, semicolons become commas and
@@ -438,7 +438,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                      .ToList()
                                                      .Implode(";", false);
 
-                                                this.SetJob(unicorn, uShop, $"Check images {counter1}");
+                                                this.SetJob(unicorn, uShop, $"Check images {batchNumber}");
 
                                                 var dummyImage = ArtikelBild.CreateDummyImage();
                                                 // The widest article decides how many picture
@@ -468,7 +468,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                 }
                                                 this.SetJob(unicorn,
                                                             uShop,
-                                                            $"Write CSV header {counter1}");
+                                                            $"Write CSV header {batchNumber}");
 
                                                 var headerCsv = ConvertLineListToBodyCsv(CreateCsvHeader(properties, largestCountOfUrlsForanArtikel));
                                                 
@@ -477,14 +477,14 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                 int cAnr = 1;
                                                 this.SetJob(unicorn,
                                                             uShop,
-                                                            $"Write CSV {counter1}");
+                                                            $"Write CSV {batchNumber}");
 
                                                 foreach (var artikel in artikelList)
                                                 {
                                                     try {
                                                         this.SetJob(unicorn,
                                                                     uShop,
-                                                                    $"Write artikel {cAnr++} / {countAnr} to CSV {counter1}");
+                                                                    $"Write artikel {cAnr++} / {countAnr} to CSV {batchNumber}");
 
                                                         var eachCsv = ArtikelToCsv(artikel, properties, shopSettings, largestCountOfUrlsForanArtikel);
                                                         if (eachCsv != null && eachCsv.Any())
@@ -522,7 +522,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                             {
                                                                 this.SetJob(unicorn,
                                                                             uShop,
-                                                                            $"artikel already exist {cAnr} / {countAnr} on CSV {counter1}");
+                                                                            $"artikel already exist {cAnr} / {countAnr} on CSV {batchNumber}");
                                                             }
                                                         }
                                                     } catch (Exception exp) { Log.Warning(exp); }
@@ -534,7 +534,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                 {
                                                     this.SetJob(unicorn,
                                                                 uShop,
-                                                                $"Upload CSV and send URL to marketplace {counter1}");
+                                                                $"Upload CSV and send URL to marketplace {batchNumber}");
 
                                                     // The header line is joined with "\n" and the rows
                                                     // with "\r\n".
@@ -568,7 +568,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                         {
                                                             this.SetJob(unicorn,
                                                                         uShop,
-                                                                        $"Remove upload flag {counter1}");
+                                                                        $"Remove upload flag {batchNumber}");
                                                             artikelList.ForEach(artikel =>
                                                                                 {
                                                                                     UArtikel
