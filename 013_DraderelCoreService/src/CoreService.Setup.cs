@@ -84,7 +84,7 @@ namespace Draderel.Core.Service
                                 // Sets merge accesses that several shops share, so each database
                                 // is handled once per pass, as far as JTLAccess equality treats
                                 // them as the same.
-                                var jtateAccesses = new HashSet<JTLAccess>();
+                                var shopAccesses = new HashSet<JTLAccess>();
 
                                 var logisticans = UShop.GetLogistican(unicorn);
                                 var logisticanAccesses = new HashSet<JTLAccess>();
@@ -92,7 +92,7 @@ namespace Draderel.Core.Service
                                 foreach (var shop in shops)
                                 {
                                     var shopSettings = ShopSettings.Load(unicorn, shop);
-                                    jtateAccesses.Add(shopSettings.JtlAccess);
+                                    shopAccesses.Add(shopSettings.JtlAccess);
                                 }
                                 foreach (var logistican in logisticans)
                                 {
@@ -103,7 +103,7 @@ namespace Draderel.Core.Service
 
                                 // Removal runs before creation, so a database belonging to both a
                                 // shop and a logistics shop keeps its trigger.
-                                foreach (var access in jtateAccesses)
+                                foreach (var access in shopAccesses)
                                 {
                                     // The match is on Instance and Database, not on set
                                     // membership. A logistics database is therefore never stripped

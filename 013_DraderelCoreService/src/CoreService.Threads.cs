@@ -111,9 +111,9 @@ namespace Draderel.Core.Service
                     }
                 }).Start();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Log.Warning(ex2);
+                Log.Warning(ex);
             }
         }
 
@@ -272,7 +272,7 @@ namespace Draderel.Core.Service
                                         }
                                         else
                                         {
-                                            bool flag = false;
+                                            bool optimizationDue = false;
                                             // The day variable is reused for the interval setting.
                                             // Interval 1 means weekly and 2 means monthly; any
                                             // other value, including 0, means daily.
@@ -281,18 +281,18 @@ namespace Draderel.Core.Service
                                             {
                                                 if (optimizeDbDay != 2L)
                                                 {
-                                                    flag = (applicationSettings.LastOptimization < DateTime.Now.AddDays(-1.0));
+                                                    optimizationDue = (applicationSettings.LastOptimization < DateTime.Now.AddDays(-1.0));
                                                 }
                                                 else
                                                 {
-                                                    flag = (applicationSettings.LastOptimization < DateTime.Now.AddMonths(-1));
+                                                    optimizationDue = (applicationSettings.LastOptimization < DateTime.Now.AddMonths(-1));
                                                 }
                                             }
                                             else
                                             {
-                                                flag = (applicationSettings.LastOptimization < DateTime.Now.AddDays(-7.0));
+                                                optimizationDue = (applicationSettings.LastOptimization < DateTime.Now.AddDays(-7.0));
                                             }
-                                            if (flag)
+                                            if (optimizationDue)
                                             {
                                                 // LastOptimization is saved before the optimization
                                                 // runs. If OptimizeDatabase throws or the process
@@ -453,9 +453,9 @@ namespace Draderel.Core.Service
                                                     break;
                                             }
                                         }
-                                        catch (Exception ex2)
+                                        catch (Exception ex)
                                         {
-                                            Log.Warning(ex2);
+                                            Log.Warning(ex);
                                         }
                                     }
                                     else

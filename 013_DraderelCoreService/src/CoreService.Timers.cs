@@ -573,10 +573,10 @@ namespace Draderel.Core.Service
 						// database shutdown check.
 						DateTime lastOverwrite = DateTime.Now.AddMinutes(-60);
 
-						int shopV = 1;
+						int shopNumber = 1;
 						foreach(ShopId shopId in shopIds)
 						{
-							Log.Verbose("Adding Tasks for {0} {4} (Id: {1}), {2} / {3}", shopId.Shop, shopId.Id, shopV++, shopIds.Count, action);
+							Log.Verbose("Adding Tasks for {0} {4} (Id: {1}), {2} / {3}", shopId.Shop, shopId.Id, shopNumber++, shopIds.Count, action);
 							if(awaitingStop)
 							{
 								Log.Verbose("Core service awaiting stop, aborted {0} Task", type);
