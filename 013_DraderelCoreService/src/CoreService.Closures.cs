@@ -513,7 +513,6 @@ namespace Draderel.Core.Service
 
 			internal void CheckRootCategories()
 			{
-				CoreService coreService = this.service;
 				Action<DatabaseConnector, UShop, ShopSettings> action;
 				// The delegate is created once and cached in the field, so later calls reuse the
 				// same instance.
@@ -521,7 +520,7 @@ namespace Draderel.Core.Service
 				{
 					action = (this.checkRootCategoryCallback = new Action<DatabaseConnector, UShop, ShopSettings>(this.CheckRootCategory));
 				}
-				coreService.ForEachShop("Settings", action, true);
+				this.service.ForEachShop("Settings", action, true);
 			}
 
 			internal void CheckRootCategory(DatabaseConnector unicorn, UShop shop, ShopSettings shopSettings)
@@ -604,38 +603,30 @@ namespace Draderel.Core.Service
 			{
 				if (this.service.LicenceActive)
 				{
-					CoreService coreService = this.service;
-					string itemsLabel = "Artikel";
-					Dictionary<UShop, int> lazyShopModulo = this.service.lazyShopModulo;
-					ActionValue actionValue = ActionValue.Add;
-					Action<int, DatabaseConnector, UShop, ShopSettings> action;
-					if ((action = this.lazyTaskCallback) == null)
+					Action<int, DatabaseConnector, UShop, ShopSettings> addWork;
+					if ((addWork = this.lazyTaskCallback) == null)
 					{
-						action = (this.lazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
+						addWork = (this.lazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
 					}
-					Action<object> action2;
-					if ((action2 = this.lazyTaskDoneCallback) == null)
+					Action<object> addDone;
+					if ((addDone = this.lazyTaskDoneCallback) == null)
 					{
-						action2 = (this.lazyTaskDoneCallback = new Action<object>(this.service.OnLazyAdd));
+						addDone = (this.lazyTaskDoneCallback = new Action<object>(this.service.OnLazyAdd));
 					}
 					// The lazy Add and Mod tasks share the same per-shop modulo map and run one
 					// after the other, Add first.
-					coreService.ForEachShop(itemsLabel, lazyShopModulo, actionValue, action, action2);
-					CoreService coreService2 = this.service;
-					string itemsLabel2 = "Artikel";
-					Dictionary<UShop, int> lazyShopModulo2 = this.service.lazyShopModulo;
-					ActionValue actionValue2 = ActionValue.Mod;
-					Action<int, DatabaseConnector, UShop, ShopSettings> action3;
-					if ((action3 = this.foreignLazyTaskCallback) == null)
+					this.service.ForEachShop("Artikel", this.service.lazyShopModulo, ActionValue.Add, addWork, addDone);
+					Action<int, DatabaseConnector, UShop, ShopSettings> modWork;
+					if ((modWork = this.foreignLazyTaskCallback) == null)
 					{
-						action3 = (this.foreignLazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
+						modWork = (this.foreignLazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
 					}
-					Action<object> action4;
-					if ((action4 = this.foreignLazyTaskDoneCallback) == null)
+					Action<object> modDone;
+					if ((modDone = this.foreignLazyTaskDoneCallback) == null)
 					{
-						action4 = (this.foreignLazyTaskDoneCallback = new Action<object>(this.service.OnLazySet));
+						modDone = (this.foreignLazyTaskDoneCallback = new Action<object>(this.service.OnLazySet));
 					}
-					coreService2.ForEachShop(itemsLabel2, lazyShopModulo2, actionValue2, action3, action4);
+					this.service.ForEachShop("Artikel", this.service.lazyShopModulo, ActionValue.Mod, modWork, modDone);
 				}
 			}
 		}
