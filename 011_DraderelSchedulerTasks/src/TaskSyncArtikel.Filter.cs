@@ -80,9 +80,9 @@ namespace Draderel.Scheduler.Tasks
 				{
 					foreach (VakoArtikel item in t.VakoArtikel)
 					{
-						if (((Artikel)item).Kategorien != null)
+						if (item.Kategorien != null)
 						{
-							((Artikel)item).Kategorien.ForEach(delegate (Kategorie kategorie)
+							item.Kategorien.ForEach(delegate (Kategorie kategorie)
 							{
 								kategorie.OberKategorie = TKategorie.LoadOberkat(wawi, unicorn, shop, kategorie.WawiId, shopSettings);
 							});
@@ -140,7 +140,7 @@ namespace Draderel.Scheduler.Tasks
 			// dereferenced here without a null check, unlike the check further up.
 			if (t.VakoArtikel.Count > 0)
 			{
-				if (!t.VakoArtikel.Exists((VakoArtikel v) => ((ArtikelBase)v).Aktiv))
+				if (!t.VakoArtikel.Exists((VakoArtikel v) => v.Aktiv))
 				{
 					t.MultiAktiv.ValueFinal = false;
 					t.InactiveReason = "Artikel ist Vaterartikel, aber hat keine aktive Kinder";

@@ -545,7 +545,7 @@ namespace Draderel.Scheduler.Tasks
           TKategorie.LoadSubcategories(wawi, unicorn, shop, kategorie, shopSettings);
           var errors = kategorie.Assert(marketplace.AssertKategorien());
           string errorMessage = errors.Map(e => e.Message).Implode("; ");
-          var errorCodes = errors.Map(e => (long)e.Code);
+          var errorCodes = errors.Map(e => e.Code);
           if (errors.Count == 0)
           {
             Log.Transaction("Assert success: kategorie {0}", kategorie);

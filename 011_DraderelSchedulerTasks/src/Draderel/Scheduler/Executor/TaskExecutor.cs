@@ -127,7 +127,7 @@ namespace Draderel.Scheduler.Executor {
                                 } else {
                                     // secPerThread is in milliseconds; dividing by 1000 gives
                                     // whole seconds for the log, so values under 1000 print as 0.
-                                    Log.Verbose("Thread not finished within {0} s: {1}", Convert.ToInt32(secPerThread / 1000), thread.Name);
+                                    Log.Verbose("Thread not finished within {0} s: {1}", secPerThread / 1000, thread.Name);
                                 }
                             } else {
                                 Log.Warning("Calling thread and thread to finish are the same object: {0}", thread.Name);
