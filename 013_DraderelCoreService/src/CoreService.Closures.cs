@@ -40,7 +40,7 @@ namespace Draderel.Core.Service
 						// three months ago up to ten days ago.
 						if (applicationSettings.LogTruncationLimit > 0L)
 						{
-							foreach (DateTime dateTime in DateTimeUtils.EachDay(DateTime.Now.AddMonths(-3), DateTime.Now.AddDays((double)(-1L * applicationSettings.LogTruncationLimit))))
+							foreach (DateTime dateTime in DateTimeUtils.EachDay(DateTime.Now.AddMonths(-3), DateTime.Now.AddDays(-1L * applicationSettings.LogTruncationLimit)))
 							{
 								FileUtils.DeleteIfExists(Path.Combine(JsonTxtProvider.FileNameBase, string.Format("{0}-Live.log", JsonTxtProvider.GetDatePath(dateTime))));
 								FileUtils.DeleteIfExists(Path.Combine(JsonTxtProvider.FileNameBase, string.Format("{0}-Core.log", JsonTxtProvider.GetDatePath(dateTime))));

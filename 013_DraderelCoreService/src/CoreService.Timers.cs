@@ -84,13 +84,13 @@ namespace Draderel.Core.Service
 			executorAddSerial.StartUp();
 
 			// mit parallelen Threads
-			executorAddParallel = new TaskExecutor("ExecutorAddParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
+			executorAddParallel = new TaskExecutor("ExecutorAddParallel", CoreServiceProxy.ThreadCount / 3, false);
 			Executors.Add(executorAddParallel);
 			SyncExecutors.Add(executorAddParallel);
 			executorAddParallel.StartUp();
 
 			// mit parallelen Threads
-			executorSetParallel = new TaskExecutor("ExecutorSetParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
+			executorSetParallel = new TaskExecutor("ExecutorSetParallel", CoreServiceProxy.ThreadCount / 3, false);
 			Executors.Add(executorSetParallel);
 			SyncExecutors.Add(executorSetParallel);
 			executorSetParallel.StartUp();
@@ -101,12 +101,12 @@ namespace Draderel.Core.Service
 			executorSetSerial.StartUp();
 
 			// Integer division again: with 1 thread this pool gets 0.
-			TaskExecutor executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2)), false);
+			TaskExecutor executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", CoreServiceProxy.ThreadCount / 2, false);
 			Executors.Add(executorQuickPrio);
 			SyncExecutors.Add(executorQuickPrio);
 			executorQuickPrio.StartUp();
 
-			TaskExecutor executorQuick = new TaskExecutor("ExecutorQuick", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2)), false);
+			TaskExecutor executorQuick = new TaskExecutor("ExecutorQuick", CoreServiceProxy.ThreadCount / 2, false);
 			Executors.Add(executorQuick);
 			SyncExecutors.Add(executorQuick);
 			executorQuick.StartUp();
