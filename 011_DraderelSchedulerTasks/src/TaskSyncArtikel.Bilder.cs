@@ -54,7 +54,7 @@ namespace Draderel.Scheduler.Tasks
 
             if (this.marketplace.Supports(Features.ArtikelBildLöschen))
             {
-                int deleteSuccessed = 0;
+                int deletedCount = 0;
                 foreach (var bild in artikel.ArtikelBilder)
                 {
                     this.SetJob($"Delete Artikel Bild for artikel {artikel}: {bild}");
@@ -76,7 +76,7 @@ namespace Draderel.Scheduler.Tasks
                                 UArtikel.Delete(unicorn, this.marketplace.Shop, artikel, bild);
                                 this.SetJob($"Successfully deleted Artikel Bild for artikel {artikel}: {bild}");
 
-                                deleteSuccessed++;
+                                deletedCount++;
 
                             }, (List<ItemError> errors) =>
                             {
@@ -105,7 +105,7 @@ namespace Draderel.Scheduler.Tasks
 
                                     this.SetJob($"Successfully deleted Artikel Bild for artikel {artikel}: {bild}");
 
-                                    deleteSuccessed++;
+                                    deletedCount++;
                                 }
                                 else
                                 {
@@ -127,7 +127,7 @@ namespace Draderel.Scheduler.Tasks
                 // The check runs again only when every image counted as deleted, so one skipped or
                 // failed image prevents it. With an empty image list, 0 equals 0 and the check
                 // runs at the next depth.
-                if (deleteSuccessed == artikel.ArtikelBilder.Count)
+                if (deletedCount == artikel.ArtikelBilder.Count)
                 {
                     this.CheckArtikelBilder(artikel, count + 1);
                 }

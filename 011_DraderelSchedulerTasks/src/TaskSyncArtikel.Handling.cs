@@ -87,9 +87,9 @@ namespace Draderel.Scheduler.Tasks
                 {
                     if (artikel.Parent != null && artikel.Parent.WawiId > 0)
                     {
-                        foreach (var assingment in artikel.Parent.Kategorien)
+                        foreach (var assignment in artikel.Parent.Kategorien)
                         {
-                            artikel.Kategorien.Add(assingment);
+                            artikel.Kategorien.Add(assignment);
                         }
                     }
                 }
