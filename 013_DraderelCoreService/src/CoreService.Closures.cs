@@ -264,21 +264,21 @@ namespace Draderel.Core.Service
 
 			public Action<DatabaseConnector, UShop, ShopSettings> checkRootCategoryCallback;
 
-			public Action<int, DatabaseConnector, UShop, ShopSettings> lazyTaskCallback;
+			public Action<int, DatabaseConnector, UShop, ShopSettings> lazyAddCallback;
 
 			public Action<DatabaseConnector> databaseCallback;
 
 			public Action<DatabaseConnector> secondDatabaseCallback;
 
-			public Action<object> lazyTaskDoneCallback;
+			public Action<object> lazyAddDoneCallback;
 
-			public Action<int, DatabaseConnector, UShop, ShopSettings> foreignLazyTaskCallback;
+			public Action<int, DatabaseConnector, UShop, ShopSettings> lazyModCallback;
 
 			public Action<DatabaseConnector> thirdDatabaseCallback;
 
 			public Action<DatabaseConnector> fourthDatabaseCallback;
 
-			public Action<object> foreignLazyTaskDoneCallback;
+			public Action<object> lazyModDoneCallback;
 
 			public Action<DatabaseConnector> fifthDatabaseCallback;
 
@@ -604,27 +604,27 @@ namespace Draderel.Core.Service
 				if (this.service.LicenceActive)
 				{
 					Action<int, DatabaseConnector, UShop, ShopSettings> addWork;
-					if ((addWork = this.lazyTaskCallback) == null)
+					if ((addWork = this.lazyAddCallback) == null)
 					{
-						addWork = (this.lazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
+						addWork = (this.lazyAddCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
 					}
 					Action<object> addDone;
-					if ((addDone = this.lazyTaskDoneCallback) == null)
+					if ((addDone = this.lazyAddDoneCallback) == null)
 					{
-						addDone = (this.lazyTaskDoneCallback = new Action<object>(this.service.OnLazyAdd));
+						addDone = (this.lazyAddDoneCallback = new Action<object>(this.service.OnLazyAdd));
 					}
 					// The lazy Add and Mod tasks share the same per-shop modulo map and run one
 					// after the other, Add first.
 					this.service.ForEachShop("Artikel", this.service.lazyShopModulo, ActionValue.Add, addWork, addDone);
 					Action<int, DatabaseConnector, UShop, ShopSettings> modWork;
-					if ((modWork = this.foreignLazyTaskCallback) == null)
+					if ((modWork = this.lazyModCallback) == null)
 					{
-						modWork = (this.foreignLazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
+						modWork = (this.lazyModCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
 					}
 					Action<object> modDone;
-					if ((modDone = this.foreignLazyTaskDoneCallback) == null)
+					if ((modDone = this.lazyModDoneCallback) == null)
 					{
-						modDone = (this.foreignLazyTaskDoneCallback = new Action<object>(this.service.OnLazySet));
+						modDone = (this.lazyModDoneCallback = new Action<object>(this.service.OnLazySet));
 					}
 					this.service.ForEachShop("Artikel", this.service.lazyShopModulo, ActionValue.Mod, modWork, modDone);
 				}

@@ -36,7 +36,7 @@ namespace Draderel.Core.Service
                     
                     ApplicationSettings settings = SettingsConnector.LoadSettings(unicorn);
                     // Check for database inconsistency - execute update if required
-                    bool databaseSchemeUpdate = SchemeUpdateNeedet(unicorn);
+                    bool databaseSchemeUpdate = SchemeUpdateNeeded(unicorn);
                     if (databaseSchemeUpdate)
                     {
                         Log.Info("Database inconsistency detectet, update scheme");
@@ -157,7 +157,7 @@ namespace Draderel.Core.Service
             }
         }
         #region Checks
-        private static bool SchemeUpdateNeedet(Common.Database.DatabaseConnector unicorn)
+        private static bool SchemeUpdateNeeded(Common.Database.DatabaseConnector unicorn)
         {
             // check unicorn database = without licence database
             if (unicorn.CheckConsistencyExcept(typeof(ULicence), typeof(Draderel.Common.Database.System.SysWaitingTasks)).Count > 0)

@@ -542,10 +542,10 @@ namespace Draderel.Core.Service
             }
 
             this.GenerateThreadUploadLog();
-            if (this.theadUploadLog != null)
+            if (this.threadUploadLog != null)
             {
                 Log.Info("Starting log");
-                this.theadUploadLog.Start();
+                this.threadUploadLog.Start();
             }
 
             // The companion services are started on a separate thread so OnStart can return

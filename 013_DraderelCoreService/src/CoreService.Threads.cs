@@ -596,13 +596,13 @@ namespace Draderel.Core.Service
         {
             try
             {
-                theadUploadLog = new Thread(delegate ()
+                threadUploadLog = new Thread(delegate ()
                 {
                     AddTimer(coreParameter.UploadLogIntervall, delegate
                     {
                         if (awaitingStop)
                         {
-                            theadUploadLog.Abort();
+                            threadUploadLog.Abort();
                         }
                         try
                         {

@@ -44,7 +44,7 @@ namespace Draderel.Core.Service
 
         private volatile Thread threadMonitorActivity;
 
-        private volatile Thread theadUploadLog;
+        private volatile Thread threadUploadLog;
 
         private volatile Thread threadExit;
 

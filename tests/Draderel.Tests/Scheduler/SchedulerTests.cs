@@ -154,7 +154,7 @@ namespace Draderel.Tests.Scheduler
 			var expected = new Dictionary<SyncType, ActionValue>
 			{
 				[SyncType.LazyAdd] = ActionValue.Add, // Core lazy tasks (ActionValue.Add buckets)
-				[SyncType.LazyRest] = ActionValue.Mod, // Core foreign lazy tasks (ActionValue.Mod buckets)
+				[SyncType.LazyRest] = ActionValue.Mod, // Core lazy Mod tasks (ActionValue.Mod buckets)
 				[SyncType.QuickDelete] = ActionValue.Del, // DeletionService (Del and Inactive buckets)
 				[SyncType.QuickRestPrio] = ActionValue.ModQuickPrio, // StockService
 				[SyncType.QuickRest] = ActionValue.ModQuick, // StockService
