@@ -239,8 +239,8 @@ namespace Draderel.Scheduler.Tasks
         /// </summary>
         public override bool Equals(object obj)
         {
-            var t = (obj as TaskDetectUntrackedArtikel);
-            return t != null && t.id == this.id;
+            var other = (obj as TaskDetectUntrackedArtikel);
+            return other != null && other.id == this.id;
         }
         public override int GetHashCode()
         {

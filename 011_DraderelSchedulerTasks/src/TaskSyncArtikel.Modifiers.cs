@@ -483,14 +483,14 @@ namespace Draderel.Scheduler.Tasks
 		/// Equality here marks conflicting tasks.
 		/// </summary>
 		public override bool Equals(object obj) {
-			TaskSyncArtikel s = obj as TaskSyncArtikel;
-			if(s == null) {
+			TaskSyncArtikel other = obj as TaskSyncArtikel;
+			if(other == null) {
 				return false;
 			}
 			if(!(base.Equals(obj))) {
 				return false;
 			}
-			if(!(Collides(this.syncType, s.SyncType))) {
+			if(!(Collides(this.syncType, other.SyncType))) {
 				return false;
 			}
 			return true;
