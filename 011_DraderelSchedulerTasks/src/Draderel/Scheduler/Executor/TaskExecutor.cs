@@ -520,7 +520,7 @@ namespace Draderel.Scheduler.Executor {
                     var monitorActivityTimer = new System.Timers.Timer(MonitorIntervallMinutes * 60 * 1000);
                     monitorActivityTimer.AutoReset = true;
 
-                    monitorActivityTimer.Elapsed += new ElapsedEventHandler((s, a) => {
+                    monitorActivityTimer.Elapsed += new ElapsedEventHandler((sender, args) => {
                         try {
                             // The locker keeps overlapping timer ticks from checking the database
                             // at the same time.
@@ -565,14 +565,14 @@ namespace Draderel.Scheduler.Executor {
                             Log.Warning(e);
                         }
 
-                        var father = (System.Timers.Timer)s;
+                        var timer = (System.Timers.Timer)sender;
                         // The timer runs on its own thread pool thread, so it has to stop and
                         // dispose itself once the executor is interrupted.
                         if (interrupted) {
                             threadMonitorActivity.Abort();
-                            ExceptionUtils.DoCatched(() => { father.Stop(); }, false);
-                            ExceptionUtils.DoCatched(() => { father.Close(); }, false);
-                            ExceptionUtils.DoCatched(() => { father.Dispose(); }, false);
+                            ExceptionUtils.DoCatched(() => { timer.Stop(); }, false);
+                            ExceptionUtils.DoCatched(() => { timer.Close(); }, false);
+                            ExceptionUtils.DoCatched(() => { timer.Dispose(); }, false);
                         }
                     });
 
