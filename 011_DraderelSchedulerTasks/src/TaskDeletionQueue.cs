@@ -215,8 +215,7 @@ namespace Draderel.Scheduler.Tasks
                 return 1;
             }
 
-            var raw = new Artikel { ShopId = this.uDeletionQueue.MarketplaceShopId };
-            var artikel = raw;
+            var artikel = new Artikel { ShopId = this.uDeletionQueue.MarketplaceShopId };
 
             // Connectors that emulate items expect the id without the raw prefix.
             if ( marketplace.Supports( Features.ItemsEmulated )
@@ -279,8 +278,7 @@ namespace Draderel.Scheduler.Tasks
 
             // The variant id is taken as given. An empty parent Artikel is passed because only the
             // variant's shop id is known.
-            var raw = new VakoArtikel { ShopId = this.uDeletionQueue.MarketplaceShopId };
-            var artikel = raw;
+            var artikel = new VakoArtikel { ShopId = this.uDeletionQueue.MarketplaceShopId };
 
             if ( marketplace.Supports( Features.ItemsEmulated )
                  && artikel.ShopId.HasContent() )
@@ -340,8 +338,7 @@ namespace Draderel.Scheduler.Tasks
             }
 
 
-            var raw = new Kategorie { ShopId = this.uDeletionQueue.MarketplaceShopId };
-            var kategorie = raw;
+            var kategorie = new Kategorie { ShopId = this.uDeletionQueue.MarketplaceShopId };
 
             // Categories have no prefix retry: one failed attempt removes the entry and returns 0.
             try
