@@ -567,7 +567,7 @@ namespace Draderel.Scheduler.Tasks
                 Log.Verbose("IsVako: {0}", artikel);
             }
 
-            var novakochildlisting = false;
+            var novakoChildListing = false;
 
             if (artikel.FunktionsAttribute != null
                 && artikel.FunktionsAttribute.ContainsKey("novakochildlisting"))
@@ -578,7 +578,7 @@ namespace Draderel.Scheduler.Tasks
                     // boolean falls back to false.
                     if (TextUtils.HasContent(artikel.FunktionsAttribute["novakochildlisting"]))
                     {
-                        novakochildlisting = TextUtils.DecodeBool(
+                        novakoChildListing = TextUtils.DecodeBool(
                             artikel.FunktionsAttribute["novakochildlisting"],
                             false);
                     }
@@ -602,7 +602,7 @@ namespace Draderel.Scheduler.Tasks
                 {
                     if (!marketplace.Supports(Features.MarketplaceHandlesInactive)
                         && !shopSettings.NoVakoChildListing
-                        && !novakochildlisting)
+                        && !novakoChildListing)
                     {
                         Log.Transaction("Parent vako: artikel {0}", artikel);
                         UArtikel.Success(
