@@ -31,7 +31,7 @@ namespace Draderel.Core.Service
 
 	public partial class CoreService : ServiceExpander
 	{
-		// Set by StartTimers; the WorkOn*/OnLazy* steps (CoreService.9/.10) read them.
+		// Set by StartTimers; the WorkOn*/OnLazy* steps (CoreService.WorkOn/.ShopChecks) read them.
 		private ApplicationSettings appSettings;
 		private List<Task> serialAddTasks, parallelAddTasks, serialModTasks, parallelModTasks;
 		private TaskExecutor executorParallel, executorAddSerial, executorAddParallel, executorSetParallel, executorSetSerial, executorDetectStatus, executorUploadEan, executorUploadReport;
@@ -43,7 +43,7 @@ namespace Draderel.Core.Service
 			// A value of 0 or less turns off the timed restart of the process.
 			int autoCoreRestartIntervall = coreParameter.ServicesRestartIntervall;
 
-			// The closures of CoreService.8 run against this service.
+			// The closures of CoreService.Closures run against this service.
 			StartClosure start = new StartClosure { service = this };
 
 			try
@@ -84,13 +84,13 @@ namespace Draderel.Core.Service
 			executorAddSerial.StartUp();
 
 			// mit parallelen Threads
-			executorAddParallel = new TaskExecutor("ExecutorAddParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
+			executorAddParallel = new TaskExecutor("ExecutorAddParallel", CoreServiceProxy.ThreadCount / 3, false);
 			Executors.Add(executorAddParallel);
 			SyncExecutors.Add(executorAddParallel);
 			executorAddParallel.StartUp();
 
 			// mit parallelen Threads
-			executorSetParallel = new TaskExecutor("ExecutorSetParallel", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)), false);
+			executorSetParallel = new TaskExecutor("ExecutorSetParallel", CoreServiceProxy.ThreadCount / 3, false);
 			Executors.Add(executorSetParallel);
 			SyncExecutors.Add(executorSetParallel);
 			executorSetParallel.StartUp();
@@ -101,12 +101,12 @@ namespace Draderel.Core.Service
 			executorSetSerial.StartUp();
 
 			// Integer division again: with 1 thread this pool gets 0.
-			TaskExecutor executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2)), false);
+			TaskExecutor executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", CoreServiceProxy.ThreadCount / 2, false);
 			Executors.Add(executorQuickPrio);
 			SyncExecutors.Add(executorQuickPrio);
 			executorQuickPrio.StartUp();
 
-			TaskExecutor executorQuick = new TaskExecutor("ExecutorQuick", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2)), false);
+			TaskExecutor executorQuick = new TaskExecutor("ExecutorQuick", CoreServiceProxy.ThreadCount / 2, false);
 			Executors.Add(executorQuick);
 			SyncExecutors.Add(executorQuick);
 			executorQuick.StartUp();
@@ -573,10 +573,10 @@ namespace Draderel.Core.Service
 						// database shutdown check.
 						DateTime lastOverwrite = DateTime.Now.AddMinutes(-60);
 
-						int shopV = 1;
+						int shopNumber = 1;
 						foreach(ShopId shopId in shopIds)
 						{
-							Log.Verbose("Adding Tasks for {0} {4} (Id: {1}), {2} / {3}", shopId.Shop, shopId.Id, shopV++, shopIds.Count, action);
+							Log.Verbose("Adding Tasks for {0} {4} (Id: {1}), {2} / {3}", shopId.Shop, shopId.Id, shopNumber++, shopIds.Count, action);
 							if(awaitingStop)
 							{
 								Log.Verbose("Core service awaiting stop, aborted {0} Task", type);

@@ -40,7 +40,7 @@ namespace Draderel.Core.Service
 						// three months ago up to ten days ago.
 						if (applicationSettings.LogTruncationLimit > 0L)
 						{
-							foreach (DateTime dateTime in DateTimeUtils.EachDay(DateTime.Now.AddMonths(-3), DateTime.Now.AddDays((double)(-1L * applicationSettings.LogTruncationLimit))))
+							foreach (DateTime dateTime in DateTimeUtils.EachDay(DateTime.Now.AddMonths(-3), DateTime.Now.AddDays(-1L * applicationSettings.LogTruncationLimit)))
 							{
 								FileUtils.DeleteIfExists(Path.Combine(JsonTxtProvider.FileNameBase, string.Format("{0}-Live.log", JsonTxtProvider.GetDatePath(dateTime))));
 								FileUtils.DeleteIfExists(Path.Combine(JsonTxtProvider.FileNameBase, string.Format("{0}-Core.log", JsonTxtProvider.GetDatePath(dateTime))));
@@ -264,21 +264,21 @@ namespace Draderel.Core.Service
 
 			public Action<DatabaseConnector, UShop, ShopSettings> checkRootCategoryCallback;
 
-			public Action<int, DatabaseConnector, UShop, ShopSettings> lazyTaskCallback;
+			public Action<int, DatabaseConnector, UShop, ShopSettings> lazyAddCallback;
 
 			public Action<DatabaseConnector> databaseCallback;
 
 			public Action<DatabaseConnector> secondDatabaseCallback;
 
-			public Action<object> lazyTaskDoneCallback;
+			public Action<object> lazyAddDoneCallback;
 
-			public Action<int, DatabaseConnector, UShop, ShopSettings> foreignLazyTaskCallback;
+			public Action<int, DatabaseConnector, UShop, ShopSettings> lazyModCallback;
 
 			public Action<DatabaseConnector> thirdDatabaseCallback;
 
 			public Action<DatabaseConnector> fourthDatabaseCallback;
 
-			public Action<object> foreignLazyTaskDoneCallback;
+			public Action<object> lazyModDoneCallback;
 
 			public Action<DatabaseConnector> fifthDatabaseCallback;
 
@@ -513,7 +513,6 @@ namespace Draderel.Core.Service
 
 			internal void CheckRootCategories()
 			{
-				CoreService coreService = this.service;
 				Action<DatabaseConnector, UShop, ShopSettings> action;
 				// The delegate is created once and cached in the field, so later calls reuse the
 				// same instance.
@@ -521,7 +520,7 @@ namespace Draderel.Core.Service
 				{
 					action = (this.checkRootCategoryCallback = new Action<DatabaseConnector, UShop, ShopSettings>(this.CheckRootCategory));
 				}
-				coreService.ForEachShop("Settings", action, true);
+				this.service.ForEachShop("Settings", action, true);
 			}
 
 			internal void CheckRootCategory(DatabaseConnector unicorn, UShop shop, ShopSettings shopSettings)
@@ -604,38 +603,30 @@ namespace Draderel.Core.Service
 			{
 				if (this.service.LicenceActive)
 				{
-					CoreService coreService = this.service;
-					string itemsLabel = "Artikel";
-					Dictionary<UShop, int> lazyShopModulo = this.service.lazyShopModulo;
-					ActionValue actionValue = ActionValue.Add;
-					Action<int, DatabaseConnector, UShop, ShopSettings> action;
-					if ((action = this.lazyTaskCallback) == null)
+					Action<int, DatabaseConnector, UShop, ShopSettings> addWork;
+					if ((addWork = this.lazyAddCallback) == null)
 					{
-						action = (this.lazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
+						addWork = (this.lazyAddCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyAdd));
 					}
-					Action<object> action2;
-					if ((action2 = this.lazyTaskDoneCallback) == null)
+					Action<object> addDone;
+					if ((addDone = this.lazyAddDoneCallback) == null)
 					{
-						action2 = (this.lazyTaskDoneCallback = new Action<object>(this.service.OnLazyAdd));
+						addDone = (this.lazyAddDoneCallback = new Action<object>(this.service.OnLazyAdd));
 					}
 					// The lazy Add and Mod tasks share the same per-shop modulo map and run one
 					// after the other, Add first.
-					coreService.ForEachShop(itemsLabel, lazyShopModulo, actionValue, action, action2);
-					CoreService coreService2 = this.service;
-					string itemsLabel2 = "Artikel";
-					Dictionary<UShop, int> lazyShopModulo2 = this.service.lazyShopModulo;
-					ActionValue actionValue2 = ActionValue.Mod;
-					Action<int, DatabaseConnector, UShop, ShopSettings> action3;
-					if ((action3 = this.foreignLazyTaskCallback) == null)
+					this.service.ForEachShop("Artikel", this.service.lazyShopModulo, ActionValue.Add, addWork, addDone);
+					Action<int, DatabaseConnector, UShop, ShopSettings> modWork;
+					if ((modWork = this.lazyModCallback) == null)
 					{
-						action3 = (this.foreignLazyTaskCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
+						modWork = (this.lazyModCallback = new Action<int, DatabaseConnector, UShop, ShopSettings>(this.service.WorkOnLazyMod));
 					}
-					Action<object> action4;
-					if ((action4 = this.foreignLazyTaskDoneCallback) == null)
+					Action<object> modDone;
+					if ((modDone = this.lazyModDoneCallback) == null)
 					{
-						action4 = (this.foreignLazyTaskDoneCallback = new Action<object>(this.service.OnLazySet));
+						modDone = (this.lazyModDoneCallback = new Action<object>(this.service.OnLazySet));
 					}
-					coreService2.ForEachShop(itemsLabel2, lazyShopModulo2, actionValue2, action3, action4);
+					this.service.ForEachShop("Artikel", this.service.lazyShopModulo, ActionValue.Mod, modWork, modDone);
 				}
 			}
 		}
