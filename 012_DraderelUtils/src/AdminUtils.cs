@@ -42,13 +42,13 @@ namespace Draderel.Utils
             user = StripCommandChars(user);
             domain = StripCommandChars(domain);
             path = StripCommandChars(path);
-            var startInfo = string.Format("runas /user:{0} /savecred \"{1}\"", TextUtils.HasContent(domain) ? string.Format(@"{0}\{1}", domain, user) : user, path);
-            MessageBox.Show(startInfo);
+            var runasCommand = string.Format("runas /user:{0} /savecred \"{1}\"", TextUtils.HasContent(domain) ? string.Format(@"{0}\{1}", domain, user) : user, path);
+            MessageBox.Show(runasCommand);
             Process myProcess = new Process();
             ProcessStartInfo myProcessStartInfo = new ProcessStartInfo();
             myProcessStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             myProcessStartInfo.FileName = "cmd.exe";
-            myProcessStartInfo.Arguments = "/c " + startInfo;
+            myProcessStartInfo.Arguments = "/c " + runasCommand;
             if (TextUtils.HasContent(pass))
             {
                 myProcessStartInfo.FileName = path;
@@ -137,54 +137,54 @@ namespace Draderel.Utils
             // the lookups above.
             if (IsDomain(user, domain))
             {
-                bool rt;
+                bool valid;
                 using (var principalContext = new PrincipalContext(ContextType.Domain, domain))
                 {
-                    rt = principalContext.ValidateCredentials(user, pass);
+                    valid = principalContext.ValidateCredentials(user, pass);
                 }
 
-                if (rt)
+                if (valid)
                     return true;
 
                 using (var principalContext = new PrincipalContext(ContextType.Domain, domain))
                 {
-                    rt = principalContext.ValidateCredentials(user, pass, ContextOptions.Negotiate);
+                    valid = principalContext.ValidateCredentials(user, pass, ContextOptions.Negotiate);
                 }
 
-                if (rt)
+                if (valid)
                     return true;
 
                 using (var principalContext = new PrincipalContext(ContextType.Domain, domain))
                 {
-                    rt = principalContext.ValidateCredentials(string.Format(@"{0}\{1}", domain, user), pass);
+                    valid = principalContext.ValidateCredentials(string.Format(@"{0}\{1}", domain, user), pass);
                 }
 
-                if (rt)
+                if (valid)
                     return true;
 
                 using (var principalContext = new PrincipalContext(ContextType.Domain, domain))
                 {
-                    rt = principalContext.ValidateCredentials(string.Format(@"{0}\{1}", domain, user), pass, ContextOptions.Negotiate);
+                    valid = principalContext.ValidateCredentials(string.Format(@"{0}\{1}", domain, user), pass, ContextOptions.Negotiate);
                 }
 
-                return rt;
+                return valid;
             }
             else
             {
-                bool rt;
+                bool valid;
                 using (var principalContext = new PrincipalContext(ContextType.Machine))
                 {
-                    rt = principalContext.ValidateCredentials(user, pass);
+                    valid = principalContext.ValidateCredentials(user, pass);
                 }
 
-                if (rt)
+                if (valid)
                     return true;
 
                 using (var principalContext = new PrincipalContext(ContextType.Machine))
                 {
-                    rt = principalContext.ValidateCredentials(user, pass, ContextOptions.Negotiate);
+                    valid = principalContext.ValidateCredentials(user, pass, ContextOptions.Negotiate);
                 }
-                return rt;
+                return valid;
             }
         }
     }

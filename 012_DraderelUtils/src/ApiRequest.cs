@@ -65,10 +65,10 @@ namespace Draderel.Utils
         {
             get
             {
-                var Url = this.Url;
+                var url = Url;
                 foreach (var param in PathParameter)
-                    Url = Url.Replace(param.Key, ParameterSerializer(param.Value));
-                return Url;
+                    url = url.Replace(param.Key, ParameterSerializer(param.Value));
+                return url;
             }
         }
         public string Query
@@ -108,7 +108,7 @@ namespace Draderel.Utils
             Header = new Dictionary<string, object>();
             PathParameter = new Dictionary<string, object>();
             ParameterSerializer = s => TextUtils.ToString(s).Replace(" ", "%20");
-            Authenticator = (request, ul, method, body) => { };
+            Authenticator = (request, requestUrl, method, body) => { };
         }
 
         public ApiRequest WithSslValidation(bool validateSslCert = true)
@@ -146,18 +146,18 @@ namespace Draderel.Utils
         
         public ApiRequest WithQueryParameters(Dictionary<string, object> parameters)
         {
-            foreach (var vep in parameters)
+            foreach (var parameter in parameters)
             {
-                if (vep.Key.Equals("description"))
+                if (parameter.Key.Equals("description"))
                 {
                     try
                     {
-                        Description = vep.Value.ToString();
+                        Description = parameter.Value.ToString();
                         continue;
                     }
                     catch { }
                 }
-                QueryParameter[vep.Key] = vep.Value;
+                QueryParameter[parameter.Key] = parameter.Value;
             }
             return this;
         }
@@ -259,8 +259,8 @@ namespace Draderel.Utils
 
                     try
                     {
-                        var apiResponse = request.GetResponse();
-                        response = GetResponse(apiResponse);
+                        var webResponse = request.GetResponse();
+                        response = GetResponse(webResponse);
 
                         if (reader != null) TryUtils.DoCatched(() => reader.Close());
                         if (reader != null) TryUtils.DoCatched(() => reader.Dispose());
@@ -272,8 +272,8 @@ namespace Draderel.Utils
                         if (responseStream != null) TryUtils.DoCatched(() => responseStream.Dispose());
                         if (responseStream != null) TryUtils.DoCatched(() => { responseStream = null; });
                         if (request != null) TryUtils.DoCatched(() => { request = null; });
-                        if (apiResponse != null) TryUtils.DoCatched(() => apiResponse.Close());
-                        if (apiResponse != null) TryUtils.DoCatched(() => { apiResponse = null; });
+                        if (webResponse != null) TryUtils.DoCatched(() => webResponse.Close());
+                        if (webResponse != null) TryUtils.DoCatched(() => { webResponse = null; });
 
                         try { cache.Add(new ApiRequestCacheObjet() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
                         catch { }
@@ -436,8 +436,8 @@ namespace Draderel.Utils
                 }
                 try
                 {
-                    var apiResponse = request.GetResponse();
-                    response = GetResponse(apiResponse);
+                    var webResponse = request.GetResponse();
+                    response = GetResponse(webResponse);
 
                     if (reader != null) TryUtils.DoCatched(() => reader.Close());
                     if (reader != null) TryUtils.DoCatched(() => reader.Dispose());
@@ -449,8 +449,8 @@ namespace Draderel.Utils
                     if (responseStream != null) TryUtils.DoCatched(() => responseStream.Dispose());
                     if (responseStream != null) TryUtils.DoCatched(() => { responseStream = null; });
                     if (request != null) TryUtils.DoCatched(() => { request = null; });
-                    if (apiResponse != null) TryUtils.DoCatched(() => apiResponse.Close());
-                    if (apiResponse != null) TryUtils.DoCatched(() => { apiResponse = null; });
+                    if (webResponse != null) TryUtils.DoCatched(() => webResponse.Close());
+                    if (webResponse != null) TryUtils.DoCatched(() => { webResponse = null; });
 
                     return response;
                 }

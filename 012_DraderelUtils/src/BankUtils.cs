@@ -19,24 +19,24 @@ namespace Draderel.Utils
                 // The first four characters move to the end. Letters become two digits, so 'A'
                 // (65) - 65 + 10 = 10 and 'Z' gives 35. The result must leave a remainder of 1
                 // modulo 97.
-                var test = iban.Substring(4, iban.Length - 4) + iban.Substring(0, 4);
+                var rearranged = iban.Substring(4, iban.Length - 4) + iban.Substring(0, 4);
                 var builder = new StringBuilder();
-                foreach (char c in test)
+                foreach (char c in rearranged)
                 {
                     builder.Append(char.IsLetter(c) ? c - 65 + 10 : c - 48);
                 }
-                var tempStr = builder.ToString();
+                var digits = builder.ToString();
                 // The remainder is taken digit by digit, so the value never exceeds 96 * 10 + 9
                 // and cannot overflow int, even for long IBANs.
-                var bigNumber = int.Parse(tempStr.Substring(0, 1));
-                for (var i = 1; i < tempStr.Length; i++)
+                var remainder = int.Parse(digits.Substring(0, 1));
+                for (var i = 1; i < digits.Length; i++)
                 {
-                    var currentNumber = int.Parse(tempStr.Substring(i, 1));
-                    bigNumber *= 10;
-                    bigNumber += currentNumber;
-                    bigNumber %= 97;
+                    var currentNumber = int.Parse(digits.Substring(i, 1));
+                    remainder *= 10;
+                    remainder += currentNumber;
+                    remainder %= 97;
                 }
-                return bigNumber == 1;
+                return remainder == 1;
             }
             return false;
         }

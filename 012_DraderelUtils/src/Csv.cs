@@ -53,8 +53,8 @@ namespace Draderel.Utils
                     // Shorter rows stay short.
                     if (newValues.Length > retVal.Descriptor.Length)
                     {
-                        var newPos = 0;
-                        var newPos2 = 0;
+                        var targetPos = 0;
+                        var sourcePos = 0;
                         var newerValues = new string[retVal.Descriptor.Length];
                         foreach (var test in newValues)
                         {
@@ -62,28 +62,28 @@ namespace Draderel.Utils
                             {
                                 // Once either index passes the end, the remaining iterations do
                                 // nothing.
-                                if (newPos >= newValues.Length || newPos2 >= newValues.Length)
+                                if (targetPos >= newValues.Length || sourcePos >= newValues.Length)
                                     continue;
 
                                 // Pieces are concatenated from the opening quote up to the piece
                                 // that ends in a quote. The ';' separators are dropped and the
                                 // quotes kept. With three headers, 1;"a;b";2 becomes ["1",
                                 // "\"ab\"", "2"].
-                                if (newValues[newPos2].StartsWith("\"") && !newValues[newPos2].EndsWith("\""))
+                                if (newValues[sourcePos].StartsWith("\"") && !newValues[sourcePos].EndsWith("\""))
                                 {
-                                    for (; !newValues[newPos2].EndsWith("\""); newPos2++)
+                                    for (; !newValues[sourcePos].EndsWith("\""); sourcePos++)
                                     {
-                                        newerValues[newPos] += newValues[newPos2];
+                                        newerValues[targetPos] += newValues[sourcePos];
                                     }
-                                    newerValues[newPos] += newValues[newPos2];
-                                    newPos2++;
+                                    newerValues[targetPos] += newValues[sourcePos];
+                                    sourcePos++;
                                 }
                                 else
                                 {
-                                    newerValues[newPos] = newValues[newPos2];
-                                    newPos2++;
+                                    newerValues[targetPos] = newValues[sourcePos];
+                                    sourcePos++;
                                 }
-                                newPos++;
+                                targetPos++;
                             }
                             catch (Exception)
                             {

@@ -75,9 +75,9 @@ namespace Draderel.Utils
         /// Creates a folder if it doesn't exist.
         /// </summary>
         /// <param name="path">The full path of the folder.</param>
-        /// <param name="grandFullAccess">Open the full access to the folder to everyone if the folder was created.</param>
+        /// <param name="grantFullAccess">Open the full access to the folder to everyone if the folder was created.</param>
         /// <returns>True if the operation was successful.</returns>
-        public static bool CreateIfNotExists(string path, bool grandFullAccess = true)
+        public static bool CreateIfNotExists(string path, bool grantFullAccess = true)
         {
             // Returns true when the folder exists whether or not it was made here, and grants no
             // access then.
@@ -93,7 +93,7 @@ namespace Draderel.Utils
                 try
                 {
                     // Access errors are swallowed, so true means only that the folder was created.
-                    if (grandFullAccess)
+                    if (grantFullAccess)
                         DirectoryUtils.GrandFullAccessToEveryone(path);
                 }
                 catch
@@ -160,11 +160,11 @@ namespace Draderel.Utils
                 {
                     try
                     {
-                        var str1 = new FileInfo(file);
+                        var fileInfo = new FileInfo(file);
 
                         // Each file is rounded down on its own and files of 1024 bytes or less
                         // count 0; e.g. 1,500 bytes adds 1 and 1,000 bytes adds 0.
-                        dirSize += str1.Length > 1024 ? str1.Length / 1024 : 0;
+                        dirSize += fileInfo.Length > 1024 ? fileInfo.Length / 1024 : 0;
                     }
                     catch
                     {

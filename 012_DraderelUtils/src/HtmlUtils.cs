@@ -83,10 +83,10 @@ namespace Draderel.Utils
             // removed. Nested anchors are not handled.
             foreach (Match link in Regex.Matches(text, "(<a.*?>.*?</a>)", RegexOptions.Singleline))
             {
-                var v = link.Groups[1].Value;
-                if (text.Contains(v))
+                var anchor = link.Groups[1].Value;
+                if (text.Contains(anchor))
                 {
-                    text = text.Replace(v, string.Empty);
+                    text = text.Replace(anchor, string.Empty);
                 }
             }
             return text;
@@ -107,8 +107,8 @@ namespace Draderel.Utils
                 // removed.
                 var name = Regex.Replace(htmlLink, @"\s*<.*?>\s*", string.Empty, RegexOptions.Singleline);
                 // Only double-quoted href values are found; otherwise Url is empty.
-                var regex = Regex.Match(htmlLink, "href=\\\"(.*?)\\\"", RegexOptions.Singleline);
-                var url = regex.Success ? regex.Groups[1].Value : string.Empty;
+                var hrefMatch = Regex.Match(htmlLink, "href=\\\"(.*?)\\\"", RegexOptions.Singleline);
+                var url = hrefMatch.Success ? hrefMatch.Groups[1].Value : string.Empty;
                 var newHtmlLink = new HtmlLink
                 {
                     Name = name,
@@ -228,9 +228,9 @@ namespace Draderel.Utils
             else
             {
                 var clearedTags = ClearTags(disAllowedTags);
-                foreach (var i in clearedTags)
+                foreach (var tag in clearedTags)
                 {
-                    text = StripTag(text, i);
+                    text = StripTag(text, tag);
                 }
             }
             return text;
@@ -501,9 +501,9 @@ namespace Draderel.Utils
         ///     checks if a URL is available
         /// </summary>
         /// <param name="url">URL to check</param>
-        /// <param name="alloweRedirect"></param>
+        /// <param name="allowRedirect"></param>
         /// <returns></returns>
-        public static bool checkURL(this string url, bool alloweRedirect = true)
+        public static bool checkURL(this string url, bool allowRedirect = true)
         {
             if (url == null || !url.HasContent(false))
             {
@@ -535,7 +535,7 @@ namespace Draderel.Utils
                 request = (HttpWebRequest)WebRequest.Create(url);
                 request.Proxy = ProxyUtils.DefaultProxy;
                 request.Timeout = 30000;
-                if (!alloweRedirect)
+                if (!allowRedirect)
                 {
                     request.AllowAutoRedirect = false;
                     // HEAD without following redirects: a 302 or 303, or a Location header that
@@ -546,7 +546,7 @@ namespace Draderel.Utils
                 response = (HttpWebResponse)request.GetResponse();
                 returnValue = !response.ResponseUri.Host.ToLower().Contains("dns");
 
-                if (!alloweRedirect)
+                if (!allowRedirect)
                 {
                     if (response.StatusCode == HttpStatusCode.Found || response.StatusCode == HttpStatusCode.SeeOther)
                     {

@@ -195,11 +195,11 @@ namespace Draderel.Utils
 			{
 				foreach (T firstListElement in firstList)
 				{
-					foreach (T fistOElement in lists[1])
+					foreach (T secondListElement in lists[1])
 					{
 						var list = new List <T>();
 						list.Add(firstListElement);
-						list.Add(fistOElement);
+						list.Add(secondListElement);
 						result.Add(list);
 					}
 				}
@@ -260,20 +260,20 @@ namespace Draderel.Utils
 			list.Shuffle(null, null);
 		}
 
-		public static void Shuffle <T> (this IList <T> list, Random rand1, Random rand2, int loops = 5)
+		public static void Shuffle <T> (this IList <T> list, Random swapRandom, Random pickRandom, int loops = 5)
 		{
 			//Fisher-Yates shuffle
-			if (rand1 == null)
+			if (swapRandom == null)
 			{
-				rand1 = RandomThreadLocal.Value;
+				swapRandom = RandomThreadLocal.Value;
 			}
-			if (rand2 == null)
+			if (pickRandom == null)
 			{
-				rand2 = new Random();
+				pickRandom = new Random();
 			}
 			for (var i = list.Count - 1; i >= 1; i--)
 			{
-				var j = rand1.Next(i + 1);
+				var j = swapRandom.Next(i + 1);
 				var temp = list[i];
 				list[i] = list[j];
 				list[j] = temp;
@@ -291,7 +291,7 @@ namespace Draderel.Utils
 			{
 				while (list.Count > 0)
 				{
-					int index = rand2.Next(list.Count);
+					int index = pickRandom.Next(list.Count);
 					newlist.Add(list[index]);
 					list.RemoveAt(index);
 				}

@@ -152,19 +152,19 @@ namespace Draderel.Utils
 
 					else
 					{
-						int indexLastOfBefor = 0;
+						int indexLastOfBefore = 0;
 						if (mIndexIncremental == 0)
 						{
-							indexLastOfBefor = -1;
+							indexLastOfBefore = -1;
 						}
 						else if (x >= second.Length)
 						{
 
-							indexLastOfBefor = second.LastIndexOf(first[x], second.Length - 1);
+							indexLastOfBefore = second.LastIndexOf(first[x], second.Length - 1);
 						}
 						else
 						{
-							indexLastOfBefor = second.LastIndexOf(first[x], x);
+							indexLastOfBefore = second.LastIndexOf(first[x], x);
 						}
 
 
@@ -198,10 +198,10 @@ namespace Draderel.Utils
 
 						int durIndex = (int)Math.Sqrt(Math.Pow(x - indexLastIndex, 2));
 
-						int durLastOf = (int)Math.Sqrt(Math.Pow(x - indexLastOfBefor, 2));
+						int durLastOf = (int)Math.Sqrt(Math.Pow(x - indexLastOfBefore, 2));
 
 						//no constience no go on
-						if (indexLastIndex == -1 && indexLastOfBefor == -1)
+						if (indexLastIndex == -1 && indexLastOfBefore == -1)
 						{
 							_lastmatrix[x] = 0;
 
@@ -222,11 +222,11 @@ namespace Draderel.Utils
 							_lastmatrix[x] = oldscore;
 
 							//take it as new start
-							mIndexIncremental = indexLastOfBefor;
+							mIndexIncremental = indexLastOfBefore;
 
 
 						}
-						else if (indexLastOfBefor == -1)
+						else if (indexLastOfBefore == -1)
 						{
 							//durIndex so that is new nearest path
 							float oldscore = 1 - ((float)durIndex / (float)second.Length);
@@ -263,7 +263,7 @@ namespace Draderel.Utils
 							}
 							_lastmatrix[x] = oldscore;
 
-							mIndexIncremental = indexLastOfBefor;
+							mIndexIncremental = indexLastOfBefore;
 						}
 						else if (durLastOf > durIndex)
 						{
@@ -298,7 +298,7 @@ namespace Draderel.Utils
 								oldscore = 0;
 							}
 							_lastmatrix[x] = oldscore;
-							mIndexIncremental = indexLastOfBefor;
+							mIndexIncremental = indexLastOfBefore;
 						}
 						countAway++;
 					}

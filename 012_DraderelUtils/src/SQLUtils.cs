@@ -49,10 +49,10 @@ namespace Draderel.Utils
 		static void FindSqlServer(ref List <Version> servers)
 		{
 			// Detect whether its a 64 bit or 32 bit system
-			var architectury = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
+			var registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
 
 			using (
-				RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, architectury))
+				RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
 			{
 				// Search 64 bit registry
 				try

@@ -1225,9 +1225,9 @@ namespace Draderel.Utils
         /// <returns>Dictionary with the two keys firstName and lastName</returns>
         public static Dictionary<string, string> SplitName(string fullName)
         {
-            var p = new Dictionary<string, string>();
-            p["firstName"] = string.Empty;
-            p["lastName"] = string.Empty;
+            var names = new Dictionary<string, string>();
+            names["firstName"] = string.Empty;
+            names["lastName"] = string.Empty;
 
             try
             {
@@ -1240,12 +1240,12 @@ namespace Draderel.Utils
                 {
                     // nur nachname angegeben
                     case 1:
-                        p["lastName"] = parts[0];
+                        names["lastName"] = parts[0];
                         break;
                     // vorname nachname
                     case 2:
-                        p["firstName"] = parts[0];
-                        p["lastName"] = parts[1];
+                        names["firstName"] = parts[0];
+                        names["lastName"] = parts[1];
                         break;
                     case 0:
                         break;
@@ -1253,8 +1253,8 @@ namespace Draderel.Utils
                     // alle Teile bis auf den letzten bilden den Vornamen
                     default:
                         for (var i = 0; i < (parts.Length - 1); i++)
-                            p["firstName"] += parts[i] + " ";
-                        p["lastName"] = parts[parts.Length - 1];
+                            names["firstName"] += parts[i] + " ";
+                        names["lastName"] = parts[parts.Length - 1];
                         break;
                 }
             }
@@ -1262,13 +1262,13 @@ namespace Draderel.Utils
 
             // Both keys always exist. A multi-word first name loses the trailing space added in
             // the loop here.
-            if (HasContent(p["firstName"]))
-                p["firstName"] = p["firstName"].Trim();
+            if (HasContent(names["firstName"]))
+                names["firstName"] = names["firstName"].Trim();
 
-            if (HasContent(p["lastName"]))
-                p["lastName"] = p["lastName"].Trim();
+            if (HasContent(names["lastName"]))
+                names["lastName"] = names["lastName"].Trim();
 
-            return p;
+            return names;
         }
 
         /// <summary>

@@ -118,8 +118,8 @@ namespace Draderel.Utils
         {
             try
             {
-                string str = FindInstallLocation();
-                return (str == null ? null : Path.GetFullPath(str));
+                string installLocation = FindInstallLocation();
+                return (installLocation == null ? null : Path.GetFullPath(installLocation));
             }
             catch
             {
@@ -148,8 +148,8 @@ namespace Draderel.Utils
                     {
                         using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write))
                         {
-                            byte[] numArray = StringToByteArray(cObfuscatedText);
-                            cryptoStream.Write(numArray, 0, (int)numArray.Length);
+                            byte[] cipherBytes = StringToByteArray(cObfuscatedText);
+                            cryptoStream.Write(cipherBytes, 0, (int)cipherBytes.Length);
                             // Without the final flush the last block and its padding stay
                             // unprocessed and the output is cut short.
                             cryptoStream.FlushFinalBlock();
