@@ -15,7 +15,7 @@ namespace Draderel.Utils
     {
         public string Url { get; private set; }
         public string ContentType { get; private set; }
-        public static List<ApiRequestCacheObjet> cache = new List<ApiRequestCacheObjet>();
+        public static List<ApiRequestCacheObject> cache = new List<ApiRequestCacheObject>();
         public static int CacheLifetimeSeconds { get { return 10; } }
         public static object cacheLocker = new object();
 
@@ -275,7 +275,7 @@ namespace Draderel.Utils
                         if (webResponse != null) TryUtils.DoCatched(() => webResponse.Close());
                         if (webResponse != null) TryUtils.DoCatched(() => { webResponse = null; });
 
-                        try { cache.Add(new ApiRequestCacheObjet() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
+                        try { cache.Add(new ApiRequestCacheObject() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
                         catch { }
 
                         return response;
@@ -314,7 +314,7 @@ namespace Draderel.Utils
                     if (request != null) TryUtils.DoCatched(() => { request = null; });
                     if (response != null && response.StatusCode > 0 && response.StatusCode < 500)
                     {
-                        try { cache.Add(new ApiRequestCacheObjet() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
+                        try { cache.Add(new ApiRequestCacheObject() { ApiResponse = response, Hash = hash, LifeTime = DateTime.Now.AddSeconds(CacheLifetimeSeconds) }); }
                         catch { }
                     }
                     return response;

@@ -832,7 +832,7 @@ namespace Draderel.Utils
         /// <param name="haystack"></param>
         /// <param name="needle"></param>
         /// <returns></returns>
-        public static int CountOccurences(string haystack, string needle)
+        public static int CountOccurrences(string haystack, string needle)
         {
             // Counts non-overlapping, case-sensitive matches: ("aaaa", "aa") gives 2. An empty
             // needle throws ArgumentException.

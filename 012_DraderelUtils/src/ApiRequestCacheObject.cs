@@ -3,7 +3,7 @@ using Draderel.Utils;
 
 namespace Draderel.Utils
 {
-    public class ApiRequestCacheObjet
+    public class ApiRequestCacheObject
     {
         public DateTime LifeTime { get; set; }
         public string Hash { get; set; }
