@@ -59,7 +59,7 @@ namespace Draderel.Utils
                 if (locked)
                 {
                     // Only a different thread entering while locked is reported.
-                    if ((object)thread != Thread.CurrentThread)
+                    if (thread != Thread.CurrentThread)
                         exception = new ConcurrentAccessException();
                 }
                 else

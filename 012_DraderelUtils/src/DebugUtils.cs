@@ -30,9 +30,7 @@ namespace Draderel.Utils
                 // disposes it again, which a MemoryStream allows.
                 using (var streamReader = new StreamReader(memoryStream))
                 {
-                    var returnValue = streamReader.ReadToEnd();
-
-                    return returnValue;
+                    return streamReader.ReadToEnd();
                 }
             } 
         }

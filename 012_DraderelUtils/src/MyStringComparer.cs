@@ -209,11 +209,11 @@ namespace Draderel.Utils
 						else if (indexLastIndex == -1)
 						{
 							//durLastOf so we take that as new min distance
-							float oldscore = 1 - ((float)durLastOf / (float)second.Length);
+							float oldscore = 1 - ((float)durLastOf / second.Length);
 
 							if (countAway > 0)
 							{
-								oldscore = 1 - ((float)countAway / (float)first.Length);
+								oldscore = 1 - ((float)countAway / first.Length);
 							}
 							if (oldscore < _maxAway)
 							{
@@ -229,11 +229,11 @@ namespace Draderel.Utils
 						else if (indexLastOfBefore == -1)
 						{
 							//durIndex so that is new nearest path
-							float oldscore = 1 - ((float)durIndex / (float)second.Length);
+							float oldscore = 1 - ((float)durIndex / second.Length);
 
 							if (countAway > 0)
 							{
-								oldscore = 1 - ((float)countAway / (float)first.Length);
+								oldscore = 1 - ((float)countAway / first.Length);
 							}
 
 							if (oldscore < _maxAway)
@@ -249,12 +249,12 @@ namespace Draderel.Utils
 						else if (durIndex == durLastOf)
 						{
 							//durLastIndex so that is new nearest path
-							float oldscore = 1 - ((float)durLastOf / (float)second.Length);
+							float oldscore = 1 - ((float)durLastOf / second.Length);
 
 
 							if (countAway > 0)
 							{
-								oldscore = 1 - ((float)countAway / (float)first.Length);
+								oldscore = 1 - ((float)countAway / first.Length);
 							}
 
 							if (oldscore < _maxAway)
@@ -267,12 +267,12 @@ namespace Draderel.Utils
 						}
 						else if (durLastOf > durIndex)
 						{
-							float oldscore = 1 - ((float)durIndex / (float)second.Length);
+							float oldscore = 1 - ((float)durIndex / second.Length);
 
 
 							if (countAway > 0)
 							{
-								oldscore = 1 - ((float)countAway / (float)first.Length);
+								oldscore = 1 - ((float)countAway / first.Length);
 							}
 
 							if (oldscore < _maxAway)
@@ -285,12 +285,12 @@ namespace Draderel.Utils
 						}
 						else if (durLastOf < durIndex)
 						{
-							float oldscore = 1 - ((float)durLastOf / (float)second.Length);
+							float oldscore = 1 - ((float)durLastOf / second.Length);
 
 
 							if (countAway > 0)
 							{
-								oldscore = 1 - ((float)countAway / (float)first.Length);
+								oldscore = 1 - ((float)countAway / first.Length);
 							}
 
 							if (oldscore < _maxAway)

@@ -149,7 +149,7 @@ namespace Draderel.Utils
                         using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write))
                         {
                             byte[] cipherBytes = StringToByteArray(cObfuscatedText);
-                            cryptoStream.Write(cipherBytes, 0, (int)cipherBytes.Length);
+                            cryptoStream.Write(cipherBytes, 0, cipherBytes.Length);
                             // Without the final flush the last block and its padding stay
                             // unprocessed and the output is cut short.
                             cryptoStream.FlushFinalBlock();
@@ -187,7 +187,7 @@ namespace Draderel.Utils
                         using (CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Write))
                         {
                             byte[] bytes = Encoding.UTF8.GetBytes(cPlainText);
-                            cryptoStream.Write(bytes, 0, (int)bytes.Length);
+                            cryptoStream.Write(bytes, 0, bytes.Length);
                             cryptoStream.FlushFinalBlock();
                             return BitConverter.ToString(memoryStream.ToArray()).Replace("-", string.Empty);
                         }
