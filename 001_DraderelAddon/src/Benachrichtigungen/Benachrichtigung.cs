@@ -287,13 +287,13 @@ namespace Draderel.Addon.Benachrichtigungen
 
 									// An order attribute NoSMS=True opts the customer out of every
 									// notification, not only SMS.
-									var band = wawi.Select<TBestellungAttribute>()
+									var noSmsAttribute = wawi.Select<TBestellungAttribute>()
 										.Where(TBestellungAttribute.Columns.KBestellung, kBestellung)
 										.Where(TBestellungAttribute.Columns.Name, "NoSMS")
 										.Where(TBestellungAttribute.Columns.Value, "True")
 										.ExecuteFirst();
 
-									if (kLieferAdresse > 0 && band == null)
+									if (kLieferAdresse > 0 && noSmsAttribute == null)
 									{
 										var lieferaddresse = wawi.Select<TLieferadresse>().Where(TLieferadresse.Columns.KLieferadresse, kLieferAdresse).ExecuteFirst();
 										if (lieferaddresse != null)

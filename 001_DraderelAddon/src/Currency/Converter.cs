@@ -67,16 +67,16 @@ namespace Draderel.Addon.Currency
 		/// <inheritdoc />
 		public override void Apply(DatabaseConnector wawi, DatabaseConnector unicorn, Artikel artikel)
 		{
-			Waehrung euro = Waehrung.Unbekannt;
+			Waehrung standardWaehrung = Waehrung.Unbekannt;
 			TWaehrung defaultWaehrung = TWaehrung.GetDefault(wawi);
 			if (defaultWaehrung != null)
 			{
-				euro = WaehrungsUtil.MapFromIso(defaultWaehrung.EAMapping);
+				standardWaehrung = WaehrungsUtil.MapFromIso(defaultWaehrung.EAMapping);
 			}
 
 			// Nothing is done when the converter is off, the article lists no currencies, or its
 			// first currency equals the shop's default currency.
-			if (!currencyConverterActive || artikel.SupportedWaehrungen == null || artikel.SupportedWaehrungen.Count == 0 || artikel.SupportedWaehrungen[0].Equals(euro))
+			if (!currencyConverterActive || artikel.SupportedWaehrungen == null || artikel.SupportedWaehrungen.Count == 0 || artikel.SupportedWaehrungen[0].Equals(standardWaehrung))
 			{
 				return;
 			}
@@ -322,12 +322,12 @@ namespace Draderel.Addon.Currency
 					{
 						try
 						{
-							Waehrung euro = WaehrungsUtil.MapFromIso(XmlUtils.GetAttributeValue(node, "currency") ?? "EUR");
+							Waehrung waehrung = WaehrungsUtil.MapFromIso(XmlUtils.GetAttributeValue(node, "currency") ?? "EUR");
 							// Rates are parsed with the en-US culture because the file always uses
 							// a dot as decimal separator; the server culture could otherwise read
 							// "1.0842" wrongly or throw.
-							decimal intKurs = System.Convert.ToDecimal(XmlUtils.GetAttributeValue(node, "rate") ?? "1.0", new CultureInfo("en-US"));
-							UKurs.SetKurs(unicorn, euro, intKurs);
+							decimal kurs = System.Convert.ToDecimal(XmlUtils.GetAttributeValue(node, "rate") ?? "1.0", new CultureInfo("en-US"));
+							UKurs.SetKurs(unicorn, waehrung, kurs);
 						}
 						catch (Exception exception)
 						{

@@ -24,7 +24,7 @@ namespace Draderel.Addon.Translator
         private const string _apiVersion = "1";
 
         private static string _licenceKey = string.Empty;
-        private static readonly object johnLock = new object();
+        private static readonly object translationLock = new object();
 
         private Sprache _defaultLanguage;
 
@@ -446,7 +446,7 @@ namespace Draderel.Addon.Translator
             // A single static lock covers every instance and shop, so all translations in the
             // process run one at a time. This also keeps cache lookup, request and cache write
             // from overlapping for the same text.
-            lock (johnLock)
+            lock (translationLock)
             {
                 var translation = string.Empty;
 

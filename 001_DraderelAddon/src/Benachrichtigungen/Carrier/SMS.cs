@@ -152,7 +152,7 @@ namespace Draderel.Addon.Benachrichtigungen.Carrier
 			return false;
 		}
 
-		private static string ReserveSMS(string sms, string kdnr, string kdname)
+		private static string ReserveSMS(string mobileNumber, string kdnr, string kdname)
 		{
             string id = string.Empty;
             string action = "reserveSMS";
@@ -170,7 +170,7 @@ namespace Draderel.Addon.Benachrichtigungen.Carrier
             data.Append("action=" + action);
             data.Append("&authentification=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(Auth)), System.Text.Encoding.Default)));
             data.Append("&licence=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(DatabaseConnector.DoWith(licence => Lic.GetLicence(licence), new LicenceLogin() as ILogin))), System.Text.Encoding.Default)));
-            data.Append("&sms=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(sms)), System.Text.Encoding.Default)));
+            data.Append("&sms=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(mobileNumber)), System.Text.Encoding.Default)));
             data.Append("&kdnr=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(kdnr)), System.Text.Encoding.Default)));
             data.Append("&kdname=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(kdname)), System.Text.Encoding.Default)));
 
@@ -231,7 +231,7 @@ namespace Draderel.Addon.Benachrichtigungen.Carrier
             return id;
 		}
 
-		private static void UpdateSMS(string sms, string id, string messageId)
+		private static void UpdateSMS(string mobileNumber, string id, string messageId)
 		{
 
             string action = "updateSMS";
@@ -248,7 +248,7 @@ namespace Draderel.Addon.Benachrichtigungen.Carrier
             data.Append("action=" + action);
             data.Append("&authentification=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(Auth)), System.Text.Encoding.Default)));
             data.Append("&licence=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(DatabaseConnector.DoWith(licence => Lic.GetLicence(licence), new LicenceLogin() as ILogin))), System.Text.Encoding.Default)));
-            data.Append("&sms=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(sms)), System.Text.Encoding.Default)));
+            data.Append("&sms=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(mobileNumber)), System.Text.Encoding.Default)));
             data.Append("&id=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(id)), System.Text.Encoding.Default)));
             data.Append("&messageId=" + HtmlUtils.FixEncode(HttpUtility.UrlEncode(HtmlUtils.StripControlCharacters(SQLUtils.DeleteBadFunctions(messageId)), System.Text.Encoding.Default)));
 

@@ -665,11 +665,11 @@ namespace Draderel.Addon.Katalogdaten.icecat
 
                 // Each gallery entry adds at most one picture, using the same fallback order and
                 // size limits as the main picture.
-                foreach (Gallery fileExtention in icecatResponse.Result.ProductGallery)
+                foreach (Gallery galleryPicture in icecatResponse.Result.ProductGallery)
                 {
-                    if (fileExtention.Pic.HasContent() && !fileExtention.Pic.Equals("0")
-                        && Convert.ToInt64(fileExtention.Size) > 0
-                        && Convert.ToInt64(fileExtention.Size) < 2936013)
+                    if (galleryPicture.Pic.HasContent() && !galleryPicture.Pic.Equals("0")
+                        && Convert.ToInt64(galleryPicture.Size) > 0
+                        && Convert.ToInt64(galleryPicture.Size) < 2936013)
                     {
                         Log.Info("got new picture for {0}", artikel.Name);
                         ArtikelBild tempFile = new ArtikelBild();
@@ -678,16 +678,16 @@ namespace Draderel.Addon.Katalogdaten.icecat
                             tempFile.AutoVisible = true;
                             tempFile.DefaultImage = true;
                         }
-                        tempFile.Size = Convert.ToInt64(fileExtention.Size) / 1024;
+                        tempFile.Size = Convert.ToInt64(galleryPicture.Size) / 1024;
                         tempFile.LastChange = DateTime.Now;
-                        tempFile.Image = DownloadRemoteImageFile(fileExtention.Pic);
-                        tempFile.Url = fileExtention.Pic;
+                        tempFile.Image = DownloadRemoteImageFile(galleryPicture.Pic);
+                        tempFile.Url = galleryPicture.Pic;
 
                         artikel.ArtikelBilder.Add(tempFile);
                     }
-                    else if (fileExtention.Pic500x500.HasContent() && !fileExtention.Pic500x500.Equals("0")
-                            && Convert.ToInt64(fileExtention.Pic500x500Size) > 0
-                            && Convert.ToInt64(fileExtention.Pic500x500Size) < 2936013)
+                    else if (galleryPicture.Pic500x500.HasContent() && !galleryPicture.Pic500x500.Equals("0")
+                            && Convert.ToInt64(galleryPicture.Pic500x500Size) > 0
+                            && Convert.ToInt64(galleryPicture.Pic500x500Size) < 2936013)
                     {
                         Log.Info("got new picture for {0}", artikel.Name);
                         ArtikelBild tempFile = new ArtikelBild();
@@ -696,16 +696,16 @@ namespace Draderel.Addon.Katalogdaten.icecat
                             tempFile.AutoVisible = true;
                             tempFile.DefaultImage = true;
                         }
-                        tempFile.Size = Convert.ToInt64(fileExtention.Pic500x500Size) / 1024;
+                        tempFile.Size = Convert.ToInt64(galleryPicture.Pic500x500Size) / 1024;
                         tempFile.LastChange = DateTime.Now;
-                        tempFile.Image = DownloadRemoteImageFile(fileExtention.Pic500x500);
-                        tempFile.Url = fileExtention.Pic500x500;
+                        tempFile.Image = DownloadRemoteImageFile(galleryPicture.Pic500x500);
+                        tempFile.Url = galleryPicture.Pic500x500;
 
                         artikel.ArtikelBilder.Add(tempFile);
                     }
-                    else if (fileExtention.LowPic.HasContent() && !fileExtention.LowPic.Equals("0")
-                            && Convert.ToInt64(fileExtention.LowSize) > 0
-                            && Convert.ToInt64(fileExtention.LowSize) < 2936013)
+                    else if (galleryPicture.LowPic.HasContent() && !galleryPicture.LowPic.Equals("0")
+                            && Convert.ToInt64(galleryPicture.LowSize) > 0
+                            && Convert.ToInt64(galleryPicture.LowSize) < 2936013)
                     {
                         Log.Info("got new picture for {0}", artikel.Name);
                         ArtikelBild tempFile = new ArtikelBild();
@@ -714,16 +714,16 @@ namespace Draderel.Addon.Katalogdaten.icecat
                             tempFile.AutoVisible = true;
                             tempFile.DefaultImage = true;
                         }
-                        tempFile.Size = Convert.ToInt64(fileExtention.LowSize) / 1024;
+                        tempFile.Size = Convert.ToInt64(galleryPicture.LowSize) / 1024;
                         tempFile.LastChange = DateTime.Now;
-                        tempFile.Image = DownloadRemoteImageFile(fileExtention.LowPic);
-                        tempFile.Url = fileExtention.LowPic;
+                        tempFile.Image = DownloadRemoteImageFile(galleryPicture.LowPic);
+                        tempFile.Url = galleryPicture.LowPic;
 
                         artikel.ArtikelBilder.Add(tempFile);
                     }
-                    else if (fileExtention.ThumbPic.HasContent() && !fileExtention.ThumbPic.Equals("0")
-                            && Convert.ToInt64(fileExtention.ThumbSize) > 0
-                            && Convert.ToInt64(fileExtention.ThumbSize) < 2936013)
+                    else if (galleryPicture.ThumbPic.HasContent() && !galleryPicture.ThumbPic.Equals("0")
+                            && Convert.ToInt64(galleryPicture.ThumbSize) > 0
+                            && Convert.ToInt64(galleryPicture.ThumbSize) < 2936013)
                     {
                         Log.Info("got new picture for {0}", artikel.Name);
                         ArtikelBild tempFile = new ArtikelBild();
@@ -732,10 +732,10 @@ namespace Draderel.Addon.Katalogdaten.icecat
                             tempFile.AutoVisible = true;
                             tempFile.DefaultImage = true;
                         }
-                        tempFile.Size = Convert.ToInt64(fileExtention.ThumbSize) / 1024;
+                        tempFile.Size = Convert.ToInt64(galleryPicture.ThumbSize) / 1024;
                         tempFile.LastChange = DateTime.Now;
-                        tempFile.Image = DownloadRemoteImageFile(fileExtention.ThumbPic);
-                        tempFile.Url = fileExtention.ThumbPic;
+                        tempFile.Image = DownloadRemoteImageFile(galleryPicture.ThumbPic);
+                        tempFile.Url = galleryPicture.ThumbPic;
 
                         artikel.ArtikelBilder.Add(tempFile);
                     }
@@ -845,18 +845,18 @@ namespace Draderel.Addon.Katalogdaten.icecat
             StringBuilder sb = new StringBuilder();
             // The flag means "a pair has been written": every pair after the first gets a leading
             // ';' as separator. Example: ean_upc=123;lang=de;output=productxml.
-            bool first = false;
+            bool pairWritten = false;
 
             foreach (string key in parameters.Keys)
             {
-                if (first)
+                if (pairWritten)
                 {
                     sb.Append(string.Format(";{0}={1}", key, parameters[key]));
                 }
                 else
                 {
                     sb.Append(string.Format("{0}={1}", key, parameters[key]));
-                    first = true;
+                    pairWritten = true;
                 }
             }
             sb.Append(";output=productxml");

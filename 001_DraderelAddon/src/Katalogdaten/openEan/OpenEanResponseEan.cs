@@ -15,14 +15,14 @@ namespace Draderel.Addon.Katalogdaten.openEan
         {
             var available = new List<string>();
             var notAvailable = new List<string>();
-            var divison = false;
+            var afterSeparator = false;
             Success = SuccessValue.NotFound;
 
             foreach (var line in Regex.Split(response, "\r\n|\r|\n"))
             {
                 if (line.Equals("---"))
                 {
-                    divison = true;
+                    afterSeparator = true;
                     continue;
                 }
                 if (line.Equals("end"))
@@ -31,7 +31,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 }
                 if (TextUtils.HasContent(line) && !line.Equals("---") && !line.Equals("end"))
                 {
-                    if (!divison)
+                    if (!afterSeparator)
                     {
                         notAvailable.Add(line);
                     }

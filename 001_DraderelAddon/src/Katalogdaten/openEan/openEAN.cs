@@ -51,7 +51,7 @@ namespace Draderel.Addon.Katalogdaten.openEan
             Dictionary<string, string> data = new Dictionary<string,string>();
             
             Success = SuccessValue.NotFound;
-            var abort = 0;
+            var separatorCount = 0;
             try {
             
 	            foreach (var line in Regex.Split(response, @"\r\n|\r|\n"))
@@ -60,8 +60,8 @@ namespace Draderel.Addon.Katalogdaten.openEan
 	                // separator, so only the first block's lines are parsed.
 	                if (line.Equals("---"))
 	                {
-	                    abort++;
-	                    if (abort >= 2)
+	                    separatorCount++;
+	                    if (separatorCount >= 2)
 	                        break;
 	                }
 	
@@ -89,18 +89,18 @@ namespace Draderel.Addon.Katalogdaten.openEan
 		                            Attribute = new List<string>()
 		                        };
                 try {
-		            foreach (var i in data)
+		            foreach (var entry in data)
 		            {
-		                switch (i.Key)
+		                switch (entry.Key)
 		                {
 		                    case "name":
-		                        Result.Name = WebUtility.HtmlDecode(i.Value);
+		                        Result.Name = WebUtility.HtmlDecode(entry.Value);
 		                        break;
 		                    case "detailname":
-		                        Result.Detailname = WebUtility.HtmlDecode(i.Value);
+		                        Result.Detailname = WebUtility.HtmlDecode(entry.Value);
 		                        break;
 		                    case "vendor":
-		                        Result.Hersteller = WebUtility.HtmlDecode(i.Value);
+		                        Result.Hersteller = WebUtility.HtmlDecode(entry.Value);
 		                        // Only the part before the first comma is kept, so "Acme, Inc"
 		                        // becomes "Acme". Manufacturers are later looked up by this exact
 		                        // name.
@@ -109,25 +109,25 @@ namespace Draderel.Addon.Katalogdaten.openEan
 		                        }
 		                        break;
 		                    case "maincat":
-		                        Result.Kategorie = WebUtility.HtmlDecode(i.Value);
+		                        Result.Kategorie = WebUtility.HtmlDecode(entry.Value);
 		                        break;
 		                    case "subcat":
-		                        Result.SubKategorie = WebUtility.HtmlDecode(i.Value);
+		                        Result.SubKategorie = WebUtility.HtmlDecode(entry.Value);
 		                        break;
 		                    case "descr":
-		                        Result.Beschreibung = WebUtility.HtmlDecode(i.Value);
+		                        Result.Beschreibung = WebUtility.HtmlDecode(entry.Value);
 		                        break;
 		                    case "asin":
-		                        Result.ASIN = WebUtility.HtmlDecode(i.Value);
+		                        Result.ASIN = WebUtility.HtmlDecode(entry.Value);
 		                        break;
 		                }
-		                if (i.Key.Equals("contents") && TextUtils.HasContent(i.Value))
+		                if (entry.Key.Equals("contents") && TextUtils.HasContent(entry.Value))
 		                {
 		                    // "contents" is a bit field that is read from the highest flag down.
 		                    // For example, 41 = 32 + 8 + 1 yields BIO, glutenfrei and laktosefrei,
 		                    // in that order. Convert.ToInt16 throws on non-numeric text, and the
 		                    // outer catch then logs it.
-		                    var content = Convert.ToInt16(i.Value);
+		                    var content = Convert.ToInt16(entry.Value);
 		                    if (content >= 64)
 		                    {
 		                        Result.Attribute.Add("fair gehandeltes Produkt nach FAIRTRADE™-Standard");
@@ -453,23 +453,23 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 // fetched back by its Id, and the new attribute links to that Id.
                 if (artikelAttribut == null)
                 {
-                    TTextattr textattribut = new TTextattr();
-                    textattribut.Value = attribute.Wert;
+                    TTextattr newTextattr = new TTextattr();
+                    newTextattr.Value = attribute.Wert;
                     try {
-                        wawi.Save(textattribut);
+                        wawi.Save(newTextattr);
                     }
                     catch(Exception e) { Log.Warning(e.Message); }
-                    TTextattr textTextattribut = new TTextattr();
+                    TTextattr savedTextattr = new TTextattr();
                     try {
-                        textTextattribut = wawi.Select<TTextattr>().Where(TTextattr.Columns.Id, textattribut.Id).ExecuteFirst();
+                        savedTextattr = wawi.Select<TTextattr>().Where(TTextattr.Columns.Id, newTextattr.Id).ExecuteFirst();
                     }
                     catch(Exception e) {Log.Warning(e.Message); }
-                    if (textTextattribut != null)
+                    if (savedTextattr != null)
                     {
                         TAttribut tArtikelAttribut = new TAttribut();
                         tArtikelAttribut.Artikel = artikel.WawiId;
                         tArtikelAttribut.Name = attribute.Titel;
-                        tArtikelAttribut.Text = textTextattribut.Id;
+                        tArtikelAttribut.Text = savedTextattr.Id;
                         try {
                             wawi.Save(tArtikelAttribut);
                         }
@@ -499,21 +499,21 @@ namespace Draderel.Addon.Katalogdaten.openEan
 
                 // The existing attribute points to a text row that is no longer found. A new one
                 // is created and the attribute is relinked to it.
-                TTextattr textattribut2 = new TTextattr();
-                textattribut2.Value = attribute.Wert;
+                TTextattr replacementTextattr = new TTextattr();
+                replacementTextattr.Value = attribute.Wert;
                 try {
-                    wawi.Save(textattribut2);
+                    wawi.Save(replacementTextattr);
                 }
                 catch(Exception e) {Log.Warning(e.Message); }
-                TTextattr textTextattribut2 = new TTextattr();
+                TTextattr savedReplacementTextattr = new TTextattr();
                 try {
-                    textTextattribut2 = wawi.Select<TTextattr>().Where(TTextattr.Columns.Id, textattribut2.Id).ExecuteFirst();
+                    savedReplacementTextattr = wawi.Select<TTextattr>().Where(TTextattr.Columns.Id, replacementTextattr.Id).ExecuteFirst();
                 }
                 catch(Exception e) { Log.Warning(e.Message); }
 
-                if (textTextattribut2 != null)
+                if (savedReplacementTextattr != null)
                 {
-                    artikelAttribut.Text = textTextattribut2.Id;
+                    artikelAttribut.Text = savedReplacementTextattr.Id;
                     artikelAttribut.String = 0;
                     try {
                         wawi.Save(artikelAttribut);
