@@ -167,7 +167,7 @@ namespace Draderel.Addon.Currency
 			// the interval survives restarts.
 			if (lastActualisation <= DateTime.Now.AddDays(-1))
 			{
-				actualyze(unicorn);
+				actualize(unicorn);
 				lastActualisation = DateTime.Now;
 				shopSettings.CurrencyConverterLastActualisation = DateTime.Now.ToString();
 				SettingsConnector.SaveSettings(unicorn, typeof(Converter).Name, shop, shopSettings);
@@ -205,7 +205,7 @@ namespace Draderel.Addon.Currency
 				// the rate is then read again so the refreshed value is used.
 				if (kurs?.TimeStamp == null || kurs.TimeStamp <= DateTime.Now.AddDays(-2))
 				{
-					actualyze(unicorn);
+					actualize(unicorn);
 				}
 
 				decimal tempKurs = decimal.One;
@@ -255,7 +255,7 @@ namespace Draderel.Addon.Currency
 				UKurs kurs = UKurs.GetUKurs(unicorn, foreignWaehrung);
 				if (kurs?.TimeStamp == null || kurs.TimeStamp <= DateTime.Now.AddDays(-2))
 				{
-					actualyze(unicorn);
+					actualize(unicorn);
 				}
 
 				decimal kursZuEuro = decimal.One;
@@ -282,7 +282,7 @@ namespace Draderel.Addon.Currency
 			return price;
 		}
 
-		private static void actualyze(DatabaseConnector unicorn)
+		private static void actualize(DatabaseConnector unicorn)
 		{
 			Log.Info("Get new currency exchange rate from ECB");
 			string response = string.Empty;

@@ -68,7 +68,7 @@ namespace Draderel.Addon.Translator
                     // other groups or languages.
                     try
                     {
-                        if (TranslatMissingTexts(unicorn, artikel.Bezeichnungen, targetLanguage, artikel.Name))
+                        if (TranslateMissingTexts(unicorn, artikel.Bezeichnungen, targetLanguage, artikel.Name))
                             textsChanged = true;
                     }
                     catch (Exception e)
@@ -78,7 +78,7 @@ namespace Draderel.Addon.Translator
 
                     try
                     {
-                        if (TranslatMissingTexts(unicorn, artikel.Beschreibungen, targetLanguage, artikel.Beschreibung))
+                        if (TranslateMissingTexts(unicorn, artikel.Beschreibungen, targetLanguage, artikel.Beschreibung))
                             textsChanged = true;
                     }
                     catch (Exception e)
@@ -88,7 +88,7 @@ namespace Draderel.Addon.Translator
 
                     try
                     {
-                        if (TranslatMissingTexts(unicorn, artikel.KurzBeschreibungen, targetLanguage, artikel.KurzBeschreibung))
+                        if (TranslateMissingTexts(unicorn, artikel.KurzBeschreibungen, targetLanguage, artikel.KurzBeschreibung))
                             textsChanged = true;
                     }
                     catch (Exception e)
@@ -102,7 +102,7 @@ namespace Draderel.Addon.Translator
                         {
                             try
                             {
-                                if (TranslatMissingTexts(unicorn, attribut.Werte, targetLanguage, attribut.Wert))
+                                if (TranslateMissingTexts(unicorn, attribut.Werte, targetLanguage, attribut.Wert))
                                     textsChanged = true;
                             }
                             catch (Exception e)
@@ -112,7 +112,7 @@ namespace Draderel.Addon.Translator
 
                             try
                             {
-                                if (TranslatMissingTexts(unicorn, attribut.Titels, targetLanguage, attribut.Titel))
+                                if (TranslateMissingTexts(unicorn, attribut.Titels, targetLanguage, attribut.Titel))
                                     textsChanged = true;
                             }
                             catch (Exception e)
@@ -127,7 +127,7 @@ namespace Draderel.Addon.Translator
                             if (vako.EigenschaftenMultiLanguage != null)
                                 try
                                 {
-                                    if (TranslatMissingTexts(unicorn, vako, targetLanguage))
+                                    if (TranslateMissingTexts(unicorn, vako, targetLanguage))
                                         textsChanged = true;
                                 }
                                 catch (Exception e)
@@ -139,7 +139,7 @@ namespace Draderel.Addon.Translator
                         foreach (var vako in artikel.VakoArtikel)
                             try
                             {
-                                if (TranslatMissingTexts(unicorn, vako, targetLanguage))
+                                if (TranslateMissingTexts(unicorn, vako, targetLanguage))
                                     textsChanged = true;
                             }
                             catch (Exception e)
@@ -318,7 +318,7 @@ namespace Draderel.Addon.Translator
         /// Only properties that have a name, a value and a value text are handled. Name and value
         /// are translated only when still empty, so existing translations are kept.
         /// </summary>
-        private bool TranslatMissingTexts(DatabaseConnector unicorn, VakoArtikel vako, Sprache targetLanguage)
+        private bool TranslateMissingTexts(DatabaseConnector unicorn, VakoArtikel vako, Sprache targetLanguage)
         {
             var textChanged = false;
 
@@ -393,7 +393,7 @@ namespace Draderel.Addon.Translator
         /// non-empty entry in dictionary order, and the fallback text with auto-detection is used
         /// when there is none.
         /// </summary>
-        private bool TranslatMissingTexts(DatabaseConnector unicorn, Dictionary<Sprache, string> texte, Sprache targetLanguage, string fallbackText)
+        private bool TranslateMissingTexts(DatabaseConnector unicorn, Dictionary<Sprache, string> texte, Sprache targetLanguage, string fallbackText)
         {
             // A null dictionary is replaced by a local one, so any result is lost to the caller.
             // Callers need to pass a real dictionary for results to be kept.
