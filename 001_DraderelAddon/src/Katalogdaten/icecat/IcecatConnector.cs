@@ -26,7 +26,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
     {
         string fullUsername;
         string fullPassword;
-        string preferedLanguage;
+        string preferredLanguage;
         string updateIntervall;
 
         const string NormalUsername = "ICECAT_USERNAME";
@@ -54,10 +54,10 @@ namespace Draderel.Addon.Katalogdaten.icecat
 
             // Language falls back to "de" when unset; the value "german" (any case) is also mapped
             // to "de", because the code is sent as the lang parameter.
-            preferedLanguage = shopSettings.IcecatPreferedLanguage ?? "de";
-            if (preferedLanguage.ToLower().Equals("german"))
+            preferredLanguage = shopSettings.IcecatPreferedLanguage ?? "de";
+            if (preferredLanguage.ToLower().Equals("german"))
             {
-                preferedLanguage = "de";
+                preferredLanguage = "de";
             }
 
             // Unrecognised interval values match no case in hasProduktDatenblatt, so that check
@@ -126,7 +126,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                     {
                         Log.Info("Get icecat Data for Artikel: " + artikel.Name + " / EAN: " + artikel.Ean);
                         parameters["ean_upc"] = artikel.Ean;
-                        parameters["lang"] = preferedLanguage;
+                        parameters["lang"] = preferredLanguage;
 
                         // Request
                         icecatResponse = Request(parameters);
@@ -142,7 +142,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                         {                       
                             // Retries in English when the preferred language gave no success; if
                             // the preferred language already is "en", no second request is sent.
-                            if (!preferedLanguage.Equals("en"))
+                            if (!preferredLanguage.Equals("en"))
                             {
                                 parameters["lang"] = "en";
                                 icecatResponse = Request(parameters);
@@ -166,7 +166,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                         Console.WriteLine("Get icecat Data for Artikel: " + artikel.Name + " / MPN: " + artikel.Mpn + " Producer: " + artikel.Hersteller.Name);
                         parameters["prod_id"] = artikel.Mpn;
                         parameters["vendor"] = artikel.Hersteller.Name;
-                        parameters["lang"] = preferedLanguage;
+                        parameters["lang"] = preferredLanguage;
 
                         // Request
                         icecatResponse = Request(parameters);
@@ -180,7 +180,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                         }
                         else
                         {
-                           if (!preferedLanguage.Equals("en"))
+                           if (!preferredLanguage.Equals("en"))
                             {
                                 parameters["lang"] = "en";
                                 icecatResponse = Request(parameters);

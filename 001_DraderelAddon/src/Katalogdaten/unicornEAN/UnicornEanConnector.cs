@@ -410,8 +410,8 @@ namespace Draderel.Addon.Katalogdaten.unicornEAN
                     {
                         try
                         {
-                            var indexI = artikel.ArtikelAttribute.FindIndex(x => x.Titel == key);
-                            artikel.ArtikelAttribute[indexI].Wert = value;
+                            var index = artikel.ArtikelAttribute.FindIndex(x => x.Titel == key);
+                            artikel.ArtikelAttribute[index].Wert = value;
                         }
                         catch
                         {
