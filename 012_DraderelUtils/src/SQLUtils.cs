@@ -148,7 +148,7 @@ namespace Draderel.Utils
 		{
 
 			//2014
-			if (IsVersionHeigherOrEqual(version, "12.00.2000"))
+			if (IsVersionHigherOrEqual(version, "12.00.2000"))
 			{
 				return new SqlServer()
 				{
@@ -157,7 +157,7 @@ namespace Draderel.Utils
 			}
 
 			//2012 
-			if (IsVersionHeigherOrEqual(version, "11.00.5058"))
+			if (IsVersionHigherOrEqual(version, "11.00.5058"))
 			{
 				return new SqlServer()
 				{
@@ -165,7 +165,7 @@ namespace Draderel.Utils
 					ServicePack = 2,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "11.00.3000"))
+			if (IsVersionHigherOrEqual(version, "11.00.3000"))
 			{
 				return new SqlServer()
 				{
@@ -173,7 +173,7 @@ namespace Draderel.Utils
 					ServicePack = 1,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "11.00.2100"))
+			if (IsVersionHigherOrEqual(version, "11.00.2100"))
 			{
 				return new SqlServer()
 				{
@@ -183,7 +183,7 @@ namespace Draderel.Utils
 			}
 
 			//2008 R2
-			if (IsVersionHeigherOrEqual(version, "10.50.6000"))
+			if (IsVersionHigherOrEqual(version, "10.50.6000"))
 			{
 				return new SqlServer()
 				{
@@ -191,7 +191,7 @@ namespace Draderel.Utils
 					ServicePack = 3,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.50.4000"))
+			if (IsVersionHigherOrEqual(version, "10.50.4000"))
 			{
 				return new SqlServer()
 				{
@@ -199,7 +199,7 @@ namespace Draderel.Utils
 					ServicePack = 2,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.50.2500"))
+			if (IsVersionHigherOrEqual(version, "10.50.2500"))
 			{
 				return new SqlServer()
 				{
@@ -207,7 +207,7 @@ namespace Draderel.Utils
 					ServicePack = 1,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.50.1600"))
+			if (IsVersionHigherOrEqual(version, "10.50.1600"))
 			{
 				return new SqlServer()
 				{
@@ -217,7 +217,7 @@ namespace Draderel.Utils
 			}
 
 			//2008
-			if (IsVersionHeigherOrEqual(version, "10.00.6000"))
+			if (IsVersionHigherOrEqual(version, "10.00.6000"))
 			{
 				return new SqlServer()
 				{
@@ -225,7 +225,7 @@ namespace Draderel.Utils
 					ServicePack = 4,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.00.5500"))
+			if (IsVersionHigherOrEqual(version, "10.00.5500"))
 			{
 				return new SqlServer()
 				{
@@ -233,7 +233,7 @@ namespace Draderel.Utils
 					ServicePack = 3,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.00.4000"))
+			if (IsVersionHigherOrEqual(version, "10.00.4000"))
 			{
 				return new SqlServer()
 				{
@@ -241,7 +241,7 @@ namespace Draderel.Utils
 					ServicePack = 2,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.00.2531"))
+			if (IsVersionHigherOrEqual(version, "10.00.2531"))
 			{
 				return new SqlServer()
 				{
@@ -249,7 +249,7 @@ namespace Draderel.Utils
 					ServicePack = 1,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "10.00.1600"))
+			if (IsVersionHigherOrEqual(version, "10.00.1600"))
 			{
 				return new SqlServer()
 				{
@@ -260,7 +260,7 @@ namespace Draderel.Utils
 
 
 			//2005
-			if (IsVersionHeigherOrEqual(version, "9.00.5000"))
+			if (IsVersionHigherOrEqual(version, "9.00.5000"))
 			{
 				return new SqlServer()
 				{
@@ -268,7 +268,7 @@ namespace Draderel.Utils
 					ServicePack = 4,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "9.00.4035"))
+			if (IsVersionHigherOrEqual(version, "9.00.4035"))
 			{
 				return new SqlServer()
 				{
@@ -276,7 +276,7 @@ namespace Draderel.Utils
 					ServicePack = 3,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "9.00.3042"))
+			if (IsVersionHigherOrEqual(version, "9.00.3042"))
 			{
 				return new SqlServer()
 				{
@@ -284,7 +284,7 @@ namespace Draderel.Utils
 					ServicePack = 2,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "9.00.2047"))
+			if (IsVersionHigherOrEqual(version, "9.00.2047"))
 			{
 				return new SqlServer()
 				{
@@ -292,7 +292,7 @@ namespace Draderel.Utils
 					ServicePack = 1,
 				};
 			}
-			if (IsVersionHeigherOrEqual(version, "9.00.1399"))
+			if (IsVersionHigherOrEqual(version, "9.00.1399"))
 			{
 				return new SqlServer()
 				{
@@ -310,7 +310,7 @@ namespace Draderel.Utils
 		/// <param name="oldVersion"></param>
 		/// <param name="newVersion"></param>
 		/// <returns></returns>
-		public static bool IsVersionHeigherOrEqual(Version oldVersion, string newVersion)
+		public static bool IsVersionHigherOrEqual(Version oldVersion, string newVersion)
 		{
 			return oldVersion.CompareTo(new Version(newVersion)) >= 0;
 		}
