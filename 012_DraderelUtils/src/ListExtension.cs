@@ -321,7 +321,7 @@ namespace Draderel.Utils
 		/// <param name="source"></param>
 		/// <param name="chunkAmount"></param>
 		/// <returns></returns>
-		public static List <List <T>> SplitbyAmount <T> (this IList <T> source, int chunkAmount)
+		public static List <List <T>> SplitByAmount <T> (this IList <T> source, int chunkAmount)
 		{
 			if (chunkAmount <= 1 || source.Count < chunkAmount)
 			{
