@@ -410,7 +410,7 @@ namespace Draderel.Updater
                     delay = random.Next(0, 5);
                 }
 
-                DateTime dTime = DateTime.Now.AddMinutes(delay);
+                DateTime downloadTime = DateTime.Now.AddMinutes(delay);
 
                 // An update was found: every further path ends the process via Exit()
                 end = DateTime.MaxValue;
@@ -460,7 +460,7 @@ namespace Draderel.Updater
                     {
                         sbChangelog.AppendLine(string.Format("Erschienen am {0} um {1} Uhr", Convert.ToDateTime(package.ReleaseDate).ToString("dd.MM.yyyy"), Convert.ToDateTime(package.ReleaseDate).ToString("HH:mm:ss")));
                         sbChangelog.AppendLine(string.Format("Gefunden am {0} um {1} Uhr", DateTime.Now.ToString("dd.MM.yyyy"), DateTime.Now.ToString("HH:mm:ss")));
-                        sbChangelog.AppendLine(string.Format("Download am {0} um {1} Uhr", dTime.ToString("dd.MM.yyyy"), dTime.ToString("HH:mm:ss")));
+                        sbChangelog.AppendLine(string.Format("Download am {0} um {1} Uhr", downloadTime.ToString("dd.MM.yyyy"), downloadTime.ToString("HH:mm:ss")));
                         sbChangelog.AppendLine(string.Format("Größe: {0} MB", (package.packageSize / 1048576.00).ToString(@"##.##")));
                     }
                     catch (Exception exception)
@@ -506,7 +506,7 @@ namespace Draderel.Updater
                 #endregion
 
                 Log.Info("See changelog at {0}", changelog);
-                Log.Info("Wait for download {0} minutes (load control) (= {1})", delay, dTime);
+                Log.Info("Wait for download {0} minutes (load control) (= {1})", delay, downloadTime);
 
                 Timer timer = new Timer(delay * 60 * 1000 > 0 ? delay * 60 * 1000 : 1) { AutoReset = false };
                 timer.Elapsed += (object s, ElapsedEventArgs a) =>
@@ -585,10 +585,10 @@ namespace Draderel.Updater
                     }
                     #endregion
 
-                    Timer father = (Timer)s;
-                    ExceptionUtils.DoCatched(() => father.Stop());
-                    ExceptionUtils.DoCatched(() => father.Close());
-                    ExceptionUtils.DoCatched(() => father.Dispose());
+                    Timer elapsedTimer = (Timer)s;
+                    ExceptionUtils.DoCatched(() => elapsedTimer.Stop());
+                    ExceptionUtils.DoCatched(() => elapsedTimer.Close());
+                    ExceptionUtils.DoCatched(() => elapsedTimer.Dispose());
                 };
                 timer.Start();
                 #endregion
@@ -790,21 +790,21 @@ namespace Draderel.Updater
             try
             {
                 // load settings
-                ApplicationSettings settingsX = unicorn.LoadSettings();
+                ApplicationSettings settings = unicorn.LoadSettings();
 
                 // If environment is local, stop core service
-                bool local = IsLocal(settingsX);
+                bool local = IsLocal(settings);
 
                 #region Check if update should suppressed
                 Log.Info("Check update suppressing");
                 try
                 {
-                    settingsX = unicorn.LoadSettings();
-                    if (settingsX.SuppressUpdateUntil <= DateTime.Now)
+                    settings = unicorn.LoadSettings();
+                    if (settings.SuppressUpdateUntil <= DateTime.Now)
                     {
-                        Version minWawiVersion = settingsX.MinWawiVersion;
-                        Version exceedingWawiVersion = settingsX.ExceedingWawiVersion;
-                        Version maxWawiVersion = settingsX.MaxWawiVersion;
+                        Version minWawiVersion = settings.MinWawiVersion;
+                        Version exceedingWawiVersion = settings.ExceedingWawiVersion;
+                        Version maxWawiVersion = settings.MaxWawiVersion;
 
                         foreach (updatePackage updatePackage in controller.currentUpdateResult.newUpdatePackages)
                         {
@@ -812,9 +812,9 @@ namespace Draderel.Updater
                             {
                                 try
                                 {
-                                    Version stmp = new Version(updatePackage.customFields["MinWawiVersion"]);
-                                    if (stmp > minWawiVersion)
-                                        minWawiVersion = stmp;
+                                    Version packageVersion = new Version(updatePackage.customFields["MinWawiVersion"]);
+                                    if (packageVersion > minWawiVersion)
+                                        minWawiVersion = packageVersion;
                                 }
                                 catch
                                 {
@@ -824,9 +824,9 @@ namespace Draderel.Updater
                             {
                                 try
                                 {
-                                    Version stmp = new Version(updatePackage.customFields["ExceedingWawiVersion"]);
-                                    if (stmp > exceedingWawiVersion)
-                                        exceedingWawiVersion = stmp;
+                                    Version packageVersion = new Version(updatePackage.customFields["ExceedingWawiVersion"]);
+                                    if (packageVersion > exceedingWawiVersion)
+                                        exceedingWawiVersion = packageVersion;
                                 }
                                 catch
                                 {
@@ -836,9 +836,9 @@ namespace Draderel.Updater
                             {
                                 try
                                 {
-                                    Version stmp = new Version(updatePackage.customFields["MaxWawiVersion"]);
-                                    if (stmp > maxWawiVersion)
-                                        maxWawiVersion = stmp;
+                                    Version packageVersion = new Version(updatePackage.customFields["MaxWawiVersion"]);
+                                    if (packageVersion > maxWawiVersion)
+                                        maxWawiVersion = packageVersion;
                                 }
                                 catch
                                 {
@@ -937,16 +937,16 @@ namespace Draderel.Updater
                                     string.Format("{0}.zip",VersionUtils.Version));
                             try
                             {
-                                bool sixPercent = false;
-                                bool sevenPercent = false;
-                                bool eightPercent = false;
-                                bool ninePercent = false;
-                                bool tenPercent = false;
-                                bool elevenPercent = false;
-                                bool twelvePercent = false;
-                                bool threteenPercent = false;
-                                bool fourteenPercent = false;
-                                bool fifteenPercent = false;
+                                bool step10printed = false;
+                                bool step20printed = false;
+                                bool step30printed = false;
+                                bool step40printed = false;
+                                bool step50printed = false;
+                                bool step60printed = false;
+                                bool step70printed = false;
+                                bool step80printed = false;
+                                bool step90printed = false;
+                                bool step100printed = false;
 
                                 var zip = Draderel.Utils.Zip.Create(rollupPointZip);
                                 int allFiles = 0;
@@ -971,55 +971,55 @@ namespace Draderel.Updater
 
                                     actualFile++;
 
-                                    if (!sixPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 10.0)
+                                    if (!step10printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 10.0)
                                     {
                                         Log.Info("10%");
-                                        sixPercent = true;
+                                        step10printed = true;
                                     }
-                                    if (!sevenPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 20.0)
+                                    if (!step20printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 20.0)
                                     {
                                         Log.Info("20%");
-                                        sevenPercent = true;
+                                        step20printed = true;
                                     }
-                                    if (!eightPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 30.0)
+                                    if (!step30printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 30.0)
                                     {
                                         Log.Info("30%");
-                                        eightPercent = true;
+                                        step30printed = true;
                                     }
-                                    if (!ninePercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 40.0)
+                                    if (!step40printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 40.0)
                                     {
                                         Log.Info("40%");
-                                        ninePercent = true;
+                                        step40printed = true;
                                     }
-                                    if (!tenPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 50.0)
+                                    if (!step50printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 50.0)
                                     {
                                         Log.Info("50%");
-                                        tenPercent = true;
+                                        step50printed = true;
                                     }
-                                    if (!elevenPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 60.0)
+                                    if (!step60printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 60.0)
                                     {
                                         Log.Info("60%");
-                                        elevenPercent = true;
+                                        step60printed = true;
                                     }
-                                    if (!twelvePercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 70.0)
+                                    if (!step70printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 70.0)
                                     {
                                         Log.Info("70%");
-                                        twelvePercent = true;
+                                        step70printed = true;
                                     }
-                                    if (!threteenPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 80.0)
+                                    if (!step80printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 80.0)
                                     {
                                         Log.Info("80%");
-                                        threteenPercent = true;
+                                        step80printed = true;
                                     }
-                                    if (!fourteenPercent && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 90.0)
+                                    if (!step90printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 90.0)
                                     {
                                         Log.Info("90%");
-                                        fourteenPercent = true;
+                                        step90printed = true;
                                     }
-                                    if (!fifteenPercent && fourteenPercent && actualFile >= (allFiles - 5))
+                                    if (!step100printed && step90printed && actualFile >= (allFiles - 5))
                                     {
                                         Log.Info("100%");
-                                        fifteenPercent = true;
+                                        step100printed = true;
                                     }
                                 }
                                 Draderel.Utils.Zip.Close(zip);
@@ -1177,7 +1177,7 @@ namespace Draderel.Updater
 
                                 #region Move updatelog from temp to instance
                                 Timer timerMoveLog = new Timer(60000) { AutoReset = false };
-                                timerMoveLog.Elapsed += (object s2, ElapsedEventArgs a2) =>
+                                timerMoveLog.Elapsed += (object logTimerSender, ElapsedEventArgs logTimerArgs) =>
                                 {
                                     try
                                     {
@@ -1236,7 +1236,7 @@ namespace Draderel.Updater
                     }
                     else
                     {
-                        Log.Info("Suppressing update until " + settingsX.SuppressUpdateUntil);
+                        Log.Info("Suppressing update until " + settings.SuppressUpdateUntil);
 
                         RemoveUpdateFlags();
                         Log.Info("Execute update finished");
@@ -1278,11 +1278,11 @@ namespace Draderel.Updater
         {
             try
             {
-                ApplicationSettings settingsX = unicorn.LoadSettings();
+                ApplicationSettings settings = unicorn.LoadSettings();
 
-                settingsX.UpdateAvailable = available;
+                settings.UpdateAvailable = available;
 
-                unicorn.SaveSettingsWithoutDelete("Updater.ExecuteUpdate", settingsX, false);
+                unicorn.SaveSettingsWithoutDelete("Updater.ExecuteUpdate", settings, false);
             }
             catch (Exception exception)
             {
@@ -1296,11 +1296,11 @@ namespace Draderel.Updater
         {
             try
             {
-                ApplicationSettings settingsX = unicorn.LoadSettings();
+                ApplicationSettings settings = unicorn.LoadSettings();
 
-                settingsX.StartRemoteUpdate = startRemoteUpdate;
+                settings.StartRemoteUpdate = startRemoteUpdate;
 
-                unicorn.SaveSettingsWithoutDelete("Updater.ExecuteUpdate", settingsX, false);
+                unicorn.SaveSettingsWithoutDelete("Updater.ExecuteUpdate", settings, false);
             }
             catch (Exception exception)
             {

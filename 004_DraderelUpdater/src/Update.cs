@@ -238,7 +238,7 @@ namespace Draderel.Updater
                         htmlTextBuilder.AppendLine(string.Format("<br><br>wir möchten Sie hiermit informieren, dass unicorn 2 am {1} um {2} Uhr erfolgreich automatisch auf Version {0} geupdatet wurde.<br><br>", this.updateVersion, DateTime.Now.ToString("dd.MM.yyyy"), DateTime.Now.ToString("HH:mm:ss")));
                         htmlText = htmlTextBuilder.ToString();
 
-                        List<string> mailAdresses = new List<string>();
+                        List<string> mailAddresses = new List<string>();
                         string licencemail = string.Empty;
                         try
                         {
@@ -254,11 +254,11 @@ namespace Draderel.Updater
                         if (settings.MailWarningMail.HasContent() 
                             && settings.MailWarningMail.Contains(";"))
                         {
-                            foreach (string mailAdress in settings.MailWarningMail.Split(new[] { ';' }))
+                            foreach (string mailAddress in settings.MailWarningMail.Split(new[] { ';' }))
                             {
-                                if (mailAdress.Contains("@"))
+                                if (mailAddress.Contains("@"))
                                 {
-                                    mailAdresses.Add(mailAdress.Replace(";", string.Empty).Trim());
+                                    mailAddresses.Add(mailAddress.Replace(";", string.Empty).Trim());
                                 }
                             }
                         }
@@ -266,26 +266,26 @@ namespace Draderel.Updater
                           && settings.MailWarningMail.Trim().HasContent()
                           && settings.MailWarningMail.Contains("@"))
                         {
-                            mailAdresses.Add(settings.MailWarningMail);
+                            mailAddresses.Add(settings.MailWarningMail);
                         }
                         else if (licencemail.HasContent())
                         {
-                            mailAdresses.Add(licencemail);
+                            mailAddresses.Add(licencemail);
                         }
 
                         // sending mail
-                        if (mailAdresses.Count > 0)
+                        if (mailAddresses.Count > 0)
                         {
 
-                            foreach (string add in mailAdresses)
+                            foreach (string mailAddress in mailAddresses)
                             {
-                                Log.Info("Now send mail to: {0}", add);
+                                Log.Info("Now send mail to: {0}", mailAddress);
                             }
 
                             Mailer mailer = new Mailer
                             {
                                 from = "noreply@telmevik-software.example",
-                                to = mailAdresses,
+                                to = mailAddresses,
                                 subject = string.Format("unicorn 2 wurde automatisch geupdatet auf Version {0}", this.updateVersion),
                                 textPlain = mailText,
                                 server = "mailout.telmevik-software.example",
