@@ -971,47 +971,47 @@ namespace Draderel.Updater
 
                                     actualFile++;
 
-                                    if (!step10printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 10.0)
+                                    if (!step10printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 10.0)
                                     {
                                         Log.Info("10%");
                                         step10printed = true;
                                     }
-                                    if (!step20printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 20.0)
+                                    if (!step20printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 20.0)
                                     {
                                         Log.Info("20%");
                                         step20printed = true;
                                     }
-                                    if (!step30printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 30.0)
+                                    if (!step30printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 30.0)
                                     {
                                         Log.Info("30%");
                                         step30printed = true;
                                     }
-                                    if (!step40printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 40.0)
+                                    if (!step40printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 40.0)
                                     {
                                         Log.Info("40%");
                                         step40printed = true;
                                     }
-                                    if (!step50printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 50.0)
+                                    if (!step50printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 50.0)
                                     {
                                         Log.Info("50%");
                                         step50printed = true;
                                     }
-                                    if (!step60printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 60.0)
+                                    if (!step60printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 60.0)
                                     {
                                         Log.Info("60%");
                                         step60printed = true;
                                     }
-                                    if (!step70printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 70.0)
+                                    if (!step70printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 70.0)
                                     {
                                         Log.Info("70%");
                                         step70printed = true;
                                     }
-                                    if (!step80printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 80.0)
+                                    if (!step80printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 80.0)
                                     {
                                         Log.Info("80%");
                                         step80printed = true;
                                     }
-                                    if (!step90printed && allFiles > 0 && ((double)actualFile / (double)allFiles) * 100.0 >= 90.0)
+                                    if (!step90printed && allFiles > 0 && ((double)actualFile / allFiles) * 100.0 >= 90.0)
                                     {
                                         Log.Info("90%");
                                         step90printed = true;
