@@ -187,13 +187,13 @@ namespace Draderel.Logistican
         private int CalculateWeight()
         {
             var weight = Convert.ToInt32(labelInfo.Zusatzgewicht * 1000);
-            foreach (var pair in labelInfo.Articles ?? new List<LabelArticle>())
+            foreach (var article in labelInfo.Articles ?? new List<LabelArticle>())
             {
-                var amount = amounts.TryGetValue(pair, out var numeric) ? Convert.ToInt32(numeric.Value) : pair.AmountInParcel;
+                var amount = amounts.TryGetValue(article, out var numeric) ? Convert.ToInt32(numeric.Value) : article.AmountInParcel;
                 if (amount <= 0)
                     continue;
-                var article = pair.Artikel.VersandGewicht > 0 ? pair.Artikel.VersandGewicht : pair.Artikel.ArtikelGewicht;
-                weight += Convert.ToInt32(Math.Ceiling(article * 1000 * amount));
+                var unitWeight = article.Artikel.VersandGewicht > 0 ? article.Artikel.VersandGewicht : article.Artikel.ArtikelGewicht;
+                weight += Convert.ToInt32(Math.Ceiling(unitWeight * 1000 * amount));
             }
             var parcel = selectedParcel ?? (labelInfo.ShowParcel ? null : labelInfo.Parcels?.FirstOrDefault(p => p.Active));
             return weight + (parcel?.Weight ?? 0);

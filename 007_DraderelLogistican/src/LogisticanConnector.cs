@@ -257,10 +257,10 @@ namespace Draderel.Logistican
                     else
                     {
                         Log.Transaction("getting logistikName");
-                        var versandinfo1 =
+                        var wawiVersandInfo =
                             tVersandGeneric.ToVersandInfo(wawi, "12345", tLieferschein.Bestellung, Shop);
-                        if (TextUtils.HasContent(versandinfo1.Versanddienstleister))
-                            logistikname = versandinfo1.Versanddienstleister;
+                        if (TextUtils.HasContent(wawiVersandInfo.Versanddienstleister))
+                            logistikname = wawiVersandInfo.Versanddienstleister;
                         else
                         {
                             OnError(ItemError.Logistican.LogistikerNotFound.ToList(), onError, false);
@@ -311,17 +311,17 @@ namespace Draderel.Logistican
                 // check if the configured logistican is allowed with the current connector
                 var list = shopSettings.LogisticanAllowedLogistiker;
                 var found = false;
-                foreach (var obj in list)
+                foreach (var allowedLogistiker in list)
                 {
                     // The allowed list is compared without case against both the raw carrier name
                     // and its mapped form.
-                    if (obj.ToLower().Equals(logistikname.ToLower().ToLower()))
+                    if (allowedLogistiker.ToLower().Equals(logistikname.ToLower().ToLower()))
                     {
                         found = true;
                         break;
                     }
 
-                    if (obj.ToLower().Equals(versandinfo.ToString().ToLower()))
+                    if (allowedLogistiker.ToLower().Equals(versandinfo.ToString().ToLower()))
                     {
                         found = true;
                         break;
@@ -1115,22 +1115,22 @@ namespace Draderel.Logistican
                
 
                 // add all parcels
-                var list1 = new List<Parcel>();
+                var parcels = new List<Parcel>();
 
                 Log.Transaction("creating parcel tab");
-                foreach (var fake in shopSettings.LogisticanParcel)
+                foreach (var parcelSetting in shopSettings.LogisticanParcel)
                 {
                     var parcel = new Parcel
                     {
                         Active = true,
-                        Height = fake.Height,
-                        With = fake.With,
-                        Length = fake.Length,
-                        Weight = fake.Weight,
-                        Description = fake.Description
+                        Height = parcelSetting.Height,
+                        With = parcelSetting.With,
+                        Length = parcelSetting.Length,
+                        Weight = parcelSetting.Weight,
+                        Description = parcelSetting.Description
                     };
 
-                    switch (fake.PictureId)
+                    switch (parcelSetting.PictureId)
                     {
                         case 2:
                             parcel.Picture = CommonResources.paket2;
@@ -1169,10 +1169,10 @@ namespace Draderel.Logistican
                             parcel.Picture = CommonResources.paket1;
                             break;
                     }
-                    list1.Add(parcel);
+                    parcels.Add(parcel);
                 }
 
-                labelInfo.Parcels = list1.ToArray();
+                labelInfo.Parcels = parcels.ToArray();
 
                 // At least one active parcel type must be configured, otherwise no label can be
                 // made.

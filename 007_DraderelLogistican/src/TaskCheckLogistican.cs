@@ -55,11 +55,11 @@ namespace Draderel.Logistican
 						if (settings.JtlAccess.Instance.ToLower().Contains("localhost") ||
 						    settings.JtlAccess.Instance.ToLower().Contains("127.0.0.1"))
 						{
-							var uni = new UnicornLogin().Instance;
-							if (uni.Contains("\\"))
-								uni = uni.Substring(0, uni.IndexOf("\\"));
-							settings.JtlAccess.Instance = settings.JtlAccess.Instance.Replace("localhost", uni);
-							settings.JtlAccess.Instance = settings.JtlAccess.Instance.Replace("127.0.0.1", uni);
+							var unicornHost = new UnicornLogin().Instance;
+							if (unicornHost.Contains("\\"))
+								unicornHost = unicornHost.Substring(0, unicornHost.IndexOf("\\"));
+							settings.JtlAccess.Instance = settings.JtlAccess.Instance.Replace("localhost", unicornHost);
+							settings.JtlAccess.Instance = settings.JtlAccess.Instance.Replace("127.0.0.1", unicornHost);
 						}
 
 						DatabaseConnector.DoWith(wawi =>
@@ -72,43 +72,43 @@ namespace Draderel.Logistican
 									{
 										var id = TAdressExportVorlage.AddVorlage(wawi);
 
-										var logs = new List<ILogistiker>();
+										var allowedLogistiker = new List<ILogistiker>();
 										foreach (var logistiker in settings.LogisticanAllowedLogistiker)
 										{
 											var l = LogistikerUtils.GetLogistiker(shop, logistiker);
 											if (l != null)
-												logs.Add(l);
+												allowedLogistiker.Add(l);
 										}
 										foreach (var versand in wawi.Select<TLogistik>().Execute())
 										{
 											var logistiker = LogistikerUtils.GetLogistiker(shop, versand.Name);
-											if (logistiker != null && logs.Any(p => p.Name.Equals(logistiker.Name)))
+											if (logistiker != null && allowedLogistiker.Any(p => p.Name.Equals(logistiker.Name)))
 											{
-												foreach (var dsp_art in wawi.Select<Draderel.Wawi.JTL.Table.TVersandart>()
+												foreach (var versandart in wawi.Select<Draderel.Wawi.JTL.Table.TVersandart>()
 											                             .Where(Draderel.Wawi.JTL.Table.TVersandart.Columns.Id, versand.Id)
 											                             .Execute())
 												{
-													dsp_art.AdressExportVorlage = Convert.ToInt32(id);
-													wawi.Save(dsp_art);
+													versandart.AdressExportVorlage = Convert.ToInt32(id);
+													wawi.Save(versandart);
 												}
 											}
 										}
 
-										var l_id = TExportVorlage.AddVorlage(wawi);
+										var exportVorlageId = TExportVorlage.AddVorlage(wawi);
 
-										var logsd = new List<ILogistiker>();
+										var allowedWmsLogistiker = new List<ILogistiker>();
 										foreach (var logistiker in settings.LogisticanAllowedLogistiker)
 										{
 											var l = LogistikerUtils.GetLogistiker(shop, logistiker);
 											if (l != null)
-												logsd.Add(l);
+												allowedWmsLogistiker.Add(l);
 										}
 										foreach (var versand in wawi.Select<TLogistik>().Execute())
 										{
 											var logistiker = LogistikerUtils.GetLogistiker(shop, versand.Name);
-											if (logistiker != null && logsd.Any(p => p.Name.Equals(logistiker.Name)))
+											if (logistiker != null && allowedWmsLogistiker.Any(p => p.Name.Equals(logistiker.Name)))
 											{
-												versand.ExportVorlage = Convert.ToInt32(l_id);
+												versand.ExportVorlage = Convert.ToInt32(exportVorlageId);
 												wawi.Save(versand);
 
 												TExportVorlage.SetWmsExportXmlSetting(versand.Id);
@@ -122,27 +122,27 @@ namespace Draderel.Logistican
 									{
 										var id = TVersandExportVorlage.AddVorlage(wawi);
 
-										var logs = new List<ILogistiker>();
+										var allowedLogistiker = new List<ILogistiker>();
 										foreach (var logistiker in settings.LogisticanAllowedLogistiker)
 										{
 											var l = LogistikerUtils.GetLogistiker(shop, logistiker);
 											if(l != null)
-												logs.Add(l);
+												allowedLogistiker.Add(l);
 										}
 
-										var dsp_arts = wawi.Select<Draderel.Wawi.JTL.NewTable.TVersandart>().Execute();
-										if (dsp_arts != null)
+										var versandarten = wawi.Select<Draderel.Wawi.JTL.NewTable.TVersandart>().Execute();
+										if (versandarten != null)
 										{
-											foreach (var dsp_art in dsp_arts)
+											foreach (var versandart in versandarten)
 											{
-												var logistiker = dsp_art.GetLogistiker(shop);
+												var logistiker = versandart.GetLogistiker(shop);
 												if (logistiker == null)
 													continue;
-												if (!logs.Any(p => p.Name.Equals(logistiker.Name)))
+												if (!allowedLogistiker.Any(p => p.Name.Equals(logistiker.Name)))
 													continue;
 
-												dsp_art.VersanddatenExportVorlage = Convert.ToInt32(id);
-											    wawi.Save(dsp_art);
+												versandart.VersanddatenExportVorlage = Convert.ToInt32(id);
+											    wawi.Save(versandart);
 											}
 										}
 									}
@@ -217,12 +217,12 @@ namespace Draderel.Logistican
 				if (pref.JtlAccess.Instance.ToLower().Contains("localhost") ||
 				    pref.JtlAccess.Instance.ToLower().Contains("127.0.0.1"))
 				{
-					var uni = new UnicornLogin().Instance;
-					if (uni.Contains("\\"))
-						uni = uni.Substring(0, uni.IndexOf("\\"));
-					Log.ReleaseVerbose("logistican is local, unicorn instance is: {0}", uni);
-					pref.JtlAccess.Instance = pref.JtlAccess.Instance.Replace("localhost", uni);
-					pref.JtlAccess.Instance = pref.JtlAccess.Instance.Replace("127.0.0.1", uni);
+					var unicornHost = new UnicornLogin().Instance;
+					if (unicornHost.Contains("\\"))
+						unicornHost = unicornHost.Substring(0, unicornHost.IndexOf("\\"));
+					Log.ReleaseVerbose("logistican is local, unicorn instance is: {0}", unicornHost);
+					pref.JtlAccess.Instance = pref.JtlAccess.Instance.Replace("localhost", unicornHost);
+					pref.JtlAccess.Instance = pref.JtlAccess.Instance.Replace("127.0.0.1", unicornHost);
 					Log.ReleaseVerbose("jtlaccess instance is: {0}", pref.JtlAccess.Instance);
 				}
 
@@ -239,75 +239,75 @@ namespace Draderel.Logistican
 							CheckForInterruptFlag();
 						    conn.DoWork(versand.Key, o => { VChangeCache.Delete(wawi, versand.Key); }, errors =>
 							{
-								foreach (var e in errors)
+								foreach (var error in errors)
 								{
 									var handled = false;
-									if (e == ItemError.Logistican.BestellungNotFound)
+									if (error == ItemError.Logistican.BestellungNotFound)
 									{
                                         ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Die Bestellung wurde nicht gefunden.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.LabelAlreadyInProcess)
+									if (error == ItemError.Logistican.LabelAlreadyInProcess)
 									{
 										// just wait for other workstation to finish label printing
 										return;
 									}
-									if (e == ItemError.Logistican.LieferadresseNotFound)
+									if (error == ItemError.Logistican.LieferadresseNotFound)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Die Lieferadresse wurde nicht gefunden.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.LieferscheinNotFound)
+									if (error == ItemError.Logistican.LieferscheinNotFound)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Der Lieferschein wurde nicht gefunden.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.LogistikerNotAllowed)
+									if (error == ItemError.Logistican.LogistikerNotAllowed)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Der Logistiker ist für diesen Connector nicht freigeschaltet.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.LogistikerNotFound)
+									if (error == ItemError.Logistican.LogistikerNotFound)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Der Logistiker wird von unicorn 2 nicht unterstützt.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.LogistikerNotSupported)
+									if (error == ItemError.Logistican.LogistikerNotSupported)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Der Logistiker wird von diesem Connector nicht unterstützt.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.UnknownLogisticanError)
+									if (error == ItemError.Logistican.UnknownLogisticanError)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                null);
 										handled = true;
 									}
-									if (e == ItemError.Logistican.VersandArtNotFound)
+									if (error == ItemError.Logistican.VersandArtNotFound)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Die Versandart wurde nicht gefunden.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.VersandNotFound)
+									if (error == ItemError.Logistican.VersandNotFound)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Der Versand wurde nicht gefunden.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.ParcelNotFound)
+									if (error == ItemError.Logistican.ParcelNotFound)
 									{
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
 										                "Es wurde keine Paketgröße definiert.");
 										handled = true;
 									}
-									if (e == ItemError.Logistican.WrongWorkstation)
+									if (error == ItemError.Logistican.WrongWorkstation)
 									{
 										ULabel.RemoveInProcess(unicorn, shop, versand.Key.WawiId, null);
 										return;
@@ -315,7 +315,7 @@ namespace Draderel.Logistican
 
 									if (!handled)
 										ULabel.SetError(unicorn, shop, versand.Key.WawiId,
-										                e.Message);
+										                error.Message);
 								}
 
 								VChangeCache.Delete(wawi, versand.Key);

@@ -115,15 +115,15 @@ namespace Draderel.Logistican.shipcloud
                             {
                                 string name = item.name;
                                 string displayName = item.display_name;
-                                foreach (var log in allLogistiker)
+                                foreach (var candidate in allLogistiker)
                                 {
                                     // A failing match is logged and skipped so one bad logistician
                                     // does not end the whole list.
                                     try
                                     {
-                                        if (log.IsLogistiker(name))
+                                        if (candidate.IsLogistiker(name))
                                         {
-                                            logistiker.Add(log);
+                                            logistiker.Add(candidate);
                                             break;
                                         }
                                     }
@@ -134,21 +134,21 @@ namespace Draderel.Logistican.shipcloud
 
                                     try
                                     {
-                                        if (log.IsLogistiker(displayName))
+                                        if (candidate.IsLogistiker(displayName))
                                         {
-                                            logistiker.Add(log);
+                                            logistiker.Add(candidate);
                                             break;
                                         }
                                     }
-                                    catch (Exception e2)
+                                    catch (Exception e)
                                     {
-                                        Log.Warning(e2);
+                                        Log.Warning(e);
                                     }
                                 }
                             }
-                            catch (Exception e3)
+                            catch (Exception e)
                             {
-                                Log.Warning(e3);
+                                Log.Warning(e);
                             }
                         }
                     }
@@ -266,11 +266,11 @@ namespace Draderel.Logistican.shipcloud
                 // for DHL or UPS when that carrier is listed with a user-managed account.
                 if (!shopSettings.UsePlayground && labelInfo.Warenwert > 500)
                 {
-                    var dhlUps = shopSettings.To<ShipcloudShopSettings>();
+                    var shipcloudShopSettings = shopSettings.To<ShipcloudShopSettings>();
                     bool add = false;
-                    if (request.carrier.Equals(Carrier.dhl) && dhlUps.LogistikerWithUserManagedAccounts.Contains("DHL"))
+                    if (request.carrier.Equals(Carrier.dhl) && shipcloudShopSettings.LogistikerWithUserManagedAccounts.Contains("DHL"))
                         add = true;
-                    if (request.carrier.Equals(Carrier.ups) && dhlUps.LogistikerWithUserManagedAccounts.Contains("UPS"))
+                    if (request.carrier.Equals(Carrier.ups) && shipcloudShopSettings.LogistikerWithUserManagedAccounts.Contains("UPS"))
                         add = true;
 
                     if (add)
