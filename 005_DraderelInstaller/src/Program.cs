@@ -102,9 +102,9 @@ namespace Draderel.Installer
         [STAThread]
         private static void Main(string[] args)
         {
-            // argss keeps the original arguments, so the restart below passes them on unchanged
+            // argumentLine keeps the original arguments, so the restart below passes them on unchanged
             // with "noextract" added.
-            var argss = string.Join(" ", args);
+            var argumentLine = string.Join(" ", args);
             #region Setup UI Exception Handling
 
             // Exceptions on the UI thread are only logged; they neither end the process nor reach
@@ -304,24 +304,24 @@ namespace Draderel.Installer
                 // The UI path starts in two passes. The first pass extracts the language files
                 // with a progress form, starts a second copy of this executable with "noextract"
                 // appended, and exits. The second copy skips extraction and strips the marker.
-                if (!argss.Contains("noextract"))
+                if (!argumentLine.Contains("noextract"))
                 {
                     // Console installs extract in place, without the form or the restart.
-                    if (args.Length == 0 || argss.Contains("lang="))
+                    if (args.Length == 0 || argumentLine.Contains("lang="))
                     {
                         HideConsoleWindow();
                         SkinManager.EnableFormSkins();
                         UserLookAndFeel.Default.SetSkinStyle("Office 2013");
                         Application.EnableVisualStyles();
                         Application.SetCompatibleTextRenderingDefault(false);
-                        var f = new FormExtractor(Path.Combine(UnicornEnvironment.LocalPath, "lang-install.zip"));
-                        f.Show();
+                        var extractor = new FormExtractor(Path.Combine(UnicornEnvironment.LocalPath, "lang-install.zip"));
+                        extractor.Show();
                         Thread.Sleep(250);
-                        f.StartExtract(UnicornEnvironment.LocalPath);
+                        extractor.StartExtract(UnicornEnvironment.LocalPath);
 
                         do
                         {
-                        } while (!f.finished);
+                        } while (!extractor.finished);
                         Process.Start(new ProcessStartInfo
                         {
                             CreateNoWindow = false,
@@ -329,7 +329,7 @@ namespace Draderel.Installer
                             
                             FileName = Application.ExecutablePath,
                             WindowStyle = ProcessWindowStyle.Normal,
-                            Arguments = argss + " noextract"
+                            Arguments = argumentLine + " noextract"
                         });
                         // This first pass always exits with code 0, however the second copy ends.
                         Environment.Exit(0);
@@ -426,12 +426,12 @@ namespace Draderel.Installer
                 // says otherwise.
                 Settings.StopOnError = true;
 
-                var writeArgument = new List<string>();
-                writeArgument.Add(@"help");
-                writeArgument.Add(@"stopOnError");
-                writeArgument.Add(@"instance");
-                writeArgument.Add(@"sapw");
-                writeArgument.Add(@"location");
+                var optionNames = new List<string>();
+                optionNames.Add(@"help");
+                optionNames.Add(@"stopOnError");
+                optionNames.Add(@"instance");
+                optionNames.Add(@"sapw");
+                optionNames.Add(@"location");
 
                 // Holds at most the five option names listed below.
                 Settings.arguments = new Dictionary<string, string>();
@@ -440,7 +440,7 @@ namespace Draderel.Installer
                 // a known name becomes that name's trimmed value. Example: "-instance localhost\X
                 // -sapw p" splits into "", "instance localhost\X " and "sapw p", giving instance =
                 // localhost\X and sapw = p. The same option given twice makes Add throw.
-                foreach (var argument in writeArgument)
+                foreach (var argument in optionNames)
                 {
                     foreach (var arg in (@" " + args.Implode<string>(@" ")).Split(new[] {@" -"}, StringSplitOptions.None))
                     {

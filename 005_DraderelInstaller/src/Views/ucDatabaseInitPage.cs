@@ -495,18 +495,18 @@ namespace Draderel.Installer.Views
                     {
                         RenameOldDbFiles(ex.Message);
                     }
-                    catch (Exception ex2)
+                    catch (Exception renameException)
                     {
                         Log.Error("Could rename old files: {0}", ex.Message);
-                        Log.Error(ex2);
+                        Log.Error(renameException);
                     }
 
                     InitializeDatabase(sender);
                 }
-                catch (Exception ex3)
+                catch (Exception retryException)
                 {
                     Log.Error("Could still not initialize database: {0}", ex.Message);
-                    Log.Error(ex3);
+                    Log.Error(retryException);
                 }
             }
 
@@ -710,12 +710,12 @@ namespace Draderel.Installer.Views
 
                         mConfigurator.CreateDatabase(db);
                     }
-                    catch (DatabaseException ex2)
+                    catch (DatabaseException createException)
                     {
-                        Log.Error("Could not create unicorn Database: {0}", ex2.Message);
-                        Log.Error(ex2);
+                        Log.Error("Could not create unicorn Database: {0}", createException.Message);
+                        Log.Error(createException);
 
-                        RenameOldDbFiles(ex2.Message);
+                        RenameOldDbFiles(createException.Message);
 
                         // Rethrowing lets Retry start another attempt after the old files are
                         // renamed.
@@ -764,12 +764,12 @@ namespace Draderel.Installer.Views
 
                         mConfigurator.CreateDatabase(db);
                     }
-                    catch (Exception mex)
+                    catch (Exception createException)
                     {
-                        Log.Info("Could not create licence Database: {0}", mex.Message);
-                        Log.Error(mex);
+                        Log.Info("Could not create licence Database: {0}", createException.Message);
+                        Log.Error(createException);
 
-                        RenameOldDbFiles(mex.Message);
+                        RenameOldDbFiles(createException.Message);
 
                         throw;
                     }

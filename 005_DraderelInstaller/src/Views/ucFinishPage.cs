@@ -173,8 +173,8 @@ namespace Draderel.Installer.Views
         /// Finish the Setup.
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="ee"></param>
-        private void finishButton_Click_1(object sender, EventArgs ee)
+        /// <param name="e"></param>
+        private void finishButton_Click_1(object sender, EventArgs e)
         {
 
             Log.Info("=======================================");
