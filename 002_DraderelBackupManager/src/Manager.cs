@@ -484,28 +484,28 @@ namespace Draderel.BackupManager {
         string dbFileName = database.GetBackupFileName(new UnicornLogin(), false);
         string dbFileNameLicence = database.GetBackupFileName(new LicenceLogin(), false);
           
-        ZipEntry e;
+        ZipEntry zipEntry;
         bool registryExists = false;
         bool dbExists = false;
         bool dbLicenceExists = false;
         step = "iterate over entries";
-        while ((e = zip.GetNextEntry()) != null)
+        while ((zipEntry = zip.GetNextEntry()) != null)
         {
-          step = string.Format("extract {0}", e.Name);
+          step = string.Format("extract {0}", zipEntry.Name);
           // Entries are classified by substring in this order, so an entry whose name contains
           // "registry" is treated as the registry even if it also matches a database backup name.
-          if (e.Name.Contains(false, "registry"))
+          if (zipEntry.Name.Contains(false, "registry"))
           {
             step = "deserialize registry file";
             new DataContractJsonSerializer(typeof(Dictionary<string, string>));
             registryExists = true;
           }
-          else if (e.Name.Contains(false, dbFileName))
+          else if (zipEntry.Name.Contains(false, dbFileName))
           {
             step = "restore unicorn database";
             dbExists = true;
           }
-          else if (e.Name.Contains(false, dbFileNameLicence))
+          else if (zipEntry.Name.Contains(false, dbFileNameLicence))
           {
             step = "restore licence database";
             dbLicenceExists = true;
@@ -548,12 +548,12 @@ namespace Draderel.BackupManager {
         string dbFileName = database.GetBackupFileName(new UnicornLogin(), false);
         string dbFileNameLicence = database.GetBackupFileName(new LicenceLogin(), false);
 
-        ZipEntry e;
+        ZipEntry zipEntry;
         step = "iterate over entries";
-        while ((e = zip.GetNextEntry()) != null)
+        while ((zipEntry = zip.GetNextEntry()) != null)
         {
-          step = string.Format("extract {0}", e.Name);
-          if (e.Name.Contains(false, "registry"))
+          step = string.Format("extract {0}", zipEntry.Name);
+          if (zipEntry.Name.Contains(false, "registry"))
           {
             step = "deserialize registry file";
             var ser = new DataContractJsonSerializer(typeof(Dictionary<string, string>));
@@ -562,7 +562,7 @@ namespace Draderel.BackupManager {
             // running one. An entry that deserializes to null imports an empty dictionary.
             RegistryAccess.Get(UnicornInstance.InstanceNameFromPath(path), true).Import((ser.ReadObject(zip) as Dictionary<string, string>) ?? new Dictionary<string, string>());
           } 
-          else if (e.Name.Contains(false, dbFileName))
+          else if (zipEntry.Name.Contains(false, dbFileName))
           {
             step = "restore unicorn database";
             // Each dump is written to the location the database expects its backup file before the
@@ -570,7 +570,7 @@ namespace Draderel.BackupManager {
             Zip.ExtractFile(zip, database.GetBackupFilePath(new UnicornLogin()));
             database.Restore(new UnicornLogin());
           }
-          else if (e.Name.Contains(false, dbFileNameLicence))
+          else if (zipEntry.Name.Contains(false, dbFileNameLicence))
           {
             step = "restore licence database";
             Zip.ExtractFile(zip, database.GetBackupFilePath(new LicenceLogin()));
@@ -578,15 +578,15 @@ namespace Draderel.BackupManager {
           }
           else
           {
-            string target = Path.Combine(path, e.Name);
+            string target = Path.Combine(path, zipEntry.Name);
             // Entries whose names resolve outside the target folder, for example through "..", are
             // skipped instead of written.
             if (!IsWithinFolder(path, target))
             {
-              Log.Warning(string.Format("skip {0}, it lies outside of {1}", e.Name, path));
+              Log.Warning(string.Format("skip {0}, it lies outside of {1}", zipEntry.Name, path));
               continue;
             }
-            Log.Info(string.Format("extract {0} to {1}", e.Name, target));
+            Log.Info(string.Format("extract {0} to {1}", zipEntry.Name, target));
             Zip.ExtractFile(zip, target);
           }
         }
@@ -625,21 +625,21 @@ namespace Draderel.BackupManager {
         ZipInputStream zip = Zip.Open(zipFile);
 
         step = "iterate over entries";
-        ZipEntry e;
-        while ((e = zip.GetNextEntry()) != null)
+        ZipEntry zipEntry;
+        while ((zipEntry = zip.GetNextEntry()) != null)
         {
           // A failed entry is logged and skipped, so a rollup can finish with some files not
           // replaced.
           try
           {
-            string target = Path.Combine(path, e.Name);
+            string target = Path.Combine(path, zipEntry.Name);
             if (!IsWithinFolder(path, target))
             {
-              Log.Warning(string.Format("skip {0}, it lies outside of {1}", e.Name, path));
+              Log.Warning(string.Format("skip {0}, it lies outside of {1}", zipEntry.Name, path));
               continue;
             }
 
-            Log.Info(string.Format("extract {0} to {1}", e.Name, target));
+            Log.Info(string.Format("extract {0} to {1}", zipEntry.Name, target));
             Zip.ExtractFile(zip, target);
           } catch(Exception ex) { Log.Warning(ex); }
         }
