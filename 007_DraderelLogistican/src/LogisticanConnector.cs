@@ -1024,10 +1024,10 @@ namespace Draderel.Logistican
                             var tArtikel = wawi.Select<TArtikel>().Where(TArtikel.Columns.kArtikel, bestellpos.Artikel_kArtikel).ExecuteFirst();
                             if(tArtikel != null && tArtikel.Stueckliste > 0)
                             {
-                                var stucklist = wawi.Select<TStueckliste>().Where(TStueckliste.Columns.kStueckliste, tArtikel.Stueckliste).Execute();
-                                if (stucklist != null && stucklist.Count > 0)
+                                var stuecklistenList = wawi.Select<TStueckliste>().Where(TStueckliste.Columns.kStueckliste, tArtikel.Stueckliste).Execute();
+                                if (stuecklistenList != null && stuecklistenList.Count > 0)
                                 {
-                                    foreach (var item in stucklist)
+                                    foreach (var item in stuecklistenList)
                                     {
                                         var tmpTArtikel = wawi.Select<TArtikel>().Where(TArtikel.Columns.kArtikel, item.Artikel).ExecuteFirst();
                                         if (tmpTArtikel != null)
