@@ -64,7 +64,7 @@ namespace Draderel.Updater
                 return;
             }
 
-            if (!VersionManager.IsVersionHeigherOrEqual(this.updateVersion))
+            if (!VersionManager.IsVersionHigherOrEqual(this.updateVersion))
             {
                 Log.Info("Updateversion was lower or equal installed version");
                 return;

@@ -44,7 +44,7 @@ namespace Draderel.Updater
             return applied;
         }
 
-        public static bool IsVersionHeigherOrEqual(Version version)
+        public static bool IsVersionHigherOrEqual(Version version)
         {
             return VersionComparer.IsVersionHeigherOrEqual(Version, version);
         }

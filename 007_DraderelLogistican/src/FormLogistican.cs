@@ -113,7 +113,7 @@ namespace Draderel.Logistican
                     Image = parcel.Picture,
                     ImageAlign = ContentAlignment.TopCenter,
                     TextAlign = ContentAlignment.BottomCenter,
-                    Text = $"{parcel.Description}{Environment.NewLine}{parcel.Length} x {parcel.With} x {parcel.Height} cm",
+                    Text = $"{parcel.Description}{Environment.NewLine}{parcel.Length} x {parcel.Width} x {parcel.Height} cm",
                     Checked = parcel == selectedParcel
                 };
                 radio.CheckedChanged += (s, e) =>

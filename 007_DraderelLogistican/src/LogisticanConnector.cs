@@ -1124,7 +1124,7 @@ namespace Draderel.Logistican
                     {
                         Active = true,
                         Height = parcelSetting.Height,
-                        With = parcelSetting.With,
+                        Width = parcelSetting.With,
                         Length = parcelSetting.Length,
                         Weight = parcelSetting.Weight,
                         Description = parcelSetting.Description

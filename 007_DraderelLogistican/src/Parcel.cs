@@ -10,7 +10,7 @@ namespace Draderel.Logistican
         public bool Active { get; set; }
         public bool Chosen { get; set; }
         public int Length { get; set; }
-        public int With { get; set; }
+        public int Width { get; set; }
         public int Height { get; set; }
         public int Weight { get; set; }
         public string Description { get; set; }

@@ -258,7 +258,7 @@ namespace Draderel.Logistican.shipcloud
                 {
                     height = selectedParcel.Height,
                     length = selectedParcel.Length,
-                    width = selectedParcel.With,
+                    width = selectedParcel.Width,
                     weight = Convert.ToDouble(labelInfo.Weight) / 1000
                 };
 

@@ -44,9 +44,9 @@ namespace Draderel.Tests.Logistican
                 },
                 Parcels = new[]
                 {
-                    new Parcel { Active = false, Description = "Alt", Length = 10, With = 10, Height = 10, Weight = 50 },
-                    new Parcel { Active = true, Description = "Klein", Length = 25, With = 17, Height = 10, Weight = 120 },
-                    new Parcel { Active = true, Description = "Mittel", Length = 40, With = 30, Height = 20, Weight = 300 }
+                    new Parcel { Active = false, Description = "Alt", Length = 10, Width = 10, Height = 10, Weight = 50 },
+                    new Parcel { Active = true, Description = "Klein", Length = 25, Width = 17, Height = 10, Weight = 120 },
+                    new Parcel { Active = true, Description = "Mittel", Length = 40, Width = 30, Height = 20, Weight = 300 }
                 }
             };
         }

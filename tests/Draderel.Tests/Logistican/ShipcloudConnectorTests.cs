@@ -75,8 +75,8 @@ namespace Draderel.Tests.Logistican
                 },
                 Parcels = new[]
                 {
-                    new Parcel { Active = true, Length = 25, With = 17, Height = 10 },
-                    new Parcel { Active = true, Chosen = true, Length = 40, With = 30, Height = 20 }
+                    new Parcel { Active = true, Length = 25, Width = 17, Height = 10 },
+                    new Parcel { Active = true, Chosen = true, Length = 40, Width = 30, Height = 20 }
                 }
             };
             LabelInfo created = null;
@@ -130,7 +130,7 @@ namespace Draderel.Tests.Logistican
             {
                 Logistiker = new DHL(),
                 Lieferanschrift = new Anschrift { Firma = "Muster GmbH", Adresse = new Adresse { Straße = "Hauptstraße", Land = Land.DE } },
-                Parcels = new[] { new Parcel { Active = true, Chosen = true, Length = 40, With = 30, Height = 20 } }
+                Parcels = new[] { new Parcel { Active = true, Chosen = true, Length = 40, Width = 30, Height = 20 } }
             };
             connector.CreateLabel(labelInfo, l => { }, e => { });
             server.Join(5000);
