@@ -81,32 +81,32 @@ namespace OrderService
 					}
 					if (status == IPStatus.Success)
 					{
-						string text = "unknown";
+						string errorMessage = "unknown";
 						try
 						{
-							System.Net.Sockets.SocketException ex = args.ExceptionObject as System.Net.Sockets.SocketException;
-							if (ex != null)
+							System.Net.Sockets.SocketException socketException = args.ExceptionObject as System.Net.Sockets.SocketException;
+							if (socketException != null)
 							{
 								// Strips everything except digits and the characters - ? + . :
 								// from the message, keeping only the address and port part for the
 								// log.
-								text = Regex.Replace(ex.Message, "[^-?\\d+\\.\\:]", string.Empty);
+								errorMessage = Regex.Replace(socketException.Message, "[^-?\\d+\\.\\:]", string.Empty);
 							}
 						}
 						catch
 						{
 						}
-						Log.Warning("OrderService", "Server was unreachable: " + text);
+						Log.Warning("OrderService", "Server was unreachable: " + errorMessage);
 					}
 					else
 					{
 						try
 						{
-							Ping ping2 = new Ping();
-							PingReply reply2 = ping2.Send("google.de", 500);
-							if (reply2 != null)
+							Ping ping = new Ping();
+							PingReply reply = ping.Send("google.de", 500);
+							if (reply != null)
 							{
-								status = reply2.Status;
+								status = reply.Status;
 							}
 						}
 						catch
@@ -116,11 +116,11 @@ namespace OrderService
 						{
 							try
 							{
-								Ping ping3 = new Ping();
-								PingReply reply3 = ping3.Send("google.de", 500);
-								if (reply3 != null)
+								Ping ping = new Ping();
+								PingReply reply = ping.Send("google.de", 500);
+								if (reply != null)
 								{
-									status = reply3.Status;
+									status = reply.Status;
 								}
 							}
 							catch
@@ -130,11 +130,11 @@ namespace OrderService
 							{
 								try
 								{
-									Ping ping4 = new Ping();
-									PingReply reply3 = ping4.Send("google.de", 500);
-									if (reply3 != null)
+									Ping ping = new Ping();
+									PingReply reply = ping.Send("google.de", 500);
+									if (reply != null)
 									{
-										status = reply3.Status;
+										status = reply.Status;
 									}
 								}
 								catch
@@ -146,53 +146,53 @@ namespace OrderService
 								}
 								else
 								{
-									string text2 = "unknown";
+									string errorMessage = "unknown";
 									try
 									{
-										System.Net.Sockets.SocketException ex2 = args.ExceptionObject as System.Net.Sockets.SocketException;
-										if (ex2 != null)
+										System.Net.Sockets.SocketException socketException = args.ExceptionObject as System.Net.Sockets.SocketException;
+										if (socketException != null)
 										{
-											text2 = Regex.Replace(ex2.Message, "[^-?\\d+\\.\\:]", string.Empty);
+											errorMessage = Regex.Replace(socketException.Message, "[^-?\\d+\\.\\:]", string.Empty);
 										}
 									}
 									catch
 									{
 									}
-									Log.Warning("OrderService", "Server was unreachable: " + text2);
+									Log.Warning("OrderService", "Server was unreachable: " + errorMessage);
 								}
 							}
 							else
 							{
-								string text3 = "unknown";
+								string errorMessage = "unknown";
 								try
 								{
-									System.Net.Sockets.SocketException ex3 = args.ExceptionObject as System.Net.Sockets.SocketException;
-									if (ex3 != null)
+									System.Net.Sockets.SocketException socketException = args.ExceptionObject as System.Net.Sockets.SocketException;
+									if (socketException != null)
 									{
-										text3 = Regex.Replace(ex3.Message, "[^-?\\d+\\.\\:]", string.Empty);
+										errorMessage = Regex.Replace(socketException.Message, "[^-?\\d+\\.\\:]", string.Empty);
 									}
 								}
 								catch
 								{
 								}
-								Log.Warning("OrderService", "Server was unreachable: " + text3);
+								Log.Warning("OrderService", "Server was unreachable: " + errorMessage);
 							}
 						}
 						else
 						{
-							string text4 = "unknown";
+							string errorMessage = "unknown";
 							try
 							{
-								System.Net.Sockets.SocketException ex4 = args.ExceptionObject as System.Net.Sockets.SocketException;
-								if (ex4 != null)
+								System.Net.Sockets.SocketException socketException = args.ExceptionObject as System.Net.Sockets.SocketException;
+								if (socketException != null)
 								{
-									text4 = Regex.Replace(ex4.Message, "[^-?\\d+\\.\\:]", string.Empty);
+									errorMessage = Regex.Replace(socketException.Message, "[^-?\\d+\\.\\:]", string.Empty);
 								}
 							}
 							catch
 							{
 							}
-							Log.Warning("OrderService", "Server was unreachable: " + text4);
+							Log.Warning("OrderService", "Server was unreachable: " + errorMessage);
 						}
 					}
 				}
@@ -221,7 +221,7 @@ namespace OrderService
 						{
 							try
 							{
-								string text5 = string.Empty;
+								string body = string.Empty;
 								StringBuilder stringBuilder = new StringBuilder();
 								stringBuilder.AppendLine(string.Format("Sehr geehrter Anwender, sehr geehrte Anwenderin,"));
 								stringBuilder.AppendLine(string.Format(string.Empty));
@@ -240,36 +240,36 @@ namespace OrderService
 								stringBuilder.AppendLine(string.Format("und den besten Wünschen,"));
 								stringBuilder.AppendLine(string.Format(string.Empty));
 								stringBuilder.AppendLine(string.Format("Ihr Support-Team"));
-								text5 = stringBuilder.ToString();
-								List<string> list = new List<string>();
+								body = stringBuilder.ToString();
+								List<string> recipients = new List<string>();
 								// Several recipients are separated by ';', and only the parts that
 								// contain '@' are kept. A single address without ';' is used as it
 								// is.
 								if (applicationSettings.MailWarningMail.Contains(";"))
 								{
-									string[] array = applicationSettings.MailWarningMail.Split(new char[]
+									string[] addresses = applicationSettings.MailWarningMail.Split(new char[]
 									{
 										';'
 									});
-									foreach (string text6 in array)
+									foreach (string address in addresses)
 									{
-										if (text6.Contains("@"))
+										if (address.Contains("@"))
 										{
-											list.Add(text6.Replace(";", string.Empty).Trim());
+											recipients.Add(address.Replace(";", string.Empty).Trim());
 										}
 									}
 								}
 								else
 								{
-									list.Add(applicationSettings.MailWarningMail);
+									recipients.Add(applicationSettings.MailWarningMail);
 								}
 								Mailer mailer = new Mailer
 								{
 									@from = "noreply@mailer.example",
-									to = list,
+									to = recipients,
 									subject = "unicorn 2 - bitte manuell updaten!",
 									textHtml = string.Empty,
-									textPlain = text5,
+									textPlain = body,
 									server = "smtp.mailer.example",
 									port = 587,
 									login = "SMTP_LOGIN",
@@ -332,9 +332,9 @@ namespace OrderService
 				Log.Error(ex);
 				throw;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				Log.Wtf(ex2);
+				Log.Wtf(ex);
 				throw;
 			}
 		}
@@ -633,9 +633,9 @@ namespace OrderService
 					{
 						Log.Error(exception);
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
-						Log.Wtf(ex2);
+						Log.Wtf(ex);
 					}
 				}, new UnicornLogin());
 			}
@@ -648,10 +648,10 @@ namespace OrderService
 				Log.Error("Could not read shops");
 				Log.Error(ex);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				Log.Error("Error on adding task to TaskExecutor");
-				Log.Error(ex2);
+				Log.Error(ex);
 			}
 			// Each executor gets at least 3 workers, even when no shop (or a failed count) reports
 			// order sync. With 5 syncing shops the value is 5, with 1 it is raised to 3.
@@ -1041,7 +1041,7 @@ namespace OrderService
 					// This lock object is created once per thread start and shared by every tick
 					// of this timer. Because AutoReset timers can overlap when a run is slow, the
 					// lock keeps one shop pass from running into the next.
-					object _lock_orderGet = new object();
+					object lockOrderGet = new object();
 					this.AddTimer(this.coreParameter.BestellungQuickIntervall, delegate
 					{
 						// Once stop is set, the owning thread is aborted on the next tick. The
@@ -1052,7 +1052,7 @@ namespace OrderService
 						}
 						try
 						{
-							lock (_lock_orderGet)
+							lock (lockOrderGet)
 							{
 								this.ForEachShop("Bestellung", delegate(DatabaseConnector unicorn, UShop shop, ShopSettings shopSettings)
 								{
@@ -1096,7 +1096,7 @@ namespace OrderService
 				this.threadOrderSent = new Thread(delegate()
 				{
 					Log.Info("Started thread order sent");
-					object _lock_orderSent = new object();
+					object lockOrderSent = new object();
 					this.AddTimer(this.coreParameter.BestellungSlowIntervall, delegate
 					{
 						if (this.stop)
@@ -1105,7 +1105,7 @@ namespace OrderService
 						}
 						try
 						{
-							lock (_lock_orderSent)
+							lock (lockOrderSent)
 							{
 								this.ForEachShop("Bestellung", this.WorkOnOrderSent);
 							}
@@ -1671,14 +1671,14 @@ namespace OrderService
 				{
 					try
 					{
-						List<UShop> list = unicorn.Select<UShop>().Execute();
+						List<UShop> shops = unicorn.Select<UShop>().Execute();
 						Log.Info("{0} Shops found", new object[]
 						{
-							list.Count
+							shops.Count
 						});
-						List<UShop> list2 = new List<UShop>();
-						Dictionary<UShop, ShopSettings> dictionary = new Dictionary<UShop, ShopSettings>();
-						foreach (UShop uShop in list)
+						List<UShop> activeShops = new List<UShop>();
+						Dictionary<UShop, ShopSettings> settingsByShop = new Dictionary<UShop, ShopSettings>();
+						foreach (UShop shop in shops)
 						{
 							if (this.stop)
 							{
@@ -1688,7 +1688,7 @@ namespace OrderService
 								});
 								break;
 							}
-							ShopSettings shopSettings = SettingsConnector.LoadSettings(unicorn, uShop, false);
+							ShopSettings shopSettings = SettingsConnector.LoadSettings(unicorn, shop, false);
 							try
 							{
 								// A shop whose database instance is shutting down is skipped
@@ -1698,7 +1698,7 @@ namespace OrderService
 								{
 									Log.Verbose("Skip shop {0}, database was shutting down", new object[]
 									{
-										uShop.Name
+										shop.Name
 									});
 									continue;
 								}
@@ -1710,24 +1710,24 @@ namespace OrderService
 							// Settings are kept per shop so the second pass and the worker threads
 							// reuse them instead of loading them again. Inactive shops are
 							// recorded too, but they get no task.
-							dictionary[uShop] = shopSettings;
+							settingsByShop[shop] = shopSettings;
 							if (!shopSettings.ShopAktiv)
 							{
 								Log.Info("{0} is not active", new object[]
 								{
-									uShop
+									shop
 								});
 							}
 							else
 							{
-								list2.Add(uShop);
+								activeShops.Add(shop);
 							}
 						}
-						foreach (UShop uShop2 in list2)
+						foreach (UShop shop in activeShops)
 						{
 							Log.Verbose("Adding Tasks for {0}", new object[]
 							{
-								uShop2
+								shop
 							});
 							if (this.stop)
 							{
@@ -1742,27 +1742,27 @@ namespace OrderService
 								// The shutdown state is checked a second time just before the
 								// thread starts, because time can pass between the two passes. The
 								// lookup falls back to empty settings if the shop is missing.
-								if (ProcessUtils.GetDatabaseShutdown(dictionary.Get(uShop2, new ShopSettings()).JtlAccess.Instance))
+								if (ProcessUtils.GetDatabaseShutdown(settingsByShop.Get(shop, new ShopSettings()).JtlAccess.Instance))
 								{
 									Log.Verbose("Skip shop {0}, database was shutting down", new object[]
 									{
-										uShop2.Name
+										shop.Name
 									});
 									continue;
 								}
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								Log.Warning(ex2);
+								Log.Warning(ex);
 							}
 							new Thread(delegate()
 							{
 								ExceptionUtils.DoCatched(delegate
 								{
-									// The lambda captures uShop2 from the foreach. In C# 5 and
+									// The lambda captures shop from the foreach. In C# 5 and
 									// later each iteration gets its own variable, so each thread
 									// sees its own shop.
-									onShop(unicorn, uShop2, dictionary.Get(uShop2, new ShopSettings()));
+									onShop(unicorn, shop, settingsByShop.Get(shop, new ShopSettings()));
 								}, false, Log.LogLevel.Error);
 							}).Start();
 						}
@@ -1771,9 +1771,9 @@ namespace OrderService
 					{
 						Log.Error(exception);
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
-						Log.Wtf(ex3);
+						Log.Wtf(ex);
 					}
 				}, new UnicornLogin());
 			}
@@ -1786,10 +1786,10 @@ namespace OrderService
 				Log.Error("Could not read shops");
 				Log.Error(ex);
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
 				Log.Error("Error on adding task to TaskExecutor");
-				Log.Error(ex4);
+				Log.Error(ex);
 			}
 		}
 
