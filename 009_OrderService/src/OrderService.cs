@@ -1002,7 +1002,7 @@ namespace OrderService
 		{
 			if (intervall > 0)
 			{
-				Timer timer = new Timer((double)intervall)
+				Timer timer = new Timer(intervall)
 				{
 					AutoReset = true
 				};
