@@ -276,7 +276,7 @@ namespace DeletionService
                     {
                         try
                         {
-                            string htmlBody = string.Empty;
+                            string body = string.Empty;
                             StringBuilder builder = new StringBuilder();
 
                             builder.AppendLine(string.Format("Sehr geehrter Anwender, sehr geehrte Anwenderin,"));
@@ -297,34 +297,34 @@ namespace DeletionService
                             builder.AppendLine(string.Format(""));
                             builder.AppendLine(string.Format("telmevik software"));
 
-                            htmlBody = builder.ToString();
+                            body = builder.ToString();
 
-                            List<string> to = new List<string>();
+                            List<string> recipients = new List<string>();
                             // Several recipients are separated by semicolons. Only parts
                             // containing "@" are used. A single address is used as it is, with no
                             // check.
                             if (settings.MailWarningMail.Contains(";"))
                             {
-                                foreach (string s in settings.MailWarningMail.Split(';'))
+                                foreach (string address in settings.MailWarningMail.Split(';'))
                                 {
-                                    if (s.Contains("@"))
+                                    if (address.Contains("@"))
                                     {
-                                        to.Add(s.Replace(";", string.Empty).Trim());
+                                        recipients.Add(address.Replace(";", string.Empty).Trim());
                                     }
                                 }
                             }
                             else
                             {
-                                to.Add(settings.MailWarningMail);
+                                recipients.Add(settings.MailWarningMail);
                             }
 
                             Mailer mailout = new Mailer
                             {
                                 from = "noreply@telmevik-software.example",
-                                to = to,
+                                to = recipients,
                                 subject = "unicorn 2 - bitte manuell updaten!",
                                 textHtml = string.Empty,
-                                textPlain = htmlBody,
+                                textPlain = body,
                                 server = "mailout.telmevik-software.example",
                                 port = 587,
                                 login = "<MAIL_LOGIN>",
@@ -757,13 +757,13 @@ namespace DeletionService
 
             // Half of the core thread count, but never fewer than 4. For example, 12 core threads
             // gives 6 and 5 gives 4, because 5/2 is integer-divided to 2 before the conversion.
-            int deltedThreads = Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2));
-            if (deltedThreads < 4)
+            int quickPrioThreads = Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2));
+            if (quickPrioThreads < 4)
             {
-                deltedThreads = 4;
+                quickPrioThreads = 4;
             }
 
-            executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", deltedThreads);
+            executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", quickPrioThreads);
             executors.Add(executorQuickPrio);
             syncExecutors.Add(executorQuickPrio);
             executorQuickPrio.StartUp();
@@ -1065,7 +1065,7 @@ namespace DeletionService
                     if(!File.Exists(ServiceUtils.RestartDeletionServicePath))
                         ExceptionUtils.DoCatched(ServiceUtils.CreateRestartDeletionServiceBatch, false);
 
-                    Process p = new Process();
+                    Process process = new Process();
                     ProcessStartInfo info = new ProcessStartInfo();
                     info.CreateNoWindow = false;
                     info.FileName = ServiceUtils.RestartDeletionServicePath;
@@ -1073,8 +1073,8 @@ namespace DeletionService
                     info.UseShellExecute = false;
                     info.WindowStyle = ProcessWindowStyle.Hidden;
                     info.Verb = "runas";
-                    p.StartInfo = info;
-                    p.Start();
+                    process.StartInfo = info;
+                    process.Start();
                 }
                 catch (Exception)
                 {
