@@ -82,11 +82,11 @@ namespace RessourcesService
 
                     try
                     {
-                        Ping ping2 = new Ping();
-                        PingReply pingReply2 = ping2.Send("google.de", 500);
-                        if (pingReply2 != null)
+                        Ping ping = new Ping();
+                        PingReply reply = ping.Send("google.de", 500);
+                        if (reply != null)
                         {
-                            ipStatus = pingReply2.Status;
+                            ipStatus = reply.Status;
                         }
                     }
                     catch
@@ -120,11 +120,11 @@ namespace RessourcesService
 
                     try
                     {
-                        Ping ping2 = new Ping();
-                        PingReply pingReply2 = ping2.Send("google.de", 500);
-                        if (pingReply2 != null)
+                        Ping ping = new Ping();
+                        PingReply reply = ping.Send("google.de", 500);
+                        if (reply != null)
                         {
-                            ipStatus = pingReply2.Status;
+                            ipStatus = reply.Status;
                         }
                     }
                     catch
@@ -135,11 +135,11 @@ namespace RessourcesService
                     {
                         try
                         {
-                            Ping ping2 = new Ping();
-                            PingReply pingReply2 = ping2.Send("google.de", 500);
-                            if (pingReply2 != null)
+                            Ping ping = new Ping();
+                            PingReply reply = ping.Send("google.de", 500);
+                            if (reply != null)
                             {
-                                ipStatus = pingReply2.Status;
+                                ipStatus = reply.Status;
                             }
                         }
                         catch
@@ -150,11 +150,11 @@ namespace RessourcesService
                         {
                             try
                             {
-                                Ping ping2 = new Ping();
-                                PingReply pingReply2 = ping2.Send("google.de", 500);
-                                if (pingReply2 != null)
+                                Ping ping = new Ping();
+                                PingReply reply = ping.Send("google.de", 500);
+                                if (reply != null)
                                 {
-                                    ipStatus = pingReply2.Status;
+                                    ipStatus = reply.Status;
                                 }
                             }
                             catch
@@ -248,7 +248,7 @@ namespace RessourcesService
                     {
                         try
                         {
-                            string textHtml = string.Empty;
+                            string body = string.Empty;
                             StringBuilder stringBuilder = new StringBuilder();
                             stringBuilder.AppendLine(string.Format("Sehr geehrter Anwender, sehr geehrte Anwenderin,"));
                             stringBuilder.AppendLine(string.Format(string.Empty));
@@ -267,34 +267,34 @@ namespace RessourcesService
                             stringBuilder.AppendLine(string.Format("und den besten Wünschen,"));
                             stringBuilder.AppendLine(string.Format(string.Empty));
                             stringBuilder.AppendLine(string.Format("Northwind Team"));
-                            textHtml = stringBuilder.ToString();
+                            body = stringBuilder.ToString();
 
-                            List<string> mailTo = new List<string>();
+                            List<string> recipients = new List<string>();
                             // With several addresses, only the parts containing "@" are kept; a
                             // single address is passed as given, without that check, even when it
                             // is empty.
                             if (appSettings.MailWarningMail.Contains(";"))
                             {
-                                foreach (string mailto in appSettings.MailWarningMail.Split(';'))
+                                foreach (string address in appSettings.MailWarningMail.Split(';'))
                                 {
-                                    if (mailto.Contains("@"))
+                                    if (address.Contains("@"))
                                     {
-                                        mailTo.Add(mailto.Replace(";", string.Empty).Trim());
+                                        recipients.Add(address.Replace(";", string.Empty).Trim());
                                     }
                                 }
                             }
                             else
                             {
-                                mailTo.Add(appSettings.MailWarningMail);
+                                recipients.Add(appSettings.MailWarningMail);
                             }
 
                             Mailer mailer = new Mailer
                             {
                                 from = "noreply@northwind-team.example",
-                                to = mailTo,
+                                to = recipients,
                                 subject = "unicorn 2 - bitte manuell updaten!",
                                 textHtml = string.Empty,
-                                textPlain = textHtml,
+                                textPlain = body,
                                 server = "mailout.northwind-team.example",
                                 port = 587,
                                 login = "<SMTP_LOGIN>",
