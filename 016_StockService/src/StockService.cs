@@ -111,18 +111,18 @@ namespace StockService
                 // warning, and the exception is not reported further.
                 if (args.ExceptionObject.GetType() == typeof(SocketException))
                 {
-                    var s = IPStatus.Unknown;
+                    var status = IPStatus.Unknown;
                     try
                     {
                         var pingSender = new Ping();
                         var reply = pingSender.Send("google.de", 500);
                         if (reply != null)
                         {
-                            s = reply.Status;
+                            status = reply.Status;
                         }
                     }
                     catch (Exception) { }
-                    if (s == IPStatus.Success)
+                    if (status == IPStatus.Success)
                     {
                         var server = "unknown";
                         try
@@ -147,11 +147,11 @@ namespace StockService
                         var reply = pingSender.Send("google.de", 500);
                         if (reply != null)
                         {
-                            s = reply.Status;
+                            status = reply.Status;
                         }
                     }
                     catch (Exception) { }
-                    if (s != IPStatus.Success)
+                    if (status != IPStatus.Success)
                     {
                         try
                         {
@@ -159,12 +159,12 @@ namespace StockService
                             var reply = pingSender.Send("google.de", 500);
                             if (reply != null)
                             {
-                                s = reply.Status;
+                                status = reply.Status;
                             }
                         }
                         catch (Exception)
                         { }
-                        if (s != IPStatus.Success)
+                        if (status != IPStatus.Success)
                         {
                             try
                             {
@@ -172,12 +172,12 @@ namespace StockService
                                 var reply = pingSender.Send("google.de", 500);
                                 if (reply != null)
                                 {
-                                    s = reply.Status;
+                                    status = reply.Status;
                                 }
                             }
                             catch (Exception)
                             { }
-                            if (s != IPStatus.Success)
+                            if (status != IPStatus.Success)
                             {
                                 Log.Warning("StockService", "No connection to the Internet is currently available.");
                                 return;
@@ -417,8 +417,8 @@ namespace StockService
                 // start.
                 new Thread((ThreadStart)delegate
                 {
-                    var orginalThread = Thread.CurrentThread;
-                    orginalThread.IsBackground = true;
+                    var currentThread = Thread.CurrentThread;
+                    currentThread.IsBackground = true;
 
                     Thread.Sleep(1000 * 60);
                     if (GUIUtils.IsGuiRunning())
@@ -1698,8 +1698,8 @@ namespace StockService
                 { }
                 if (alreadyRunningForEachShops.ContainsKey(checkHashInt))
                 {
-                    var val = alreadyRunningForEachShops[checkHashInt];
-                    if (val > DateTime.Now.AddMinutes(-5))
+                    var runStarted = alreadyRunningForEachShops[checkHashInt];
+                    if (runStarted > DateTime.Now.AddMinutes(-5))
                     {
                         Log.ReleaseVerbose("ForEachShop for type: {0} and action {1} is already running!", type, action);
                         return;
