@@ -98,10 +98,10 @@ namespace WawiService
 
                     try
                     { 
-                        System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
+                        System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
                         string host = "google.de";
                         int timeout = 500;
-                        System.Net.NetworkInformation.PingReply reply = myPing.Send(host, timeout);
+                        System.Net.NetworkInformation.PingReply reply = ping.Send(host, timeout);
                         if (reply != null)
                         {
                             status = reply.Status;
@@ -136,10 +136,10 @@ namespace WawiService
                     {
                         try
                         {
-                            System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
+                            System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
                             string host = "google.de";
                             int timeout = 500;
-                            System.Net.NetworkInformation.PingReply reply = myPing.Send(host, timeout);
+                            System.Net.NetworkInformation.PingReply reply = ping.Send(host, timeout);
                             if (reply != null)
                             {
                                 status = reply.Status;
@@ -151,10 +151,10 @@ namespace WawiService
                         {
                             try
                             {
-                                System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
+                                System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
                                 string host = "google.de";
                                 int timeout = 500;
-                                System.Net.NetworkInformation.PingReply reply = myPing.Send(host, timeout);
+                                System.Net.NetworkInformation.PingReply reply = ping.Send(host, timeout);
                                 if (reply != null)
                                 {
                                     status = reply.Status;
@@ -166,10 +166,10 @@ namespace WawiService
                             {
                                 try
                                 {
-                                    System.Net.NetworkInformation.Ping myPing = new System.Net.NetworkInformation.Ping();
+                                    System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
                                     string host = "google.de";
                                     int timeout = 500;
-                                    System.Net.NetworkInformation.PingReply reply = myPing.Send(host, timeout);
+                                    System.Net.NetworkInformation.PingReply reply = ping.Send(host, timeout);
                                     if (reply != null)
                                     {
                                         status = reply.Status;
@@ -242,7 +242,7 @@ namespace WawiService
                     {
                         try
                         {
-                            string htmlBody = string.Empty;
+                            string body = string.Empty;
                             StringBuilder bodyBuilder = new StringBuilder();
                             bodyBuilder.AppendLine(string.Format("Sehr geehrter Anwender, sehr geehrte Anwenderin,"));
                             bodyBuilder.AppendLine(string.Format(""));
@@ -261,7 +261,7 @@ namespace WawiService
                             bodyBuilder.AppendLine(string.Format("und den besten Wünschen,"));
                             bodyBuilder.AppendLine(string.Format(""));
                             bodyBuilder.AppendLine(string.Format("telmevik software"));
-                            htmlBody = bodyBuilder.ToString();
+                            body = bodyBuilder.ToString();
 
                             List<string> mailRecipients = new List<string>();
 
@@ -283,20 +283,20 @@ namespace WawiService
                                 mailRecipients.Add(appSettings.MailWarningMail);
                             }
 
-                            Mailer m = new Mailer
+                            Mailer mailer = new Mailer
                             {
                                 from = "noreply@telmevik-software.example",
                                 to = mailRecipients,
                                 subject = "unicorn 2 - bitte manuell updaten!",
                                 textHtml = string.Empty,
-                                textPlain = htmlBody,
+                                textPlain = body,
                                 server = "mailout.telmevik-software.example",
                                 port = 587,
                                 login = "<SMTP_LOGIN>",
                                 pass = "<SMTP_PASSWORD>"
                             };
 
-                            m.Send();
+                            mailer.Send();
                         }
                         catch { }
                     }
@@ -1637,11 +1637,11 @@ namespace WawiService
                     {
                         try
                         {
-                            System.Threading.Tasks.Task t1 = new System.Threading.Tasks.Task(() => { CollectEbayFromWawi(jtlAccess); });
-                            t1.Start();
+                            System.Threading.Tasks.Task ebayTask = new System.Threading.Tasks.Task(() => { CollectEbayFromWawi(jtlAccess); });
+                            ebayTask.Start();
 
-                            System.Threading.Tasks.Task t2 = new System.Threading.Tasks.Task(() => { CollectAmazonFromWawi(jtlAccess); });
-                            t2.Start();
+                            System.Threading.Tasks.Task amazonTask = new System.Threading.Tasks.Task(() => { CollectAmazonFromWawi(jtlAccess); });
+                            amazonTask.Start();
                         }
                         catch (Exception ex)
                         {
@@ -1879,7 +1879,7 @@ namespace WawiService
 
                         Log.Info("{0} Shops found", shops.Count);
 
-                        List<UShop> uShopsShopActive = new List<UShop>();
+                        List<UShop> activeShops = new List<UShop>();
                         Dictionary<UShop, ShopSettings> shopSettings = new Dictionary<UShop, ShopSettings>();
 
                         foreach (UShop shop in shops ?? new List<UShop>())
@@ -1916,10 +1916,10 @@ namespace WawiService
                                 continue;
                             }
 
-                            uShopsShopActive.Add(shop);
+                            activeShops.Add(shop);
                         }
 
-                        foreach (UShop shop in uShopsShopActive ?? new List<UShop>())
+                        foreach (UShop shop in activeShops ?? new List<UShop>())
                         {
                             Log.Verbose("Adding Tasks for {0}", shop);
 
