@@ -70,11 +70,11 @@ namespace Draderel.UpdateService
                     if (serverState == IPStatus.Success) {
                         String from_url = "unknown";
                         try {
-                            var se = args.ExceptionObject as SocketException;
-                            if (se != null) {
+                            var socketException = args.ExceptionObject as SocketException;
+                            if (socketException != null) {
                                 // The pattern keeps only digits and the characters - ? + . : from
                                 // the message, so what is left is mostly an address with its port.
-                                from_url = Regex.Replace(se.Message, @"[^-?\d+\.\:]", string.Empty);
+                                from_url = Regex.Replace(socketException.Message, @"[^-?\d+\.\:]", string.Empty);
                             }
                         } catch {
                         }
@@ -118,9 +118,9 @@ namespace Draderel.UpdateService
                             } else {
                                 String from_url = "unknown";
                                 try {
-                                    var se = args.ExceptionObject as SocketException;
-                                    if (se != null) {
-                                        from_url = Regex.Replace(se.Message, @"[^-?\d+\.\:]", string.Empty);
+                                    var socketException = args.ExceptionObject as SocketException;
+                                    if (socketException != null) {
+                                        from_url = Regex.Replace(socketException.Message, @"[^-?\d+\.\:]", string.Empty);
                                     }
                                 } catch {
                                 }
@@ -129,9 +129,9 @@ namespace Draderel.UpdateService
                         } else {
                             String from_url = "unknown";
                             try {
-                                var se = args.ExceptionObject as SocketException;
-                                if (se != null) {
-                                    from_url = Regex.Replace(se.Message, @"[^-?\d+\.\:]", string.Empty);
+                                var socketException = args.ExceptionObject as SocketException;
+                                if (socketException != null) {
+                                    from_url = Regex.Replace(socketException.Message, @"[^-?\d+\.\:]", string.Empty);
                                 }
                             } catch {
                             }
@@ -983,31 +983,31 @@ namespace Draderel.UpdateService
                                 if (warn && ProcessUtils.CheckShutdown(coreParameter.NoShutdown)) {
                                     // This process's own id is excluded so the kill does not end
                                     // the service that runs it.
-                                    List<int> excep = new List<int>();
+                                    List<int> excludedProcessIds = new List<int>();
                                     try
                                     {
                                         Process currentProcess = Process.GetCurrentProcess();
                                         if (currentProcess.Id > 0)
                                         {
-                                            excep.Add(currentProcess.Id);
+                                            excludedProcessIds.Add(currentProcess.Id);
                                         }
                                     }
                                     catch
                                     {
                                     }
-                                    ProcessUtils.KillProcesses("Draderel", excep);
-                                    ProcessUtils.KillProcesses("Core", excep);
-                                    ProcessUtils.KillProcesses("Logistican", excep);
-                                    ProcessUtils.KillProcesses("LogViewer", excep);
-                                    ProcessUtils.KillProcesses("HeidiSQL", excep);
-                                    ProcessUtils.KillProcesses("heidisql", excep);
-                                    ProcessUtils.KillProcesses("prnthlpr", excep);
-                                    ProcessUtils.KillProcesses("SumatraPDF", excep);
-                                    ProcessUtils.KillProcesses("OrderService", excep);
-                                    ProcessUtils.KillProcesses("StockService", excep);
-                                    ProcessUtils.KillProcesses("DeletionService", excep);
-                                    ProcessUtils.KillProcesses("WawiService", excep);
-                                    ProcessUtils.KillProcesses("RessourcesService", excep);
+                                    ProcessUtils.KillProcesses("Draderel", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("Core", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("Logistican", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("LogViewer", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("HeidiSQL", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("heidisql", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("prnthlpr", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("SumatraPDF", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("OrderService", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("StockService", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("DeletionService", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("WawiService", excludedProcessIds);
+                                    ProcessUtils.KillProcesses("RessourcesService", excludedProcessIds);
                                 }
                             }
                         } catch (Exception e) {
@@ -1210,11 +1210,11 @@ namespace Draderel.UpdateService
                                 // Every profile's local temp folder is added as well; a profile
                                 // that cannot be read is logged and skipped without stopping the
                                 // others.
-                                foreach (String s in Directory.GetDirectories("C:\\Users\\"))
+                                foreach (String userFolder in Directory.GetDirectories("C:\\Users\\"))
                                 {
                                     try
                                     {
-                                        String subPath = Path.Combine(s, "AppData", "Local", "Temp");
+                                        String subPath = Path.Combine(userFolder, "AppData", "Local", "Temp");
                                         if (Directory.Exists(subPath))
                                         {
                                             checkPaths.Add(subPath);
@@ -1275,8 +1275,8 @@ namespace Draderel.UpdateService
                 {
                     try
                     {
-                        String dir = Path.GetFullPath(fileInfo.FullName);
-                        String name = Path.GetFileName(dir.Substring(0, dir.LastIndexOf(Path.DirectorySeparatorChar)));
+                        String filePath = Path.GetFullPath(fileInfo.FullName);
+                        String name = Path.GetFileName(filePath.Substring(0, filePath.LastIndexOf(Path.DirectorySeparatorChar)));
                         Log.Info("Found folder {0}", name);
                         // Folders whose name starts with "instanz" (in any case) are never
                         // deleted.
@@ -1333,9 +1333,9 @@ namespace Draderel.UpdateService
                 Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.User),
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp")
             };
-            String f = norm(folder);
-            String parent = Path.GetDirectoryName(f);
-            return shared.Any(s => !String.IsNullOrEmpty(s) && String.Equals(norm(s), f, StringComparison.OrdinalIgnoreCase)) ||
+            String normalizedFolder = norm(folder);
+            String parent = Path.GetDirectoryName(normalizedFolder);
+            return shared.Any(s => !String.IsNullOrEmpty(s) && String.Equals(norm(s), normalizedFolder, StringComparison.OrdinalIgnoreCase)) ||
                 (!String.IsNullOrEmpty(parent) && !String.IsNullOrEmpty(profile) && String.Equals(norm(parent), norm(profile), StringComparison.OrdinalIgnoreCase));
         }
 
