@@ -1826,9 +1826,9 @@ namespace DeletionService
 
                             try
                             {
-                                Process me = Process.GetCurrentProcess();
-                                if (me.Id > 0)
-                                    ProcessUtils.KillProcesses("DeletionService", new List<int> { me.Id });
+                                Process currentProcess = Process.GetCurrentProcess();
+                                if (currentProcess.Id > 0)
+                                    ProcessUtils.KillProcesses("DeletionService", new List<int> { currentProcess.Id });
                             }
                             catch
                             {
