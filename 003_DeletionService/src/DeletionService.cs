@@ -1179,9 +1179,9 @@ namespace DeletionService
                                 {
                                     DatabaseConnector.DoWith(unicorn =>
                                     {
-                                        foreach (Task s in deleteTasks)
+                                        foreach (Task task in deleteTasks)
                                         {
-                                            executorQuickPrio.AddTask(unicorn, s);
+                                            executorQuickPrio.AddTask(unicorn, task);
                                         }
 
                                         deleteTasks.Clear();
@@ -1331,9 +1331,9 @@ namespace DeletionService
                                 {
                                     DatabaseConnector.DoWith(unicorn =>
                                     {
-                                        foreach (Task s in deleteTasks)
+                                        foreach (Task task in deleteTasks)
                                         {
-                                            executorQuickPrio.AddTask(unicorn, s);
+                                            executorQuickPrio.AddTask(unicorn, task);
                                         }
 
                                         deleteTasks.Clear();
