@@ -1818,7 +1818,7 @@ namespace StockService
                         // Starting 60 minutes in the past makes the first id check the shop
                         // database for shutdown. After that, the check runs at most once every two
                         // minutes, not once per id.
-                        var lastShopGreet = DateTime.Now.AddMinutes(-60);
+                        var lastCheck = DateTime.Now.AddMinutes(-60);
                         var count = 1;
                         foreach (var shopId in shopIds)
                         {
@@ -1832,7 +1832,7 @@ namespace StockService
                             {
                                 try
                                 {
-                                    if (lastShopGreet < DateTime.Now.AddMinutes(-2))
+                                    if (lastCheck < DateTime.Now.AddMinutes(-2))
                                     {
                                         // A shop with no loaded settings gets default ShopSettings
                                         // here. If that has no JtlAccess, the catch below logs the
@@ -1842,7 +1842,7 @@ namespace StockService
                                             Log.Verbose("Skip shop {0}, database was shutting down", shopId.Shop.Name);
                                             continue;
                                         }
-                                        lastShopGreet = DateTime.Now;
+                                        lastCheck = DateTime.Now;
                                     }
                                 }
                                 catch (Exception ex)
