@@ -961,7 +961,7 @@ namespace OrderService
 					Log.Info(string.Format("Restart order service ({0})...", UnicornInstance.InstanceName));
 					if (!File.Exists(Draderel.Common.Utils.ServiceUtils.RestartOrderServicePath))
 					{
-						ExceptionUtils.DoCatched(new Action(Draderel.Common.Utils.ServiceUtils.CreateRestartOrderServiceBatch), false, Log.LogLevel.Error);
+						ExceptionUtils.DoCatched(Draderel.Common.Utils.ServiceUtils.CreateRestartOrderServiceBatch, false, Log.LogLevel.Error);
 					}
 					Process process = new Process();
 					ProcessStartInfo startInfo = new ProcessStartInfo
@@ -1203,7 +1203,7 @@ namespace OrderService
 							// Old duplicates are matched first and only then are old orders set
 							// finished. Each step has its own catch, so a failure in the first
 							// does not skip the second.
-							DatabaseConnector.DoWithUnicorn(new Action<DatabaseConnector>(UBestellung.EqualOldDuplicates));
+							DatabaseConnector.DoWithUnicorn(UBestellung.EqualOldDuplicates);
 						}
 						catch (Exception ex)
 						{
@@ -1211,7 +1211,7 @@ namespace OrderService
 						}
 						try
 						{
-							DatabaseConnector.DoWithUnicorn(new Action<DatabaseConnector>(UBestellung.SetAllOldFinished));
+							DatabaseConnector.DoWithUnicorn(UBestellung.SetAllOldFinished);
 						}
 						catch (Exception ex)
 						{
