@@ -130,7 +130,7 @@ namespace Draderel.Updater
             RegistryFlags.UpdateInProgress = true;
 
             DirectoryUtils.CreateIfNotExists(UnicornEnvironment.EnvironmentPath);
-            DirectoryUtils.GrandFullAccessToEveryone(UnicornEnvironment.EnvironmentPath);
+            DirectoryUtils.GrantFullAccessToEveryone(UnicornEnvironment.EnvironmentPath);
 
             string url = "http://update.licence-server-1.example/";
             int updateServer = 1;
@@ -932,7 +932,7 @@ namespace Draderel.Updater
                                 Directory.CreateDirectory(UnicornEnvironment.RollupPath);
                             }
 
-                            ExceptionUtils.DoCatched(() => DirectoryUtils.GrandFullAccessToEveryone(UnicornEnvironment.RollupPath));
+                            ExceptionUtils.DoCatched(() => DirectoryUtils.GrantFullAccessToEveryone(UnicornEnvironment.RollupPath));
                             string rollupPointZip = Path.Combine(UnicornEnvironment.RollupPath,
                                     string.Format("{0}.zip",VersionUtils.Version));
                             try
@@ -1186,7 +1186,7 @@ namespace Draderel.Updater
                                         try
                                         {
                                             DirectoryUtils.CreateIfNotExists(UnicornEnvironment.UpdatePath);
-                                            DirectoryUtils.GrandFullAccessToEveryone(UnicornEnvironment.UpdatePath);
+                                            DirectoryUtils.GrantFullAccessToEveryone(UnicornEnvironment.UpdatePath);
                                         }
                                         catch (Exception exception)
                                         {

@@ -35,8 +35,8 @@ namespace Draderel.Logistican
 				if (!System.IO.Directory.Exists(pathWms))
 					System.IO.Directory.CreateDirectory(pathWms);
 
-				DirectoryUtils.GrandFullAccessToEveryone(pathAdress);
-				DirectoryUtils.GrandFullAccessToEveryone(pathWms);
+				DirectoryUtils.GrantFullAccessToEveryone(pathAdress);
+				DirectoryUtils.GrantFullAccessToEveryone(pathWms);
 			}
 			catch (Exception ex)
 			{

@@ -37,7 +37,7 @@ namespace Draderel.Utils
         /// Grant full access to a folder for everyone.
         /// </summary>
         /// <param name="path">The folder to grant people access too.</param>
-        public static void GrandFullAccessToEveryone(string path)
+        public static void GrantFullAccessToEveryone(string path)
         {
             try
             {
@@ -94,7 +94,7 @@ namespace Draderel.Utils
                 {
                     // Access errors are swallowed, so true means only that the folder was created.
                     if (grantFullAccess)
-                        DirectoryUtils.GrandFullAccessToEveryone(path);
+                        DirectoryUtils.GrantFullAccessToEveryone(path);
                 }
                 catch
                 {
@@ -129,7 +129,7 @@ namespace Draderel.Utils
                 {
                     if (tryWithFullAccess)
                     {
-                        DirectoryUtils.GrandFullAccessToEveryone(path);
+                        DirectoryUtils.GrantFullAccessToEveryone(path);
 
                         // The retry passes false, so it recurses at most once.
                         return DeleteIfExists(path, false);

@@ -244,7 +244,7 @@ namespace Draderel.Core.Service
                             if (!DirectoryUtils.HasPermissions(tempFilesPath))
                             {
                                 if (string.Equals(tempFilesPath, UnicornEnvironment.TempDirPath, StringComparison.OrdinalIgnoreCase))
-                                    DirectoryUtils.GrandFullAccessToEveryone(tempFilesPath);
+                                    DirectoryUtils.GrantFullAccessToEveryone(tempFilesPath);
                                 if (!DirectoryUtils.HasPermissions(tempFilesPath))
                                     continue;
                             }
