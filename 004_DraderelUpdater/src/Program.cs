@@ -1129,7 +1129,7 @@ namespace Draderel.Updater
                                     foreach (updatePackage package in controller.currentUpdateResult.newUpdatePackages)
                                     {
                                         Log.Info("Is updateversion {0} higher or equal than installed version {1}", package.releaseInfo.Version, UpdateVersion);
-                                        if (VersionComparer.IsVersionHeigherOrEqual(UpdateVersion, new Version(package.releaseInfo.Version)))
+                                        if (VersionComparer.IsVersionHigherOrEqual(UpdateVersion, new Version(package.releaseInfo.Version)))
                                         {
                                             Log.Info("Yes, updateversion {0} is higher or equal", package.releaseInfo.Version);
                                             UpdateVersion = new Version(package.releaseInfo.Version);

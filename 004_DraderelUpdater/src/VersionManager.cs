@@ -46,7 +46,7 @@ namespace Draderel.Updater
 
         public static bool IsVersionHigherOrEqual(Version version)
         {
-            return VersionComparer.IsVersionHeigherOrEqual(Version, version);
+            return VersionComparer.IsVersionHigherOrEqual(Version, version);
         }
     }
 }

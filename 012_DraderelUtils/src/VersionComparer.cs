@@ -10,7 +10,7 @@ namespace Draderel.Utils
         /// <summary>
         /// Checks wether a new version is higher or equal to the old version
         /// </summary>
-        public static bool IsVersionHeigherOrEqual(Version oldVersion, Version newVersion)
+        public static bool IsVersionHigherOrEqual(Version oldVersion, Version newVersion)
         {
             // Unset parts count as lower, so a new 1.0 is below an old 1.0.0. A null newVersion
             // gives false.
