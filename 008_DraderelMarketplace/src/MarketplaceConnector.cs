@@ -825,7 +825,7 @@ namespace Draderel.Marketplace
                 // onError.
                 if (errors.Any(error => error.Code == ItemError.Sonstiges.Kommunikation.ParameterHasInvalidValue.Code)) {}
                 else if (errors.Any(error => error.Code == ItemError.Artikel.Bilder.PictureCouldntBeStored.Code)) {}
-                else if (errors.Any(error => error.Code == ItemError.Artikel.Bilder.PictureCouldntBeLoadetFromUrl.Code)) {}
+                else if (errors.Any(error => error.Code == ItemError.Artikel.Bilder.PictureCouldntBeLoadedFromUrl.Code)) {}
                 else if (errors.Any(error => error.Code == ItemError.Artikel.Allgemeines.ArticleNotFound.Code)) {}
                 else if (errors.Any(error => error.Code == ItemError.Artikel.Allgemeines.ShopIdIsInvalid.Code)) {}
                 else if (errors.Any(error => error.Code == ItemError.Artikel.Allgemeines.ShopIdIsMissing.Code)) {}

@@ -89,7 +89,7 @@ namespace Draderel.Scheduler.Tasks
                                     errors.Any(error =>
                                         error.Code == ItemError.Artikel.Bilder.PictureCouldntBeStored.Code) ||
                                     errors.Any(error =>
-                                        error.Code == ItemError.Artikel.Bilder.PictureCouldntBeLoadetFromUrl.Code) ||
+                                        error.Code == ItemError.Artikel.Bilder.PictureCouldntBeLoadedFromUrl.Code) ||
                                     errors.Any(error =>
                                         error.Code == ItemError.Artikel.Allgemeines.ArticleNotFound.Code) ||
                                     errors.Any(error =>
@@ -169,7 +169,7 @@ namespace Draderel.Scheduler.Tasks
                             errors.Any(error =>
                                 error.Code == ItemError.Artikel.Bilder.PictureCouldntBeStored.Code) ||
                             errors.Any(error =>
-                                error.Code == ItemError.Artikel.Bilder.PictureCouldntBeLoadetFromUrl.Code) ||
+                                error.Code == ItemError.Artikel.Bilder.PictureCouldntBeLoadedFromUrl.Code) ||
                             errors.Any(error =>
                                 error.Code == ItemError.Artikel.Allgemeines.ArticleNotFound.Code) ||
                             errors.Any(error =>

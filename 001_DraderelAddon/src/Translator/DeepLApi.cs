@@ -537,7 +537,7 @@ namespace Draderel.Addon.Translator
                         shopSettings, true));
                 }
 
-                if (e == ItemError.Translation.LimitExceedet)
+                if (e == ItemError.Translation.LimitExceeded)
                 {
                     // The pause lasts until the first day of the next month at midnight. Example:
                     // a limit hit on 17 March gives 1 April 00:00, and on 31 December gives 1
@@ -570,7 +570,7 @@ namespace Draderel.Addon.Translator
             if (code == (int) HttpStatusCode.Forbidden)
                 return ItemError.Translation.NotActivated;
             if (code == (int) HttpStatusCode.PaymentRequired)
-                return ItemError.Translation.LimitExceedet;
+                return ItemError.Translation.LimitExceeded;
             // Only consulted when the status code is neither 403 nor 402. Matching is on
             // substrings, so any message containing "activ" or "enable" counts as not activated,
             // and that check wins over the limit words.
@@ -586,7 +586,7 @@ namespace Draderel.Addon.Translator
                          message.ToLower().Contains("verbrauch") || message.ToLower().Contains("credit") ||
                          message.ToLower().Contains("guthaben") || message.ToLower().Contains("aufgebraucht"))
                 {
-                    return ItemError.Translation.LimitExceedet;
+                    return ItemError.Translation.LimitExceeded;
                 }
             }
 

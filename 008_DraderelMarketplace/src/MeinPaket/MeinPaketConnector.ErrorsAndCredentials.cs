@@ -29,7 +29,7 @@ namespace Draderel.Marketplace.MeinPaket
 				case 402:
 					return ItemError.Artikel.Allgemeines.ArticleNotFound;
 				case 1001:
-					return ItemError.Kategorien.ParentCatgoryNotFound;
+					return ItemError.Kategorien.ParentCategoryNotFound;
 				case 1002:
 					return ItemError.Kategorien.CategoryNotFound;
 				case 1003:
@@ -40,7 +40,7 @@ namespace Draderel.Marketplace.MeinPaket
 					return ItemError.Artikel.Allgemeines.ArticleNotFound;
 				case 1006:
 				case 1007:
-					return ItemError.Artikel.Allgemeines.ParamterNotValid;
+					return ItemError.Artikel.Allgemeines.ParameterNotValid;
 				case 1008:
 					return ItemError.Artikel.Beschreibungen.DescriptionNotFound;
 				case 1009:
@@ -48,7 +48,7 @@ namespace Draderel.Marketplace.MeinPaket
 				case 1010:
 					return ItemError.Artikel.Preise.PriceMustBeGreater0;
 				case 1011:
-					return ItemError.Artikel.Allgemeines.AvailbilityMustBeGreater0;
+					return ItemError.Artikel.Allgemeines.AvailabilityMustBeGreater0;
 				case 1012:
 					return ItemError.Artikel.Preise.TaxError;
 				case 1013:
@@ -58,7 +58,7 @@ namespace Draderel.Marketplace.MeinPaket
 				case 1015:
 					return ItemError.Artikel.Preise.PriceMustBeGreater0;
 				case 1016:
-					return ItemError.Artikel.Allgemeines.AvailbilityMustBeGreater0;
+					return ItemError.Artikel.Allgemeines.AvailabilityMustBeGreater0;
 				case 1017:
 					return ItemError.Artikel.Allgemeines.LieferzeitInvalid;
 				case 1018:
@@ -98,7 +98,7 @@ namespace Draderel.Marketplace.MeinPaket
 				case 1050:
 					return ItemError.Artikel.Allgemeines.ArtNoIsNotUnique;
 				case 1051:
-					return ItemError.Artikel.Allgemeines.ParamterNotValid;
+					return ItemError.Artikel.Allgemeines.ParameterNotValid;
 				case 1053:
 					return ItemError.Artikel.Preise.BasepriceUnitIsMissing;
 				case 1055:

@@ -94,7 +94,7 @@ namespace Draderel.Marketplace.Rakuten
 				case 1120:
 					return ItemError.Artikel.Bilder.Max10PicturesAllowed;
 				case 1123:
-					return ItemError.Artikel.Bilder.PictureCouldntBeLoadetFromUrl;
+					return ItemError.Artikel.Bilder.PictureCouldntBeLoadedFromUrl;
 				case 1124:
 				case 5008:
 					return ItemError.Artikel.Bilder.PictureFormatNotAllowedUnknown;
@@ -182,7 +182,7 @@ namespace Draderel.Marketplace.Rakuten
 					return ItemError.Bestellungen.OrderCancelIsToEarly;
 				case 3905:
 				case 4115:
-					return ItemError.Kategorien.ParentCatgoryNotFound;
+					return ItemError.Kategorien.ParentCategoryNotFound;
 				case 3910:
 					return ItemError.Kategorien.CategoryNoIsNotUnique;
 				case 15:
@@ -200,7 +200,7 @@ namespace Draderel.Marketplace.Rakuten
 				case 39:
 					return ItemError.Sonstiges.Kommunikation.ApiInternalError;
 				case 40:
-					return ItemError.Sonstiges.Kommunikation.ParameterIsMissung;
+					return ItemError.Sonstiges.Kommunikation.ParameterIsMissing;
 				case 4702:
 					return ItemError.Logistican.LogistikerNotSupported;
 				case 4704:
@@ -244,7 +244,7 @@ namespace Draderel.Marketplace.Rakuten
 				case "Die maximale Anzahl von 10 Bildern ist erreicht":
 					return ItemError.Artikel.Bilder.Max10PicturesAllowed;
 				case "Das Bild konnte von der URL nicht heruntergeladen werden":
-					return ItemError.Artikel.Bilder.PictureCouldntBeLoadetFromUrl;
+					return ItemError.Artikel.Bilder.PictureCouldntBeLoadedFromUrl;
 				case "Das Bild besitzt ein ungültiges Format. Erlaubt sind JPG, GIF und PNG":
 				case "Dieses Format wird nicht unterstützt. Bitte verwenden Sie .gif, .jpg oder .png":
 					return ItemError.Artikel.Bilder.PictureFormatNotAllowedUnknown;
@@ -319,7 +319,7 @@ namespace Draderel.Marketplace.Rakuten
 				case "Die Bestellung kann noch nicht storniert werden, dies ist erst ungefähr 15 Minuten nach dem Anlegen möglich.":
 					return ItemError.Bestellungen.OrderCancelIsToEarly;
 				case "Die Eltern-Shop-Kategorie konnte nicht gefunden werden":
-					return ItemError.Kategorien.ParentCatgoryNotFound;
+					return ItemError.Kategorien.ParentCategoryNotFound;
 				case "Die externe Shop-Kategorie-ID ist bereits vergeben":
 					return ItemError.Kategorien.CategoryNoIsNotUnique;
 				case "Der Händler-Schlüssel ist ungültig":

@@ -1902,9 +1902,9 @@ namespace Draderel.Marketplace.Shopgate
                     return ItemError.Artikel.Allgemeines.ArticleNotFound;
                 case (int)Success.ParameterWrongType:
                 case (int)Success.MissingParameter:
-                    return ItemError.Artikel.Allgemeines.ParamterNotValid;
+                    return ItemError.Artikel.Allgemeines.ParameterNotValid;
                 case (int)Success.ErrorImageDownload:
-                    return ItemError.Artikel.Bilder.PictureCouldntBeLoadetFromUrl;
+                    return ItemError.Artikel.Bilder.PictureCouldntBeLoadedFromUrl;
                 case (int)Success.ParentNotFound:
                     return ItemError.Artikel.Varianten.ParentNotFound;
                 case (int)Success.ItemAlreadyExist:
@@ -1966,7 +1966,7 @@ namespace Draderel.Marketplace.Shopgate
                 case (int)Success.ItemNotFound:
                     return ItemError.Artikel.Allgemeines.ArticleNotFound;
                 case (int)Success.ParentCategoryNotFound:
-                    return ItemError.Kategorien.ParentCatgoryNotFound;
+                    return ItemError.Kategorien.ParentCategoryNotFound;
                 // The second category-number code, 151, is not mapped here and falls back to
                 // unknown.
                 case (int)Success.CategoryNumberAlreadyExists:

@@ -176,12 +176,12 @@ namespace Draderel.Common.Exceptions
                 public static readonly ItemError ArticleProductDataInvalid = new ItemError(10019, "Product data of the article is invalid", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError ArticleWasSuppressed = new ItemError(10020, "Article was suppressed", ErrorValue.MarketplaceError, true);
                 public static readonly ItemError AtLeastOneShopCategoryIsNeeded = new ItemError(10021, "At least one shop category is needed", ErrorValue.AssertError, true);
-                public static readonly ItemError AvailbilityMustBeGreater0 = new ItemError(10022, "Availability must be greater than 0", ErrorValue.MarketplaceAssert, true);
+                public static readonly ItemError AvailabilityMustBeGreater0 = new ItemError(10022, "Availability must be greater than 0", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError EanNotUnique = new ItemError(10023, "EAN is not unique", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError EanNotValid = new ItemError(10024, "EAN is not valid", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError IsbnNotValid = new ItemError(10025, "ISBN is not valid", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError LieferzeitInvalid = new ItemError(10026, "Delivery time is invalid", ErrorValue.MarketplaceAssert, true);
-                public static readonly ItemError ParamterNotValid = new ItemError(10027, "Parameter is not valid", ErrorValue.MarketplaceAssert, true);
+                public static readonly ItemError ParameterNotValid = new ItemError(10027, "Parameter is not valid", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError PortalCategoryCantChanged = new ItemError(10028, "Portal category cannot be changed", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError PortalCategoryInvalid = new ItemError(10029, "Portal category is invalid", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError PortalCategoryNotFound = new ItemError(10030, "Portal category not found", ErrorValue.MarketplaceAssert, true);
@@ -213,7 +213,7 @@ namespace Draderel.Common.Exceptions
                 public static readonly ItemError GotNoPictureUrlOrBytes = new ItemError(10303, "Picture has neither URL nor data", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError Max10PicturesAllowed = new ItemError(10304, "At most 10 pictures are allowed", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError Max5PicturesAllowed = new ItemError(10305, "At most 5 pictures are allowed", ErrorValue.MarketplaceAssert, true);
-                public static readonly ItemError PictureCouldntBeLoadetFromUrl = new ItemError(10306, "Picture could not be loaded from URL", ErrorValue.MarketplaceError, true);
+                public static readonly ItemError PictureCouldntBeLoadedFromUrl = new ItemError(10306, "Picture could not be loaded from URL", ErrorValue.MarketplaceError, true);
                 public static readonly ItemError PictureCouldntBeStored = new ItemError(10307, "Picture could not be stored", ErrorValue.MarketplaceError, true);
                 public static readonly ItemError PictureFormatNotAllowedUnknown = new ItemError(10308, "Picture format is not allowed or unknown", ErrorValue.MarketplaceAssert, true);
                 public static readonly ItemError PictureNotFound = new ItemError(10309, "Picture not found", ErrorValue.MarketplaceError, true);
@@ -276,7 +276,7 @@ namespace Draderel.Common.Exceptions
             public static readonly ItemError CategoryNotFound = new ItemError(12006, "Category not found", ErrorValue.MarketplaceError, true);
             public static readonly ItemError CategoryTryLaterAgain = new ItemError(12007, "Category cannot be processed now, try again later", ErrorValue.MarketplaceError, true);
             public static readonly ItemError CategoryWasSuppressed = new ItemError(12008, "Category was suppressed", ErrorValue.MarketplaceError, true);
-            public static readonly ItemError ParentCatgoryNotFound = new ItemError(12009, "Parent category not found", ErrorValue.MarketplaceError, true);
+            public static readonly ItemError ParentCategoryNotFound = new ItemError(12009, "Parent category not found", ErrorValue.MarketplaceError, true);
         }
         public static class Logistican
         {
@@ -300,7 +300,7 @@ namespace Draderel.Common.Exceptions
         }
         public static class Translation
         {
-            public static readonly ItemError LimitExceedet = new ItemError(14001, "Translation limit exceeded", ErrorValue.MarketplaceError, true);
+            public static readonly ItemError LimitExceeded = new ItemError(14001, "Translation limit exceeded", ErrorValue.MarketplaceError, true);
             public static readonly ItemError NotActivated = new ItemError(14002, "Translation is not activated", ErrorValue.MarketplaceError, true);
         }
         public static class Sonstiges
@@ -339,7 +339,7 @@ namespace Draderel.Common.Exceptions
                 public static readonly ItemError DailyCSVLimitReached = new ItemError(15205, "Daily CSV limit reached", ErrorValue.MarketplaceError, true);
                 public static readonly ItemError NoProductsInRequest = new ItemError(15206, "No products in request", ErrorValue.MarketplaceError, true);
                 public static readonly ItemError ParameterHasInvalidValue = new ItemError(15207, "Parameter has an invalid value", ErrorValue.MarketplaceError, true);
-                public static readonly ItemError ParameterIsMissung = new ItemError(15208, "Parameter is missing", ErrorValue.MarketplaceError, true);
+                public static readonly ItemError ParameterIsMissing = new ItemError(15208, "Parameter is missing", ErrorValue.MarketplaceError, true);
             }
             public static class Format
             {
