@@ -84,7 +84,7 @@ namespace Draderel.Common.Interface
 		/// <summary>
 		/// The property values of this child, e.g. "Rot / XL".
 		/// </summary>
-		public string GetEigeschaftWertDescription()
+		public string GetEigenschaftWertDescription()
 		{
 			return string.Join(" / ", Eigenschaften.Where(eigenschaft => eigenschaft.Wert != null && eigenschaft.Wert.Wert.HasContent()).Select(eigenschaft => eigenschaft.Wert.Wert));
 		}

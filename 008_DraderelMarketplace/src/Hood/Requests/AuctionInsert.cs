@@ -1723,7 +1723,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                             continue;
                                         }
 
-                                        string title = obj.GetEigeschaftWertDescription();
+                                        string title = obj.GetEigenschaftWertDescription();
 
                                         decimal pp = obj.Preis;
                                         decimal pr = obj.PreisReduziert;

@@ -1138,7 +1138,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                             if (artikel.StockPolicy && vakoArtikel.LagerAktiv && vakoArtikel.Lagerbestand <= 0)
                                                 continue;
 
-                                            string variantEigenschaften = vakoArtikel.GetEigeschaftWertDescription();
+                                            string variantEigenschaften = vakoArtikel.GetEigenschaftWertDescription();
 
                                             var vakoPreis = vakoArtikel.Preis;
                                             var vakoPreisReduziert = vakoArtikel.PreisReduziert;
