@@ -179,7 +179,7 @@ namespace Draderel.Scheduler.Tasks
                         UArtikel.Update(unicorn, shop, artikel, uA => uA.LastCheck = artikel.LastCheck ?? DateTime.Now, "TaskDetectUntrackedArtikel.Check()");
                         // The boolean tells CheckAction whether the marketplace article limit has
                         // already been reached.
-                        UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.None, useShopInsteafOfTrigger: useShopInsteadOfTrigger, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: uArtikel, caller: $"TaskDetectUntrackedArtikel.Check (at existing article)");
+                        UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.None, useShopInsteadOfTrigger: useShopInsteadOfTrigger, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: uArtikel, caller: $"TaskDetectUntrackedArtikel.Check (at existing article)");
                     }
                 }
             }
@@ -210,7 +210,7 @@ namespace Draderel.Scheduler.Tasks
             {
                 // When an untracked product is scheduled for an Add, the uploaded counter is
                 // raised so later products in this loop see the limit approach.
-                if (UArtikel.CheckAction(unicorn, shop, new Common.Artikel() { WawiId = wawiObject.Id }, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.Mod, useShopInsteafOfTrigger: useShopInsteadOfTrigger, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: null, caller: $"TaskDetectUntrackedArtikel.Check (at NOT existing article)") == ActionValue.Add)
+                if (UArtikel.CheckAction(unicorn, shop, new Common.Artikel() { WawiId = wawiObject.Id }, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.Mod, useShopInsteadOfTrigger: useShopInsteadOfTrigger, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: null, caller: $"TaskDetectUntrackedArtikel.Check (at NOT existing article)") == ActionValue.Add)
                     marketplaceConnector.UploadedArticleCount++;
                 if (marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace)
                     Log.Warning("Shop {0} has more uploaded article ({1}) than marketplace allows ({2})", shop, marketplaceConnector.UploadedArticleCount, marketplaceConnector.MaxArticleOnMarketplace);
@@ -226,7 +226,7 @@ namespace Draderel.Scheduler.Tasks
                 UArtikel.Update(unicorn, shop, artikel, uA => uA.LastCheck = artikel.LastCheck ?? DateTime.Now, "TaskDetectUntrackedArtikel.Check()");
                 // Emulated mappings get their LastCheck refreshed but no action check.
                 if (!uArtikel.Emulated)
-                    UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.None, useShopInsteafOfTrigger: useShopInsteadOfTrigger, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: uArtikel, caller: $"TaskDetectUntrackedArtikel.Check (at existing article)");
+                    UArtikel.CheckAction(unicorn, shop, artikel, marketplaceConnector.UploadedArticleCount >= marketplaceConnector.MaxArticleOnMarketplace, ActionValue.None, useShopInsteadOfTrigger: useShopInsteadOfTrigger, supportsVariantEmulation: false, allowErrorRemoving: true, uArtikel: uArtikel, caller: $"TaskDetectUntrackedArtikel.Check (at existing article)");
             }
 
             TExistingArtikel.Clear(wawi);

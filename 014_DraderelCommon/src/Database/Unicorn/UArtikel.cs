@@ -871,7 +871,7 @@ namespace Draderel.Common.Database.Unicorn
     /// variants. Returns the action actually scheduled, or None when nothing was set or the
     /// uploaded-article limit blocked an Add.
     /// </summary>
-    public static ActionValue CheckAction(DatabaseConnector unicorn, UShop shop, Artikel artikel, bool maxArtikelLimitReached, ActionValue action, bool useShopInsteafOfTrigger, bool supportsVariantEmulation, bool allowErrorRemoving = true, UArtikel uArtikel = null, string caller = "")
+    public static ActionValue CheckAction(DatabaseConnector unicorn, UShop shop, Artikel artikel, bool maxArtikelLimitReached, ActionValue action, bool useShopInsteadOfTrigger, bool supportsVariantEmulation, bool allowErrorRemoving = true, UArtikel uArtikel = null, string caller = "")
     {
       action = FromChangeCache(action);
       var actualAction = ActionValue.None;
@@ -879,7 +879,7 @@ namespace Draderel.Common.Database.Unicorn
       {
         // Variant children are only tracked here when the shop emulates variants. Otherwise the
         // decision goes to the variant table and returns early.
-        if (useShopInsteafOfTrigger && artikel.Parent != null && artikel.IsVako)
+        if (useShopInsteadOfTrigger && artikel.Parent != null && artikel.IsVako)
         {
           if (supportsVariantEmulation)
           {
