@@ -75,7 +75,7 @@ namespace Draderel.Common
         /// Returns null for empty merchantId, no connection, or a connection that could not be
         /// opened; returns an empty entry with null fields when no row matches.
         /// </summary>
-        public WithTokenEntry GetWishToken(string merchantId)
+        public WishTokenEntry GetWishToken(string merchantId)
         {
             if (!TextUtils.HasContent(merchantId, false))
             {
@@ -108,7 +108,7 @@ namespace Draderel.Common
 
             var reader = command.ExecuteReader();
 
-            WithTokenEntry result = new WithTokenEntry();
+            WishTokenEntry result = new WishTokenEntry();
 
             while (reader.Read())
             {
@@ -124,7 +124,7 @@ namespace Draderel.Common
                 result.MerchantId = reader.GetValue(0).ToString();
                 result.MerchantUserId = reader.GetValue(1).ToString();
                 result.ExpiryTime = expiryDate;
-                result.TokenType = WithTokenEntry.ParseTokenType(reader.GetValue(3).ToString());
+                result.TokenType = WishTokenEntry.ParseTokenType(reader.GetValue(3).ToString());
                 result.AccessToken = reader.GetValue(4).ToString();
                 result.RefreshToken = reader.GetValue(5).ToString();
             }

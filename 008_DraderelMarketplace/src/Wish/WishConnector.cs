@@ -767,7 +767,7 @@ namespace Draderel.Marketplace.Wish
 					SettingsConnector.SaveSettings(unicorn, nameof(WishConnector), Shop, re, true);
 					return;
 				}
-				WithTokenEntry wishToken = mysql.GetWishToken(access.MerchantId);
+				WishTokenEntry wishToken = mysql.GetWishToken(access.MerchantId);
 
 				// A missing or empty token row is handled like a failed connection: one hour
 				// backoff, settings saved, current token kept.

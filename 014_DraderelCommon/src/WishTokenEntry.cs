@@ -5,7 +5,7 @@ namespace Draderel.Common
     /// <summary>
     /// Holds one tToken row as read by MySQL.GetWishToken.
     /// </summary>
-    public class WithTokenEntry
+    public class WishTokenEntry
     {
         public String MerchantId { get; set; }
 
