@@ -220,20 +220,20 @@ namespace Draderel.Marketplace
             var timer = new System.Timers.Timer(1000) { AutoReset = true };
             timer.Elapsed += (s, a) =>
             {
-                var father = (System.Timers.Timer)s;
+                var elapsedTimer = (System.Timers.Timer)s;
                 if (CheckUploads())
                 {
                     ExceptionUtils.DoCatched(() =>
                     {
-                        father.Stop();
+                        elapsedTimer.Stop();
                     }, logLevel: Log.LogLevel.Verbose);
                     ExceptionUtils.DoCatched(() =>
                     {
-                        father.Close();
+                        elapsedTimer.Close();
                     }, logLevel: Log.LogLevel.Verbose);
                     ExceptionUtils.DoCatched(() =>
                     {
-                        father.Dispose();
+                        elapsedTimer.Dispose();
                     }, logLevel: Log.LogLevel.Verbose);
                 }
             };
