@@ -47,7 +47,7 @@ namespace Draderel.Marketplace.MeinPaket
         /// <summary>
         /// True only when the shop's WawiId equals re.ShopInsteadOfTrigger.
         /// </summary>
-        private bool IsTriggerShop(WawiShop artikelshop)
+        private bool IsShopInsteadOfTrigger(WawiShop artikelshop)
         {
             return artikelshop.WawiId == re.ShopInsteadOfTrigger;
         }
