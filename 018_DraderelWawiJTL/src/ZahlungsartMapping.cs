@@ -2,7 +2,7 @@ namespace Draderel.Wawi.JTL
 {
     /// <summary>
     /// Values of ShopSettings.Zahlungsart: 0 writes the payment name only, 1 prefixes it with the
-    /// marketplace (JtlConnector.2.cs compares the same numbers).
+    /// marketplace (JtlConnector.AddBestellung.cs compares the same numbers).
     /// </summary>
     public enum ZahlungsartMapping
     {
