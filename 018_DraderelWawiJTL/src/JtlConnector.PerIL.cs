@@ -87,10 +87,10 @@ namespace Draderel.Wawi.JTL
             long shopInsteadOfTrigger = -1;
             try
             {
-                ShopSettings shop1 = SettingsConnector.LoadSettings(unicorn, Shop);
-                if (shop1 != null && shop1.ShopInsteadOfTrigger >= 0)
+                ShopSettings shopSettings = SettingsConnector.LoadSettings(unicorn, Shop);
+                if (shopSettings != null && shopSettings.ShopInsteadOfTrigger >= 0)
                 {
-                    shopInsteadOfTrigger = shop1.ShopInsteadOfTrigger;
+                    shopInsteadOfTrigger = shopSettings.ShopInsteadOfTrigger;
                 }
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace Draderel.Wawi.JTL
 
             // Keyset paging returns up to maxCount active parent articles (VaterArtikel = 0) whose
             // ID is above the last page's MaximumId. Variants are not read here.
-            SelectAction<VStandardArtikel> query2 = wawi.Select<VStandardArtikel>()
+            SelectAction<VStandardArtikel> artikelQuery = wawi.Select<VStandardArtikel>()
                                                         .Select(maxCount)
                                                         .Where(VStandardArtikel.Columns.Artikel, ">", paging.MaximumId)
                                                         .Where(VStandardArtikel.Columns.Aktiv, 'Y')
@@ -109,7 +109,7 @@ namespace Draderel.Wawi.JTL
             {
                 // The opening "AND (" and the raw "is null)" form one bracketed OR, so articles
                 // without a release date pass as well as those already released.
-                query2.Where("AND (", VStandardArtikel.Columns.Erscheinungsdatum, "<=", DateTime.Now)
+                artikelQuery.Where("AND (", VStandardArtikel.Columns.Erscheinungsdatum, "<=", DateTime.Now)
                       .WhereRaw("OR", VStandardArtikel.Columns.Erscheinungsdatum, "is null)");
             }
 
@@ -118,7 +118,7 @@ namespace Draderel.Wawi.JTL
                 // This keeps only IDs with ID % Modulo = Id. For example, Modulo 4 and Id 1 keep
                 // articles 1, 5, 9 and so on, so several workers can split the articles between
                 // them.
-                query2.Where(VStandardArtikel.Columns.Artikel, $"% {split.Modulo} =", split.Id);
+                artikelQuery.Where(VStandardArtikel.Columns.Artikel, $"% {split.Modulo} =", split.Id);
             }
 
             if (TextUtils.HasContent(query) && !query.Equals("$#_DRADEREL_PLACEHOLDER_4_ERROR_ARTICLES_#$"))
@@ -127,7 +127,7 @@ namespace Draderel.Wawi.JTL
                 // The name and article-number matches are bracketed so the OR cannot escape the
                 // earlier filters. The parent-article condition is repeated after the closing
                 // bracket.
-                query2.Where("AND (", VStandardArtikel.Columns.Name, "LIKE", likePattern)
+                artikelQuery.Where("AND (", VStandardArtikel.Columns.Name, "LIKE", likePattern)
                       .Where("OR", VStandardArtikel.Columns.ArtNr, "LIKE", likePattern)
                       .WhereRaw(") AND", VStandardArtikel.Columns.VaterArtikel, "= 0");
             }
@@ -136,7 +136,7 @@ namespace Draderel.Wawi.JTL
             {
                 try
                 {
-                    query2.WhereRaw("AND", VStandardArtikel.Columns.Artikel, $"IN (SELECT kArtikel from tArtikelShop where kShop = {shopInsteadOfTrigger})");
+                    artikelQuery.WhereRaw("AND", VStandardArtikel.Columns.Artikel, $"IN (SELECT kArtikel from tArtikelShop where kShop = {shopInsteadOfTrigger})");
                 }
                 catch (Exception ex)
                 {
@@ -153,7 +153,7 @@ namespace Draderel.Wawi.JTL
                 {
                     // Any failure here is logged and ends the page early. Articles already
                     // gathered are still handed to GetNext.
-                    List<VStandardArtikel> results = query2.OrderBy(VStandardArtikel.Columns.Artikel).Execute();
+                    List<VStandardArtikel> results = artikelQuery.OrderBy(VStandardArtikel.Columns.Artikel).Execute();
                     if (results != null && results.Count > 0)
                     {
                         List<TArtikel> tartikelList = new List<TArtikel>();

@@ -124,12 +124,12 @@ namespace Draderel.Wawi.JTL
                                 var html = string.Empty;
                                 // HTML body without the greeting line; GenerateHtmlFromTemplate
                                 // receives the greeting separately.
-                                var stringBuilder2 = new StringBuilder();
-                                stringBuilder2.AppendLine(string.Format("die Bestellung {0} vom {1} (Marktplatz: {2})<br>", uBestellung.MarketplaceOrderId, uBestellung.OrderDate, uBestellung.Marketplace));
-                                stringBuilder2.AppendLine(string.Format("wurde storniert.<br>"));
-                                stringBuilder2.AppendLine(string.Format("In der Wawi existiert jedoch bereits eine Pickliste, auf der diese Bestellung aufgeführt ist, weshalb ein Storno daher nicht automatisch in der Wawi gesetzt werden kann.<br>"));
-                                stringBuilder2.AppendLine(string.Format("<b>Bitte achten Sie daher darauf, die stornierte Bestellung nicht auszuliefern.</b><br>"));
-                                html = stringBuilder2.ToString();
+                                var htmlBuilder = new StringBuilder();
+                                htmlBuilder.AppendLine(string.Format("die Bestellung {0} vom {1} (Marktplatz: {2})<br>", uBestellung.MarketplaceOrderId, uBestellung.OrderDate, uBestellung.Marketplace));
+                                htmlBuilder.AppendLine(string.Format("wurde storniert.<br>"));
+                                htmlBuilder.AppendLine(string.Format("In der Wawi existiert jedoch bereits eine Pickliste, auf der diese Bestellung aufgeführt ist, weshalb ein Storno daher nicht automatisch in der Wawi gesetzt werden kann.<br>"));
+                                htmlBuilder.AppendLine(string.Format("<b>Bitte achten Sie daher darauf, die stornierte Bestellung nicht auszuliefern.</b><br>"));
+                                html = htmlBuilder.ToString();
 
                                 try
                                 {

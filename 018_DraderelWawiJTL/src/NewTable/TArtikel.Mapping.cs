@@ -325,10 +325,10 @@ namespace Draderel.Wawi.JTL.NewTable
                                 CheckHinweis(wawi, shop, artikel, shopSettings);
                             }
 
-                            string articlename2 = GetName(tArtikels[0].Id, wawi, shopSettings);
-                            if (articlename2.HasContent() && !articlename2.Equals("unknown"))
+                            string firstHitName = GetName(tArtikels[0].Id, wawi, shopSettings);
+                            if (firstHitName.HasContent() && !firstHitName.Equals("unknown"))
                             {
-                                artikel.Name = articlename2;
+                                artikel.Name = firstHitName;
                             }
 
                             return;
@@ -424,10 +424,10 @@ namespace Draderel.Wawi.JTL.NewTable
                                 CheckHinweis(wawi, shop, artikel, shopSettings);
                             }
 
-                            string articlename2 = GetName(tArtikels[0].Id, wawi, shopSettings);
-                            if (articlename2.HasContent() && !articlename2.Equals("unknown"))
+                            string firstHitName = GetName(tArtikels[0].Id, wawi, shopSettings);
+                            if (firstHitName.HasContent() && !firstHitName.Equals("unknown"))
                             {
-                                artikel.Name = articlename2;
+                                artikel.Name = firstHitName;
                             }
 
                             return;

@@ -493,13 +493,13 @@ namespace Draderel.Wawi.JTL.NewTable
                         // unit, and a base price unit with factor 1000, gives 0.5.
                         var wert = (double)detail.MassMenge;
 
-                        var id1 = massEinheit.BezugsMassEinheit > 0
+                        var massEinheitBaseId = massEinheit.BezugsMassEinheit > 0
                             ? massEinheit.BezugsMassEinheit
                             : massEinheit.Id;
-                        var id2 = grundPreisEinheitCode.BezugsMassEinheit > 0
+                        var grundPreisEinheitBaseId = grundPreisEinheitCode.BezugsMassEinheit > 0
                             ? grundPreisEinheitCode.BezugsMassEinheit
                             : grundPreisEinheitCode.Id;
-                        if (id1 == id2)
+                        if (massEinheitBaseId == grundPreisEinheitBaseId)
                         {
                             if (massEinheit.BezugsMassEinheit > 0)
                             {

@@ -65,26 +65,26 @@ namespace Draderel.Wawi.JTL.NewTable
 				            Url = link.Url
 				        };
 				        ArtikelLink artikelLink = on;
-				        bool add = false;
+				        bool isDuplicate = false;
 				        // A link is skipped when an existing link already has the same name or the
 				        // same URL. This keeps both names and URLs unique within ArtikelLinks.
-				        foreach (ArtikelLink aLink in artikel.ArtikelLinks)
+				        foreach (ArtikelLink existingLink in artikel.ArtikelLinks)
 				        {
-				            if (aLink.Name.Equals(artikelLink.Name))
+				            if (existingLink.Name.Equals(artikelLink.Name))
 				            {
-				                add = true;
+				                isDuplicate = true;
 				            }
-				            if (aLink.Url.Equals(artikelLink.Url))
+				            if (existingLink.Url.Equals(artikelLink.Url))
 				            {
-				                add = true;
+				                isDuplicate = true;
 				            }
-				            if (!add)
+				            if (!isDuplicate)
 				            {
 				                continue;
 				            }
 				            break;
 				        }
-				        if (add)
+				        if (isDuplicate)
 				        {
 				            continue;
 				        }
@@ -195,57 +195,57 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			try
 			{
-				VakoArtikel value = null;
+				VakoArtikel matchingVako = null;
 				// The first existing variant whose property name/value pairs all occur in vako is
 				// taken. Its prices, stock and names are then copied onto vako.
-				foreach (VakoArtikel vako2 in artikel.VakoArtikel)
+				foreach (VakoArtikel existingVako in artikel.VakoArtikel)
 				{
-					bool flag = true;
-					foreach (WertEigenschaft eigenschaft in vako2.Eigenschaften)
+					bool allMatch = true;
+					foreach (WertEigenschaft eigenschaft in existingVako.Eigenschaften)
 					{
 						string name = eigenschaft.Name;
 						string wert = eigenschaft.Wert.Wert;
 						if (!vako.Eigenschaften.Any((WertEigenschaft we) => we.Name == name && we.Wert.Wert == wert))
 						{
-							flag = false;
+							allMatch = false;
 							break;
 						}
 					}
-					if (!flag)
+					if (!allMatch)
 					{
 						continue;
 					}
-					value = vako2;
+					matchingVako = existingVako;
 					break;
 				}
-				if (value != null)
+				if (matchingVako != null)
 				{
-					vako.LagerbestandWawi = value.LagerbestandWawi;
-					vako.Kategorien = value.Kategorien;
-					vako.Preis = value.Preis;
-					vako.OriginalWaehrung = value.OriginalWaehrung;
-					vako.PreisReduziert = value.PreisReduziert;
-					vako.SonderpreisDatum = value.SonderpreisDatum;
-					vako.EigenschaftenNamen = value.EigenschaftenNamen;
-					vako.VakoArtikel = value.VakoArtikel;
-					vako.LagerAktiv = value.LagerAktiv;
-					vako.Name = value.Name;
-					vako.PreisUvp = value.PreisUvp;
-					vako.ArtikelPuffer = value.ArtikelPuffer;
-					vako.GlobalPuffer = value.GlobalPuffer;
+					vako.LagerbestandWawi = matchingVako.LagerbestandWawi;
+					vako.Kategorien = matchingVako.Kategorien;
+					vako.Preis = matchingVako.Preis;
+					vako.OriginalWaehrung = matchingVako.OriginalWaehrung;
+					vako.PreisReduziert = matchingVako.PreisReduziert;
+					vako.SonderpreisDatum = matchingVako.SonderpreisDatum;
+					vako.EigenschaftenNamen = matchingVako.EigenschaftenNamen;
+					vako.VakoArtikel = matchingVako.VakoArtikel;
+					vako.LagerAktiv = matchingVako.LagerAktiv;
+					vako.Name = matchingVako.Name;
+					vako.PreisUvp = matchingVako.PreisUvp;
+					vako.ArtikelPuffer = matchingVako.ArtikelPuffer;
+					vako.GlobalPuffer = matchingVako.GlobalPuffer;
 				}
 			}
 			catch (Exception ex)
 			{
 				Log.Warning(ex);
 			}
-			foreach (WertEigenschaft wertEigenschaft2 in vako.Eigenschaften)
+			foreach (WertEigenschaft wertEigenschaft in vako.Eigenschaften)
 			{
 				// Every value that stays on this variant is marked active. This runs even when no
 				// matching variant was found.
-				if (wertEigenschaft2.Wert != null)
+				if (wertEigenschaft.Wert != null)
 				{
-					wertEigenschaft2.Wert.Aktiv = true;
+					wertEigenschaft.Wert.Aktiv = true;
 				}
 			}
 		}
@@ -278,14 +278,14 @@ namespace Draderel.Wawi.JTL.NewTable
 		private static void AddVariationsEigenschaften(DatabaseConnector unicorn, DatabaseConnector wawi, UShop shop,
 			Common.Artikel artikel, List<Features> supportedFeatures)
 		{
-			TArtikel artikel2 = wawi.Select<TArtikel>().Where(Columns.ID, artikel.WawiId).ExecuteFirst();
-			if (artikel2 == null)
+			TArtikel tArtikel = wawi.Select<TArtikel>().Where(Columns.ID, artikel.WawiId).ExecuteFirst();
+			if (tArtikel == null)
 			{
 				return;
 			}
 			List<List<Eigenschaftswert>> variationsEigenschaftswerte = new List<List<Eigenschaftswert>>();
 			List<TEigenschaft> tEigenschaften = wawi.Select<TEigenschaft>()
-				.Where(TEigenschaft.Columns.Artikel, artikel2.Id)
+				.Where(TEigenschaft.Columns.Artikel, tArtikel.Id)
 				.Where(TEigenschaft.Columns.Aktiv, "Y")
 				.Execute();
 			if (tEigenschaften.Count <= 0)
@@ -309,7 +309,7 @@ namespace Draderel.Wawi.JTL.NewTable
 						foreach (TEigenschaftwert tEigenschaftwert in tEigenschaftwerte)
 						{
 							Eigenschaftswert eigenschaftswert = tEigenschaftwert.ConvertWithImage(unicorn, wawi, shop, eigenschaftBase);
-							if (artikel2.LagerVariation && !artikel2.LagerKleinerNull)
+							if (tArtikel.LagerVariation && !tArtikel.LagerKleinerNull)
 							{
 								eigenschaftswert.Lagerbestand = tEigenschaftwert.Lagerbestand;
 							}
@@ -423,10 +423,10 @@ namespace Draderel.Wawi.JTL.NewTable
 			// Combinations() is taken as the product of the value counts per property. For
 			// example, 3 colours × 4 sizes × 5 materials gives 60. More than 10,000 throws instead
 			// of building the variants.
-			long num = eigenschaftWerte.Combinations();
-			if (num > 10000)
+			long combinations = eigenschaftWerte.Combinations();
+			if (combinations > 10000)
 			{
-				throw new NotSupportedException($"Artikel has to many variations({num})");
+				throw new NotSupportedException($"Artikel has to many variations({combinations})");
 			}
 			List<VakoArtikel> list = new List<VakoArtikel>();
 			TArtikel tArtikel = null;
@@ -497,33 +497,33 @@ namespace Draderel.Wawi.JTL.NewTable
 				{
 					foreach (List<Eigenschaftswert> eigenschaftWert in eigenschaftWerte.CartesianProduct())
 					{
-						List<WertEigenschaft> list2 = new List<WertEigenschaft>();
+						List<WertEigenschaft> vakoEigenschaften = new List<WertEigenschaft>();
 						// The reduced price only collects surcharges when the article has a
 						// reduced price at all. A zero reduced price therefore stays zero, and
 						// does not become the sum of the surcharges.
-						bool flag = artikel.PreisReduziert > 0m;
+						bool hasPreisReduziert = artikel.PreisReduziert > 0m;
 						decimal preisAuf = artikel.Preis;
 						decimal preisReduziertAuf = artikel.PreisReduziert;
 						for (int i = 0; i < eigenschaftWert.Count; i++)
 						{
-							Eigenschaftswert eigenschaftswert2 = eigenschaftWert[i];
-							preisAuf += eigenschaftswert2.Aufpreis;
-							if (flag)
+							Eigenschaftswert eigenschaftswert = eigenschaftWert[i];
+							preisAuf += eigenschaftswert.Aufpreis;
+							if (hasPreisReduziert)
 							{
-								preisReduziertAuf += eigenschaftswert2.Aufpreis;
+								preisReduziertAuf += eigenschaftswert.Aufpreis;
 							}
-							list2.Add(new WertEigenschaft(artikel.EigenschaftenNamen[i], eigenschaftswert2));
+							vakoEigenschaften.Add(new WertEigenschaft(artikel.EigenschaftenNamen[i], eigenschaftswert));
 						}
 						// Unlike the single-property branch, these sums are clamped at zero only
 						// when they turn negative. Here the base price is Preis, not
 						// OriginalPreis.
-						VakoArtikel item2 = new VakoArtikel(artikel, list2, shopSettings.InheritAttributeToParent)
+						VakoArtikel vakoArtikel = new VakoArtikel(artikel, vakoEigenschaften, shopSettings.InheritAttributeToParent)
 						{
 							Preis = ((preisAuf >= 0m) ? preisAuf : 0m),
 							PreisReduziert = ((preisReduziertAuf >= 0m) ? preisReduziertAuf : 0m),
 							OriginalWaehrung = artikel.OriginalWaehrung
 						};
-						list.Add(item2);
+						list.Add(vakoArtikel);
 					}
 				}
 			}

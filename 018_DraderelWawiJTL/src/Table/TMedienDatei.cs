@@ -95,31 +95,31 @@ namespace Draderel.Wawi.JTL.Table {
                             // gets no link, even when it is reachable.
                             TMedienDateiSprache tMedienDateiSprache = TMedienDateiSprache.GetLanguage(wawi, unicorn, shop, tMedienDatei);
                             if (tMedienDateiSprache != null) {
-                                string s = stringBuilder.ToString();
+                                string url = stringBuilder.ToString();
                                 // Null means the address has not been checked yet; a stored false
                                 // is taken as offline and is not checked again.
-                                bool? online = ULinkCache.IsOnline(unicorn, s);
+                                bool? online = ULinkCache.IsOnline(unicorn, url);
                                 if (!online.HasValue) {
-                                    online = HtmlUtils.checkURL(s, true);
+                                    online = HtmlUtils.checkURL(url, true);
                                     // The result is cached either way, so an unreachable address
                                     // stays excluded until its cache entry changes.
-                                    ULinkCache.AddUrl(unicorn, s, online.HasValue ? online.GetValueOrDefault() : false);
+                                    ULinkCache.AddUrl(unicorn, url, online.HasValue ? online.GetValueOrDefault() : false);
                                 }
                                 if (online ?? false) {
-                                    ArtikelLink artikelLink = new ArtikelLink {Name = tMedienDateiSprache.Name, Url = s, WawiId = tMedienDatei.Id};
-                                    bool flag = false;
+                                    ArtikelLink artikelLink = new ArtikelLink {Name = tMedienDateiSprache.Name, Url = url, WawiId = tMedienDatei.Id};
+                                    bool isDuplicate = false;
                                     // A new link counts as a duplicate when its name or its
                                     // address matches an existing link, so two different files
                                     // sharing one language name keep only the first.
-                                    foreach (ArtikelLink artikelLink2 in artikel.ArtikelLinks) {
-                                        if (artikelLink2.Name.Equals(artikelLink.Name))
-                                            flag = true;
-                                        if (artikelLink2.Url.Equals(artikelLink.Url))
-                                            flag = true;
-                                        if (flag)
+                                    foreach (ArtikelLink existingLink in artikel.ArtikelLinks) {
+                                        if (existingLink.Name.Equals(artikelLink.Name))
+                                            isDuplicate = true;
+                                        if (existingLink.Url.Equals(artikelLink.Url))
+                                            isDuplicate = true;
+                                        if (isDuplicate)
                                             break;
                                     }
-                                    if (!flag)
+                                    if (!isDuplicate)
                                         artikel.ArtikelLinks.Add(artikelLink);
                                 }
                             }
@@ -130,27 +130,27 @@ namespace Draderel.Wawi.JTL.Table {
                     // A URL that is empty or has no content is skipped before any reachability
                     // check or cache entry is made.
                     if (tMedienDateiSprache != null && TextUtils.HasContent(tMedienDatei.URL, false)) {
-                        string uRL = tMedienDatei.URL;
-                        bool? online2 = ULinkCache.IsOnline(unicorn, uRL);
-                        if (!online2.HasValue) {
-                            online2 = HtmlUtils.checkURL(uRL, true);
+                        string url = tMedienDatei.URL;
+                        bool? online = ULinkCache.IsOnline(unicorn, url);
+                        if (!online.HasValue) {
+                            online = HtmlUtils.checkURL(url, true);
                             // Unlike the path branch, the external URL is stored and checked
                             // exactly as it is, without trimming.
-                            ULinkCache.AddUrl(unicorn, uRL, online2 ?? false);
+                            ULinkCache.AddUrl(unicorn, url, online ?? false);
                         }
-                        if (online2 ?? false) {
-                            ArtikelLink artikelLink3 = new ArtikelLink {Name = tMedienDateiSprache.Name, Url = tMedienDatei.URL, WawiId = tMedienDatei.Id};
-                            bool flag = false;
-                            foreach (ArtikelLink artikelLink4 in artikel.ArtikelLinks) {
-                                if (artikelLink4.Name.Equals(artikelLink3.Name))
-                                    flag = true;
-                                if (artikelLink4.Url.Equals(artikelLink3.Url))
-                                    flag = true;
-                                if (flag)
+                        if (online ?? false) {
+                            ArtikelLink artikelLink = new ArtikelLink {Name = tMedienDateiSprache.Name, Url = tMedienDatei.URL, WawiId = tMedienDatei.Id};
+                            bool isDuplicate = false;
+                            foreach (ArtikelLink existingLink in artikel.ArtikelLinks) {
+                                if (existingLink.Name.Equals(artikelLink.Name))
+                                    isDuplicate = true;
+                                if (existingLink.Url.Equals(artikelLink.Url))
+                                    isDuplicate = true;
+                                if (isDuplicate)
                                     break;
                             }
-                            if (!flag)
-                                artikel.ArtikelLinks.Add(artikelLink3);
+                            if (!isDuplicate)
+                                artikel.ArtikelLinks.Add(artikelLink);
                         }
                     }
                 }

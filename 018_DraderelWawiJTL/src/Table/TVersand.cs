@@ -542,29 +542,29 @@ namespace Draderel.Wawi.JTL.Table
 
                             if (versandart != null && !versandInfo.Versanddienstleister.HasContent())
                             {
-                                var carrier = LogistikerUtils.GetLogistiker(shop, versandart.AmazonCarrierCode);
-                                if (carrier != null)
+                                var amazonLogistiker = LogistikerUtils.GetLogistiker(shop, versandart.AmazonCarrierCode);
+                                if (amazonLogistiker != null)
                                 {
-                                    versandInfo.Versanddienstleister = carrier.Name;
-                                    versandInfo.TrackingUrl = CreateUrl(carrier.TrackingUrl, IdentCode, plz, Erstellt);
+                                    versandInfo.Versanddienstleister = amazonLogistiker.Name;
+                                    versandInfo.TrackingUrl = CreateUrl(amazonLogistiker.TrackingUrl, IdentCode, plz, Erstellt);
                                 }
 
                                 if (!versandInfo.Versanddienstleister.HasContent())
                                 {
-                                    var carrier2 = LogistikerUtils.GetLogistiker(shop, versandart.EbayCarrierCode);
-                                    if (carrier2 != null)
+                                    var ebayLogistiker = LogistikerUtils.GetLogistiker(shop, versandart.EbayCarrierCode);
+                                    if (ebayLogistiker != null)
                                     {
-                                        versandInfo.Versanddienstleister = carrier2.Name;
-                                        versandInfo.TrackingUrl = CreateUrl(carrier2.TrackingUrl, IdentCode, plz, Erstellt);
+                                        versandInfo.Versanddienstleister = ebayLogistiker.Name;
+                                        versandInfo.TrackingUrl = CreateUrl(ebayLogistiker.TrackingUrl, IdentCode, plz, Erstellt);
                                     }
 
                                     if (!versandInfo.Versanddienstleister.HasContent())
                                     {
-                                        var carrier3 = LogistikerUtils.GetLogistiker(shop, versandart.TrackingUrlTemplate);
-                                        if (carrier3 != null)
+                                        var templateLogistiker = LogistikerUtils.GetLogistiker(shop, versandart.TrackingUrlTemplate);
+                                        if (templateLogistiker != null)
                                         {
-                                            versandInfo.Versanddienstleister = carrier3.Name;
-                                            versandInfo.TrackingUrl = CreateUrl(carrier3.TrackingUrl, IdentCode, plz, Erstellt);
+                                            versandInfo.Versanddienstleister = templateLogistiker.Name;
+                                            versandInfo.TrackingUrl = CreateUrl(templateLogistiker.TrackingUrl, IdentCode, plz, Erstellt);
                                         }
                                     }
                                 }

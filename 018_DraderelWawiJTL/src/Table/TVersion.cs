@@ -106,10 +106,10 @@ namespace Draderel.Wawi.JTL.Table
                         versions[shop.Id] = returnValue;
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     Log.Error("Error on getting wawiversion from table tversion");
-                    Log.Error(ex2);
+                    Log.Error(ex);
                 }
             }
 
