@@ -10,7 +10,6 @@ using Draderel.Common.Settings;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Views;
-using TCategorie = Draderel.Common.Interface.Kategorie;
 
 namespace Draderel.Wawi.JTL
 {
@@ -322,7 +321,7 @@ namespace Draderel.Wawi.JTL
                        .ExecuteInt64();
         }
 
-        public virtual long GetChildrenCount(DatabaseConnector wawi, TCategorie parentKategorie)
+        public virtual long GetChildrenCount(DatabaseConnector wawi, Kategorie parentKategorie)
         {
             return wawi.AggregateFunction<VKategorieStruktur>(0)
                        .Count(VKategorieStruktur.Columns.ID)
@@ -335,11 +334,11 @@ namespace Draderel.Wawi.JTL
         /// This loads only the direct active children of parentKategorie, ordered by UnicornSort.
         /// Because recursive is false, parents are neither loaded nor linked.
         /// </summary>
-        public virtual List<TCategorie> GetChildrenKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, TCategorie parentKategorie, Action<long> onProcessed, ShopSettings shopSettings)
+        public virtual List<Kategorie> GetChildrenKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, Kategorie parentKategorie, Action<long> onProcessed, ShopSettings shopSettings)
         {
-            List<TCategorie> kategorieList = new List<TCategorie>();
+            List<Kategorie> kategorieList = new List<Kategorie>();
             Log.Info("Start loading categories from wawi db for shop {0}", Shop.Name);
-            List<TCategorie> kategorien = kategorieList;
+            List<Kategorie> kategorien = kategorieList;
 
             List<TKategorie> tKategorienList = new List<TKategorie>();
 
@@ -397,11 +396,11 @@ namespace Draderel.Wawi.JTL
             return kategorieList;
         }
 
-        public virtual List<TCategorie> GetKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, Action<long> onProcessed, ShopSettings shopSettings)
+        public virtual List<Kategorie> GetKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, Action<long> onProcessed, ShopSettings shopSettings)
         {
-            List<TCategorie> kategorieList = new List<TCategorie>();
+            List<Kategorie> kategorieList = new List<Kategorie>();
             Log.Info("Start loading categories from wawi db for shop {0}", Shop.Name);
-            List<TCategorie> kategorien = kategorieList;
+            List<Kategorie> kategorien = kategorieList;
 
             List<TKategorie> tKategorienList = new List<TKategorie>();
 
@@ -453,7 +452,7 @@ namespace Draderel.Wawi.JTL
         /// <summary>
         /// Only active categories count as existing. The attribute check below has no Aktiv filter.
         /// </summary>
-        public virtual bool Exists(DatabaseConnector wawi, DatabaseConnector unicorn, TCategorie kategorie)
+        public virtual bool Exists(DatabaseConnector wawi, DatabaseConnector unicorn, Kategorie kategorie)
         {
             return wawi.Select<TKategorie>()
                        .Where(TKategorie.Columns.Aktiv, 'Y')
@@ -475,7 +474,7 @@ namespace Draderel.Wawi.JTL
                                   TKategorie tKategorie,
                                   Dictionary<long, TKategorie> tKategorien,
                                   Dictionary<long, Kategorie> kategorien,
-                                  List<TCategorie> kategorieList,
+                                  List<Kategorie> kategorieList,
                                   UShop shop,
                                   bool recursive,
                                   ShopSettings shopSettings)
@@ -522,9 +521,9 @@ namespace Draderel.Wawi.JTL
                                        TKategorie tKategorie,
                                        Dictionary<long, TKategorie> tKategorien,
                                        Dictionary<long, Kategorie> kategorien,
-                                       List<TCategorie> kategorieList,
+                                       List<Kategorie> kategorieList,
                                        UShop shop,
-                                       TCategorie kategorie,
+                                       Kategorie kategorie,
                                        ShopSettings shopSettings)
         {
             long oberKategorieId = tKategorie.OberKategorie;
