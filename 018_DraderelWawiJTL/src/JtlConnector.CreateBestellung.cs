@@ -1346,7 +1346,7 @@ namespace Draderel.Wawi.JTL
                 {
                     Artikel_kArtikel = 0,
                     Bestellung_kBestellung = (int)jtlBestellung.Id,
-                    VKPreis = (decimal)(-(float)(float)coupon.Rabatt),
+                    VKPreis = (decimal)(-(float)coupon.Rabatt),
                     MwSt = (mostFrequent ?? Steuer.MwSt19).Satz,
                     Anzahl = 1.0m,
                     String = couponText,

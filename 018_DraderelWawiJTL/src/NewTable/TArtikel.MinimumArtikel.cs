@@ -580,15 +580,15 @@ namespace Draderel.Wawi.JTL.NewTable
 				}
 				foreach (VakoArtikel vakoArtikel in artikel.VakoArtikel)
 				{
-					if (((Artikel)vakoArtikel).Kategorien == null)
+					if (vakoArtikel.Kategorien == null)
 					{
-						((Artikel)vakoArtikel).Kategorien = new List<Kategorie>();
+						vakoArtikel.Kategorien = new List<Kategorie>();
 					}
 					foreach (Kategorie kategorie in artikel.Kategorien)
 					{
-						if (((Artikel)vakoArtikel).Kategorien.All((Kategorie k) => k.WawiId != kategorie.WawiId))
+						if (vakoArtikel.Kategorien.All((Kategorie k) => k.WawiId != kategorie.WawiId))
 						{
-							((Artikel)vakoArtikel).Kategorien.Add(kategorie);
+							vakoArtikel.Kategorien.Add(kategorie);
 						}
 					}
 				}

@@ -59,12 +59,11 @@ namespace Draderel.Wawi.JTL.NewTable
 				        {
 				            continue;
 				        }
-				        ArtikelLink on = new ArtikelLink
+				        ArtikelLink artikelLink = new ArtikelLink
 				        {
 				            Name = !link.Name.HasContent(false) ? (n++).ToString() : link.Name,
 				            Url = link.Url
 				        };
-				        ArtikelLink artikelLink = on;
 				        bool isDuplicate = false;
 				        // A link is skipped when an existing link already has the same name or the
 				        // same URL. This keeps both names and URLs unique within ArtikelLinks.
@@ -489,8 +488,7 @@ namespace Draderel.Wawi.JTL.NewTable
 						{
 							vakoArtikel.PreisUvp = 0m;
 						}
-						VakoArtikel item = vakoArtikel;
-						list.Add(item);
+						list.Add(vakoArtikel);
 					}
 				}
 				else
