@@ -611,11 +611,11 @@ namespace Draderel.Wawi.JTL.NewTable
 				sum = sum + (i%2*2 + 1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
 			}
 
-			string b = sum.ToString();
+			string sumstr = sum.ToString();
 			// Only the last decimal digit of the sum is used, which equals sum % 10 for a
 			// non-negative sum; a final digit of 0 gives 10, mapped to "0" below.
-			int a = (int)Char.GetNumericValue(b[b.Length - 1]);
-			int checksum = 10 - a;
+			int lastDigit = (int)Char.GetNumericValue(sumstr[sumstr.Length - 1]);
+			int checksum = 10 - lastDigit;
 			if(checksum != 10)
 			{
 				return checksum.ToString();

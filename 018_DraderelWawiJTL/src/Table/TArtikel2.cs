@@ -2522,8 +2522,8 @@ namespace Draderel.Wawi.JTL.Table
             var sumstr = sum.ToString();
             // Only the last decimal digit of the sum is used. That gives the same result as sum %
             // 10: a sum of 93 gives 10 - 3 = 7.
-            var sumFirstNumber = (int)Char.GetNumericValue(sumstr[sumstr.Length - 1]);
-            var remainder = 10 - sumFirstNumber;
+            var lastDigit = (int)Char.GetNumericValue(sumstr[sumstr.Length - 1]);
+            var remainder = 10 - lastDigit;
             if (remainder != 10)
             {
                 // A last digit of 0 would give 10, so that case returns "0" instead.
