@@ -58,11 +58,11 @@ namespace Draderel.Wawi.JTL {
 					paymentFull = einstellung.Name;
 					payment = shop.Marketplace.ToString();
 				}
-				else if (settings.Zahlungsart == 0) {
+				else if (settings.Zahlungsart == (long)ZahlungsartMapping.MarktplatzOnly) {
 					paymentFull = einstellung.Name;
 					payment = einstellung.Name;
 				}
-				else if (settings.Zahlungsart == 1) {
+				else if (settings.Zahlungsart == (long)ZahlungsartMapping.MarktplatzAndZahlungsart) {
 					// Setting 1 prefixes the payment name with the marketplace, e.g. "Marketplace:
 					// PayPal". There is no prefix when the payment type is the marketplace itself.
 					paymentFull = string.Format("{0}: {1}", shop.Marketplace, einstellung.Name);

@@ -506,7 +506,7 @@ namespace Draderel.Wawi.JTL
                 Common.Logging.Log.ReleaseVerbose("{0} Bestellposn #{1} [{2}]", bestellung, tBestellposes.Count, tBestellposes.Map(pos => pos.Id).Implode(", "));
                 foreach (var tmpTBestellPos in tBestellposes)
                 {
-                    if (tmpTBestellPos.Type == 1)
+                    if (tmpTBestellPos.Type == BestellposType.Artikel)
                     {
                         var anzahl =
                             wawi.AggregateFunction<TLieferscheinPos>(0)

@@ -141,8 +141,8 @@ namespace Draderel.Wawi.JTL
                 tArtikel.Id = 0;
 
                 // A type of 1 is only kept for articles found in the database.
-                if (artikel.ArtikelType == 1)
-                    artikel.ArtikelType = 0;
+                if (artikel.ArtikelType == (int)ArtikelTypes.Artikel)
+                    artikel.ArtikelType = (int)ArtikelTypes.Intern;
 
                 CreateBestellPos(wawi, artikel, tArtikel, tBestellung, ref pos);
             }
@@ -619,13 +619,13 @@ namespace Draderel.Wawi.JTL
                 List<TBestellpos> tBestellposes =
                     wawi.Select<TBestellpos>()
                         .Where(TBestellpos.Columns.Bestellung_kBestellung, tBestellungX.Id)
-                        .Where(TBestellpos.Columns.Type, "!=", 2).Execute();
+                        .Where(TBestellpos.Columns.Type, "!=", BestellposType.Versand).Execute();
 
                 Log.ReleaseVerbose("{0} Bestellposn #{1} [{2}]", bestellung, tBestellposes.Count, tBestellposes.Map(pos => pos.Id).Implode());
 
                 foreach (var tBestellpos in tBestellposes)
                 {
-                    if (tBestellpos.Type == 1)
+                    if (tBestellpos.Type == BestellposType.Artikel)
                     {
                         // Delivered quantity counts only delivery notes that belong to this line's
                         // own order. Example: 5 ordered, with 3 and 1 on two notes, gives 4 < 5,

@@ -87,7 +87,7 @@ namespace Draderel.Wawi.JTL.NewTable
             if (filters != null)
             {
                 // Customer groups are loaded only when a filter of type 2 is present.
-                if (filters.Any(filter => filter.Type == 2)) // [id: 2] - Kundenart
+                if (filters.Any(filter => filter.Type == FilterArtikel.Customer)) // [id: 2] - Kundenart
                 {
                     TKundenGruppe.AddKundenGruppen(wawi, artikel);
                 }

@@ -262,7 +262,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                             {
                                                                 WawiId = tAttribut.Id,
                                                                 Titel = tAttributSpracheForName.WertVarchar,
-                                                                Wert = tAttribut.FeldTyp == 4 ? (tAttributSpracheForValue.WertInt == 1).ToString() : tAttributSpracheForValue.WertVarchar,
+                                                                Wert = tAttribut.FeldTyp == (int)FeldTyp.FT_BOOL ? (tAttributSpracheForValue.WertInt == 1).ToString() : tAttributSpracheForValue.WertVarchar,
                                                                 Werte = werte,
                                                                 Tab = Convert.ToInt16(tab)
                                                             };
@@ -382,7 +382,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                     {
                                                         WawiId = tAttribut.Id,
                                                         Titel = tAttributSprache.Name,
-                                                        Wert = tAttribut.FeldTyp == 4 ? (tAttributSpracheForValue.WertInt == 1).ToString() : tAttributSpracheForValue.WertVarchar,
+                                                        Wert = tAttribut.FeldTyp == (int)FeldTyp.FT_BOOL ? (tAttributSpracheForValue.WertInt == 1).ToString() : tAttributSpracheForValue.WertVarchar,
                                                         Werte = werte,
                                                         Titels = titels
                                                     };
@@ -497,7 +497,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                                                     {
                                                         WawiId = tAttribut.Id,
                                                         Titel = tAttributSprache.Name,
-                                                        Wert = tAttribut.FeldTyp == 4 ? (tAttributSpracheForValue.WertInt == 1).ToString() : tAttributSpracheForValue.WertVarchar,
+                                                        Wert = tAttribut.FeldTyp == (int)FeldTyp.FT_BOOL ? (tAttributSpracheForValue.WertInt == 1).ToString() : tAttributSpracheForValue.WertVarchar,
                                                         Werte = new Dictionary<Sprache, string>()
                                                     };
                                                     artikelAttribut = _artikelAttribut;
@@ -947,7 +947,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                             // z.B. "hood|nan_schnellversand_de"
                             string marketplaceAttributeName = tAttributSprache.Name.ToLower().Trim();
                             // For type 4, only WertInt 1 gives "True".
-                            string marketplaceAttributeValue = tAttribut.FeldTyp == 4 ? (wert.WertInt == 1).ToString() : wert.WertVarchar;
+                            string marketplaceAttributeValue = tAttribut.FeldTyp == (int)FeldTyp.FT_BOOL ? (wert.WertInt == 1).ToString() : wert.WertVarchar;
 
                             // Attributnamen überprüfen (auf Trennzeichen)
                             if (marketplaceAttributeName.Contains("|"))
@@ -1135,7 +1135,7 @@ namespace Draderel.Wawi.JTL.NewTable {
                             // TAttributeSprache gibt Attributname gefunden (durch | getrennt)
                             // z.B. "hood|de|nan_schnellversand_de"
                             string marketplaceAttributeName = tAttributSprache.Name.ToLower().Trim();
-                            string marketplaceAttributeValue = tAttribut.FeldTyp == 4 ? (wert.WertInt == 1).ToString() : wert.WertVarchar;
+                            string marketplaceAttributeValue = tAttribut.FeldTyp == (int)FeldTyp.FT_BOOL ? (wert.WertInt == 1).ToString() : wert.WertVarchar;
 
                             // Attributnamen überprüfen (auf Trennzeichen)
                             if (marketplaceAttributeName.Contains("|"))

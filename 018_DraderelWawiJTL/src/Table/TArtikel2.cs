@@ -769,8 +769,8 @@ namespace Draderel.Wawi.JTL.Table
             TKategorie2.AddKategorien(wawi, unicorn, artikel, shop);
             TPreise.SetPreis(wawi, unicorn, shop, artikel);
             if ((artikelFilter == null) ||
-                (artikelFilter.Any(filter => filter.Type == 5) ||
-                 artikelFilter.Any(filter => filter.Type == 14)))
+                (artikelFilter.Any(filter => filter.Type == FilterArtikel.WawiShop) ||
+                 artikelFilter.Any(filter => filter.Type == FilterArtikel.WawiShopInvert)))
             {
                 artikel.Shops = TArtikelShop.GetShops(wawi, artikel);
             }
@@ -816,7 +816,7 @@ namespace Draderel.Wawi.JTL.Table
             }
             if (artikelFilter != null)
             {
-                if (artikelFilter.Any(filter => filter.Type == 8))
+                if (artikelFilter.Any(filter => filter.Type == FilterArtikel.Dropshipping))
                 {
                     if (artikel.StockPolicy)
                     {
@@ -853,7 +853,7 @@ namespace Draderel.Wawi.JTL.Table
             }
             if (artikelFilter != null)
             {
-                if (artikelFilter.Any(filter => filter.Type == 13))
+                if (artikelFilter.Any(filter => filter.Type == FilterArtikel.Lager))
                 {
                     var wawiWarenLagerPlatzArtikels = wawi.Select<TWarenLagerPlatzArtikel>().Where(TWarenLagerPlatzArtikel.Columns.Artikel, artikel.WawiId)
                                                           .Execute();
@@ -1098,7 +1098,7 @@ namespace Draderel.Wawi.JTL.Table
             AddBasicProperties(wawi, unicorn, shop, artikel, supportedLanguages, supportedFeatures, artikelFilter);
             if (artikelFilter != null)
             {
-                if (artikelFilter.Any(filter => filter.Type == 2))
+                if (artikelFilter.Any(filter => filter.Type == FilterArtikel.Customer))
                 {
                     TKundenGruppe.AddKundenGruppen(wawi, artikel);
                 }
@@ -1300,8 +1300,8 @@ namespace Draderel.Wawi.JTL.Table
             // With no filter list, as when called from CreateChangeArtikel, shop assignments are
             // always loaded. With a list they are loaded only when filter type 5 or 14 is present.
             if ((filterArtikelList == null) ||
-                (filterArtikelList.Any(filter => filter.Type == 5) ||
-                filterArtikelList.Any(filter => filter.Type == 14)))                
+                (filterArtikelList.Any(filter => filter.Type == FilterArtikel.WawiShop) ||
+                filterArtikelList.Any(filter => filter.Type == FilterArtikel.WawiShopInvert)))                
             {
                 artikel.Shops = TArtikelShop.GetShops(wawi, artikel);
             }
@@ -1404,7 +1404,7 @@ namespace Draderel.Wawi.JTL.Table
             lagerLieferant = null;
             if (filterArtikelList != null)
             {
-                if (filterArtikelList.Any(filter => filter.Type == 8))
+                if (filterArtikelList.Any(filter => filter.Type == FilterArtikel.Dropshipping))
                 {
                     // With stock management, only a dropshipping supplier that has stock counts.
                     // Without it, any dropshipping supplier does.
@@ -1445,7 +1445,7 @@ namespace Draderel.Wawi.JTL.Table
             }
             if (filterArtikelList != null)
             {
-                if (filterArtikelList.Any(filter => filter.Type == 13))
+                if (filterArtikelList.Any(filter => filter.Type == FilterArtikel.Lager))
                 {
                     var wawiWarenLagerPlatzArtikels = wawi.Select<TWarenLagerPlatzArtikel>().Where(TWarenLagerPlatzArtikel.Columns.Artikel, artikel.WawiId).Execute();
                     if (wawiWarenLagerPlatzArtikels != null)
