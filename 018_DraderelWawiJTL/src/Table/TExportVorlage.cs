@@ -28,7 +28,7 @@ namespace Draderel.Wawi.JTL.Table
             get { return true; }
         }
 
-		// #4957: Die PKs der Wawi-Tabellen wurden auf Identity umgestellt. 
+		// Die PKs der Wawi-Tabellen wurden auf Identity umgestellt. 
 		public override bool UsePkProcedure
 		{
 			get { return false; }
