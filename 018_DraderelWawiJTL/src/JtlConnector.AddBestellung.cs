@@ -35,7 +35,7 @@ namespace Draderel.Wawi.JTL {
 		/// unknown orders are created, and orders already present in the Wawi are repaired or
 		/// rebuilt. It always returns true, including when the shop id is not found.
 		/// </summary>
-		public virtual bool AddBestellung (DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, string licence, string haendlerPlz, Land haendlerLand, Sprache sprache, Action<Bestellung> checkAddress, Action<Bestellung> onSucces, Action<List<ItemError>> onError) {
+		public virtual bool AddBestellung (DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, string licence, string haendlerPlz, Land haendlerLand, Sprache sprache, Action<Bestellung> checkAddress, Action<Bestellung> onSuccess, Action<List<ItemError>> onError) {
 			UShop shop = unicorn.Select<UShop>().Where(UShop.Columns.Id, bestellung.Shop.Id).ExecuteFirst();
 			// Settings are loaded before the null check on shop, so LoadSettings also receives a
 			// null shop.
@@ -166,7 +166,7 @@ namespace Draderel.Wawi.JTL {
 						// continues.
 						ExceptionUtils.DoCatched(() => checkAddress(bestellung), false, Log.LogLevel.Warning);
 						Log.ReleaseVerbose("Bestellung is new, {0}", bestellung.ShopId);
-						CreateBestellung(wawi, unicorn, bestellung, ZahlungsArt, licence, haendlerPlz, haendlerLand, shop, payment, settings, sprache, onSucces, onError);
+						CreateBestellung(wawi, unicorn, bestellung, ZahlungsArt, licence, haendlerPlz, haendlerLand, shop, payment, settings, sprache, onSuccess, onError);
 						return true;
 					}
 
@@ -178,7 +178,7 @@ namespace Draderel.Wawi.JTL {
 					if (positionen == null || positionen.Count == 0) {
 						Procedures.Wawi.BestellungLoeschen(wawi, jtlBestellung.Id);
 						Log.ReleaseVerbose("Bestellung is new, {0}", bestellung.ShopId);
-						CreateBestellung(wawi, unicorn, bestellung, ZahlungsArt, licence, haendlerPlz, haendlerLand, shop, payment, settings, sprache, onSucces, onError);
+						CreateBestellung(wawi, unicorn, bestellung, ZahlungsArt, licence, haendlerPlz, haendlerLand, shop, payment, settings, sprache, onSuccess, onError);
 						return true;
 					}
 

@@ -42,7 +42,7 @@ namespace Draderel.Wawi.JTL
 {
 	public partial class JtlConnector
 	{
-        private void CreateBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, TZahlungsart tZahlungsart, string licence, string haendlerPlz, Land haendlerLand, UShop shop, string zahlungsartOriginal, ShopSettings settings, Sprache sprache, Action<Bestellung> onSucces, Action<List<ItemError>> onError)
+        private void CreateBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, TZahlungsart tZahlungsart, string licence, string haendlerPlz, Land haendlerLand, UShop shop, string zahlungsartOriginal, ShopSettings settings, Sprache sprache, Action<Bestellung> onSuccess, Action<List<ItemError>> onError)
         {
             var rollupDic = new Dictionary<string, long>();
 
@@ -1722,7 +1722,7 @@ namespace Draderel.Wawi.JTL
 
             // Success is reported only at the very end. Every failure path above returns after
             // `onError` instead.
-            onSucces(bestellung);
+            onSuccess(bestellung);
         }
     }
 }

@@ -505,13 +505,13 @@ namespace Draderel.Wawi.JTL
 
 
 
-        #region public virtual void GetVakoArtikel(DatabaseConnector wawi, DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, Boolean filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, Action<VakoArtikel> onArtikel, Action<VakoArtikel> onInactiveArtikel, Action<Exception> onError, Int32 maxPictures, Land steuerRelevantesLand, Boolean checkAddActionNeedet)
+        #region public virtual void GetVakoArtikel(DatabaseConnector wawi, DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, Boolean filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, Action<VakoArtikel> onArtikel, Action<VakoArtikel> onInactiveArtikel, Action<Exception> onError, Int32 maxPictures, Land steuerRelevantesLand, Boolean checkAddActionNeeded)
 
         /// <summary>
         /// This works like GetArtikel for variants, but the parent row is read and updated before
         /// the child. A matched configurator sibling is delivered in place of the variant itself.
         /// </summary>
-        public virtual void GetVakoArtikel(DatabaseConnector wawi, DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, Boolean filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, Action<VakoArtikel> onArtikel, Action<VakoArtikel> onInactiveArtikel, Action<Exception> onError, Int32 maxPictures, Land steuerRelevantesLand, Boolean checkAddActionNeedet)
+        public virtual void GetVakoArtikel(DatabaseConnector wawi, DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, Boolean filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, Action<VakoArtikel> onArtikel, Action<VakoArtikel> onInactiveArtikel, Action<Exception> onError, Int32 maxPictures, Land steuerRelevantesLand, Boolean checkAddActionNeeded)
         {
             Log.Verbose("GetVakoArtikel()");
 
@@ -555,7 +555,7 @@ namespace Draderel.Wawi.JTL
                         continue;
                     }
 
-                    if (checkAddActionNeedet)
+                    if (checkAddActionNeeded)
                     {
                         // This variant is skipped once the add action is no longer needed.
                         if (UVariant.ActionNotNeededAnymore(unicorn, Shop, vako, ActionValue.Add))

@@ -16,7 +16,7 @@ namespace Draderel.Wawi.JTL
 {
     public partial class JtlConnector2 : JtlConnector
     {
-        private void CreateBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, TZahlungsart tZahlungsart, string licence, string haendlerPlz, Land haendlerLand, string zahlungsartOriginal, ShopSettings settings, Action<Bestellung> onSucces, Action<List<ItemError>> onError)
+        private void CreateBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, TZahlungsart tZahlungsart, string licence, string haendlerPlz, Land haendlerLand, string zahlungsartOriginal, ShopSettings settings, Action<Bestellung> onSuccess, Action<List<ItemError>> onError)
         {
             Dictionary<string, long> rollupDic = new Dictionary<string, long>();
             Log.ReleaseVerbose("Create Bestellung {0}({1})", bestellung.ShopId, bestellung.Shop.Marketplace);
@@ -1536,7 +1536,7 @@ namespace Draderel.Wawi.JTL
                 UBestellung.SetStatistic(unicorn, Shop, bestellung, true);
             }
 
-            onSucces(bestellung);
+            onSuccess(bestellung);
         }
     }
 }

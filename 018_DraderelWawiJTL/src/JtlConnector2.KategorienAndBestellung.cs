@@ -213,7 +213,7 @@ namespace Draderel.Wawi.JTL
         /// uShop in that case.
         /// </summary>
         public override bool AddBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, string licence, string haendlerPlz, Land haendlerLand, Sprache sprache,
-            Action<Bestellung> checkAddress, Action<Bestellung> onSucces, Action<List<ItemError>> onError)
+            Action<Bestellung> checkAddress, Action<Bestellung> onSuccess, Action<List<ItemError>> onError)
         {
 
             UShop uShop = unicorn.Select<UShop>().Where(UShop.Columns.ShopId, bestellung.Shop.Id).ExecuteFirst();
@@ -348,7 +348,7 @@ namespace Draderel.Wawi.JTL
                         ExceptionUtils.DoCatched(() => { checkAddress(bestellung); }, false, Log.LogLevel.Verbose);
 
                         Log.ReleaseVerbose("Bestellung is new, {0}", bestellung.ShopId);
-                        CreateBestellung(wawi, unicorn, bestellung, wawiZahlungsart, licence, haendlerPlz, haendlerLand, zahlungsArtName, settings, onSucces, onError);
+                        CreateBestellung(wawi, unicorn, bestellung, wawiZahlungsart, licence, haendlerPlz, haendlerLand, zahlungsArtName, settings, onSuccess, onError);
                     }
                     else
                     {
@@ -361,7 +361,7 @@ namespace Draderel.Wawi.JTL
                         {
                             wawi.Delete(tBestellung).Execute();
                             Log.ReleaseVerbose("Bestellung is new, {0}", bestellung.ShopId);
-                            CreateBestellung(wawi, unicorn, bestellung, wawiZahlungsart, licence, haendlerPlz, haendlerLand, zahlungsArtName, settings, onSucces, onError);
+                            CreateBestellung(wawi, unicorn, bestellung, wawiZahlungsart, licence, haendlerPlz, haendlerLand, zahlungsArtName, settings, onSuccess, onError);
                         }
                         else
                         {
@@ -561,8 +561,8 @@ namespace Draderel.Wawi.JTL
 
                     // A payment with the same order, amount and method is not inserted twice. The
                     // order is still marked paid and updated either way.
-                    TZahlung testPayment = wawi.Select<TZahlung>().Where(TZahlung.Columns.Bestellung, tZahlung.Bestellung).Where(TZahlung.Columns.Betrag, tZahlung.Betrag).Where(TZahlung.Columns.Zahlungsart, tZahlung.Zahlungsart).ExecuteFirst();
-                    if (testPayment == null)
+                    TZahlung existingPayment = wawi.Select<TZahlung>().Where(TZahlung.Columns.Bestellung, tZahlung.Bestellung).Where(TZahlung.Columns.Betrag, tZahlung.Betrag).Where(TZahlung.Columns.Zahlungsart, tZahlung.Zahlungsart).ExecuteFirst();
+                    if (existingPayment == null)
                     {
                         wawi.Insert(tZahlung);
                     }

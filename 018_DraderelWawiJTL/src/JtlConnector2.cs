@@ -50,21 +50,21 @@ namespace Draderel.Wawi.JTL
 
             if(artikel as VakoArtikel != null)
             {
-            foreach(WertEigenschaft temp in((VakoArtikel)artikel).Eigenschaften)
+            foreach(WertEigenschaft eigenschaft in((VakoArtikel)artikel).Eigenschaften)
             {
-                    if(temp.Wert != null && wawi.AggregateFunction<Table.TEigenschaftWertPict>(0).
-                        Where(Table.TEigenschaftWertPict.Columns.EigenschaftWert, temp.Wert.WawiId).
+                    if(eigenschaft.Wert != null && wawi.AggregateFunction<Table.TEigenschaftWertPict>(0).
+                        Where(Table.TEigenschaftWertPict.Columns.EigenschaftWert, eigenschaft.Wert.WawiId).
                         Where(Table.TEigenschaftWertPict.Columns.ID, artikelBild.WawiId).
                         Count(Table.TEigenschaftWertPict.Columns.ID).ExecuteInt64() > 0)
                 return true;
             }
             }
-            foreach(VakoArtikel temp in artikel.VakoArtikel)
+            foreach(VakoArtikel vako in artikel.VakoArtikel)
             {
-                    foreach(WertEigenschaft temp2 in temp.Eigenschaften)
+                    foreach(WertEigenschaft eigenschaft in vako.Eigenschaften)
                 {
-                        if(temp2.Wert != null && wawi.AggregateFunction<Table.TEigenschaftWertPict>(0).
-                        Where(Table.TEigenschaftWertPict.Columns.EigenschaftWert, temp2.Wert.WawiId).
+                        if(eigenschaft.Wert != null && wawi.AggregateFunction<Table.TEigenschaftWertPict>(0).
+                        Where(Table.TEigenschaftWertPict.Columns.EigenschaftWert, eigenschaft.Wert.WawiId).
                         Where(Table.TEigenschaftWertPict.Columns.ID, artikelBild.WawiId).
                         Count(Table.TEigenschaftWertPict.Columns.ID).ExecuteInt64() > 0)
                         return true;
@@ -268,7 +268,7 @@ namespace Draderel.Wawi.JTL
 
         public override void GetVakoArtikel(DatabaseConnector wawi, DatabaseConnector unicorn, List<Sprache> supportedLanguages,
             List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, Action<VakoArtikel> onArtikel, Action<VakoArtikel> onInactiveArtikel,
-            Action<Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeedet)
+            Action<Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeeded)
         {
             Log.Verbose("GetVakoArtikel()");
             ShopSettings settings = SettingsConnector.LoadSettings(unicorn, Shop, false);

@@ -183,7 +183,7 @@ namespace Draderel.Wawi.JTL.NewTable
                 }
                 else
                 {
-                    foreach (var joe in eigenschaftWerte.CartesianProduct())
+                    foreach (var combination in eigenschaftWerte.CartesianProduct())
                     {
                         var eigenschaftWerten = new List<WertEigenschaft>();
                         string ean = null;
@@ -195,13 +195,13 @@ namespace Draderel.Wawi.JTL.NewTable
                         bool hasReduced = artikel.PreisReduziert > 0;
                         decimal preis = artikel.Preis;
                         decimal preisR = artikel.PreisReduziert;
-                        for (int i = 0; i < joe.Count; i++)
+                        for (int i = 0; i < combination.Count; i++)
                         {
-                            var eigenschaftWert = joe[i];
+                            var eigenschaftWert = combination[i];
                             // Stock is truncated to int and the smallest value across the
                             // combination is kept, so the variant holds only as many units as its
                             // scarcest value.
-                            minBestand = Math.Min(minBestand, (int)joe[i].Lagerbestand);
+                            minBestand = Math.Min(minBestand, (int)combination[i].Lagerbestand);
                             preis += eigenschaftWert.Aufpreis;
                             if (hasReduced)
                             {

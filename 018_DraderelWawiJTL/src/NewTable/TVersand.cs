@@ -489,10 +489,10 @@ namespace Draderel.Wawi.JTL.NewTable
 
             if (!versandInfo.Versanddienstleister.HasContent())
             {
-              var test = new VersandInfo() { Versanddienstleister = versandart.Name };
+              var versandartInfo = new VersandInfo() { Versanddienstleister = versandart.Name };
               // Maps the method name to the VersandDienstleister enum; its ToString result is
               // taken as the carrier even when the mapping finds nothing specific.
-              VersandDienstleister versandDienstleister = test.TryMapVersandDienstleister();
+              VersandDienstleister versandDienstleister = versandartInfo.TryMapVersandDienstleister();
               versandInfo.Versanddienstleister = versandDienstleister.ToString();
             }
           }

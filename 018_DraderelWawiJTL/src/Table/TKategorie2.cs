@@ -170,12 +170,12 @@ namespace Draderel.Wawi.JTL.Table
                 wawi.Select<TKategorieartikel>().Where(TKategorieartikel.Columns.Kategorie, kategorie.WawiId).Execute();
             foreach (var tKategorieartikel in artkat)
             {
-                NewTable.TArtikel tempart = wawi.Select<NewTable.TArtikel>().Where(NewTable.TArtikel.Columns.ID, tKategorieartikel.Artikel).ExecuteFirst();
-                if (tempart != null)
+                NewTable.TArtikel tArtikel = wawi.Select<NewTable.TArtikel>().Where(NewTable.TArtikel.Columns.ID, tKategorieartikel.Artikel).ExecuteFirst();
+                if (tArtikel != null)
                 {
                     artikel.Add(new Artikel
                     {
-                        WawiId = tempart.Id
+                        WawiId = tArtikel.Id
                     });
                 }                        
             }

@@ -145,7 +145,7 @@ namespace Draderel.Tests.Scheduler
 
 			public override void GetArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<Artikel> onArtikel, System.Action<Artikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand) => Asked.Add(objectAction);
 
-			public override void GetVakoArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<VakoArtikel> onArtikel, System.Action<VakoArtikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeedet) => Asked.Add(objectAction);
+			public override void GetVakoArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<VakoArtikel> onArtikel, System.Action<VakoArtikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeeded) => Asked.Add(objectAction);
 		}
 
 		[Fact]
