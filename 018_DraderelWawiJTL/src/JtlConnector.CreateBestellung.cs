@@ -905,14 +905,14 @@ namespace Draderel.Wawi.JTL
             // priority in the order below.
             if (bestellung.ZahlungszielTage <= 0 && bestellung.Zahlungsart != Zahlungsart.Unknown)
             {
-                var zza = (settings.ZahlungsartEinstellungen ?? new List<ZahlungsartEinstellung>());
-                foreach (var z in zza)
+                var zahlungsartEinstellungen = (settings.ZahlungsartEinstellungen ?? new List<ZahlungsartEinstellung>());
+                foreach (var einstellung in zahlungsartEinstellungen)
                 {
                     try
                     {
-                        if (z.Zahlungsart == bestellung.Zahlungsart)
+                        if (einstellung.Zahlungsart == bestellung.Zahlungsart)
                         {
-                            bestellung.ZahlungszielTage = z.Zahlungsziel;
+                            bestellung.ZahlungszielTage = einstellung.Zahlungsziel;
                             break;
                         }
                     }

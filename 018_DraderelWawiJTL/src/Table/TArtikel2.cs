@@ -1639,14 +1639,14 @@ namespace Draderel.Wawi.JTL.Table
             // possible configurable article.
             if (wawi.Select<TEigenschaft>().Where(TEigenschaft.Columns.Artikel, Id).ExecuteFirst() != null)
             {
-                var p = wawi.Select<TArtikel2>().Where(TArtikel2.Columns.ID, vako.WawiId)
+                var tArtikelKind = wawi.Select<TArtikel2>().Where(TArtikel2.Columns.ID, vako.WawiId)
                     .ExecuteFirst();
-                if (p != null)
+                if (tArtikelKind != null)
                 {
                     // The old properties are cleared because UpdateVako only adds properties whose
                     // names are still missing.
                     vako.Eigenschaften.Clear();
-                    UpdateVako(wawi, unicorn, shop, supportedLanguages, knownArtikel, artikel, vako, p, supportedFeatures);
+                    UpdateVako(wawi, unicorn, shop, supportedLanguages, knownArtikel, artikel, vako, tArtikelKind, supportedFeatures);
                 }
                 else
                 {
@@ -1667,11 +1667,11 @@ namespace Draderel.Wawi.JTL.Table
             {
                 if (item.Wert != null)
                 {
-                    var v = wawi.Select<TEigenschaft>().Where(TEigenschaft.Columns.ID, item.WawiId)
+                    var tEigenschaft = wawi.Select<TEigenschaft>().Where(TEigenschaft.Columns.ID, item.WawiId)
                                 .ExecuteFirst();
-                    if (v != null)
+                    if (tEigenschaft != null)
                     {
-                        var basic = v.Convert();
+                        var basic = tEigenschaft.Convert();
                         var we = basic as WertEigenschaft;
                         if (we != null)
                         {
