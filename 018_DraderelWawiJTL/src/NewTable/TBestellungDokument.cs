@@ -23,7 +23,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -35,7 +35,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[2] = (object) value;
+        this[2] = value;
       }
     }
 
@@ -65,7 +65,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[4] = (object) value;
+        this[4] = value;
       }
     }
 
@@ -77,7 +77,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[5] = (object) value;
+        this[5] = value;
       }
     }
 
@@ -92,7 +92,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[6] = (object) value;
+        this[6] = value;
       }
     }
 
@@ -107,7 +107,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[7] = (object) value;
+        this[7] = value;
       }
     }
 

@@ -29,7 +29,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -41,7 +41,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[2] = (object) value;
+        this[2] = value;
       }
     }
 
@@ -53,7 +53,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 
@@ -65,7 +65,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[4] = (object) value;
+        this[4] = value;
       }
     }
 
@@ -77,7 +77,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[5] = (object) value;
+        this[5] = value;
       }
     }
 
@@ -89,7 +89,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[6] = (object) value;
+        this[6] = value;
       }
     }
 
@@ -114,7 +114,7 @@ namespace Draderel.Wawi.JTL.NewTable
         return this.logistiker;
       var logistiker = this.GetLogistiker() ?? LogistikerUtils.GetLogistiker(uShop, this.Name);
       if (logistiker == null)
-        return (ILogistiker) null;
+        return null;
       this.logistiker = logistiker;
       return this.logistiker;
     }
@@ -128,7 +128,7 @@ namespace Draderel.Wawi.JTL.NewTable
         return this.logistiker;
       var logistiker = TShippingServiceProvider.GetLogistiker(new int?(this.ShippingServiceProviderType));
       if (logistiker == null)
-        return (ILogistiker) null;
+        return null;
       this.logistiker = logistiker;
       return this.logistiker;
     }
@@ -142,7 +142,7 @@ namespace Draderel.Wawi.JTL.NewTable
       int? nullable = shippingServiceProviderType;
       int num = 0;
       if ((nullable.GetValueOrDefault() < num ? (nullable.HasValue ? 1 : 0) : 0) != 0)
-        return (ILogistiker) null;
+        return null;
       nullable = shippingServiceProviderType;
       if (nullable.HasValue)
       {
@@ -153,25 +153,25 @@ namespace Draderel.Wawi.JTL.NewTable
           case 2:
           case 7:
           case 8:
-            return (ILogistiker) new DHL();
+            return new DHL();
           case 3:
-            return (ILogistiker) new DPD();
+            return new DPD();
           case 4:
           case 10:
-            return (ILogistiker) new Hermes();
+            return new Hermes();
           case 5:
-            return (ILogistiker) new DeutschePost();
+            return new DeutschePost();
           case 6:
-            return (ILogistiker) new UPS();
+            return new UPS();
           case 11:
-            return (ILogistiker) new GLS();
+            return new GLS();
           case 12:
-            return (ILogistiker) new ÖsterreichischePost();
+            return new ÖsterreichischePost();
           case 13:
-            return (ILogistiker) new ParcelOne();
+            return new ParcelOne();
         }
       }
-      return (ILogistiker) null;
+      return null;
     }
 
     /// <summary>

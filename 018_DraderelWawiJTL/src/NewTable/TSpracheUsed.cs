@@ -29,7 +29,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -41,7 +41,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[2] = (object) value;
+        this[2] = value;
       }
     }
 
@@ -53,7 +53,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 
@@ -69,7 +69,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[4] = (object) value;
+        this[4] = value;
       }
     }
 
@@ -81,7 +81,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[5] = (object) value;
+        this[5] = value;
       }
     }
 
@@ -93,7 +93,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[6] = (object) value;
+        this[6] = value;
       }
     }
 
@@ -170,8 +170,7 @@ namespace Draderel.Wawi.JTL.NewTable
 
     public static TSpracheUsed GetStandardId(DatabaseConnector wawi)
     {
-      var item = wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
-      return item == null ? (TSpracheUsed) null : item;
+      return wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
     }
 
     /// <summary>
@@ -206,7 +205,7 @@ namespace Draderel.Wawi.JTL.NewTable
       {
         Log.Warning(ex, (string) null);
       }
-      return (TSpracheUsed) null;
+      return null;
     }
 
     /// <summary>

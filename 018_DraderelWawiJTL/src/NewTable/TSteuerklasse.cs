@@ -23,7 +23,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -50,7 +50,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 

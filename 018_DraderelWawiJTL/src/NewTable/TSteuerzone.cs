@@ -24,7 +24,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[0] = (object) value;
+        this[0] = value;
       }
     }
 
@@ -36,7 +36,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -48,7 +48,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[2] = (object) value;
+        this[2] = value;
       }
     }
 
@@ -60,7 +60,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 

@@ -24,7 +24,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -36,7 +36,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[2] = (object) value;
+        this[2] = value;
       }
     }
 
@@ -48,7 +48,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 
@@ -60,7 +60,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[4] = (object) value;
+        this[4] = value;
       }
     }
 
@@ -72,7 +72,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[5] = (object) value;
+        this[5] = value;
       }
     }
 
@@ -96,7 +96,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[7] = (object) value;
+        this[7] = value;
       }
     }
 

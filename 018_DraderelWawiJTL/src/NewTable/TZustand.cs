@@ -22,7 +22,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -49,7 +49,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 
@@ -61,7 +61,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[4] = (object) value;
+        this[4] = value;
       }
     }
 
@@ -73,7 +73,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[5] = (object) value;
+        this[5] = value;
       }
     }
 
@@ -85,7 +85,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[6] = (object) value;
+        this[6] = value;
       }
     }
 
@@ -101,7 +101,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[7] = (object) value;
+        this[7] = value;
       }
     }
 
@@ -113,7 +113,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[8] = (object) value;
+        this[8] = value;
       }
     }
 
@@ -125,7 +125,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[9] = (object) value;
+        this[9] = value;
       }
     }
 

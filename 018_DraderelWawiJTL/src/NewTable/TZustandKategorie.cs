@@ -26,7 +26,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			set
 			{
-				this[1] = (object) value;
+				this[1] = value;
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			set
 			{
-				this[2] = (object) value;
+				this[2] = value;
 			}
 		}
 

@@ -38,7 +38,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			set
 			{
-				this[0] = (object) value;
+				this[0] = value;
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			set
 			{
-				this[1] = (object) value;
+				this[1] = value;
 			}
 		}
 
@@ -62,7 +62,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			set
 			{
-				this[2] = (object) value;
+				this[2] = value;
 			}
 		}
 
@@ -74,7 +74,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			}
 			set
 			{
-				this[3] = (object) value;
+				this[3] = value;
 			}
 		}
 
