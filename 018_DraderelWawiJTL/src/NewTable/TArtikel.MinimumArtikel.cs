@@ -220,9 +220,9 @@ namespace Draderel.Wawi.JTL.NewTable
 			{
 				// A variant with no drop-shipping supplier of its own takes the flag from its
 				// parent article.
-				if (!result.HatDropshippingLieferant && result is VakoArtikel && ((MappingObject)result).Parent != null)
+				if (!result.HatDropshippingLieferant && result is VakoArtikel && result.Parent != null)
 				{
-					result.HatDropshippingLieferant = ((MappingObject)result).Parent.HatDropshippingLieferant;
+					result.HatDropshippingLieferant = result.Parent.HatDropshippingLieferant;
 				}
 			}
 			catch (Exception ex)

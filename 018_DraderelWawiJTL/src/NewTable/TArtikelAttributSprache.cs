@@ -116,7 +116,7 @@ namespace Draderel.Wawi.JTL.NewTable
                     attributSprache.WertDateTime = null;
                     if (allowUpdate)
                     {
-                        wawi.Update((TableObject) attributSprache).Execute();
+                        wawi.Update(attributSprache).Execute();
                     }
                 }
                 else
@@ -131,7 +131,7 @@ namespace Draderel.Wawi.JTL.NewTable
                         WertInt = 0,
                         WertDecimal = decimal.Zero
                     };
-                    wawi.Insert((TableObject) attributSprache);
+                    wawi.Insert(attributSprache);
                 }
             }
             catch (Exception e)

@@ -50,7 +50,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) (int) value;
+        this[3] = (int) value;
       }
     }
 

@@ -109,7 +109,7 @@ namespace Draderel.Wawi.JTL.NewTable
                     TimeStamp = now,
                     AutoVisible = true,
                     LastCheck = bild.TimeStamp,
-                    Size = (long) bildData.Dateigroesse,
+                    Size = bildData.Dateigroesse,
                     Source = Common.Enums.ArtikelBildSource.JtlWawi,
                     Hash = bildData.Hash
                 };

@@ -155,7 +155,7 @@ namespace Draderel.Wawi.JTL.NewTable
     public static Draderel.Common.Interface.Sprache FindByIso(DatabaseConnector wawi, Draderel.Common.Interface.Sprache sprache)
     {
       var item = wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.ISO, sprache.Iso).ExecuteFirst();
-      return item == null ? (Draderel.Common.Interface.Sprache) null : item.Convert(sprache);
+      return item == null ? null : item.Convert(sprache);
     }
 
     /// <summary>
@@ -165,7 +165,7 @@ namespace Draderel.Wawi.JTL.NewTable
     public static Draderel.Common.Interface.Sprache GetStandard(DatabaseConnector wawi)
     {
       var item = wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
-      return item == null ? (Draderel.Common.Interface.Sprache) null : item.Convert();
+      return item == null ? null : item.Convert();
     }
 
     public static TSpracheUsed GetStandardId(DatabaseConnector wawi)
@@ -197,7 +197,7 @@ namespace Draderel.Wawi.JTL.NewTable
             Kultur = tsprachen.Kultur,
             ISO2 = tsprachen.ISO2
           };
-          wawi.Insert((TableObject) tspracheUsed);
+          wawi.Insert(tspracheUsed);
           return tspracheUsed;
         }
       }

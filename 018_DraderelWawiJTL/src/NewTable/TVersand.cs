@@ -240,7 +240,7 @@ namespace Draderel.Wawi.JTL.NewTable
     /// </summary>
     private static LieferscheinVersandInfo GetLieferscheinVersandInfo(DatabaseConnector wawi, DatabaseConnector unicorn, UShop shop, TVersand tVersand, Dictionary<long, LieferscheinVersandInfo> lieferscheinVersandInfos, Land steuerRelevantesLand)
     {
-      LieferscheinVersandInfo lieferscheinVersandInfo = lieferscheinVersandInfos.Get((long)tVersand.Lieferschein);
+      LieferscheinVersandInfo lieferscheinVersandInfo = lieferscheinVersandInfos.Get(tVersand.Lieferschein);
 
       if (lieferscheinVersandInfo != null)
         return lieferscheinVersandInfo;

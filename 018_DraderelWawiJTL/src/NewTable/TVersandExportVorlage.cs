@@ -136,7 +136,7 @@ namespace Draderel.Wawi.JTL.NewTable
       {
         var tadressExportVorlage = wawi.Select<TAdressExportVorlage>().Where(TAdressExportVorlage.Columns.Name, "unicorn 2").ExecuteFirst();
         if (tadressExportVorlage != null)
-          kAdressExportVorlage = (long) tadressExportVorlage.Id;
+          kAdressExportVorlage = tadressExportVorlage.Id;
       }
       // Convert.ToInt32 throws OverflowException if the address template key exceeds int range.
       var tversandExportVorlage = new TVersandExportVorlage()

@@ -174,7 +174,7 @@ namespace Draderel.Wawi.JTL.NewTable
 
         public byte TrackingIDEingabePflicht
         {
-            get => (byte) GetByte((int) Columns.TrackingIDEingabePflicht);
+            get => GetByte((int) Columns.TrackingIDEingabePflicht);
             set => this[(int) Columns.TrackingIDEingabePflicht] = value;
         }
 
@@ -192,13 +192,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
         public byte TrackingIDVon
         {
-            get => (byte) GetByte((int) Columns.TrackingIDVon);
+            get => GetByte((int) Columns.TrackingIDVon);
             set => this[(int) Columns.TrackingIDVon] = value;
         }
 
         public byte TrackingIDBis
         {
-            get => (byte) GetByte((int) Columns.TrackingIDBis);
+            get => GetByte((int) Columns.TrackingIDBis);
             set => this[(int) Columns.TrackingIDBis] = value;
         }
 
@@ -210,13 +210,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
         public byte EtikettenDrucken
         {
-            get => (byte) GetByte((int) Columns.EtikettenDrucken);
+            get => GetByte((int) Columns.EtikettenDrucken);
             set => this[(int) Columns.EtikettenDrucken] = value;
         }
 
         public byte EtikettenStartRueckfrage
         {
-            get => (byte) GetByte((int) Columns.EtikettenStartRueckfrage);
+            get => GetByte((int) Columns.EtikettenStartRueckfrage);
             set => this[(int) Columns.EtikettenStartRueckfrage] = value;
         }
 
@@ -228,13 +228,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
         public byte VersandMailSenden
         {
-            get => (byte) GetByte((int) Columns.VersandMailSenden);
+            get => GetByte((int) Columns.VersandMailSenden);
             set => this[(int) Columns.VersandMailSenden] = value;
         }
 
         public byte VersandSchnittstelle
         {
-            get => (byte) GetByte((int) Columns.VersandSchnittstelle);
+            get => GetByte((int) Columns.VersandSchnittstelle);
             set => this[(int) Columns.VersandSchnittstelle] = value;
         }
 
@@ -371,7 +371,7 @@ namespace Draderel.Wawi.JTL.NewTable
                         bestellung.Lieferanschrift.Adresse.Land != null)
                         country = bestellung.Lieferanschrift.Adresse.Land;
                     else
-                        country = ((Anschrift) bestellung.Kunde).Adresse.Land;
+                        country = bestellung.Kunde.Adresse.Land;
                 }
                 catch (Exception x)
                 {
@@ -680,7 +680,7 @@ namespace Draderel.Wawi.JTL.NewTable
                         bestellung.Lieferanschrift.Adresse.Land != null)
                         country = bestellung.Lieferanschrift.Adresse.Land;
                     else
-                        country = ((Anschrift) bestellung.Kunde).Adresse.Land;
+                        country = bestellung.Kunde.Adresse.Land;
                 }
                 catch (Exception x)
                 {

@@ -53,7 +53,7 @@ namespace Draderel.Wawi.JTL.NewTable
         /// </summary>
         public decimal Faktor
         {
-            get { return (decimal) this.GetDecimal((int) Columns.Faktor); }
+            get { return this.GetDecimal((int) Columns.Faktor); }
             set { this[(int) Columns.Faktor] = value; }
         }
 

@@ -181,13 +181,13 @@ namespace Draderel.Wawi.JTL.NewTable
         /// </summary>
         public int Firma
         {
-            get { return (int) this.GetInt32((int) Columns.Firma); }
+            get { return this.GetInt32((int) Columns.Firma); }
             set { this[(int) Columns.Firma] = value; }
         }
 
         public int User
         {
-            get { return (int) this.GetInt32((int) Columns.User); }
+            get { return this.GetInt32((int) Columns.User); }
             set { this[(int) Columns.User] = value; }
         }
 
@@ -205,7 +205,7 @@ namespace Draderel.Wawi.JTL.NewTable
 
         public int AuslieferungsPrio
         {
-            get { return (int) this.GetInt32((int) Columns.AuslieferungsPrio); }
+            get { return this.GetInt32((int) Columns.AuslieferungsPrio); }
             set { this[(int) Columns.AuslieferungsPrio] = value; }
         }
 
@@ -346,13 +346,13 @@ namespace Draderel.Wawi.JTL.NewTable
         /// </summary>
         public int QuellLager
         {
-            get { return (int) this.GetInt32((int) Columns.QuellLager); }
+            get { return this.GetInt32((int) Columns.QuellLager); }
             set { this[(int) Columns.QuellLager] = value; }
         }
 
         public int ZielLager
         {
-            get { return (int) this.GetInt32((int) Columns.ZielLager); }
+            get { return this.GetInt32((int) Columns.ZielLager); }
             set { this[(int) Columns.ZielLager] = value; }
         }
 

@@ -47,13 +47,13 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// </summary>
 		public int WarenLager
 		{
-			get { return (int) this.GetInt32((int) Columns.WarenLager); }
+			get { return this.GetInt32((int) Columns.WarenLager); }
 			set { this[(int) Columns.WarenLager] = value; }
 		}
 
 		public decimal GewichtMax
 		{
-			get { return (decimal) this.GetDecimal((int) Columns.GewichtMax); }
+			get { return this.GetDecimal((int) Columns.GewichtMax); }
 			set { this[(int) Columns.GewichtMax] = value; }
 		}
 
@@ -68,25 +68,25 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// </summary>
 		public decimal Laenge
 		{
-			get { return (decimal) this.GetDecimal((int) Columns.Laenge); }
+			get { return this.GetDecimal((int) Columns.Laenge); }
 			set { this[(int) Columns.Laenge] = value; }
 		}
 
 		public decimal Breite
 		{
-			get { return (decimal) this.GetDecimal((int) Columns.Breite); }
+			get { return this.GetDecimal((int) Columns.Breite); }
 			set { this[(int) Columns.Breite] = value; }
 		}
 
 		public decimal Hoehe
 		{
-			get { return (decimal) this.GetDecimal((int) Columns.Hoehe); }
+			get { return this.GetDecimal((int) Columns.Hoehe); }
 			set { this[(int) Columns.Hoehe] = value; }
 		}
 
 		public int Sort
 		{
-			get { return (int) this.GetInt32((int) Columns.Sort); }
+			get { return this.GetInt32((int) Columns.Sort); }
 			set { this[(int) Columns.Sort] = value; }
 		}
 
@@ -98,13 +98,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
 		public int WarenLagerPlatzTyp
 		{
-			get { return (int) this.GetInt32((int) Columns.WarenLagerPlatzTyp); }
+			get { return this.GetInt32((int) Columns.WarenLagerPlatzTyp); }
 			set { this[(int) Columns.WarenLagerPlatzTyp] = value; }
 		}
 
 		public int Status
 		{
-			get { return (int) this.GetInt32((int) Columns.Status); }
+			get { return this.GetInt32((int) Columns.Status); }
 			set { this[(int) Columns.Status] = value; }
 		}
 
@@ -119,13 +119,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
 		public int WmsInventur
 		{
-			get { return (int) this.GetInt32((int) Columns.WmsInventur); }
+			get { return this.GetInt32((int) Columns.WmsInventur); }
 			set { this[(int) Columns.WmsInventur] = value; }
 		}
 
 		public int PreInvStatus
 		{
-			get { return (int) this.GetInt32((int) Columns.PreInvStatus); }
+			get { return this.GetInt32((int) Columns.PreInvStatus); }
 			set { this[(int) Columns.PreInvStatus] = value; }
 		}
 

@@ -30,19 +30,19 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// </summary>
 		public int Artikel
 		{
-			get { return (int) this.GetInt32((int) Columns.Artikel); }
+			get { return this.GetInt32((int) Columns.Artikel); }
 			set { this[(int) Columns.Artikel] = value; }
 		}
 
 		public int XSellArtikel
 		{
-			get { return (int) this.GetInt32((int) Columns.XSellArtikel); }
+			get { return this.GetInt32((int) Columns.XSellArtikel); }
 			set { this[(int) Columns.XSellArtikel] = value; }
 		}
 
 		public int XSellGruppe
 		{
-			get { return (int) this.GetInt32((int) Columns.XSellGruppe); }
+			get { return this.GetInt32((int) Columns.XSellGruppe); }
 			set { this[(int) Columns.XSellGruppe] = value; }
 		}
 

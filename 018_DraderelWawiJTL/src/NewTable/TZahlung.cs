@@ -62,7 +62,7 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// </summary>
 		public decimal Betrag
 		{
-			get { return (decimal) this.GetDecimal((int) Columns.Betrag); }
+			get { return this.GetDecimal((int) Columns.Betrag); }
 			set { this[(int) Columns.Betrag] = value; }
 		}
 
@@ -71,13 +71,13 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// </summary>
 		public int Bestellung
 		{
-			get { return (int) this.GetInt32((int) Columns.Bestellung); }
+			get { return this.GetInt32((int) Columns.Bestellung); }
 			set { this[(int) Columns.Bestellung] = value; }
 		}
 
 		public int Benutzer
 		{
-			get { return (int) this.GetInt32((int) Columns.Benutzer); }
+			get { return this.GetInt32((int) Columns.Benutzer); }
 			set { this[(int) Columns.Benutzer] = value; }
 		}
 
@@ -98,7 +98,7 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// </summary>
 		public int Zahlungsart
 		{
-			get { return (int) this.GetInt32((int) Columns.Zahlungsart); }
+			get { return this.GetInt32((int) Columns.Zahlungsart); }
 			set { this[(int) Columns.Zahlungsart] = value; }
 		}
 
@@ -122,19 +122,19 @@ namespace Draderel.Wawi.JTL.NewTable
 
 		public int ZahlungsabgleichUmsatz
 		{
-			get { return (int) this.GetInt32((int) Columns.ZahlungsabgleichUmsatz); }
+			get { return this.GetInt32((int) Columns.ZahlungsabgleichUmsatz); }
 			set { this[(int) Columns.ZahlungsabgleichUmsatz] = value; }
 		}
 
 		public int Zuweisungstyp
 		{
-			get { return (int) this.GetInt32((int) Columns.Zuweisungstyp); }
+			get { return this.GetInt32((int) Columns.Zuweisungstyp); }
 			set { this[(int) Columns.Zuweisungstyp] = value; }
 		}
 
 		public int Zahlungstyp
 		{
-			get { return (int) this.GetInt32((int) Columns.Zahlungstyp); }
+			get { return this.GetInt32((int) Columns.Zahlungstyp); }
 			set { this[(int) Columns.Zahlungstyp] = value; }
 		}
 
@@ -146,7 +146,7 @@ namespace Draderel.Wawi.JTL.NewTable
 
 		public int Zuweisungswertung
 		{
-			get { return (int) this.GetInt32((int) Columns.Zuweisungswertung); }
+			get { return this.GetInt32((int) Columns.Zuweisungswertung); }
 			set { this[(int) Columns.Zuweisungswertung] = value; }
 		}
 

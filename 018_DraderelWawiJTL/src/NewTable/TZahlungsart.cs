@@ -97,13 +97,13 @@ namespace Draderel.Wawi.JTL.NewTable
 
 		public decimal SkontoWert
 		{
-			get { return (decimal) this.GetDecimal((int) Columns.SkontoWert); }
+			get { return this.GetDecimal((int) Columns.SkontoWert); }
 			set { this[(int) Columns.SkontoWert] = value; }
 		}
 
 		public int SkontoZeitraum
 		{
-			get { return (int) this.GetInt32((int) Columns.SkontoZeitraum); }
+			get { return this.GetInt32((int) Columns.SkontoZeitraum); }
 			set { this[(int) Columns.SkontoZeitraum] = value; }
 		}
 

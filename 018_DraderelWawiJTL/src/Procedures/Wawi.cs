@@ -36,7 +36,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 		/// procedure leaves the output parameter null.
 		/// </summary>
 		public static long GetAndUpdatePk (DatabaseConnector wawi, string tablename) {
-			long id = (long) 0;
+			long id = 0;
 			List<Parameter> inputParameters = new List<Parameter> {
 				new Parameter {
 					Name = "cName",
@@ -53,10 +53,10 @@ namespace Draderel.Wawi.JTL.Procedures {
 					Type = System.Data.SqlDbType.Int
 				}
 			};
-			wawi.ExecuteProcedure ("spGetAndUpdatePK", inputParameters, outputParameters, (byte) 5);
+			wawi.ExecuteProcedure ("spGetAndUpdatePK", inputParameters, outputParameters, 5);
 			// First throws only if the parameter is missing from the list, which cannot happen
 			// because it was added above.
-			var value = outputParameters.Where (o => o.Name.Equals ("kId")).Select (o => (object) o.Value).First ();
+			var value = outputParameters.Where (o => o.Name.Equals ("kId")).Select (o => o.Value).First ();
 			if (value != null)
 				id = Convert.ToInt64 (value);
 			return id;
@@ -436,8 +436,8 @@ namespace Draderel.Wawi.JTL.Procedures {
 				}
 			};
 			// The final byte argument is passed identically to every procedure call in this class.
-			wawi.ExecuteProcedure("spBestellungAnlegen", parameters, outputParameters, (byte) 5);
-			var value = outputParameters.Where (o => o.Name.Equals ("kBestellung")).Select (o => (object) o.Value).First ();
+			wawi.ExecuteProcedure("spBestellungAnlegen", parameters, outputParameters, 5);
+			var value = outputParameters.Where (o => o.Name.Equals ("kBestellung")).Select (o => o.Value).First ();
 			if (value != null)
 				tBestellung.Id = Convert.ToInt64 (value);
 		}
@@ -820,7 +820,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 			List<Parameter> parameters = parameterList;
 			// No output parameters are expected, so nothing is copied back onto tBestellung apart
 			// from the Premium reset.
-			wawi.ExecuteProcedure ("spBestellungAendern", parameters, new List<Parameter> (), (byte) 5);
+			wawi.ExecuteProcedure ("spBestellungAendern", parameters, new List<Parameter> (), 5);
 		}
 		/// <summary>
 		/// Deletes one order by key; the XML batch parameter is left null so only this key is
@@ -967,8 +967,8 @@ namespace Draderel.Wawi.JTL.Procedures {
 				}
 			};
 			// When inserting many lines, each call triggers that recalculation again.
-			wawi.ExecuteProcedure ("spBestellposAnlegen", parameters, outputParameters, (byte) 5);
-			var value = outputParameters.Where (o => o.Name.Equals ("kBestellpos")).Select (o => (object) o.Value).First ();
+			wawi.ExecuteProcedure ("spBestellposAnlegen", parameters, outputParameters, 5);
+			var value = outputParameters.Where (o => o.Name.Equals ("kBestellpos")).Select (o => o.Value).First ();
 			if (value != null)
 				tBestellpos.Id = Convert.ToInt64 (value);
 		}
@@ -1109,7 +1109,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 					Type = System.Data.SqlDbType.VarChar
 				}
 			};
-			wawi.ExecuteProcedure ("spBestellposAendern", parameters, new List<Parameter> (), (byte) 5);
+			wawi.ExecuteProcedure ("spBestellposAendern", parameters, new List<Parameter> (), 5);
 		}
 		/// <summary>
 		/// Deletes one order line by key with the XML batch parameter left null.
@@ -1181,8 +1181,8 @@ namespace Draderel.Wawi.JTL.Procedures {
 					Type = System.Data.SqlDbType.VarChar
 				}
 			};
-			wawi.ExecuteProcedure ("spGetNextNummer", inputParameters, outputParameters, (byte) 5);
-			var value = outputParameters.Where (o => o.Name.Equals ("cNeueNummer")).Select (o => (object) o.Value).First ();
+			wawi.ExecuteProcedure ("spGetNextNummer", inputParameters, outputParameters, 5);
+			var value = outputParameters.Where (o => o.Name.Equals ("cNeueNummer")).Select (o => o.Value).First ();
 			if (value != null)
 				nummer = Convert.ToString (value);
 			return nummer;
@@ -1257,7 +1257,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 							Type = System.Data.SqlDbType.Int
 						}
 					};
-					wawi.ExecuteProcedure ("spAddAttribut", parameters, (List<Parameter>) null, (byte) 5);
+					wawi.ExecuteProcedure ("spAddAttribut", parameters, null, 5);
 				}
 			} catch {}
 		}
@@ -1319,7 +1319,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 						Type = System.Data.SqlDbType.Int
 					}
 				};
-				wawi.ExecuteProcedure ("spAddAttribut", parameters, (List<Parameter>) null, (byte) 5);
+				wawi.ExecuteProcedure ("spAddAttribut", parameters, null, 5);
 			} catch {}
 		}
 		public static void KundeDelete (DatabaseConnector wawi, TKunde tKunde) {
@@ -1335,7 +1335,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 			List<Parameter> parameters = new List<Parameter> {
 				TKunde.ConvertToSpKundeDelete_Input (tKundeList).GenerateParameter ()
 			};
-			wawi.ExecuteProcedure ("Kunde.spKundeDelete", parameters, new List<Parameter> (), (byte) 5);
+			wawi.ExecuteProcedure ("Kunde.spKundeDelete", parameters, new List<Parameter> (), 5);
 		}
 		public static void KundeInsert (DatabaseConnector wawi, TKunde tKunde) {
 			KundeInsert (wawi, new List<TKunde> {
@@ -1352,10 +1352,10 @@ namespace Draderel.Wawi.JTL.Procedures {
 					kunde.ConvertToSpKundeInsert_Input (1).GenerateParameter ()
 				};
 				int kundeId;
-				wawi.ExecuteProcedure ("Kunde.spKundeInsert", parameters, out kundeId, (byte) 5);
+				wawi.ExecuteProcedure ("Kunde.spKundeInsert", parameters, out kundeId, 5);
 				// The new key comes back as an int and is widened to long, so the caller's objects
 				// carry their database ids after this returns.
-				kunde.Id = (long) kundeId;
+				kunde.Id = kundeId;
 			}
 		}
 		public static void KundeUpdate (DatabaseConnector wawi, TKunde tKunde, int benutzer) {
@@ -1380,7 +1380,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 						Type = System.Data.SqlDbType.Int
 					}
 				};
-				wawi.ExecuteProcedure ("Kunde.spKundeUpdate", parameters, new List<Parameter> (), (byte) 5);
+				wawi.ExecuteProcedure ("Kunde.spKundeUpdate", parameters, new List<Parameter> (), 5);
 				// When the default-address query returns null or an empty list, all addresses of
 				// the customer are loaded instead.
 				List<TAdresse> adressen = wawi.Select<TAdresse> ().Where (TAdresse.Columns.Kunde, kunde.Id).Where (TAdresse.Columns.Standard, 1).OrderByDesc (TAdresse.Columns.Kunde).Execute ();
@@ -1426,7 +1426,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 			List<Parameter> parameters = new List<Parameter> {
 				TAdresse.ConvertToSpAdresseDelete_Input (tAdresseList).GenerateParameter ()
 			};
-			wawi.ExecuteProcedure ("spAdresseDelete", parameters, new List<Parameter> (), (byte) 5);
+			wawi.ExecuteProcedure ("spAdresseDelete", parameters, new List<Parameter> (), 5);
 		}
 		public static void AdresseInsert (DatabaseConnector wawi, TAdresse tAdresse) {
 			AdresseInsert (wawi, new List<TAdresse> {
@@ -1443,10 +1443,10 @@ namespace Draderel.Wawi.JTL.Procedures {
 					adresse.ConvertToSpAdresseInsert_Input (1).GenerateParameter ()
 				};
 				int adresseId;
-				wawi.ExecuteProcedure ("spAdresseInsert", parameters, out adresseId, (byte) 5);
+				wawi.ExecuteProcedure ("spAdresseInsert", parameters, out adresseId, 5);
 				// The returned int key is stored on the caller's object, which is how later
 				// updates find the row.
-				adresse.Id = (long) adresseId;
+				adresse.Id = adresseId;
 			}
 		}
 		public static void AdresseUpdate (DatabaseConnector wawi, TAdresse tAdresse) {
@@ -1462,7 +1462,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 			List<Parameter> parameters = new List<Parameter> {
 				TAdresse.ConvertToSpAdresseUpdate_Input (tAdresseList).GenerateParameter ()
 			};
-			wawi.ExecuteProcedure ("spAdresseUpdate", parameters, new List<Parameter> (), (byte) 5);
+			wawi.ExecuteProcedure ("spAdresseUpdate", parameters, new List<Parameter> (), 5);
 		}
 	}
 }

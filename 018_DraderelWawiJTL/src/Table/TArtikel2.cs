@@ -684,10 +684,10 @@ namespace Draderel.Wawi.JTL.Table
             {
                 // When the shop uses UPC instead of EAN, the UPC getter is read. That getter
                 // itself falls back to the validated barcode.
-                return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, (long)artikel.WawiId).ExecuteFirst())
+                return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, artikel.WawiId).ExecuteFirst())
                     .Map(tArtikel => tArtikel.UPC);
             }
-            return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, (long)artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.Barcode);
+            return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.Barcode);
         }
 
 

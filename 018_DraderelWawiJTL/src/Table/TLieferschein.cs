@@ -122,7 +122,7 @@ namespace Draderel.Wawi.JTL.Table
             // Copies the delivery note's ID and its note, date, flag and number fields. The order
             // and user references are not carried over.
             LieferscheinVersandInfo lvi = new LieferscheinVersandInfo();
-            ((WawiObject)lvi).WawiId = Id;
+            lvi.WawiId = Id;
             // WawiId is set through the WawiObject type, so the ID refers to this tLieferschein
             // row.
             lvi.Hinweis = Hinweis;

@@ -19,7 +19,7 @@ public sealed class TPk : WawiTable
     public TPk(TableObject tableObject) : base(typeof(Columns))
     {
         Name = tableObject.TableName;
-        Nummer = (long) (tableObject.Id + 1);
+        Nummer = tableObject.Id + 1;
         Changed = DateTime.Now;
     }
 

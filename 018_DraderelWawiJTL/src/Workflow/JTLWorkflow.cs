@@ -83,7 +83,7 @@ namespace Draderel.Wawi.JTL.Workflow
             {
                 // The argument order must match what the external call expects. Failures are only
                 // logged, so a failed workflow never stops order processing.
-                X86Caller.Call("Workflow", "JTL_WorkflowAuftrag", new object[] {assemblyPath, jtlAccess.Instance, jtlAccess.Database, jtlAccess.User, jtlAccess.Password, benutzerId, ((WawiObject)bestellung).WawiId, (int)eventId});
+                X86Caller.Call("Workflow", "JTL_WorkflowAuftrag", new object[] {assemblyPath, jtlAccess.Instance, jtlAccess.Database, jtlAccess.User, jtlAccess.Password, benutzerId, bestellung.WawiId, (int)eventId});
             }
             catch (Exception exception)
             {
