@@ -360,15 +360,15 @@ namespace Draderel.Wawi.JTL.NewTable
 		private void AddMinimumVariationsEigenschaften(DatabaseConnector unicorn, DatabaseConnector wawi, UShop shop, Common.Artikel artikel)
 		{
 			List<List<Eigenschaftswert>> eigenschaftWerte = new List<List<Eigenschaftswert>>();
-			List<TEigenschaft> list = wawi.Select<TEigenschaft>()
+			List<TEigenschaft> tEigenschaften = wawi.Select<TEigenschaft>()
 				.Where(TEigenschaft.Columns.Artikel, Id)
 				.Where(TEigenschaft.Columns.Aktiv, "Y")
 				.Execute();
-			if (list.Count <= 0)
+			if (tEigenschaften.Count <= 0)
 			{
 				return;
 			}
-			foreach (TEigenschaft tEigenschaft in list)
+			foreach (TEigenschaft tEigenschaft in tEigenschaften)
 			{
 				EigenschaftBase eigenschaftBase = tEigenschaft.Convert(wawi);
 				if (!(eigenschaftBase is WertEigenschaft))
@@ -376,15 +376,15 @@ namespace Draderel.Wawi.JTL.NewTable
 					continue;
 				}
 				List<Eigenschaftswert> eigenschaftswerte = new List<Eigenschaftswert>();
-				List<TEigenschaftwert> source = wawi.Select<TEigenschaftwert>()
+				List<TEigenschaftwert> tEigenschaftwerte = wawi.Select<TEigenschaftwert>()
 					.Where(TEigenschaftwert.Columns.Eigenschaft, eigenschaftBase.WawiId)
 					.Where(TEigenschaftwert.Columns.Aktiv, "Y")
 					.Execute();
-				if (source.Count <= 0)
+				if (tEigenschaftwerte.Count <= 0)
 				{
 					continue;
 				}
-				foreach (TEigenschaftwert tEigenschaftwert in source)
+				foreach (TEigenschaftwert tEigenschaftwert in tEigenschaftwerte)
 				{
 					Eigenschaftswert eigenschaftswert = tEigenschaftwert.ConvertWithImage(unicorn, wawi, shop, eigenschaftBase);
 					if (LagerVariation && !LagerKleinerNull)
