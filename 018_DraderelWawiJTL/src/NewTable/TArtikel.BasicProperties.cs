@@ -217,7 +217,7 @@ namespace Draderel.Wawi.JTL.NewTable
             {
                 // Prefers the delivery status text in the standard language. If no standard
                 // language is set, the first row for the status id is taken.
-                var tSpracheUsed = TSpracheUsed.GetStandardId(wawi);
+                var tSpracheUsed = TSpracheUsed.GetStandardRow(wawi);
                 if (tSpracheUsed != null)
                 {
                     tLieferStatus = wawi.Select<TLieferStatus>()

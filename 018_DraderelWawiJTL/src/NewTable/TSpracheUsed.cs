@@ -168,7 +168,7 @@ namespace Draderel.Wawi.JTL.NewTable
       return item == null ? null : item.Convert();
     }
 
-    public static TSpracheUsed GetStandardId(DatabaseConnector wawi)
+    public static TSpracheUsed GetStandardRow(DatabaseConnector wawi)
     {
       return wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
     }

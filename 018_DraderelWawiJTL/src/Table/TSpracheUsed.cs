@@ -111,7 +111,7 @@ namespace Draderel.Wawi.JTL.Table
 		/// <summary>
 		/// Same lookup as GetStandard but returns the raw row instead of a Sprache.
 		/// </summary>
-		public static TSpracheUsed GetStandardId(DatabaseConnector wawi)
+		public static TSpracheUsed GetStandardRow(DatabaseConnector wawi)
 		{
 			var tSpracheUsed = wawi.Select<TSpracheUsed>()
 				.Where(Columns.Standard, 1)
