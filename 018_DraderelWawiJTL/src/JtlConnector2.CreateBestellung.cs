@@ -33,10 +33,10 @@ namespace Draderel.Wawi.JTL
                 .Where(TKunde.Columns.EMail, bestellung.Kunde.Email)
                 .ExecuteFirst();
             // Settings are reloaded from the sync store for this shop, and from here on the method
-            // reads settings2 rather than the settings parameter.
-            var settings2 = SettingsConnector.LoadSettings(unicorn, Shop, false);
-            bool useMarketplaceOrderId = settings2.UseMarketplaceOrderId;
-            bool strategyDefault = settings2.UseMarketplaceOrderIdStrategy == ShopSettings.UseMarketplaceOrderIdStrategyEnum.AttachToInternal;
+            // reads shopSettings rather than the settings parameter.
+            var shopSettings = SettingsConnector.LoadSettings(unicorn, Shop, false);
+            bool useMarketplaceOrderId = shopSettings.UseMarketplaceOrderId;
+            bool strategyDefault = shopSettings.UseMarketplaceOrderIdStrategy == ShopSettings.UseMarketplaceOrderIdStrategyEnum.AttachToInternal;
             // The connector user is needed for the customer number and as a fallback for the
             // running order number, so it is fetched before either is used.
             var benutzer = TBenutzer.GetOrCreateUnicornBenutzer(wawi);
@@ -69,7 +69,7 @@ namespace Draderel.Wawi.JTL
                 // even when the configured group id is unset or its lookup throws.
                 var customerGroup = wawi.Select<TKundenGruppe>().Where(TKundenGruppe.Columns.Standard, 1).ExecuteFirst(); // Die Default Gruppe
 
-                var kundengruppeid = settings2.NeukundenKundengruppe;
+                var kundengruppeid = shopSettings.NeukundenKundengruppe;
                 // Only a positive configured id replaces the default; a failed lookup is logged
                 // and the default is kept.
                 if (kundengruppeid > 0)
@@ -91,17 +91,17 @@ namespace Draderel.Wawi.JTL
                 // The marketplace customer number is used only if it is present and the setting
                 // allows it; otherwise a new number is generated. Either value is then cut to 30
                 // characters.
-                var kundennr = bestellung.Kunde.Kundennummer != null && settings2.UseMarketplaceCustomerId ? bestellung.Kunde.Kundennummer : getKundenummer(wawi, benutzer);
+                var kundennr = bestellung.Kunde.Kundennummer != null && shopSettings.UseMarketplaceCustomerId ? bestellung.Kunde.Kundennummer : getKundenummer(wawi, benutzer);
                 kundennr = kundennr.Cut(30, Points.None);
 
                 //Debitorennr
                 Int32 debitorennr = 0;
-                if (settings2.DebitorActive)
+                if (shopSettings.DebitorActive)
                 {
                     // Method 0 assigns the next free debtor number: the highest existing one plus
                     // one. A result of 0 becomes 1, and the value is capped at 999999999 so it
                     // always fits into an Int32.
-                    if (settings2.DebitorMethod == 0)
+                    if (shopSettings.DebitorMethod == 0)
                     {
                         long maxDebitorennr = wawi.AggregateFunction<NewTable.TKunde>().Max(NewTable.TKunde.Columns.Debitorennr).ExecuteInt64() + 1;
                         if (maxDebitorennr == 0) maxDebitorennr = 1;
@@ -113,104 +113,104 @@ namespace Draderel.Wawi.JTL
                         // The collective account methods are mutually exclusive by value; each
                         // reads its number from settings and falls back to 0 when the text does
                         // not parse.
-                        if ((settings2.DebitorSammelkontenMethod == 0) && settings2.DebitorFestesSammelkonto.HasContent())
+                        if ((shopSettings.DebitorSammelkontenMethod == 0) && shopSettings.DebitorFestesSammelkonto.HasContent())
                         {
-                            debitorennr = settings2.DebitorFestesSammelkonto.CatchParseErrors(int.Parse, 0);
+                            debitorennr = shopSettings.DebitorFestesSammelkonto.CatchParseErrors(int.Parse, 0);
                         }
                         // Method 1 picks the collective account by the original marketplace
                         // payment method name; an unknown or empty name leaves the number at 0.
-                        if ((settings2.DebitorSammelkontenMethod == 1) && zahlungsartOriginal.HasContent() && settings2.DebitorSammelkontenZahlungsarten.ContainsKey(zahlungsartOriginal) && settings2.DebitorSammelkontenZahlungsarten[zahlungsartOriginal].HasContent())
+                        if ((shopSettings.DebitorSammelkontenMethod == 1) && zahlungsartOriginal.HasContent() && shopSettings.DebitorSammelkontenZahlungsarten.ContainsKey(zahlungsartOriginal) && shopSettings.DebitorSammelkontenZahlungsarten[zahlungsartOriginal].HasContent())
                         {
-                            debitorennr = settings2.DebitorSammelkontenZahlungsarten[zahlungsartOriginal].CatchParseErrors(int.Parse, 0);
+                            debitorennr = shopSettings.DebitorSammelkontenZahlungsarten[zahlungsartOriginal].CatchParseErrors(int.Parse, 0);
                         }
                         // Method 2 picks the collective account by the first letter of the
                         // trimmed, upper-cased last name; any character outside A to Z, such as a
                         // digit or an umlaut, uses the "Other" account. An unset account parses to
                         // 0.
-                        if ((settings2.DebitorSammelkontenMethod == 2) && bestellung.Kunde.Nachname.HasContent())
+                        if ((shopSettings.DebitorSammelkontenMethod == 2) && bestellung.Kunde.Nachname.HasContent())
                         {
                             switch (bestellung.Kunde.Nachname.Trim().ToUpper()[0])
                             {
                                 case 'A':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_A.HasContent()) ? settings2.DebitorSammelkontenNachname_A : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_A.HasContent()) ? shopSettings.DebitorSammelkontenNachname_A : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'B':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_B.HasContent()) ? settings2.DebitorSammelkontenNachname_B : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_B.HasContent()) ? shopSettings.DebitorSammelkontenNachname_B : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'C':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_C.HasContent()) ? settings2.DebitorSammelkontenNachname_C : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_C.HasContent()) ? shopSettings.DebitorSammelkontenNachname_C : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'D':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_D.HasContent()) ? settings2.DebitorSammelkontenNachname_D : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_D.HasContent()) ? shopSettings.DebitorSammelkontenNachname_D : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'E':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_E.HasContent()) ? settings2.DebitorSammelkontenNachname_E : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_E.HasContent()) ? shopSettings.DebitorSammelkontenNachname_E : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'F':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_F.HasContent()) ? settings2.DebitorSammelkontenNachname_F : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_F.HasContent()) ? shopSettings.DebitorSammelkontenNachname_F : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'G':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_G.HasContent()) ? settings2.DebitorSammelkontenNachname_G : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_G.HasContent()) ? shopSettings.DebitorSammelkontenNachname_G : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'H':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_H.HasContent()) ? settings2.DebitorSammelkontenNachname_H : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_H.HasContent()) ? shopSettings.DebitorSammelkontenNachname_H : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'I':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_I.HasContent()) ? settings2.DebitorSammelkontenNachname_I : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_I.HasContent()) ? shopSettings.DebitorSammelkontenNachname_I : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'J':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_J.HasContent()) ? settings2.DebitorSammelkontenNachname_J : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_J.HasContent()) ? shopSettings.DebitorSammelkontenNachname_J : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'K':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_K.HasContent()) ? settings2.DebitorSammelkontenNachname_K : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_K.HasContent()) ? shopSettings.DebitorSammelkontenNachname_K : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'L':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_L.HasContent()) ? settings2.DebitorSammelkontenNachname_L : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_L.HasContent()) ? shopSettings.DebitorSammelkontenNachname_L : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'M':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_M.HasContent()) ? settings2.DebitorSammelkontenNachname_M : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_M.HasContent()) ? shopSettings.DebitorSammelkontenNachname_M : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'N':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_N.HasContent()) ? settings2.DebitorSammelkontenNachname_N : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_N.HasContent()) ? shopSettings.DebitorSammelkontenNachname_N : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'O':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_O.HasContent()) ? settings2.DebitorSammelkontenNachname_O : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_O.HasContent()) ? shopSettings.DebitorSammelkontenNachname_O : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'P':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_P.HasContent()) ? settings2.DebitorSammelkontenNachname_P : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_P.HasContent()) ? shopSettings.DebitorSammelkontenNachname_P : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'Q':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_Q.HasContent()) ? settings2.DebitorSammelkontenNachname_Q : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_Q.HasContent()) ? shopSettings.DebitorSammelkontenNachname_Q : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'R':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_R.HasContent()) ? settings2.DebitorSammelkontenNachname_R : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_R.HasContent()) ? shopSettings.DebitorSammelkontenNachname_R : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'S':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_S.HasContent()) ? settings2.DebitorSammelkontenNachname_S : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_S.HasContent()) ? shopSettings.DebitorSammelkontenNachname_S : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'T':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_T.HasContent()) ? settings2.DebitorSammelkontenNachname_T : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_T.HasContent()) ? shopSettings.DebitorSammelkontenNachname_T : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'U':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_U.HasContent()) ? settings2.DebitorSammelkontenNachname_U : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_U.HasContent()) ? shopSettings.DebitorSammelkontenNachname_U : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'V':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_V.HasContent()) ? settings2.DebitorSammelkontenNachname_V : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_V.HasContent()) ? shopSettings.DebitorSammelkontenNachname_V : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'W':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_W.HasContent()) ? settings2.DebitorSammelkontenNachname_W : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_W.HasContent()) ? shopSettings.DebitorSammelkontenNachname_W : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'X':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_X.HasContent()) ? settings2.DebitorSammelkontenNachname_X : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_X.HasContent()) ? shopSettings.DebitorSammelkontenNachname_X : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'Y':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_Y.HasContent()) ? settings2.DebitorSammelkontenNachname_Y : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_Y.HasContent()) ? shopSettings.DebitorSammelkontenNachname_Y : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 case 'Z':
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_Z.HasContent()) ? settings2.DebitorSammelkontenNachname_Z : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_Z.HasContent()) ? shopSettings.DebitorSammelkontenNachname_Z : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
                                 default:
-                                    debitorennr = ((settings2.DebitorSammelkontenNachname_Other.HasContent()) ? settings2.DebitorSammelkontenNachname_Other : "000000000").CatchParseErrors(int.Parse, 0);
+                                    debitorennr = ((shopSettings.DebitorSammelkontenNachname_Other.HasContent()) ? shopSettings.DebitorSammelkontenNachname_Other : "000000000").CatchParseErrors(int.Parse, 0);
                                     break;
 
                             }
@@ -759,7 +759,7 @@ namespace Draderel.Wawi.JTL
             Log.Info("Created Bestellung Lieferadresse (" + bestellung.Lieferanschrift + ")");
 
             //Sprache
-            var sprache = settings2.Language ?? TSpracheUsed.GetStandard(wawi);
+            var sprache = shopSettings.Language ?? TSpracheUsed.GetStandard(wawi);
 
             // A configured language without a merchandise management id falls back to the standard
             // language.
@@ -825,7 +825,7 @@ namespace Draderel.Wawi.JTL
                     // The counter is looked up for the configured company first and then for
                     // company 0; if that query throws, the connector user's company is used
                     // instead.
-                    laufendeNummer = wawi.Select<TLaufendeNummern>().Where(TLaufendeNummern.Columns.Name, "Auftrag").Where(TLaufendeNummern.Columns.Firma, settings2.JtlAccess.Company).ExecuteFirst() ?? wawi.Select<TLaufendeNummern>().Where(TLaufendeNummern.Columns.Name, "Auftrag").Where(TLaufendeNummern.Columns.Firma, 0).ExecuteFirst();
+                    laufendeNummer = wawi.Select<TLaufendeNummern>().Where(TLaufendeNummern.Columns.Name, "Auftrag").Where(TLaufendeNummern.Columns.Firma, shopSettings.JtlAccess.Company).ExecuteFirst() ?? wawi.Select<TLaufendeNummern>().Where(TLaufendeNummern.Columns.Name, "Auftrag").Where(TLaufendeNummern.Columns.Firma, 0).ExecuteFirst();
                 }
                 catch
                 {
@@ -848,7 +848,7 @@ namespace Draderel.Wawi.JTL
             try
             {
                 // A company value that does not convert leaves the order on company 0.
-                firma = System.Convert.ToInt32(settings2.JtlAccess.Company);
+                firma = System.Convert.ToInt32(shopSettings.JtlAccess.Company);
             }
             catch { }
 
@@ -859,7 +859,7 @@ namespace Draderel.Wawi.JTL
             {
                 LoadArtikelWeights(wawi, artikel);
             }
-            var versandart = TVersandart.GetDefaultShipping(wawi, bestellung, settings2);
+            var versandart = TVersandart.GetDefaultShipping(wawi, bestellung, shopSettings);
             // Logistik
             if (versandart != null)
             {
@@ -871,14 +871,14 @@ namespace Draderel.Wawi.JTL
             {
                 // The colour from settings is ensured to exist as a colour row, first as stored
                 // and then in its converted form, because the order refers to the converted value.
-                var orderColor = wawi.Select<TBestellungColor>().Where(TBestellungColor.Columns.Color, settings2.OrderColor).ExecuteFirst();
+                var orderColor = wawi.Select<TBestellungColor>().Where(TBestellungColor.Columns.Color, shopSettings.OrderColor).ExecuteFirst();
                 if (orderColor == null)
                 {
                     try
                     {
                         orderColor = new TBestellungColor
                         {
-                            Color = settings2.OrderColor,
+                            Color = shopSettings.OrderColor,
                             Name = ""
                         };
                         wawi.Insert(orderColor);
@@ -894,11 +894,11 @@ namespace Draderel.Wawi.JTL
                 Log.Warning(exc);
             }
 
-            long farbe = settings2.OrderColor;
+            long farbe = shopSettings.OrderColor;
             // If the conversion fails the raw setting value is used unchanged.
             try
             {
-                farbe = ColorUtils.ToLong(System.Convert.ToInt32(settings2.OrderColor));
+                farbe = ColorUtils.ToLong(System.Convert.ToInt32(shopSettings.OrderColor));
             }
             catch { }
 
@@ -1237,7 +1237,7 @@ namespace Draderel.Wawi.JTL
             {
                 // Coupons are booked as negative positions at a fixed 19% rate, regardless of the
                 // article tax; a coupon coded "Rabatt" is labelled "Rabatt".
-                var coupon2 = new TBestellpos
+                var jtlCoupon = new TBestellpos
                 {
                     Artikel_kArtikel = 0,
                     Bestellung_kBestellung = tBestellung.Id,
@@ -1265,10 +1265,10 @@ namespace Draderel.Wawi.JTL
 
                 try
                 {
-                    wawi.Insert(coupon2);
+                    wawi.Insert(jtlCoupon);
                     ExceptionUtils.DoCatched(() =>
                     {
-                        rollupDic.Add("TBestellposCoupon", coupon2.Id);
+                        rollupDic.Add("TBestellposCoupon", jtlCoupon.Id);
 
                     }, false);
                 }
@@ -1467,12 +1467,12 @@ namespace Draderel.Wawi.JTL
             {
                 // Re-reads the saved order and resets the completely-delivered flag if it came
                 // back set, since the order was inserted with it false.
-                var bestellung1 = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellung.WawiId).ExecuteFirst();
-                if (bestellung1 != null && bestellung1.KomplettAusgeliefert)
+                var savedBestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellung.WawiId).ExecuteFirst();
+                if (savedBestellung != null && savedBestellung.KomplettAusgeliefert)
                 {
                     Log.Info("Fix Komplett ausgeliefert");
-                    bestellung1.KomplettAusgeliefert = false;
-                    wawi.Update(bestellung1).Execute();
+                    savedBestellung.KomplettAusgeliefert = false;
+                    wawi.Update(savedBestellung).Execute();
                 }
             }
             catch (Exception exc)
