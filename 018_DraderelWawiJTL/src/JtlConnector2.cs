@@ -10,7 +10,6 @@ namespace Draderel.Wawi.JTL
     using Draderel.Common.Logging;
     using Draderel.Common.Settings;
 
-    using Welt = Draderel.Wawi.JTL.NewTable;
     using Draderel.Common.Interface;
     using Draderel.Common.Utils;
     using Draderel.Utils;
@@ -25,8 +24,8 @@ namespace Draderel.Wawi.JTL
         {
             bool exists = false;
             ExceptionUtils.DoCatched(delegate {
-                exists = wawi.Select<Welt.TKategorie>().
-                Where(Welt.TKategorie.Columns.ID, kategorie.WawiKatId).ExecuteFirst() != null;
+                exists = wawi.Select<NewTable.TKategorie>().
+                Where(NewTable.TKategorie.Columns.ID, kategorie.WawiKatId).ExecuteFirst() != null;
             });
             return exists;
         }
