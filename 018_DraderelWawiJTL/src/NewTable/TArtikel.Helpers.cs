@@ -469,8 +469,8 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// <param name="ean">Ean.</param>
 		private static int BuildEan8Checksum(string ean)
 		{
-			string valueGemixedWithChars = ExtractNumbers(ean);
-			if(valueGemixedWithChars.Length != 7)
+			string digits = ExtractNumbers(ean);
+			if(digits.Length != 7)
 			{
 				// 99 is out of the 0..9 range of a check digit, so callers comparing it with a
 				// digit always get false.
@@ -481,7 +481,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			{
 				// Weights run 3,1,3,... from the left for an odd-length body. Example: 9638507
 				// gives 27+6+9+8+15+0+21 = 86, so the check digit is (10 - 6) % 10 = 4.
-				sum = sum + (i%2 == 0 ? 3 : 1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
+				sum = sum + (i%2 == 0 ? 3 : 1) * (int)Char.GetNumericValue(digits[i]);
 			}
 			// The outer % 10 turns a remainder of 0 into check digit 0 instead of 10.
 			sum = (10 - sum % 10) % 10;
@@ -496,15 +496,15 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// <param name="upc">Upc.</param>
 		private static int BuildUpc12Checksum(string upc)
 		{
-			string valueGemixedWithChars = ExtractNumbers(upc);
-			if(valueGemixedWithChars.Length != 11)
+			string digits = ExtractNumbers(upc);
+			if(digits.Length != 11)
 			{
 				return 99;
 			}
 			int sum = 0;
 			for(int i = 0; i < 11; i++)
 			{
-				sum = sum + (i%2 == 0 ? 3 : 1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
+				sum = sum + (i%2 == 0 ? 3 : 1) * (int)Char.GetNumericValue(digits[i]);
 			}
 			sum = (10 - sum % 10) % 10;
 
@@ -518,8 +518,8 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// <param name="ean">Ean.</param>
 		private static int BuildEan13Checksum(string ean)
 		{
-			string valueGemixedWithChars = ExtractNumbers(ean);
-			if(valueGemixedWithChars.Length != 12)
+			string digits = ExtractNumbers(ean);
+			if(digits.Length != 12)
 			{
 				return 99;
 			}
@@ -529,7 +529,7 @@ namespace Draderel.Wawi.JTL.NewTable
 				// Weights run 1,3,1,... here because a 12-digit body has even length; the
 				// rightmost body digit still gets weight 3, as in the 7-, 11- and 13-digit
 				// builders.
-				sum = sum + (i%2*2 + 1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
+				sum = sum + (i%2*2 + 1) * (int)Char.GetNumericValue(digits[i]);
 			}
 			sum = (10 - sum % 10) % 10;
 
@@ -543,8 +543,8 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// <param name="ean">Ean.</param>
 		private static int BuildEan14Checksum(string ean)
 		{
-			string valueGemixedWithChars = ExtractNumbers(ean);
-			if(valueGemixedWithChars.Length != 13)
+			string digits = ExtractNumbers(ean);
+			if(digits.Length != 13)
 			{
 				return 99;
 			}
@@ -552,7 +552,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			for(int i = 0; i < 13; i++)
 			{
 				// A 13-digit body has odd length, so weights start at 3 like EAN-8 and UPC-12.
-				sum = sum + (i%2 == 0 ? 3 : 1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
+				sum = sum + (i%2 == 0 ? 3 : 1) * (int)Char.GetNumericValue(digits[i]);
 			}
 			sum = (10 - sum % 10) % 10;
 
@@ -572,20 +572,20 @@ namespace Draderel.Wawi.JTL.NewTable
 			{
 				return false;
 			}
-			string valueGemixedWithChars = ExtractNumbers(ean);
-			switch(valueGemixedWithChars.Length)
+			string digits = ExtractNumbers(ean);
+			switch(digits.Length)
 			{
 				case 8:
 					// The 8-digit value is cut to its first 7 digits and the computed check digit
 					// is compared with the eighth; a length mismatch yields 99, which never equals
 					// a single digit, so it reads as invalid.
-					return (BuildEan8Checksum(valueGemixedWithChars.Substring(0,7)) == Char.GetNumericValue(valueGemixedWithChars[7]));
+					return (BuildEan8Checksum(digits.Substring(0,7)) == Char.GetNumericValue(digits[7]));
 				case 12:
-					return (BuildUpc12Checksum(valueGemixedWithChars.Substring(0,11)) == Char.GetNumericValue(valueGemixedWithChars[11]));
+					return (BuildUpc12Checksum(digits.Substring(0,11)) == Char.GetNumericValue(digits[11]));
 				case 13:
-					return (BuildEan13Checksum(valueGemixedWithChars.Substring(0,12)) == Char.GetNumericValue(valueGemixedWithChars[12]));
+					return (BuildEan13Checksum(digits.Substring(0,12)) == Char.GetNumericValue(digits[12]));
 				case 14:
-					return (BuildEan14Checksum(valueGemixedWithChars.Substring(0,13)) == Char.GetNumericValue(valueGemixedWithChars[13]));
+					return (BuildEan14Checksum(digits.Substring(0,13)) == Char.GetNumericValue(digits[13]));
 				// Any digit count other than 8, 12, 13 or 14 is not a recognised barcode length.
 				default: return false;					
 			}
@@ -598,8 +598,8 @@ namespace Draderel.Wawi.JTL.NewTable
 		/// <param name="isbn">Isbn.</param>
 		private static string BuildIsbn13Checksum(string isbn)
 		{
-			string valueGemixedWithChars = ExtractNumbers(isbn).ToUpper();
-			if(valueGemixedWithChars.Length != 12)
+			string digits = ExtractNumbers(isbn).ToUpper();
+			if(digits.Length != 12)
 			{
 				// An empty string, rather than a digit, signals that the input did not contain
 				// exactly 12 digits.
@@ -608,7 +608,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			int sum = 0;
 			for(int i = 0; i < 12; i++)
 			{
-				sum = sum + (i%2*2 + 1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
+				sum = sum + (i%2*2 + 1) * (int)Char.GetNumericValue(digits[i]);
 			}
 
 			string sumstr = sum.ToString();
@@ -635,8 +635,8 @@ namespace Draderel.Wawi.JTL.NewTable
 		{
 			// X is kept so a trailing check character survives extraction, but only 9 positions
 			// are weighted here.
-			string valueGemixedWithChars = ExtractNumbersAndX(isbn).ToUpper();
-			if(valueGemixedWithChars.Length != 9)
+			string digits = ExtractNumbersAndX(isbn).ToUpper();
+			if(digits.Length != 9)
 			{
 				return string.Empty;
 			}
@@ -645,7 +645,7 @@ namespace Draderel.Wawi.JTL.NewTable
 			{
 				// Weights 1..9 by position; the check value is sum % 11, where 10 is written as
 				// "X". Example: 030640615 gives 0+6+0+24+20+0+42+8+45 = 145, and 145 % 11 = 2.
-				sum = sum + (i+1) * (int)Char.GetNumericValue(valueGemixedWithChars[i]);
+				sum = sum + (i+1) * (int)Char.GetNumericValue(digits[i]);
 			}
 
 			int checksum = sum % 11;
