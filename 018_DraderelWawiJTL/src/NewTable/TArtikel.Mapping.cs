@@ -58,17 +58,17 @@ namespace Draderel.Wawi.JTL.NewTable
                             // one by one with the property value names; a note made only of
                             // separators gives no tokens and leaves the article unchanged.
                             char[] delimiterChars = { ',', ';', '-', ' ', ':', '=' };
-                            var arr = artikel.Hinweis.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                            if (arr.Length == 0)
+                            var tokens = artikel.Hinweis.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
+                            if (tokens.Length == 0)
                             {
                                 return;
                             }
 
-                            Dictionary<TArtikel, float> value = new Dictionary<TArtikel, float>();
-                            foreach (var a in artikels)
+                            Dictionary<TArtikel, float> scores = new Dictionary<TArtikel, float>();
+                            foreach (var candidate in artikels)
                             {
                                 float specialMatch = 0;
-                                var eigenschaftWerte = wawi.Select<TEigenschaftKombiWert>().Where(TEigenschaftKombiWert.Columns.EigenschaftKombi, a.EigenschaftKombi).Execute();
+                                var eigenschaftWerte = wawi.Select<TEigenschaftKombiWert>().Where(TEigenschaftKombiWert.Columns.EigenschaftKombi, candidate.EigenschaftKombi).Execute();
                                 if (eigenschaftWerte != null)
                                 {
                                     int countSpecialMatch = 0;
@@ -84,12 +84,12 @@ namespace Draderel.Wawi.JTL.NewTable
                                                 continue;
                                             }
 
-                                            foreach (var s in arr)
+                                            foreach (var token in tokens)
                                             {
                                                 float correlation = (new MyStringComparer()
                                                 {
                                                     IgnoreCase = true
-                                                }).IsEqual(s, definition.Name);
+                                                }).IsEqual(token, definition.Name);
 
                                                 specialMatch += correlation;
                                                 if (MathUtils.IsApproximatelyEqual(correlation, 1.0, 0.0001))
@@ -104,9 +104,9 @@ namespace Draderel.Wawi.JTL.NewTable
                                     // matched some property value exactly (correlation of about
                                     // 1.0). Example: a note "Red, XL" gives the tokens "Red" and
                                     // "XL", so two exact matches are needed.
-                                    if (countSpecialMatch == arr.Length)
+                                    if (countSpecialMatch == tokens.Length)
                                     {
-                                        artikel.WawiId = a.Id;
+                                        artikel.WawiId = candidate.Id;
                                         LoadMapping(wawi, shop, artikel, shopSettings, false);
                                         return;
                                     }
@@ -114,15 +114,15 @@ namespace Draderel.Wawi.JTL.NewTable
 
                                 // A candidate whose property values could not be loaded is still
                                 // added, with a score of 0.
-                                value.Add(a, specialMatch);
+                                scores.Add(candidate, specialMatch);
                             }
 
-                            if (value.Count > 0)
+                            if (scores.Count > 0)
                             {
                                 // With only one candidate left it is taken even if its score is 0.
-                                if (value.Count == 1)
+                                if (scores.Count == 1)
                                 {
-                                    artikel.WawiId = value.First().Key.Id;
+                                    artikel.WawiId = scores.First().Key.Id;
                                     LoadMapping(wawi, shop, artikel, shopSettings, false);
                                     return;
                                 }
@@ -131,7 +131,7 @@ namespace Draderel.Wawi.JTL.NewTable
                                 // but only if that sum reaches 0.7; below that the article keeps
                                 // the id it had. The sum adds up over all tokens and property
                                 // values, so it can exceed 1.
-                                var result = value.OrderByDescending(i => i.Value);
+                                var result = scores.OrderByDescending(i => i.Value);
                                 if (result.First().Value >= 0.7)
                                 {
                                     artikel.WawiId = result.First().Key.Id;
