@@ -10,7 +10,6 @@ using Draderel.Common.Settings;
 using Draderel.Utils;
 using Draderel.Wawi.JTL.NewTable;
 using Draderel.Wawi.JTL.Views;
-using TCategorie = Draderel.Common.Interface.Kategorie;
 
 namespace Draderel.Wawi.JTL
 {
@@ -87,10 +86,10 @@ namespace Draderel.Wawi.JTL
             long shopInsteadOfTrigger = -1;
             try
             {
-                ShopSettings shop1 = SettingsConnector.LoadSettings(unicorn, Shop);
-                if (shop1 != null && shop1.ShopInsteadOfTrigger >= 0)
+                ShopSettings shopSettings = SettingsConnector.LoadSettings(unicorn, Shop);
+                if (shopSettings != null && shopSettings.ShopInsteadOfTrigger >= 0)
                 {
-                    shopInsteadOfTrigger = shop1.ShopInsteadOfTrigger;
+                    shopInsteadOfTrigger = shopSettings.ShopInsteadOfTrigger;
                 }
             }
             catch (Exception ex)
@@ -100,7 +99,7 @@ namespace Draderel.Wawi.JTL
 
             // Keyset paging returns up to maxCount active parent articles (VaterArtikel = 0) whose
             // ID is above the last page's MaximumId. Variants are not read here.
-            SelectAction<VStandardArtikel> query2 = wawi.Select<VStandardArtikel>()
+            SelectAction<VStandardArtikel> artikelQuery = wawi.Select<VStandardArtikel>()
                                                         .Select(maxCount)
                                                         .Where(VStandardArtikel.Columns.Artikel, ">", paging.MaximumId)
                                                         .Where(VStandardArtikel.Columns.Aktiv, 'Y')
@@ -109,7 +108,7 @@ namespace Draderel.Wawi.JTL
             {
                 // The opening "AND (" and the raw "is null)" form one bracketed OR, so articles
                 // without a release date pass as well as those already released.
-                query2.Where("AND (", VStandardArtikel.Columns.Erscheinungsdatum, "<=", DateTime.Now)
+                artikelQuery.Where("AND (", VStandardArtikel.Columns.Erscheinungsdatum, "<=", DateTime.Now)
                       .WhereRaw("OR", VStandardArtikel.Columns.Erscheinungsdatum, "is null)");
             }
 
@@ -118,7 +117,7 @@ namespace Draderel.Wawi.JTL
                 // This keeps only IDs with ID % Modulo = Id. For example, Modulo 4 and Id 1 keep
                 // articles 1, 5, 9 and so on, so several workers can split the articles between
                 // them.
-                query2.Where(VStandardArtikel.Columns.Artikel, $"% {split.Modulo} =", split.Id);
+                artikelQuery.Where(VStandardArtikel.Columns.Artikel, $"% {split.Modulo} =", split.Id);
             }
 
             if (TextUtils.HasContent(query) && !query.Equals("$#_DRADEREL_PLACEHOLDER_4_ERROR_ARTICLES_#$"))
@@ -127,7 +126,7 @@ namespace Draderel.Wawi.JTL
                 // The name and article-number matches are bracketed so the OR cannot escape the
                 // earlier filters. The parent-article condition is repeated after the closing
                 // bracket.
-                query2.Where("AND (", VStandardArtikel.Columns.Name, "LIKE", likePattern)
+                artikelQuery.Where("AND (", VStandardArtikel.Columns.Name, "LIKE", likePattern)
                       .Where("OR", VStandardArtikel.Columns.ArtNr, "LIKE", likePattern)
                       .WhereRaw(") AND", VStandardArtikel.Columns.VaterArtikel, "= 0");
             }
@@ -136,7 +135,7 @@ namespace Draderel.Wawi.JTL
             {
                 try
                 {
-                    query2.WhereRaw("AND", VStandardArtikel.Columns.Artikel, $"IN (SELECT kArtikel from tArtikelShop where kShop = {shopInsteadOfTrigger})");
+                    artikelQuery.WhereRaw("AND", VStandardArtikel.Columns.Artikel, $"IN (SELECT kArtikel from tArtikelShop where kShop = {shopInsteadOfTrigger})");
                 }
                 catch (Exception ex)
                 {
@@ -153,7 +152,7 @@ namespace Draderel.Wawi.JTL
                 {
                     // Any failure here is logged and ends the page early. Articles already
                     // gathered are still handed to GetNext.
-                    List<VStandardArtikel> results = query2.OrderBy(VStandardArtikel.Columns.Artikel).Execute();
+                    List<VStandardArtikel> results = artikelQuery.OrderBy(VStandardArtikel.Columns.Artikel).Execute();
                     if (results != null && results.Count > 0)
                     {
                         List<TArtikel> tartikelList = new List<TArtikel>();
@@ -322,7 +321,7 @@ namespace Draderel.Wawi.JTL
                        .ExecuteInt64();
         }
 
-        public virtual long GetChildrenCount(DatabaseConnector wawi, TCategorie parentKategorie)
+        public virtual long GetChildrenCount(DatabaseConnector wawi, Kategorie parentKategorie)
         {
             return wawi.AggregateFunction<VKategorieStruktur>(0)
                        .Count(VKategorieStruktur.Columns.ID)
@@ -335,11 +334,11 @@ namespace Draderel.Wawi.JTL
         /// This loads only the direct active children of parentKategorie, ordered by UnicornSort.
         /// Because recursive is false, parents are neither loaded nor linked.
         /// </summary>
-        public virtual List<TCategorie> GetChildrenKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, TCategorie parentKategorie, Action<long> onProcessed, ShopSettings shopSettings)
+        public virtual List<Kategorie> GetChildrenKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, Kategorie parentKategorie, Action<long> onProcessed, ShopSettings shopSettings)
         {
-            List<TCategorie> kategorieList = new List<TCategorie>();
+            List<Kategorie> kategorieList = new List<Kategorie>();
             Log.Info("Start loading categories from wawi db for shop {0}", Shop.Name);
-            List<TCategorie> kategorien = kategorieList;
+            List<Kategorie> kategorien = kategorieList;
 
             List<TKategorie> tKategorienList = new List<TKategorie>();
 
@@ -397,11 +396,11 @@ namespace Draderel.Wawi.JTL
             return kategorieList;
         }
 
-        public virtual List<TCategorie> GetKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, Action<long> onProcessed, ShopSettings shopSettings)
+        public virtual List<Kategorie> GetKategorien(DatabaseConnector wawi, DatabaseConnector unicorn, Action<long> onProcessed, ShopSettings shopSettings)
         {
-            List<TCategorie> kategorieList = new List<TCategorie>();
+            List<Kategorie> kategorieList = new List<Kategorie>();
             Log.Info("Start loading categories from wawi db for shop {0}", Shop.Name);
-            List<TCategorie> kategorien = kategorieList;
+            List<Kategorie> kategorien = kategorieList;
 
             List<TKategorie> tKategorienList = new List<TKategorie>();
 
@@ -453,7 +452,7 @@ namespace Draderel.Wawi.JTL
         /// <summary>
         /// Only active categories count as existing. The attribute check below has no Aktiv filter.
         /// </summary>
-        public virtual bool Exists(DatabaseConnector wawi, DatabaseConnector unicorn, TCategorie kategorie)
+        public virtual bool Exists(DatabaseConnector wawi, DatabaseConnector unicorn, Kategorie kategorie)
         {
             return wawi.Select<TKategorie>()
                        .Where(TKategorie.Columns.Aktiv, 'Y')
@@ -475,7 +474,7 @@ namespace Draderel.Wawi.JTL
                                   TKategorie tKategorie,
                                   Dictionary<long, TKategorie> tKategorien,
                                   Dictionary<long, Kategorie> kategorien,
-                                  List<TCategorie> kategorieList,
+                                  List<Kategorie> kategorieList,
                                   UShop shop,
                                   bool recursive,
                                   ShopSettings shopSettings)
@@ -522,9 +521,9 @@ namespace Draderel.Wawi.JTL
                                        TKategorie tKategorie,
                                        Dictionary<long, TKategorie> tKategorien,
                                        Dictionary<long, Kategorie> kategorien,
-                                       List<TCategorie> kategorieList,
+                                       List<Kategorie> kategorieList,
                                        UShop shop,
-                                       TCategorie kategorie,
+                                       Kategorie kategorie,
                                        ShopSettings shopSettings)
         {
             long oberKategorieId = tKategorie.OberKategorie;

@@ -29,7 +29,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[1] = (object) value;
+        this[1] = value;
       }
     }
 
@@ -41,7 +41,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[2] = (object) value;
+        this[2] = value;
       }
     }
 
@@ -53,7 +53,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[3] = (object) value;
+        this[3] = value;
       }
     }
 
@@ -69,7 +69,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[4] = (object) value;
+        this[4] = value;
       }
     }
 
@@ -81,7 +81,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[5] = (object) value;
+        this[5] = value;
       }
     }
 
@@ -93,7 +93,7 @@ namespace Draderel.Wawi.JTL.NewTable
       }
       set
       {
-        this[6] = (object) value;
+        this[6] = value;
       }
     }
 
@@ -155,7 +155,7 @@ namespace Draderel.Wawi.JTL.NewTable
     public static Draderel.Common.Interface.Sprache FindByIso(DatabaseConnector wawi, Draderel.Common.Interface.Sprache sprache)
     {
       var item = wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.ISO, sprache.Iso).ExecuteFirst();
-      return item == null ? (Draderel.Common.Interface.Sprache) null : item.Convert(sprache);
+      return item == null ? null : item.Convert(sprache);
     }
 
     /// <summary>
@@ -165,13 +165,12 @@ namespace Draderel.Wawi.JTL.NewTable
     public static Draderel.Common.Interface.Sprache GetStandard(DatabaseConnector wawi)
     {
       var item = wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
-      return item == null ? (Draderel.Common.Interface.Sprache) null : item.Convert();
+      return item == null ? null : item.Convert();
     }
 
-    public static TSpracheUsed GetStandardId(DatabaseConnector wawi)
+    public static TSpracheUsed GetStandardRow(DatabaseConnector wawi)
     {
-      var item = wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
-      return item == null ? (TSpracheUsed) null : item;
+      return wawi.Select<TSpracheUsed>().Where(TSpracheUsed.Columns.Standard, 1).ExecuteFirst();
     }
 
     /// <summary>
@@ -198,7 +197,7 @@ namespace Draderel.Wawi.JTL.NewTable
             Kultur = tsprachen.Kultur,
             ISO2 = tsprachen.ISO2
           };
-          wawi.Insert((TableObject) tspracheUsed);
+          wawi.Insert(tspracheUsed);
           return tspracheUsed;
         }
       }
@@ -206,7 +205,7 @@ namespace Draderel.Wawi.JTL.NewTable
       {
         Log.Warning(ex, (string) null);
       }
-      return (TSpracheUsed) null;
+      return null;
     }
 
     /// <summary>

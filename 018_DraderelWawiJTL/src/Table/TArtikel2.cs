@@ -684,10 +684,10 @@ namespace Draderel.Wawi.JTL.Table
             {
                 // When the shop uses UPC instead of EAN, the UPC getter is read. That getter
                 // itself falls back to the validated barcode.
-                return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, (long)artikel.WawiId).ExecuteFirst())
+                return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, artikel.WawiId).ExecuteFirst())
                     .Map(tArtikel => tArtikel.UPC);
             }
-            return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, (long)artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.Barcode);
+            return Option<TArtikel2>.Create(wawi.Select<TArtikel2>().Where(Columns.ID, artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.Barcode);
         }
 
 
@@ -769,8 +769,8 @@ namespace Draderel.Wawi.JTL.Table
             TKategorie2.AddKategorien(wawi, unicorn, artikel, shop);
             TPreise.SetPreis(wawi, unicorn, shop, artikel);
             if ((artikelFilter == null) ||
-                (artikelFilter.Any(filter => filter.Type == 5) ||
-                 artikelFilter.Any(filter => filter.Type == 14)))
+                (artikelFilter.Any(filter => filter.Type == FilterArtikel.WawiShop) ||
+                 artikelFilter.Any(filter => filter.Type == FilterArtikel.WawiShopInvert)))
             {
                 artikel.Shops = TArtikelShop.GetShops(wawi, artikel);
             }
@@ -816,7 +816,7 @@ namespace Draderel.Wawi.JTL.Table
             }
             if (artikelFilter != null)
             {
-                if (artikelFilter.Any(filter => filter.Type == 8))
+                if (artikelFilter.Any(filter => filter.Type == FilterArtikel.Dropshipping))
                 {
                     if (artikel.StockPolicy)
                     {
@@ -853,7 +853,7 @@ namespace Draderel.Wawi.JTL.Table
             }
             if (artikelFilter != null)
             {
-                if (artikelFilter.Any(filter => filter.Type == 13))
+                if (artikelFilter.Any(filter => filter.Type == FilterArtikel.Lager))
                 {
                     var wawiWarenLagerPlatzArtikels = wawi.Select<TWarenLagerPlatzArtikel>().Where(TWarenLagerPlatzArtikel.Columns.Artikel, artikel.WawiId)
                                                           .Execute();
@@ -1098,7 +1098,7 @@ namespace Draderel.Wawi.JTL.Table
             AddBasicProperties(wawi, unicorn, shop, artikel, supportedLanguages, supportedFeatures, artikelFilter);
             if (artikelFilter != null)
             {
-                if (artikelFilter.Any(filter => filter.Type == 2))
+                if (artikelFilter.Any(filter => filter.Type == FilterArtikel.Customer))
                 {
                     TKundenGruppe.AddKundenGruppen(wawi, artikel);
                 }
@@ -1300,8 +1300,8 @@ namespace Draderel.Wawi.JTL.Table
             // With no filter list, as when called from CreateChangeArtikel, shop assignments are
             // always loaded. With a list they are loaded only when filter type 5 or 14 is present.
             if ((filterArtikelList == null) ||
-                (filterArtikelList.Any(filter => filter.Type == 5) ||
-                filterArtikelList.Any(filter => filter.Type == 14)))                
+                (filterArtikelList.Any(filter => filter.Type == FilterArtikel.WawiShop) ||
+                filterArtikelList.Any(filter => filter.Type == FilterArtikel.WawiShopInvert)))                
             {
                 artikel.Shops = TArtikelShop.GetShops(wawi, artikel);
             }
@@ -1404,7 +1404,7 @@ namespace Draderel.Wawi.JTL.Table
             lagerLieferant = null;
             if (filterArtikelList != null)
             {
-                if (filterArtikelList.Any(filter => filter.Type == 8))
+                if (filterArtikelList.Any(filter => filter.Type == FilterArtikel.Dropshipping))
                 {
                     // With stock management, only a dropshipping supplier that has stock counts.
                     // Without it, any dropshipping supplier does.
@@ -1445,7 +1445,7 @@ namespace Draderel.Wawi.JTL.Table
             }
             if (filterArtikelList != null)
             {
-                if (filterArtikelList.Any(filter => filter.Type == 13))
+                if (filterArtikelList.Any(filter => filter.Type == FilterArtikel.Lager))
                 {
                     var wawiWarenLagerPlatzArtikels = wawi.Select<TWarenLagerPlatzArtikel>().Where(TWarenLagerPlatzArtikel.Columns.Artikel, artikel.WawiId).Execute();
                     if (wawiWarenLagerPlatzArtikels != null)
@@ -1639,14 +1639,14 @@ namespace Draderel.Wawi.JTL.Table
             // possible configurable article.
             if (wawi.Select<TEigenschaft>().Where(TEigenschaft.Columns.Artikel, Id).ExecuteFirst() != null)
             {
-                var p = wawi.Select<TArtikel2>().Where(TArtikel2.Columns.ID, vako.WawiId)
+                var tArtikelKind = wawi.Select<TArtikel2>().Where(TArtikel2.Columns.ID, vako.WawiId)
                     .ExecuteFirst();
-                if (p != null)
+                if (tArtikelKind != null)
                 {
                     // The old properties are cleared because UpdateVako only adds properties whose
                     // names are still missing.
                     vako.Eigenschaften.Clear();
-                    UpdateVako(wawi, unicorn, shop, supportedLanguages, knownArtikel, artikel, vako, p, supportedFeatures);
+                    UpdateVako(wawi, unicorn, shop, supportedLanguages, knownArtikel, artikel, vako, tArtikelKind, supportedFeatures);
                 }
                 else
                 {
@@ -1667,11 +1667,11 @@ namespace Draderel.Wawi.JTL.Table
             {
                 if (item.Wert != null)
                 {
-                    var v = wawi.Select<TEigenschaft>().Where(TEigenschaft.Columns.ID, item.WawiId)
+                    var tEigenschaft = wawi.Select<TEigenschaft>().Where(TEigenschaft.Columns.ID, item.WawiId)
                                 .ExecuteFirst();
-                    if (v != null)
+                    if (tEigenschaft != null)
                     {
-                        var basic = v.Convert();
+                        var basic = tEigenschaft.Convert();
                         var we = basic as WertEigenschaft;
                         if (we != null)
                         {
@@ -2522,8 +2522,8 @@ namespace Draderel.Wawi.JTL.Table
             var sumstr = sum.ToString();
             // Only the last decimal digit of the sum is used. That gives the same result as sum %
             // 10: a sum of 93 gives 10 - 3 = 7.
-            var sumFirstNumber = (int)Char.GetNumericValue(sumstr[sumstr.Length - 1]);
-            var remainder = 10 - sumFirstNumber;
+            var lastDigit = (int)Char.GetNumericValue(sumstr[sumstr.Length - 1]);
+            var remainder = 10 - lastDigit;
             if (remainder != 10)
             {
                 // A last digit of 0 would give 10, so that case returns "0" instead.

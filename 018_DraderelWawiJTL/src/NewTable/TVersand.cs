@@ -240,7 +240,7 @@ namespace Draderel.Wawi.JTL.NewTable
     /// </summary>
     private static LieferscheinVersandInfo GetLieferscheinVersandInfo(DatabaseConnector wawi, DatabaseConnector unicorn, UShop shop, TVersand tVersand, Dictionary<long, LieferscheinVersandInfo> lieferscheinVersandInfos, Land steuerRelevantesLand)
     {
-      LieferscheinVersandInfo lieferscheinVersandInfo = lieferscheinVersandInfos.Get((long)tVersand.Lieferschein);
+      LieferscheinVersandInfo lieferscheinVersandInfo = lieferscheinVersandInfos.Get(tVersand.Lieferschein);
 
       if (lieferscheinVersandInfo != null)
         return lieferscheinVersandInfo;
@@ -489,10 +489,10 @@ namespace Draderel.Wawi.JTL.NewTable
 
             if (!versandInfo.Versanddienstleister.HasContent())
             {
-              var test = new VersandInfo() { Versanddienstleister = versandart.Name };
+              var versandartInfo = new VersandInfo() { Versanddienstleister = versandart.Name };
               // Maps the method name to the VersandDienstleister enum; its ToString result is
               // taken as the carrier even when the mapping finds nothing specific.
-              VersandDienstleister versandDienstleister = test.TryMapVersandDienstleister();
+              VersandDienstleister versandDienstleister = versandartInfo.TryMapVersandDienstleister();
               versandInfo.Versanddienstleister = versandDienstleister.ToString();
             }
           }

@@ -42,7 +42,7 @@ namespace Draderel.Wawi.JTL
 {
 	public partial class JtlConnector
 	{
-        private void CreateBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, TZahlungsart tZahlungsart, string licence, string haendlerPlz, Land haendlerLand, UShop shop, string zahlungsartOriginal, ShopSettings settings, Sprache sprache, Action<Bestellung> onSucces, Action<List<ItemError>> onError)
+        private void CreateBestellung(DatabaseConnector wawi, DatabaseConnector unicorn, Bestellung bestellung, TZahlungsart tZahlungsart, string licence, string haendlerPlz, Land haendlerLand, UShop shop, string zahlungsartOriginal, ShopSettings settings, Sprache sprache, Action<Bestellung> onSuccess, Action<List<ItemError>> onError)
         {
             var rollupDic = new Dictionary<string, long>();
 
@@ -905,14 +905,14 @@ namespace Draderel.Wawi.JTL
             // priority in the order below.
             if (bestellung.ZahlungszielTage <= 0 && bestellung.Zahlungsart != Zahlungsart.Unknown)
             {
-                var zza = (settings.ZahlungsartEinstellungen ?? new List<ZahlungsartEinstellung>());
-                foreach (var z in zza)
+                var zahlungsartEinstellungen = (settings.ZahlungsartEinstellungen ?? new List<ZahlungsartEinstellung>());
+                foreach (var einstellung in zahlungsartEinstellungen)
                 {
                     try
                     {
-                        if (z.Zahlungsart == bestellung.Zahlungsart)
+                        if (einstellung.Zahlungsart == bestellung.Zahlungsart)
                         {
-                            bestellung.ZahlungszielTage = z.Zahlungsziel;
+                            bestellung.ZahlungszielTage = einstellung.Zahlungsziel;
                             break;
                         }
                     }
@@ -1346,7 +1346,7 @@ namespace Draderel.Wawi.JTL
                 {
                     Artikel_kArtikel = 0,
                     Bestellung_kBestellung = (int)jtlBestellung.Id,
-                    VKPreis = (decimal)(-(float)(float)coupon.Rabatt),
+                    VKPreis = (decimal)(-(float)coupon.Rabatt),
                     MwSt = (mostFrequent ?? Steuer.MwSt19).Satz,
                     Anzahl = 1.0m,
                     String = couponText,
@@ -1722,7 +1722,7 @@ namespace Draderel.Wawi.JTL
 
             // Success is reported only at the very end. Every failure path above returns after
             // `onError` instead.
-            onSucces(bestellung);
+            onSuccess(bestellung);
         }
     }
 }
