@@ -100,7 +100,7 @@ namespace Draderel.Scheduler.Tasks
                                     // article is rescheduled for it. Quick-only runs skip this,
                                     // because rescheduling everything is not a quick change.
                                     if (!OnlyQuickChanges && UArtikel.GetCountAll(unicorn, shop) == 0)
-                                        TArtikelShop.ReSheduleShopAllArtikel(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger));
+                                        TArtikelShop.RescheduleShopAllArtikel(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger));
 
                                     if (shopSettings.RemoveShopFromFather)
                                     {

@@ -134,7 +134,7 @@ namespace Draderel.Scheduler.Tasks
                         if (uArtikel == null && uVariant == null)
                         {
                             count++;
-                            TArtikelShop.ReSheduleShopSpecificArtikel(wawi, wawiShop, wawiArtikel);
+                            TArtikelShop.RescheduleShopSpecificArtikel(wawi, wawiShop, wawiArtikel);
                         }
                     }
                     catch (Exception e)

@@ -711,7 +711,7 @@ namespace Draderel.Core.Service
                                     // zero.
                                     if (appSettings.UseShopInsteadOfTrigger && shopSettings.ShopInsteadOfTrigger > 0)
                                     {
-                                        DatabaseConnector.DoWith((wawi) => { TArtikelShop.ReSheduleShopAllArtikel(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger)); }, shopSettings.JtlAccess);
+                                        DatabaseConnector.DoWith((wawi) => { TArtikelShop.RescheduleShopAllArtikel(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger)); }, shopSettings.JtlAccess);
                                     }
                                 }
                                 catch (Exception e)

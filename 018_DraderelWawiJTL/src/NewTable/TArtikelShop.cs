@@ -720,7 +720,7 @@ namespace Draderel.Wawi.JTL.NewTable
         /// </summary>
         /// <param name="wawi">The Wawi.</param>
         /// <param name="wawiShop">The WawiShop.</param>
-        public static void ReSheduleShopAllArtikel(DatabaseConnector wawi, WawiShop wawiShop)
+        public static void RescheduleShopAllArtikel(DatabaseConnector wawi, WawiShop wawiShop)
         {
             try
             {
@@ -745,7 +745,7 @@ namespace Draderel.Wawi.JTL.NewTable
         /// <param name="wawi">The Wawi.</param>
         /// <param name="wawiShop">The WawiShop.</param>
         /// <param name="artikel">The Artikel.</param>
-        public static void ReSheduleShopSpecificArtikel(DatabaseConnector wawi, WawiShop wawiShop, Artikel artikel)
+        public static void RescheduleShopSpecificArtikel(DatabaseConnector wawi, WawiShop wawiShop, Artikel artikel)
         {
             try
             {
