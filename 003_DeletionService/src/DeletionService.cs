@@ -757,7 +757,7 @@ namespace DeletionService
 
             // Half of the core thread count, but never fewer than 4. For example, 12 core threads
             // gives 6 and 5 gives 4, because 5/2 is integer-divided to 2 before the conversion.
-            int quickPrioThreads = Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2));
+            int quickPrioThreads = CoreServiceProxy.ThreadCount / 2;
             if (quickPrioThreads < 4)
             {
                 quickPrioThreads = 4;

@@ -701,11 +701,11 @@ namespace StockService
             // The divisions run before the conversion to double, so if ThreadCount is an integer
             // they truncate. With 12 threads, the executors start with 6 and 4 workers.
             // ModifyWorkerCount later resizes both executors to an equal share.
-            this.executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2)));
+            this.executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", CoreServiceProxy.ThreadCount / 2);
             executors.Add(this.executorQuickPrio);
             syncExecutors.Add(this.executorQuickPrio);
             this.executorQuickPrio.StartUp();
-            this.executorQuick = new TaskExecutor("ExecutorQuick", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)));
+            this.executorQuick = new TaskExecutor("ExecutorQuick", CoreServiceProxy.ThreadCount / 3);
             executors.Add(this.executorQuick);
             syncExecutors.Add(this.executorQuick);
             this.executorQuick.StartUp();
