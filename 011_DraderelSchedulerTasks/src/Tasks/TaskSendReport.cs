@@ -918,7 +918,7 @@ namespace Draderel.Scheduler.Tasks.Tasks
         }
 
         /// <summary>
-        /// Renders one group of articles sharing the same unknown message. The parameter i only
+        /// Renders one group of articles sharing the same unknown message. The parameter groupNumber only
         /// chooses between the body and footer styles. The message text is HTML-encoded.
         /// </summary>
         public static string GenerateHtmlUnknownError(DatabaseConnector unicorn, UShop uShop, string errorText, List<UArtikel> uArtikelList, int groupNumber)
