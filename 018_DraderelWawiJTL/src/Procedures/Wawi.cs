@@ -435,7 +435,7 @@ namespace Draderel.Wawi.JTL.Procedures {
 					Type = System.Data.SqlDbType.Int
 				}
 			};
-			// The final byte argument is passed identically to every procedure call in this class.
+			// The final argument, a command timeout of 5, is passed identically to every procedure call in this class.
 			wawi.ExecuteProcedure("spBestellungAnlegen", parameters, outputParameters, 5);
 			var value = outputParameters.Where (o => o.Name.Equals ("kBestellung")).Select (o => o.Value).First ();
 			if (value != null)

@@ -123,7 +123,7 @@ namespace Draderel.Wawi.JTL.Table
             // and user references are not carried over.
             LieferscheinVersandInfo lvi = new LieferscheinVersandInfo();
             lvi.WawiId = Id;
-            // WawiId is set through the WawiObject type, so the ID refers to this tLieferschein
+            // WawiId is this row's own Id, so the ID refers to this tLieferschein
             // row.
             lvi.Hinweis = Hinweis;
             lvi.MailVersand = MailVersand;
