@@ -440,18 +440,18 @@ namespace Draderel.Wawi.JTL
                         //Kartennummer
                         if (bestellung.ZahlungDaten.Kartennummer.HasContent())
                         {
-                            var kartennummerLenght = bestellung.ZahlungDaten.Kartennummer.Length;
+                            var kartennummerLength = bestellung.ZahlungDaten.Kartennummer.Length;
                             // Numbers of 8 or more characters keep their last five characters; a
                             // 16-digit number becomes eleven asterisks followed by its last five
                             // digits. Shorter numbers become "****".
-                            if (kartennummerLenght >= 8)
+                            if (kartennummerLength >= 8)
                             {
                                 var letztemZiffern = string.Empty;
-                                for (int i = 0; i < kartennummerLenght - 5; i++)
+                                for (int i = 0; i < kartennummerLength - 5; i++)
                                 {
                                     letztemZiffern = letztemZiffern + "*";
                                 }
-                                bestellung.ZahlungDaten.Kartennummer = letztemZiffern + bestellung.ZahlungDaten.Kartennummer.Substring(kartennummerLenght - 5);
+                                bestellung.ZahlungDaten.Kartennummer = letztemZiffern + bestellung.ZahlungDaten.Kartennummer.Substring(kartennummerLength - 5);
                             }
                             else
                             {
