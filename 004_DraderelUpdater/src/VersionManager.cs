@@ -44,9 +44,9 @@ namespace Draderel.Updater
             return applied;
         }
 
-        public static bool IsVersionHeigherOrEqual(Version version)
+        public static bool IsVersionHigherOrEqual(Version version)
         {
-            return VersionComparer.IsVersionHeigherOrEqual(Version, version);
+            return VersionComparer.IsVersionHigherOrEqual(Version, version);
         }
     }
 }

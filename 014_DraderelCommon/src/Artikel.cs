@@ -178,7 +178,7 @@ namespace Draderel.Common
                 Menge = artikel.Menge;
                 // Total price is quantity times unit price, for example 3 units at 9.99 give
                 // 29.97.
-                GesamtPreis = (decimal)artikel.Menge * artikel.Preis;
+                GesamtPreis = artikel.Menge * artikel.Preis;
                 Hersteller = artikel.Hersteller;
                 StockPolicyWawi = artikel.StockPolicyWawi;
                 // The stock value is read from the source's Lagerbestand but stored as
@@ -1500,9 +1500,9 @@ namespace Draderel.Common
 
             Kategorie padre = new Kategorie() { ShopId = "kat-0-1", OberKategorie = null };
             padre.MultiName.ValueWawi = "Kategorie 0 - 1";
-            Kategorie parrent = new Kategorie() { ShopId = "kat-1-1", OberKategorie = padre };
-            parrent.MultiName.ValueWawi = "Kategorie 1 - 1";
-            Kategorie child = new Kategorie() { ShopId = "kat-2-1", OberKategorie = parrent };
+            Kategorie parent = new Kategorie() { ShopId = "kat-1-1", OberKategorie = padre };
+            parent.MultiName.ValueWawi = "Kategorie 1 - 1";
+            Kategorie child = new Kategorie() { ShopId = "kat-2-1", OberKategorie = parent };
             child.MultiName.ValueWawi = "Kategorie 2 - 1";
 
             Kategorie a2 = new Kategorie() { ShopId = "kat-0-2", OberKategorie = null };

@@ -75,7 +75,7 @@ namespace Draderel.Common
         /// Returns null for empty merchantId, no connection, or a connection that could not be
         /// opened; returns an empty entry with null fields when no row matches.
         /// </summary>
-        public WithTokenEntry GetWishToken(string merchantId)
+        public WishTokenEntry GetWishToken(string merchantId)
         {
             if (!TextUtils.HasContent(merchantId, false))
             {
@@ -108,7 +108,7 @@ namespace Draderel.Common
 
             var reader = command.ExecuteReader();
 
-            WithTokenEntry result = new WithTokenEntry();
+            WishTokenEntry result = new WishTokenEntry();
 
             while (reader.Read())
             {
@@ -124,7 +124,7 @@ namespace Draderel.Common
                 result.MerchantId = reader.GetValue(0).ToString();
                 result.MerchantUserId = reader.GetValue(1).ToString();
                 result.ExpiryTime = expiryDate;
-                result.TokenType = WithTokenEntry.ParseTokenType(reader.GetValue(3).ToString());
+                result.TokenType = WishTokenEntry.ParseTokenType(reader.GetValue(3).ToString());
                 result.AccessToken = reader.GetValue(4).ToString();
                 result.RefreshToken = reader.GetValue(5).ToString();
             }
@@ -160,8 +160,8 @@ namespace Draderel.Common
             // numeric code.
             if (needle.Any(char.IsDigit))
             {
-                var tempDict = search("EAN", needle);
-                foreach (var item in tempDict)
+                var eanMatches = search("EAN", needle);
+                foreach (var item in eanMatches)
                 {
                     if (!tempResult.ContainsKey(item.Key))
                     {
@@ -170,8 +170,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict2 = search("MPN", needle);
-            foreach (var item in tempDict2)
+            var mpnMatches = search("MPN", needle);
+            foreach (var item in mpnMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -179,8 +179,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict3 = search("ArtNr", needle);
-            foreach (var item in tempDict3)
+            var artNrMatches = search("ArtNr", needle);
+            foreach (var item in artNrMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -188,8 +188,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict4 = search("Artikelname", needle);
-            foreach (var item in tempDict4)
+            var artikelnameMatches = search("Artikelname", needle);
+            foreach (var item in artikelnameMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -197,8 +197,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict5 = search("Kategorie", needle);
-            foreach (var item in tempDict5)
+            var kategorieMatches = search("Kategorie", needle);
+            foreach (var item in kategorieMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -206,8 +206,8 @@ namespace Draderel.Common
                 }
             }
 
-            var tempDict6 = search("Suchbegriffe", needle);
-            foreach (var item in tempDict6)
+            var suchbegriffeMatches = search("Suchbegriffe", needle);
+            foreach (var item in suchbegriffeMatches)
             {
                 if (!tempResult.ContainsKey(item.Key))
                 {
@@ -600,8 +600,8 @@ namespace Draderel.Common
             // searched directly above.
             if (!plattform.ToLower().Equals(sourcePlattform))
             {
-                var rakkutenResults = getForeignCategories(plattform.ToLower(), sourcePlattform, searchstring);
-                foreach (var res in rakkutenResults)
+                var rakutenResults = getForeignCategories(plattform.ToLower(), sourcePlattform, searchstring);
+                foreach (var res in rakutenResults)
                 {
                     searchResults.Add(res);
                 }

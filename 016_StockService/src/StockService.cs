@@ -111,18 +111,18 @@ namespace StockService
                 // warning, and the exception is not reported further.
                 if (args.ExceptionObject.GetType() == typeof(SocketException))
                 {
-                    var s = IPStatus.Unknown;
+                    var status = IPStatus.Unknown;
                     try
                     {
                         var pingSender = new Ping();
                         var reply = pingSender.Send("google.de", 500);
                         if (reply != null)
                         {
-                            s = reply.Status;
+                            status = reply.Status;
                         }
                     }
                     catch (Exception) { }
-                    if (s == IPStatus.Success)
+                    if (status == IPStatus.Success)
                     {
                         var server = "unknown";
                         try
@@ -147,11 +147,11 @@ namespace StockService
                         var reply = pingSender.Send("google.de", 500);
                         if (reply != null)
                         {
-                            s = reply.Status;
+                            status = reply.Status;
                         }
                     }
                     catch (Exception) { }
-                    if (s != IPStatus.Success)
+                    if (status != IPStatus.Success)
                     {
                         try
                         {
@@ -159,12 +159,12 @@ namespace StockService
                             var reply = pingSender.Send("google.de", 500);
                             if (reply != null)
                             {
-                                s = reply.Status;
+                                status = reply.Status;
                             }
                         }
                         catch (Exception)
                         { }
-                        if (s != IPStatus.Success)
+                        if (status != IPStatus.Success)
                         {
                             try
                             {
@@ -172,12 +172,12 @@ namespace StockService
                                 var reply = pingSender.Send("google.de", 500);
                                 if (reply != null)
                                 {
-                                    s = reply.Status;
+                                    status = reply.Status;
                                 }
                             }
                             catch (Exception)
                             { }
-                            if (s != IPStatus.Success)
+                            if (status != IPStatus.Success)
                             {
                                 Log.Warning("StockService", "No connection to the Internet is currently available.");
                                 return;
@@ -417,8 +417,8 @@ namespace StockService
                 // start.
                 new Thread((ThreadStart)delegate
                 {
-                    var orginalThread = Thread.CurrentThread;
-                    orginalThread.IsBackground = true;
+                    var currentThread = Thread.CurrentThread;
+                    currentThread.IsBackground = true;
 
                     Thread.Sleep(1000 * 60);
                     if (GUIUtils.IsGuiRunning())
@@ -701,11 +701,11 @@ namespace StockService
             // The divisions run before the conversion to double, so if ThreadCount is an integer
             // they truncate. With 12 threads, the executors start with 6 and 4 workers.
             // ModifyWorkerCount later resizes both executors to an equal share.
-            this.executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 2)));
+            this.executorQuickPrio = new TaskExecutor("ExecutorQuickPrio", CoreServiceProxy.ThreadCount / 2);
             executors.Add(this.executorQuickPrio);
             syncExecutors.Add(this.executorQuickPrio);
             this.executorQuickPrio.StartUp();
-            this.executorQuick = new TaskExecutor("ExecutorQuick", Convert.ToInt32(Convert.ToDouble(CoreServiceProxy.ThreadCount / 3)));
+            this.executorQuick = new TaskExecutor("ExecutorQuick", CoreServiceProxy.ThreadCount / 3);
             executors.Add(this.executorQuick);
             syncExecutors.Add(this.executorQuick);
             this.executorQuick.StartUp();
@@ -1698,8 +1698,8 @@ namespace StockService
                 { }
                 if (alreadyRunningForEachShops.ContainsKey(checkHashInt))
                 {
-                    var val = alreadyRunningForEachShops[checkHashInt];
-                    if (val > DateTime.Now.AddMinutes(-5))
+                    var runStarted = alreadyRunningForEachShops[checkHashInt];
+                    if (runStarted > DateTime.Now.AddMinutes(-5))
                     {
                         Log.ReleaseVerbose("ForEachShop for type: {0} and action {1} is already running!", type, action);
                         return;
@@ -1818,7 +1818,7 @@ namespace StockService
                         // Starting 60 minutes in the past makes the first id check the shop
                         // database for shutdown. After that, the check runs at most once every two
                         // minutes, not once per id.
-                        var lastShopGreet = DateTime.Now.AddMinutes(-60);
+                        var lastCheck = DateTime.Now.AddMinutes(-60);
                         var count = 1;
                         foreach (var shopId in shopIds)
                         {
@@ -1832,7 +1832,7 @@ namespace StockService
                             {
                                 try
                                 {
-                                    if (lastShopGreet < DateTime.Now.AddMinutes(-2))
+                                    if (lastCheck < DateTime.Now.AddMinutes(-2))
                                     {
                                         // A shop with no loaded settings gets default ShopSettings
                                         // here. If that has no JtlAccess, the catch below logs the
@@ -1842,7 +1842,7 @@ namespace StockService
                                             Log.Verbose("Skip shop {0}, database was shutting down", shopId.Shop.Name);
                                             continue;
                                         }
-                                        lastShopGreet = DateTime.Now;
+                                        lastCheck = DateTime.Now;
                                     }
                                 }
                                 catch (Exception ex)

@@ -24,7 +24,7 @@ namespace Draderel.Addon.Translator
         private const string _apiVersion = "1";
 
         private static string _licenceKey = string.Empty;
-        private static readonly object johnLock = new object();
+        private static readonly object translationLock = new object();
 
         private Sprache _defaultLanguage;
 
@@ -68,7 +68,7 @@ namespace Draderel.Addon.Translator
                     // other groups or languages.
                     try
                     {
-                        if (TranslatMissingTexts(unicorn, artikel.Bezeichnungen, targetLanguage, artikel.Name))
+                        if (TranslateMissingTexts(unicorn, artikel.Bezeichnungen, targetLanguage, artikel.Name))
                             textsChanged = true;
                     }
                     catch (Exception e)
@@ -78,7 +78,7 @@ namespace Draderel.Addon.Translator
 
                     try
                     {
-                        if (TranslatMissingTexts(unicorn, artikel.Beschreibungen, targetLanguage, artikel.Beschreibung))
+                        if (TranslateMissingTexts(unicorn, artikel.Beschreibungen, targetLanguage, artikel.Beschreibung))
                             textsChanged = true;
                     }
                     catch (Exception e)
@@ -88,7 +88,7 @@ namespace Draderel.Addon.Translator
 
                     try
                     {
-                        if (TranslatMissingTexts(unicorn, artikel.KurzBeschreibungen, targetLanguage, artikel.KurzBeschreibung))
+                        if (TranslateMissingTexts(unicorn, artikel.KurzBeschreibungen, targetLanguage, artikel.KurzBeschreibung))
                             textsChanged = true;
                     }
                     catch (Exception e)
@@ -102,7 +102,7 @@ namespace Draderel.Addon.Translator
                         {
                             try
                             {
-                                if (TranslatMissingTexts(unicorn, attribut.Werte, targetLanguage, attribut.Wert))
+                                if (TranslateMissingTexts(unicorn, attribut.Werte, targetLanguage, attribut.Wert))
                                     textsChanged = true;
                             }
                             catch (Exception e)
@@ -112,7 +112,7 @@ namespace Draderel.Addon.Translator
 
                             try
                             {
-                                if (TranslatMissingTexts(unicorn, attribut.Titels, targetLanguage, attribut.Titel))
+                                if (TranslateMissingTexts(unicorn, attribut.Titels, targetLanguage, attribut.Titel))
                                     textsChanged = true;
                             }
                             catch (Exception e)
@@ -127,7 +127,7 @@ namespace Draderel.Addon.Translator
                             if (vako.EigenschaftenMultiLanguage != null)
                                 try
                                 {
-                                    if (TranslatMissingTexts(unicorn, vako, targetLanguage))
+                                    if (TranslateMissingTexts(unicorn, vako, targetLanguage))
                                         textsChanged = true;
                                 }
                                 catch (Exception e)
@@ -139,7 +139,7 @@ namespace Draderel.Addon.Translator
                         foreach (var vako in artikel.VakoArtikel)
                             try
                             {
-                                if (TranslatMissingTexts(unicorn, vako, targetLanguage))
+                                if (TranslateMissingTexts(unicorn, vako, targetLanguage))
                                     textsChanged = true;
                             }
                             catch (Exception e)
@@ -318,7 +318,7 @@ namespace Draderel.Addon.Translator
         /// Only properties that have a name, a value and a value text are handled. Name and value
         /// are translated only when still empty, so existing translations are kept.
         /// </summary>
-        private bool TranslatMissingTexts(DatabaseConnector unicorn, VakoArtikel vako, Sprache targetLanguage)
+        private bool TranslateMissingTexts(DatabaseConnector unicorn, VakoArtikel vako, Sprache targetLanguage)
         {
             var textChanged = false;
 
@@ -393,7 +393,7 @@ namespace Draderel.Addon.Translator
         /// non-empty entry in dictionary order, and the fallback text with auto-detection is used
         /// when there is none.
         /// </summary>
-        private bool TranslatMissingTexts(DatabaseConnector unicorn, Dictionary<Sprache, string> texte, Sprache targetLanguage, string fallbackText)
+        private bool TranslateMissingTexts(DatabaseConnector unicorn, Dictionary<Sprache, string> texte, Sprache targetLanguage, string fallbackText)
         {
             // A null dictionary is replaced by a local one, so any result is lost to the caller.
             // Callers need to pass a real dictionary for results to be kept.
@@ -446,7 +446,7 @@ namespace Draderel.Addon.Translator
             // A single static lock covers every instance and shop, so all translations in the
             // process run one at a time. This also keeps cache lookup, request and cache write
             // from overlapping for the same text.
-            lock (johnLock)
+            lock (translationLock)
             {
                 var translation = string.Empty;
 
@@ -537,7 +537,7 @@ namespace Draderel.Addon.Translator
                         shopSettings, true));
                 }
 
-                if (e == ItemError.Translation.LimitExceedet)
+                if (e == ItemError.Translation.LimitExceeded)
                 {
                     // The pause lasts until the first day of the next month at midnight. Example:
                     // a limit hit on 17 March gives 1 April 00:00, and on 31 December gives 1
@@ -570,7 +570,7 @@ namespace Draderel.Addon.Translator
             if (code == (int) HttpStatusCode.Forbidden)
                 return ItemError.Translation.NotActivated;
             if (code == (int) HttpStatusCode.PaymentRequired)
-                return ItemError.Translation.LimitExceedet;
+                return ItemError.Translation.LimitExceeded;
             // Only consulted when the status code is neither 403 nor 402. Matching is on
             // substrings, so any message containing "activ" or "enable" counts as not activated,
             // and that check wins over the limit words.
@@ -586,7 +586,7 @@ namespace Draderel.Addon.Translator
                          message.ToLower().Contains("verbrauch") || message.ToLower().Contains("credit") ||
                          message.ToLower().Contains("guthaben") || message.ToLower().Contains("aufgebraucht"))
                 {
-                    return ItemError.Translation.LimitExceedet;
+                    return ItemError.Translation.LimitExceeded;
                 }
             }
 

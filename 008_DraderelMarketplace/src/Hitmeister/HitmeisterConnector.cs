@@ -212,7 +212,7 @@ namespace Draderel.Marketplace.Hitmeister
 
                 if (assertionErrors.Count > 0)
                 {
-                    UArtikel.Error(unicorn, Shop, artikel, ErrorValue.Invalid, assertionErrors.Select(o => o.Message).Implode("; "), assertionErrors.Select(e => (long)e.Code).ToList());
+                    UArtikel.Error(unicorn, Shop, artikel, ErrorValue.Invalid, assertionErrors.Select(o => o.Message).Implode("; "), assertionErrors.Select(e => e.Code).ToList());
                     return;
                 }
 
@@ -1216,12 +1216,12 @@ namespace Draderel.Marketplace.Hitmeister
                 // not only the one passed in.
                 if (success)
                 {
-                    foreach (var lieferscheinVersandInfo2 in bestellVersandInfo.LieferscheinVersandInfos)
+                    foreach (var lieferscheinInfo in bestellVersandInfo.LieferscheinVersandInfos)
                     {
-                        var versandInfos = lieferscheinVersandInfo2.VersandInfos;
-                        foreach (var versandInfo2 in versandInfos)
+                        var versandInfos = lieferscheinInfo.VersandInfos;
+                        foreach (var versandInfo in versandInfos)
                         {
-                            onSuccess(versandInfo2);
+                            onSuccess(versandInfo);
                         }
                     }
                 }

@@ -65,7 +65,7 @@ namespace Draderel.Common.Utils
             High = 50,
             Critical = 500
         }
-        private static bool userLimitsLoadet;
+        private static bool userLimitsLoaded;
 
         /// <summary>
         /// Loads the limits only once per process. The flag is set only after every value has
@@ -76,7 +76,7 @@ namespace Draderel.Common.Utils
         {
             try
             {
-                if (userLimitsLoadet) return;
+                if (userLimitsLoaded) return;
 
                 var connector = new DatabaseConnector();
                 connector.Connect(new UnicornLogin(), false);
@@ -94,7 +94,7 @@ namespace Draderel.Common.Utils
 
                 connector.Disconnect();
 
-                userLimitsLoadet = true;
+                userLimitsLoaded = true;
             }
             catch (Exception ex)
             {
@@ -107,7 +107,7 @@ namespace Draderel.Common.Utils
         /// in the process and is never locked.
         /// </summary>
         private static Dictionary<string, long> hostWaitTime = new Dictionary<string, long>();
-        private static bool waitTimeInitalLoadet = false;
+        private static bool waitTimeInitialLoaded = false;
         private static DateTime lastHostWaitTimeSync;
         /// <summary>
         /// Stays empty until this process has written a level itself. After that it is read again
@@ -118,7 +118,7 @@ namespace Draderel.Common.Utils
         {
             get
             {
-                if (!waitTimeInitalLoadet) return new Dictionary<string, long>();
+                if (!waitTimeInitialLoaded) return new Dictionary<string, long>();
 
                 if (lastHostWaitTimeSync < DateTime.Now.AddSeconds(-5))
                 {
@@ -151,7 +151,7 @@ namespace Draderel.Common.Utils
 
                 try
                 {
-                    waitTimeInitalLoadet = true;
+                    waitTimeInitialLoaded = true;
                     hostWaitTime = value;
 
                     lastHostWaitTimeSync = DateTime.Now;
@@ -225,7 +225,7 @@ namespace Draderel.Common.Utils
                     // configured cooldown.
                     var newWaitTime = (int)GetWaitTime(waitLevel);
 
-                    waitTimeInitalLoadet = true;
+                    waitTimeInitialLoaded = true;
 
                     if (!hostWaitTime.ContainsKey(login.Instance))
                     {
@@ -399,9 +399,9 @@ namespace Draderel.Common.Utils
                             }
                         }
                     }
-                    catch (Exception exx)
+                    catch (Exception ex)
                     {
-                        Log.Warning(exx);
+                        Log.Warning(ex);
                     }
                 };
 

@@ -26,7 +26,7 @@ namespace Draderel.Common.Utils
         {
             // The limits are loaded once per process, on the first success. On failure the flag
             // stays false, so every later check retries the load.
-            if (!userLimitsLoadet)
+            if (!userLimitsLoaded)
             {
                 try
                 {
@@ -48,7 +48,7 @@ namespace Draderel.Common.Utils
                     // closed here.
                     databaseC.Disconnect();
 
-                    userLimitsLoadet = true;
+                    userLimitsLoaded = true;
                 }
                 catch (Exception)
                 {
@@ -85,7 +85,7 @@ namespace Draderel.Common.Utils
                 return CurrentProcess.Id;
             }
         }
-        private static bool userLimitsLoadet = false;
+        private static bool userLimitsLoaded = false;
         private static ThreadCountChange delayedThreadCountChange = ThreadCountChange.None;
 
         #endregion
@@ -99,29 +99,29 @@ namespace Draderel.Common.Utils
             {
                 try
                 {
-                    long? num = ProcessUtils.ramCompleteMb;
-                    if (!num.HasValue)
+                    long? cachedRamMb = ProcessUtils.ramCompleteMb;
+                    if (!cachedRamMb.HasValue)
                     {
                         try
                         {
                             ComputerInfo computerInfo = new ComputerInfo();
                             // The total is cached after the first successful read. A failed read
                             // leaves it null, so the next access tries again.
-                            ProcessUtils.ramCompleteMb = new long?(Convert.ToInt64(computerInfo.TotalPhysicalMemory / (ulong)1048576));
+                            ProcessUtils.ramCompleteMb = new long?(Convert.ToInt64(computerInfo.TotalPhysicalMemory / 1048576));
                         }
                         catch
                         {
                         }
                     }
-                    num = ProcessUtils.ramCompleteMb;
+                    cachedRamMb = ProcessUtils.ramCompleteMb;
                     // If total RAM cannot be read, 4096 MB is assumed. Percent calculations then
                     // still divide by a positive number.
-                    return num.HasValue ? num.GetValueOrDefault() : (long)4096;
+                    return cachedRamMb.HasValue ? cachedRamMb.GetValueOrDefault() : 4096;
                 }
                 catch (Exception)
                 {
 
-                    return (long)4096;
+                    return 4096;
                 }
             }
         }
@@ -200,14 +200,14 @@ namespace Draderel.Common.Utils
 
         private static long byteToMegaByte(long value)
         {
-            return Convert.ToInt64((long)(value / (long)1048576));
+            return Convert.ToInt64(value / 1048576);
         }
 
         #endregion
 
         #region RAM and CPU write access
 
-        private static void IncreaseCpuUsage(bool increasePriority = true, int cpuTrottleWaitTimeChange = -50)
+        private static void IncreaseCpuUsage(bool increasePriority = true, int cpuThrottleWaitTimeChange = -50)
         {
             //load user priority settings
 
@@ -276,9 +276,9 @@ namespace Draderel.Common.Utils
             {
                 // The throttle wait time never goes below zero. A step that would make it negative
                 // is skipped completely instead of being clamped.
-                if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuTrottleWaitTimeChange >= 0)
+                if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuThrottleWaitTimeChange >= 0)
                 {
-                    ProcessUtilsSettings.CpuThrottleWaitTime += cpuTrottleWaitTimeChange;
+                    ProcessUtilsSettings.CpuThrottleWaitTime += cpuThrottleWaitTimeChange;
                     Log.ReleaseVerbose("Set cpu throttle wait time to {0}", ProcessUtilsSettings.CpuThrottleWaitTime);
                 }
             }
@@ -305,9 +305,9 @@ namespace Draderel.Common.Utils
         /// This starts one minute in the past, so the first DecreaseCpuUsage call always passes the
         /// 4 second gate.
         /// </summary>
-        private static System.DateTime lastDescreaseCpuUsage = DateTime.Now.AddMinutes(-1);
+        private static System.DateTime lastDecreaseCpuUsage = DateTime.Now.AddMinutes(-1);
         private static object decreaseCpuUsageLocker = new object();
-        private static void DecreaseCpuUsage(bool decreasePriority = true, int cpuTrottleWaitTimeChange = 50)
+        private static void DecreaseCpuUsage(bool decreasePriority = true, int cpuThrottleWaitTimeChange = 50)
         {
             lock (decreaseCpuUsageLocker)
             {
@@ -315,9 +315,9 @@ namespace Draderel.Common.Utils
                 // ShutdownCore check followed by a normal throttle can call this several times in
                 // a row, and without the gate each call would lower the priority and add to the
                 // wait time again.
-                if (lastDescreaseCpuUsage > DateTime.Now.AddSeconds(-4))
+                if (lastDecreaseCpuUsage > DateTime.Now.AddSeconds(-4))
                     return;
-                lastDescreaseCpuUsage = DateTime.Now;
+                lastDecreaseCpuUsage = DateTime.Now;
 
 
                 //load user priority settings
@@ -382,9 +382,9 @@ namespace Draderel.Common.Utils
 
                 try
                 {
-                    if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuTrottleWaitTimeChange >= 0)
+                    if (ProcessUtilsSettings.CpuThrottleWaitTime + cpuThrottleWaitTimeChange >= 0)
                     {
-                        ProcessUtilsSettings.CpuThrottleWaitTime += cpuTrottleWaitTimeChange;
+                        ProcessUtilsSettings.CpuThrottleWaitTime += cpuThrottleWaitTimeChange;
                         Log.ReleaseVerbose("Set cpu throttle wait time to {0}", ProcessUtilsSettings.CpuThrottleWaitTime);
                     }
                 }
@@ -1096,9 +1096,9 @@ namespace Draderel.Common.Utils
                     System.Threading.Thread.Sleep(2500);
                 }
 
-                Process[] processes3 = Process.GetProcessesByName(processName);
+                Process[] remainingProcesses = Process.GetProcessesByName(processName);
                 close = false;
-                foreach (var process in processes3)
+                foreach (var process in remainingProcesses)
                 {
                     if (!exclusionIds.Contains(process.Id))
                     {
@@ -1116,9 +1116,9 @@ namespace Draderel.Common.Utils
 
                 // The same close-then-kill cycle is repeated with the lowercase name. Each pass
                 // that finds a match adds a 2.5 s wait, so one call can block for up to 10 s.
-                Process[] processes2 = Process.GetProcessesByName(processName.ToLower());
+                Process[] lowerCaseProcesses = Process.GetProcessesByName(processName.ToLower());
                 close = false;
-                foreach (var process in processes2)
+                foreach (var process in lowerCaseProcesses)
                 {
                     if (!exclusionIds.Contains(process.Id))
                     {
@@ -1131,9 +1131,9 @@ namespace Draderel.Common.Utils
                     System.Threading.Thread.Sleep(2500);
                 }
 
-                Process[] processes4 = Process.GetProcessesByName(processName.ToLower());
+                Process[] remainingLowerCaseProcesses = Process.GetProcessesByName(processName.ToLower());
                 close = false;
-                foreach (var process in processes4)
+                foreach (var process in remainingLowerCaseProcesses)
                 {
                     if (!exclusionIds.Contains(process.Id))
                     {
@@ -1254,7 +1254,7 @@ namespace Draderel.Common.Utils
 
             try
             {
-                if (Convert.ToInt64(new ComputerInfo().TotalPhysicalMemory / (ulong)1048576) <= 0)
+                if (Convert.ToInt64(new ComputerInfo().TotalPhysicalMemory / 1048576) <= 0)
                     return false;
             }
             catch

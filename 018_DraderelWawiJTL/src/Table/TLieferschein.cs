@@ -122,8 +122,8 @@ namespace Draderel.Wawi.JTL.Table
             // Copies the delivery note's ID and its note, date, flag and number fields. The order
             // and user references are not carried over.
             LieferscheinVersandInfo lvi = new LieferscheinVersandInfo();
-            ((WawiObject)lvi).WawiId = Id;
-            // WawiId is set through the WawiObject type, so the ID refers to this tLieferschein
+            lvi.WawiId = Id;
+            // WawiId is this row's own Id, so the ID refers to this tLieferschein
             // row.
             lvi.Hinweis = Hinweis;
             lvi.MailVersand = MailVersand;

@@ -145,7 +145,7 @@ namespace Draderel.Tests.Scheduler
 
 			public override void GetArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<Artikel> onArtikel, System.Action<Artikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand) => Asked.Add(objectAction);
 
-			public override void GetVakoArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<VakoArtikel> onArtikel, System.Action<VakoArtikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeedet) => Asked.Add(objectAction);
+			public override void GetVakoArtikel(Draderel.Common.Database.DatabaseConnector wawi, Draderel.Common.Database.DatabaseConnector unicorn, List<Sprache> supportedLanguages, List<Features> supportedFeatures, bool filterUnreleased, ModuloSplit split, ActionValue objectAction, Artikel customArtikel, System.Action<VakoArtikel> onArtikel, System.Action<VakoArtikel> onInactiveArtikel, System.Action<System.Exception> onError, int maxPictures, Land steuerRelevantesLand, bool checkAddActionNeeded) => Asked.Add(objectAction);
 		}
 
 		[Fact]
@@ -154,7 +154,7 @@ namespace Draderel.Tests.Scheduler
 			var expected = new Dictionary<SyncType, ActionValue>
 			{
 				[SyncType.LazyAdd] = ActionValue.Add, // Core lazy tasks (ActionValue.Add buckets)
-				[SyncType.LazyRest] = ActionValue.Mod, // Core foreign lazy tasks (ActionValue.Mod buckets)
+				[SyncType.LazyRest] = ActionValue.Mod, // Core lazy Mod tasks (ActionValue.Mod buckets)
 				[SyncType.QuickDelete] = ActionValue.Del, // DeletionService (Del and Inactive buckets)
 				[SyncType.QuickRestPrio] = ActionValue.ModQuickPrio, // StockService
 				[SyncType.QuickRest] = ActionValue.ModQuick, // StockService

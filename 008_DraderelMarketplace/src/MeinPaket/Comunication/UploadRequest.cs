@@ -46,8 +46,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
         private readonly List<Tuple<Artikel, ResultTask<VakoArtikel>>> addVakoTaskList = new List<Tuple<Artikel, ResultTask<VakoArtikel>>>();
         private readonly List<Tuple<Artikel, ResultTask<VakoArtikel>>> delVakoTaskList = new List<Tuple<Artikel, ResultTask<VakoArtikel>>>();
 
-        private readonly List<ResultTask<Kategorie>> addKategoryTaskList = new List<ResultTask<Kategorie>>();
-        private readonly List<ResultTask<Kategorie>> delKategoryTaskList = new List<ResultTask<Kategorie>>();
+        private readonly List<ResultTask<Kategorie>> addKategorieTaskList = new List<ResultTask<Kategorie>>();
+        private readonly List<ResultTask<Kategorie>> delKategorieTaskList = new List<ResultTask<Kategorie>>();
 
         private MeinPaketConnector connector;
         private MarketplaceSettings marketplaceSettings;
@@ -87,9 +87,9 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
             if ((delVakoTaskList != null && delVakoTaskList.Count > 0))
                 return true;
 
-            if ((addKategoryTaskList != null && addKategoryTaskList.Count > 0))
+            if ((addKategorieTaskList != null && addKategorieTaskList.Count > 0))
                 return true;
-            if ((delKategoryTaskList != null && delKategoryTaskList.Count > 0))
+            if ((delKategorieTaskList != null && delKategorieTaskList.Count > 0))
                 return true;
 
             return false;
@@ -442,7 +442,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
         /// </summary>
         public void Add(List<ResultTask<Kategorie>> kategorieList)
         {
-            addKategoryTaskList.AddRange(kategorieList);
+            addKategorieTaskList.AddRange(kategorieList);
 
             if (Categories == null)
                 Categories = new List<Category>();
@@ -455,7 +455,7 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
 
         public void Delete(List<ResultTask<Kategorie>> kategorieList)
         {
-            delKategoryTaskList.AddRange(kategorieList);
+            delKategorieTaskList.AddRange(kategorieList);
 
             if (Deletions == null)
                 Deletions = new Deletions();
@@ -507,21 +507,21 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (answer.Category != null)
                     {
                         Category category = answer.Category;
-                        ResultTask<Kategorie> artikelTask = addKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = addKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
+                        if (kategorieTask != null)
                         {
-                            artikelTask.OnSuccess(null);
+                            kategorieTask.OnSuccess(null);
                         }
                     }
 
                     if (answer.ProductDeletion != null)
                     {
                         ProductDeletion deletion = answer.ProductDeletion;
-                        ResultTask<Artikel> richArtikel = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
-                        if (richArtikel != null)
+                        ResultTask<Artikel> artikelTask = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
+                        if (artikelTask != null)
                         {
-                            ExceptionUtils.DoCatched(() => Log.ReleaseVerbose("Artikel {0} (kArtikel: {1}) erfolgreich gelöscht", richArtikel.Item.Name, richArtikel.Item.WawiId));
-                            richArtikel.OnSuccess(null);
+                            ExceptionUtils.DoCatched(() => Log.ReleaseVerbose("Artikel {0} (kArtikel: {1}) erfolgreich gelöscht", artikelTask.Item.Name, artikelTask.Item.WawiId));
+                            artikelTask.OnSuccess(null);
                         }
                         else
                         {
@@ -542,10 +542,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (answer.CategoryDeletion != null)
                     {
                         CategoryDeletion deletion = answer.CategoryDeletion;
-                        ResultTask<Kategorie> artikelTask = delKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = delKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
+                        if (kategorieTask != null)
                         {
-                            artikelTask.OnSuccess(null);
+                            kategorieTask.OnSuccess(null);
                         }
                     }
                 }
@@ -851,10 +851,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (error.Category != null)
                     {
                         Category category = error.Category;
-                        ResultTask<Kategorie> artikelTask = addKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = addKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, category.Code));
+                        if (kategorieTask != null)
                         {
-                            artikelTask.OnError(errors);
+                            kategorieTask.OnError(errors);
                         }
                     }
 
@@ -864,28 +864,28 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     {
                         ExceptionUtils.DoCatched(() => Log.Warning("ProductDeletion hatte Fehler", shop));
                         ProductDeletion deletion = error.ProductDeletion;
-                        ResultTask<Artikel> richArtikel = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
+                        ResultTask<Artikel> artikelTask = delArtikelTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.ProductId));
                         Tuple<Artikel, ResultTask<VakoArtikel>> vakoTask = delVakoTaskList.Find(tuple => object.Equals(tuple.Item2.Item.ShopId, deletion.ProductId));
-                        if (richArtikel != null)
+                        if (artikelTask != null)
                         {
-                            ExceptionUtils.DoCatched(() => Log.Warning("ProductDeletion hatte Fehler bei Artikel {0} (kArtikel: {1})", richArtikel.Item.Name, richArtikel.Item.WawiId, shop));
+                            ExceptionUtils.DoCatched(() => Log.Warning("ProductDeletion hatte Fehler bei Artikel {0} (kArtikel: {1})", artikelTask.Item.Name, artikelTask.Item.WawiId, shop));
                             ExceptionUtils.DoCatched(() => Log.Warning(error.ErrorCode, shop));
 
                             // A deletion error goes through the same retry rule as an offer error.
                             // Without a retry, a missing product counts as already gone and is
                             // reported as ArticleNotFound rather than blocked. The check looks at
                             // both the raw error code and the mapped errors.
-                            if (!retry || connector == null || !richArtikel.Item.ShopId.HasContent() || !richArtikel.Item.ShopId.Contains(Artikel.RawPrefix))
+                            if (!retry || connector == null || !artikelTask.Item.ShopId.HasContent() || !artikelTask.Item.ShopId.Contains(Artikel.RawPrefix))
                             {
                                 if (TextUtils.Contains(error.ErrorCode, "PRODUCT_NOT_FOUND"))
                                 {
-                                    richArtikel.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
+                                    artikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
                                 }
                                 else
                                 {
                                     if (errors != null && errors.Any(err => err.Equals(ItemError.Artikel.Allgemeines.ArticleNotFound)))
                                     {
-                                        richArtikel.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
+                                        artikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleNotFound.ToList());
                                     }
                                     else
                                     {
@@ -897,14 +897,14 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                                 // listed, so it is blocked with zero stock and the
                                                 // placeholder price to keep it from being sold.
                                                 List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                                richArtikel.Item.LagerbestandWawi = 0;
-                                                richArtikel.Item.FinalPreis = 9999.99m;
-                                                tsk.Add(new ResultTask<Artikel>(richArtikel.Item, suc => { }, err => { }));
+                                                artikelTask.Item.LagerbestandWawi = 0;
+                                                artikelTask.Item.FinalPreis = 9999.99m;
+                                                tsk.Add(new ResultTask<Artikel>(artikelTask.Item, suc => { }, err => { }));
                                                 connector.SetArtikelQuick(tsk, false);
                                             }
                                             catch { }
                                         }
-                                        richArtikel.OnError(errors);
+                                        artikelTask.OnError(errors);
                                     }
                                 }
                             }
@@ -915,8 +915,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.AddArtikel(tsk, false);
                                     }
                                     catch { }
@@ -926,8 +926,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikel(tsk, false);
                                     }
                                     catch { }
@@ -937,8 +937,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikelQuick(tsk, false);
                                     }
                                     catch { }
@@ -948,8 +948,8 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                     try
                                     {
                                         List<ResultTask<Artikel>> tsk = new List<ResultTask<Artikel>>();
-                                        richArtikel.Item.ShopId = richArtikel.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
-                                        tsk.Add(new ResultTask<Artikel>(richArtikel.Item, richArtikel.OnSuccess, richArtikel.OnError));
+                                        artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
+                                        tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.DeleteArtikel(tsk, false);
                                     }
                                     catch { }
@@ -1049,19 +1049,19 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                     if (error.CategoryDeletion != null)
                     {
                         CategoryDeletion deletion = error.CategoryDeletion;
-                        ResultTask<Kategorie> artikelTask = delKategoryTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
-                        if (artikelTask != null)
+                        ResultTask<Kategorie> kategorieTask = delKategorieTaskList.Find(task => object.Equals(task.Item.ShopId, deletion.Code));
+                        if (kategorieTask != null)
                         {
                             // A category that the shop no longer has is reported as
                             // CategoryNotFound so callers can treat it apart from other errors.
                             // Anything else gets the mapped errors.
                             if (TextUtils.Contains(error.ErrorCode, "SHOP_CATEGORY_NOT_FOUND"))
                             {
-                                artikelTask.OnError(ItemError.Kategorien.CategoryNotFound.ToList());
+                                kategorieTask.OnError(ItemError.Kategorien.CategoryNotFound.ToList());
                             }
                             else
                             {
-                                artikelTask.OnError(errors);
+                                kategorieTask.OnError(errors);
                             }
                         }
                     }

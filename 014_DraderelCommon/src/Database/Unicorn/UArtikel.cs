@@ -16,8 +16,8 @@ namespace Draderel.Common.Database.Unicorn
 
   public sealed class UArtikel : UnicornTable
   {
-    public const int ErrorRetryTresholdDay = 3;
-    public const int ErrorRetryTresholdRemoveSchedule = 8;
+    public const int ErrorRetryThresholdDay = 3;
+    public const int ErrorRetryThresholdRemoveSchedule = 8;
     public UArtikel()
       : base(typeof(Columns))
     {
@@ -871,7 +871,7 @@ namespace Draderel.Common.Database.Unicorn
     /// variants. Returns the action actually scheduled, or None when nothing was set or the
     /// uploaded-article limit blocked an Add.
     /// </summary>
-    public static ActionValue CheckAction(DatabaseConnector unicorn, UShop shop, Artikel artikel, bool maxArtikelLimitReached, ActionValue action, bool useShopInsteafOfTrigger, bool supportsVariantEmulation, bool allowErrorRemoving = true, UArtikel uArtikel = null, string caller = "")
+    public static ActionValue CheckAction(DatabaseConnector unicorn, UShop shop, Artikel artikel, bool maxArtikelLimitReached, ActionValue action, bool useShopInsteadOfTrigger, bool supportsVariantEmulation, bool allowErrorRemoving = true, UArtikel uArtikel = null, string caller = "")
     {
       action = FromChangeCache(action);
       var actualAction = ActionValue.None;
@@ -879,7 +879,7 @@ namespace Draderel.Common.Database.Unicorn
       {
         // Variant children are only tracked here when the shop emulates variants. Otherwise the
         // decision goes to the variant table and returns early.
-        if (useShopInsteafOfTrigger && artikel.Parent != null && artikel.IsVako)
+        if (useShopInsteadOfTrigger && artikel.Parent != null && artikel.IsVako)
         {
           if (supportsVariantEmulation)
           {
@@ -1292,7 +1292,7 @@ namespace Draderel.Common.Database.Unicorn
             uArtikel.ArtNr = null;
             uArtikel.ShopArtId = null;
             UMapping.DeleteMapping(unicorn, shop, artikel);
-            UArtikel.DeleteSubojects(unicorn, shop, artikel);
+            UArtikel.DeleteSubobjects(unicorn, shop, artikel);
           }
 
           if (action != ActionValue.None)
@@ -1471,10 +1471,10 @@ namespace Draderel.Common.Database.Unicorn
     public static void Error(DatabaseConnector unicorn, UShop shop, Artikel artikel, ErrorValue error, string message, List<long> errorCodes, bool setAdd = false)
     {
       // make sure the suppressuntil date is filled if error is MarketplaceError
-      DateTime? suppressUnitl = null;
+      DateTime? suppressUntil = null;
       if (error == ErrorValue.MarketplaceError)
       {
-        suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+        suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
       }
 
       // A single code of -1 marks an unrecognised error. If the message text matches a known
@@ -1490,7 +1490,7 @@ namespace Draderel.Common.Database.Unicorn
           message = itemError.Message;
           errorCodes.Clear();
           errorCodes.Add(itemError.Code);
-          suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+          suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
         }
       }
 
@@ -1538,12 +1538,12 @@ namespace Draderel.Common.Database.Unicorn
         uArtikel =>
         {
           // The action kept after an error. With the same message and more than
-          // ErrorRetryTresholdRemoveSchedule (8) errors, it is None, so the record is no longer
+          // ErrorRetryThresholdRemoveSchedule (8) errors, it is None, so the record is no longer
           // picked up. Otherwise the pending action is kept, quick mods are widened to Mod, and
           // Add is used when there was no action or setAdd is set.
           action =
           message.Equals(uArtikel.Message ?? string.Empty) &&
-          uArtikel.ErrorCount > ErrorRetryTresholdRemoveSchedule
+          uArtikel.ErrorCount > ErrorRetryThresholdRemoveSchedule
             ? ActionValue.None
             : uArtikel.Action != ActionValue.None && !setAdd
               ? uArtikel.Action != ActionValue.ModQuick && uArtikel.Action != ActionValue.ModQuickPrio
@@ -1567,7 +1567,7 @@ namespace Draderel.Common.Database.Unicorn
                 string.Empty :
                 $"{nameof(UArtikel)}.{nameof(Error)}, {nameof(UArtikel.ErrorType)} = {error}";
           uArtikel.ErrorType = error;
-          uArtikel.SuppressUntil = suppressUnitl;
+          uArtikel.SuppressUntil = suppressUntil;
           uArtikel.ErrorCodes = errorCodes;
           uArtikel.LastCheck = artikel.LastCheck ?? DateTime.Now;
           uArtikel.LastProcess = DateTime.Now;
@@ -1590,7 +1590,7 @@ namespace Draderel.Common.Database.Unicorn
                 uArtikel.ErrorCount += 1;
 
                 // Extra suppress for several errors
-                if (uArtikel.ErrorCount > ErrorRetryTresholdDay)
+                if (uArtikel.ErrorCount > ErrorRetryThresholdDay)
                 {
                   uArtikel.SuppressUntil = DateTime.Now.AddDays(1);
                 }
@@ -1602,7 +1602,7 @@ namespace Draderel.Common.Database.Unicorn
                 if (((uArtikel.ErrorCodes != null && uArtikel.ErrorCodes.Count > 0) || uArtikel.Message.HasContent()) &&
                     settings.MailWarningActive &&
                     (uArtikel.ErrorCount >= settings.MailWarningTreshold ||
-                    uArtikel.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                    uArtikel.ErrorCount >= ErrorRetryThresholdRemoveSchedule))
                 {
                   addReportFlag = true;
                 }
@@ -1728,7 +1728,7 @@ namespace Draderel.Common.Database.Unicorn
               // becomes Mod.
               uArtikelNew.Action =
               message.Equals(uArtikelNew.Message ?? string.Empty) &&
-              uArtikelNew.ErrorCount > ErrorRetryTresholdRemoveSchedule
+              uArtikelNew.ErrorCount > ErrorRetryThresholdRemoveSchedule
                 ? ActionValue.None
                 : uArtikelNew.Action != ActionValue.None &&
                     uArtikelNew.Action != ActionValue.ModQuick &&
@@ -1754,7 +1754,7 @@ namespace Draderel.Common.Database.Unicorn
                     uArtikelNew.ErrorCount += 1;
 
                     // Extra suppress for several errors
-                    if (uArtikelNew.ErrorCount > ErrorRetryTresholdDay)
+                    if (uArtikelNew.ErrorCount > ErrorRetryThresholdDay)
                     {
                       uArtikelNew.SuppressUntil = DateTime.Now.AddDays(1);
                     }
@@ -1765,7 +1765,7 @@ namespace Draderel.Common.Database.Unicorn
                       var settings = SettingsConnector.LoadSettings(unicorn);
                       if (settings.MailWarningActive &&
                           (uArtikelNew.ErrorCount >= settings.MailWarningTreshold ||
-                           uArtikelNew.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                           uArtikelNew.ErrorCount >= ErrorRetryThresholdRemoveSchedule))
                       {
                         addReportFlag = true;
                       }
@@ -1865,10 +1865,10 @@ namespace Draderel.Common.Database.Unicorn
     public static void Error(DatabaseConnector unicorn, UShop shop, Artikel artikel, MappingObject subObject, ErrorValue error, string message, List<long> errorCodes = null, bool setAdd = false)
     {
       // make sure the suppressuntil date is filled if error is MarketplaceError
-      DateTime? suppressUnitl = null;
+      DateTime? suppressUntil = null;
       if (error == ErrorValue.MarketplaceError)
       {
-        suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+        suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
       }
 
       if (errorCodes != null &&
@@ -1881,7 +1881,7 @@ namespace Draderel.Common.Database.Unicorn
           message = itemError.Message;
           errorCodes.Clear();
           errorCodes.Add(itemError.Code);
-          suppressUnitl = DateTime.Now.AddMinutes(shop.SuppressMinutes);
+          suppressUntil = DateTime.Now.AddMinutes(shop.SuppressMinutes);
         }
       }
 
@@ -1926,7 +1926,7 @@ namespace Draderel.Common.Database.Unicorn
         {
           uArtikel.Action =
             message.Equals(uArtikel.Message ?? string.Empty) &&
-            uArtikel.ErrorCount > ErrorRetryTresholdRemoveSchedule
+            uArtikel.ErrorCount > ErrorRetryThresholdRemoveSchedule
               ? ActionValue.None
               : uArtikel.Action != ActionValue.None && !setAdd
                 ? uArtikel.Action != ActionValue.ModQuick && uArtikel.Action != ActionValue.ModQuickPrio
@@ -1947,7 +1947,7 @@ namespace Draderel.Common.Database.Unicorn
                 string.Empty :
                 $"{nameof(UArtikel)}.{nameof(Error)}, {nameof(UArtikel.ErrorType)} = {error}";
           uArtikel.ErrorType = error;
-          uArtikel.SuppressUntil = suppressUnitl;
+          uArtikel.SuppressUntil = suppressUntil;
           uArtikel.ErrorCodes = errorCodes;
           uArtikel.LastCheck = artikel.LastCheck ?? DateTime.Now;
           uArtikel.LastProcess = DateTime.Now;
@@ -1967,7 +1967,7 @@ namespace Draderel.Common.Database.Unicorn
                 uArtikel.ErrorCount += 1;
 
                 // Extra suppress for several errors
-                if (uArtikel.ErrorCount > ErrorRetryTresholdDay)
+                if (uArtikel.ErrorCount > ErrorRetryThresholdDay)
                 {
                   uArtikel.SuppressUntil = DateTime.Now.AddDays(1);
                 }
@@ -1978,7 +1978,7 @@ namespace Draderel.Common.Database.Unicorn
                   var settings = SettingsConnector.LoadSettings(unicorn);
                   if (settings.MailWarningActive &&
                       (uArtikel.ErrorCount >= settings.MailWarningTreshold ||
-                       uArtikel.ErrorCount >= ErrorRetryTresholdRemoveSchedule))
+                       uArtikel.ErrorCount >= ErrorRetryThresholdRemoveSchedule))
                   {
                     addReportFlag = true;
                   }
@@ -2209,7 +2209,7 @@ namespace Draderel.Common.Database.Unicorn
     /// <summary>
     /// Deletes only sub-item records; the main article row stays.
     /// </summary>
-    public static void DeleteSubojects(DatabaseConnector unicorn, UShop shop, Artikel artikel)
+    public static void DeleteSubobjects(DatabaseConnector unicorn, UShop shop, Artikel artikel)
     {
       unicorn.Delete<UArtikel>()
               .Where(Columns.ShopId, shop.Id)
@@ -3076,7 +3076,7 @@ namespace Draderel.Common.Database.Unicorn
               .WhereOr(Columns.Status, StatusValue.Uploaded, StatusValue.InProgress)
               .ExecuteInt64();
 
-        var action2 = unicorn
+        var scheduledAction = unicorn
           .AggregateFunction<UArtikel>(0)
           .Count(Columns.ID)
           .Where(Columns.Playground, settings.UsePlayground)
@@ -3086,7 +3086,7 @@ namespace Draderel.Common.Database.Unicorn
           .Where($"AND (cShopArtId IS NOT NULL AND cShopArtId NOT LIKE '%{Artikel.RawPrefix}%' AND ", Columns.ShopArtId, "!=", string.Empty, " )")
           .Where("AND (cMessage IS NULL OR", Columns.Message, "!=", ItemError.Artikel.Allgemeines.ArticleLimitReached.ToString(), ")")
           .WhereOr(Columns.Action, ActionValue.Del, ActionValue.Mod, ActionValue.ModQuick, ActionValue.ModQuickPrio);
-        result += action2.ExecuteInt64();
+        result += scheduledAction.ExecuteInt64();
       }
       catch (Exception ex)
       {
@@ -3561,7 +3561,7 @@ namespace Draderel.Common.Database.Unicorn
     /// True when the requested action no longer has any effect: Del or Inactive on a record that is
     /// not uploaded, Add on one that is, and every mod.
     /// </summary>
-    public static bool ActionNotNeedetAnymore(DatabaseConnector unicorn, UShop shop, Artikel artikel, ActionValue action)
+    public static bool ActionNotNeededAnymore(DatabaseConnector unicorn, UShop shop, Artikel artikel, ActionValue action)
     {
       var uArtikel = GetOrCreate(unicorn, shop, artikel);
       if (uArtikel == null)
