@@ -286,9 +286,9 @@ namespace Draderel.Wawi.JTL.NewTable
             {
                 var description = TArtikelBeschreibung.GetComplete(wawi, new Artikel { WawiId = detail.Id },
                     Convert.ToInt32(shopSettings.ArticleDetailsFromShop));
-                // Keyed by property value. The lookup below uses the property WawiId, so a match
-                // happens only when both keys line up.
-                var kombiWerte = wawi.Select<TEigenschaftKombiWert>().Where(TEigenschaftKombiWert.Columns.EigenschaftKombi, detail.EigenschaftKombi).Execute().Assoc(k => k.EigenschaftWert);
+                // Keyed by property, as the lookup below uses the property WawiId; one value per
+                // property is assumed.
+                var kombiWerte = wawi.Select<TEigenschaftKombiWert>().Where(TEigenschaftKombiWert.Columns.EigenschaftKombi, detail.EigenschaftKombi).Execute().Assoc(k => k.Eigenschaft);
                 var vako = new VakoArtikel(artikel, shopSettings.InheritAttributeToParent);
                 foreach (EigenschaftBase eigenschaftName in artikel.EigenschaftenNamen)
                 {
