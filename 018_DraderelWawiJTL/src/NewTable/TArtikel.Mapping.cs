@@ -621,13 +621,12 @@ namespace Draderel.Wawi.JTL.NewTable
                                     {
                                         List<TArtikel> temp = new List<TArtikel>();
 
-                                        // WawiId is set to each candidate while checking; if none
-                                        // or several are active it is left at the last candidate,
-                                        // and the prefix search below can still replace it.
+                                        // WawiId is only set once a single candidate is active;
+                                        // if none or several are, the article stays unmapped and
+                                        // the prefix search below can still map it.
                                         foreach (var e in tArtikelBeschreibungFallbackArtNr)
                                         {
-                                            artikel.WawiId = e.Artikel;
-                                            var tArtikelFallback = wawi.Select<TArtikel>().Where(Columns.ID, artikel.WawiId).ExecuteFirst();
+                                            var tArtikelFallback = wawi.Select<TArtikel>().Where(Columns.ID, e.Artikel).ExecuteFirst();
                                             if (tArtikelFallback != null)
                                             {
                                                 var active = TArtikelShop.IsShopActive(wawi, new WawiShop(shopSettings.ShopInsteadOfTrigger), new Artikel() { WawiId = tArtikelFallback.Id });
