@@ -62,8 +62,8 @@ namespace Draderel.Wawi.JTL.NewTable
                                wawi.Select<TEigenschaftwert>().Where(TEigenschaftwert.Columns.ID, wertEigenschaft.Wert.WawiId).ExecuteFirst();
                         if (tEigenschaftwert != null)
                         {
-                            //update the property name just in case
-                            wertEigenschaft.Wert.Wert = tEigenschaftSprache.Name;
+                            //update the value name just in case
+                            wertEigenschaft.Wert.Wert = tEigenschaftwert.Convert(wawi, wawiLanguage).Wert;
                             // Records the standard language that was asked for, even when the name
                             // came from the fallback row in another language.
                             wertEigenschaft.Wert.Sprache = wawiLanguage;
@@ -112,8 +112,8 @@ namespace Draderel.Wawi.JTL.NewTable
                                        wawi.Select<TEigenschaftwert>().Where(TEigenschaftwert.Columns.ID, wertEigenschaft.Wert.WawiId).ExecuteFirst();
                                 if (tEigenschaftwert != null)
                                 {
-                                    //update the property name just in case
-                                    wertEigenschaft.Wert.Wert = tEigenschaftSprache.Name;
+                                    //update the value name just in case
+                                    wertEigenschaft.Wert.Wert = tEigenschaftwert.Convert(wawi, language).Wert;
                                     // Records the language of the dictionary entry, not the
                                     // standard language.
                                     wertEigenschaft.Wert.Sprache = language;
