@@ -85,7 +85,7 @@ namespace Draderel.Logistican
 											if (logistiker != null && allowedLogistiker.Any(p => p.Name.Equals(logistiker.Name)))
 											{
 												foreach (var versandart in wawi.Select<Draderel.Wawi.JTL.Table.TVersandart>()
-											                             .Where(Draderel.Wawi.JTL.Table.TVersandart.Columns.Id, versand.Id)
+											                             .Where(Draderel.Wawi.JTL.Table.TVersandart.Columns.Logistik, versand.Id)
 											                             .Execute())
 												{
 													versandart.AdressExportVorlage = Convert.ToInt32(id);
