@@ -90,11 +90,11 @@ namespace Draderel.Scheduler.Tasks
                 {
                     status = null;
                     result.ArtikelBildCount++;
-                    // For images, the test still reads the parent product's status, while the
-                    // recorded text uses the image's action and status.
+                    // For images, the test reads the image's own status, as the recorded text
+                    // does.
                     if (UArtikel.UpdateFromShopId(unicorn, shop, artikel, bild))
                     {
-                        if (artikel.Status != Common.Interface.StatusValue.Uploaded && artikel.Status != Common.Interface.StatusValue.Scheduled && artikel.Status != Common.Interface.StatusValue.InProgress)
+                        if (bild.Status != Common.Interface.StatusValue.Uploaded && bild.Status != Common.Interface.StatusValue.Scheduled && bild.Status != Common.Interface.StatusValue.InProgress)
                         {
                             status = bild.Action + "/" + bild.Status;
                         }
