@@ -146,7 +146,7 @@ namespace Draderel.Scheduler.Tasks
                             wawi,
                             unicorn,
                             shop,
-                            marketplace.SupportedLanguages,
+                            supportedLanguages,
                             new Dictionary<long, Artikel>(),
                             active,
                             (marketplace.SupportedFeatures ?? new HashSet<Features>()).ToList(),
