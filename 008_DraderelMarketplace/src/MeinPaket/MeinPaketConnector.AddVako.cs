@@ -50,12 +50,14 @@ namespace Draderel.Marketplace.MeinPaket
 						ExceptionUtils.DoCatched(() => SortImages(vako), false);
 				}
 
-				// Variants with zero or negative stock get no error callback; they are silently
-				// left out of the request.
+				// Variants with zero or negative stock fail with ArticleHasNoStock and are left out
+				// of the request.
 				if (vako.Lagerbestand > 0)
 				{
 					vakoArtikelListWithStock.Add(vakoArtikelTask);
 				}
+				else
+					vakoArtikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleHasNoStock.ToList());
 			}
 
 			var vakoArtikelListWithoutErrors = new List<ResultTask<VakoArtikel>>();

@@ -46,10 +46,11 @@ namespace Draderel.Marketplace.MeinPaket
                         ExceptionUtils.DoCatched(() => vako.Sort(), LogOnLevel: Log.LogLevel.Verbose);
                 }
 
-                // Only variants with stock above 0 go on. Others get neither success nor error
-                // here.
+                // Only variants with stock above 0 go on. Others fail with ArticleHasNoStock.
                 if (vako.Lagerbestand > 0)
                     shopVakoArtikelList.Add(vakoArtikelTask);
+                else
+                    vakoArtikelTask.OnError(ItemError.Artikel.Allgemeines.ArticleHasNoStock.ToList());
             }
 
             List<ResultTask<VakoArtikel>> updateVakoArtikelList = new List<ResultTask<VakoArtikel>>();
