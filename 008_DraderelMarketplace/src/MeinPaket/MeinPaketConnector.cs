@@ -192,7 +192,7 @@ namespace Draderel.Marketplace.MeinPaket
                         {
                             UArtikel.Error(unicorn, this.Shop, localArtikel, ErrorValue.AssertError, errors.Map(x => x.ErrorText).Implode("; "), errors.Map(x => (long)x.ErrorCode));
 
-                            return;
+                            continue;
                         }
                     }
 
