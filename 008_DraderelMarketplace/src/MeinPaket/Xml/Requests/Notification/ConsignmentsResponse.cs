@@ -108,14 +108,15 @@ namespace Draderel.Marketplace.MeinPaket.Xml.Requests.Notification
         }
 
         /// <summary>
-        /// Calls OnSuccess once for the first task whose order ShopId equals each confirmed id. Ids
-        /// without a matching task are ignored.
+        /// Calls OnSuccess once for the first task with a delivery note whose WawiId equals each
+        /// confirmed id, as the request sends it as consignmentId. Ids without a matching task are
+        /// ignored.
         /// </summary>
         public void ProcessResults(ConsignmentsRequest request)
         {
-            foreach (var shopId in Confirmations)
+            foreach (var consignmentId in Confirmations)
             {
-                var task = request.BestellVersandInfos.Find(stornoTask => Equals(stornoTask.Item.Bestellung.ShopId, shopId));
+                var task = request.BestellVersandInfos.Find(versandTask => versandTask.Item.LieferscheinVersandInfos.Exists(lieferschein => Equals(lieferschein.WawiId.ToString(), consignmentId)));
                 task?.OnSuccess(null);
             }
         }
