@@ -102,7 +102,7 @@ namespace Draderel.Marketplace.MeinPaket.Xml.Requests.Upload
         // e.g. 12,5 becomes 12.50.
         XmlUtils.AddSimpleElement(productOffer, document, "price", $"{article.Preis:0.00}".Replace(',', '.'), false);
         XmlUtils.AddSimpleElement(productOffer, document, "taxGroup", MapSteuer(article.MwSt), false);
-        XmlUtils.AddSimpleElement(productOffer, document, "availability", new System.Random().Next(1, 20), false);
+        XmlUtils.AddSimpleElement(productOffer, document, "availability", (long)System.Math.Floor(article.Lagerbestand), false);
         var lieferzeit = article.Lieferzeit;
         // Delivery time is capped at 29; e.g. 35 becomes 29.
         XmlUtils.AddSimpleElement(productOffer, document, "deliverytime", (lieferzeit <= 29 ? lieferzeit : 29).GreaterZero(), false);
