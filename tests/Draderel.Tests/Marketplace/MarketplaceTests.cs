@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using Draderel.Common;
 using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
+using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
+using Draderel.Common.Settings.Access;
 using Draderel.Marketplace;
 using Draderel.Marketplace.CDiscount;
 using Draderel.Marketplace.Dummy;
 using Draderel.Marketplace.MeinPaket;
+using Draderel.Marketplace.MeinPaket.Xml.Requests.Notification;
 using Draderel.Marketplace.MeinPaket.Xml.Requests.Upload;
 using Draderel.Marketplace.Rakuten;
 using Xunit;
@@ -80,7 +84,7 @@ namespace Draderel.Tests.Marketplace
         [Fact]
         public void MeinPaketXml_BuildsTheArticleAndParsesTheAnswer()
         {
-            var artikel = new Artikel { ShopId = "A-1", Ean = "4006381333931", Name = "Teekanne", ArtikelNummer = "TK1" };
+            var artikel = new Artikel { ShopId = "A-1", Ean = "4006381333931", Name = "Teekanne", ArtikelNummer = "TK1", LagerbestandWawi = 25.5m };
             artikel.Beschreibung = "Eine Kanne";
             artikel.Kategorien = new List<Kategorie> { new Kategorie { ShopId = "K-7" } };
             var request = new ProductRequest();
@@ -94,6 +98,7 @@ namespace Draderel.Tests.Marketplace
             Assert.Equal("A-1", description["common:productId"].InnerText);
             Assert.Equal("Teekanne", description["name"].InnerText);
             Assert.Equal("K-7", ((XmlElement)description.GetElementsByTagName("shopCategory")[0]).GetAttribute("code"));
+            Assert.Equal("25", ((XmlElement)nodes[1].FirstChild)["availability"].InnerText);
 
             var answer = "<uploadResponse xmlns=\"http://www.meinpaket.de/xsd/dietmar/1.0/products\" xmlns:common=\"http://www.meinpaket.de/xsd/dietmar/1.0/common\">"
                          + "<confirmation><productOffer><common:productId>A-1</common:productId></productOffer></confirmation>"
@@ -105,6 +110,37 @@ namespace Draderel.Tests.Marketplace
             Assert.Equal(new[] { "A-1" }, response.Confirmations);
             Assert.Equal("B-2", response.Errors.Single().Id);
             Assert.Equal("4711", response.Errors.Single().Code);
+        }
+
+        [Fact]
+        public void MeinPaketConsignments_ConfirmsTheOrderOfTheDeliveryNote()
+        {
+            var info = new BestellVersandInfo(new Bestellung { ShopId = "O-1" });
+            info.LieferscheinVersandInfos.Add(new LieferscheinVersandInfo { WawiId = 5 });
+            var confirmed = 0;
+            var request = new ConsignmentsRequest();
+            request.BestellVersandInfos.Add(new ResultTask<BestellVersandInfo, VersandInfo, List<ItemError>>(info, v => confirmed++, e => { }));
+            var answer = "<notificationResponse xmlns=\"http://www.meinpaket.de/xsd/dietmar/1.0/orders\">"
+                         + "<confirmation><consignment><consignmentId>5</consignmentId></consignment></confirmation></notificationResponse>";
+            var response = new ConsignmentsResponse();
+            response.Parse(null, null, answer);
+
+            response.ProcessResults(request);
+
+            Assert.Equal(1, confirmed);
+        }
+
+        [Fact]
+        public void MeinPaketAddVako_FailsAVariantWithoutStock()
+        {
+            var connector = new MeinPaketConnector(new UShop { Marketplace = Marketplaces.MeinPaket });
+            typeof(MeinPaketConnector).GetField("access", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(connector, new MeinPaketAccess());
+            List<ItemError> errors = null;
+            var task = new ResultTask<VakoArtikel>(new VakoArtikel { PicturesLoaded = true, Shops = null }, s => { }, e => errors = e);
+
+            connector.AddVako(new Artikel(), new List<ResultTask<VakoArtikel>> { task });
+
+            Assert.Equal(ItemError.Artikel.Allgemeines.ArticleHasNoStock.Code, errors?.Single().Code);
         }
     }
 }
