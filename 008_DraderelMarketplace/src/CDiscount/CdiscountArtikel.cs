@@ -88,9 +88,7 @@ namespace Draderel.Marketplace.CDiscount {
         {
             get
             {
-                // flag is only set during the lookup, and the value is cached only while that
-                // lookup runs, so a later read returns "No" even when an earlier one returned
-                // "Yes".
+                // The value is looked up once and cached, so later reads return the same result.
                 var flag = false;
                 if (string.IsNullOrEmpty(_cDiscount))
                 {
@@ -101,17 +99,16 @@ namespace Draderel.Marketplace.CDiscount {
                         {
                             _cDiscount = "No";
                         }
+
+                        _cDiscount = flag ?  "Yes" : "No";
                     }
                     catch (Exception e)
                     {
                         Log.Warning(e);
-                        // This "Yes" for a missing attribute is overwritten right after, so a
-                        // missing attribute also gives "No".
+                        // A missing attribute gives "Yes".
                         _cDiscount = "Yes";
                     }
                 }
-
-                _cDiscount = flag ?  "Yes" : "No";
 
                 return _cDiscount;
             }
