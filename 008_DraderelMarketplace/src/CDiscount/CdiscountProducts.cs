@@ -47,21 +47,23 @@ namespace Draderel.Marketplace.CDiscount
             var modelProts = GetModelProperties(cArt);
             var pics = GetPictures(cArt);
 
-            // Several attributes pass the whole mapped article rather than one of its fields. The
-            // Size value swaps commas for dots, so a value such as "42,5" is sent as "42.5".
+            // SellerProductFamily, SellerProductColorName, Size and Model pass the whole mapped
+            // article, as no field of it holds them. The Size value swaps commas for dots, so a
+            // value such as "42,5" is sent as "42.5". SellerProductId is the WawiId, the same id
+            // the offers are sent with.
             return new XElement("Product",
                 new XAttribute("BrandName", $"{cArt.Hersteller}"),
                 new XAttribute("SellerProductFamily", $"{cArt}"),
                 new XAttribute("SellerProductColorName", cArt),
                 new XAttribute("Size", $"{cArt}".Replace(',', '.')),
-                new XAttribute("Description", $"{cArt}"),
-                new XAttribute("LongLabel", $"{cArt}"),
+                new XAttribute("Description", $"{cArt.Beschreibung}"),
+                new XAttribute("LongLabel", $"{cArt.Name}"),
                 new XAttribute("Model", $"{cArt}"),
-                new XAttribute("ProductKind", $"{cArt}"),
-                new XAttribute("CategoryCode", $"{cArt}"),
-                new XAttribute("SellerProductId", cArt),
-                new XAttribute("ShortLabel", cArt),
-                new XAttribute("EncodedMarketingDescription", cArt),
+                new XAttribute("ProductKind", $"{cArt.ProductNature}"),
+                new XAttribute("CategoryCode", $"{cArt.CategoryCode}"),
+                new XAttribute("SellerProductId", cArt.WawiId),
+                new XAttribute("ShortLabel", $"{cArt.KurzBeschreibung}"),
+                new XAttribute("EncodedMarketingDescription", $"{cArt.Beschreibung}"),
                 new XElement("Product.EanList", eanList),
                 new XElement("Product.ModelProperties", modelProts),
                 new XElement("Product.Pictures", pics));
