@@ -216,11 +216,12 @@ namespace Draderel.Marketplace.Hood.Requests
                         {
                             var artikelSettings = SettingsConnector.LoadSettings(this.unicorn, shop, artikel);
 
-                            // The flags are fields, so values from the previous product in
-                            // artikelList would carry over. They are reset here before each
-                            // product's settings and attributes are applied. useCategory and
-                            // useSecondCategory are not reset and keep the values set through
-                            // their properties.
+                            // The flags and shipmethodDic are fields, so values from the
+                            // previous product in artikelList would carry over. They are reset
+                            // here before each product's settings and attributes are applied.
+                            // useCategory and useSecondCategory are not reset and keep the values
+                            // set through their properties.
+                            this.shipmethodDic.Clear();
                             this.useBold = false;
                             this.useBackground = false;
                             this.useGallery = false;
