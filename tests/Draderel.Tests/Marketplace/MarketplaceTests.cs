@@ -78,6 +78,25 @@ namespace Draderel.Tests.Marketplace
         }
 
         [Fact]
+        public void CdiscountArtikel_KeepsTheCDiscountFlagAndSendsTheArticleFields()
+        {
+            var flagged = new CdiscountArtikel { ArtikelAttribute = new List<ArtikelAttribut> { new ArtikelAttribut { Titel = "CDiscount", Wert = "true" } } };
+            Assert.Equal("Yes", flagged.CDiscount);
+            Assert.Equal("Yes", flagged.CDiscount);
+            Assert.Equal("Yes", new CdiscountArtikel { ArtikelAttribute = new List<ArtikelAttribut>() }.CDiscount);
+
+            var artikel = new Artikel { WawiId = 42, Name = "Teekanne", Beschreibung = "Eine Kanne", KurzBeschreibung = "Kanne" };
+            var create = typeof(CdiscountProducts).GetMethod("CreateXElementProductFromArtikel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            var product = (System.Xml.Linq.XElement)create.Invoke(null, new object[] { artikel });
+
+            Assert.Equal("Teekanne", (string)product.Attribute("LongLabel"));
+            Assert.Equal("Kanne", (string)product.Attribute("ShortLabel"));
+            Assert.Equal("Eine Kanne", (string)product.Attribute("Description"));
+            Assert.Equal("Standard", (string)product.Attribute("ProductKind"));
+            Assert.Equal("42", (string)product.Attribute("SellerProductId"));
+        }
+
+        [Fact]
         public void MeinPaketXml_BuildsTheArticleAndParsesTheAnswer()
         {
             var artikel = new Artikel { ShopId = "A-1", Ean = "4006381333931", Name = "Teekanne", ArtikelNummer = "TK1" };
