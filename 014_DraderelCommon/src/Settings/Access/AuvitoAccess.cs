@@ -1,7 +1,7 @@
 namespace Draderel.Common.Settings.Access
 {
 	/// <summary>
-	/// Only username and password are protected; the provider fields are plain.
+	/// Username, password and provider password are protected; the other provider fields are plain.
 	/// </summary>
 	public class AuvitoAccess : MarketAccess
 	{
@@ -31,8 +31,8 @@ namespace Draderel.Common.Settings.Access
 
 		public string ProviderPassword
 		{
-			get { return GetSetting("providerPassword"); }
-			set { SetSetting("providerPassword", value); }
+			get { return GetSetting("providerPassword", true); }
+			set { SetSetting("providerPassword", value, true); }
 		}
 	}
 }
