@@ -101,7 +101,7 @@ namespace Draderel.Common.Upload
             bool queueMiss = false;
             var timer = new Timer(sleepTime)
             {
-                AutoReset = true
+                AutoReset = false
             };
 
             timer.Elapsed += (s, a) =>
@@ -129,6 +129,7 @@ namespace Draderel.Common.Upload
                             if (!tasks.Any())
                             {
                                 queueMiss = true;
+                                ((Timer)s).Start();
                                 return;
                             }
                             task = tasks.Dequeue();
@@ -162,6 +163,7 @@ namespace Draderel.Common.Upload
                     ExceptionUtils.DoCatched(() => { timerRef.Close(); }, false, Log.LogLevel.Warning);
                     ExceptionUtils.DoCatched(() => { timerRef.Dispose(); }, false, Log.LogLevel.Warning);
                 }
+                else timerRef.Start();
             };
             timer.Start();
         }
