@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
@@ -13,6 +14,8 @@ using Draderel.Common.Exchange.Logistiker;
 using Draderel.Common.Interface;
 using Draderel.Common.Logging;
 using Draderel.Common.Settings;
+using Draderel.Common.Settings.Access;
+using Draderel.Common.Upload;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Xunit;
 
@@ -129,6 +132,52 @@ namespace Draderel.Tests.Common
 			Assert.Equal("not encrypted", Crypter.Decrypt("not encrypted"));
 			Assert.Null(Crypter.Encrypt(null));
 			Assert.Equal(string.Empty, Crypter.Decrypt(string.Empty));
+		}
+
+		[Fact]
+		public void AuvitoAccess_StoresTheProviderPasswordProtected()
+		{
+			var access = new AuvitoAccess { ProviderPassword = "geheim" };
+			var stored = access.GetData()["Settings"]["providerPassword"];
+			Assert.NotEqual("geheim", stored);
+			Assert.Equal("geheim", Crypter.Decrypt(stored));
+			Assert.Equal("geheim", access.ProviderPassword);
+		}
+	}
+
+	public class UploadManagerTests
+	{
+		private class SlowTask : IUploadTask
+		{
+			public int Writes, Finishes, Active, MaxActive;
+			public bool Finished => false;
+			public bool Write(int bytes)
+			{
+				MaxActive = Math.Max(MaxActive, Interlocked.Increment(ref Active));
+				Thread.Sleep(20);
+				Interlocked.Decrement(ref Active);
+				return Interlocked.Increment(ref Writes) < 5;
+			}
+			public IUploadTask Finish(UShop uShop) { Interlocked.Increment(ref Finishes); return null; }
+			public IUploadTask HandleException(Exception e) => null;
+			public void OnCreate() { }
+			public void OnDestroy() { }
+			public void Dispose() { }
+		}
+
+		[Fact]
+		public void Worker_WritesOneTaskAtATimeAndFinishesItOnce()
+		{
+			typeof(UploadManager).GetField("close", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			var task = new SlowTask();
+			var manager = new UploadManager(1, 0);
+			manager.Add(task);
+			Thread.Sleep(800);
+			manager.Close();
+
+			Assert.Equal(1, task.MaxActive);
+			Assert.Equal(5, task.Writes);
+			Assert.Equal(1, task.Finishes);
 		}
 	}
 
