@@ -97,6 +97,7 @@ namespace Draderel.Common.Settings
             var settings = Load(marketplace);
 
             setter.Invoke(settings);
+            DatabaseConnector.DoWith(unicorn => unicorn.SaveSettings(user, marketplace, settings), new UnicornLogin());
 
             return settings;
         }
@@ -106,6 +107,7 @@ namespace Draderel.Common.Settings
             var settings = Load(unicorn, marketplace);
 
             setter.Invoke(settings);
+            unicorn.SaveSettings(user, marketplace, settings);
 
             return settings;
         }
