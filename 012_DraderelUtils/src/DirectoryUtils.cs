@@ -77,7 +77,7 @@ namespace Draderel.Utils
         /// <param name="path">The full path of the folder.</param>
         /// <param name="grantFullAccess">Open the full access to the folder to everyone if the folder was created.</param>
         /// <returns>True if the operation was successful.</returns>
-        public static bool CreateIfNotExists(string path, bool grantFullAccess = true)
+        public static bool CreateIfNotExists(string path, bool grantFullAccess = false)
         {
             // Returns true when the folder exists whether or not it was made here, and grants no
             // access then.
