@@ -291,8 +291,8 @@ namespace Draderel.Core.Service
                                         textPlain = htmlTemplateText,
                                         server = "mailout.vendor.example",
                                         port = 587,
-                                        login = "<smtp-login>",
-                                        pass = "<smtp-password>"
+                                        login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                                        pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                                     };
 
                                     // The greeting line is passed separately here. mailBody

@@ -230,8 +230,8 @@ namespace Draderel.Core.Service
                                     textPlain = subjectText,
                                     server = "mailout.vendor.example",
                                     port = 587,
-                                    login = "<smtp-login>",
-                                    pass = "<smtp-password>"
+                                    login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                                    pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                                 };
 
                                 // The plain text is set as textPlain and the HTML body is built
@@ -307,8 +307,8 @@ namespace Draderel.Core.Service
                                     textPlain = subjectText,
                                     server = "mailout.vendor.example",
                                     port = 587,
-                                    login = "<smtp-login>",
-                                    pass = "<smtp-password>"
+                                    login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                                    pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                                 };
 
                                 m.GenerateHtmlFromTemplate("Sehr geehrter Anwender, sehr geehrte Anwenderin,", mailtext);
@@ -422,8 +422,8 @@ namespace Draderel.Core.Service
                             textPlain = subject,
                             server = "mailout.vendor.example",
                             port = 587,
-                            login = "<smtp-login>",
-                            pass = "<smtp-password>"
+                            login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                            pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                         };
 
                         m.GenerateHtmlFromTemplate("Sehr geehrter Anwender, sehr geehrte Anwenderin,", info);
@@ -667,8 +667,8 @@ namespace Draderel.Core.Service
                                 textPlain = subject,
                                 server = "mailout.vendor.example",
                                 port = 587,
-                                login = "<smtp-login>",
-                                pass = "<smtp-password>"
+                                login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                                pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                             };
                             mail.Send();
                         }

@@ -504,8 +504,8 @@ namespace Draderel.Scheduler.Tasks.Tasks
                                                 textPlain = mailText,
                                                 server = "mailout.vendorsoft.example",
                                                 port = 587,
-                                                login = "<smtp-login>",
-                                                pass = "<smtp-password>"
+                                                login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                                                pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                                             };
                                             mailer.GenerateHtmlFromTemplate("Sehr geehrter Anwender, sehr geehrte Anwenderin,", mailHTML);
                                             // The send time is saved only after a successful send,
