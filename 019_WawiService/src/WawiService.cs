@@ -292,8 +292,8 @@ namespace WawiService
                                 textPlain = body,
                                 server = "mailout.telmevik-software.example",
                                 port = 587,
-                                login = "<SMTP_LOGIN>",
-                                pass = "<SMTP_PASSWORD>"
+                                login = System.Configuration.ConfigurationManager.AppSettings["SmtpLogin"],
+                                pass = System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]
                             };
 
                             mailer.Send();
