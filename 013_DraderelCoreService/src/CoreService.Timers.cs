@@ -405,7 +405,7 @@ namespace Draderel.Core.Service
 							// and must not rely on the other shops.
 							new Thread(() =>
 							{
-								ExceptionUtils.DoCatched(() => onShop(unicorn, shop, shopSettings.Get(shop, new ShopSettings())));
+								ExceptionUtils.DoCatched(() => DatabaseConnector.DoWithUnicorn(shopUnicorn => onShop(shopUnicorn, shop, shopSettings.Get(shop, new ShopSettings()))));
 							}).Start();
 						}
 					}
@@ -612,7 +612,7 @@ namespace Draderel.Core.Service
 									Interlocked.Increment(ref onShopWorking);
 									new Thread(() =>
 									{
-										ExceptionUtils.DoCatched(() => onShop((int) shopId.Id, unicorn, shopId.Shop, shopSettings.Get(shopId.Shop, new ShopSettings())));
+										ExceptionUtils.DoCatched(() => DatabaseConnector.DoWithUnicorn(shopUnicorn => onShop((int) shopId.Id, shopUnicorn, shopId.Shop, shopSettings.Get(shopId.Shop, new ShopSettings()))));
 										Interlocked.Decrement(ref onShopWorking);
 									}).Start();
 
