@@ -1950,10 +1950,10 @@ namespace WawiService
                             {
                                 ExceptionUtils.DoCatched(() =>
                                 {
-                                    // Every callback gets the same unicorn connector from the
-                                    // enclosing DoWith. The callback thread may still be running
-                                    // after DoWith has returned.
-                                    onShop(unicorn, shop, shopSettings.Get(shop, new ShopSettings()));
+                                    // Every callback gets its own unicorn connector, because the
+                                    // callback thread may still be running after the enclosing
+                                    // DoWith has returned.
+                                    DatabaseConnector.DoWithUnicorn(shopUnicorn => onShop(shopUnicorn, shop, shopSettings.Get(shop, new ShopSettings())));
                                 }, false);
                             }).Start();
                         }
