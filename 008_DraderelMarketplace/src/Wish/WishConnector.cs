@@ -758,7 +758,7 @@ namespace Draderel.Marketplace.Wish
 		{
 			if (force || DateTime.Now > tokenRenewalTime)
 			{
-				MySQL mysql = new MySQL("SERVER=token-db.example; DATABASE=wish;UID=<db-user>;PASSWORD=<db-password>;");
+				MySQL mysql = new MySQL(System.Configuration.ConfigurationManager.AppSettings["WishTokenConnection"]);
 				if (mysql.connection is null || mysql.connection.State == System.Data.ConnectionState.Broken || mysql.connection.State == System.Data.ConnectionState.Closed)
 				{
 					Log.Warning("Es konnte keine Verbindung mit der Endpoint01 Wish Datenbank hergestellt werden." + Environment.NewLine + Environment.NewLine + "Bitte versuchen Sie es zu einem späteren Zeitpunkt erneut.", Shop);
