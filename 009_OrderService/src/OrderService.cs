@@ -1762,7 +1762,7 @@ namespace OrderService
 									// The lambda captures shop from the foreach. In C# 5 and
 									// later each iteration gets its own variable, so each thread
 									// sees its own shop.
-									onShop(unicorn, shop, settingsByShop.Get(shop, new ShopSettings()));
+									DatabaseConnector.DoWithUnicorn(shopUnicorn => onShop(shopUnicorn, shop, settingsByShop.Get(shop, new ShopSettings())));
 								}, false, Log.LogLevel.Error);
 							}).Start();
 						}

@@ -1863,7 +1863,7 @@ namespace StockService
                                         ExceptionUtils.DoCatched(
                                             () =>
                                             {
-                                                onShop(Convert.ToInt32(shopId.Id), unicorn, shopId.Shop, shopSettings.Get(shopId.Shop, new ShopSettings()));
+                                                DatabaseConnector.DoWithUnicorn(shopUnicorn => onShop(Convert.ToInt32(shopId.Id), shopUnicorn, shopId.Shop, shopSettings.Get(shopId.Shop, new ShopSettings())));
                                             },
                                             logLevel: Log.LogLevel.Transaction
                                         );
@@ -2018,7 +2018,7 @@ namespace StockService
                                 ExceptionUtils.DoCatched(
                                     () =>
                                     {
-                                        onShop(unicorn, shop, shopSettings.Get(shop, new ShopSettings()));
+                                        DatabaseConnector.DoWithUnicorn(shopUnicorn => onShop(shopUnicorn, shop, shopSettings.Get(shop, new ShopSettings())));
                                     },
                                     logLevel: Log.LogLevel.Transaction
                                 );
