@@ -54,6 +54,7 @@ namespace Draderel.Wawi.JTL
                 // succeeds, so a failed send is retried on the next call.
                 if (!uBestellung.Canceled)
                 {
+                    var gesamtkosten = bestellung.Gesamtkosten;
                     if (bestellung.Waehrung != Waehrung.EURO)
                     {
                         try
@@ -68,8 +69,8 @@ namespace Draderel.Wawi.JTL
                             // This converts the total into EUR for the statistics. A rate of zero
                             // or below is treated as 1, so the total is left unchanged instead of
                             // dividing by zero. For example, a total of 110 at rate 1.1 becomes
-                            // 100. The converted value stays on bestellung and is later used as
-                            // the booked payment amount and the key figures.
+                            // 100. The total in the order's own currency is put back once the
+                            // statistic is sent, so the booked payment and key figures keep it.
                             bestellung.Gesamtkosten = bestellung.Gesamtkosten / (kurs > 0.0M ? kurs : 1.0M);
                         }
                         catch (Exception exception)
@@ -98,6 +99,7 @@ namespace Draderel.Wawi.JTL
                         
                         UBestellung.SetStatistic(unicorn, Shop, bestellung, true);
                     }
+                    bestellung.Gesamtkosten = gesamtkosten;
                 }
                 else if (Statistic.SendCancelled(bestellung, licence))
                 {

@@ -448,9 +448,9 @@ namespace Draderel.Wawi.JTL
             {
                 if (!uBestellung.Canceled)
                 {
-                    // This conversion is reached only while the statistic is not yet sent. On
-                    // later calls the payment below records Gesamtkosten in the order's own
-                    // currency.
+                    // The statistic is sent with the total converted to EUR; the payment below
+                    // records Gesamtkosten in the order's own currency, so it is put back after.
+                    var gesamtkosten = bestellung.Gesamtkosten;
                     if (bestellung.Waehrung != Waehrung.EURO)
                     {
                         try
@@ -491,6 +491,7 @@ namespace Draderel.Wawi.JTL
                     {
                         UBestellung.SetStatistic(unicorn, Shop, bestellung, true);
                     }
+                    bestellung.Gesamtkosten = gesamtkosten;
                 }
                 else
                 {

@@ -135,8 +135,8 @@ namespace Draderel.Wawi.JTL.NewTable
         }
 
         /// <summary>
-        /// Returns an empty option when the article row does not exist; otherwise the barcode
-        /// column is mapped.
+        /// Returns an empty option when the article row does not exist; otherwise the UPC, when
+        /// the shop uses UPC instead of EAN, or the barcode column is mapped.
         /// </summary>
         public static Option<string> GetEan(DatabaseConnector wawi, UShop shop, Artikel artikel, ShopSettings settings)
         {
@@ -147,7 +147,7 @@ namespace Draderel.Wawi.JTL.NewTable
             }
             if (settings.UseUpcInsteadEan)
             {
-                return Option<TArtikel>.Create(wawi.Select<TArtikel>().Where(TArtikel.Columns.ID, artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.Barcode);
+                return Option<TArtikel>.Create(wawi.Select<TArtikel>().Where(TArtikel.Columns.ID, artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.UPC);
             }
 
             return Option<TArtikel>.Create(wawi.Select<TArtikel>().Where(TArtikel.Columns.ID, artikel.WawiId).ExecuteFirst()).Map(tArtikel => tArtikel.Barcode);

@@ -43,14 +43,13 @@ namespace Draderel.Wawi.JTL.NewTable
         {
             var bestellHinweis = new TBestellHinweis { Text = text };
 
-            // Insert errors are logged at debug level and not raised, so callers cannot tell a
-            // failed insert from a successful one.
+            // Insert errors are raised to the caller, so a failed insert returns no id.
             ExceptionUtils.DoCatched(
                 () => { wawi.Insert(bestellHinweis); },
                 false,
-                Log.LogLevel.Verbose);
+                Log.LogLevel.Verbose,
+                throwUp: true);
 
-            // After a failed insert this is the id held before the insert, not a stored row.
             return bestellHinweis.Id;
         }
 

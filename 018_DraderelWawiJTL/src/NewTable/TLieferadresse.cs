@@ -192,16 +192,17 @@ namespace Draderel.Wawi.JTL.NewTable
 		#region Methods
 
 		/// <summary>
-		/// Looks the address up by the order's WawiId as the address key; when no row matches, an
-		/// empty row is converted, so the caller gets an Anschrift with empty fields instead of
-		/// null.
+		/// Looks the address up by the delivery-address key of the order with the WawiId; when no
+		/// row matches, an empty row is converted, so the caller gets an Anschrift with empty
+		/// fields instead of null.
 		/// </summary>
 		public static Anschrift GetAnschrift(DatabaseConnector wawi, Bestellung bestellung)
 		{
+			var tBestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellung.WawiId).ExecuteFirst();
 			var lieferadresse =
-				wawi.Select<TLieferadresse>()
-				    .Where(Columns.ID, bestellung.WawiId)
-				    .ExecuteFirst() ?? new TLieferadresse();
+				(tBestellung == null ? null : wawi.Select<TLieferadresse>()
+				    .Where(Columns.ID, tBestellung.LieferAdresse)
+				    .ExecuteFirst()) ?? new TLieferadresse();
 			return lieferadresse.Convert();
 		}
 

@@ -256,14 +256,15 @@ namespace Draderel.Wawi.JTL.NewTable
         #endregion
 
         /// <summary>
-        /// Looks up the invoice address whose own ID equals the order's WawiId, not a row keyed by
-        /// customer.
+        /// Looks up the invoice address by the kRechnungsAdresse of the order with the WawiId, not
+        /// a row keyed by customer.
         /// </summary>
         public static Kunde GetKunde(DatabaseConnector wawi, Bestellung bestellung)
         {
-            var tRechnungsadresses =
+            var tBestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellung.WawiId).ExecuteFirst();
+            var tRechnungsadresses = tBestellung == null ? null :
                 wawi.Select<TRechnungsadresse>()
-                    .Where(Columns.ID, bestellung.WawiId)
+                    .Where(Columns.ID, tBestellung.RechnungsAdresse)
                     .ExecuteFirst();
 
             // When no row matches, an empty address is converted, so callers always get a Kunde,

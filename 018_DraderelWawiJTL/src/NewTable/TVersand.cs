@@ -225,9 +225,9 @@ namespace Draderel.Wawi.JTL.NewTable
         // Adding happens only after the duplicate check; an order whose shipments were all skipped
         // still appears in the result with an empty list.
         lieferscheinVersandInfo.VersandInfos.Add(versandInfo);
-        // The same delivery-note object can be added to an order's list once per shipment, so the
-        // list may hold it several times.
-        bestellVersandInfo.LieferscheinVersandInfos.Add(lieferscheinVersandInfo);
+        // A delivery note with several shipments is put into the order's list once.
+        if (!bestellVersandInfo.LieferscheinVersandInfos.Contains(lieferscheinVersandInfo))
+          bestellVersandInfo.LieferscheinVersandInfos.Add(lieferscheinVersandInfo);
 
       }
 

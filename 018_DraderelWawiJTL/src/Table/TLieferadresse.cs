@@ -158,13 +158,14 @@ namespace Draderel.Wawi.JTL.Table
         }
 
         /// <summary>
-        /// Looks up the delivery address by the order's WawiId, matched against kLieferAdresse.
+        /// Looks up the delivery address by the kLieferAdresse of the order with the WawiId.
         /// </summary>
         public static Anschrift GetAnschrift(DatabaseConnector wawi, Bestellung bestellung)
         {
             // A missing row becomes an empty TLieferadresse, so the caller always gets an
             // Anschrift, with unset fields, instead of null.
-            TLieferadresse lieferadresse = wawi.Select<TLieferadresse>().Where(Columns.ID, bestellung.WawiId).ExecuteFirst() ?? new TLieferadresse();
+            TBestellung tBestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellung.WawiId).ExecuteFirst();
+            TLieferadresse lieferadresse = (tBestellung == null ? null : wawi.Select<TLieferadresse>().Where(Columns.ID, tBestellung.LieferAdresse).ExecuteFirst()) ?? new TLieferadresse();
 
             return lieferadresse.Convert();
         }

@@ -140,14 +140,16 @@ namespace Draderel.Wawi.JTL.Table
 		}
 
 		/// <summary>
-		/// Looks up the address whose ID equals the order's WawiId. If no row matches, an empty
-		/// address is converted, so the result is never null but may have every field null.
+		/// Looks up the address whose ID is the kRechnungsAdresse of the order with the WawiId. If
+		/// no row matches, an empty address is converted, so the result is never null but may have
+		/// every field null.
 		/// </summary>
 		public static Draderel.Common.Interface.Kunde GetKunde(DatabaseConnector wawi, Draderel.Common.Interface.Bestellung bestellung)
 		{
-			return (wawi.Select<TRechnungsadresse>()
-						.Where(Columns.ID, bestellung.WawiId)
-						.ExecuteFirst() ?? new TRechnungsadresse()
+			var tBestellung = wawi.Select<TBestellung>().Where(TBestellung.Columns.ID, bestellung.WawiId).ExecuteFirst();
+			return ((tBestellung == null ? null : wawi.Select<TRechnungsadresse>()
+						.Where(Columns.ID, tBestellung.RechnungsAdresse)
+						.ExecuteFirst()) ?? new TRechnungsadresse()
 				).Convert();
 		}
 

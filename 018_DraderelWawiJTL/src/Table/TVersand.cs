@@ -269,9 +269,9 @@ namespace Draderel.Wawi.JTL.Table
                         {
                             lieferschein.VersandInfos.Add(versandInfo);
 
-                            // The same delivery note object can be added to the list once per new
-                            // shipment, so this list may hold duplicates.
-                            bestellVersandInfo.LieferscheinVersandInfos.Add(lieferschein);
+                            // A delivery note with several new shipments is put into the list once.
+                            if (!bestellVersandInfo.LieferscheinVersandInfos.Contains(lieferschein))
+                                bestellVersandInfo.LieferscheinVersandInfos.Add(lieferschein);
                         }
                     }
                 }
