@@ -57,6 +57,7 @@ namespace Draderel.Tests.Addon
 			Assert.Equal("Gewicht", response.Result.ProductFeature.Single().Key);
 			Assert.Equal("2 kg", response.Result.ProductFeature.Single().Value);
 			Assert.Null(new IcecatResponse("<ICECAT-interface/>").Result);
+			Assert.Equal(Draderel.Addon.Katalogdaten.icecat.SuccessValue.NoData, new IcecatResponse("<ICECAT-interface><Product Code=\"1\" ID=\"123\" /></ICECAT-interface>").Success);
 		}
 
 		[Fact]

@@ -285,7 +285,9 @@ namespace Draderel.Addon.Katalogdaten.icecat
 
             // The description row is only loaded when the article exists; a new
             // TArtikelBeschreibung is used only as a placeholder, because nothing is saved when
-            // wArt is null.
+            // wArt is null. When the article has no description row yet, the texts are written
+            // through the text procedure in the standard language, because a generic insert would
+            // give the row a new key instead of the article's.
             TArtikelBeschreibung wArtDes = (wArt != null ? wawi.Select<TArtikelBeschreibung>()
                .Where(TArtikelBeschreibung.Columns.KArtikel, wArt.Id)
                .ExecuteFirst() : null) ?? new TArtikelBeschreibung();
@@ -303,7 +305,15 @@ namespace Draderel.Addon.Katalogdaten.icecat
                 }
 
                 wawi.Save(wArt);
-                wawi.Save(wArtDes);
+                if (wArtDes.Artikel == wArt.Id)
+                    wawi.Save(wArtDes);
+                else
+                {
+                    var standard = Draderel.Wawi.JTL.NewTable.TSpracheUsed.GetStandard(wawi);
+                    TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.Name, wArtDes.Name);
+                    TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.Beschreibung, wArtDes.Beschreibung);
+                    TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.KurzBeschreibung, wArtDes.KurzBeschreibung);
+                }
 
                 TLog.ArticleChanged(wawi, artikel, "(Katalogdaten)");
             }
@@ -448,7 +458,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                         temp.Size = Convert.ToInt32(file.Size);
                         temp.DelInet = "N";
                         temp.Inet = "N";
-                        temp.Mod = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                        temp.Mod = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 
                         temp.MainArtikelBild = 0;
 
@@ -469,18 +479,17 @@ namespace Draderel.Addon.Katalogdaten.icecat
                                 temp.Nr = 1;
                             }
 
-                            // The three checks run the same query as the guard above, which
-                            // already found no match, so the first branch is taken and InetPict
-                            // becomes "01".
-                            if (wawi.Select<TArtikelBildFull>().Where(TArtikelBildFull.Columns.IdArtikel, artikel.WawiId).Where(TArtikelBildFull.Columns.Size, Convert.ToInt32(file.Size)).ExecuteFirst() == null)
+                            // The picture takes the first of the slots "01" to "03" that no
+                            // picture of the article holds yet, or none when all three are taken.
+                            if (wawi.Select<TArtikelBildFull>().Where(TArtikelBildFull.Columns.IdArtikel, artikel.WawiId).Where(TArtikelBildFull.Columns.InetPict, "01").ExecuteFirst() == null)
                             {
                                 temp.InetPict = "01";
                             }
-                            else if (wawi.Select<TArtikelBildFull>().Where(TArtikelBildFull.Columns.IdArtikel, artikel.WawiId).Where(TArtikelBildFull.Columns.Size, Convert.ToInt32(file.Size)).ExecuteFirst() == null)
+                            else if (wawi.Select<TArtikelBildFull>().Where(TArtikelBildFull.Columns.IdArtikel, artikel.WawiId).Where(TArtikelBildFull.Columns.InetPict, "02").ExecuteFirst() == null)
                             {
                                 temp.InetPict = "02";
                             }
-                            else if (wawi.Select<TArtikelBildFull>().Where(TArtikelBildFull.Columns.IdArtikel, artikel.WawiId).Where(TArtikelBildFull.Columns.Size, Convert.ToInt32(file.Size)).ExecuteFirst() == null)
+                            else if (wawi.Select<TArtikelBildFull>().Where(TArtikelBildFull.Columns.IdArtikel, artikel.WawiId).Where(TArtikelBildFull.Columns.InetPict, "03").ExecuteFirst() == null)
                             {
                                 temp.InetPict = "03";
                             }

@@ -83,8 +83,9 @@ namespace Draderel.Addon.Katalogdaten.icecat
     }
 
     /// <summary>
-    /// Parses a catalogue XML response in the constructor. Success reflects only the Code found in
-    /// the text. Result is null when Success is NoData, otherwise always set.
+    /// Parses a catalogue XML response in the constructor. Success is the Code found in the text,
+    /// or NoData when the product lacks a required attribute. Result is null when no code was
+    /// found, otherwise always set.
     /// </summary>
     public class IcecatResponse
     {
@@ -115,7 +116,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
             if (Success == SuccessValue.NoData) return;
 
             // Result is non-null from here on. If the final build below throws, callers get this
-            // empty product rather than null.
+            // empty product with Success set to NoData.
             Result = new IcecatProduct();
 
             XDocument doc = XDocument.Parse(response);
@@ -140,7 +141,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
             // by the same name. This reaches the attributes and children of the first Product
             // element.
             var prod = (Dictionary<string, object>)(meta["Product"]["Product"]);
-            if (prod == null) { Success = SuccessValue.NoData; }
+            if (prod == null) { }
 
             List<Feature> productFeatures = new List<Feature>();
             // hole die ersten Feature
@@ -249,8 +250,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
             catch { }
 
             // Every attribute named below, plus EANCode, is required. One missing key aborts the
-            // whole assignment and leaves the empty product from above, with the error only
-            // written to the console.
+            // whole assignment, leaves the empty product from above and sets Success to NoData.
             try
             {
                 // Features, gallery and descriptions were collected beforehand, so their own
@@ -285,7 +285,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
                     ProductGallery = productGallery
                 };
             }
-            catch (Exception e) { Console.WriteLine("ERROR: " + e.Message); }
+            catch (Exception e) { Console.WriteLine("ERROR: " + e.Message); Success = SuccessValue.NoData; }
         }
 
         /// <summary>

@@ -398,7 +398,9 @@ namespace Draderel.Addon.Katalogdaten.openEan
             catch(Exception e) {  Log.Warning(e.Message); }
             if (wawiArtikel != null)
             {
-                // Falls back to a new description row when the article has none yet.
+                // Falls back to a new description row when the article has none yet. That row is
+                // written through the text procedure in the standard language, because a generic
+                // insert would give it a new key instead of the article's.
                 TArtikelBeschreibung beschreibung = wawi.Select<TArtikelBeschreibung>().Where(TArtikelBeschreibung.Columns.KArtikel, wawiArtikel.Id).ExecuteFirst() ?? new TArtikelBeschreibung();
 
                 beschreibung.Name = artikel.Name;
@@ -411,7 +413,14 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 try
                 {
                     wawi.Save(wawiArtikel);
-                    wawi.Save(beschreibung);
+                    if (beschreibung.Artikel == wawiArtikel.Id)
+                        wawi.Save(beschreibung);
+                    else
+                    {
+                        var standard = Draderel.Wawi.JTL.NewTable.TSpracheUsed.GetStandard(wawi);
+                        TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.Name, artikel.Name);
+                        TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.Beschreibung, artikel.Beschreibung);
+                    }
                     TLog.ArticleChanged(wawi, artikel, "(Katalogdaten)");
                 }
                 catch (Exception e) { Log.Warning(e.Message); }
