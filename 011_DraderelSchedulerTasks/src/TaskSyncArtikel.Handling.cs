@@ -87,6 +87,7 @@ namespace Draderel.Scheduler.Tasks
                 {
                     if (artikel.Parent != null && artikel.Parent.WawiId > 0)
                     {
+                        artikel.Kategorien = artikel.Kategorien ?? new List<Kategorie>();
                         foreach (var assignment in artikel.Parent.Kategorien)
                         {
                             artikel.Kategorien.Add(assignment);

@@ -385,11 +385,12 @@ namespace Draderel.Scheduler.Tasks
 				}
 			}
 			// A parent with variants whose children are listed separately is handed to onValid
-			// here, independent of the checks below.
+			// here and skips the checks below.
 			if(t.VakoArtikel.Count > 0 && !(t is VakoArtikel)) {
 				if(marketplace.Supports(Features.variante_mit_eigener_artikelnummer) || (marketplace.Supports(Features.ManualEmulatedVakos) && shopSettings.ForceEmulatedVakos)) {
 					if(!shopSettings.NoVakoChildListing && !novakoChildListing) {
 						onValid(t);
+						return;
 					}
 				}
 			}

@@ -200,5 +200,35 @@ namespace Draderel.Tests.Scheduler
 			Assert.Equal("missing", result.ArtikelErrors[missing2]);
 			Assert.Equal(1, result.ArtikelBildErrorCount["not mapped correctly"]);
 		}
+
+		[Fact]
+		public void HandleArtikel_ChildWithoutCategoryList_InheritsTheParentsCategories()
+		{
+			var task = Sync(SyncType.Full, 3, 1, 0);
+			typeof(TaskSyncArtikel).GetField("marketplace", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(task, new Draderel.Marketplace.Dummy.DummyConnector(Shop(3)));
+			var kategorie = new Kategorie();
+			var child = new Artikel { Parent = new Artikel { WawiId = 5, Kategorien = new List<Kategorie> { kategorie } }, Kategorien = null };
+			try { typeof(TaskSyncArtikel).GetMethod("HandleArtikel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(task, new object[] { child, ActionValue.Add }); }
+			catch (TargetInvocationException) { } // the filter step after it needs the databases
+
+			Assert.Equal(new[] { kategorie }, child.Kategorien);
+		}
+
+		[Fact]
+		public void Assert_ParentWithSeparatelyListedVariants_IsValidOnce()
+		{
+			var task = Sync(SyncType.Full, 3, 1, 0);
+			var marketplace = new Draderel.Marketplace.Dummy.DummyConnector(Shop(3));
+			marketplace.SupportedFeatures.Add(Features.variante_mit_eigener_artikelnummer);
+			typeof(TaskSyncArtikel).GetField("marketplace", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(task, marketplace);
+			var parent = new Artikel();
+			parent.VakoArtikel.Add(new VakoArtikel());
+			var valid = 0;
+
+			var assert = Array.Find(typeof(TaskSyncArtikel).GetMethods(BindingFlags.NonPublic | BindingFlags.Instance), m => m.Name == "Assert" && m.IsGenericMethodDefinition);
+			assert.MakeGenericMethod(typeof(Artikel)).Invoke(task, new object[] { null, parent, new Action<Artikel>(a => valid++) });
+
+			Assert.Equal(1, valid);
+		}
 	}
 }
