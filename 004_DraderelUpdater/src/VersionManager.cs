@@ -2,6 +2,7 @@ using System;
 using Draderel.Common;
 using Draderel.Common.Database;
 using Draderel.Common.Database.Unicorn;
+using Draderel.Common.Logging;
 using Draderel.Utils;
 
 namespace Draderel.Updater
@@ -18,8 +19,9 @@ namespace Draderel.Updater
             {
                 unicornConnector.Connect(new UnicornLogin(), false);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Log.Warning(exception);
             }
         }
 

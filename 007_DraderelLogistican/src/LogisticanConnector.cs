@@ -156,7 +156,8 @@ namespace Draderel.Logistican
 
         /// <summary>
         /// Turns one pending shipment into a carrier label. Every path ends in exactly one
-        /// onSuccess or onError call, except exceptions caught at the end, which are only logged.
+        /// onSuccess or onError call, except exceptions caught at the end, which are logged and
+        /// release the in-process mark.
         /// </summary>
         public void DoWork(VersandInfo versandInfo, Action<object> onSuccess, Action<List<ItemError>> onError)
         {
@@ -1771,6 +1772,7 @@ namespace Draderel.Logistican
             catch (Exception exception)
             {
                 Log.Warning(exception);
+                ULabel.RemoveInProcess(unicorn, Shop, versandInfo.WawiId);
             }
             // Closes the progress window on every path that did not return earlier; errors while
             // closing are ignored.

@@ -1026,6 +1026,7 @@ namespace RessourcesService
                                                                 settings.JtlAccess,
                                                                 waitingTimeMs);
                                                         }, false, Log.LogLevel.Verbose);
+                                                        wawi.Disconnect();
 
                                                     }
                                                     catch (Exception ex)

@@ -137,14 +137,16 @@ namespace Draderel.Utils
 
         /// <summary>
         /// Uploads a local file under its bare file name into the server root. Exceptions from
-        /// opening the file propagate. The upload result is discarded, and the stream is not closed
-        /// if an exception occurs.
+        /// opening the file propagate, and a failed upload throws a WebException once the file is
+        /// closed.
         /// </summary>
         public static void Upload(string server, string user, string password, long port, bool passiv, string filePath)
         {
             var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-            Upload(server, user, password, port, passiv, Path.GetFileName(filePath), fs, null);
+            var uploaded = Upload(server, user, password, port, passiv, Path.GetFileName(filePath), fs, null);
             fs.Close();
+            if (!uploaded)
+                throw new WebException($"Upload of {Path.GetFileName(filePath)} failed");
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Draderel.Utils;
 using Xunit;
 
@@ -84,6 +86,17 @@ namespace Draderel.Tests.Utils
 			Assert.IsType<None<int>>(Option<string>.Create("x").ParseInt32());
 			Assert.IsType<None<int>>(Option<string>.Create("x").CatchMap<int>(s => throw new IOException()));
 			Assert.Equal(new[] { 1, 2 }, Option<int[]>.Create(new[] { 1, 2 }).Map<int>(a => a).ToArray());
+		}
+
+		[Fact]
+		public void Ftp_UploadOfALocalFileThrowsWhenTheServerCannotBeReached()
+		{
+			// A port that was just free refuses the connection, so the upload cannot succeed.
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			Assert.Throws<WebException>(() => Ftp.Upload("localhost", "user", "pass", port, true, Path.GetTempFileName()));
 		}
 	}
 }
