@@ -141,7 +141,7 @@ namespace Draderel.Addon.Katalogdaten.icecat
             // by the same name. This reaches the attributes and children of the first Product
             // element.
             var prod = (Dictionary<string, object>)(meta["Product"]["Product"]);
-            if (prod == null) { }
+            if (prod == null) { Success = SuccessValue.NoData; }
 
             List<Feature> productFeatures = new List<Feature>();
             // hole die ersten Feature

@@ -174,7 +174,12 @@ namespace Draderel.Addon.Katalogdaten.unicornEAN
             if (jArt != null)
             {
                 var jArtDesc = wawi.Select<TArtikelBeschreibung>().Where(TArtikelBeschreibung.Columns.Artikel, jArt.Id).ExecuteFirst() ?? new TArtikelBeschreibung();
-                wawi.Save(jArtDesc);
+                // A new description row is written through the text procedure in the standard
+                // language below, because a generic insert would give it a new key instead of the
+                // article's.
+                var hasDescription = jArtDesc.Artikel == jArt.Id;
+                if (hasDescription)
+                    wawi.Save(jArtDesc);
                 jArtDesc.Name = artikel.Name;
                 jArt.HAN = artikel.Mpn;
                 jArt.Barcode = artikel.Ean;
@@ -188,7 +193,15 @@ namespace Draderel.Addon.Katalogdaten.unicornEAN
 
                 wawi.Save(jArt);
                 jArtDesc.Artikel = (int)jArt.Id;
-                wawi.Save(jArtDesc);
+                if (hasDescription)
+                    wawi.Save(jArtDesc);
+                else
+                {
+                    var standard = Draderel.Wawi.JTL.NewTable.TSpracheUsed.GetStandard(wawi);
+                    TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.Name, jArtDesc.Name);
+                    TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.Beschreibung, jArtDesc.Beschreibung);
+                    TArtikelBeschreibung.InsertOrUpdateText(wawi, artikel, standard, ArtikelBeschreibungType.KurzBeschreibung, jArtDesc.KurzBeschreibung);
+                }
 
                 TLog.ArticleChanged(wawi, artikel, "(Katalogdaten)");
                 foreach (var attr in artikel.ArtikelAttribute)
