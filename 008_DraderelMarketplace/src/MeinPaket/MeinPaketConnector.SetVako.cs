@@ -139,14 +139,14 @@ namespace Draderel.Marketplace.MeinPaket
 				}
 			}
 
-			// Loading failures are swallowed, so marketplaceSettings can still be null when the
-			// request is built below.
+			// Loading failures are passed on to the caller, as the request built below needs the
+			// settings.
 			if (marketplaceSettings == null)
 			{
 				ExceptionUtils.DoCatched(() =>
 				{
 					marketplaceSettings = SettingsConnector.LoadSettings(this.unicorn, Shop.Marketplace);
-				});
+				}, throwUp: true);
 			}
 
 			foreach (ResultTask<VakoArtikel> item in vakoArtikelUploadList)

@@ -177,14 +177,14 @@ namespace Draderel.Marketplace.MeinPaket
                 }
             }
 
-            // Settings are loaded lazily; a failed load is swallowed and leaves them null, which
-            // the request below relies on.
+            // Settings are loaded lazily; a failed load is passed on to the caller, as the
+            // request below needs them.
             if (marketplaceSettings == null)
             {
                 ExceptionUtils.DoCatched(() =>
                 {
                     marketplaceSettings = SettingsConnector.LoadSettings(unicorn, Shop.Marketplace);
-                });
+                }, throwUp: true);
             }
 
 

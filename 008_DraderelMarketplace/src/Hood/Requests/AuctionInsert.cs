@@ -1126,7 +1126,7 @@ namespace Draderel.Marketplace.Hood.Requests
                         startDate.InnerText = DateTime.Today.ToString("dd.MM.yyyy");
 
                         XmlElement startTime = this.basisContainer.CreateElement("startTime");
-                        startTime.InnerText = DateTime.Now.ToString("hh:mm");
+                        startTime.InnerText = DateTime.Now.ToString("HH:mm");
 
                         XmlElement durationInDays = this.basisContainer.CreateElement("durationInDays");
                         durationInDays.InnerText = "14";

@@ -646,9 +646,8 @@ namespace Draderel.Marketplace.Hood.Requests
                             XmlElement startdate = basisContainer.CreateElement("startDate");
                             startdate.InnerText = DateTime.Today.ToString("dd.MM.yyyy");
                             XmlElement starttime = basisContainer.CreateElement("startTime");
-                            // "hh" is the 12-hour clock without AM/PM, so 14:05 is sent as
-                            // "02:05".
-                            starttime.InnerText = DateTime.Now.ToString("hh:mm");
+                            // "HH" is the 24-hour clock, so 14:05 is sent as "14:05".
+                            starttime.InnerText = DateTime.Now.ToString("HH:mm");
                             XmlElement durationInDays = basisContainer.CreateElement("durationInDays");
                             durationInDays.InnerText = "14";
                             XmlElement autoRenew = basisContainer.CreateElement("autoRenew");
@@ -1173,7 +1172,8 @@ namespace Draderel.Marketplace.Hood.Requests
                                                     {
                                                         vakowerte.Add(variantEigenschaften);
                                                         // vakoList collects every variant that was sent.
-                                                        // After a confirmed response, all of them are saved.
+                                                        // After a confirmed response, those of the confirmed
+                                                        // product are saved.
                                                         this.vakoList.Add(vakoArtikel);
 
                                                         XmlElement productOption = basisContainer.CreateElement("productOption");
@@ -2311,6 +2311,11 @@ erh&auml;ltlich.</font><br /><br>
 
                             auction.AppendChild(shipmethods);
                         }
+                        else
+                        {
+                            auction.AppendChild(priceBuyNow);
+                            auction.AppendChild(quantity);
+                        }
 
                         auctions.AppendChild(auction);
                         AuctionsCount++;
@@ -2404,13 +2409,13 @@ erh&auml;ltlich.</font><br /><br>
             {
             }
 
-            // On each confirmed product, all variants collected for the request are saved, not
-            // only that product's own.
+            // On each confirmed product, the variants of that product sent in the request are
+            // saved.
             foreach (var task in this.artikelList.Where(task => confirmations.Contains(task.Item.ShopId)))
             {
                 task.OnSuccess(null);
 
-                foreach (VakoArtikel vakoArtikel in this.vakoList)
+                foreach (VakoArtikel vakoArtikel in this.vakoList.Where(vako => task.Item.VakoArtikel?.Contains(vako) == true))
                 {
                     UVariant.Save(this.unicorn, this.connector.Shop, vakoArtikel);
                 }
