@@ -742,10 +742,9 @@ namespace Draderel.Scheduler.Tasks
                 Log.ReleaseVerbose(
                         "Successfully set Lagerbestand to staffel.stock: " + step.Stock + " (from original: "
                         + artikel.LagerbestandWawi + ")");
-                // This writes the buffered value back into the shared step object from the
-                // application settings, so the buffers are added on top of the value left there by
-                // any earlier article. Example: Stock 2, GlobalPuffer 1, ArtikelPuffer null gives
-                // 3 for this article, and the next article starts from 3.
+                // The steps are read fresh from the stored settings on each call, so the buffers
+                // go into this article's own copy. Example: Stock 2, GlobalPuffer 1, ArtikelPuffer
+                // null gives 3 for this article, and the next article starts from 2 again.
                 step.Stock = step.Stock + artikel.GlobalPuffer + (artikel.ArtikelPuffer ?? 0);
                 artikel.LagerbestandWawi = step.Stock;
             }

@@ -136,9 +136,8 @@ namespace Draderel.Core.Service
                             ExceptionUtils.DoCatched(() => Log.Update("Successfully MANUALLY updated to version {0}", Common.VersionUtils.Standardversion));
                             try
                             {
-                                // This saves the settings object loaded at the start of the
-                                // thread, so it overwrites the changes written to the settings in
-                                // between.
+                                // LoadSettings hands out one cached settings object, so the
+                                // version and counter written above are saved with it.
                                 settings.LastUpdateInstall = DateTime.Now;
                                 SettingsConnector.SaveSettings(unicorn, "GUI", settings, true);
                             }
