@@ -562,7 +562,7 @@ namespace Draderel.Marketplace.Hood.Requests
             
             HoodShopSettings hoodShopSettings = SettingsConnector.LoadSettings(this.unicorn, shop, false).To<HoodShopSettings>();
 
-            foreach (ResultTask<Artikel> artikelTask in this.artikelList)
+            foreach (ResultTask<Artikel> artikelTask in this.artikelList.ToList())
             {
                 Artikel article = artikelTask.Item;
                 Dictionary<string, double> shpGrps = new Dictionary<string, double>();
@@ -1029,11 +1029,13 @@ namespace Draderel.Marketplace.Hood.Requests
                         }
 
                         // An article with no shipping group at all is reported as an error and
-                        // left out of the request. The rest of the batch still goes on.
+                        // taken out of the request and its task list, so an empty request does not
+                        // report it as a success. The rest of the batch still goes on.
                         if (shpGrps.Count == 0)
                         {
                             Log.Warning("No Shipping group was found!", shop);
                             artikelTask.OnError.Invoke(ItemError.Artikel.Allgemeines.ShippingGroupIsMissing.ToList());
+                            this.artikelList.Remove(artikelTask);
                             continue;
 
                         }
@@ -1172,27 +1174,27 @@ namespace Draderel.Marketplace.Hood.Requests
                                 case Unit.KiloGramm:
                                     valueString = "kg";
                                     break;
-                                case Unit.QuadratMeter:
+                                case Unit.KubikMeter:
                                     valueString = "cqm";
                                     break;
                                 case Unit.Liter:
                                     valueString = "l";
                                     break;
-                                case Unit.MilliGramm:
+                                case Unit.KiloMeter:
                                     valueString = "m";
                                     multiplier = 1000;
                                     break;
-                                case Unit.MilliMeter:
+                                case Unit.Meter:
                                     valueString = "m";
                                     break;
                                 case Unit.Milliliter:
                                     valueString = "ml";
                                     break;
-                                case Unit.Meter:
+                                case Unit.MilliMeter:
                                     valueString = "m";
                                     multiplier = 0.001;
                                     break;
-                                case Unit.KubikMeter:
+                                case Unit.QuadratMeter:
                                     valueString = "qm";
                                     break;
                                 case Unit.ZentiMeter:
@@ -1908,27 +1910,27 @@ namespace Draderel.Marketplace.Hood.Requests
                                                                     case Unit.KiloGramm:
                                                                         val = "kg";
                                                                         break;
-                                                                    case Unit.QuadratMeter:
+                                                                    case Unit.KubikMeter:
                                                                         val = "cqm";
                                                                         break;
                                                                     case Unit.Liter:
                                                                         val = "l";
                                                                         break;
-                                                                    case Unit.MilliGramm:
+                                                                    case Unit.KiloMeter:
                                                                         val = "m";
                                                                         multiplier = 1000;
                                                                         break;
-                                                                    case Unit.MilliMeter:
+                                                                    case Unit.Meter:
                                                                         val = "m";
                                                                         break;
                                                                     case Unit.Milliliter:
                                                                         val = "ml";
                                                                         break;
-                                                                    case Unit.Meter:
+                                                                    case Unit.MilliMeter:
                                                                         val = "m";
                                                                         multiplier = 0.001;
                                                                         break;
-                                                                    case Unit.KubikMeter:
+                                                                    case Unit.QuadratMeter:
                                                                         val = "qm";
                                                                         break;
                                                                     case Unit.ZentiMeter:

@@ -170,7 +170,7 @@ namespace Draderel.Marketplace.Hood.Requests
             var shopSettings = SettingsConnector.LoadSettings(this.unicorn, shop);
             var hoodShopSetting = SettingsConnector.LoadSettings(this.unicorn, shop).To<HoodShopSettings>();
 
-            foreach (var task in this.artikelList)
+            foreach (var task in this.artikelList.ToList())
             {
                 var artikel = task.Item;
 
@@ -552,11 +552,13 @@ namespace Draderel.Marketplace.Hood.Requests
                             }
 
                             // A product with no shipping method at all is failed on its own task
-                            // and left out of the request. The other products continue.
+                            // and taken out of the request and its task list, so no later answer
+                            // reports it again. The other products continue.
                             if (this.shipmethodDic.Count == 0)
                             {
                                 Log.Warning("No Shipping group was found!", shop);
                                 task.OnError(ItemError.Artikel.Allgemeines.ShippingGroupIsMissing.ToList());
+                                this.artikelList.Remove(task);
                                 continue;
                             }
 
@@ -657,10 +659,10 @@ namespace Draderel.Marketplace.Hood.Requests
                             XmlElement packagingUnit = basisContainer.CreateElement("packagingUnit");
                             bool unitSet = false;
                             bool skippedSet = false;
-                            // Base-price units are mapped to the marketplace's unit codes. cm3, mm
-                            // and dm are sent as "m" with a volume factor. Example: 500 mm become
-                            // 500 × 0.001 = 0.5 "m". cm is sent as "m" with no factor, and units
-                            // without a case leave packagingSize unset.
+                            // Base-price units are mapped to the marketplace's unit codes. km, cm,
+                            // mm and dm are sent as "m" with a volume factor. Example: 500 mm become
+                            // 500 × 0.001 = 0.5 "m", and 25 cm become 0.25 "m". Units without a
+                            // case leave packagingSize unset.
                             if (artikel.Grundpreis != null)
                             {
                                 var grundpreisUnit = string.Empty;
@@ -681,12 +683,13 @@ namespace Draderel.Marketplace.Hood.Requests
                                     case Common.Enums.Unit.Liter:
                                         grundpreisUnit = "l";
                                         break;
-                                    case Common.Enums.Unit.KubikZentiMeter:
+                                    case Common.Enums.Unit.KiloMeter:
                                         grundpreisUnit = "m";
                                         packagingFactor = 1000.0;
                                         break;
                                     case Common.Enums.Unit.ZentiMeter:
                                         grundpreisUnit = "m";
+                                        packagingFactor = 0.01;
                                         break;
                                     case Common.Enums.Unit.Milliliter:
                                         grundpreisUnit = "ml";
@@ -700,7 +703,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                         break;
                                     case Common.Enums.Unit.Dezimeter:
                                         grundpreisUnit = "m";
-                                        packagingFactor = 0.01;
+                                        packagingFactor = 0.1;
                                         break;
                                     case Common.Enums.Unit.Stück:
                                         grundpreisUnit = "Stk";
@@ -1332,12 +1335,13 @@ namespace Draderel.Marketplace.Hood.Requests
                                                                     case Common.Enums.Unit.Liter:
                                                                         unitvako = "l";
                                                                         break;
-                                                                    case Common.Enums.Unit.KubikZentiMeter:
+                                                                    case Common.Enums.Unit.KiloMeter:
                                                                         unitvako = "m";
                                                                         packagingFactor = 1000.0;
                                                                         break;
                                                                     case Common.Enums.Unit.ZentiMeter:
                                                                         unitvako = "m";
+                                                                        packagingFactor = 0.01;
                                                                         break;
                                                                     case Common.Enums.Unit.Milliliter:
                                                                         unitvako = "ml";
@@ -1351,7 +1355,7 @@ namespace Draderel.Marketplace.Hood.Requests
                                                                         break;
                                                                     case Common.Enums.Unit.Dezimeter:
                                                                         unitvako = "m";
-                                                                        packagingFactor = 0.01;
+                                                                        packagingFactor = 0.1;
                                                                         break;
                                                                     case Common.Enums.Unit.Stück:
                                                                         unitvako = "Stk";
@@ -1572,9 +1576,9 @@ erh&auml;ltlich.</font><br /><br>
                                             // Variants of this product are already uploaded, but
                                             // it now has only one option. The listing is deleted
                                             // and re-queued for insert instead of updated, and the
-                                            // product leaves this request through the continue
-                                            // below. Its task is then resolved only by the delete
-                                            // callbacks.
+                                            // product leaves this request and its task list through
+                                            // the continue below. It is then resolved only by the
+                                            // delete callbacks.
                                             if (UVariant.CountUploaded(this.unicorn, shop, artikel) > 0)
                                             {
                                                 Log.ReleaseVerbose($@"UVariant.CountUploaded was > 0, now call AuctionDelete()");
@@ -1596,6 +1600,7 @@ erh&auml;ltlich.</font><br /><br>
                                                     })
                                                     ));
                                                 del.Send(shop);
+                                                this.artikelList.Remove(task);
                                                 continue;
                                             }
                                         }
