@@ -947,7 +947,7 @@ namespace Draderel.Marketplace.DaWanda
                             break;
                         case Unit.QuadratMeter:
                             productObject.pricing_information.base_price_information = new base_price_unit();
-                            productObject.pricing_information.base_price_information.unit = "m";
+                            productObject.pricing_information.base_price_information.unit = "squaremeter";
                             aendernGE = true;
                             break;
                         case Unit.ZentiMeter:
@@ -964,7 +964,7 @@ namespace Draderel.Marketplace.DaWanda
                             break;
                         case Unit.MilliMeter:
                             productObject.pricing_information.base_price_information = new base_price_unit();
-                            productObject.pricing_information.base_price_information.unit = "squaremeter";
+                            productObject.pricing_information.base_price_information.unit = "m";
                             aendernGE = true;
                             break;
                         case Unit.Millimeter_einfach:

@@ -8,11 +8,14 @@ using Draderel.Common.Database.Unicorn;
 using Draderel.Common.Enums;
 using Draderel.Common.Exceptions;
 using Draderel.Common.Interface;
+using Draderel.Common.Settings;
 using Draderel.Common.Settings.Access;
 using Draderel.Marketplace;
 using Draderel.Marketplace.CDiscount;
+using Draderel.Marketplace.DaWanda;
 using Draderel.Marketplace.Dummy;
 using Draderel.Marketplace.MeinPaket;
+using Comunication = Draderel.Marketplace.MeinPaket.Comunication;
 using Draderel.Marketplace.MeinPaket.Xml.Requests.Notification;
 using Draderel.Marketplace.MeinPaket.Xml.Requests.Upload;
 using Draderel.Marketplace.Rakuten;
@@ -147,6 +150,40 @@ namespace Draderel.Tests.Marketplace
             response.ProcessResults(request);
 
             Assert.Equal(1, confirmed);
+        }
+
+        [Fact]
+        public void MeinPaketUploadRequest_FailsAnItemWhoseResendThrows()
+        {
+            // A bare connector has no shop settings, so the resent delete throws.
+            var connector = new MeinPaketConnector(new UShop { Marketplace = Marketplaces.MeinPaket });
+            var artikel = new Artikel { ShopId = Artikel.RawPrefix + "A1", WawiId = 5 };
+            List<ItemError> errors = null;
+            var request = new Comunication.UploadRequest(new MeinPaketAccess(), UploadType.Del, null, connector);
+            request.Delete(new List<ResultTask<Artikel>> { new ResultTask<Artikel>(artikel, s => { }, e => errors = e) });
+            var error = new Comunication.UploadError { ErrorCode = "X", ErrorMessage = "Fehler", ProductDeletion = new Comunication.ProductDeletion { ProductId = artikel.ShopId } };
+
+            request.Handle(new Comunication.UploadResponse { Errors = new List<Comunication.UploadError> { error } }, new UShop());
+
+            Assert.NotNull(errors);
+        }
+
+        [Theory]
+        [InlineData("qm", 2.0, "squaremeter", 2000)]
+        [InlineData("mm", 500.0, "m", 500000)]
+        public void DaWandaArtikelXml_SendsTheBasePriceInItsOwnUnit(string unit, double volume, string expectedUnit, int expectedMilliUnits)
+        {
+            var connector = new DaWandaConnector(new UShop { Marketplace = Marketplaces.DaWanda });
+            typeof(MarketplaceConnector).GetField("appSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(connector, new ApplicationSettings());
+            var artikel = new Artikel { Name = "Stoff", PicturesLoaded = true, Grundpreis = Grundpreis.Create(unit, volume) };
+            artikel.FunktionsAttribute["versandprofil"] = "7";
+            var build = typeof(DaWandaConnector).GetMethod("BuildArtikelXml", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            var xml = (XmlDocument)build.Invoke(connector, new object[] { artikel, UploadType.Add, false, (Action<List<ItemError>>)(e => { }), true });
+
+            var basePrice = (XmlElement)xml.GetElementsByTagName("base_price_information")[0];
+            Assert.Equal(expectedUnit, basePrice.GetAttribute("unit"));
+            Assert.Equal(expectedMilliUnits.ToString(), basePrice.GetAttribute("milli_units_per_item"));
         }
 
         [Fact]

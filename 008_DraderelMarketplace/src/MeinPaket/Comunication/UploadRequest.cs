@@ -593,11 +593,14 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         // not retry again.
                                         artikelTask.Item.ShopId = artikelTask.Item.ShopId.Replace(Artikel.RawPrefix, string.Empty);
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
-                                        // Exceptions from a retry are swallowed, so a retry that
-                                        // throws leaves its task without a callback.
+                                        // A retry that throws fails its task with the exception,
+                                        // so the task still gets an outcome.
                                         connector.AddArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Set)
                                 {
@@ -608,7 +611,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.SetQuick)
                                 {
@@ -619,7 +625,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikelQuick(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Del)
                                 {
@@ -630,7 +639,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.DeleteArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                             }
                         }
@@ -656,7 +668,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.AddVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Set)
                                 {
@@ -667,7 +682,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.SetQuick)
                                 {
@@ -678,7 +696,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Del)
                                 {
@@ -689,7 +710,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.DeleteVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                             }
                         }
@@ -737,7 +761,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.AddArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Set)
                                 {
@@ -748,7 +775,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.SetQuick)
                                 {
@@ -759,7 +789,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikelQuick(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Del)
                                 {
@@ -770,7 +803,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.DeleteArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                             }
                         }
@@ -809,7 +845,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.AddVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Set)
                                 {
@@ -820,7 +859,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.SetQuick)
                                 {
@@ -831,7 +873,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Del)
                                 {
@@ -842,7 +887,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.DeleteVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                             }
                         }
@@ -919,7 +967,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.AddArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Set)
                                 {
@@ -930,7 +981,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.SetQuick)
                                 {
@@ -941,7 +995,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.SetArtikelQuick(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Del)
                                 {
@@ -952,7 +1009,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<Artikel>(artikelTask.Item, artikelTask.OnSuccess, artikelTask.OnError));
                                         connector.DeleteArtikel(tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        artikelTask.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                             }
                         }
@@ -1007,7 +1067,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.AddVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Set)
                                 {
@@ -1018,7 +1081,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.SetQuick)
                                 {
@@ -1029,7 +1095,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.SetVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                                 if (type == UploadType.Del)
                                 {
@@ -1040,7 +1109,10 @@ namespace Draderel.Marketplace.MeinPaket.Comunication
                                         tsk.Add(new ResultTask<VakoArtikel>(vakoTask.Item2.Item, vakoTask.Item2.OnSuccess, vakoTask.Item2.OnError));
                                         connector.DeleteVako(vakoTask.Item1, tsk, false);
                                     }
-                                    catch { }
+                                    catch (Exception ex)
+                                    {
+                                        vakoTask.Item2.OnError(new ItemError(ex).ToList());
+                                    }
                                 }
                             }
                         }
