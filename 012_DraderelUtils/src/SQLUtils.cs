@@ -147,6 +147,51 @@ namespace Draderel.Utils
 		private static SqlServer ConvertVersionToName(Version version)
 		{
 
+			//2025
+			if (IsVersionHigherOrEqual(version, "17.00.1000"))
+			{
+				return new SqlServer()
+				{
+					Version = "2025",
+				};
+			}
+
+			//2022
+			if (IsVersionHigherOrEqual(version, "16.00.1000"))
+			{
+				return new SqlServer()
+				{
+					Version = "2022",
+				};
+			}
+
+			//2019
+			if (IsVersionHigherOrEqual(version, "15.00.2000"))
+			{
+				return new SqlServer()
+				{
+					Version = "2019",
+				};
+			}
+
+			//2017
+			if (IsVersionHigherOrEqual(version, "14.00.1000"))
+			{
+				return new SqlServer()
+				{
+					Version = "2017",
+				};
+			}
+
+			//2016
+			if (IsVersionHigherOrEqual(version, "13.00.1601"))
+			{
+				return new SqlServer()
+				{
+					Version = "2016",
+				};
+			}
+
 			//2014
 			if (IsVersionHigherOrEqual(version, "12.00.2000"))
 			{

@@ -377,6 +377,46 @@ namespace Draderel.Tests.Common
 			Assert.Equal("http://wwwapps.ups.com/WebTracking/track?loc=de_DE&track.x=Track&trackNums=JJ00123", Url(new UPS(), sending));
 		}
 
+		/// <summary>Sends the UPS tracking page request to a local listener instead.</summary>
+		private class ToLocalhost : System.Net.IWebRequestCreate
+		{
+			public static int Port;
+			public System.Net.WebRequest Create(Uri uri) => System.Net.WebRequest.CreateDefault(new Uri($"http://localhost:{Port}{uri.PathAndQuery}"));
+		}
+
+		/// <summary>Answers one tracking page request with the given page and returns IsDeliveredToday.</summary>
+		private static bool UpsDeliveredToday(string page)
+		{
+			var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			free.Start();
+			ToLocalhost.Port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			System.Net.WebRequest.RegisterPrefix("http://wwwapps.ups.com/", new ToLocalhost());
+			using (var listener = new System.Net.HttpListener())
+			{
+				listener.Prefixes.Add($"http://localhost:{ToLocalhost.Port}/");
+				listener.Start();
+				var server = new Thread(() =>
+				{
+					var context = listener.GetContext();
+					var answer = System.Text.Encoding.Default.GetBytes(page);
+					context.Response.OutputStream.Write(answer, 0, answer.Length);
+					context.Response.Close();
+				});
+				server.Start();
+				var result = new UPS().IsDeliveredToday(new Sending { IdentCode = "1Z999AA10123456784" });
+				server.Join();
+				return result;
+			}
+		}
+
+		[Fact]
+		public void Ups_DeliveredParcelWithOutForDeliveryInItsHistoryIsNotDueToday()
+		{
+			Assert.True(UpsDeliveredToday("<h2>Out For Delivery Today</h2>"));
+			Assert.False(UpsDeliveredToday("<h2>Delivered</h2><td>Out For Delivery Today</td>"));
+		}
+
 		[Fact]
 		public void IsLogistiker_MatchesKnownSpellingsOnly()
 		{

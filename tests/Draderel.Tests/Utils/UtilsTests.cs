@@ -89,6 +89,17 @@ namespace Draderel.Tests.Utils
 		}
 
 		[Fact]
+		public void SqlServerVersion_NewerMajorVersionsAreNotNamed2014()
+		{
+			string Name(string version) => ((SqlServer)typeof(SQLUtils).GetMethod("ConvertVersionToName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+				.Invoke(null, new object[] { new System.Version(version) })).Version;
+			Assert.Equal("2014", Name("12.0.6024.0"));
+			Assert.Equal("2016", Name("13.0.5026.0"));
+			Assert.Equal("2019", Name("15.0.2000.5"));
+			Assert.Equal("2022", Name("16.0.4135.4"));
+		}
+
+		[Fact]
 		public void Ftp_UploadOfALocalFileThrowsWhenTheServerCannotBeReached()
 		{
 			// A port that was just free refuses the connection, so the upload cannot succeed.

@@ -55,17 +55,19 @@ public class UPS :ILogistiker{
         return tmp;
     }
     /// <summary>
-    /// Unlike the other carriers, no exclusion phrases are checked, so a page that mentions out for
-    /// delivery in its history still returns true after delivery.
+    /// True for an out-for-delivery phrase unless the page also reports the parcel as delivered.
     /// </summary>
     public bool IsDeliveredToday(Sending sending) {        
         string res = Draderel.Utils.HttpUtils.Get(UrlAufbereiten(sending));
         if (res != null && res.HasContent()) {
             res = res.ToLower();
             // Matches English and German wording because the page may come in either language.
-            if (res.Contains("out for delivery")
+            if ((res.Contains("out for delivery")
                  || res.Contains("vehicle for delivery")
                  || res.Contains("wird zugestellt"))
+                 && !res.Contains("delivered")
+                 && !res.Contains("wurde zugestellt")
+                 && !res.Contains("zugestellt am"))
                return true;
         }
         return false;
