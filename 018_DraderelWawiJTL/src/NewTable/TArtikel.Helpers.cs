@@ -76,11 +76,12 @@ namespace Draderel.Wawi.JTL.NewTable
 
 								if(!konfigitem.Name)
 								{
-									if(TKonfigitemsprache.GetLanguage(wawi, unicorn, shop, konfigitem) != null)
+									TKonfigitemsprache konfigitemsprache = TKonfigitemsprache.GetLanguage(wawi, unicorn, shop, konfigitem);
+									if(konfigitemsprache != null)
 									{
-										if(spracheKonfigurerGruppe.Name.HasContent())
+										if(konfigitemsprache.Name.HasContent())
 										{
-											beschreibung.Name = spracheKonfigurerGruppe.Name;
+											beschreibung.Name = konfigitemsprache.Name;
 										}
 									}
 								}
@@ -251,11 +252,12 @@ namespace Draderel.Wawi.JTL.NewTable
 
 									if(!konfigitem.Name)
 									{
-										if(TKonfigitemsprache.GetLanguage(wawi, unicorn, shop, konfigitem) != null)
+										TKonfigitemsprache konfigitemsprache = TKonfigitemsprache.GetLanguage(wawi, unicorn, shop, konfigitem);
+										if(konfigitemsprache != null)
 										{
-											if(spracheKonfigurerGruppe.Name.HasContent())
+											if(konfigitemsprache.Name.HasContent())
 											{
-												beschreibung.Name = spracheKonfigurerGruppe.Name;
+												beschreibung.Name = konfigitemsprache.Name;
 											}
 										}
 									}

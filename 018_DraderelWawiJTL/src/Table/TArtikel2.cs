@@ -2280,15 +2280,16 @@ namespace Draderel.Wawi.JTL.Table
                                 var zuschlag = tArtikel.VKBrutto;
                                 if (!tKonfigitem.Name)
                                 {
-                                    if (TKonfigitemsprache.GetLanguage(wawi, unicorn, shop, tKonfigitem) != null)
+                                    var tKonfigitemsprache = TKonfigitemsprache.GetLanguage(wawi, unicorn, shop, tKonfigitem);
+                                    if (tKonfigitemsprache != null)
                                     {
-                                        if (TextUtils.HasContent(tKonfiggruppesprache.Name))
+                                        if (TextUtils.HasContent(tKonfigitemsprache.Name))
                                         {
                                             // This renames only the in-memory component row, using
-                                            // the group's language name, when the item does not
+                                            // the item's language name, when the item does not
                                             // carry its own name flag. Nothing is written back to
                                             // the database.
-                                            tArtikel.Name = tKonfiggruppesprache.Name;
+                                            tArtikel.Name = tKonfigitemsprache.Name;
                                         }
                                     }
                                 }

@@ -337,6 +337,14 @@ namespace Draderel.Addon.Katalogdaten.icecat
                 THersteller temp = new THersteller();
                 temp.Name = artikel.Hersteller.Name;
                 wawi.Save(temp);
+                wHersteller = temp;
+            }
+
+            // The found or new manufacturer is then linked to the article.
+            if (wArt != null && wHersteller.Name.HasContent())
+            {
+                wArt.Hersteller = Convert.ToInt32(wHersteller.Id);
+                wawi.Save(wArt);
             }
 
             if (icecatActiveAttribute)

@@ -444,6 +444,15 @@ namespace Draderel.Addon.Katalogdaten.openEan
                 }
                 catch(Exception e) { Log.Warning(e.Message); }
             }
+            // The found or new manufacturer is then linked to the article.
+            if (wawiArtikel != null && hersteller.Name.HasContent())
+            {
+                wawiArtikel.Hersteller = Convert.ToInt32(hersteller.Id);
+                try {
+                    wawi.Save(wawiArtikel);
+                }
+                catch(Exception e) { Log.Warning(e.Message); }
+            }
 
             foreach (ArtikelAttribut attribute in artikel.ArtikelAttribute)
             {

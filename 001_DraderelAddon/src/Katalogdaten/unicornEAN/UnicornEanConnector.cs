@@ -337,6 +337,14 @@ namespace Draderel.Addon.Katalogdaten.unicornEAN
                 var man = new THersteller();
                 man.Name = artikel.Hersteller.Name;
                 wawi.Save(man);
+                jMan = man;
+            }
+
+            // The found or new manufacturer is then linked to the article.
+            if (jArt != null && TextUtils.HasContent(jMan.Name))
+            {
+                jArt.Hersteller = Convert.ToInt32(jMan.Id);
+                wawi.Save(jArt);
             }
         }
 
