@@ -2192,7 +2192,7 @@ namespace Draderel.Marketplace.DaWanda
                         {
                             {"X-Dawanda-Provider-Auth", providerKey},
                             {"X-Dawanda-Auth", apiKey}
-                        }), true);
+                        }, true), true);
                 }
                 catch (WebException ex)
                 {

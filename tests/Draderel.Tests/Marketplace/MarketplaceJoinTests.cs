@@ -178,10 +178,31 @@ namespace Draderel.Tests.Marketplace
             Assert.Equal(new[] { 11L, -1L }, artikel.Select(a => a.WawiId));
         }
 
+        [Fact]
+        public void DaWanda_ValidateCredentialsRejectsAKeyTheApiAnswersUnauthorized()
+        {
+            var port = FreePort();
+            WebRequest.RegisterPrefix("https://de.dawanda.com/", new ToLocalhost(port));
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://localhost:{port}/");
+                listener.Start();
+                var server = Task.Run(() =>
+                {
+                    var context = listener.GetContext();
+                    context.Response.StatusCode = 401;
+                    context.Response.Close();
+                });
+
+                Assert.False(new DaWandaConnector(new UShop { Marketplace = Marketplaces.DaWanda }).ValidateCredentials("wrong-key"));
+                Assert.True(server.Wait(5000));
+            }
+        }
+
         private class ToLocalhost : IWebRequestCreate
         {
-            private readonly int port;
-            public ToLocalhost(int port) { this.port = port; }
+            private static int port;
+            public ToLocalhost(int port) { ToLocalhost.port = port; }
             public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
         }
 
