@@ -377,24 +377,14 @@ namespace Draderel.Tests.Common
 			Assert.Equal("http://wwwapps.ups.com/WebTracking/track?loc=de_DE&track.x=Track&trackNums=JJ00123", Url(new UPS(), sending));
 		}
 
-		/// <summary>Sends the UPS tracking page request to a local listener instead.</summary>
-		private class ToLocalhost : System.Net.IWebRequestCreate
-		{
-			public static int Port;
-			public System.Net.WebRequest Create(Uri uri) => System.Net.WebRequest.CreateDefault(new Uri($"http://localhost:{Port}{uri.PathAndQuery}"));
-		}
-
 		/// <summary>Answers one tracking page request with the given page and returns IsDeliveredToday.</summary>
 		private static bool UpsDeliveredToday(string page)
 		{
-			var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			free.Start();
-			ToLocalhost.Port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
-			System.Net.WebRequest.RegisterPrefix("http://wwwapps.ups.com/", new ToLocalhost());
+			var port = Marketplace.MarketplaceJoinTests.FreePort();
+			System.Net.WebRequest.RegisterPrefix("http://wwwapps.ups.com/", new Marketplace.MarketplaceJoinTests.ToLocalhost(port));
 			using (var listener = new System.Net.HttpListener())
 			{
-				listener.Prefixes.Add($"http://localhost:{ToLocalhost.Port}/");
+				listener.Prefixes.Add($"http://localhost:{port}/");
 				listener.Start();
 				var server = new Thread(() =>
 				{

@@ -11,6 +11,7 @@ using Draderel.Common.Exchange.Logistiker;
 using Draderel.Common.Interface;
 using Draderel.Logistican;
 using Draderel.Logistican.shipcloud;
+using Draderel.Tests.Marketplace;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -19,29 +20,15 @@ namespace Draderel.Tests.Logistican
     public class ShipcloudConnectorTests
     {
         /// <summary>
-        /// Sends https://api.shipcloud.io/... to a listener on this machine instead; a prefix is
-        /// registered once per process, so the port of the latest listener is used.
-        /// </summary>
-        private class ToLocalhost : IWebRequestCreate
-        {
-            private static int port;
-            public ToLocalhost(int port) { ToLocalhost.port = port; }
-            public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
-        }
-
-        /// <summary>
         /// A started listener on a free local port that receives the connector's shipcloud requests.
         /// </summary>
         private static HttpListener ListenInsteadOfShipcloud()
         {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            var port = MarketplaceJoinTests.FreePort();
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://localhost:{port}/");
             listener.Start();
-            WebRequest.RegisterPrefix("https://" + ShipcloudConnector.APIURL + "/", new ToLocalhost(port));
+            WebRequest.RegisterPrefix("https://" + ShipcloudConnector.APIURL + "/", new MarketplaceJoinTests.ToLocalhost(port));
             return listener;
         }
 

@@ -199,14 +199,18 @@ namespace Draderel.Tests.Marketplace
             }
         }
 
-        private class ToLocalhost : IWebRequestCreate
+        /// <summary>
+        /// Sends a request for a marketplace or carrier host to a listener on this machine instead; a prefix is
+        /// registered once per process, so the port of the latest listener is used.
+        /// </summary>
+        internal class ToLocalhost : IWebRequestCreate
         {
             private static int port;
             public ToLocalhost(int port) { ToLocalhost.port = port; }
             public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri($"http://localhost:{port}{uri.PathAndQuery}"));
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
